@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class BathroomBreakAchievementTracker : AchievementTracker {
+	public override void Initialize () {
+		base.Initialize();
+	}
+
+	public override void TrackBathroom () {
+		ConfirmAchievementProgress();
+    }
+}

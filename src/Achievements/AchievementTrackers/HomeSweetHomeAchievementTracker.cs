@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class HomeSweetHomeAchievementTracker : AchievementTracker {
+	private const int c_requiredHouseLevel = 1;
+
+	public override void Initialize () {
+		base.Initialize();
+	}
+
+	public override void TrackVillageHouse (int houseLevel) {
+		if (houseLevel >= c_requiredHouseLevel) {
+			ConfirmAchievementProgress();
+		}
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class ItsAllSkillAchievementTracker : AchievementTracker {
+	public override void Initialize () {
+		base.Initialize();
+	}
+
+	public override void TrackCupWin () {
+		ConfirmAchievementProgress();
+    }
+}

@@ -1,0 +1,21 @@
+using LuckyTower;
+using UnityEngine;
+
+public class RandoTavernSpot : MonoBehaviour
+{
+    [SerializeField] private AnimationState m_anim;
+    private string m_blendParam = "Blend";
+    private int m_maxBlend = 2;
+
+    public int MaxBlend => m_maxBlend;
+    public string BlendParam => m_blendParam;
+    public AnimationState Anim => m_anim;
+
+    public enum AnimationState
+    {
+        None,
+        rC_sitDown,
+        rC_drunk,
+        rC_standing,
+    }
+}

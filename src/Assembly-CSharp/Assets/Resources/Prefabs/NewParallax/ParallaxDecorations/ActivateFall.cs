@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class ActivateFall : MonoBehaviour
+{
+    private void OnTriggerEnter2D(Collider2D collision)
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace LuckyTower.CharacterSystem
+{
+    public class ActiveStatus
+    {
+        public float remainingTime;
+        public float duration;
+        public Coroutine coroutine;
+    }
+}

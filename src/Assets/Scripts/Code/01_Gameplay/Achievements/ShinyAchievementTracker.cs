@@ -1,0 +1,17 @@
+using LuckyTower.CharacterSystem;
+using LuckyTower.LocaDatabase;
+using LuckyTower.RoomGeneration;
+
+public class ShinyAchievementTracker : AchievementTracker
+{
+    public override void Initialize()
+    {
+        base.Initialize();
+    }
+
+    public override void TrackEnterRoom(Room currentRoom, Room newRoom, CharacterStats.Equipment currentEquipment)
+    {
+        if (newRoom.UniqueRoomType == UniqueRoomTypes.HiddenTreasure)
+            ConfirmAchievementProgress();
+    }
+}

@@ -1,0 +1,14 @@
+using LuckyTower.LocaDatabase;
+
+public class SomethingStrongerAchievementTracker : AchievementTracker
+{
+    public override void Initialize()
+    {
+        base.Initialize();
+    }
+
+    public override void TrackUniquePotion()
+    {
+        ConfirmAchievementProgress();
+    }
+}

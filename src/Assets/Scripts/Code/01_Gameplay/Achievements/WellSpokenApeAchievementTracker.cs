@@ -1,0 +1,14 @@
+using LuckyTower.LocaDatabase;
+
+public class WellSpokenApeAchievementTracker : AchievementTracker
+{
+    public override void Initialize()
+    {
+        base.Initialize();
+    }
+
+    public override void TrackBestMonkey()
+    {
+        ConfirmAchievementProgress();
+    }
+}

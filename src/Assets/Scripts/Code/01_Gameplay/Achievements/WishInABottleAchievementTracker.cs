@@ -1,0 +1,14 @@
+using LuckyTower.LocaDatabase;
+
+public class WishInABottleAchievementTracker : AchievementTracker
+{
+    public override void Initialize()
+    {
+        base.Initialize();
+    }
+
+    public override void TrackRebirth()
+    {
+        ConfirmAchievementProgress();
+    }
+}

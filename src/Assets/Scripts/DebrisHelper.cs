@@ -1,0 +1,7 @@
+using LuckyTower.CharacterSystem;
+using UnityEngine;
+
+public class DebrisHelper : MonoBehaviour
+{
+
+}

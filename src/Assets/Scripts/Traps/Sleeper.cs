@@ -1,0 +1,25 @@
+using FMODUnity;
+using LuckyTower.Data;
+using LuckyTower.Dialogue;
+using LuckyTower.Entities.Data;
+using LuckyTower.FiniteStateMachine;
+using LuckyTower.ScriptableObjects;
+using LuckyTower.Treasure;
+using LuckyTower.UI;
+using System;
+using UnityEngine;
+using UnityEngine.Rendering.Universal;
+using Random = UnityEngine.Random;
+
+namespace LuckyTower.Traps
+{
+	public enum SleeperStates
+	{
+		Asleep,
+		Awake,
+		Dead,
+		Attacking,
+		Eating,
+		EndlessSleeping
+	}
+}

@@ -1,0 +1,29 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using LuckyTower;
+using LuckyTower.CharacterSystem;
+
+public class TreasureKey : MonoBehaviour
+{
+    [SerializeField] Weapon m_keyWeapon;
+
+    string m_sceneName;
+
+    void Start()
+    {
+        if (m_sceneName == null)
+        {
+            m_sceneName = SceneManager.GetActiveScene().name;
+        }
+
+        if (m_keyWeapon == null)
+            m_keyWeapon = GetComponent<Weapon>();
+
+        if (m_keyWeapon != null)
+            m_keyWeapon.OnDamagableHit += x => { UnlockChest(x); };
+    }
+
+    public void UnlockChest(Damagable item)
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using LuckyTower.TedTalk;
+using UnityEngine;
+
+public class OtherScript
+{
+    TedTalkGood m_tedTalk;
+
+    private void SetNameFalse()
+    {
+        if (m_tedTalk.HasName)
+            m_tedTalk.HasName = false;
+    }
+}

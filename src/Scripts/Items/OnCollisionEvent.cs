@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace LuckyTower.Items
+{
+    [System.Serializable]
+    public class OnCollisionEvent : UnityEvent<Collider2D>
+    {
+    }
+}

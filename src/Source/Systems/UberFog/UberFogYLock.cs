@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class UberFogYLock : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}
