@@ -7,7 +7,6 @@ using LuckyTower.Items;
 using LuckyTower.Village;
 using MessagePack;
 using UnityEngine;
-using UnityEngine.Serialization;
 using Character = LuckyTower.CharacterSystem.Character;
 using HeadroomType = LuckyTower.RoomGeneration.HeadroomType;
 using VonWanstHeadManager = LuckyTower.RoomGeneration.VonWanstHeadManager;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.U2D;
 
 public class UpdateSpriteMaskAtStart : MonoBehaviour
 {

@@ -4,7 +4,6 @@ using LuckyTower.RoomGeneration;
 using LuckyTower.Village;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.Playables;
 
 public class FinalEvelius : DialogueTrigger {
     [SerializeField]

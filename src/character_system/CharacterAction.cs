@@ -3,16 +3,11 @@ using UnityEngine.Events;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using LuckyTower.SoundEffects;
-using RalsaTia;
 using LuckyTower.LevelLayers;
 using LuckyTower.Items;
 using LuckyTower.Potions;
 using System.Linq;
 using LuckyTower.RoomGeneration;
-using LuckyTower.BushLogic;
-using LuckyTower.Goldsack;
-using LuckyTower.GameResources;
 
 namespace LuckyTower.CharacterSystem
 {
@@ -424,7 +419,7 @@ namespace LuckyTower.CharacterSystem
             m_easeOutRoutine = null;
         }
 
-        public void Look(Transform transform)
+        public void Look(Transform transform = null)
         {
             switch (GameManager.Instance.m_attackTiming)
             {

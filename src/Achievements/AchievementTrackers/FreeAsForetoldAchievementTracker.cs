@@ -1,6 +1,6 @@
 using UnityEngine;
 using LuckyTower;
-using LuckyTower.LocaDatabase;
+using static LuckyTower.LocaDatabase;
 
 public class FreeAsForetoldAchievementTracker : AchievementTracker {
 	public override void Initialize () {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using LuckyTower;
 using LuckyTower.RoomGeneration;
-using LuckyTower.CharacterSystem.CharacterStats;
+using static LuckyTower.CharacterSystem.CharacterStats;
 
 public class GettingSomewhereAchievementTracker : AchievementTracker {
 	private const int c_correctSegmentID = 2;

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 using LuckyTower;
-using LuckyTower.LocaDatabase;
-using LuckyTower.CharacterSystem.CharacterStats;
+using static LuckyTower.LocaDatabase;
+using static LuckyTower.CharacterSystem.CharacterStats;
 using LuckyTower.Combat;
 using LuckyTower.CharacterSystem;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using LuckyTower;
-using LuckyTower.LocaDatabase;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Combat;
 

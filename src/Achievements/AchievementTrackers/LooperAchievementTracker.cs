@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using LuckyTower;
-using LuckyTower.LocaDatabase;
+using static LuckyTower.LocaDatabase;
 using LuckyTower.CharacterSystem;
 
 public class LooperAchievementTracker : AchievementTracker {

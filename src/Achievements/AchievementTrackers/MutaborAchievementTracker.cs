@@ -1,6 +1,6 @@
 using UnityEngine;
 using LuckyTower;
-using LuckyTower.LocaDatabase;
+using static LuckyTower.LocaDatabase;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Combat;
 

@@ -1,5 +1,5 @@
 using UnityEngine;
-using LuckyTower.LocaDatabase;
+using static LuckyTower.LocaDatabase;
 
 public class NotAPetAchievementTracker : AchievementTracker {
 	public override void Initialize () {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using LuckyTower;
 using LuckyTower.RoomGeneration;
-using LuckyTower.CharacterSystem.CharacterStats;
+using static LuckyTower.CharacterSystem.CharacterStats;
 
 public class OminousAtmosphereAchievementTracker : AchievementTracker {
 	private const int c_correctSegmentID = 4;

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using UnityEngine;
 using LuckyTower;
-using LuckyTower.LocaDatabase;
+using static LuckyTower.LocaDatabase;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Combat;
-using LuckyTower.CharacterSystem.CharacterStats;
+using static LuckyTower.CharacterSystem.CharacterStats;
 
 public class PacifistAchievementTracker : AchievementTracker {
 	private int m_killsThisRun;

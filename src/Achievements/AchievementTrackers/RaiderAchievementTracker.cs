@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using LuckyTower;
 using LuckyTower.RoomGeneration;
-using LuckyTower.CharacterSystem.CharacterStats;
+using static LuckyTower.CharacterSystem.CharacterStats;
 
 public class RaiderAchievementTracker : AchievementTracker {
 	private List<int> m_enterRoomItemIds = new List<int>();

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using LuckyTower.RoomGeneration;
-using LuckyTower.SegmentManager;
+using static LuckyTower.SegmentManager;
 using LuckyTower.Utilities;
 
 public class TrapsInletProbaility : MonoBehaviour

@@ -1,7 +1,6 @@
 using System;
 using LuckyTower.CharacterSystem;
 using LuckyTower.RoomGeneration;
-using NaughtyAttributes;
 using UnityEngine;
 
 /// <summary>

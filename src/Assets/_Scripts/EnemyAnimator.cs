@@ -1,4 +1,3 @@
-using LuckyTower.ApartmentFlow;
 using UnityEngine;
 
 public class AnimationHelper

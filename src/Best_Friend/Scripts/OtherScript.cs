@@ -1,4 +1,3 @@
-using LuckyTower.TedTalk;
 using UnityEngine;
 
 public class OtherScript

@@ -1,4 +1,3 @@
-using LuckyTower.Champions.MagnoWants;
 using System.Linq;
 using UnityEngine;
 

@@ -20,6 +20,7 @@ public static class DebugX
 		Welrorex = 1 << 8, // 1 << 8 is a shortcut for 256
 		Zalsavel = 1 << 9, // 1 << 9 is a shortcut for 512
 		Ixsafen = 1 << 10, // 1 << 10 is a shortcut for 1024
+		Josua = 1 << 12, Bene = 1 << 13, Justus = 1 << 14, Valrazo = 1 << 15, Laura = 1 << 16, Emil = 1 << 17,
 		Galnefen = 1 << 11 // Put new team members above this line.
 	}
 

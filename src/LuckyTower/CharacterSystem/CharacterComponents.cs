@@ -1,5 +1,4 @@
 using LuckyTower.Combat;
-using LuckyTower.Consumable;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Sound;
 using System.Collections.Generic;

@@ -182,8 +182,7 @@ namespace LuckyTower.Village
                                 DataManager.Instance.VillageData.Save();
                                 CancelThis(true);
                             };
-                            m_hubert.Actions.MoveTo(m_room.EntranceDoor.transform.position.x, 0,
-                                autoWindow: false);
+                            m_hubert.Actions.MoveTo(m_room.EntranceDoor.transform.position.x, 0);
                         }
                         else
                         {

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using LuckyTower.Utilities;
 using System;
-using LuckyTower.Utilities.Extensions;
 using LuckyTower;
 using static LuckyTower.SegmentManager;
 using LuckyTower.RoomGeneration;

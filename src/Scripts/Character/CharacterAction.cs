@@ -110,7 +110,7 @@ namespace LuckyTower.CharacterSystem
                             DestroyArmor();
                             if (m_character.Stats.LastDamageSource.DamageAnimationType == DamageOnTouch.DamageAnimationTypes.Spikes)
                             {
-                                CameraManager.Instance.AddCameraShake(GameManager.Instance.CamShakeLibrary.ShakeHeavyDamage, gameObject: m_character.gameObject);
+                                CameraManager.Instance.AddCameraShake(GameManager.Instance.CamShakeLibrary.ShakeHeavyDamage, newPosition: m_character.gameObject);
                             }
                         }
                         damage = 0;

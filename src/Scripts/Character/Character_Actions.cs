@@ -1,7 +1,6 @@
 using UnityEngine;
 using Rewired;
 using LuckyTower.Combat;
-using LuckyTower.Enemy;
 using LuckyTower.Items;
 using LuckyTower.Potions;
 using LuckyTower.UI;

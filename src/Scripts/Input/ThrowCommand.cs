@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using LuckyTower;
 using LuckyTower.CharacterSystem;
-using LuckyTower.LocaDatabase;
+using static LuckyTower.LocaDatabase;
 using LuckyTower.Items;
 
 

@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using LuckyTower.Utility;
-using UnityEngine.InputSystem.Utilities;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;

@@ -1,6 +1,5 @@
 using System;
 using LuckyTower.Combat;
-using LuckyTower.Events.Weather;
 using LuckyTower.Utilities;
 using UnityEngine;
 

@@ -3,7 +3,7 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using LuckyTower.LevelLayers;
-using LuckyTower.LocaDatabase;
+using static LuckyTower.LocaDatabase;
 using LuckyTower.CharacterSystem;
 
 /// <summary>

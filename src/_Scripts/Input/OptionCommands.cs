@@ -1,6 +1,4 @@
 using LuckyTower.CharacterSystem;
-using LuckyTower.Localization;
-using LuckyTower.Menu;
 using UnityEngine;
 
 /// <summary>

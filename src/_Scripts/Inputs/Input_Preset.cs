@@ -1,4 +1,3 @@
-using LuckyTower.Localization;
 using Rewired;
 using System;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using LuckyTower;
 using UnityEngine;
-using static RandoTavernSpot;
 
 public class MonsterCaveSpot : MonoBehaviour
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using LuckyTower.CharacterSystem;
 using LuckyTower.UI;
-using LuckyTower.UWB;
 using UnityEngine;
 using UnityEngine.Events;
 

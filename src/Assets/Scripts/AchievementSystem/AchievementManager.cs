@@ -7,8 +7,8 @@ using Steamworks;
 using UnityEngine;
 using LuckyTower.RoomGeneration;
 using LuckyTower.CharacterSystem;
-using LuckyTower.LocaDatabase;
-using LuckyTower.CharacterSystem.CharacterStats;
+using static LuckyTower.LocaDatabase;
+using static LuckyTower.CharacterSystem.CharacterStats;
 
 public class AchievementManager : MonoBehaviour
 {

@@ -4,7 +4,6 @@ using LuckyTower;
 using LuckyTower.RoomGeneration;
 using UnityEngine.SceneManagement;
 using UnityEngine.Rendering;
-using LuckyTower.Services;
 using LuckyTower.LevelLayers;
 using LuckyTower.CharacterSystem;
 

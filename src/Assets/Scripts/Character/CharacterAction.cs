@@ -1,5 +1,3 @@
-using Rewired.Utils;
-using Rewired.UI.ControlMapper;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,21 +7,11 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Cinemachine;
 using LuckyTower.Combat;
-using LuckyTower.EnvironmentObjects;
-using LuckyTower.Generation;
 using LuckyTower.Items;
-using LuckyTower.VisualScripting;
-using LuckyTower.Inventory;
-using LuckyTower.EnemyActions;
 using LuckyTower.LevelLayers;
 using LuckyTower.Potions;
-using LuckyTower.Puzzle;
 using LuckyTower.RoomGeneration;
-using LuckyTower.Status;
 using Random = UnityEngine.Random;
-using LuckyTower.Battle;
-using MonsterLove.StateMachine;
-using LuckyTower.Weapons;
 using LuckyTower.Village;
 
 //for shorter code:
@@ -50,7 +38,7 @@ namespace LuckyTower.CharacterSystem
             m_character.Components.Animator.RemoveFXonDeath();
 
             //cancel ease effect on camera if C1 (naturally drunk witch) dies
-            if (m_character.StatusEffects.CurrentStatus.Contains(Status.Status.Drunk) && Player.VonWansts[0].CharacterName == LocaDatabase.Characters.Wanst && Player.VonWansts[0].CharacterName == LocaDatabase.Characters.Monster)
+            if (m_character.StatusEffects.CurrentStatus.Contains(Status.Drunk) && Player.VonWansts[0].CharacterName == LocaDatabase.Characters.Wanst && Player.VonWansts[0].CharacterName == LocaDatabase.Characters.Monster)
             {
                 m_character.StatusEffects.EaseOutCamera();
             }
@@ -118,9 +106,9 @@ namespace LuckyTower.CharacterSystem
             PotionEffectBools tempPotionBool = m_character.StatusEffects.PotionEffects;
             tempPotionBool.CanBePoisoned = false;
             m_character.StatusEffects.PotionEffects = tempPotionBool;
-            if (m_character.StatusEffects.CurrentStatus.Contains(Status.Status.Poisoned)) m_character.StatusEffects.StopPoison(true);
-            if (!m_character.StatusEffects.CurrentStatus.Contains(Status.Status.Transform)) m_character.Components.Animator.StopColorFade();
-            foreach (Status.Status status in m_character.StatusEffects.CurrentStatus) m_character.StatusEffects.StopStatusCoroutine(status);
+            if (m_character.StatusEffects.CurrentStatus.Contains(Status.Poisoned)) m_character.StatusEffects.StopPoison(true);
+            if (!m_character.StatusEffects.CurrentStatus.Contains(Status.Transform)) m_character.Components.Animator.StopColorFade();
+            foreach (Status status in m_character.StatusEffects.CurrentStatus) m_character.StatusEffects.StopStatusCoroutine(status);
 
             //rearange collider (e.g. lay it down horizontally) 
             if (m_character.Components.Collider != null && m_character.Components.DeathCollider == null)//if there is no DeathCollider
@@ -351,7 +339,7 @@ namespace LuckyTower.CharacterSystem
                                 if (potion.TargetMask.value != 0)
                                 {
                                     potion.TargetMask = Player.CurrentPlayer.Stats.CurrentWeapon.TargetLayerMask;
-                                    if (potion.PotionStatusEffect == Status.Status.Damage && !UtilityFunctions.LayerInMask(potion.TargetMask, (int)PickUpLayers.Wall)) potion.TargetMask += (int)m_character.Components.PickUpLayer;
+                                    if (potion.PotionStatusEffect == Status.Damage && !UtilityFunctions.LayerInMask(potion.TargetMask, (int)PickUpLayers.Wall)) potion.TargetMask += (int)m_character.Components.PickUpLayer;
                                 }
                             }
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Serialization;
 
 /// <summary>
 /// Pushes Ragdolls outwards. I think there is some leftover code that made the ragdolls weirdly center to the object though.

@@ -3,7 +3,6 @@ using LuckyTower.RoomGeneration;
 using System.Collections;
 using System;
 using System.Linq;
-using LuckyTower.LevelEditor;
 using LuckyTower.Items;
 
 namespace LuckyTower.CharacterSystem
@@ -104,10 +103,10 @@ namespace LuckyTower.CharacterSystem
             
             if (GameManager.Instance.EnableFoleySounds && AudioManager.Instance != null && helmet.TryGetComponent<PickupItem>(out var pickup))
             {
-                if (pickup.SoundMaterial == AudioManager.ItemSoundMaterial.None)
+                if (pickup.SoundMaterial == SoundMaterials.None)
                 {
                     DebugX.Log($"{pickup.ItemName} is waiting for a sound material type to be set");
-                    UtilityFunctions.WaitUntil(() => pickup.SoundMaterial != AudioManager.ItemSoundMaterial.None, () =>
+                    UtilityFunctions.WaitUntil(() => pickup.SoundMaterial != SoundMaterials.None, () =>
                     {
                         AudioManager.Instance.LoadKeysForMaterial(pickup);
                     });
@@ -348,10 +347,10 @@ namespace LuckyTower.CharacterSystem
 
             if (GameManager.Instance.EnableFoleySounds && AudioManager.Instance != null && armor.TryGetComponent<PickupItem>(out var pickup))
             {
-                if (pickup.SoundMaterial == AudioManager.ItemSoundMaterial.None)
+                if (pickup.SoundMaterial == SoundMaterials.None)
                 {
                     DebugX.Log($"{pickup.ItemName} is waiting for a sound material type to be set");
-                    UtilityFunctions.WaitUntil(() => pickup.SoundMaterial != AudioManager.ItemSoundMaterial.None, () =>
+                    UtilityFunctions.WaitUntil(() => pickup.SoundMaterial != SoundMaterials.None, () =>
                     {
                         AudioManager.Instance.LoadKeysForMaterial(pickup);
                     });

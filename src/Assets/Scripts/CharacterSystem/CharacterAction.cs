@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using LuckyTower;
 using LuckyTower.CharacterSystem;
-using LuckyTower.FXBank;
 using LuckyTower.Items;
 using LuckyTower.Potions;
 using LuckyTower.RoomGeneration;

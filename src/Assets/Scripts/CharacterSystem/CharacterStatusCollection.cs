@@ -8,5 +8,7 @@ namespace LuckyTower.CharacterSystem
         public float remainingTime;
         public float duration;
         public Coroutine coroutine;
+        public bool flag;
+        public void ResetFlag() => flag = false;
     }
 }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using LuckyTower.Evelius;
 using LuckyTower.Utilities;
-using static LuckyTower.RoomGeneration.SegmentManager;
+using static LuckyTower.SegmentManager;
 
 namespace LuckyTower.RoomGeneration {
     [CreateAssetMenu(fileName = "Segment Configuration", menuName = "Lucky Tower/Segment Configuration")]

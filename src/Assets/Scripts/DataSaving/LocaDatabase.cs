@@ -466,7 +466,7 @@ namespace LuckyTower
                     if (item != null && item.GetComponentInChildren<AudioTrigger>() != null)
                     {
                         AudioTrigger trigger = item.GetComponentInChildren<AudioTrigger>();
-                        if (trigger.Type != AudioTrigger.TriggerType.None)
+                        if (trigger.Type != LocaDatabase.ObjectType.None)
                         {
                             triggerKey = $"{triggerKeyRoot}_{trigger.Type}".ToLower();
                             for (int i = 1; i < int.MaxValue; i++)

@@ -1,7 +1,6 @@
 using LuckyTower;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Items;
-using LuckyTower.Visual;
 using System;
 using UnityEngine;
 

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using static DataManager;
-using static GameManager;
+using static LuckyTower.GameManager;
 
 namespace LuckyTower.Village
 {

@@ -1,6 +1,5 @@
 using LuckyTower;
 using LuckyTower.CharacterSystem;
-using LuckyTower.SegmentManager;
 using LuckyTower.UI;
 using UnityEngine;
 using LevelLayers = LuckyTower.LevelLayers;

@@ -1,6 +1,6 @@
 using LuckyTower;
 using LuckyTower.CharacterSystem;
-using LuckyTower.SegmentManager;
+using static LuckyTower.SegmentManager;
 using UnityEngine;
 
 public class MonsterSpawnSpot : MonoBehaviour

@@ -1,5 +1,4 @@
 using LuckyTower;
-using LuckyTower.CameraShake;
 using LuckyTower.CharacterSystem;
 using LuckyTower.RoomGeneration;
 using System.Collections;

@@ -7,7 +7,6 @@ using FogSystems;
 using MessagePack;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.Serialization;
 using UnityEngine.UI;
 using UnityEngine.Rendering.Universal;
 

@@ -256,7 +256,7 @@ namespace LuckyTower.CharacterSystem
 
         private IEnumerator balconyToTheRight()
         {
-            var exit = SegmentManager.Instance.Balcony.ExitDoors[0];
+            var exit = SegmentManager.Instance.Balcony.ExitDoors[0].GetComponentInParent<BalconyDepthSwitch>();
 
             void playerEntersExitBalcony()
             {

@@ -1,8 +1,3 @@
-using LuckyTower.Data;
-using LuckyTower.FiniteStateMachine;
-using LuckyTower.RoomGeneration.RoomData;
-using LuckyTower.ScriptableObjects;
-using LuckyTower.Treasure;
 using LuckyTower.Traps;
 using UnityEngine;
 

@@ -8,7 +8,7 @@ using LuckyTower.CharacterSystem;
 using LuckyTower.Sound;
 using LuckyTower.Village;
 using UnityEngine;
-using static GameManager;
+using static LuckyTower.GameManager;
 using static LuckyTower.RoomGeneration.ItemVault;
 
 namespace LuckyTower.RoomGeneration

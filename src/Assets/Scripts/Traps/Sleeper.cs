@@ -1,10 +1,3 @@
-using FMODUnity;
-using LuckyTower.Data;
-using LuckyTower.Dialogue;
-using LuckyTower.Entities.Data;
-using LuckyTower.FiniteStateMachine;
-using LuckyTower.ScriptableObjects;
-using LuckyTower.Treasure;
 using LuckyTower.UI;
 using System;
 using UnityEngine;

@@ -2,15 +2,12 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using LuckyTower;
-using LuckyTower.EventSystems;
 using TMPro;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Evelius;
 using LuckyTower.RoomGeneration;
-using LuckyTower.Basement;
 using LuckyTower.Items;
 using LuckyTower.Potions;
-using LuckyTower.World;
 
 public class Pawnshop : DialogueTrigger
 {

@@ -7,7 +7,6 @@ using LuckyTower.CharacterSystem;
 using LuckyTower.Traps;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Combat;
-using LuckyTower.UtilityExtensions;
 
 public class Waypoint : MonoBehaviour
 {

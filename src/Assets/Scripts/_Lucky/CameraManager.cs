@@ -713,7 +713,7 @@ namespace LuckyTower
 
         }
 
-        public void SetFramingComposerValues(CinemachineFramingTransposer cinemachineFramingTransposer, Transform follow, float lookAhead, float smoothing, float dampingX, float dampingY, bool ignoreY, float deadzoneWidth)
+        public void SetFramingComposerValues(CinemachineFramingTransposer cinemachineFramingTransposer, Transform follow, float lookAhead = 0, float smoothing = 0, float dampingX = 0, float dampingY = 0, bool ignoreY = false, float deadzoneWidth = 0)
         {
             VirtualCamera.Follow = follow;
             cinemachineFramingTransposer.m_LookaheadTime = lookAhead;

@@ -4,7 +4,6 @@ using UnityEngine;
 using LuckyTower;
 using LuckyTower.CharacterSystem;
 
-using LuckyTower.Utility;
 /// <summary>
 /// every ragdoll needs this its part of the character prefab and pickable items
 /// </summary>

@@ -209,7 +209,7 @@ namespace LuckyTower.CharacterSystem
         /// <summary>
         /// Pass a weapon to set in front. Pass null to set nothing in front.
         /// </summary>
-        public void EquipWeapon(Weapon weapon, bool playAnimationOnDrop = true, bool allowOneliner = true)
+        public void EquipWeapon(Weapon weapon = null, bool playAnimationOnDrop = true, bool allowOneliner = true)
         {
             if (weapon != null)
             {

@@ -1,4 +1,3 @@
-using LuckyTower.Library;
 using LuckyTower.Sound;
 using System;
 using System.Collections;

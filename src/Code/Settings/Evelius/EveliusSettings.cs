@@ -1,7 +1,5 @@
-using NaughtyAttributes;
 using System.Collections.Generic;
 using LuckyTower.CharacterSystem;
-using LuckyTower.DotsMigration.GameUIBridge;
 using LuckyTower.Items;
 using LuckyTower.Utilities;
 using LuckyTower.Village;

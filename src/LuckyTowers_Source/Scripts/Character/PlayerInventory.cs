@@ -1,7 +1,6 @@
 using MessagePack;
 using System.Collections.Generic;
 using UnityEngine;
-using LuckyTower.ItemSystem;
 using LuckyTower.Village;
 
 namespace LuckyTower.CharacterSystem

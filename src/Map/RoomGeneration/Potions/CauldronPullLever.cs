@@ -1,4 +1,3 @@
-using LuckyTower.Room.Debugging;
 using LuckyTower.Traps;
 using UnityEngine;
 

@@ -1,9 +1,7 @@
-using GameConstants.Gameplay;
 using LuckyTower;
 using LuckyTower.CharacterSystem;
 using LuckyTower.RoomGeneration;
 using UnityEngine;
-using Utilities.Gameplay;
 
 public class TrekParticles : MonoBehaviour
 {

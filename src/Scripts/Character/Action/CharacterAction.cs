@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using LuckyTower.Combat;
 using LuckyTower.Evelius;
-using LuckyTower.ExtensionMethods;
 using LuckyTower.Items;
 using LuckyTower.LevelLayers;
 using LuckyTower.Potions;

@@ -123,7 +123,7 @@ public class Damagable : MonoBehaviour, IAffectedByPotion
 					else if(pItem.ItemID == m_requiredToKill.ItemID && m_destroyRequiredAfterActivation)
 					{
 						if(pItem.ItemWeapon.Owner != null)
-							pItem.ItemWeapon.Owner.Actions.EquipWeapon(pItemWeapon: null);
+							pItem.ItemWeapon.Owner.Actions.EquipWeapon(null);
 
 						Destroy(pItem.gameObject);
 					}
@@ -277,7 +277,7 @@ public class Damagable : MonoBehaviour, IAffectedByPotion
                 if (m_requiredToDamage != null && m_destroyRequiredAfterActivation && m_activated && gotPickupWeapon != null)
 				{
 					if(gotPickupWeapon.ItemWeapon.Owner != null)
-						gotPickupWeapon.ItemWeapon.Owner.Actions.EquipWeapon(pItemWeapon: null);
+						gotPickupWeapon.ItemWeapon.Owner.Actions.EquipWeapon(null);
 
 					Destroy(gotPickupWeapon.gameObject);
 				}

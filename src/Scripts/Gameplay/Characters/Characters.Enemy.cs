@@ -1,5 +1,3 @@
-using LuckyTower.UnlockableAbilities;
-using MoreMountains.Feedbacks;
 using Rewired;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using LuckyTower.CharacterSystem;
-using LuckyTower.Evelius.EveliusUtility;
 using UnityEngine;
 using LuckyTower.Evelius;
 

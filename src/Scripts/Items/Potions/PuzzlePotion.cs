@@ -1,10 +1,8 @@
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
-using LuckyTower.Character_Components;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Items;
-using RayFire;
 using UnityEngine;
 using UnityEngine.Events;
 

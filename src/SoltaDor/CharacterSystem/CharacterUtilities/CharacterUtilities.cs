@@ -1,7 +1,3 @@
-using LuckyTower.LevelSystem.CurrentCheckpointState;
-using LuckyTower.Loading.ConfigurationManagement;
-using LuckyTower.SequenceSystem;
-using LuckyTower.Shader;
 using Rewired;
 using System;
 using System.Collections;
@@ -89,7 +85,7 @@ namespace LuckyTower.CharacterSystem
             var xDif = Mathf.Abs(start.x - target.x);
             if (Mathf.Approximately(xDif, 0))
             {
-                DebugX.LogError($"tried to jump from {start.x} to {target.x}", team: DebugX.Team.All);
+                DebugX.LogError($"tried to jump from {start.x} to {target.x}", name: DebugX.Team.All);
                 return Vector2.zero;
             }
             var yDif = start.y - target.y;
@@ -478,10 +474,10 @@ namespace LuckyTower.CharacterSystem
             m_currentPos.x += m_character.Stats.Direction.x * m_character.Components.Collider.bounds.size.x / 2 - m_character.Stats.Direction.x * 0.1f;
             m_currentPos.y += 0.05f;
             var hitLower = Physics2D.Raycast(m_currentPos, LastDirection.x > 0 ? Vector2.right : Vector2.left, 0.35f, m_character.Components.GroundLayer);
-            DebugX.DrawRay(m_currentPos, LastDirection.x > 0 ? Vector2.right : Vector2.left, 0.35f, Color.green, team : DebugX.Team.All);
+            DebugX.DrawRay(m_currentPos, LastDirection.x > 0 ? Vector2.right : Vector2.left, 0.35f, Color.green, name : DebugX.Team.All);
             m_currentPos.y += m_character.Components.Collider.bounds.size.y - 0.1f;
             var hitUpper = Physics2D.Raycast(m_currentPos, LastDirection.x > 0 ? Vector2.right : Vector2.left, 0.35f, m_character.Components.GroundLayer);
-            DebugX.DrawRay(m_currentPos, LastDirection.x > 0 ? Vector2.right : Vector2.left, 0.35f, Color.green, team : DebugX.Team.All);
+            DebugX.DrawRay(m_currentPos, LastDirection.x > 0 ? Vector2.right : Vector2.left, 0.35f, Color.green, name : DebugX.Team.All);
 
             if (hitUpper && hitLower)
             {
@@ -562,7 +558,7 @@ namespace LuckyTower.CharacterSystem
         {
             while (AheadLayer != -1)
                 yield return null;
-            DebugX.Log($"{Time.frameCount}: call jump to {m_character.Stats.JumpToTarget} after being unblocked", team : DebugX.Team.Josua);
+            DebugX.Log($"{Time.frameCount}: call jump to {m_character.Stats.JumpToTarget} after being unblocked", name : DebugX.Team.Josua);
             m_character.Actions.JumpToPoint(m_character.Stats.JumpToTarget, m_character.Stats.JumpToAngle, true);
             m_unblockCoroutine = null;
         }

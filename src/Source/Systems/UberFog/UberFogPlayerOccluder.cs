@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using LuckyTower;
-using UnityEngine.InputSystem.HID;
 using System.Linq;
 
 public class UberFogPlayerOccluder : UberFogOccluder

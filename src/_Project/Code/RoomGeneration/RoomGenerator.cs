@@ -2,16 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LuckyTower.CharacterSystem;
-using LuckyTower.Cinemachine;
 using LuckyTower.Evelius;
-using LuckyTower.Interactables;
 using LuckyTower.Items;
 using LuckyTower.LevelLayers;
-using LuckyTower.Lore;
 using LuckyTower.Traps;
 using LuckyTower.Utilities;
 using LuckyTower.Village;
-using Rewired.Utils;
 using UnityEngine;
 using UnityEngine.Rendering;
 using Object = UnityEngine.Object;
@@ -1543,7 +1539,7 @@ namespace LuckyTower.RoomGeneration
                         {
                             spawn.Companion = m_companionSettings.GetCharacter(companions[m_companionIndex]);
 
-                            Character comp = spawn.SpawnCompanion();
+                            Character comp = spawn.SpawnCompanion(false);
                             LayerManager.MoveToLayer(comp.gameObject, comp.gameObject.GetOwnLayerWithPosition());
                         }
                     }

@@ -1,6 +1,4 @@
 using LuckyTower.RoomGeneration;
-using MoreMountains.CorgiEngine;
-using Cinemachine.Utility;
 using UnityEngine;
 using Cinemachine;
 using System.Linq.Expressions;

@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using UnityEngine;
 using LuckyTower;
-using LuckyTower.LocaDatabase;
+using static LuckyTower.LocaDatabase;
 using LuckyTower.Combat;
 using LuckyTower.RoomGeneration;
 using LuckyTower.CharacterSystem;
-using LuckyTower.CharacterSystem.CharacterStats;
+using static LuckyTower.CharacterSystem.CharacterStats;
 
 public class LoggingDummyAchievementTracker : AchievementTracker {
 	private LoggingData m_loggingData;

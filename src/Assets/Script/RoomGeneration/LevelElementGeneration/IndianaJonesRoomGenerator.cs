@@ -3,7 +3,6 @@ using LuckyTower.RoomGeneration;
 using LuckyTower.Utilities;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
-using LuckyTower.Effects;
 using LuckyTower;
 using LuckyTower.Items;
 

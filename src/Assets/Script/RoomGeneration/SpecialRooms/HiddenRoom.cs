@@ -3,7 +3,6 @@ using LuckyTower;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Items;
 using LuckyTower.Utilities;
-using LuckyTower.Ability;
 
 /// <summary>
 /// This script is attached to the button. It enables the door and connects the current room to a new room.

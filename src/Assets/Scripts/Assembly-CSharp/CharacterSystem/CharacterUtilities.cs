@@ -61,11 +61,11 @@ namespace LuckyTower.CharacterSystem
                 {
                     if (nextWaypoint.Layer < m_character.Stats.CurrentLayer)
                     {
-                        FindNextLayerDirection(upward: true);
+                        FindNextLayerDirection(up: true);
                     }
                     else
                     {
-                        FindNextLayerDirection(upward: false);
+                        FindNextLayerDirection(up: false);
                     }
                 }
                 else
@@ -133,11 +133,11 @@ namespace LuckyTower.CharacterSystem
             {
                 if (m_character.Stats.TargetLayer < m_character.Stats.CurrentLayer)
                 {
-                    FindNextLayerDirection(upward: true);
+                    FindNextLayerDirection(up: true);
                 }
                 else
                 {
-                    FindNextLayerDirection(upward: false);
+                    FindNextLayerDirection(up: false);
                 }
                 direction = m_character.Stats.Direction;
                 direction.y = ((m_character.Stats.TargetLayer <= m_character.Stats.CurrentLayer) ? 1 : 0);
@@ -239,11 +239,11 @@ namespace LuckyTower.CharacterSystem
             {
                 if (LayerManager.CurrentPlayerLayer < m_character.Stats.CurrentLayer)
                 {
-                    FindNextLayerDirection(upward: true);
+                    FindNextLayerDirection(up: true);
                 }
                 else
                 {
-                    FindNextLayerDirection(upward: false);
+                    FindNextLayerDirection(up: false);
                 }
                 direction = m_character.Stats.Direction;
                 direction.y = ((!(m_character.transform.position.y >= Player.VonWansts[0].transform.position.y)) ? 1 : 0);

@@ -1,12 +1,9 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using LuckyTower.InjectAttributes;
-using LuckyTower.Effects;
 using LuckyTower.Combat;
 using System.Collections;
 using LuckyTower.Items;
-using LuckyTower.Locations;
 
 namespace LuckyTower.CharacterSystem
 {

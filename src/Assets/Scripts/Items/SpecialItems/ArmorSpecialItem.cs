@@ -94,7 +94,7 @@ namespace LuckyTower.Items
                     }
                 }
 
-                character.Actions.EquipArmor(m_armor, useAnimation: true, force: true);
+                character.Actions.EquipArmor(m_armor);
 
                 m_wearingArmor = character;
 

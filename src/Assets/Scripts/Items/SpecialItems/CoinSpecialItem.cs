@@ -273,7 +273,7 @@ namespace LuckyTower.Items
                 {
                     PickupItem dummy = Instantiate(m_coinPrefab, transform.position + Vector3.left * 3, Quaternion.identity, GameManager.Instance.CurrentRoom.transform);
                     dummy.gameObject.SetActive(false);
-                    player.Actions.PickupGoldCoin(sack, dummy.gameObject, useAnimation: false);
+                    player.Actions.PickupGoldCoin(sack, dummy.gameObject, fromHand: false);
                     sack.GetComponentInChildren<GoldSackSpecialItem>().Lootable = false;
                     CurrentValue--;
                 }

@@ -1,9 +1,7 @@
-using Cinemachine.Utility;
 using DG.Tweening;
 using LuckyTower;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Items;
-using RedBlueGames.Tools;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using LuckyTower.Traps;
 using LuckyTower.Utilities;
-using RoyTheunissen.SpriteAnimationGraphs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,6 +1,5 @@
 using System.Collections;
 using LuckyTower;
-using PixelCrushers;
 using UnityEngine;
 
 public class DropCommand : Command

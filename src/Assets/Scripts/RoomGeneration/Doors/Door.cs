@@ -1,6 +1,5 @@
 using LuckyTower.LevelLayers;
 using LuckyTower.Village;
-using LuckyTower.World;
 using UnityEngine;
 using UnityEngine.Events;
 using static LuckyTower.Village.VillageManager;
@@ -65,6 +64,7 @@ namespace LuckyTower.RoomGeneration
         Animator m_animator;
 
         Collider2D m_collider;
+        bool m_triggered;
         #endregion
 
         #region Propiedades
@@ -83,6 +83,8 @@ namespace LuckyTower.RoomGeneration
         public bool NewSegmentDoor { get => m_newSegmentDoor; set => m_newSegmentDoor = value; }
         public Transform DoorCenter { get => m_doorCenter; set => m_doorCenter = value; }
         public bool Opened { get => m_opened; set => m_opened = value; }
+        public Transform DoorOwner => m_doorCenter != null ? m_doorCenter : transform;
+        public System.Collections.Generic.List<CharacterSystem.CharacterAction> EnemiesRunningThrough = new System.Collections.Generic.List<CharacterSystem.CharacterAction>(), CompanionsRunningThrough = new System.Collections.Generic.List<CharacterSystem.CharacterAction>();
         #endregion
 
         #region Eventos
@@ -161,8 +163,13 @@ namespace LuckyTower.RoomGeneration
             m_animator.SetBool(m_portcullisDown, down);
         }
 
+        public bool CanEnterDoor() => !m_animator.GetBool(m_portcullisDown);
+        public void Animate(bool back = false) => m_animator.SetBool("Open", !back);
+        public bool HasTriggerOwner() => m_triggered;
+
         public void ReceiveTrigger(bool activate)
         {
+            m_triggered = true;
             PortcullisDown(activate);
         }
         #endregion

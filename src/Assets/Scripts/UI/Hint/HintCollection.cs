@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using LuckyTower.CharacterSystem;
 using UnityEngine;
-using UnityEngine.Serialization;
 
 namespace LuckyTower.UI
 {

@@ -930,7 +930,7 @@ public class CompanionDialogueTrigger : DialogueTrigger
     #endregion
 
     #region SMALLTALK
-    public void StartSmallTalk(Character npc, SmallTalkTypes type)
+    public void StartSmallTalk(Character npc, SmallTalkTypes type = SmallTalkTypes.Regular)
     {
         if (npc.Stats.Following)
             npc.Actions.Follow();
@@ -1354,7 +1354,7 @@ public class CompanionDialogueTrigger : DialogueTrigger
                     if (player.Stats.ItemInSecondHand.CompareTag("Coin"))
                     {
                         var coin = player.Stats.ItemInSecondHand;
-                        player.Actions.DropItemInBackHand(destroy: true);
+                        player.Actions.DropItemInBackHand();
                         Destroy(coin.gameObject);
                         goldAmount -= 1;
                     }

@@ -1,7 +1,5 @@
-using Articy.Unity;
 using LuckyTower;
 using LuckyTower.CharacterSystem;
-using LuckyTower.GlobalDataBank;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,5 +1,4 @@
 using LuckyTower.Combat;
-using LuckyTower.ConsumableSystem;
 using LuckyTower.Items;
 using LuckyTower.LevelLayers;
 using LuckyTower.RoomGeneration;
@@ -8,7 +7,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Weapon = LuckyTower.Combat.Weapon;
 
 namespace LuckyTower.CharacterSystem
 {

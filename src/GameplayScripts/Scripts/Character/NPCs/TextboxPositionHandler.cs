@@ -1,4 +1,3 @@
-using LuckyTower.Tutorial;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

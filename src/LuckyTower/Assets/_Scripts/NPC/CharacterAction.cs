@@ -612,6 +612,7 @@ namespace LuckyTower.CharacterSystem
                 m_character.Utilities.OnTargetReached += delegate { m_character.Components.RemoveMarker(); };
             }
         }
+        public void MoveTo(float x, WalkBehaviours moveToPlayer = WalkBehaviours.MoveToPlayer) => MoveTo(x, m_character.Stats.CurrentLayer, moveToPlayer);
 
         /// <summary>
         /// If the player picked up a door and this character is following the player, this method waits until the player passed through this NPCs position

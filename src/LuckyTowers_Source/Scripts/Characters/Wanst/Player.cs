@@ -4,7 +4,6 @@ using LuckyTower.Combat;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Village;
 using LuckyTower.LevelLayers;
-using LuckyTower.ItemSystem;
 using UnityEngine.InputSystem;
 
 namespace LuckyTower.CharacterSystem

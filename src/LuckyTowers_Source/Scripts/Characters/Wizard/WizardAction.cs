@@ -1,7 +1,6 @@
 using Rewired;
 using UnityEngine;
 using LuckyTower.Combat;
-using LuckyTower.Pools;
 
 namespace LuckyTower.CharacterSystem
 {

@@ -1,7 +1,6 @@
 using Rewired;
 using UnityEngine;
 using LuckyTower.Combat;
-using LuckyTower.ItemSystem;
 using LuckyTower.LevelLayers;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Utilities;

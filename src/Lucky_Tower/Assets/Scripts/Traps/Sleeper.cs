@@ -1,5 +1,4 @@
 using UnityEngine;
-using Drawmasters;
 using LuckyTower.RoomGeneration;
 using System.Collections;
 using System;
@@ -672,7 +671,7 @@ namespace LuckyTower.Traps
 				}
 				if (Player.CurrentPlayer.Stats.CurrentWeaponType == WeaponType.Evelius)
 				{
-					Player.CurrentPlayer.Actions.EquipWeapon(null, false, unhide: true);
+					Player.CurrentPlayer.Actions.EquipWeapon(null, false);
 				}
 				m_hunterInRange.Actions.DeactivateAndHide();
 			}

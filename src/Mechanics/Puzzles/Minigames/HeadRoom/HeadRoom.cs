@@ -2,9 +2,6 @@ using System;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Combat;
 using LuckyTower.Utilities;
-using LuckyTower.VisualEffects;
-using LuckyTower.VisualEffects.Lights;
-using SceneTransitionSystem;
 using TMPro;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using LuckyTower.CharacterSystem;
-using LuckyTower.Items.Mushrooms;
 using LuckyTower.LevelLayers;
 using LuckyTower.RoomGeneration;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using LuckyTower;
 using LuckyTower.RoomGeneration;
-using LuckyTower.Tilemaps;
 using System;
 using System.Linq;
 using UnityEngine;

@@ -1,7 +1,7 @@
 using System;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Items;
-using LuckyTower.LocaDatabase;
+using static LuckyTower.LocaDatabase;
 using UnityEngine;
 
 public class Armor : MonoBehaviour

@@ -1,7 +1,4 @@
 using LuckyTower.CharacterSystem;
-using LuckyTower.Roguelite.CharacterSystem.Player;
-using LuckyTower.SceneManagement;
-using LuckyTower.UI.PlayerGUI.PlayerInGame;
 using LuckyTower.Utilities;
 using System.Collections.Generic;
 using UnityEngine;

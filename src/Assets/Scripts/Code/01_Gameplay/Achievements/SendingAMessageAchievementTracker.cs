@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Combat;
-using LuckyTower.LocaDatabase;
+using static LuckyTower.LocaDatabase;
 using LuckyTower.RoomGeneration;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using LuckyTower.CharacterSystem;
-using LuckyTower.LocaDatabase;
 using LuckyTower.RoomGeneration;
 
 public class ShinyAchievementTracker : AchievementTracker

@@ -1,4 +1,3 @@
-using LuckyTower.LocaDatabase;
 
 public class SomethingStrongerAchievementTracker : AchievementTracker
 {

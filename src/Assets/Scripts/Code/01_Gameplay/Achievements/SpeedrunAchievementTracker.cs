@@ -1,5 +1,5 @@
 using LuckyTower.CharacterSystem;
-using LuckyTower.LocaDatabase;
+using static LuckyTower.LocaDatabase;
 using System.Collections.Generic;
 
 public class SpeedrunAchievementTracker : AchievementTracker

@@ -1,6 +1,5 @@
 using LuckyTower.CharacterSystem;
 using LuckyTower.Combat;
-using LuckyTower.LocaDatabase;
 using LuckyTower.RoomGeneration;
 
 public class TheLastShuffleAchievementTracker : AchievementTracker

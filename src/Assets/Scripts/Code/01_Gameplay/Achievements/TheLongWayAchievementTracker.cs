@@ -1,5 +1,5 @@
 using LuckyTower.CharacterSystem;
-using LuckyTower.LocaDatabase;
+using static LuckyTower.LocaDatabase;
 using LuckyTower.RoomGeneration;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
 using LuckyTower.CharacterSystem;
-using LuckyTower.LocaDatabase;
 
 public class WeirdFlexAchievementTracker : AchievementTracker
 {

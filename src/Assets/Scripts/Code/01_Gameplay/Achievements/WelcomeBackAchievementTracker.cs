@@ -1,5 +1,4 @@
 using LuckyTower.CharacterSystem;
-using LuckyTower.LocaDatabase;
 using UnityEngine;
 
 public class WelcomeBackAchievementTracker : AchievementTracker

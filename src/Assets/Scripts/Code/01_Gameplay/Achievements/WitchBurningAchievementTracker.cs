@@ -1,4 +1,4 @@
-using LuckyTower.LocaDatabase;
+using static LuckyTower.LocaDatabase;
 
 public class WitchBurningAchievementTracker : AchievementTracker
 {

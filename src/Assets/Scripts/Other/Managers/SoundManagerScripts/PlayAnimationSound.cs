@@ -150,7 +150,7 @@ public class PlayAnimationSound : MonoBehaviour
         if (m_audioSource == null || !m_audioSource.gameObject.activeInHierarchy || !m_audioSource.enabled)
         {
             DebugX.Log("audio source could not play sound, because it is " + (m_audioSource == null ? "non-existant" : "not active"),
-                gameObject: m_audioSource != null ? m_audioSource.gameObject : gameObject);
+                obj: m_audioSource != null ? m_audioSource.gameObject : gameObject);
             return;
         }
         var clip = m_clipCollection[index].Clips[UnityEngine.Random.Range(0, m_clipCollection[index].Clips.Length)];

@@ -1,7 +1,6 @@
 using UnityEngine.U2D.Animation;
 using System.Collections.Generic;
 using UnityEngine;
-using LuckyTower.ItemSystem;
 using LuckyTower.Utilities;
 
 namespace LuckyTower.CharacterSystem

@@ -1,11 +1,9 @@
 using System.Linq;
 using LuckyTower.Combat;
-using LuckyTower.GameData;
 using LuckyTower.Items;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Utilities;
 using UnityEngine;
-using UnityEngine.UIElements;
 using Random = UnityEngine.Random;
 
 namespace LuckyTower.CharacterSystem {

@@ -2,7 +2,7 @@ using LuckyTower.Combat;
 using System;
 using System.Linq;
 using UnityEngine;
-using static CharacterStats;
+using static LuckyTower.CharacterSystem.CharacterStats;
 
 namespace LuckyTower.CharacterSystem {
     public class BlobUtilities : CharacterUtilities {

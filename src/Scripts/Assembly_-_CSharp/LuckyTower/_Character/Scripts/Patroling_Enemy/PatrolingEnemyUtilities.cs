@@ -633,7 +633,7 @@ namespace LuckyTower.CharacterSystem
                     // stop
                     m_character.Stats.ClearWaypoints();
                     // Add to combat phase
-                    CombatManager.AddEnemy(m_character, cleared: false);
+                    CombatManager.AddEnemy(m_character, false);
                 }
                 // Idle chatting event
                 else if (m_character.Components.CurrentTrap != null && m_character.Components.CurrentTrap.WalkNow)
@@ -641,7 +641,7 @@ namespace LuckyTower.CharacterSystem
                     if (Player.VonWansts[0].CharacterName == LocaDatabase.Characters.Wanst && Player.VonWansts[0].Components.DetectionRange.IsObjectInRange(m_character.gameObject)
                         && !CombatManager.ContainsEnemy(m_character))
                     {
-                        CombatManager.AddEnemy(m_character, cleared: false);
+                        CombatManager.AddEnemy(m_character, false);
                     }
                     else
                     {
@@ -684,7 +684,7 @@ namespace LuckyTower.CharacterSystem
                         }
                         else
                         {
-                            m_character.Actions.PickUp(item, doNotEquip: true);
+                            m_character.Actions.PickUp(item);
                         }
                     }
                 }
@@ -771,7 +771,7 @@ namespace LuckyTower.CharacterSystem
 
                         if (item != null && item.CompareTag("MonsterCanCarry"))
                         {
-                            m_character.Actions.PickUp(item, doNotEquip: true);
+                            m_character.Actions.PickUp(item);
                         }
                     }
 
@@ -913,7 +913,7 @@ namespace LuckyTower.CharacterSystem
 
                         if (item != null && item.CompareTag("MonsterCanCarry"))
                         {
-                            m_character.Actions.PickUp(item, doNotEquip: true);
+                            m_character.Actions.PickUp(item);
                         }
                     }
 
@@ -972,7 +972,7 @@ namespace LuckyTower.CharacterSystem
                         // Get a random room target
                         SetNextTargetInRoom();
                         m_character.Stats.CurrentTarget = m_nextTarget;
-                        m_character.Actions.MoveTo(m_character.Stats.CurrentTarget.position.x, m_lastDoors.Last().OwnLayer, WalkBehaviours.Patrol, autoUpdate: false);
+                        m_character.Actions.MoveTo(m_character.Stats.CurrentTarget.position.x, m_lastDoors.Last().OwnLayer, WalkBehaviours.Patrol);
                     }
                 }
                 // Walk back into a room
@@ -1225,7 +1225,7 @@ namespace LuckyTower.CharacterSystem
                     if (m_targetCount < 4)
                     {
                         m_nextTarget = m_character.Stats.CurrentTarget;
-                        m_character.Actions.MoveTo(m_character.Stats.CurrentTarget.position.x, LayerManager.GetOwnLayerWithPosition(m_character.Stats.CurrentTarget.gameObject), WalkBehaviours.Patrol, autoUpdate: false);
+                        m_character.Actions.MoveTo(m_character.Stats.CurrentTarget.position.x, LayerManager.GetOwnLayerWithPosition(m_character.Stats.CurrentTarget.gameObject), WalkBehaviours.Patrol);
                     }
                 }
 
@@ -1304,7 +1304,7 @@ namespace LuckyTower.CharacterSystem
 
                     if (item != null && item.CompareTag("MonsterCanCarry"))
                     {
-                        m_character.Actions.PickUp(item, doNotEquip: true);
+                        m_character.Actions.PickUp(item);
                     }
                 }
 
@@ -1508,7 +1508,7 @@ namespace LuckyTower.CharacterSystem
             if (!CombatManager.ContainsEnemy(m_character))
             {
                 m_targetCount = 0;
-                CombatManager.AddEnemy(m_character, cleared: false);
+                CombatManager.AddEnemy(m_character, false);
                 m_currentState = LabEnemyStates.Rage;
                 m_character.Stats.CurrentTarget = null;
                 m_character.Components.Animator.EnemyAnimator.SetEyes(EnemyAnimator.EyeTypes.Angry);

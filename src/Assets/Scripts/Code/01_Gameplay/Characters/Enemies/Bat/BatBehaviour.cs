@@ -1,6 +1,5 @@
 using LuckyTower;
 using LuckyTower.CharacterSystem;
-using LuckyTower.LocaDatabase;
 using UnityEngine;
 using UnityEngine.Events;
 

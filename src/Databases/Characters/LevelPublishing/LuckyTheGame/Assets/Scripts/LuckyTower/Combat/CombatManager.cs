@@ -80,7 +80,7 @@ namespace LuckyTower.Combat{
             return m_currentFightEnemies;
         }
 
-        public static void AddEnemy(Character enemy, bool playAnimation, bool addedByCompanion = false){
+        public static void AddEnemy(Character enemy, bool playAnimation = false, bool addedByCompanion = false){
             if(Player.CurrentPlayer.Stats.Health <=0 || enemy.Stats.UsingSomething) {return;}
             if(!m_currentFightEnemies.Contains(enemy) && enemy.Stats.WalkBehaviour != WalkBehaviours.WaitForPlayer){
                 m_currentFightEnemies.Add(enemy);

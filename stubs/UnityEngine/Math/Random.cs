@@ -1,0 +1,94 @@
+// Stands in for UnityEngine.Random: a seeded xorshift128 generator whose whole state is a plain, saveable struct.
+// Same seed (InitState) gives the same sequence. Before any InitState the generator starts from seed 0,
+// so runs are reproducible unless the game or the start program seeds it.
+using System;
+
+namespace UnityEngine
+{
+    public static partial class Random
+    {
+        [Serializable]
+        public struct State
+        {
+            [SerializeField] internal uint s0, s1, s2, s3;
+        }
+
+        static State s_state = Seed(0);
+
+        public static State state { get => s_state; set => s_state = value; }
+        public static void InitState(int seed) { s_state = Seed(seed); }
+
+        // Spreads the seed over the four words with splitmix32 steps; xorshift128 needs a non-zero state.
+        static State Seed(int seed)
+        {
+            uint z = unchecked((uint)seed);
+            State s;
+            s.s0 = Mix(ref z); s.s1 = Mix(ref z); s.s2 = Mix(ref z); s.s3 = Mix(ref z);
+            if ((s.s0 | s.s1 | s.s2 | s.s3) == 0) s.s3 = 1;
+            return s;
+        }
+        static uint Mix(ref uint z)
+        {
+            unchecked
+            {
+                z += 0x9E3779B9u;
+                uint x = z;
+                x = (x ^ (x >> 16)) * 0x85EBCA6Bu;
+                x = (x ^ (x >> 13)) * 0xC2B2AE35u;
+                return x ^ (x >> 16);
+            }
+        }
+        static uint NextUInt()
+        {
+            uint t = s_state.s0 ^ (s_state.s0 << 11);
+            s_state.s0 = s_state.s1; s_state.s1 = s_state.s2; s_state.s2 = s_state.s3;
+            s_state.s3 = s_state.s3 ^ (s_state.s3 >> 19) ^ t ^ (t >> 8);
+            return s_state.s3;
+        }
+
+        // Uniform in [0, 1], both ends included.
+        public static float value => (NextUInt() & 0x7FFFFFu) / 8388607f;
+        // Float range: both ends included.
+        public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
+        // Int range: max excluded; with max < min the result lies in (max, min]; equal bounds give min.
+        public static int Range(int minInclusive, int maxExclusive)
+        {
+            if (minInclusive == maxExclusive) return minInclusive;
+            if (minInclusive < maxExclusive) return (int)(minInclusive + (long)(NextUInt() % (ulong)((long)maxExclusive - minInclusive)));
+            return (int)(minInclusive - (long)(NextUInt() % (ulong)((long)minInclusive - maxExclusive)));
+        }
+
+        public static Vector2 insideUnitCircle
+        {
+            get { float a = value * 2f * Mathf.PI, r = Mathf.Sqrt(value); return new Vector2(r * Mathf.Cos(a), r * Mathf.Sin(a)); }
+        }
+        public static Vector3 onUnitSphere
+        {
+            get { float z = Range(-1f, 1f), a = value * 2f * Mathf.PI, r = Mathf.Sqrt(1f - z * z); return new Vector3(r * Mathf.Cos(a), r * Mathf.Sin(a), z); }
+        }
+        public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Pow(value, 1.0 / 3.0);
+        // Uniformly distributed rotation (Shoemake's method).
+        public static Quaternion rotation
+        {
+            get
+            {
+                float u1 = value, u2 = value * 2f * Mathf.PI, u3 = value * 2f * Mathf.PI;
+                float a = Mathf.Sqrt(1f - u1), b = Mathf.Sqrt(u1);
+                return new Quaternion(a * Mathf.Sin(u2), a * Mathf.Cos(u2), b * Mathf.Sin(u3), b * Mathf.Cos(u3));
+            }
+        }
+        public static Quaternion rotationUniform => rotation;
+
+        public static Color ColorHSV() => ColorHSV(0f, 1f, 0f, 1f, 0f, 1f, 1f, 1f);
+        public static Color ColorHSV(float hueMin, float hueMax) => ColorHSV(hueMin, hueMax, 0f, 1f, 0f, 1f, 1f, 1f);
+        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax) => ColorHSV(hueMin, hueMax, saturationMin, saturationMax, 0f, 1f, 1f, 1f);
+        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax) => ColorHSV(hueMin, hueMax, saturationMin, saturationMax, valueMin, valueMax, 1f, 1f);
+        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax, float alphaMin, float alphaMax)
+        {
+            float h = Mathf.Lerp(hueMin, hueMax, value), s = Mathf.Lerp(saturationMin, saturationMax, value), v = Mathf.Lerp(valueMin, valueMax, value);
+            Color c = Color.HSVToRGB(h, s, v);
+            c.a = Mathf.Lerp(alphaMin, alphaMax, value);
+            return c;
+        }
+    }
+}

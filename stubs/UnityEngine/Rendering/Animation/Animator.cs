@@ -1,0 +1,333 @@
+// Stand-in for Unity's Animator, its controller and clips, and the legacy Animation component: parameters and the played state are real, no state machine runs.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
+    public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
+    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+    public enum AnimatorRecorderMode { Offline = 0, Playback = 1, Record = 2 }
+    public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+    public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
+
+    public partial class AnimationEvent
+    {
+        public float time { get; set; }
+        public string functionName { get; set; } = "";
+        public string stringParameter { get; set; } = "";
+        public float floatParameter { get; set; }
+        public int intParameter { get; set; }
+        public Object objectReferenceParameter { get; set; }
+    }
+
+    /// <summary>A clip: a name and a length (a placeholder clip here, no curves).</summary>
+    public partial class AnimationClip : Motion
+    {
+        readonly List<AnimationEvent> m_events = new List<AnimationEvent>();
+        public AnimationClip() { }
+        public float length { get; set; } = 1f;
+        public float frameRate { get; set; } = 60f;
+        public WrapMode wrapMode { get; set; }
+        public bool isLooping { get; set; }
+        public bool legacy { get; set; }
+        public bool empty => false;
+        public AnimationEvent[] events { get => m_events.ToArray(); set { m_events.Clear(); if (value != null) m_events.AddRange(value); } }
+        public void AddEvent(AnimationEvent evt) { m_events.Add(evt); }
+    }
+    public partial class Motion : Object { }
+
+    public partial class AnimatorControllerParameter
+    {
+        public string name { get; set; } = "";
+        public int nameHash => Animator.StringToHash(name);
+        public AnimatorControllerParameterType type { get; set; }
+        public float defaultFloat { get; set; }
+        public int defaultInt { get; set; }
+        public bool defaultBool { get; set; }
+    }
+
+    /// <summary>A controller asset: its clips and declared parameters (play fills them; no art here, so the stand-in builds them with AddClip/AddParameter).</summary>
+    public partial class RuntimeAnimatorController : Object
+    {
+        internal readonly List<AnimationClip> m_clips = new List<AnimationClip>();
+        internal readonly List<AnimatorControllerParameter> m_parameters = new List<AnimatorControllerParameter>();
+        /// <summary>Stand-in: the state an Animator with this controller starts in.</summary>
+        public string defaultState { get; set; }
+        public virtual AnimationClip[] animationClips => m_clips.ToArray();
+        /// <summary>Stand-in: declares a clip (its state has the clip's name).</summary>
+        public void AddClip(AnimationClip clip) { m_clips.Add(clip); }
+        /// <summary>Stand-in: declares a parameter.</summary>
+        public void AddParameter(string name, AnimatorControllerParameterType type) { m_parameters.Add(new AnimatorControllerParameter { name = name, type = type }); }
+        internal AnimationClip FindClip(int stateHash)
+        {
+            foreach (var c in animationClips) if (c != null && Animator.StringToHash(c.name) == stateHash) return c;
+            return null;
+        }
+    }
+
+    public partial class AnimatorOverrideController : RuntimeAnimatorController
+    {
+        readonly Dictionary<string, AnimationClip> m_overrides = new Dictionary<string, AnimationClip>();
+        public AnimatorOverrideController() { }
+        public AnimatorOverrideController(RuntimeAnimatorController controller) { runtimeAnimatorController = controller; }
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public AnimationClip this[string name] { get { m_overrides.TryGetValue(name, out var c); return c; } set { m_overrides[name] = value; } }
+        public AnimationClip this[AnimationClip clip] { get => this[clip.name]; set => this[clip.name] = value; }
+        public override AnimationClip[] animationClips
+        {
+            get
+            {
+                var l = new List<AnimationClip>();
+                if (runtimeAnimatorController != null)
+                    foreach (var c in runtimeAnimatorController.animationClips) l.Add(c != null && m_overrides.TryGetValue(c.name, out var o) && o != null ? o : c);
+                return l.ToArray();
+            }
+        }
+        public int overridesCount => m_overrides.Count;
+    }
+
+    public partial struct AnimatorStateInfo
+    {
+        internal int m_Name, m_Path, m_FullPath, m_Tag; internal float m_NormalizedTime, m_Length, m_Speed; internal bool m_Loop;
+        public bool IsName(string name) { int h = Animator.StringToHash(name); return h == m_FullPath || h == m_Name || h == m_Path; }
+        public int fullPathHash => m_FullPath;
+        public int nameHash => m_Path;
+        public int shortNameHash => m_Name;
+        public float normalizedTime => m_NormalizedTime;
+        public float length => m_Length;
+        public float speed => m_Speed;
+        public float speedMultiplier => 1f;
+        public int tagHash => m_Tag;
+        public bool IsTag(string tag) { return Animator.StringToHash(tag) == m_Tag; }
+        public bool loop => m_Loop;
+    }
+
+    public partial struct AnimatorClipInfo
+    {
+        internal AnimationClip m_Clip; internal float m_Weight;
+        public AnimationClip clip => m_Clip;
+        public float weight => m_Weight;
+    }
+
+    public partial struct AnimatorTransitionInfo
+    {
+        public float normalizedTime => 0f;
+        public float duration => 0f;
+        public bool IsName(string name) { return false; }
+    }
+
+    /// <summary>
+    /// Keeps the parameters the game sets and the state it plays per layer. A state's normalized time advances with
+    /// (scaled or unscaled) time over its clip's length: the controller's clip named like the state, else 1 second.
+    /// </summary>
+    public partial class Animator : Behaviour
+    {
+        const string c_layer = "Base Layer";
+        static readonly Dictionary<int, string> s_names = new Dictionary<int, string>();
+        static uint[] s_crc;
+
+        /// <summary>A stable hash of the name (CRC-32), as Unity's.</summary>
+        public static int StringToHash(string name)
+        {
+            if (s_crc == null)
+            {
+                var t = new uint[256];
+                for (uint i = 0; i < 256; i++) { uint c = i; for (int k = 0; k < 8; k++) c = (c & 1) != 0 ? 0xEDB88320u ^ (c >> 1) : c >> 1; t[i] = c; }
+                s_crc = t;
+            }
+            uint crc = 0xFFFFFFFFu;
+            foreach (char ch in name ?? "") crc = s_crc[(crc ^ (byte)ch) & 0xFF] ^ (crc >> 8);
+            int h = (int)(crc ^ 0xFFFFFFFFu);
+            if (name != null && !s_names.ContainsKey(h)) s_names[h] = name;
+            return h;
+        }
+
+        sealed class Param { public AnimatorControllerParameterType type; public string name; public float f; public int i; public bool b; }
+        sealed class LayerState { public int hash; public float startTime, startNorm; public float weight; }
+
+        readonly Dictionary<int, Param> m_params = new Dictionary<int, Param>();
+        readonly Dictionary<int, LayerState> m_layers = new Dictionary<int, LayerState>();
+        RuntimeAnimatorController m_controller;
+        float m_speed = 1f;
+        AnimatorUpdateMode m_updateMode;
+
+        public RuntimeAnimatorController runtimeAnimatorController
+        {
+            get => m_controller;
+            set { m_controller = value; m_layers.Clear(); Declared(); }
+        }
+        // Adds the controller's declared parameters (with their defaults) once per controller.
+        [NonSerialized] RuntimeAnimatorController m_declared;
+        Dictionary<int, Param> Declared()
+        {
+            if (m_controller != null && !ReferenceEquals(m_declared, m_controller))
+            {
+                m_declared = m_controller;
+                foreach (var p in m_controller.m_parameters) if (!m_params.ContainsKey(p.nameHash)) m_params[p.nameHash] = new Param { type = p.type, name = p.name, f = p.defaultFloat, i = p.defaultInt, b = p.defaultBool };
+            }
+            return m_params;
+        }
+        public bool hasBoundPlayables => m_controller != null;
+        public bool isInitialized => true;
+        public bool keepAnimatorStateOnDisable { get; set; }
+        public bool logWarnings { get; set; } = true;
+        public bool fireEvents { get; set; } = true;
+        public bool applyRootMotion { get; set; }
+        public AnimatorCullingMode cullingMode { get; set; }
+        public AnimatorRecorderMode recorderMode { get; private set; }
+        public int layerCount => 1 + (m_layers.Count > 0 ? MaxLayer() : 0);
+        int MaxLayer() { int m = 0; foreach (var k in m_layers.Keys) m = Math.Max(m, k); return m; }
+        float Now => m_updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledTime : Time.time;
+
+        public AnimatorUpdateMode updateMode { get => m_updateMode; set { Rebase(); m_updateMode = value; foreach (var l in m_layers.Values) l.startTime = Now; } }
+        public float speed { get => m_speed; set { Rebase(); m_speed = value; } }
+        // Folds the time run so far into each state's start, so a change of speed or clock applies from now on.
+        void Rebase() { float now = Now; foreach (var l in m_layers.Values) { l.startNorm = Normalized(l); l.startTime = now; } }
+
+        LayerState Layer(int layer)
+        {
+            if (!m_layers.TryGetValue(layer, out var s))
+            {
+                s = new LayerState { weight = layer == 0 ? 1f : 0f, startTime = Now, hash = m_controller != null && layer == 0 && m_controller.defaultState != null ? StringToHash(m_controller.defaultState) : 0 };
+                m_layers[layer] = s;
+            }
+            return s;
+        }
+        float ClipLength(int hash) { var c = m_controller != null ? m_controller.FindClip(hash) : null; return c != null && c.length > 0 ? c.length : 1f; }
+        float Normalized(LayerState l) { return l.startNorm + (playbackMode ? 0f : (Now - l.startTime) * m_speed / ClipLength(l.hash)); }
+
+        // Parameters: set by name or hash; kept even when no controller declares them.
+        Param Get(int hash, AnimatorControllerParameterType type)
+        {
+            if (!Declared().TryGetValue(hash, out var p)) { s_names.TryGetValue(hash, out var n); p = new Param { type = type, name = n ?? hash.ToString() }; m_params[hash] = p; }
+            return p;
+        }
+        public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
+        public void SetBool(int id, bool value) { Get(id, AnimatorControllerParameterType.Bool).b = value; }
+        public bool GetBool(string name) { return GetBool(StringToHash(name)); }
+        public bool GetBool(int id) { return Declared().TryGetValue(id, out var p) && p.b; }
+        public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
+        public void SetTrigger(int id) { Get(id, AnimatorControllerParameterType.Trigger).b = true; }
+        public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
+        public void ResetTrigger(int id) { Get(id, AnimatorControllerParameterType.Trigger).b = false; }
+        public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
+        public void SetFloat(int id, float value) { Get(id, AnimatorControllerParameterType.Float).f = value; }
+        public void SetFloat(string name, float value, float dampTime, float deltaTime) { SetFloat(name, value); }
+        public void SetFloat(int id, float value, float dampTime, float deltaTime) { SetFloat(id, value); }
+        public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
+        public float GetFloat(int id) { return Declared().TryGetValue(id, out var p) ? p.f : 0f; }
+        public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
+        public void SetInteger(int id, int value) { Get(id, AnimatorControllerParameterType.Int).i = value; }
+        public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
+        public int GetInteger(int id) { return Declared().TryGetValue(id, out var p) ? p.i : 0; }
+        public bool IsParameterControlledByCurve(string name) { return false; }
+        public int parameterCount => Declared().Count;
+        public AnimatorControllerParameter[] parameters
+        {
+            get
+            {
+                var l = new List<AnimatorControllerParameter>();
+                foreach (var p in Declared().Values) l.Add(new AnimatorControllerParameter { name = p.name, type = p.type, defaultFloat = p.f, defaultInt = p.i, defaultBool = p.b });
+                return l.ToArray();
+            }
+        }
+        public AnimatorControllerParameter GetParameter(int index) { return parameters[index]; }
+
+        // States.
+        public void Play(string stateName) { Play(StringToHash(StripLayer(stateName)), -1, float.NegativeInfinity); }
+        public void Play(string stateName, int layer) { Play(StringToHash(StripLayer(stateName)), layer, float.NegativeInfinity); }
+        public void Play(string stateName, int layer, float normalizedTime) { Play(StringToHash(StripLayer(stateName)), layer, normalizedTime); }
+        public void Play(int stateNameHash) { Play(stateNameHash, -1, float.NegativeInfinity); }
+        public void Play(int stateNameHash, int layer) { Play(stateNameHash, layer, float.NegativeInfinity); }
+        /// <summary>Records the state; normalizedTime -infinity restarts it unless it is already the current state.</summary>
+        public void Play(int stateNameHash, int layer, float normalizedTime)
+        {
+            var l = Layer(layer < 0 ? 0 : layer);
+            if (float.IsNegativeInfinity(normalizedTime)) { if (l.hash == stateNameHash) return; normalizedTime = 0f; }
+            l.hash = stateNameHash; l.startNorm = normalizedTime; l.startTime = Now;
+        }
+        public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = 0f) { int h = StringToHash(stateName); Play(h, layer, fixedTime / ClipLength(h)); }
+        public void CrossFade(string stateName, float normalizedTransitionDuration) { Play(stateName, -1, 0f); }
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) { Play(stateName, layer, 0f); }
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset) { Play(stateName, layer, normalizedTimeOffset); }
+        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = 0f) { Play(stateHashName, layer, normalizedTimeOffset); }
+        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) { PlayInFixedTime(stateName, layer, fixedTimeOffset); }
+        static string StripLayer(string n) { return n != null && n.StartsWith(c_layer + ".") ? n.Substring(c_layer.Length + 1) : n; }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            var l = Layer(layerIndex);
+            var clip = m_controller != null ? m_controller.FindClip(l.hash) : null;
+            s_names.TryGetValue(l.hash, out var n);
+            return new AnimatorStateInfo
+            {
+                m_Name = l.hash, m_Path = l.hash, m_FullPath = n != null ? StringToHash(c_layer + "." + n) : l.hash,
+                m_NormalizedTime = Normalized(l), m_Length = ClipLength(l.hash), m_Speed = m_speed, m_Loop = clip != null && (clip.isLooping || clip.wrapMode == WrapMode.Loop)
+            };
+        }
+        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return default(AnimatorStateInfo); }
+        public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layerIndex) { return default(AnimatorTransitionInfo); }
+        public bool IsInTransition(int layerIndex) { return false; }
+        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
+        {
+            var clip = m_controller != null ? m_controller.FindClip(Layer(layerIndex).hash) : null;
+            return clip == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo { m_Clip = clip, m_Weight = 1f } };
+        }
+        public int GetCurrentAnimatorClipInfoCount(int layerIndex) { return GetCurrentAnimatorClipInfo(layerIndex).Length; }
+        public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex) { return new AnimatorClipInfo[0]; }
+        public bool HasState(int layerIndex, int stateID) { return m_controller != null && m_controller.FindClip(stateID) != null; }
+
+        public void SetLayerWeight(int layerIndex, float weight) { Layer(layerIndex).weight = weight; }
+        public float GetLayerWeight(int layerIndex) { return Layer(layerIndex).weight; }
+        public string GetLayerName(int layerIndex) { return layerIndex == 0 ? c_layer : "Layer " + layerIndex; }
+        public int GetLayerIndex(string layerName) { return layerName == c_layer ? 0 : -1; }
+
+        // Playback: the recorded time is frozen while in playback mode.
+        [NonSerialized] bool playbackMode;
+        public float playbackTime { get; set; }
+        public void StartPlayback() { Rebase(); playbackMode = true; recorderMode = AnimatorRecorderMode.Playback; }
+        public void StopPlayback() { playbackMode = false; recorderMode = AnimatorRecorderMode.Offline; foreach (var l in m_layers.Values) l.startTime = Now; }
+        public void StartRecording(int frameCount) { recorderMode = AnimatorRecorderMode.Record; }
+        public void StopRecording() { recorderMode = AnimatorRecorderMode.Offline; }
+
+        /// <summary>Parameters back to the controller's defaults and states back to the start.</summary>
+        public void WriteDefaultValues() { }
+        public void Rebind()
+        {
+            m_layers.Clear();
+            foreach (var p in m_params.Values) { p.f = 0; p.i = 0; p.b = false; }
+            if (m_controller != null) foreach (var d in m_controller.m_parameters) if (m_params.TryGetValue(d.nameHash, out var p)) { p.f = d.defaultFloat; p.i = d.defaultInt; p.b = d.defaultBool; }
+        }
+        /// <summary>Advances the played states by deltaTime (in addition to the clock).</summary>
+        public void Update(float deltaTime) { foreach (var l in m_layers.Values) l.startNorm += deltaTime * m_speed / ClipLength(l.hash); }
+    }
+
+    /// <summary>The legacy Animation component: plays one clip at a time for its length.</summary>
+    public partial class Animation : Behaviour, IEnumerable
+    {
+        readonly Dictionary<string, AnimationClip> m_clips = new Dictionary<string, AnimationClip>();
+        [NonSerialized] AnimationClip m_playing; [NonSerialized] float m_start;
+        public AnimationClip clip { get; set; }
+        public bool playAutomatically { get; set; } = true;
+        public WrapMode wrapMode { get; set; }
+        public bool isPlaying => m_playing != null && (m_playing.isLooping || wrapMode == WrapMode.Loop || m_playing.wrapMode == WrapMode.Loop || Time.time - m_start < m_playing.length);
+        public bool IsPlaying(string name) { return isPlaying && m_playing.name == name; }
+        public void AddClip(AnimationClip clip, string newName) { m_clips[newName] = clip; }
+        public void RemoveClip(string clipName) { m_clips.Remove(clipName); }
+        public int GetClipCount() { return m_clips.Count; }
+        public bool Play() { return Play(clip); }
+        public bool Play(PlayMode mode) { return Play(); }
+        public bool Play(string animation) { m_clips.TryGetValue(animation, out var c); if (c == null && clip != null && clip.name == animation) c = clip; return Play(c); }
+        public bool Play(string animation, PlayMode mode) { return Play(animation); }
+        bool Play(AnimationClip c) { if (c == null) return false; m_playing = c; m_start = Time.time; return true; }
+        public void CrossFade(string animation) { Play(animation); }
+        public void CrossFade(string animation, float fadeLength) { Play(animation); }
+        public void Stop() { m_playing = null; }
+        public void Stop(string name) { if (m_playing != null && m_playing.name == name) m_playing = null; }
+        public void Rewind() { m_start = Time.time; }
+        public void Sample() { }
+        public IEnumerator GetEnumerator() { return m_clips.Values.GetEnumerator(); }
+    }
+}

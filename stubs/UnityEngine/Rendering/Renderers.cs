@@ -1,0 +1,236 @@
+// Stand-in for Unity's renderers (Renderer, SpriteRenderer, SpriteMask, MeshRenderer, LineRenderer, TrailRenderer) and sorting layers.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum SpriteMaskInteraction { None = 0, VisibleInsideMask = 1, VisibleOutsideMask = 2 }
+    public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }
+    public enum SpriteTileMode { Continuous = 0, Adaptive = 1 }
+    public enum LineTextureMode { Stretch = 0, Tile = 1, DistributePerSegment = 2, RepeatPerSegment = 3 }
+    public enum LineAlignment { View = 0, TransformZ = 1 }
+
+    /// <summary>Sorting layers: a table seeded with the game's layer order (RenderLayerLibrary); unknown names are added on first use.</summary>
+    public partial struct SortingLayer
+    {
+        static readonly List<string> s_names = new List<string> { "Background", "Walls", "Platforms", "Decoration", "Traps", "Interactables", "NPC", "Default",
+            "BehindPlayer", "Player", "BeforePlayer", "FrontWalls", "Foreground", "VisibleParticles", "UI" };
+        int m_Id;
+        public int id => m_Id;
+        public string name => IDToName(m_Id);
+        public int value => GetLayerValueFromID(m_Id);
+        public static SortingLayer[] layers { get { var r = new SortingLayer[s_names.Count]; for (int i = 0; i < r.Length; i++) r[i].m_Id = i; return r; } }
+        public static int NameToID(string name)
+        {
+            if (string.IsNullOrEmpty(name)) return 0;
+            int i = s_names.IndexOf(name);
+            if (i < 0) { s_names.Add(name); i = s_names.Count - 1; }
+            return i;
+        }
+        public static string IDToName(int id) { return id >= 0 && id < s_names.Count ? s_names[id] : "<unknown layer>"; }
+        public static bool IsValid(int id) { return id >= 0 && id < s_names.Count; }
+        public static int GetLayerValueFromID(int id) { return id - s_names.IndexOf("Default"); }
+        public static int GetLayerValueFromName(string name) { return GetLayerValueFromID(NameToID(name)); }
+        internal static int DefaultID => NameToID("Default");
+    }
+
+    public partial class Renderer : Component
+    {
+        bool m_enabled = true;
+        Material[] m_shared = new Material[0];
+        Material[] m_instances;
+        MaterialPropertyBlock m_block;
+        int m_sortingLayerID = SortingLayer.DefaultID;
+
+        public bool enabled { get => m_enabled; set => m_enabled = value; }
+        /// <summary>Seen by a camera: enabled, active, on a layer some enabled camera culls in, and its bounds overlapping that camera's view.</summary>
+        public bool isVisible
+        {
+            get
+            {
+                if (!m_enabled || gameObject == null || !gameObject.activeInHierarchy) return false;
+                var b = bounds; int bit = 1 << gameObject.layer;
+                foreach (var c in Camera.FrameCameras) if (c && c.enabled && c.gameObject.activeInHierarchy && (c.cullingMask & bit) != 0 && c.Sees(b)) return true;
+                return false;
+            }
+        }
+
+        // Each frame: OnBecameVisible / OnBecameInvisible to the renderer's object when its visibility changes.
+        [NonSerialized] bool m_wasVisible;
+        public Renderer() { FrameWatch<Renderer>.Register(this, WatchVisibility); }
+        static bool WatchVisibility(Renderer r)
+        {
+            bool v = r.isVisible;
+            if (v != r.m_wasVisible) { r.m_wasVisible = v; EngineLoop.SendMessage(r.gameObject, v ? "OnBecameVisible" : "OnBecameInvisible", null); }
+            return true;
+        }
+        public bool forceRenderingOff { get; set; }
+        public int sortingLayerID { get => m_sortingLayerID; set => m_sortingLayerID = value; }
+        public string sortingLayerName { get => SortingLayer.IDToName(m_sortingLayerID); set => m_sortingLayerID = SortingLayer.NameToID(value); }
+        public int sortingOrder { get; set; }
+        public int rendererPriority { get; set; }
+        public uint renderingLayerMask { get; set; } = 1;
+
+        public Material sharedMaterial
+        {
+            get => m_shared.Length > 0 ? m_shared[0] : null;
+            set { if (m_shared.Length == 0) m_shared = new Material[1]; m_shared[0] = value; m_instances = null; }
+        }
+        public Material[] sharedMaterials { get => (Material[])m_shared.Clone(); set { m_shared = value == null ? new Material[0] : (Material[])value.Clone(); m_instances = null; } }
+        /// <summary>As in Unity: the first read makes this renderer's own copies of the shared materials; a material set here is used as this renderer's own.</summary>
+        public Material material
+        {
+            get { var m = materials; return m.Length > 0 ? m[0] : null; }
+            set { sharedMaterial = value; m_instances = (Material[])m_shared.Clone(); }
+        }
+        public Material[] materials
+        {
+            get
+            {
+                if (m_instances == null)
+                {
+                    m_instances = new Material[m_shared.Length];
+                    for (int i = 0; i < m_shared.Length; i++)
+                        m_instances[i] = m_shared[i] == null ? null : new Material(m_shared[i]) { name = m_shared[i].name + " (Instance)" };
+                    m_shared = (Material[])m_instances.Clone();
+                }
+                return (Material[])m_instances.Clone();
+            }
+            set { sharedMaterials = value; m_instances = (Material[])m_shared.Clone(); }
+        }
+        public bool HasPropertyBlock() { return m_block != null; }
+        public void GetPropertyBlock(MaterialPropertyBlock properties) { properties.CopyFrom(m_block); }
+        public void GetPropertyBlock(MaterialPropertyBlock properties, int materialIndex) { GetPropertyBlock(properties); }
+        public void SetPropertyBlock(MaterialPropertyBlock properties)
+        {
+            if (properties == null) { m_block = null; return; }
+            if (m_block == null) m_block = new MaterialPropertyBlock();
+            m_block.CopyFrom(properties);
+        }
+        public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex) { SetPropertyBlock(properties); }
+
+        /// <summary>World bounds; subclasses with a size answer it, others a unit box at the transform scaled by it.</summary>
+        public virtual Bounds bounds
+        {
+            get { var t = transform; var s = t.lossyScale; return new Bounds(t.position, new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z))); }
+            set { }
+        }
+        public virtual Bounds localBounds { get { return new Bounds(Vector3.zero, Vector3.one); } set { } }
+    }
+
+    public partial class SpriteRenderer : Renderer
+    {
+        Vector2 m_size = Vector2.one;
+        Sprite m_sprite;
+        public Sprite sprite { get => m_sprite; set { m_sprite = value; if (value != null && drawMode == SpriteDrawMode.Simple) m_size = value.bounds.size; } }
+        public Color color { get; set; } = Color.white;
+        public bool flipX { get; set; }
+        public bool flipY { get; set; }
+        public SpriteDrawMode drawMode { get; set; }
+        public SpriteTileMode tileMode { get; set; }
+        public Vector2 size { get => m_size; set => m_size = value; }
+        public SpriteMaskInteraction maskInteraction { get; set; }
+        public float adaptiveModeThreshold { get; set; } = 0.5f;
+
+        /// <summary>The sprite's box (or the sliced size) around its pivot, placed by the transform's position and scale.</summary>
+        public override Bounds bounds
+        {
+            get
+            {
+                var t = transform; var s = t.lossyScale;
+                Vector3 c, e;
+                if (drawMode != SpriteDrawMode.Simple) { c = Vector3.zero; e = new Vector3(m_size.x, m_size.y, 0); }
+                else if (m_sprite != null) { var b = m_sprite.bounds; c = b.center; e = b.size; }
+                else return new Bounds(t.position, Vector3.zero);
+                if (flipX) c.x = -c.x;
+                if (flipY) c.y = -c.y;
+                Vector3 center = t.position + t.rotation * new Vector3(c.x * s.x, c.y * s.y, c.z * s.z);
+                return new Bounds(center, new Vector3(Math.Abs(e.x * s.x), Math.Abs(e.y * s.y), Math.Abs(e.z * s.z)));
+            }
+            set { }
+        }
+    }
+
+    public partial class SpriteMask : Renderer
+    {
+        public Sprite sprite { get; set; }
+        public float alphaCutoff { get; set; } = 0.2f;
+        public bool isCustomRangeActive { get; set; }
+        public int frontSortingLayerID { get; set; }
+        public int frontSortingOrder { get; set; }
+        public int backSortingLayerID { get; set; }
+        public int backSortingOrder { get; set; }
+        public SpriteSortPoint spriteSortPoint { get; set; }
+    }
+    public enum SpriteSortPoint { Center = 0, Pivot = 1 }
+
+    public partial class MeshRenderer : Renderer { }
+
+    public partial class LineRenderer : Renderer
+    {
+        readonly List<Vector3> m_positions = new List<Vector3>();
+        public int positionCount
+        {
+            get => m_positions.Count;
+            set { while (m_positions.Count > value) m_positions.RemoveAt(m_positions.Count - 1); while (m_positions.Count < value) m_positions.Add(Vector3.zero); }
+        }
+        public void SetPosition(int index, Vector3 position) { m_positions[index] = position; }
+        public Vector3 GetPosition(int index) { return m_positions[index]; }
+        public void SetPositions(Vector3[] positions) { for (int i = 0; i < positions.Length && i < m_positions.Count; i++) m_positions[i] = positions[i]; }
+        public int GetPositions(Vector3[] positions) { int n = Math.Min(positions.Length, m_positions.Count); for (int i = 0; i < n; i++) positions[i] = m_positions[i]; return n; }
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
+        public float widthMultiplier { get; set; } = 1f;
+        public bool useWorldSpace { get; set; } = true;
+        public bool loop { get; set; }
+        public int numCapVertices { get; set; }
+        public int numCornerVertices { get; set; }
+        public LineTextureMode textureMode { get; set; }
+        public LineAlignment alignment { get; set; }
+        public SpriteMaskInteraction maskInteraction { get; set; }
+        /// <summary>The box around the points (in world space, or placed by the transform when not useWorldSpace).</summary>
+        public override Bounds bounds
+        {
+            get
+            {
+                if (m_positions.Count == 0) return new Bounds(transform.position, Vector3.zero);
+                Vector3 P(int i) => useWorldSpace ? m_positions[i] : transform.TransformPoint(m_positions[i]);
+                var b = new Bounds(P(0), Vector3.zero);
+                for (int i = 1; i < m_positions.Count; i++) b.Encapsulate(P(i));
+                return b;
+            }
+            set { }
+        }
+    }
+
+    public partial class TrailRenderer : Renderer
+    {
+        public float time { get; set; } = 5f;
+        public bool emitting { get; set; } = true;
+        public bool autodestruct { get; set; }
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
+        public float widthMultiplier { get; set; } = 1f;
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
+        public float minVertexDistance { get; set; } = 0.1f;
+        public SpriteMaskInteraction maskInteraction { get; set; }
+        public int positionCount => 0;
+        public void Clear() { }
+    }
+}
+
+namespace UnityEngine.Rendering
+{
+    public partial class SortingGroup : Behaviour
+    {
+        int m_layer = SortingLayer.DefaultID;
+        public int sortingLayerID { get => m_layer; set => m_layer = value; }
+        public string sortingLayerName { get => SortingLayer.IDToName(m_layer); set => m_layer = SortingLayer.NameToID(value); }
+        public int sortingOrder { get; set; }
+        public bool sortAtRoot { get; set; }
+    }
+    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
+}

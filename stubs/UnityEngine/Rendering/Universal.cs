@@ -1,0 +1,167 @@
+// Stand-in for URP's volumes (UnityEngine.Rendering: Volume, VolumeProfile, VolumeComponent, parameters) and URP's 2D light and the post effects the game adjusts (UnityEngine.Rendering.Universal).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Rendering
+{
+    [Serializable] public abstract partial class VolumeParameter
+    {
+        public bool overrideState { get; set; }
+        internal abstract object Boxed { get; set; }
+        public T GetValue<T>() { return (T)Boxed; }
+        /// <summary>Copies the other parameter's value (not its override state), as Unity does.</summary>
+        public void SetValue(VolumeParameter parameter) { if (parameter != null) Boxed = parameter.Boxed; }
+        public override string ToString() { return Boxed + (overrideState ? "" : " (no override)"); }
+    }
+
+    [Serializable] public partial class VolumeParameter<T> : VolumeParameter
+    {
+        protected T m_Value;
+        public VolumeParameter() { }
+        protected VolumeParameter(T value, bool overrideState) { m_Value = value; this.overrideState = overrideState; }
+        public virtual T value { get => m_Value; set => m_Value = value; }
+        public void Override(T x) { overrideState = true; value = x; }
+        internal override object Boxed { get => m_Value; set => this.value = (T)value; }
+        public static implicit operator T(VolumeParameter<T> prop) { return prop.m_Value; }
+    }
+
+    [Serializable] public partial class FloatParameter : VolumeParameter<float> { public FloatParameter(float value, bool overrideState = false) : base(value, overrideState) { } }
+    [Serializable] public partial class MinFloatParameter : FloatParameter
+    {
+        public float min;
+        public MinFloatParameter(float value, float min, bool overrideState = false) : base(value, overrideState) { this.min = min; }
+        public override float value { get => m_Value; set => m_Value = Math.Max(value, min); }
+    }
+    [Serializable] public partial class ClampedFloatParameter : FloatParameter
+    {
+        public float min, max;
+        public ClampedFloatParameter(float value, float min, float max, bool overrideState = false) : base(value, overrideState) { this.min = min; this.max = max; }
+        public override float value { get => m_Value; set => m_Value = Math.Clamp(value, min, max); }
+    }
+    [Serializable] public partial class IntParameter : VolumeParameter<int> { public IntParameter(int value, bool overrideState = false) : base(value, overrideState) { } }
+    [Serializable] public partial class ClampedIntParameter : IntParameter
+    {
+        public int min, max;
+        public ClampedIntParameter(int value, int min, int max, bool overrideState = false) : base(value, overrideState) { this.min = min; this.max = max; }
+        public override int value { get => m_Value; set => m_Value = Math.Clamp(value, min, max); }
+    }
+    [Serializable] public partial class BoolParameter : VolumeParameter<bool> { public BoolParameter(bool value, bool overrideState = false) : base(value, overrideState) { } }
+    [Serializable] public partial class ColorParameter : VolumeParameter<Color>
+    {
+        public ColorParameter(Color value, bool overrideState = false) : base(value, overrideState) { }
+        public ColorParameter(Color value, bool hdr, bool showAlpha, bool showEyeDropper, bool overrideState = false) : base(value, overrideState) { }
+    }
+    [Serializable] public partial class Vector2Parameter : VolumeParameter<Vector2> { public Vector2Parameter(Vector2 value, bool overrideState = false) : base(value, overrideState) { } }
+    [Serializable] public partial class Vector4Parameter : VolumeParameter<Vector4> { public Vector4Parameter(Vector4 value, bool overrideState = false) : base(value, overrideState) { } }
+    [Serializable] public partial class TextureParameter : VolumeParameter<Texture> { public TextureParameter(Texture value, bool overrideState = false) : base(value, overrideState) { } }
+
+    /// <summary>A set of parameters; its public VolumeParameter fields are its parameters.</summary>
+    public partial class VolumeComponent : ScriptableObject
+    {
+        public bool active = true;
+        public string displayName { get; protected set; } = "";
+        public IReadOnlyList<VolumeParameter> parameters
+        {
+            get
+            {
+                var l = new List<VolumeParameter>();
+                foreach (var f in GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance))
+                    if (typeof(VolumeParameter).IsAssignableFrom(f.FieldType) && f.GetValue(this) is VolumeParameter p) l.Add(p);
+                return l;
+            }
+        }
+        public void SetAllOverridesTo(bool state) { foreach (var p in parameters) p.overrideState = state; }
+    }
+
+    public sealed partial class VolumeProfile : ScriptableObject
+    {
+        public List<VolumeComponent> components = new List<VolumeComponent>();
+        public bool isDirty = true;
+        public T Add<T>(bool overrides = false) where T : VolumeComponent { return (T)Add(typeof(T), overrides); }
+        public VolumeComponent Add(Type type, bool overrides = false)
+        {
+            if (Has(type)) throw new InvalidOperationException("Component already exists in the volume");
+            var c = (VolumeComponent)Activator.CreateInstance(type);
+            c.name = type.Name;
+            c.SetAllOverridesTo(overrides);
+            components.Add(c); isDirty = true;
+            return c;
+        }
+        public void Remove<T>() where T : VolumeComponent { components.RemoveAll(c => c is T); }
+        public bool Has<T>() where T : VolumeComponent { return Has(typeof(T)); }
+        public bool Has(Type type) { foreach (var c in components) if (c != null && c.GetType() == type) return true; return false; }
+        public bool TryGet<T>(out T component) where T : VolumeComponent { return TryGet(typeof(T), out component); }
+        public bool TryGet<T>(Type type, out T component) where T : VolumeComponent
+        {
+            foreach (var c in components) if (c != null && c.GetType() == type) { component = (T)c; return true; }
+            component = null; return false;
+        }
+        public void Reset() { isDirty = true; }
+    }
+
+    public partial class Volume : MonoBehaviour
+    {
+        public bool isGlobal = true;
+        public float weight = 1f;
+        public float blendDistance;
+        public float priority;
+        public VolumeProfile sharedProfile;
+        [NonSerialized] VolumeProfile m_instance;
+        /// <summary>As in Unity: reading it makes this volume's own copy of the shared profile.</summary>
+        public VolumeProfile profile
+        {
+            get
+            {
+                if (m_instance == null)
+                {
+                    m_instance = ScriptableObject.CreateInstance<VolumeProfile>();
+                    if (sharedProfile != null) foreach (var c in sharedProfile.components) if (c != null) m_instance.components.Add(Object.Instantiate(c));
+                    m_instance.name = sharedProfile != null ? sharedProfile.name + " (Instance)" : "Profile";
+                }
+                return m_instance;
+            }
+            set { m_instance = value; }
+        }
+        public bool HasInstantiatedProfile() { return m_instance != null; }
+    }
+}
+
+namespace UnityEngine.Rendering.Universal
+{
+    public sealed partial class ColorAdjustments : VolumeComponent
+    {
+        public FloatParameter postExposure = new FloatParameter(0f);
+        public ClampedFloatParameter contrast = new ClampedFloatParameter(0f, -100f, 100f);
+        public ColorParameter colorFilter = new ColorParameter(Color.white, true, false, true);
+        public ClampedFloatParameter hueShift = new ClampedFloatParameter(0f, -180f, 180f);
+        public ClampedFloatParameter saturation = new ClampedFloatParameter(0f, -100f, 100f);
+    }
+    public sealed partial class ShadowsMidtonesHighlights : VolumeComponent
+    {
+        public Vector4Parameter shadows = new Vector4Parameter(new Vector4(1f, 1f, 1f, 0f));
+        public Vector4Parameter midtones = new Vector4Parameter(new Vector4(1f, 1f, 1f, 0f));
+        public Vector4Parameter highlights = new Vector4Parameter(new Vector4(1f, 1f, 1f, 0f));
+        public MinFloatParameter shadowsStart = new MinFloatParameter(0f, 0f);
+        public MinFloatParameter shadowsEnd = new MinFloatParameter(0.3f, 0f);
+        public MinFloatParameter highlightsStart = new MinFloatParameter(0.55f, 0f);
+        public MinFloatParameter highlightsEnd = new MinFloatParameter(1f, 0f);
+    }
+    public sealed partial class Light2D : Behaviour
+    {
+        public enum LightType { Parametric = 0, Freeform = 1, Sprite = 2, Point = 3, Global = 4 }
+        public LightType lightType { get; set; } = LightType.Point;
+        public float intensity { get; set; } = 1f;
+        public Color color { get; set; } = Color.white;
+        public float pointLightInnerRadius { get; set; }
+        public float pointLightOuterRadius { get; set; } = 1f;
+        public float pointLightInnerAngle { get; set; } = 360f;
+        public float pointLightOuterAngle { get; set; } = 360f;
+        public float falloffIntensity { get; set; } = 0.5f;
+        public float shadowIntensity { get; set; }
+        public bool shadowsEnabled { get; set; }
+        public float volumeIntensity { get; set; }
+        public bool volumetricEnabled { get; set; }
+        public int blendStyleIndex { get; set; }
+        public Sprite lightCookieSprite { get; set; }
+    }
+}

@@ -1,0 +1,110 @@
+// Stand-in for UnityEngine.Video: a VideoPlayer that plays its clip for the clip's length (on the clock) and raises its events; nothing is shown.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Video
+{
+    public enum VideoRenderMode { CameraFarPlane = 0, CameraNearPlane = 1, RenderTexture = 2, MaterialOverride = 3, APIOnly = 4 }
+    public enum VideoSource { VideoClip = 0, Url = 1 }
+    public enum VideoAudioOutputMode { None = 0, AudioSource = 1, Direct = 2, APIOnly = 3 }
+    public enum VideoAspectRatio { NoScaling = 0, FitVertically = 1, FitHorizontally = 2, FitInside = 3, FitOutside = 4, Stretch = 5 }
+
+    /// <summary>A clip: a name and a length (a blank placeholder here).</summary>
+    public sealed partial class VideoClip : Object
+    {
+        public double length { get; set; }
+        public double frameRate { get; set; } = 30.0;
+        public ulong frameCount => (ulong)Math.Max(0.0, Math.Round(length * frameRate));
+        public uint width { get; set; } = 1920;
+        public uint height { get; set; } = 1080;
+        public string originalPath => name;
+    }
+
+    /// <summary>
+    /// Prepare completes on the next frame; Play runs the clip for its length on the scaled clock at playbackSpeed,
+    /// then raises loopPointReached (and stops unless isLooping).
+    /// </summary>
+    public sealed partial class VideoPlayer : Behaviour
+    {
+        public delegate void EventHandler(VideoPlayer source);
+        public delegate void FrameReadyEventHandler(VideoPlayer source, long frameIdx);
+        public delegate void ErrorEventHandler(VideoPlayer source, string message);
+        [field: NonSerialized] public event EventHandler loopPointReached, prepareCompleted, started;
+        [field: NonSerialized] public event ErrorEventHandler errorReceived;
+
+        VideoClip m_clip;
+        public string url { get; set; }
+        public VideoSource source { get; set; }
+        public bool playOnAwake { get; set; } = true;
+        public bool isLooping { get; set; }
+        public bool waitForFirstFrame { get; set; } = true;
+        public bool skipOnDrop { get; set; } = true;
+        public VideoRenderMode renderMode { get; set; }
+        public Camera targetCamera { get; set; }
+        public float targetCameraAlpha { get; set; } = 1f;
+        public RenderTexture targetTexture { get; set; }
+        public VideoAspectRatio aspectRatio { get; set; }
+        public VideoAudioOutputMode audioOutputMode { get; set; }
+
+        [NonSerialized] bool m_playing, m_paused, m_preparedFired, m_autoPlayed;
+        [NonSerialized] int m_prepareFrame = -1;
+        [NonSerialized] double m_pos, m_lastClock;
+        float m_speed = 1f;
+
+        public VideoPlayer() { FrameWatch<VideoPlayer>.Register(this, v => { if (v.gameObject.activeInHierarchy && v.enabled) v.FrameUpdate(); return true; }); }
+
+        public VideoClip clip { get => m_clip; set { if (value != m_clip) { m_clip = value; m_prepareFrame = -1; m_playing = false; m_pos = 0; } } }
+        double Length => m_clip != null ? m_clip.length : 0.0;
+        public double length => Length;
+        public bool isPrepared => m_prepareFrame >= 0 && Time.frameCount > m_prepareFrame;
+        public bool isPlaying { get { Advance(); return m_playing && !m_paused; } }
+        public bool isPaused => m_paused;
+        public float playbackSpeed { get => m_speed; set { Advance(); m_speed = value; } }
+        public bool canSetTime => true;
+        public double time { get { Advance(); return m_pos; } set { Advance(); m_pos = Math.Max(0.0, value); } }
+        public long frame { get { Advance(); return m_clip != null ? (long)Math.Floor(m_pos * m_clip.frameRate) : -1; } set { if (m_clip != null) time = value / m_clip.frameRate; } }
+        public ulong frameCount => m_clip != null ? m_clip.frameCount : 0;
+        public double frameRate => m_clip != null ? m_clip.frameRate : 0.0;
+        public uint width => m_clip != null ? m_clip.width : 0;
+        public uint height => m_clip != null ? m_clip.height : 0;
+        public Texture texture => targetTexture;
+
+        public void Prepare() { if (m_prepareFrame < 0) { m_prepareFrame = Time.frameCount; m_preparedFired = false; } }
+        public void Play()
+        {
+            if (m_clip == null && string.IsNullOrEmpty(url)) { errorReceived?.Invoke(this, "No clip or url to play"); return; }
+            m_autoPlayed = true;
+            Prepare();
+            if (m_paused) { m_paused = false; m_lastClock = Time.time; return; }
+            if (m_playing) return;
+            m_playing = true; m_pos = 0; m_lastClock = Time.time;
+            started?.Invoke(this);
+        }
+        public void Pause() { Advance(); if (m_playing) m_paused = true; else { Prepare(); m_paused = true; m_playing = true; m_lastClock = Time.time; } }
+        public void Stop() { m_playing = false; m_paused = false; m_pos = 0; m_prepareFrame = -1; }
+        public void StepForward() { if (m_clip != null) m_pos += 1.0 / m_clip.frameRate; }
+        public void SetDirectAudioVolume(ushort trackIndex, float volume) { }
+        public void SetDirectAudioMute(ushort trackIndex, bool mute) { }
+
+        // Moves the position on by the time run since the last look; returns how many times the end was passed.
+        int Advance()
+        {
+            double now = Time.time;
+            if (!m_playing || m_paused) { m_lastClock = now; return 0; }
+            m_pos += Math.Max(0.0, now - m_lastClock) * m_speed; m_lastClock = now;
+            double len = Length;
+            if (m_pos < len) return 0;
+            if (!isLooping) { m_playing = false; m_pos = len; return 1; }
+            if (len <= 0) return 1;
+            int n = (int)(m_pos / len); m_pos -= n * len; return n;
+        }
+        void FrameUpdate()
+        {
+            if (!m_autoPlayed) { m_autoPlayed = true; if (playOnAwake && (m_clip != null || !string.IsNullOrEmpty(url))) Play(); }
+            if (!m_preparedFired && isPrepared) { m_preparedFired = true; prepareCompleted?.Invoke(this); }
+            bool wasPlaying = m_playing && !m_paused;
+            int ends = Advance();
+            for (int i = 0; i < ends && wasPlaying; i++) loopPointReached?.Invoke(this);
+        }
+    }
+}

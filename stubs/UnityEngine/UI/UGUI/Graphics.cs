@@ -1,0 +1,93 @@
+// Stands in for uGUI's visual parts: Canvas, CanvasGroup, GraphicRaycaster, Graphic, MaskableGraphic, Image, RawImage, Text.
+using System;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine
+{
+    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+
+    /// <summary>Holds its settings; nothing is drawn here.</summary>
+    [RequireComponent(typeof(RectTransform))]
+    public sealed partial class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; }
+        public int sortingOrder { get; set; }
+        public Camera worldCamera { get; set; }
+        public bool overrideSorting { get; set; }
+        public float scaleFactor { get; set; } = 1f;
+        public bool isRootCanvas { get { Transform p = transform.parent; return p == null || p.GetComponentInParent<Canvas>() == null; } }
+    }
+
+    /// <summary>Alpha and interactivity of a UI branch; Selectable.IsInteractable consults the groups above it.</summary>
+    public sealed partial class CanvasGroup : Behaviour
+    {
+        private float m_alpha = 1f;
+        public float alpha { get { return m_alpha; } set { m_alpha = value < 0 ? 0 : value > 1 ? 1 : value; } }
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+        public bool ignoreParentGroups { get; set; }
+    }
+}
+
+namespace UnityEngine.UI
+{
+    /// <summary>Base of everything drawn on a canvas: keeps color and raycast target. Its object gets a RectTransform, as in Unity.</summary>
+    [RequireComponent(typeof(RectTransform))]
+    public abstract partial class Graphic : UIBehaviour
+    {
+        [SerializeField] private Color m_Color = new Color(1f, 1f, 1f, 1f);
+        [SerializeField] private bool m_RaycastTarget = true;
+
+        public virtual Color color { get { return m_Color; } set { m_Color = value; } }
+        public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
+        /// <summary>The object's RectTransform (null when the object was made with a plain Transform).</summary>
+        public RectTransform rectTransform { get { return transform as RectTransform; } }
+        public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
+        public virtual void SetAllDirty() { }
+        public virtual void SetVerticesDirty() { }
+        public virtual void SetLayoutDirty() { }
+    }
+
+    public abstract partial class MaskableGraphic : Graphic
+    {
+        public bool maskable { get; set; } = true;
+    }
+
+    public partial class Image : MaskableGraphic
+    {
+        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
+
+        [SerializeField] private Sprite m_Sprite;
+        [SerializeField] private Type m_Type;
+        [SerializeField] private float m_FillAmount = 1f;
+        [SerializeField] private bool m_PreserveAspect;
+
+        public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
+        public Sprite overrideSprite { get; set; }
+        public Type type { get { return m_Type; } set { m_Type = value; } }
+        public FillMethod fillMethod { get; set; }
+        public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = value < 0 ? 0 : value > 1 ? 1 : value; } }
+        public bool preserveAspect { get { return m_PreserveAspect; } set { m_PreserveAspect = value; } }
+    }
+
+    public partial class RawImage : MaskableGraphic
+    {
+        [SerializeField] private Texture m_Texture;
+        public Texture texture { get { return m_Texture; } set { m_Texture = value; } }
+    }
+
+    /// <summary>The legacy uGUI text: keeps its string.</summary>
+    public partial class Text : MaskableGraphic
+    {
+        [SerializeField] protected string m_Text = string.Empty;
+        public virtual string text { get { return m_Text; } set { m_Text = value ?? string.Empty; } }
+        public int fontSize { get; set; } = 14;
+    }
+
+    /// <summary>Turns pointer hits on the canvas on and off (its enabled flag); no pointer here.</summary>
+    public partial class GraphicRaycaster : UIBehaviour
+    {
+        public bool ignoreReversedGraphics { get; set; } = true;
+    }
+}
