@@ -64,5 +64,6 @@ public class GameData
         Village,
         Tutorial,
         FinalTower,
+        Lab,
     }
 }

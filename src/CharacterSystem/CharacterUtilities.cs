@@ -131,7 +131,7 @@ namespace LuckyTower.CharacterSystem
                         m_character.Stats.CoinToPickup = null;
                     }
 
-                    if (LuckyTower.UtilityFunctions.LayerInMask(m_character.Components.NPCLayer + m_character.Components.EnemyLayer, item.gameObject.layer))
+                    if (UtilityFunctions.LayerInMask(m_character.Components.NPCLayer + m_character.Components.EnemyLayer, item.gameObject.layer))
                     {
                         Character charTest;
                         if(item.TryGetComponent(out charTest))
@@ -511,7 +511,7 @@ namespace LuckyTower.CharacterSystem
 
         public void HandleHealth()
         {
-            if (m_character.Stats.CharacterType != CharacterStats.CharacterTypes.Player || m_character.CharacterName != LocaDatabase.Characters.Wanst)
+            if (m_character.Stats.CharacterType != CharacterTypes.Player || m_character.CharacterName != LocaDatabase.Characters.Wanst)
             {
                 if (m_character.Stats.MaximumHealth > m_character.Stats.CurrentDamage && m_character.Stats.Health > 0)
                 {

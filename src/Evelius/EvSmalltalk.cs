@@ -54,7 +54,7 @@ namespace LuckyTower.Evelius
                         );
                     },
                     "smalltalk_headroom_" + key + "_start",
-                    canTalkImmediately: false,
+                    generic: false,
                     null, null);
 
                 Action<int> ExitHeadHandler = null;
@@ -70,25 +70,25 @@ namespace LuckyTower.Evelius
                         default:
                             returnKey += "bad";
                             endDialogueAction = () =>
-                                ev.EndEveliusDialogue(spawnReward: true, force: false);
+                                ev.EndEveliusDialogue(true, false);
                             break;
                         // okay
                         case 1:
                             returnKey += "okay";
                             endDialogueAction = () =>
-                                ev.EndEveliusDialogue(spawnReward: true, force: false);
+                                ev.EndEveliusDialogue(true, false);
                             break;
                         // good
                         case 2:
                             returnKey += "good";
                             endDialogueAction = () =>
-                                ev.EndEveliusDialogue(spawnReward: true, force: false);
+                                ev.EndEveliusDialogue(true, false);
                             break;
                         // great
                         case 3:
                             returnKey += "great";
                             endDialogueAction = () =>
-                                ev.EndEveliusDialogue(spawnReward: true, force: false);
+                                ev.EndEveliusDialogue(true, false);
                             break;
                     }
 
@@ -97,7 +97,7 @@ namespace LuckyTower.Evelius
                     // evelius returns to normal state
                     ev.StartEveliusDialogue(
                         endDialogueAction, returnKey,
-                        canTalkImmediately: false,
+                        generic: false,
                         null, null);
 
                     VonWanstHeadManager.Instance.OnExitHead -= ExitHeadHandler;
@@ -172,7 +172,7 @@ namespace LuckyTower.Evelius
                         () => ev.CurrentMood -= 2,
                         () => ev.CurrentMood += 1,
                         "smalltalk_01", "_start",
-                        canTalkImmediately: false,
+                        generic: false,
                         null, true, false, false, false, true, true, true);
                 else ev.StartInteractiveDialogue(
                         () =>
@@ -193,7 +193,7 @@ namespace LuckyTower.Evelius
                         () => ev.CurrentMood -= 2,
                         () => ev.CurrentMood -= 1,
                         "smalltalk_01_nude", "_start",
-                        canTalkImmediately: false,
+                        generic: false,
                         null, true, false, false, false, false, true, true);
             };
         }
@@ -241,9 +241,9 @@ namespace LuckyTower.Evelius
 
                 Action GiveHint =
                     () => ev.StartEveliusDialogue(
-                        () => ev.EndEveliusDialogue(spawnReward: true, force: false),
+                        () => ev.EndEveliusDialogue(true, false),
                         hintKey,
-                        canTalkImmediately: false,
+                        generic: false,
                         null, null);
 
                 ev.StartInteractiveDialogue(
@@ -255,7 +255,7 @@ namespace LuckyTower.Evelius
                     () => ev.CurrentMood -= 2,
                     () => ev.CurrentMood += 1,
                     "smalltalk_02", "_start",
-                    canTalkImmediately: false,
+                    generic: false,
                     null, true, false, false, false, false, true, true);
             };
         }
@@ -284,10 +284,10 @@ namespace LuckyTower.Evelius
                                 () =>
                                 {
                                     ev.CurrentMood += 1;
-                                    ev.EndEveliusDialogue(spawnReward: true, false);
+                                    ev.EndEveliusDialogue(true, false);
                                 },
                                 "smalltalk_03_delayed",
-                                canTalkImmediately: false,
+                                generic: false,
                                 null, null);
                         };
 
@@ -304,7 +304,7 @@ namespace LuckyTower.Evelius
                         ev.SetInterruptionEvent(ev.InterruptionAction, false, true, true);
                     },
                     "smalltalk_03", "_start",
-                    canTalkImmediately: false,
+                    generic: false,
                     null, true, false, false, false, true, true, false);
             };
         }
@@ -325,7 +325,7 @@ namespace LuckyTower.Evelius
                     () => ev.CurrentMood -= 2,
                     () => ev.CurrentMood += 1,
                     "smalltalk_04", "_start",
-                    canTalkImmediately: false,
+                    generic: false,
                     null, true, false, false, false, true, true, true);
             };
         }
@@ -343,7 +343,7 @@ namespace LuckyTower.Evelius
                 () => ev.CurrentMood -= 2,
                 () => ev.CurrentMood -= 2,
                 "smalltalk_05", "_start",
-                canTalkImmediately: false,
+                generic: false,
                 null, true, false, false, false, true, true, true);
             };
         }
@@ -361,7 +361,7 @@ namespace LuckyTower.Evelius
                 () => ev.CurrentMood += 1,
                 () => ev.CurrentMood -= 1,
                 "trick_01", "_start",
-                canTalkImmediately: false,
+                generic: false,
                 null, false, false, false, false, true, true, true);
             };
         }
@@ -379,7 +379,7 @@ namespace LuckyTower.Evelius
                 () => ev.CurrentMood -= 1,
                 () => ev.CurrentMood += 1,
                 "trick_02", "_start",
-                canTalkImmediately: false,
+                generic: false,
                 null, true, false, false, false, true, true, true);
             };
         }

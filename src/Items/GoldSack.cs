@@ -41,6 +41,8 @@ namespace LuckyTower.Items
         public WeightedStepParent WeightedStep { get; set; }
 
         public Weapon SackWeapon => m_sackWeapon;
+        public Rigidbody2D Rigidbody => m_pickupItem.Rigidbody;
+        public float RotationMultiplier = 1f;
 
         private bool m_initialized = false;
         private PickupItem m_goldPickupItem;
@@ -86,7 +88,7 @@ namespace LuckyTower.Items
             return AddCoin(amount - CurrentGold);
         }
 
-        public int AddCoin(int amount)
+        public int AddCoin(int amount = 1)
         {
             OnAddGold?.Invoke();
 

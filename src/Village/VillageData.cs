@@ -16,6 +16,7 @@ namespace LuckyTower.Village
         private int m_monstersKilled;
         private int m_hubertGold;
         private int m_houseLevel;
+        private int m_maximumInvincibleCharacters;
         private bool m_houseOpened;
         private bool m_interestPayed;
         private bool m_alvaSavedRun;
@@ -69,6 +70,7 @@ namespace LuckyTower.Village
         public int MonstersKilled { get { return m_monstersKilled; } set { m_monstersKilled = value; } }
         public int HubertGold { get { return m_hubertGold; } set { m_hubertGold = value; } }
         public int HouseLevel { get { return m_houseLevel; } set { m_houseLevel = value; } }
+        public int MaximumInvincibleCharacters { get { return m_maximumInvincibleCharacters; } set { m_maximumInvincibleCharacters = value; } }
         public bool HubertHappyRun { get { return m_hubertHappyRun; } set { m_hubertHappyRun = value; } }
         public bool HouseOpened { get { return m_houseOpened; } set { m_houseOpened = value; } }
         public bool InterestPayed { get { return m_interestPayed; } set { m_interestPayed = value; } }
@@ -116,6 +118,8 @@ namespace LuckyTower.Village
         public CharacterStats.LoyalityLevel HubertMood { get { return m_hubertMood; } set { m_hubertMood = value; } }
 
 
+
+        public void IncreaseMaximumInvincibleCharacters() => m_maximumInvincibleCharacters++;
 
         public void Save()
         {

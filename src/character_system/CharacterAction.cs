@@ -384,6 +384,12 @@ namespace LuckyTower.CharacterSystem
             }
         }
 
+        private float DetermineTimeToGrounded(Vector2 velocity)
+        {
+            float gravity = Mathf.Abs(Physics2D.gravity.y * m_character.Components.Rigidbody.gravityScale);
+            return gravity > 0f ? Mathf.Max(0f, 2f * velocity.y / gravity) : 0f;
+        }
+
         private IEnumerator AllowMovementAgain()
         {
             m_startDrag = m_character.Components.Rigidbody.drag;
@@ -418,6 +424,16 @@ namespace LuckyTower.CharacterSystem
             m_allowMovement = true;
             m_easeOutRoutine = null;
         }
+
+        public void StopMoving()
+        {
+            m_character.Stats.Direction = Vector2.zero;
+            m_character.Components.Rigidbody.velocity = Vector2.zero;
+        }
+
+        public void ResetMovement() => CancelMovementTarget();
+
+        public void ResetPath() => m_character.Stats.ClearWaypoints();
 
         public void Look(Transform transform = null)
         {

@@ -15,7 +15,6 @@ namespace FogSystems
         [SerializeField] private float m_rangeMultiplier = 1f;
 
         private Vector3 m_staticPosition;
-        private bool m_wasStatic;
         #endregion
 
         #region Properties
@@ -28,18 +27,17 @@ namespace FogSystems
         #endregion
 
         #region Unity Methods
+        private void Awake()
+        {
+            m_staticPosition = transform.position;
+        }
+
         private void LateUpdate()
         {
-            if (isStatic && !m_wasStatic)
+            if (!isStatic)
             {
                 m_staticPosition = transform.position;
             }
-            else if (!isStatic)
-            {
-                m_staticPosition = transform.position;
-            }
-
-            m_wasStatic = isStatic;
         }
         #endregion
     }

@@ -463,7 +463,7 @@ namespace LuckyTower
                 DataManager.Instance.GameData.Save();
                 DataManager.Instance.VillageData.Save();
 
-                if (DataManager.Instance.GlobalSettings.LastProfile != Profile.None)
+                if (DataManager.Instance.GlobalSettings.LastProfile != FilePaths.Profiles.NONE)
                 {
                     DataManager.Instance.GlobalSettings.PlayTime[(int)DataManager.Instance.GlobalSettings.LastProfile - 1] += (Time.time - m_startTime);
                     DataManager.Instance.GlobalSettings.Save();
@@ -487,7 +487,7 @@ namespace LuckyTower
                 DataManager.Instance.GameData.Save();
                 DataManager.Instance.VillageData.Save();
 
-                if (DataManager.Instance.GlobalSettings.LastProfile != Profile.None)
+                if (DataManager.Instance.GlobalSettings.LastProfile != FilePaths.Profiles.NONE)
                 {
                     DataManager.Instance.GlobalSettings.PlayTime[(int)DataManager.Instance.GlobalSettings.LastProfile - 1] += (Time.time - m_startTime);
                     DataManager.Instance.GlobalSettings.Save();
@@ -506,7 +506,7 @@ namespace LuckyTower
 
             if (!m_initialized)
             {
-                if (SceneManager.GetActiveScene().name == c_masterScene && DataManager.Instance.GlobalSettings.LastProfile != Profile.None)
+                if (SceneManager.GetActiveScene().name == c_masterScene && DataManager.Instance.GlobalSettings.LastProfile != FilePaths.Profiles.NONE)
                 {
                     DataManager.Instance.GlobalSettings.RunCounter[(int)DataManager.Instance.GlobalSettings.LastProfile - 1]++;
                     DataManager.Instance.GlobalSettings.Save();
@@ -653,7 +653,7 @@ namespace LuckyTower
 
                 CameraManager.Instance.Initialize(false);
 
-                if (m_sceneName == GameData.SceneName.Village && Player.Stats.LoadScene == VillageManager.LoadScene.Start)
+                if (m_sceneName == GameData.SceneName.Village && Player.Stats.LoadScene == VillageManager.LoadScene.None)
                 {
                     if (DataManager.Instance.VillageData.EndScreen == VillageManager.EndScreenType.None)
                     {

@@ -164,7 +164,7 @@ namespace LuckyTower.CharacterSystem
                                                  m_character.Components.MaxItemDropRotationForce *
                                                  item.RotationMultiplier *
                                                  item.Rigidbody.mass *
-                                                 Mathf.Sign(m_character.transform.localScale.x) * (m_character.Stats.FacingDirection == FacingDirection.Right?1:-1));
+                                                 Mathf.Sign(m_character.transform.localScale.x) * (m_character.Stats.FacingDirection == FacingDirections.Right?1:-1));
                     }
 
                     item.OnThrowEvent?.Invoke();
@@ -400,7 +400,7 @@ namespace LuckyTower.CharacterSystem
                 m_character.Stats.RemoveMultiplier(m_character.Stats.ItemInSecondHand.gameObject);
 
                 m_character.Components.Animator.SwitchBackItem("Nothing");
-                m_character.Components.GetBackArmHand();
+                m_character.Components.GetBackArmHand(null);
                 DropItem(m_character.Stats.ItemInSecondHand, allowOneliner);
                 m_character.Stats.ItemInSecondHand = null;
                 if (m_character.Stats.WaitForSwap != null) //stop waiting for swap animation to end

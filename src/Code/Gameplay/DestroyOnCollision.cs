@@ -4,7 +4,7 @@ using LuckyTower.Evelius;
 using UnityEngine;
 using UnityEngine.Events;
 
-public class OnCollisionEvent : UnityEvent<Collider2D> { }
+using LuckyTower.Items;
 
 public class DestroyItems : MonoBehaviour
 {

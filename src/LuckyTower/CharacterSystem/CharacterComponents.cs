@@ -254,7 +254,7 @@ namespace LuckyTower.CharacterSystem
 
         public DialogueTrigger DialogueTrigger { get;  set; }
 
-        public void SetDebugTextValues(DebugTextCategroies category, string text)
+        public void SetDebugTextValues(DebugTextCategroies category, string text = null)
         {
             if (m_text == null) return;
 
@@ -440,6 +440,27 @@ namespace LuckyTower.CharacterSystem
         public Transform SpellStartPosition { get => m_spellStartPosition; set => m_spellStartPosition = value; }
         public LayerMask SpellTargetMask { get => m_spellTargetMask; set => m_spellTargetMask = value; }
         public Sprite OriginalHatSprite { get; set; }
+
+        [Header("Door, Portal And Rescue"), SerializeField]
+        private Transform m_flipPosition;
+        [SerializeField] private SpriteMask m_spriteMask;
+        [SerializeField] private SpriteRenderer m_outlineSprite;
+        [SerializeField] private GameObject m_lock;
+        [SerializeField] private Collider2D m_passivePlayerCollider;
+        [SerializeField] private Behaviour m_soloExitRoutine;
+        [SerializeField] private GameObject m_cursorOverride;
+        [SerializeField] private UnityEngine.Events.UnityEvent m_portalEffectStart;
+        [SerializeField] private UnityEngine.Events.UnityEvent m_portalEffectEnd;
+
+        public Transform FlipPosition => m_flipPosition != null ? m_flipPosition : Character.transform;
+        public SpriteMask SpriteMask => m_spriteMask;
+        public SpriteRenderer OutlineSprite => m_outlineSprite;
+        public GameObject Lock => m_lock;
+        public Collider2D PassivePlayerCollider => m_passivePlayerCollider;
+        public Behaviour SoloExitRoutine => m_soloExitRoutine;
+        public GameObject CursorOverride => m_cursorOverride;
+        public UnityEngine.Events.UnityEvent PortalEffectStart => m_portalEffectStart;
+        public UnityEngine.Events.UnityEvent PortalEffectEnd => m_portalEffectEnd;
         #endregion
 
         #region Player Components

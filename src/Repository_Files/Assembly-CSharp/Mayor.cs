@@ -185,12 +185,12 @@ namespace LuckyTower.Village
                 if (DataManager.Instance.GameData.DestroyedTower)
                 {
                     GameManager.Instance.Player.Components.InteractionWindow.OpenWindow(fortuneAction, fortuneAction, fortuneAction,
-                        iconyPos: m_iconPosition);
+                        TalkState.MayorBase, target: m_iconPosition);
                 }
                 else
                 {
                     GameManager.Instance.Player.Components.InteractionWindow.OpenWindow(sameAction, sameAction, sameAction,
-                        TalkState.MayorMonster, iconyPos: m_iconPosition);
+                        TalkState.MayorMonster, target: m_iconPosition);
                 }
                 return true;
             }

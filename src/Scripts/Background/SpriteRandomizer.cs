@@ -188,7 +188,7 @@ public class SpriteRandomizer : MonoBehaviour
     {
         SpriteRenderer renderer = GetComponent<SpriteRenderer>();
 
-        bool secondLayer = m_useLayerColor && LayerManager.GetOwnLayerWithPosition(go: gameObject) > 0;
+        bool secondLayer = m_useLayerColor && LayerManager.GetOwnLayerWithPosition(gameObject: gameObject) > 0;
 
         if (id >= GameManager.Instance.ColorLibrary.Segments.Length)
         {

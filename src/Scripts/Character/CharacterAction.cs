@@ -223,7 +223,7 @@ namespace LuckyTower.CharacterSystem
             newCollider.size = size;
 
             Vector2 colliderOffset = newCollider.offset;
-            colliderOffset.x = m_character.Stats.FacingDirection == FacingDirection.Down ? colliderOffset.y : colliderOffset.y / 2 * -1f;
+            colliderOffset.x = m_character.Stats.FacingDirection == FacingDirections.Left ? colliderOffset.y : colliderOffset.y / 2 * -1f;
 
             colliderOffset.y = (x / 2) - yOffset;
             colliderOffset.x += m_character.Components.DeathColliderOffset.x + xOffset;

@@ -147,7 +147,7 @@ namespace LuckyTower.CharacterSystem
                 switch (m_character.Stats.CharacterType)
                 {
                     // Hero Attack
-                    case CharacterTypes.Hero:
+                    case CharacterTypes.Player:
                         // Ranged Attack
                         if (m_character.Stats.CurrentWeapon.RangedWeapon && 
                             !m_character.Components.DialogueManager.InDialogue && 
@@ -286,7 +286,7 @@ namespace LuckyTower.CharacterSystem
                 m_character.Components.Animator.SetAnimatorParameter("MeleeAttack", true);
 
                 // Hero drops grab object
-                if (m_character.Stats.CharacterType == CharacterTypes.Hero)
+                if (m_character.Stats.CharacterType == CharacterTypes.Player)
                 {
                     if (m_character.Components.Animator.IsAnimationState("Grab", 2) &&
                         m_character.Stats.CurrentWeaponType == WeaponType.None)

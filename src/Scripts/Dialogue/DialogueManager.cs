@@ -185,9 +185,9 @@ public class DialogueManager : MonoBehaviour
     public bool PlayOneliner(string key = "", Action targetAction = null, LocaDatabase.ActionType actionType = LocaDatabase.ActionType.None, int chance = -1, LocaDatabase.ObjectType objectType = LocaDatabase.ObjectType.None, 
         bool force = false, bool dead = false, bool forceFinish = false, CharacterAudioComponents components = null)
     {
-        if (CurrentDialogue != DialogueTypes.None || CharacterSystem.Player.CurrentPlayer == null)
+        if (CurrentDialogue != DialogueTypes.None || LuckyTower.CharacterSystem.Player.CurrentPlayer == null)
             return false;
-        if (CharacterSystem.Player.CurrentPlayer.Stats.Dead && actionType != LocaDatabase.ActionType.Death && actionType != LocaDatabase.ActionType.DeadIdle)
+        if (LuckyTower.CharacterSystem.Player.CurrentPlayer.Stats.Dead && actionType != LocaDatabase.ActionType.Death && actionType != LocaDatabase.ActionType.DeadIdle)
             return false;
 
         float foreignChance = (chance == -1 ? m_onelinerChance : chance) * GameManager.Instance.TalkFrequency;
@@ -267,7 +267,7 @@ public class DialogueManager : MonoBehaviour
 
         return PlayOneliner(suffix, targetAction, type, chance, objectType, force, dead, forceFinish, components);
     }
-    public bool PlayActionOneliner(LocaDatabase.ActionType type, LocaDatabase.ObjectType obj = LocaDatabase.ObjectType.None, string suffix = "", int chance = -1, Action targetAction = null, bool force = false, bool dead = false, bool forceFinish = false)
+    public bool PlayActionOneliner(LocaDatabase.ActionType type, LocaDatabase.ObjectType obj, string suffix = "", int chance = -1, Action targetAction = null, bool force = false, bool dead = false, bool forceFinish = false)
     {
         return PlayOneliner(suffix, targetAction, type, chance, obj, force, dead, forceFinish);
     }
@@ -297,8 +297,8 @@ public class DialogueManager : MonoBehaviour
 
     public void StopAllAudio()
     {
-        if (CharacterSystem.Player.CurrentPlayer.Components.InteractionWindow != null)
-            CharacterSystem.Player.CurrentPlayer.Components.InteractionWindow.CloseWindow();
+        if (LuckyTower.CharacterSystem.Player.CurrentPlayer.Components.InteractionWindow != null)
+            LuckyTower.CharacterSystem.Player.CurrentPlayer.Components.InteractionWindow.CloseWindow();
         foreach (var item in m_talkingCharacters)
         {
             if (item && item.TalkOver == false)
@@ -425,7 +425,7 @@ public class DialogueManager : MonoBehaviour
             return;
 
         m_idleAllowed = true;
-        LocaDatabase.ActionType idleType = m_character.Stats.Dead ? LocaDatabase.ActionType.DeadIdle : (m_character.StatusEffects.CurrentStatus.Contains(Status.Poisoned) ? LocaDatabase.ActionType.SickIdle : LocaDatabase.ActionType.Idle);
+        LocaDatabase.ActionType idleType = m_character.Stats.Dead ? LocaDatabase.ActionType.DeadIdle : (m_character.StatusEffects.CurrentStatus.Contains(Status.Poisoned) ? LocaDatabase.ActionType.IdlePoison : LocaDatabase.ActionType.Idle);
         int playerChance = 30;
         int companionChance = 50;
         m_idleTalkRoutine = StartCoroutine(UtilityFunctions.Wait(m_idleDelay, () =>
@@ -447,6 +447,9 @@ public class DialogueManager : MonoBehaviour
             RestartIdleRoutine();
         }));
     }
+    public GameObject DayLogueTarget { get; set; }
+    public void SetChildObject(Dialogues dialogue, bool active) => transform.Find(dialogue.ToString())?.gameObject.SetActive(active);
+    public void CheckRandomDialogue() => RestartIdleRoutine(false);
     public void EndIdleRoutine()
     {
         if (m_idleTalkRoutine != null)
@@ -493,7 +496,7 @@ public class DialogueManager : MonoBehaviour
         OverlappingTriggers.Remove(trigger);
         if (CurrentDialogueTrigger == trigger && !trigger.DialogueOptions.Talking)
         {
-            if (CharacterSystem.Player.CurrentPlayer.Components.InteractionWindow.IsVisible)
+            if (LuckyTower.CharacterSystem.Player.CurrentPlayer.Components.InteractionWindow.IsVisible)
                 KeepMenuOpen = true;
 
             trigger.CancelThis();
@@ -517,7 +520,7 @@ public class DialogueManager : MonoBehaviour
         if (CombatManager.InCombat)
             return;
 
-        if (CharacterSystem.Player.CurrentPlayer && CharacterSystem.Player.CurrentPlayer.Stats.Hidden)
+        if (LuckyTower.CharacterSystem.Player.CurrentPlayer && LuckyTower.CharacterSystem.Player.CurrentPlayer.Stats.Hidden)
         {
             if (CurrentDialogueTrigger != null && !CurrentDialogueTrigger.DialogueOptions.Talking)
                 CurrentDialogueTrigger.CancelThis(true);
@@ -527,7 +530,7 @@ public class DialogueManager : MonoBehaviour
         if (CurrentDialogue == DialogueTypes.Evelius)
             return;
         
-        if (CharacterSystem.Player.CurrentPlayer && CharacterSystem.Player.CurrentPlayer.Components.Animator.GetAnimationBool(m_enterDoorParam))
+        if (LuckyTower.CharacterSystem.Player.CurrentPlayer && LuckyTower.CharacterSystem.Player.CurrentPlayer.Components.Animator.GetAnimationBool(m_enterDoorParam))
             return;
 
         if (ExternalTriggers.Count > 0)
@@ -548,7 +551,7 @@ public class DialogueManager : MonoBehaviour
         if (OverlappingTriggers.Count > 0)
         {
             List<DialogueTrigger> triggers = OverlappingTriggers.OrderBy(a => a.DialogueOptions.Type).ToList();
-            triggers.RemoveAll(a => CharacterSystem.Player.CurrentPlayer.Utilities.LooksAtTransform(a.transform) == false && a.DialogueOptions.MustLookAtTrigger);
+            triggers.RemoveAll(a => LuckyTower.CharacterSystem.Player.CurrentPlayer.Utilities.LooksAtTransform(a.transform) == false && a.DialogueOptions.MustLookAtTrigger);
             triggers.RemoveAll(a => a.Cooldown > 0);
             triggers.RemoveAll(a => a.GetType() == typeof(CompanionDialogueTrigger) && (a as CompanionDialogueTrigger).Character.Stats.JustEnteredDoor);
             triggers.RemoveAll(a => a.GetType() == typeof(CompanionDialogueTrigger) && (a as CompanionDialogueTrigger).Character.Stats.Waypoints.Count > 0);
@@ -559,9 +562,9 @@ public class DialogueManager : MonoBehaviour
 
             if (CurrentDialogueTrigger != null && !CurrentDialogueTrigger.DialogueOptions.Talking)
             {
-                if (CharacterSystem.Player.CurrentPlayer.Utilities.LooksAtTransform(CurrentDialogueTrigger.transform) == false && CurrentDialogueTrigger.DialogueOptions.MustLookAtTrigger)
+                if (LuckyTower.CharacterSystem.Player.CurrentPlayer.Utilities.LooksAtTransform(CurrentDialogueTrigger.transform) == false && CurrentDialogueTrigger.DialogueOptions.MustLookAtTrigger)
                 {
-                    if (CharacterSystem.Player.CurrentPlayer.Components.InteractionWindow.IsVisible)
+                    if (LuckyTower.CharacterSystem.Player.CurrentPlayer.Components.InteractionWindow.IsVisible)
                         KeepMenuOpen = true;
                     if (CurrentDialogueTrigger.DialogueIndicator != null)
                     {

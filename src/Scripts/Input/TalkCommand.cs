@@ -189,7 +189,7 @@ public class TalkCommand : Command
     {
         if (GameManager.Instance.CurrentRoom.RoomType == LuckyTower.RoomGeneration.RoomType.HUB)
         {
-            GameManager.Direction direction = GameManager.Instance.CurrentRoom.EndDirection;
+            LuckyTower.RoomGeneration.ElementDirection direction = GameManager.Instance.CurrentRoom.EndDirection;
 
             actionA = actionS = actionD = null;
             m_character.Components.InteractionWindow.OpenWindow(actionA, actionS, actionD, TalkState.EnterDoor, 0);

@@ -141,7 +141,7 @@ public class TestStoreInput : UserDataStore, IControllerMapStore
 
     public override void LoadControllerData(int playerId, ControllerType controllerType, int controllerId)
     {
-        Player player = ReInput.players.GetPlayer(0);
+        Rewired.Player player = ReInput.players.GetPlayer(0);
         if (SceneManager.GetActiveScene().buildIndex != 1)
         {
             if (!GameManager.Instance.Initialized)
@@ -276,7 +276,7 @@ public class TestStoreInput : UserDataStore, IControllerMapStore
         }
 
 
-        Player player = ReInput.players.GetPlayer(playerId);
+        Rewired.Player player = ReInput.players.GetPlayer(playerId);
         if (player == null) return;
         IList<InputBehavior> behaviors = ReInput.mapping.GetInputBehaviors(player.id);
         for (int i = 0; i < behaviors.Count; i++)
@@ -310,7 +310,7 @@ public class TestStoreInput : UserDataStore, IControllerMapStore
 
         LoadControllerData(playerId, ControllerType.Keyboard, 0);
         LoadControllerData(playerId, ControllerType.Mouse, 0);
-        Player player = ReInput.players.GetPlayer(playerId);
+        Rewired.Player player = ReInput.players.GetPlayer(playerId);
         foreach (Joystick joystick in player.controllers.Joysticks)
         {
             LoadControllerData(playerId, ControllerType.Joystick, joystick.id);

@@ -104,7 +104,7 @@ namespace LuckyTower.CharacterSystem
 
             weaponData.PriceTag = item.HasPriceTag;
             weaponData.Status = new List<int>();
-            foreach (LuckyTower.Status effect in item.ItemWeapon.CurrentStatus) { weaponData.Status.Add((int)effect); }
+            foreach (LuckyTower.CharacterSystem.Status effect in item.ItemWeapon.CurrentStatus) { weaponData.Status.Add((int)effect); }
             return weaponData;
         }
 
@@ -118,7 +118,7 @@ namespace LuckyTower.CharacterSystem
                 m_monsterDataInstance.Armor.Value = m_character.Stats.CurrentArmorInstance.CurrentArmorValue;
                 m_monsterDataInstance.Armor.PriceTag = m_character.Stats.ArmorItem.HasPriceTag;
                 m_monsterDataInstance.Armor.Status = new List<int>();
-                foreach (LuckyTower.Status effect in m_character.Stats.ArmorItem.ItemWeapon.CurrentStatus) { m_monsterDataInstance.Armor.Status.Add((int)effect); }
+                foreach (LuckyTower.CharacterSystem.Status effect in m_character.Stats.ArmorItem.ItemWeapon.CurrentStatus) { m_monsterDataInstance.Armor.Status.Add((int)effect); }
             }
             else
                 m_character.Stats.CurrentArmor = m_character.Stats.NudeArmorItem;
@@ -131,7 +131,7 @@ namespace LuckyTower.CharacterSystem
                 m_monsterDataInstance.Helmet.Value = m_character.Stats.CurrentHelmetInstance.CurrentArmorValue;
                 m_monsterDataInstance.Helmet.PriceTag = m_character.Stats.HelmetItem.HasPriceTag;
                 m_monsterDataInstance.Helmet.Status = new List<int>();
-                foreach (LuckyTower.Status effect in m_character.Stats.HelmetItem.ItemWeapon.CurrentStatus) { m_monsterDataInstance.Helmet.Status.Add((int)effect); }
+                foreach (LuckyTower.CharacterSystem.Status effect in m_character.Stats.HelmetItem.ItemWeapon.CurrentStatus) { m_monsterDataInstance.Helmet.Status.Add((int)effect); }
             }
             else
                 m_character.Stats.CurrentHelmet = m_character.Stats.NudeHelmetItem;
@@ -241,7 +241,7 @@ namespace LuckyTower.CharacterSystem
                     m_character.Actions.SwapItemsInHand(false);
 
                 foreach (int effect in m_monsterDataInstance.Weapon.Status)
-                    item.ItemWeapon.AddEffect((LuckyTower.Status)effect);
+                    item.ItemWeapon.AddEffect((LuckyTower.CharacterSystem.Status)effect);
                 if(m_monsterDataInstance.Weapon.PriceTag)
                     item.AddPriceTag(-1);
             }

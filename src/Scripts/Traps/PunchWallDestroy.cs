@@ -33,7 +33,7 @@ public class PunchWallDestroy : MonoBehaviour
         //For item hits
         if (UtilityFunctions.LayerInMask( m_collisionMask, collision.gameObject.layer) &&
             m_collisionMask == LayerMask.GetMask("Items") &&
-            collision.GetComponent<PickupItem>().Size != PickupItem.PickupSize.small)
+            collision.GetComponent<PickupItem>().Size != (int)PickupItem.SizeSteps.Small)
         {
             Vector2 m_wallUpperBounds = m_damageableArmColliderItems.bounds.center;
 

@@ -115,7 +115,7 @@ namespace LuckyTower.UI
         {
             SetCurrentLanguageButton(b.Language);
 
-            if (b.Language == LocaDatabase.Locale.NONE)
+            if (b.Language == LocaDatabase.Locale.None)
                 return;
 
             if (GameManager.Instance)

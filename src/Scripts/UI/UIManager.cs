@@ -322,7 +322,7 @@ namespace LuckyTower
                     {
                         if (m_playerInput.GetButtonDown(0))
                         {
-                            if (!m_resolutionSelector.CloseConfirmPanel())
+                            if (!m_resolutionSelector.CloseConfirmPanel(false))
                             {
                                 m_resolutionSelector.ConfirmSliderPosition();
                             }
@@ -383,7 +383,7 @@ namespace LuckyTower
                 {
                     if (m_playerInput.GetButtonDown(0))
                     {
-                        if (!m_resolutionSelector.CloseConfirmPanel())
+                        if (!m_resolutionSelector.CloseConfirmPanel(false))
                         {
                             m_resolutionSelector.ConfirmSliderPosition();
                         }

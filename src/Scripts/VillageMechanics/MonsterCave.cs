@@ -53,7 +53,7 @@ namespace LuckyTower.Village
                 newMonster.Init(true);
                 newMonster.InitializeEquipment(99);
                 Destroy(newMonster.GetComponentInChildren<ScaleRandomizer>());
-                newMonster.Components.ColorReplacer.RandomizeMaterial(Egg.Anim_State.walk);
+                newMonster.Components.ColorReplacer.RandomizeMaterial((int)Egg.Anim_State.walk);
 
                 if (newMonster.Stats.HasHelmet)
                 {

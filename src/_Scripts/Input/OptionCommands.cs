@@ -109,7 +109,7 @@ public class SecondOptionCommand : Command
         }
 
 
-        if (m_character.Components.DialogueManager.CurrentDialogue != DialogueManager.DialogueTypes.Sally)
+        if (m_character.Components.DialogueManager.CurrentDialogue != DialogueManager.DialogueTypes.None)
             return;
 
 

@@ -116,7 +116,7 @@ public class GoldStash : MonoBehaviour, ISpecialPickup, ISpecialEquip
 
     public bool Equip(Character c) 
     {
-        if (c.Stats.CharacterType != CharacterType.PLAYER)
+        if (c.Stats.CharacterType != CharacterTypes.Player)
             return false;
 
         if (m_count <= 0 || !m_allowPickup)

@@ -62,7 +62,7 @@ namespace LuckyTower.Items
         {
 
             if (m_triggered) return;
-            if (character.Stats.CharacterType == CharacterSystem.CharacterType.Player)
+            if (character.Stats.CharacterType == CharacterSystem.CharacterTypes.Player)
             {
                 if (m_justDropped || !m_onGround)
                     return;

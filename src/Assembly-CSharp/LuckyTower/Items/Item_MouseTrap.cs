@@ -46,7 +46,7 @@ namespace LuckyTower.Items
                 CharacterSystem.Character temp = hitFrom?.ItemWeapon.Owner;
                 temp = hitFrom == null ? CharacterSystem.Player.CurrentPlayer : temp;
 
-                if (temp != null && temp.Stats.CharacterType == CharacterSystem.CharacterType.Player && temp.Stats.CurrentWeaponType == CharacterSystem.WeaponType.None)
+                if (temp != null && temp.Stats.CharacterType == CharacterSystem.CharacterTypes.Player && temp.Stats.CurrentWeaponType == CharacterSystem.WeaponType.None)
                 {
                     temp.Stats.CurrentWeapon.WeaponState = Weapon.WeaponStates.WeaponInterrupted;
                     temp.Actions.GetDamaged(1, 0f, DamageOnTouch.DamageTypes.NudeOnly, DamageOnTouch.DamageAnimationTypes.Normal, m_parentItem?.gameObject, true);
@@ -67,7 +67,7 @@ namespace LuckyTower.Items
                 return;
 
             if (m_triggered) return;
-            if (character.Stats.CharacterType == CharacterSystem.CharacterType.Player)
+            if (character.Stats.CharacterType == CharacterSystem.CharacterTypes.Player)
             {
                 if (m_justDropped || !m_onGround)
                     return;

@@ -44,7 +44,7 @@ namespace LuckyTower.UI
         {
             if (!Triggered && Player.CurrentPlayer.Stats.CurrentWeaponType == WeaponType.Potion &&
                 Player.CurrentPlayer.Stats.CurrentWeapon.GetComponent<Potions.PuzzlePotion>().PotionStatusEffect !=
-                Potions.PotionStatusEffect.None)
+                Status.None)
             {
                 m_itemInHand = Player.CurrentPlayer.Stats.CurrentWeapon.GetComponent<PickupItem>();
                 m_itemInHand.OnDropEvent += dropAction;
@@ -61,7 +61,7 @@ namespace LuckyTower.UI
             {
                 if (Player.CurrentPlayer.Stats.CurrentWeaponType != WeaponType.Potion ||
                     Player.CurrentPlayer.Stats.CurrentWeapon.GetComponent<Potions.PuzzlePotion>().PotionStatusEffect ==
-                    Potions.PotionStatusEffect.None)
+                    Status.None)
                 {
                     m_itemInHand.OnDropEvent -= dropAction;
                     m_itemInHand = null; 

@@ -479,7 +479,7 @@ namespace LuckyTower.CharacterSystem
                             keys = GameManager.Instance.LocaDatabase.GetRandomDialogueKeys(string.Format("{0}_wanst_died_{1}_{2}", charactersToComment[index].CharacterName, killedBy, mood));
                         };
                         GameManager.Instance.Player.Components.DialogueManager.DayLogueTarget = charactersToComment[index].gameObject;
-                        GameManager.Instance.Player.Components.DialogueManager.StartIdleRoutine(false, delay: 0f, keys, true, null, -1, followingCharacter, stopDeathLine);
+                        GameManager.Instance.Player.Components.DialogueManager.PlayDialogue(null, charactersToComment[index].Components.AudioComponents, keys, force: true);
                         onDeathLineEnded = () =>
                         {
                             if(index > 0) GameManager.Instance.Player.StartCoroutine(CoroutineX.Delayed(() => onDeathLineEnded(), GameManager.Instance.Player.Components.AudioComponents.TimeToNextAudio));
@@ -508,7 +508,7 @@ namespace LuckyTower.CharacterSystem
                     {
                         if (m_character.CharacterName == LocaDatabase.Characters.Wanst && (m_character.Stats.LastDamageSource != null && m_character.Stats.LastDamageSource.DamageAnimationType != DamageOnTouch.DamageAnimationTypes.Destruction || m_character.Stats.LastDamageSource == null))
                         {
-                            m_character.Components.DialogueManager.PlayActionOneliner(LocaDatabase.ActionType.Death, m_character.Stats.LastDamageReceivedFrom, onLineEnded: onDeathLineEnded, forceStop: true, startIdleAfterwards: true);
+                            m_character.Components.DialogueManager.PlayActionOneliner(LocaDatabase.ActionType.Death, m_character.Stats.LastDamageReceivedFrom, targetAction: onDeathLineEnded, force: true);
                         }
                         else
                         {
@@ -578,6 +578,14 @@ namespace LuckyTower.CharacterSystem
             {
                 m_character.StartCoroutine(WaitForUnfreezeRotation());
             }
+        }
+
+        private string GetLastDamageSourceTranslationString(Character victim)
+        {
+            GameObject source = victim.Stats.LastDamageReceivedFrom;
+            if (source == null) return "trap";
+            Character killer = source.TryGetComponent<Weapon>(out var weapon) && weapon.Owner != null ? weapon.Owner : source.GetComponent<Character>();
+            return killer != null && killer.Stats.CharacterType == CharacterTypes.Companion ? killer.CharacterName.ToString() : "enemy";
         }
     }
 }

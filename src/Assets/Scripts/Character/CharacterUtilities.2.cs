@@ -88,7 +88,7 @@ namespace LuckyTower.CharacterSystem
                             character.Stats.StartGold = 0;
                             DataManager.Instance.VillageData.HubertSavedRun = true;
                             DataManager.Instance.VillageData.HubertMood = character.Stats.GetLoyalityLevel();
-                            if (character.Stats.GetLoyalityLevel() <= Loyality.Steady)
+                            if (character.Stats.GetLoyalityLevel() <= CharacterStats.LoyalityLevel.Good)
                             {
                                 DataManager.Instance.VillageData.HubertSaved = true;
                                 DataManager.Instance.VillageData.HubertHappyRun = true;
@@ -242,8 +242,8 @@ namespace LuckyTower.CharacterSystem
 
             m_character.Stats.IsInvulnerable = true;
 
-            yield return new WaitUntil(() => SegmentManager.Instance.CurrentSegment.HasSecondTransitionFinished == false && SceneManager.Instance.FadeComponent.IsFaded == false);
-            yield return new WaitUntil(() => SegmentManager.Instance.CurrentSegment.HasSecondTransitionFinished == true && SceneManager.Instance.FadeComponent.IsFaded == true);
+            yield return new WaitUntil(() => SegmentManager.Instance.CurrentSegment.HasSecondTransitionFinished == false && SceneFadeManager.Instance.IsFaded == false);
+            yield return new WaitUntil(() => SegmentManager.Instance.CurrentSegment.HasSecondTransitionFinished == true && SceneFadeManager.Instance.IsFaded == true);
             m_character.Actions.Stay();
             exit.SetCharacterToBalcony(m_character);
             var playerEntersExitBalcony = new System.Action(delegate ()
@@ -260,7 +260,7 @@ namespace LuckyTower.CharacterSystem
             var playerExitsExitBalcony = new System.Action(delegate ()
             {
                 m_character.Movement.StopMoving();
-                m_character.Utilities.OverridingWalkOrders = LuckyTower.WalkBehaviours.ApproachPlayer;
+                m_character.Utilities.OverridingWalkOrders = WalkBehaviours.ApproachPlayer;
             });
 
             exit.OnPlayerEnter += playerEntersExitBalcony;
@@ -275,7 +275,7 @@ namespace LuckyTower.CharacterSystem
 
                 m_character.Avoidance.enabled = false;
                 m_character.Avoidance.enabled = true;
-                m_character.Utilities.OverridingWalkOrders = LuckyTower.WalkBehaviours.Teleport;
+                m_character.Utilities.OverridingWalkOrders = WalkBehaviours.Teleport;
             });
         }
     }

@@ -450,7 +450,7 @@ namespace LuckyTower.CharacterSystem
             {
                 AheadLayer = -1;
                 if (this.LastDirection.x == 0f)
-                    LastDirection = m_character.Stats.FacingDirection == Character.FacingDirections.Left ? Vector2.left : Vector2.right;
+                    LastDirection = m_character.Stats.FacingDirection == FacingDirections.Left ? Vector2.left : Vector2.right;
                 if (m_character.Components.Rigidbody.bodyType == RigidbodyType2D.Kinematic)
                 {
                     BelowLayer = -1;

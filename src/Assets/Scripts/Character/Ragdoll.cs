@@ -308,7 +308,7 @@ public class Ragdoll : MonoBehaviour
 
         if (m_character != null)
         {
-            if (m_character.Stats.IsRandoCompanion || m_character.Stats.CharacterType == Character.CharacterTypes.Normal || m_character.CharacterName == LocaDatabase.Characters.EvilWanst)
+            if (m_character.Stats.IsRandoCompanion || m_character.Stats.CharacterType == CharacterTypes.Companion || m_character.CharacterName == LocaDatabase.Characters.EvilWanst)
             {
                 if (m_character.Stats.CurrentArmor.WearTrousers)
                 {
@@ -431,7 +431,7 @@ public class Ragdoll : MonoBehaviour
             return;
         }
 
-        if (m_character.Stats.CharacterType != Character.CharacterTypes.Normal)
+        if (m_character.Stats.CharacterType != CharacterTypes.Companion)
         {
             m_character.Components.Rigidbody.constraints = RigidbodyConstraints2D.None;
 

@@ -217,7 +217,7 @@ public class ReplaceColor : MonoBehaviour
         int r = UnityEngine.Random.Range(0, weirdMaterials.Length);
         Material m = weirdMaterials[r];
 
-        if(m_character != null && m_character.Stats.CharacterType == CharacterTypes.Enemy && m_character.Stats.EnemyType == EnemyTypes.Blob)
+        if(m_character != null && m_character.Stats.CharacterType == CharacterTypes.Enemy && m_character.Stats.EnemyType == CharacterStats.EnemyTypes.Blob)
         {
             // special color behaviour for slimes
             m.SetColor("newColor", standardMaterial.GetColor("Color_B7C00683"));
@@ -836,7 +836,7 @@ public class ReplaceColor : MonoBehaviour
     }
 
     bool m_heal = false;
-    public void UpdatePoisonRoutine(float newDuration, bool heal)
+    public void UpdatePoisonRoutine(float newDuration, bool heal = false)
     {
         m_currentTime = newDuration;
         m_heal = heal;

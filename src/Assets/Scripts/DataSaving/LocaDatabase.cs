@@ -102,7 +102,7 @@ namespace LuckyTower
         [System.Serializable]public enum Locale { None, EN, DE, FR, ES, PT, ZH, RU, IT}
 
         [System.Serializable]
-        public enum Characters { None, Wanst, Monster, Hubert, Monkey, Alva, Sobu, Evelius, Excito, Traumato, Grosso, EvilWanst, Ginger }
+        public enum Characters { None, Wanst, Monster, Hubert, Monkey, Alva, Sobu, Evelius, Excito, Traumato, Grosso, EvilWanst, Ginger, Matty, Janina, Frida, Bojjo, Snorkel, Luggi, Hugo, Armin, Rasmus }
         
         [System.Serializable]
         public enum ObjectType

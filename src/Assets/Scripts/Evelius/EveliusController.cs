@@ -457,7 +457,7 @@ private bool m_spawnGinger;
                             if (!m_noReturn && !m_secondTask && m_eveliusSettings.DebugSettings.PoisonWithAnti)
                             {
                                 acts.Add(new WeightedElement<Action>(
-                                    () => EvMediumMood.PoisonPlayer(this),
+                                    () => EvMediumMood.PoisonPlayer(this, true),
                                     1
                                     ));
                             }

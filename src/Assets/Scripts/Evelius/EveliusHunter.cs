@@ -235,12 +235,12 @@ namespace LuckyTower.Evelius
                 {
                     Character randomMember = UtilityFunctions.GetRandomElement(Player.CurrentPlayer.Stats.GetCurrentPlayerGroup());
                     var evSpeechKeys = GameManager.Instance.LocaDatabase.GetRandomDialogueKeys($"{randomMember.CharacterName}_scared", int.MaxValue);
-                    GameManager.Instance.Player.Components.DialogueManager.PlayDialogue(audioComponents: randomMember.Components.AudioComponents, dialogue: evSpeechKeys, priority: false, playSound: false, focusOnCaller: false, jinglePlay: false);
+                    GameManager.Instance.Player.Components.DialogueManager.PlayDialogue(null, randomMember.Components.AudioComponents, evSpeechKeys);
                 }
                 else
                 {
                     var evSpeechKeys = GameManager.Instance.LocaDatabase.GetRandomDialogueKeys($"eveliushunter_attack", int.MaxValue);
-                    GameManager.Instance.Player.Components.DialogueManager.PlayDialogue(audioComponents: m_audioComponents, dialogue: evSpeechKeys, priority: false, playSound: false, focusOnCaller: false, jinglePlay: false);
+                    GameManager.Instance.Player.Components.DialogueManager.PlayDialogue(null, m_audioComponents, evSpeechKeys);
                 }
             }
         }
@@ -312,7 +312,7 @@ namespace LuckyTower.Evelius
             }
 
             this.State = FlyingState.Idle;
-            Movement.ResetTurning();
+            Movement.ResetTurning(false);
 
             Movement.ResetBatCooldowns();
 

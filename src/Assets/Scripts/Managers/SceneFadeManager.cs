@@ -50,6 +50,8 @@ namespace LuckyTower
             }
         }
 
+        public bool IsFaded => m_image.color.a >= 1f;
+
         private void Start()
         {
             var tmpVec = transform.position;

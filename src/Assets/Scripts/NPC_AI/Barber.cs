@@ -358,7 +358,7 @@ namespace LuckyTower.Village
             else
             {
                 GameManager.Instance.Player.Utilities.RemoveCoins(m_price);
-                GameManager.Instance.Player.Utilities.SpawnCoins(m_price, m_destroyCoins.transform.position, duration: m_goldDuration);
+                GameManager.Instance.Player.Utilities.SpawnCoins(m_price, m_destroyCoins.transform.position, 0.0f, duration: m_goldDuration);
             }
         }
 

@@ -15,7 +15,7 @@ public class GapDeathEffects : MonoBehaviour
     private struct ClipCollection
     {
         public string Name;
-        public Sound.AdjustableAudioClip[] Clips;
+        public LuckyTower.Sound.AdjustableAudioClip[] Clips;
     }
 
     [SerializeField] private ClipCollection[] m_clipCollection;

@@ -456,7 +456,7 @@ namespace LuckyTower.CharacterSystem
 
                 if (status == Status.Transform)
                 {
-                    if (Character.Stats.CharacterType == CharacterTypes.Enemy && Character.Stats.EnemyType == EnemyTypes.Boss)
+                    if (Character.Stats.CharacterType == CharacterTypes.Enemy && Character.Stats.EnemyType == CharacterStats.EnemyTypes.Boss)
                     {
                         // dont restart if enemy was final boss
                     }
@@ -868,7 +868,7 @@ namespace LuckyTower.CharacterSystem
                 string[] result = GameManager.Instance.LocaDatabase.GetRandomDialogueKeys(
                     $"{transformedChara.CharacterName}_wanst_transform_wanst_{loyalityLevel}");
 
-                Player.CurrentPlayer.Components.DialogueManager.PlayDialogue(null, transformedChara.Components.AudioComponents, result, allowSimul:true);
+                Player.CurrentPlayer.Components.DialogueManager.PlayDialogue(null, transformedChara.Components.AudioComponents, result, noDelay: true);
             });
                 
             GameManager.Instance.Player.Components.DialogueManager.PlayActionOneliner(LocaDatabase.ActionType.TransformBack, null, 100,   dialogueAction, true);

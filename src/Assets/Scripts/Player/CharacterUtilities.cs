@@ -211,7 +211,7 @@ namespace LuckyTower.CharacterSystem
             m_justJumped = true;
         }
 
-        private IEnumerator TurnAround(bool turnRight)
+        private IEnumerator TurnAroundCountdown(bool turnRight)
         {
             if (!WallAhead())
             {

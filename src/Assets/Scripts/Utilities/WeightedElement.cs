@@ -13,7 +13,7 @@ namespace LuckyTower.Utilities
         public T Element { get { return m_element; } set { m_element = value; } }
         public float Weight { get { return m_weight; } set { m_weight = value; } }
 
-        public WeightedElement(T element, float weight)
+        public WeightedElement(T element, float weight = 1f)
         {
             Element = element;
             Weight = weight;

@@ -162,7 +162,7 @@ namespace LuckyTower.CharacterSystem
                 {
                     if (m_character.CharacterName == LocaDatabase.Characters.Monster && m_character.Stats.ItemInSecondHand.MonsterAnimation != null)
                     {
-                        AnimationHelper[] ahArray = m_character.Stats.ItemInSecondHand.MonsterAnimation.GetItemAnimationClips();
+                        AnimationHelper[] ahArray = m_character.Stats.ItemInSecondHand.MonsterAnimation.GetItemAnimationClips().ToArray();
                         foreach (AnimationHelper ah in ahArray)
                         {
                             m_character.Components.Animator.SwitchAnimationClip(ah);
@@ -172,7 +172,7 @@ namespace LuckyTower.CharacterSystem
                     {
                         if (m_character.Stats.OverrideAnimator != null && m_character.Stats.ItemInSecondHand.AnimationSheet.AlternativeAnimations != null)
                         {
-                            AnimationHelper[] ahArray = m_character.Stats.ItemInSecondHand.AnimationSheet.GetItemAnimationClips(true);
+                            AnimationHelper[] ahArray = m_character.Stats.ItemInSecondHand.AnimationSheet.GetItemAnimationClips(true).ToArray();
                             foreach (AnimationHelper ah in ahArray)
                             {
                                 m_character.Components.Animator.SwitchAnimationClip(ah);
@@ -180,7 +180,7 @@ namespace LuckyTower.CharacterSystem
                         }
                         else if (m_character.Stats.OverrideAnimator == null)
                         {
-                            AnimationHelper[] ahArray = m_character.Stats.ItemInSecondHand.AnimationSheet.GetItemAnimationClips(false);
+                            AnimationHelper[] ahArray = m_character.Stats.ItemInSecondHand.AnimationSheet.GetItemAnimationClips(false).ToArray();
                             foreach (AnimationHelper ah in ahArray)
                             {
                                 m_character.Components.Animator.SwitchAnimationClip(ah);

@@ -453,7 +453,7 @@ namespace LuckyTower
         /// </summary>
         public SoundKey[] GetItemSoundsKeys(SoundMaterials material, ItemActionTypes action)
         {
-            if (material == SoundMaterials.none)
+            if (material == SoundMaterials.None)
             {
                 DebugX.LogError(string.Format("no material set in item playing {0}", action));
                 return null;
@@ -480,7 +480,7 @@ namespace LuckyTower
 
                 foreach (SoundMaterials m in Enum.GetValues(typeof(SoundMaterials)))
                 {
-                    if (m != SoundMaterials.none && ((SoundMaterials)material).HasFlag(m))
+                    if (m != SoundMaterials.None && ((SoundMaterials)material).HasFlag(m))
                     {
                         settings.Add(new SoundMaterialSettings(m, 0f, 0.7f ));
                     }
@@ -613,7 +613,7 @@ namespace LuckyTower
 
         private List<string> GetAllMaterialSoundKeys(IPlayableAudio source)
         {
-            if (source.SoundMaterial == SoundMaterials.none)
+            if (source.SoundMaterial == SoundMaterials.None)
             {
                 DebugX.LogError("there is an item that has no material set", DebugX.Team.All, source.GameObject);
                 return null;
@@ -625,7 +625,7 @@ namespace LuckyTower
             {
                 foreach (SoundMaterials m in Enum.GetValues(typeof(SoundMaterials)))
                 {
-                    if (m != SoundMaterials.none && source.SoundMaterial.HasFlag(m))
+                    if (m != SoundMaterials.None && source.SoundMaterial.HasFlag(m))
                     {
                         List<string> possibleVariations = new List<string>();
 

@@ -3,13 +3,11 @@ namespace LuckyTower
     /// <summary>
     /// Materials an item sounds of; an item may combine several. The AudioManager turns each name into the key of its
     /// sound files (lower case, '_' becomes '-'), followed by the action (drop, hit, break) and the variation number.
-    /// The empty value has two spellings, both used by the game: none and None.
     /// </summary>
     [System.Flags]
     public enum SoundMaterials
     {
-        none = 0,
-        None = none,
+        None = 0,
         BODIES = (1 << 0),
         CLOTH = (1 << 1),
         GOLDSACK = (1 << 2),

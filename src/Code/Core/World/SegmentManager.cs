@@ -67,6 +67,7 @@ namespace LuckyTower
             ////////////////////////////
             // PUBLIC PROPERTIES      //
             ////////////////////////////
+            public bool HasSecondTransitionFinished { get; set; }
             public bool Created
             {
                 get { return m_created; }
@@ -213,6 +214,7 @@ namespace LuckyTower
         }
 
         public List<SegmentRooms> SegmentList => m_segmentList;
+        public SegmentRooms CurrentSegment => m_segmentList[(int)GameManager.Instance.CurrentRoom.TowerSegment];
 
         public int DungeonFloorCount => m_dungeonFloorCount;
 

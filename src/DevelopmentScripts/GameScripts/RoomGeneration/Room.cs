@@ -435,6 +435,8 @@ namespace LuckyTower.RoomGeneration
            gameObject.SetActive(false);
         }
 
+        public void RemoveCharacter(CharacterSystem.Character character) { if (character.transform.parent == transform) character.transform.SetParent(null); }
+
         public Action OnPlayerEnters;
         public Action OnPlayerExits;
         public Action OnPlayerEntersFirst;

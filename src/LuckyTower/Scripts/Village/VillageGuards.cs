@@ -33,8 +33,9 @@ namespace LuckyTower.Village
         private readonly int m_unblock = Animator.StringToHash("Unblock");
         private readonly int m_monster = Animator.StringToHash("Monster");
 
-        private void Start()
+        public override void Start()
         {
+            base.Start();
             SetColliders();
         }
 

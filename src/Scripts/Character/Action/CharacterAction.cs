@@ -25,7 +25,7 @@ namespace LuckyTower.CharacterSystem
             OnEat?.Invoke();
             var nutritiousItem = m_objectToEat.GetComponentInChildren<NutritiousSpecialItem>();
 
-            if (nutritiousItem.Type != NutritiousSpecialItem.NutritiousItemTypes.None)
+            if (nutritiousItem.Type != NutritiousSpecialItem.FoodType.None)
             {
                 m_character.Components.DialogueManager.PlayActionOneliner(
                     "eat_" + nutritiousItem.Type,

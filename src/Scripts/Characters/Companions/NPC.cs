@@ -228,7 +228,7 @@ namespace LuckyTower.CharacterSystem
         {
             if (Mathf.Abs(collision.gameObject.transform.position.x - transform.position.x) > 1f) return;
 
-            if (StatusEffects.CurrentStatus.Contains(Status.Poisoned) && GameManager.Instance.Player.Utilities.LooksAtCompanion(this) && collision.TryGetComponent(out PickupItem pickupItem) && pickupItem.EnablePickup && pickupItem.DroppedByPlayer && pickupItem.SpecialItem != null && pickupItem.SpecialItem is NutritiousSpecialItem && (pickupItem.SpecialItem as NutritiousSpecialItem).StatusOnItem == Status.None)
+            if (StatusEffects.CurrentStatus.Contains(Status.Poisoned) && GameManager.Instance.Player.Utilities.LooksAtCompanion(this) && collision.TryGetComponent(out PickupItem pickupItem) && pickupItem.EnablePickup && pickupItem.DroppedByPlayer && pickupItem.SpecialItem != null && pickupItem.SpecialItem is NutritiousSpecialItem && (pickupItem.SpecialItem as NutritiousSpecialItem).StatusOnItem == NutritiousSpecialItem.NutritiousItemStatus.Nutritious)
             {
                 pickupItem.EnablePickup = false;
                 UtilityFunctions.WaitUntil(() => pickupItem.Rigidbody.velocity.y < 0f, () => 

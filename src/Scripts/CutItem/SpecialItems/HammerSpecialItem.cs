@@ -1,4 +1,5 @@
 using LuckyTower;
+using LuckyTower.Items;
 using UnityEngine;
 
 public class HammerSpecialItem : SpecialItem

@@ -17,4 +17,5 @@ public class CharacterAudioComponents : MonoBehaviour
     public GameObject EyeTarget => m_eyeTarget;
     public Coroutine TalkingRoutine { get; set; }
     public bool TalkOver { get; set; }
+    public float TimeToNextAudio => m_audioSource != null && m_audioSource.clip != null ? Mathf.Max(0f, m_audioSource.clip.length - m_audioSource.time) : 0f;
 }

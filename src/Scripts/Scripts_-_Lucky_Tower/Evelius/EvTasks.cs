@@ -87,7 +87,7 @@ namespace LuckyTower.Evelius
                 if (!roomItems.Contains(ev.EveliusSettings.DemandedItem.ItemID))
                 {
                     var locations = LootLog.Instance.GetNumberOfLootLocationsOnFloor(ev.FloorNumber);
-                    LootLog.Instance.AddRequiredObject(ev.EveliusSettings.DemandedItem, locations);
+                    LootLog.Instance.AddRequiredObject(ev.EveliusSettings.DemandedItem, locations, false);
                 }
 
                 System.Action WrapupAction = () =>
@@ -208,7 +208,7 @@ namespace LuckyTower.Evelius
                     ev.EveliusSettings.DemandedItem = null;
                     ev.CurrentMood += 1;
                 };
-                ev.AfterThrowEvent += () => ev.ItemAreaMethod(ev.EveliusSettings.Eyeball, key, failMethod: () => ev.CurrentMood -= 2, second: true);
+                ev.AfterThrowEvent += () => ev.ItemAreaMethod(ev.EveliusSettings.Eyeball, key, fail: () => ev.CurrentMood -= 2);
 
                 ev.StartEveliusDialogue(firstAction, key + "_start");
             }
@@ -421,7 +421,7 @@ namespace LuckyTower.Evelius
                 {
                     foreach (var exit in GameManager.Instance.CurrentRoom.ExitDoors)
                     {
-                        if (exit.TargetRoom.UniqueRoomType == TypeReferences.UniqueRoomTypes.Nothing)
+                        if (exit.TargetRoom.UniqueRoomType == UniqueRoomTypes.None)
                         {
                             for (int i = 1; i < exit.TargetRoom.LevelElements.Count - 1; i++)
                             {
@@ -720,7 +720,7 @@ namespace LuckyTower.Evelius
                         ev.StartCoroutine(UtilityFunctions.Wait(eachDelay * i, coinEvent));
                     }
                 },
-                "demand_gold", "_start", eatMultiple: true);
+                "demand_gold", "_start");
             }
         }
         #endregion

@@ -176,6 +176,8 @@ namespace LuckyTower.LevelLayers
 			return layer;
 		}
 
+		public static float GetPositionOfLayer(int layer) => LayerSwitches.Where(l => l.OnLayer == layer).Select(l => l.transform.position.x).FirstOrDefault();
+
 		public static float GetOwnPositionWithLayer(int layer) {
 			float pos = 0f;
 			if (LayerSwitches.Where(l => l.OnLayer == layer).Count() > 1) {
@@ -324,8 +326,8 @@ namespace LuckyTower.LevelLayers
 					}
 					break;
 				case "Trap":
-					var traps = gameObject.GetComponentsInChildren<Traps.Trap>();
-					foreach (Traps.Trap trap in traps) {
+					var traps = gameObject.GetComponentsInChildren<Trap>();
+					foreach (Trap trap in traps) {
 						trap.LevelLayer = onLayer;
 					}
 					break;

@@ -38,7 +38,7 @@ public class UberFogHallwayOccluder : UberFogOccluder
     {
         base.PlayerEntered();
 
-        Vector3 target = CharacterSystem.Player.CurrentPlayer.transform.position;
+        Vector3 target = LuckyTower.CharacterSystem.Player.CurrentPlayer.transform.position;
 
         currentPointHigh = target;
         currentPointLow = target;
@@ -57,12 +57,12 @@ public class UberFogHallwayOccluder : UberFogOccluder
 
         if (turningOff)
         {
-            if (CharacterSystem.Player.CurrentPlayer == null)
+            if (LuckyTower.CharacterSystem.Player.CurrentPlayer == null)
             {
                 return;
             }
 
-            Vector3 target = CharacterSystem.Player.CurrentPlayer.transform.position;
+            Vector3 target = LuckyTower.CharacterSystem.Player.CurrentPlayer.transform.position;
 
             currentPointLow = Vector3.Lerp(currentPointLow, target, lerpSpeed * deltaTime);
             currentPointHigh = Vector3.Lerp(currentPointHigh, target, lerpSpeed * deltaTime);

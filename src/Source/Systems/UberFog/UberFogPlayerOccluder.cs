@@ -47,7 +47,7 @@ public class UberFogPlayerOccluder : UberFogOccluder
         {
             if (m_playerBodyFogOccluder == null)
             {
-                m_playerBodyFogOccluder = CharacterSystem.Player.CurrentPlayer.GetComponentInChildren<UberFogOccluder>();
+                m_playerBodyFogOccluder = LuckyTower.CharacterSystem.Player.CurrentPlayer.GetComponentInChildren<UberFogOccluder>();
             }
 
             return m_playerBodyFogOccluder;
@@ -86,16 +86,16 @@ public class UberFogPlayerOccluder : UberFogOccluder
     protected override void OnEnable()
     {
         base.OnEnable();
-        CharacterSystem.Player.CurrentPlayer.Actions.OnDeath += PlayerDeath;
-        CharacterSystem.Player.CurrentPlayer.Utilities.OnDirectionChange += PlayerChangesDirection;
+        LuckyTower.CharacterSystem.Player.CurrentPlayer.Actions.OnDeath += PlayerDeath;
+        LuckyTower.CharacterSystem.Player.CurrentPlayer.Utilities.OnDirectionChange += PlayerChangesDirection;
     }
 
     protected void UnsubscribeFromEvents()
     {
-        if (CharacterSystem.Player.CurrentPlayer != null)
+        if (LuckyTower.CharacterSystem.Player.CurrentPlayer != null)
         {
-            CharacterSystem.Player.CurrentPlayer.Utilities.OnDirectionChange -= PlayerChangesDirection;
-            CharacterSystem.Player.CurrentPlayer.Actions.OnDeath -= PlayerDeath;
+            LuckyTower.CharacterSystem.Player.CurrentPlayer.Utilities.OnDirectionChange -= PlayerChangesDirection;
+            LuckyTower.CharacterSystem.Player.CurrentPlayer.Actions.OnDeath -= PlayerDeath;
         }
 
         LuckyTower.GameManager.Instance.Player.Actions.OnTransform -= OnPlayerTransform;
@@ -138,7 +138,7 @@ public class UberFogPlayerOccluder : UberFogOccluder
             return;
         }
 
-        if (!CharacterSystem.Player.CurrentPlayer)
+        if (!LuckyTower.CharacterSystem.Player.CurrentPlayer)
         {
             return;
         }
@@ -182,7 +182,7 @@ public class UberFogPlayerOccluder : UberFogOccluder
 
     public void UpdateTargetPosition(float deltaTime, bool instant = false, bool forceOnPlayer = false)
     {
-        bool lookingRight = CharacterSystem.Player.CurrentPlayer.Utilities.LastDirection.x > 0;
+        bool lookingRight = LuckyTower.CharacterSystem.Player.CurrentPlayer.Utilities.LastDirection.x > 0;
         
         Vector3 updatedViewFront = targetViewFront;
         Vector3 updatedViewBack = targetViewBack;
@@ -232,9 +232,9 @@ public class UberFogPlayerOccluder : UberFogOccluder
             return;
         }
 
-        bool lookingRight = CharacterSystem.Player.CurrentPlayer.Utilities.LastDirection.x > 0;
+        bool lookingRight = LuckyTower.CharacterSystem.Player.CurrentPlayer.Utilities.LastDirection.x > 0;
         
-        if (RayCastAgainstWall(ref raycastHit2D, front ? CharacterSystem.Player.CurrentPlayer.Utilities.LastDirection : -CharacterSystem.Player.CurrentPlayer.Utilities.LastDirection, front ? viewDistanceFront : viewDistanceBack))
+        if (RayCastAgainstWall(ref raycastHit2D, front ? LuckyTower.CharacterSystem.Player.CurrentPlayer.Utilities.LastDirection : -LuckyTower.CharacterSystem.Player.CurrentPlayer.Utilities.LastDirection, front ? viewDistanceFront : viewDistanceBack))
         {
             if (front)
             {
@@ -271,7 +271,7 @@ public class UberFogPlayerOccluder : UberFogOccluder
             return false;
         }
 
-        RaycastHit2D[] raycastHits = Physics2D.RaycastAll(fogAnchor.position, Vector2.down, 2, CharacterSystem.Player.CurrentPlayer.Components.GroundLayer);
+        RaycastHit2D[] raycastHits = Physics2D.RaycastAll(fogAnchor.position, Vector2.down, 2, LuckyTower.CharacterSystem.Player.CurrentPlayer.Components.GroundLayer);
 
         List<RaycastHit2D> orderedRaycastHits = raycastHits.ToList();
         orderedRaycastHits.Sort((RaycastHit2D a, RaycastHit2D b) => a.distance.CompareTo(b.distance));
@@ -285,7 +285,7 @@ public class UberFogPlayerOccluder : UberFogOccluder
 
             int hitLayer = item.collider.gameObject.layer;
 
-            if (LayerMask.GetMask("OneWayCollider").Includes(hitLayer))
+            if (((LayerMask)LayerMask.GetMask("OneWayCollider")).Includes(hitLayer))
             {
                 continue;
             }
@@ -322,7 +322,7 @@ public class UberFogPlayerOccluder : UberFogOccluder
 
         ContactFilter2D filter2D = new ContactFilter2D();
         filter2D.useLayerMask = true;
-        filter2D.layerMask = CharacterSystem.Player.CurrentPlayer.Components.WallLayer;
+        filter2D.layerMask = LuckyTower.CharacterSystem.Player.CurrentPlayer.Components.WallLayer;
 
         Vector2 origin = (Vector2)fogAnchor.position + Vector2.up * 1.5f;
         int hits = Physics2D.Raycast(origin, direction, filter2D, raycastHitsWall, Mathf.Infinity);

@@ -1154,7 +1154,7 @@ namespace LuckyTower.RoomGeneration
                         spawn.Companion = m_companionSettings.GetCharacter(companions[m_companionIndex]);
 
                         Character comp = spawn.SpawnCompanion(true);
-                        LayerManager.MoveToLayer(comp.gameObject, comp.gameObject.GetOwnLayerWithPosition());
+                        LayerManager.MoveToLayer(comp.gameObject, LayerManager.GetOwnLayerWithPosition(comp.gameObject));
                         hubClue = comp.Stats.HubClue;
 
                         endElement.gameObject.GetComponentsInChildren<Lever>().First(x => x.TriggerOnce).m_triggerTrueEvent.AddListener(() => { StartCoroutine(UtilityFunctions.Wait(0.8f, () => { (comp as NPC).SetCaptive(false); })); });
@@ -1540,7 +1540,7 @@ namespace LuckyTower.RoomGeneration
                             spawn.Companion = m_companionSettings.GetCharacter(companions[m_companionIndex]);
 
                             Character comp = spawn.SpawnCompanion(false);
-                            LayerManager.MoveToLayer(comp.gameObject, comp.gameObject.GetOwnLayerWithPosition());
+                            LayerManager.MoveToLayer(comp.gameObject, LayerManager.GetOwnLayerWithPosition(comp.gameObject));
                         }
                     }
 

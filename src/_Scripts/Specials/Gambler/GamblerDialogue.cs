@@ -70,8 +70,9 @@ public class GamblerDialogue : DialogueTrigger, ITransformReaction
     Character ch; // Cached player character.
 
     //Is called when the instance is loaded.
-    public void Awake()
+    public override void Awake()
     {
+        base.Awake();
         InitializeEvents();
         ch = GameManager.Instance.Player;
     }

@@ -77,6 +77,7 @@ namespace LuckyTower
         [HeaderAttribute("Components")]
         [SerializeField] private Collider2D m_collider;
         public bool EnablePickup { get { return m_enablePickup; } set { m_enablePickup = value; } }
+        public bool PassiveItem { get; set; }
         [SerializeField] private bool m_enablePickup = true;
         [SerializeField] private Collider2D m_gravityCollider;
         [SerializeField] private Collider2D m_trapItemCollider;

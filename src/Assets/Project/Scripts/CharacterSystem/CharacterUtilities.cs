@@ -320,7 +320,7 @@ namespace LuckyTower.CharacterSystem
         /// <summary>
         /// Find next movement direction for layer switch.
         /// </summary>
-        public int NextLayerDirection(bool up)
+        public int NextLayerDirection(bool up = true)
         {
             int direction = 1;
             if (up)

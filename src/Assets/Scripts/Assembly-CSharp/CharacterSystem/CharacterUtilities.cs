@@ -127,7 +127,7 @@ namespace LuckyTower.CharacterSystem
             return false;
         }
 
-        public bool CheckMovementTarget(bool waitWhenTargetReached)
+        public bool CheckMovementTarget(bool waitWhenTargetReached = false)
         {
             if (m_character.Stats.HasMovementTarget && !m_character.Stats.IgnoreMovementTargetLayer && LayerManager.LayersReady && m_character.Stats.TargetLayer != m_character.Stats.CurrentLayer)
             {
@@ -211,7 +211,7 @@ namespace LuckyTower.CharacterSystem
             return false;
         }
 
-        private void CheckPlayerDirection(bool stopCloseToPlayer)
+        private void CheckPlayerDirection(bool stopCloseToPlayer = true)
         {
             bool CheckForNpcsStandingInFront(Character c)
             {
@@ -299,7 +299,7 @@ namespace LuckyTower.CharacterSystem
                     }
                     if (Mathf.Abs(Player.CurrentPlayer.transform.position.x - m_character.transform.position.x) < m_character.Stats.StopDistance - m_character.Stats.DistanceModifier - m_character.Stats.RetreatDistance && !m_stepBack && !m_character.Components.Animator.GetAnimationBool("EnterDoor") && !m_character.Stats.JustEnteredDoor && m_character.Stats.CurrentLayer == LayerManager.CurrentPlayerLayer && !Player.CurrentPlayer.Stats.CloseToStairs)
                     {
-                        m_character.Actions.WalkAside(Player.VonWansts[0].transform.position.x > m_character.transform.position.x, run: true, m_character.Stats.MoveBackDistance, true);
+                        m_character.Actions.WalkAside(Player.VonWansts[0].transform.position.x > m_character.transform.position.x, ignoreOtherCompanions: true, m_character.Stats.MoveBackDistance, true);
                         m_stepBack = true;
                     }
                 }
@@ -333,11 +333,11 @@ namespace LuckyTower.CharacterSystem
                 {
                     if (m_npcInFront.transform.position.x < m_character.transform.position.x)
                     {
-                        m_character.Actions.WalkAside(goRight: false, run: true, DistanceToCharacterInFront(), true);
+                        m_character.Actions.WalkAside(left: false, ignoreOtherCompanions: true, DistanceToCharacterInFront(), true);
                     }
                     else
                     {
-                        m_character.Actions.WalkAside(goRight: true, run: true, DistanceToCharacterInFront(), true);
+                        m_character.Actions.WalkAside(left: true, ignoreOtherCompanions: true, DistanceToCharacterInFront(), true);
                     }
                 }
                 else if (m_npcInFront != null && !m_character.Stats.HasMovementTarget)

@@ -116,7 +116,7 @@ namespace LuckyTower.RoomGeneration
         {
             switch (m_item.Size)
             {
-                case (int)PickupItem.Sizes.Tiny:
+                case (int)PickupItem.SizeSteps.Tiny:
                     switch (m_item.ItemName)
                     {
                         case "BananaPeel":
@@ -129,7 +129,7 @@ namespace LuckyTower.RoomGeneration
                             break;
                     }
                     break;
-                case (int)PickupItem.Sizes.Small:
+                case (int)PickupItem.SizeSteps.Small:
                     switch (m_item.ItemName)
                     {
                         case "Leek":
@@ -159,7 +159,7 @@ namespace LuckyTower.RoomGeneration
                             break;
                     }
                     break;
-                case (int)PickupItem.Sizes.Large:
+                case (int)PickupItem.SizeSteps.Medium:
                     switch (m_item.ItemName)
                     {
                         case "Key":

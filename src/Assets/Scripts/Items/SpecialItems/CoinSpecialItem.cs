@@ -247,7 +247,7 @@ namespace LuckyTower.Items
 
         bool ISpecialEquip.Equip(Character c)
         {
-            if (c.Stats.CharacterType != LuckyTower.CharacterSystem.CharacterType.Player)
+            if (c.Stats.CharacterType != LuckyTower.CharacterSystem.CharacterTypes.Player)
                 return false;
 
             if (!m_allowPickup || (m_currentValue <= 1 && !m_allowZero) || m_currentValue <= 0)

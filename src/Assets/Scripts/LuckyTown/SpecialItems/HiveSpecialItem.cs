@@ -156,8 +156,8 @@ public class HiveSpecialItem : HelmetSpecialItem
 			m_BeeShakeObject.Active = true;
 		}
 
-		Helmet.OnDestroyEvent += (() => { SpawnAllBees(); });
-		Helmet.OnDestroyEvent += (() => { SpawnCombs(); });
+		m_helmet.OnDestroyEvent += (() => { SpawnAllBees(); });
+		m_helmet.OnDestroyEvent += (() => { SpawnCombs(); });
 
 		OnEquipHandler += (() =>
 		{

@@ -95,14 +95,11 @@ public class MagicWandSpecialItem : RangedSpecialItem
 		(
 			Player.CurrentPlayer.Components.DialogueManager.PlayDialogueRoutine
 			(
-				onSayFirstLine:			OnSay, 
-				onSayLastLine:			null, 
-				textKeys:				GetKeys(character, character.Stats.SpellItem), 
-				silentHasPrio:			false,
-				onStartAudio:			null,
-				languageOffsetInEN:		-1,
-				languageOffsetInGE:		-1,
-				donotRotateToFront:		true
+				finished:				null, 
+				npc:					null, 
+				keys:					GetKeys(character, character.Stats.SpellItem), 
+				delayedAction:			OnSay,
+				delayIndex:				0
 			)
 		);
 	}

@@ -23,7 +23,7 @@ public class PowderKegEquipHelper : MonoBehaviour, ISpecialEquip
     public bool Equip(Character c)
     {
 
-        if (c.Stats.CharacterType == CharacterType.Player || c.Stats.IsRandoCompanion)
+        if (c.Stats.CharacterType == CharacterTypes.Player || c.Stats.IsRandoCompanion)
         {
             if (c.Stats.HasArmor && m_barrelArmor.ArmorItem.armorValue <= c.Stats.CurrentArmorInstance.CurrentArmorValue)
             {

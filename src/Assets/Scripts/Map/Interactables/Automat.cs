@@ -277,7 +277,7 @@ namespace LuckyTower.RoomGeneration
             
             float duration = m_animationDuration / m_price;
             GameManager.Instance.Player.Utilities.RemoveCoins(m_price);
-            GameManager.Instance.Player.Utilities.SpawnCoins(m_price, m_coinTarget, duration, flyDelay: -1f);
+            GameManager.Instance.Player.Utilities.SpawnCoins(m_price, m_coinTarget, duration, -1f);
 
             OnBuyAction?.Invoke();
             m_lever.SetLeverPullable(false);

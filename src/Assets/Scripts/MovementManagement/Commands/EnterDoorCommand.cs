@@ -138,7 +138,7 @@ public class EnterDoorCommand : Command
                         
                         onSceneLoaded = () =>
                         {
-                            m_character.Utilities.TeleportCompanionsToPlayer();
+                            m_character.Utilities.TeleportCompanionsToPlayer(ElementDirection.Any, 0);
                             m_character.Utilities.VillageCutScene();
                         };
                     }

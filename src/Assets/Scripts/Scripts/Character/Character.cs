@@ -220,6 +220,19 @@ namespace LuckyTower.CharacterSystem
         public PotionEffectBools PotionEffects { get; set; }
         public GameObject ObjectToAffect => gameObject;
         public bool UseNewJump { get => m_useNewJump; set => m_useNewJump = value; }
+        public string CharacterNameString => CharacterName.ToString();
+        public CharacterAction Movement => actions;
+        public Behaviour Avoidance => m_avoidance;
+        [SerializeField]
+        private Behaviour m_avoidance;
+
+        public bool AbleToTradeItems() => Stats.HasAnyItem;
+
+        public void Rejoin()
+        {
+            Stats.InputAllowed = true;
+            Stats.WalkBehaviour = Stats.LastBehaviour;
+        }
 
         public bool Save()
         {

@@ -26,7 +26,7 @@ namespace LuckyTower.UI
 
         private void EnteringHeadroom()
         {
-            if(VonWanstHeadManager.Instance.InstantiatedRoom.HeadroomType != HeadRoom.EntryDirection.Up) return;
+            if(VonWanstHeadManager.Instance.InstantiatedRoom.HeadroomType != HeadroomType.PillarWalk) return;
             ConditionMet();
         }
 

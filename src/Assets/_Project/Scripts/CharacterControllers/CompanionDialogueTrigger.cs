@@ -27,7 +27,7 @@ public class CompanionDialogueTrigger : DialogueTrigger
     [SerializeField] private Vector2 m_nonCaptiveSize;
 
     [Header("Alva options")]
-    [SerializeField] private List<Utilities.WeightedElement<PickupItem>> m_potionPool;
+    [SerializeField] private List<LuckyTower.Utilities.WeightedElement<PickupItem>> m_potionPool;
     [SerializeField, ReadOnly] private PickupItem m_potion1;
     [SerializeField, ReadOnly] private PickupItem m_potion2;
     private bool m_usedPotion1;
@@ -155,8 +155,8 @@ public class CompanionDialogueTrigger : DialogueTrigger
 
         if (m_character.CharacterName == LocaDatabase.Characters.Alva)
         {
-            m_potion1 = Utilities.WeightedElement<PickupItem>.GetRandomElement(m_potionPool);
-            m_potion2 = Utilities.WeightedElement<PickupItem>.GetRandomElement(m_potionPool);
+            m_potion1 = LuckyTower.Utilities.WeightedElement<PickupItem>.GetRandomElement(m_potionPool);
+            m_potion2 = LuckyTower.Utilities.WeightedElement<PickupItem>.GetRandomElement(m_potionPool);
             m_character.Actions.OnDeath += () =>
             {
                 if (!m_usedPotion1)
@@ -187,7 +187,7 @@ public class CompanionDialogueTrigger : DialogueTrigger
     #region ABSTRACT METHODS
     protected override IEnumerator DialogueLogic()
     {
-        if (!m_character.Stats.Evil && !Evelius.EveliusHunter.OnTheHunt && Player.CurrentPlayer.CharacterName == LocaDatabase.Characters.Wanst)
+        if (!m_character.Stats.Evil && !LuckyTower.Evelius.EveliusHunter.OnTheHunt && Player.CurrentPlayer.CharacterName == LocaDatabase.Characters.Wanst)
         {
             if (m_character.Stats.Captive && m_callForHelp)
             {
@@ -215,7 +215,7 @@ public class CompanionDialogueTrigger : DialogueTrigger
 
     protected override void ExternalDialogue()
     {
-        if (m_character.Stats.Evil || Evelius.EveliusHunter.OnTheHunt)
+        if (m_character.Stats.Evil || LuckyTower.Evelius.EveliusHunter.OnTheHunt)
             return;
 
         if (m_character.Stats.Captive && m_callForHelp)
@@ -276,7 +276,7 @@ public class CompanionDialogueTrigger : DialogueTrigger
 
     protected override bool OpenMenu()
     {
-        if (m_character.Stats.Evil || Evelius.EveliusHunter.OnTheHunt)
+        if (m_character.Stats.Evil || LuckyTower.Evelius.EveliusHunter.OnTheHunt)
             return false;
 
         if (!m_character.Stats.Captive || !m_callForHelp)
@@ -785,12 +785,12 @@ public class CompanionDialogueTrigger : DialogueTrigger
         switch (type)
         {
             case BaseDialogueTypes.AddressCaptive:
-                yield return StartCoroutine(DialogueManager.PlayDialogueRoutine(() => { this.AddPartyPlayerInput(npc, true); }, npc.Components.AudioComponents, GetBaseDialogueKeys(npc, type), endInteraction: true));
+                yield return StartCoroutine(DialogueManager.PlayDialogueRoutine(() => { this.AddPartyPlayerInput(npc, true); }, npc.Components.AudioComponents, GetBaseDialogueKeys(npc, type)));
                 break;
             case BaseDialogueTypes.Address:
             case BaseDialogueTypes.AskJoin:
                 Player.CurrentPlayer.Stats.AddNPCToPlayerGroup(npc, sayNoise: true);
-                yield return StartCoroutine(DialogueManager.PlayDialogueRoutine(() => { StartCoroutine(BaseDialogueRoutine(npc, BaseDialogueTypes.AcceptJoin)); }, npc.Components.AudioComponents, GetBaseDialogueKeys(npc, type), endInteraction: true));
+                yield return StartCoroutine(DialogueManager.PlayDialogueRoutine(() => { StartCoroutine(BaseDialogueRoutine(npc, BaseDialogueTypes.AcceptJoin)); }, npc.Components.AudioComponents, GetBaseDialogueKeys(npc, type)));
                 break;
             case BaseDialogueTypes.RejectJoin:
                 npc.Stats.Loyality -= 2;
@@ -800,7 +800,7 @@ public class CompanionDialogueTrigger : DialogueTrigger
                     Player.CurrentPlayer.Stats.RemoveNPCFromPlayerGroup(npc);
                     DialogueManager.ResetCurrentDialogue();
                     npc.Actions.AfterJoinDialogue?.Invoke();
-                }, npc.Components.AudioComponents, GetBaseDialogueKeys(npc, type), endInteraction: true));
+                }, npc.Components.AudioComponents, GetBaseDialogueKeys(npc, type)));
                 break;
             case BaseDialogueTypes.AcceptJoin:
                 yield return StartCoroutine(DialogueManager.PlayDialogueRoutine(() =>
@@ -816,21 +816,21 @@ public class CompanionDialogueTrigger : DialogueTrigger
                     Player.CurrentPlayer.Stats.AddNPCToPlayerGroup(npc, sayNoise: true);
                     DialogueManager.ResetCurrentDialogue();
                     npc.Actions.AfterJoinDialogue?.Invoke();
-                }, npc.Components.AudioComponents, GetBaseDialogueKeys(npc, type), endInteraction: true));
+                }, npc.Components.AudioComponents, GetBaseDialogueKeys(npc, type)));
                 break;
             case BaseDialogueTypes.AddPartyCaptive:
                 yield return StartCoroutine(DialogueManager.PlayDialogueRoutine(() =>
                 {
                     CancelThis();
-                }, npc.Components.AudioComponents, GetBaseDialogueKeys(npc, type), endInteraction: true));
+                }, npc.Components.AudioComponents, GetBaseDialogueKeys(npc, type)));
                 break;
             case BaseDialogueTypes.Stay:
                 npc.Actions.Stay();
-                yield return StartCoroutine(DialogueManager.PlayDialogueRoutine(() => { DialogueManager.ResetCurrentDialogue(); }, npc.Components.AudioComponents, GetBaseDialogueKeys(npc, type), endInteraction: true));
+                yield return StartCoroutine(DialogueManager.PlayDialogueRoutine(() => { DialogueManager.ResetCurrentDialogue(); }, npc.Components.AudioComponents, GetBaseDialogueKeys(npc, type)));
                 break;
             case BaseDialogueTypes.Follow:
                 npc.Actions.Follow();
-                yield return StartCoroutine(DialogueManager.PlayDialogueRoutine(() => { DialogueManager.ResetCurrentDialogue(); }, npc.Components.AudioComponents, GetBaseDialogueKeys(npc, type), endInteraction: true));
+                yield return StartCoroutine(DialogueManager.PlayDialogueRoutine(() => { DialogueManager.ResetCurrentDialogue(); }, npc.Components.AudioComponents, GetBaseDialogueKeys(npc, type)));
                 break;
             default:
                 break;
@@ -941,7 +941,7 @@ public class CompanionDialogueTrigger : DialogueTrigger
 
     private IEnumerator SmallTalkRoutine(Character npc, SmallTalkTypes type)
     {
-        yield return StartCoroutine(DialogueManager.PlayDialogueRoutine(() => { m_character.Stats.ResetFollowAfterDialouge(); CancelThis(); }, npc.Components.AudioComponents, GetSmallTalkKeys(npc, type), endInteraction: true));
+        yield return StartCoroutine(DialogueManager.PlayDialogueRoutine(() => { m_character.Stats.ResetFollowAfterDialouge(); CancelThis(); }, npc.Components.AudioComponents, GetSmallTalkKeys(npc, type)));
     }
 
     public static string[] GetSmallTalkKeys(Character npc, SmallTalkTypes type)
@@ -1212,7 +1212,7 @@ public class CompanionDialogueTrigger : DialogueTrigger
         else
             action += () => DialogueManager.ResetCurrentDialogue();
 
-        yield return StartCoroutine(DialogueManager.PlayDialogueRoutine(action, npc.Components.AudioComponents, GetDoorInitiativeKeys(npc), endInteraction: true));
+        yield return StartCoroutine(DialogueManager.PlayDialogueRoutine(action, npc.Components.AudioComponents, GetDoorInitiativeKeys(npc)));
     }
 
     private void OpenDoorInitiativeWindow(Character npc, Action targetAction)

@@ -187,10 +187,10 @@ namespace LuckyTower.CharacterSystem
                     npc.Stats.WalkBehaviour = WalkBehaviours.OpenPlayArea;
                     npc.Stats.InputAllowed = false;
                     npc.Utilities.AssignSortingLayer(npc.GetComponent<PickupItem>().SortingGroup, "NPCs", npc.GetComponent<PickupItem>().SortingGroup.sortingOrder);
-                    npc.StartCoroutine(UtilityFunctions.WaitUntil(() => { return npc.Utilities.IsGrounded(); }, () =>
+                    UtilityFunctions.WaitUntil(() => { return npc.Utilities.IsGrounded(); }, () =>
                     {
                         npc.Stats.InputAllowed = true;
-                    }));
+                    }, npc);
 
                     switch (npc.CharacterName)
                     {
@@ -228,7 +228,7 @@ namespace LuckyTower.CharacterSystem
                     {
                         npc.Utilities.ResetGlobalBonus();
                         npc.Utilities.SetMaxHealth(npc.Stats.MaximumHealth);
-                        npc.Utilities.RefillHealthImmediately(true);
+                        npc.Utilities.RefillHealthImmediately();
                         npc.Stats.Level = 30;
                         npc.StatusEffects.WeirdStatus.ResetFlag();//reset the thing were nisk spawns
                         UsableDatabase.GetUsableOrReturnDefault(npc.Stats.StartUsable, Enums.UsableType.Special).CreateUsable(npc,  true, false);
@@ -601,6 +601,25 @@ namespace LuckyTower.CharacterSystem
 
         public PickupItem WeaponFrontTemp { get => m_weaponFrontTemp; set => m_weaponFrontTemp = value; }
         public PickupItem WeaponBackTemp { get => m_weaponBackTemp; set => m_weaponBackTemp = value; }
+        public WalkBehaviours OverridingWalkOrders { get; set; }
+        public bool RestoreVelocity { get; set; }
+        public Vector2 LinearSpeed { get; set; }
+        public bool MovingLeft => LastDirection.x < 0;
+        public float TargetFollowerPosition => m_character.transform.position.x;
+        public PlayerInventory PermanentItems { get; private set; }
+
+        public string[] AdditionalDialogueEntries(Character character, string suffix) => GameManager.Instance.LocaDatabase.GetRandomDialogueKeys($"{character.CharacterName}_{suffix}");
+        public void SetMaxHealth(int maxHealth) => m_character.Stats.MaximumHealth = maxHealth;
+        public void ResetGlobalBonus() => m_character.Stats.RemoveAllMultipliers();
+        public void ChangeStats(int gold) => m_character.Stats.Gold += gold;
+        public void SavePermanentItems() => PermanentItems = GetPlayerInventory();
+
+        public void ResetValuesToDefaults()
+        {
+            m_character.Components.Rigidbody.simulated = true;
+            m_character.Components.Collider.enabled = true;
+            m_character.Components.Animator.StopDelayedMovementAnimations = false;
+        }
 
         public PlayerInventory GetPlayerInventory()
         {

@@ -431,8 +431,8 @@ namespace LuckyTower.CharacterSystem
 
             if (m_character.Stats.CharacterType == CharacterTypes.Enemy)
             {
-                FacingDirections originalDirHolder = m_character.Stats.ViewDirection;
-                m_character.Stats.ViewDirection = door.DoorOwner.transform.position.x < m_character.transform.position.x ? FacingDirections.Left : FacingDirections.Right;
+                FacingDirections originalDirHolder = m_character.Stats.FacingDirection;
+                m_character.Stats.FacingDirection = door.DoorOwner.transform.position.x < m_character.transform.position.x ? FacingDirections.Left : FacingDirections.Right;
                 door.EnemiesRunningThrough.Add(this);
                 m_character.Components.Rigidbody.simulated = false;
                 m_character.Components.Collider.enabled = false;
@@ -472,7 +472,7 @@ namespace LuckyTower.CharacterSystem
                 m_character.Sounds.PlaySound(SoundEffects.Run);
                 DestroyEnemy();
                 door.Animate(true);
-                if (m_character.Utilities.RestoreVelocity && m_character.Utilities.LinearSpeed)
+                if (m_character.Utilities.RestoreVelocity && m_character.Utilities.LinearSpeed != Vector2.zero)
                 {
                     m_character.Components.Rigidbody.velocity = m_character.Utilities.LinearSpeed;
                     m_character.Utilities.RestoreVelocity = false;
@@ -487,7 +487,7 @@ namespace LuckyTower.CharacterSystem
                 m_character.Components.FlipPosition.localScale = originalScale;
                 m_character.Utilities.ResetValuesToDefaults();
                 m_character.Stats.IsInvulnerable = false;
-                m_character.Stats.ViewDirection = originalDirHolder;
+                m_character.Stats.FacingDirection = originalDirHolder;
                 m_character.Components.SpriteMask.enabled = true;
 
                 GameManager.Instance.CurrentRoom.RemoveCharacter(m_character);
@@ -497,8 +497,8 @@ namespace LuckyTower.CharacterSystem
             }
             else
             {
-                FacingDirections originalDirHolder = m_character.Stats.ViewDirection;
-                m_character.Stats.ViewDirection = door.DoorOwner.transform.position.x < m_character.transform.position.x ? FacingDirections.Left : FacingDirections.Right;
+                FacingDirections originalDirHolder = m_character.Stats.FacingDirection;
+                m_character.Stats.FacingDirection = door.DoorOwner.transform.position.x < m_character.transform.position.x ? FacingDirections.Left : FacingDirections.Right;
                 door.CompanionsRunningThrough.Add(this);
                 this.m_character.Components.Rigidbody.simulated = false;
                 this.m_character.Components.Collider.enabled = false;
@@ -538,7 +538,7 @@ namespace LuckyTower.CharacterSystem
                 DestroyEnemy();
 
                 door.Animate(true);
-                if (m_character.Utilities.RestoreVelocity && m_character.Utilities.LinearSpeed)
+                if (m_character.Utilities.RestoreVelocity && m_character.Utilities.LinearSpeed != Vector2.zero)
                 {
                     m_character.Components.Rigidbody.velocity = m_character.Utilities.LinearSpeed;
                     m_character.Utilities.RestoreVelocity = false;
@@ -546,12 +546,17 @@ namespace LuckyTower.CharacterSystem
                 this.m_character.Components.FlipPosition.localScale = originalScale;
                 this.m_character.Utilities.ResetValuesToDefaults();
                 this.m_character.Stats.IsInvulnerable = false;
-                this.m_character.Stats.ViewDirection = originalDirHolder;
+                this.m_character.Stats.FacingDirection = originalDirHolder;
                 m_character.Components.SpriteMask.enabled = true;
 
                 GameManager.Instance.CurrentRoom.RemoveCharacter(m_character);
                 DebugX.Log("removed " + m_character.CharacterName + " from room", DebugX.Team.Braretra, m_character.gameObject);
             }
+        }
+
+        private void DestroyEnemy()
+        {
+            if (CombatManager.ContainsEnemy(m_character)) CombatManager.RemoveEnemy(m_character);
         }
 
         private IEnumerator FakeDoorAction(TrapFakeDoor fakeDoor)
@@ -561,7 +566,7 @@ namespace LuckyTower.CharacterSystem
             string[] dialogKeys = GameManager.Instance.LocaDatabase.GetRandomDialogueKeys(dialogueKey);
             GameManager.Instance.Player.Components.DialogueManager.PlayDialogue(() =>
                 GameManager.Instance.Player.Components.DialogueManager.ResetCurrentDialogue(),
-                m_character.Components.AudioComponents, dialogKeys, uninterruptable: false, ignoreCurrentDialogue: true);
+                m_character.Components.AudioComponents, dialogKeys, force: true);
             Player.CurrentPlayer.Stats.AllowMovement = true;
             GameManager.Instance.Player.Components.DialogueManager.ResetCurrentDialogue();
             yield return null;
@@ -720,6 +725,8 @@ namespace LuckyTower.CharacterSystem
             yield return new WaitForSeconds(1f);
             m_character.Stats.TakeGold = true;
         }
+
+        public void CheckingGold(bool checking) => m_character.Components.Animator.SetAnimatorParameter("CheckingGold", checking);
 
         #endregion
         #region Lonely

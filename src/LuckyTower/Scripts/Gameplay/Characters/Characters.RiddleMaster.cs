@@ -15,7 +15,7 @@ namespace LuckyTower.CharacterSystem
 		private void HandleDeath()
 		{
 			m_character.GetComponent<PickupItem>().EnablePickup = false;
-			m_character.StartCoroutine(LuckyTower.UtilityFunctions.Wait(2f, () => { Object.Destroy(m_character.gameObject); }));
+			m_character.StartCoroutine(UtilityFunctions.Wait(2f, () => { Object.Destroy(m_character.gameObject); }));
 		}
 	}
 

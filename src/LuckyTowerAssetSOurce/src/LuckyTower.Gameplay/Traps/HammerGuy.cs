@@ -694,7 +694,7 @@ public class TrapHammerGuy : Trap, IDamageSource
                     m_poolOfBlood.SetActive(true);
                 }
 
-                if (m_detectedCharacter.Stats.CharacterType != EntityDetails.CharacterTypes.Player)
+                if (m_detectedCharacter.Stats.CharacterType != CharacterTypes.Player)
                     Destroy(m_detectedCharacter.gameObject);
             }
             else
@@ -710,7 +710,7 @@ public class TrapHammerGuy : Trap, IDamageSource
     {
         if (m_restartRunRoutine == null && KilledPlayer)
         {
-            if ((m_detectedCharacter.Stats.CharacterType != EntityDetails.CharacterTypes.Player && !GameManager.Instance.RespawnSettings.Respawn) || GameManager.Instance.RespawnSettings.Respawn)
+            if ((m_detectedCharacter.Stats.CharacterType != CharacterTypes.Player && !GameManager.Instance.RespawnSettings.Respawn) || GameManager.Instance.RespawnSettings.Respawn)
             {
                 m_restartRunRoutine = StartCoroutine(RestartRun());
             }

@@ -774,7 +774,7 @@ namespace LuckyTower.Traps
 			float newMaxHp = m_sleeperHealth;
 			int damageIndex = Mathf.RoundToInt(m_currentHealth / newMaxHp * dmgTextureLength);
 			m_damageState = dmgTextureLength - damageIndex - 1;
-			SpriteRenderer[] bodySprites = replacer.BodyRenderers;
+			List<Renderer> bodySprites = replacer.BodyRenderers;
 			if (GameManager.Instance.Blood)
 			{
 				foreach (SpriteRenderer sr in replacer.DamageTexture)

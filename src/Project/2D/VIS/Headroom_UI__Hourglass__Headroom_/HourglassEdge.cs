@@ -17,7 +17,7 @@ public class HeadroomEdgeTeleporter : MonoBehaviour
 
         other.gameObject.transform.position = new Vector3(m_target.position.x, other.gameObject.transform.position.y, other.gameObject.transform.position.z);
 
-        if (character != null && character.Stats.CharacterType == CharacterStat.CharacterTypes.Player)
+        if (character != null && character.Stats.CharacterType == CharacterTypes.Player)
         {
             VonWanstHeadManager.Instance.ResetHourglassPosition();
         }

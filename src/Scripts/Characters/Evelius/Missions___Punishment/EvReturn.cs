@@ -99,7 +99,7 @@ namespace LuckyTower.Evelius
 
                 },
                 string.Format("demanditem_{0}", returned),
-                allowSkip: true, addItem: demandedItem);
+                item: demandedItem);
             };
         }
         private static void DemandFoodReturn(EveliusController ev)
@@ -202,7 +202,7 @@ namespace LuckyTower.Evelius
                         ev.PlayerRef.Actions.AllowMovementInput = false;
                         ev.PlayerRef.Actions.GetDamaged(1, 0, DamageOnTouch.DamageTypes.Instakill,
                             DamageOnTouch.DamageAnimationTypes.Destruction, ev.gameObject);
-                        ev.EndEveliusDialogue(harmPlayer: false);
+                        ev.EndEveliusDialogue();
                     };
                 });
             };

@@ -15,6 +15,7 @@ public class Trap : MonoBehaviour
     public UseTrapSpot TrapSpot { get; set; }
 
     public bool activateOnStart = true;
+    public FacingDirections InteractionDirection;
 
 
     public virtual void Awake()

@@ -175,7 +175,7 @@ namespace LuckyTower.Evelius
 
                 ev.SnapEvent += delegate {
                     ev.SpawnMonsters(true);
-                    ev.StartEveliusDialogue(droppingCall: "spawnmonsters_comeback");
+                    ev.StartEveliusDialogue(null, "spawnmonsters_comeback");
                 };
                 ev.AfterSnapEvent += delegate {
                     ev.EndEveliusDialogue();
@@ -299,7 +299,7 @@ namespace LuckyTower.Evelius
         {
             Debug.Log("Evelius rewards Player!");
             
-            ev.SetInterruptionEvent();
+            ev.SetInterruptionEvent(null);
             
             ev.RandomMethod(GetPossibleMethodsReward(ev));
         }
@@ -314,7 +314,7 @@ namespace LuckyTower.Evelius
         {
             List<System.Action> rewardMethods = new List<System.Action>();
             
-            int currentTier = EveliusController.GetMood(ev.CurrentMood);
+            int currentTier = (int)EveliusController.GetMood(ev.CurrentMood);
 
             if (ev.CurrentMood >= 7)
             {
@@ -403,7 +403,7 @@ namespace LuckyTower.Evelius
         {
             List<System.Action> punishMethods = new List<System.Action>();
             
-            int currentTier = EveliusController.GetMood(ev.CurrentMood);
+            int currentTier = (int)EveliusController.GetMood(ev.CurrentMood);
 
             if (ev.CurrentMood >= 7)
             {

@@ -85,7 +85,7 @@ namespace LuckyTower.Village
 
             switch (m_type)
             {
-                case TownsfolkSpot.TownsfolkType.IntroIdle:
+                case TownsfolkSpot.TownsfolkType.StandingIdle:
                 case TownsfolkSpot.TownsfolkType.SittingIdle:
                     m_cooldown = m_idleCooldown;
                     m_suffix = DataManager.Instance.GameData.DestroyedTower ? "idle_endgame" : "idle";

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using LuckyTower;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Combat;
 using static LuckyTower.LocaDatabase;

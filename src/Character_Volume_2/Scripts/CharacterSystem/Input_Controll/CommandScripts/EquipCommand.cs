@@ -36,7 +36,7 @@ public class EquipCommand : Command
     {
         if (!character.Components.DialogueManager.DialogueRework)
         {
-            character.Components.DialogueManager.RestartIdleRoutine(forceStart: true);
+            character.Components.DialogueManager.RestartIdleRoutine(force: true);
         }
         if (character.Components.PickupRange != null && character.Stats.ItemToPickUp == null && character.CharacterName != LocaDatabase.Characters.Monkey)
         {

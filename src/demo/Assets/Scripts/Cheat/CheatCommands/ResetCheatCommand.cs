@@ -46,10 +46,10 @@ public class ResetCheatCommand : CheatCommand
         GameManager.Instance.Player.Stats.Health = GameManager.Instance.Player.Stats.MaximumHealth;
         GameManager.Instance.Player.Stats.ResetCurrentTeeth();
 
-        if (GameManager.Instance.Player.StatusEffects.CurrentStatus.Contains(CharacterSystem.Status.Poisoned))
-            GameManager.Instance.Player.StatusEffects.RemoveStatusEffect(CharacterSystem.Status.Poisoned);
-        if (GameManager.Instance.Player.StatusEffects.CurrentStatus.Contains(CharacterSystem.Status.Drunk))
-            GameManager.Instance.Player.StatusEffects.RemoveStatusEffect(CharacterSystem.Status.Drunk);
+        if (GameManager.Instance.Player.StatusEffects.CurrentStatus.Contains(LuckyTower.CharacterSystem.Status.Poisoned))
+            GameManager.Instance.Player.StatusEffects.RemoveStatusEffect(LuckyTower.CharacterSystem.Status.Poisoned);
+        if (GameManager.Instance.Player.StatusEffects.CurrentStatus.Contains(LuckyTower.CharacterSystem.Status.Drunk))
+            GameManager.Instance.Player.StatusEffects.RemoveStatusEffect(LuckyTower.CharacterSystem.Status.Drunk);
     }
 
     void ResetArmor()
@@ -75,6 +75,6 @@ public class ResetCheatCommand : CheatCommand
             GameManager.Instance.Player.transform.position = GameManager.Instance.CurrentRoom.EntranceDoor.transform.position;
 
         if (GameManager.Instance.Player.Components.CurrentTrap != null)
-            (GameManager.Instance.Player.Components.CurrentTrap as Traps.TrapWindArea).RemoveCharacter(GameManager.Instance.Player);
+            (GameManager.Instance.Player.Components.CurrentTrap as LuckyTower.Traps.TrapWindArea).RemoveCharacter(GameManager.Instance.Player);
     }
 }

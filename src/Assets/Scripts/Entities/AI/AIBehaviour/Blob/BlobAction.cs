@@ -46,7 +46,7 @@ namespace LuckyTower.CharacterSystem {
                 for (int i = 0; i < m_character.Stats.NumberOfCopies; i++) {
                     Character copy = MonoBehaviour.Instantiate(GameManager.Instance.ItemLibrary.GetCharacter($"Blob{m_character.Stats.Iteration + 1}"), m_character.transform.position + Vector3.up * m_character.Stats.ScaleValue, Quaternion.identity, m_character.transform.parent);
                     copy.Stats.Iteration = m_character.Stats.Iteration + 1;
-                    copy.Actions.AddForce((Vector2.up * (i + 1) * 2) + (Vector2.right * i * 4 * Mathf.Sign(m_character.transform.localScale.x) * ((m_character.Stats.FacingDirection == CharacterStats.FacingDirections.Right) ? 1 : -1) / (copy.Stats.Iteration)));
+                    copy.Actions.AddForce((Vector2.up * (i + 1) * 2) + (Vector2.right * i * 4 * Mathf.Sign(m_character.transform.localScale.x) * ((m_character.Stats.FacingDirection == FacingDirections.Right) ? 1 : -1) / (copy.Stats.Iteration)));
                     copy.Utilities.CurrentAttackCooldown = copy.Stats.MinimumAttackCooldown;
                     if (copy.Stats.Iteration < m_character.Stats.NumberOfScales) CombatManager.AddEnemy(copy);
                     else (copy.Utilities as BlobUtilities).SetStartIdleTime();

@@ -51,7 +51,7 @@ public class Hook : Trap
     [Space]
     [Header("Spawn with Hooked Item")]
     [SerializeField, Range(0f, 1f)] private float m_hookedItemProbability;
-    [SerializeField] private List<Utilities.WeightedElement<PickupItem>> m_hookedItemOptions;
+    [SerializeField] private List<LuckyTower.Utilities.WeightedElement<PickupItem>> m_hookedItemOptions;
     [Header("SFX")]
     [SerializeField] private AdjustableAudioClip[] m_hitClips;
 
@@ -109,7 +109,7 @@ public class Hook : Trap
         // get hooked item
         if (UnityEngine.Random.Range(0f, 1f) < m_hookedItemProbability)
         {
-            var pickupItem = Instantiate(Utilities.WeightedElement<PickupItem>.GetRandomElement(m_hookedItemOptions), m_hookedObjectParent.transform.position, Quaternion.identity);
+            var pickupItem = Instantiate(LuckyTower.Utilities.WeightedElement<PickupItem>.GetRandomElement(m_hookedItemOptions), m_hookedObjectParent.transform.position, Quaternion.identity);
 
             var armor = pickupItem.GetComponentInChildren<Armor>();
             if (armor != null)

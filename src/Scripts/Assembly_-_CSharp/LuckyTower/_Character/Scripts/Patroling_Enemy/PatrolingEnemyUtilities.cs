@@ -331,19 +331,19 @@ namespace LuckyTower.CharacterSystem
         public void OnPlayerChangeRoom(Door door)
         {
             // Player switched rooms while enemy watned to follow, don't wait use the door now
-            if(m_changeRoomRoutine != null && door.LoadSceneName == DungeonScenes.None && door.TargetRoom == m_character.Components.CurrentRoom)
+            if(m_changeRoomRoutine != null && door.LoadSceneName == Village.VillageManager.LoadScene.None && door.TargetRoom == m_character.Components.CurrentRoom)
             {
                 m_character.StopCoroutine(m_changeRoomRoutine);
              m_character.Components.Rigidbody.constraints = RigidbodyConstraints2D.FreezeRotation;
             }
 
             // Wait for the player till he leaves the room
-            if(m_currentState == LabEnemyStates.Rage && door.LoadSceneName == DungeonScenes.None && door.TargetRoom != m_character.Components.CurrentRoom && IsLabRoom(door.TargetRoom.RoomType))
+            if(m_currentState == LabEnemyStates.Rage && door.LoadSceneName == Village.VillageManager.LoadScene.None && door.TargetRoom != m_character.Components.CurrentRoom && IsLabRoom(door.TargetRoom.RoomType))
             {
                 m_changeRoomRoutine = m_character.StartCoroutine(WaitForRoomChange(door));
             }
 
-            if (door.LoadSceneName == DungeonScenes.None && door.TargetRoom == m_character.Components.CurrentRoom && m_patrolingInRoom)
+            if (door.LoadSceneName == Village.VillageManager.LoadScene.None && door.TargetRoom == m_character.Components.CurrentRoom && m_patrolingInRoom)
             {
                 m_patrolingInRoom = false;
             }

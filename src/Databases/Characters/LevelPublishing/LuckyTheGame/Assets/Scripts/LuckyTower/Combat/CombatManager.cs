@@ -21,6 +21,7 @@ namespace LuckyTower.Combat{
         private static List<Character> m_companiosToBeAdded = new List<Character>();
         public static Action OnCombatStart; // Event used for starting things
         public static Action OnCombatEnd;   // Event used for ending things
+        public static Action OnPlayerGetsCompanion; // Event used when rescued companions join the player
         public static bool FightBigBand { get; set; }       // the player is fighting the bigband
         #endregion //variables
 
@@ -235,6 +236,10 @@ namespace LuckyTower.Combat{
             }
         }
 
+        public static void RegisterCompanion(Character companion){
+            if(InCombat){ AddCompanion(companion); }
+        }
+
         public static void RemoveCompanion(Character companion){
             if(m_currentFightCompanions.Contains(companion)){
                 companion.Stats.TargetCharacter = null;
@@ -366,7 +371,7 @@ namespace LuckyTower.Combat{
                         companionsOhneTarget[0].Stats.TargetCharacter = null;
                         companionsOhneTarget[0].Stats.FollowTargetCharacter = false;
                     }
-                    companionsOhneTarget[0].Stats.FollowTargetCharacter = (companionsOhneTarget[0].Stats.CombatStyle == CombatStyles.Aggresive) ? true : false;
+                    companionsOhneTarget[0].Stats.FollowTargetCharacter = (companionsOhneTarget[0].Stats.CombatStyle == CombatStyles.Aggressive) ? true : false;
                     companionsOhneTarget.RemoveAt(0);
                 }
             }

@@ -1,0 +1,102 @@
+// The start: does Unity's part. It registers a method per scene that creates the scene's objects from the game's
+// own classes (see Scenes), loads the splash scene, runs the frame loop at a fixed 60 frames a second and reads
+// typed commands on standard input: a Rewired action name presses it for one frame, `hold ACTION N` holds it for
+// N frames, `wait N` runs N frames, `quit` ends. After each command it prints one state line.
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Threading;
+using UnityEngine;
+
+namespace LuckyTower.Play
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            var commands = new BlockingCollection<string>();
+            var reader = new Thread(() =>
+            {
+                string line;
+                while ((line = Console.In.ReadLine()) != null) commands.Add(line);
+                commands.Add("quit");
+            }) { IsBackground = true };
+
+            Scenes.RegisterAll();
+            Scenes.Start();
+            reader.Start();
+
+            var clock = Stopwatch.StartNew();
+            long frame = 0;
+            int busyFrames = 0;
+            string pendingCommand = null;
+            while (!EngineLoop.QuitRequested)
+            {
+                if (busyFrames == 0)
+                {
+                    Commands.ReleaseHeld();
+                    if (pendingCommand != null) { Console.WriteLine(State.Line()); pendingCommand = null; }
+                    if (commands.TryTake(out string line))
+                    {
+                        busyFrames = Commands.Apply(line);
+                        pendingCommand = line;
+                        if (busyFrames < 0) break;
+                    }
+                }
+                EngineLoop.Step();
+                if (busyFrames > 0) busyFrames--;
+                frame++;
+                long due = frame * 1000 / EngineLoop.FramesPerSecond;
+                long sleep = due - clock.ElapsedMilliseconds;
+                if (sleep > 0) Thread.Sleep((int)sleep);
+            }
+            Console.WriteLine(State.Line());
+            return 0;
+        }
+    }
+
+    /// <summary>The typed commands.</summary>
+    public static class Commands
+    {
+        static int s_held = -1;
+
+        /// <summary>Releases the action that `hold` held, once its frames have run.</summary>
+        public static void ReleaseHeld()
+        {
+            if (s_held >= 0) Rewired.ReInput.players.GetPlayer(0).Release(s_held);
+            s_held = -1;
+        }
+
+        /// <summary>Applies one typed line; answers how many frames it takes (-1: quit).</summary>
+        public static int Apply(string line)
+        {
+            string[] words = line.Trim().Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0) return 0;
+            string verb = words[0];
+            int count = words.Length > 1 && int.TryParse(words[words.Length - 1], out int n) ? Math.Max(n, 0) : 1;
+            if (verb == "quit") return -1;
+            if (verb == "wait") return count;
+            Rewired.Player input = Rewired.ReInput.players.GetPlayer(0);
+            if (verb == "hold" && words.Length > 1)
+            {
+                int action = ActionId(words[1]);
+                if (action < 0) return 0;
+                input.Hold(action);
+                s_held = action;
+                return count;
+            }
+            int id = ActionId(verb);
+            if (id < 0) return 0;
+            input.Press(id);
+            return 1;
+        }
+
+        static int ActionId(string name)
+        {
+            foreach (var field in typeof(RewiredConsts.InputActions).GetFields())
+                if (string.Equals(field.Name, name, StringComparison.OrdinalIgnoreCase)) return (int)field.GetValue(null);
+            Console.WriteLine("unknown command: " + name + " (an action of RewiredConsts.InputActions, hold ACTION N, wait N or quit)");
+            return -1;
+        }
+    }
+}

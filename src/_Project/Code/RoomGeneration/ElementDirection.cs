@@ -1,0 +1,10 @@
+namespace LuckyTower.RoomGeneration
+{
+    /// <summary> The direction a level element (or a room's end) leads to. </summary>
+    public enum ElementDirection
+    {
+        Any,
+        Left,
+        Right,
+    }
+}
