@@ -1,7 +1,8 @@
 // The start: does Unity's part. It registers a method per scene that creates the scene's objects from the game's
 // own classes (see Scenes), loads the splash scene, runs the frame loop at a fixed 60 frames a second and reads
 // typed commands on standard input: a Rewired action name presses it for one frame, `hold ACTION N` holds it for
-// N frames, `wait N` runs N frames, `quit` ends. After each command it prints one state line.
+// N frames, `wait N` runs N frames, `quit` ends (a press or hold is followed by one frame with the action let go).
+// After each command it prints one state line.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -22,6 +23,7 @@ namespace LuckyTower.Play
                 commands.Add("quit");
             }) { IsBackground = true };
 
+            ShippedData.Seed();
             Scenes.RegisterAll();
             Scenes.Start();
             reader.Start();
@@ -32,9 +34,9 @@ namespace LuckyTower.Play
             string pendingCommand = null;
             while (!EngineLoop.QuitRequested)
             {
+                if (busyFrames == 1) Commands.ReleaseHeld();
                 if (busyFrames == 0)
                 {
-                    Commands.ReleaseHeld();
                     if (pendingCommand != null) { Console.WriteLine(State.Line()); pendingCommand = null; }
                     if (commands.TryTake(out string line))
                     {
@@ -67,7 +69,8 @@ namespace LuckyTower.Play
             s_held = -1;
         }
 
-        /// <summary>Applies one typed line; answers how many frames it takes (-1: quit).</summary>
+        /// <summary>Applies one typed line; answers how many frames it takes (-1: quit). A press or hold ends with one
+        /// frame with the action let go, so that the next command's press is a new press (GetButtonDown).</summary>
         public static int Apply(string line)
         {
             string[] words = line.Trim().Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
@@ -83,12 +86,12 @@ namespace LuckyTower.Play
                 if (action < 0) return 0;
                 input.Hold(action);
                 s_held = action;
-                return count;
+                return Math.Max(count, 1) + 1;
             }
             int id = ActionId(verb);
             if (id < 0) return 0;
             input.Press(id);
-            return 1;
+            return 2;
         }
 
         static int ActionId(string name)

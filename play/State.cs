@@ -1,4 +1,8 @@
-// The state line that play prints after each command.
+// The state line that play prints after each command: frame, scene, player position, health, what the player
+// holds (weapon hand, second hand) and the current room. "-" where there is no player (menus, films).
+using System.Globalization;
+using LuckyTower.CharacterSystem;
+using LuckyTower.RoomGeneration;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -8,7 +12,29 @@ namespace LuckyTower.Play
     {
         public static string Line()
         {
-            return "[frame " + Time.frameCount + "] scene " + SceneManager.GetActiveScene().name;
+            string scene = SceneManager.GetActiveScene().name;
+            // FindObjectOfType rather than GameManager.Instance: that one logs a warning where there is none.
+            GameManager game = Object.FindObjectOfType<GameManager>();
+            Player player = game != null && game.Player != null ? game.Player : Player.CurrentPlayer;
+            string position = "-", health = "-", holds = "-", room = "-";
+            if (player != null)
+            {
+                Vector3 p = player.transform.position;
+                position = "(" + p.x.ToString("0.00", CultureInfo.InvariantCulture) + ", " + p.y.ToString("0.00", CultureInfo.InvariantCulture) + ")";
+                if (player.Stats != null)
+                {
+                    health = player.Stats.Health + "/" + player.Stats.MaximumHealth;
+                    holds = ItemName(player.Stats.HasWeapon ? player.Stats.CurrentWeapon : null) + ", " + ItemName(player.Stats.ItemInSecondHand);
+                }
+            }
+            if (game != null && game.CurrentRoom != null) room = game.CurrentRoom.name;
+            return "[frame " + Time.frameCount + "] scene " + scene + " | player " + position + " | health " + health
+                + " | holds " + holds + " | room " + room;
+        }
+
+        static string ItemName(Component item)
+        {
+            return item != null ? item.name.Replace("(Clone)", "") : "-";
         }
     }
 }

@@ -217,6 +217,7 @@ public class CompanionRandomizer : MonoBehaviour
                     , false, false);
                 m_character.Stats.CurrentArmorInstance.Initialize();
                 m_character.Stats.CurrentArmorInstance.CurrentArmorValue = m_randoDataInstance.Armor.Value;
+                item = m_character.Stats.CurrentArmorInstance.GetComponent<PickupItem>();
                 foreach (var status in m_randoDataInstance.Armor.Status)
                 {
                     item.ItemWeapon.AddEffect((Status) status, 0);
@@ -245,6 +246,7 @@ public class CompanionRandomizer : MonoBehaviour
                     , false, false);
                 m_character.Stats.CurrentHelmetInstance.Initialize();
                 m_character.Stats.CurrentHelmetInstance.CurrentArmorValue = m_randoDataInstance.Helmet.Value;
+                item = m_character.Stats.CurrentHelmetInstance.GetComponent<PickupItem>();
                 foreach (var status in m_randoDataInstance.Helmet.Status)
                 {
                     item.ItemWeapon.AddEffect((Status) status, 0);

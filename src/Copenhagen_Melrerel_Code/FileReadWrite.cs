@@ -13,7 +13,7 @@ public static class FileReadWrite
             Directory.CreateDirectory(Path.GetDirectoryName(path));
         }
 
-        using (Stream stream = File.Open(path, FileMode.OpenOrCreate))
+        using (Stream stream = File.Open(path, FileMode.Create))
         {
             MessagePackSerializer.Serialize(stream, obj);
         }

@@ -20,6 +20,8 @@ namespace LuckyTower.Evelius
             }
 
             int smalltalkIndex = ev.RandomMethod(UniqueSmallTalkList(ev));
+            foreach (int removed in ev.EveliusSettings.SmallTalkRemoved.OrderBy(r => r))
+                if (smalltalkIndex >= 0 && removed >= 0 && removed <= smalltalkIndex) smalltalkIndex++;
 
             ev.EveliusSettings.SmallTalkRemoved.Add(smalltalkIndex);
         }

@@ -28,9 +28,9 @@ public class KegActivation : MonoBehaviour
 
         GetComponentInParent<Animator>().SetBool("startFuse",true);
 
-        DontDestroyOnLoad(transform.parent);
-
         transform.parent.parent = null;
+
+        DontDestroyOnLoad(transform.parent);
     }
 
 }

@@ -357,7 +357,7 @@ public class TrapsInletProbaility : MonoBehaviour
                 m_numbOfSpikes = Random.Range(0, 2);
                 InstantiateElement(spikePrefab, m_spikeTransforms[m_numbOfSpikes]);
             }
-            else
+            else if (m_numbOfSpikes == 2)
             {
                 for (int i = 0; i < m_spikeTransforms.Count; i++)
                 {
@@ -370,7 +370,7 @@ public class TrapsInletProbaility : MonoBehaviour
 
     private void InstantiateElement(GameObject rootObject, Transform rootTransform)
     {
-        GameObject spawned = Instantiate(rootObject, rootTransform.localPosition, rootTransform.rotation, m_instantiatedElements.transform).gameObject;
+        GameObject spawned = Instantiate(rootObject, rootTransform.position, rootTransform.rotation, m_instantiatedElements.transform).gameObject;
         if (rootObject.name == "Stomper")
         {
             spawned.GetComponent<Stomper>().ForcedStartPos = rootTransform;

@@ -46,7 +46,7 @@ public class DestroyAfterTime : MonoBehaviour
 			if (m_randomTimeOffset)
 				yield return new WaitForSeconds(m_randomOffset);
 			if (!m_spriteRenderer)
-				yield return null;
+				m_timeUntilDestroy = 0f;
 			for (float _currentTime = 0; _currentTime < m_timeUntilDestroy; _currentTime += Time.deltaTime)
 			{
 				m_spriteRenderer.color = new Color(m_spriteRenderer.color.r, m_spriteRenderer.color.g, m_spriteRenderer.color.b, 1f - m_fadeOutProgression.Evaluate(_currentTime / m_timeUntilDestroy));

@@ -28,6 +28,7 @@ namespace LuckyTower.CharacterSystem
                 DebugX.Log($"setting respawn room to {GameManager.Instance.CurrentRoom}",
                     DebugX.Team.All);
                 respawnSettings.SetRespawnRoom(GameManager.Instance.CurrentRoom);
+                GameManager.Instance.RespawnSettings = respawnSettings;
                 m_safetyRoutine =
                     GameManager.Instance.StartCoroutine(
                         UtilityFunctions.Wait(m_deathSafetyTime, () =>

@@ -90,7 +90,7 @@ public class RewiredInputHandler : MonoBehaviour
             {KeyCode.Asterisk, "*"},
             {KeyCode.At, "@"},
             {KeyCode.BackQuote, "`"},
-            {KeyCode.Backslash, "\'\'"},
+            {KeyCode.Backslash, "\\"},
             {KeyCode.Caret, "^"},
             {KeyCode.Colon, ":"},
             {KeyCode.Dollar, "$"},

@@ -451,7 +451,10 @@ namespace LuckyTower.CharacterSystem
         public void Follow()
         {
             if (m_lonelyTimer != null)
-                m_character.StopCoroutine(m_lonelyTimer);
+            {
+                GameManager.Instance.StopCoroutine(m_lonelyTimer);
+                m_lonelyTimer = null;
+            }
             if (Player.CurrentPlayer.Components.WeaponAttachment != m_character.transform.parent)
                 m_character.transform.SetParent(null);
             if ((1 << m_character.Utilities.AheadLayer | (int)m_character.Components.WallLayer) == (int)m_character.Components.WallLayer || !m_character.Stats.MovedToWall)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Rewired;
 
@@ -13,10 +14,13 @@ namespace LuckyTower.Evelius{
             if (!ev.SecondTask && ev.EveliusSettings.DebugSettings.AnySleep)
                 pickRandom.Add(() => AnySleep(ev));
             if (pickRandom.Count > 0) {
-                foreach (int removed in ev.EveliusSettings.AnyMoodRemoved)
-                    pickRandom.RemoveAt(removed);
+                foreach (int removed in ev.EveliusSettings.AnyMoodRemoved.OrderByDescending(r => r))
+                    if (removed >= 0 && removed < pickRandom.Count) pickRandom.RemoveAt(removed);
             }
-            ev.EveliusSettings.AnyMoodRemoved.Add(ev.RandomMethod(pickRandom));
+            int picked = ev.RandomMethod(pickRandom);
+            foreach (int removed in ev.EveliusSettings.AnyMoodRemoved.OrderBy(r => r))
+                if (picked >= 0 && removed >= 0 && removed <= picked) picked++;
+            ev.EveliusSettings.AnyMoodRemoved.Add(picked);
         }
         
         private static void AnyChest(EveliusController ev) {

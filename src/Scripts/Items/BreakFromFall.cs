@@ -67,7 +67,7 @@ namespace LuckyTower.Items
                     m_item.OnGetHitEvent -= m_pushAction;
                     m_item.OnGetHitEvent -= m_hitAction;
                 }
-                else if (m_item != null && !m_active)
+                else if (m_item != null && value && !m_active)
                 {
                     m_item.OnGroundEvent += m_dropAction;
                     m_item.OnDropEvent += m_throwAction;

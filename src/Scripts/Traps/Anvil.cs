@@ -252,7 +252,7 @@ namespace LuckyTower.Traps
         {
             if (m_currentAnvilBehaviour != AnvilBehaviour.hanging)
             {
-                yield return null;
+                yield break;
             }
 
             float timer = 0.0f;

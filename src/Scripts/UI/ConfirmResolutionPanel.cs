@@ -73,7 +73,8 @@ namespace LuckyTower.UI
             {
                 yield return null;
 
-                string text = m_confirmButton.Settings.ButtonName.GetComponent<LocalizedTexts>().GetText();
+                DataManager.Instance.GlobalSettings.UILocaDictionary.TryGetValue(m_confirmButton.Settings.ButtonName.GetComponent<LocalizeText>().Key, out GlobalSettings.LocalizedTexts loca);
+                string text = loca.GetText();
                 m_confirmButton.Settings.ButtonName.text = $"{text} ({Mathf.CeilToInt(m_revertTime - t)})";
             }
 

@@ -766,6 +766,7 @@ namespace LuckyTower
             m_control.SetActive(false);
             m_graphics.SetActive(false);
             m_sound.SetActive(false);
+            m_other.SetActive(false);
             m_buttonPanel.SetActive(true);
             GameManager.Instance.Player.Stats.InputAllowed = m_inputWasAllowed;
             GameManager.Instance.Player.Components.DialogueManager.UnPause(DialogueManager.PauseTypes.Menu);

@@ -164,7 +164,7 @@ namespace LuckyTower.Village
                 if (x >= m_monsterList.Count) break;
                 if (x >= m_monsterPositions.Length)
                 {
-                    Destroy(m_monsterList[x]);
+                    Destroy(m_monsterList[x].gameObject);
                     continue;
                 }
                 Enemy monster = m_monsterList[x];

@@ -141,6 +141,9 @@ public class AchievementManager : MonoBehaviour
         var EnemiesDeathTracker = new EnemyDeathDummyAchievementTracker();
         EnemiesDeathTracker.Initialize();
         m_achievementTrackers.Add(EnemiesDeathTracker);
+        var loggingTracker = new LoggingDummyAchievementTracker();
+        loggingTracker.Initialize();
+        m_achievementTrackers.Add(loggingTracker);
     }
 
     #endregion

@@ -38,7 +38,7 @@ namespace LuckyTower.CharacterSystem
             m_character.Components.Animator.RemoveFXonDeath();
 
             //cancel ease effect on camera if C1 (naturally drunk witch) dies
-            if (m_character.StatusEffects.CurrentStatus.Contains(Status.Drunk) && Player.VonWansts[0].CharacterName == LocaDatabase.Characters.Wanst && Player.VonWansts[0].CharacterName == LocaDatabase.Characters.Monster)
+            if (m_character.StatusEffects.CurrentStatus.Contains(Status.Drunk) && (Player.VonWansts[0].CharacterName == LocaDatabase.Characters.Wanst || Player.VonWansts[0].CharacterName == LocaDatabase.Characters.Monster))
             {
                 m_character.StatusEffects.EaseOutCamera();
             }
@@ -569,7 +569,7 @@ namespace LuckyTower.CharacterSystem
                 if (!GameManager.Instance.RespawnSettings.Respawn)
                 {
                     CameraManager.Instance.VirtualCamera.Follow = null;
-                    GameManager.Instance.ShowDeathUI(1f, GameManager.Instance.SceneName == GameData.SceneName.Master || FileReadWrite.ReadBinaryFile<VillageData>(FilePaths.VillageData).EndScreen != VillageManager.EndScreenType.Funeral);
+                    GameManager.Instance.ShowDeathUI(1f, GameManager.Instance.SceneName == GameData.SceneName.Master || DataManager.Instance.VillageData.EndScreen != VillageManager.EndScreenType.Funeral);
                     AudioManager.Instance.StopMusic();
                 }
             }

@@ -400,7 +400,7 @@ public class Ragdoll : MonoBehaviour
             obj.SetActive(m_trousersActive);
         }
 
-        if (PlayerPrefs.GetInt("underpants") == 1)
+        if (DataManager.Instance.GlobalSettings.Underpants)
         {
             foreach (GameObject obj in underpants_Graphics)
             {

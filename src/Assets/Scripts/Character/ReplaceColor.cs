@@ -231,7 +231,7 @@ public class ReplaceColor : MonoBehaviour
                 if (r2.name.Contains("body")
                     && r2.gameObject.TryGetComponent(out SpriteResolver resolver)
                     && resolver.GetCategory() != "Nude")
-                    return;
+                    continue;
 
                 r2.material = m;
             }
@@ -419,7 +419,7 @@ public class ReplaceColor : MonoBehaviour
             if (!r.material.name.Contains("rmor"))
             {
                 if (r.name.Contains("body") && r.gameObject.TryGetComponent(out SpriteResolver resolver) && resolver.GetCategory() != "Nude")
-                    return;
+                    continue;
 
                 r.material = goldMaterial;
             }

@@ -159,10 +159,7 @@ namespace LuckyTower.CharacterSystem
                 
                 RollForLoot();
             }
-            if (objectsToLoot.Count > NumberOfItemsDropped)
-            {
-                NumberOfItemsDropped = objectsToLoot.Count;
-            }
+            NumberOfItemsDropped = objectsToLoot.Count;
 
             if (LootAttachedTo != null)
             {

@@ -20,7 +20,7 @@ public class Helmet : MonoBehaviour
                 m_spriteRenderer.sprite = HelmetItem.GetCurrentDamageSprite(value < 0 ? 0 : value) ?? m_spriteRenderer.sprite;
             }
 
-            if (Owner != null && Owner.Stats.CurrentArmorInstance == this)
+            if (Owner != null && Owner.Stats.CurrentHelmetInstance == this)
             {
                 if (Owner.CharacterName == LocaDatabase.Characters.Wanst || Owner.Stats.CharacterType == CharacterTypes.Companion || Owner.Stats.CharacterType == CharacterTypes.Enemy)
                 {

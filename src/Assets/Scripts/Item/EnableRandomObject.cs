@@ -79,7 +79,8 @@ public class EnableRandomObject : MonoBehaviour
         
         if (m_disableOthers)
             foreach (var obj in m_objects)
-                obj.Element.SetActive(disableRandomObject);
+                if (obj.Element != go)
+                    obj.Element.SetActive(disableRandomObject);
             
         // destroys unused objects from scene
         if (m_destroyUnused)

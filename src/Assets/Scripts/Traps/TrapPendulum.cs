@@ -37,7 +37,7 @@ namespace LuckyTower.Traps
         private Animator m_animation;
 
         // ----- [  Getter/Setter  ] -----
-        public float Rotation => m_rotation;
+        public float Rotation => Mathf.DeltaAngle(0f, transform.eulerAngles.z);
         public bool OnWayDown { get; set; }
         public PendulumTypes PendulumType => m_pendulumType;
 

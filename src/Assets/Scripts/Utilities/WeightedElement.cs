@@ -97,11 +97,12 @@ namespace LuckyTower.Utilities
                 }
             }
             //In case we didn't find the element
+            WeightedElement<T> first = elements[0];
             if (remove)
             {
-                elements.Remove(elements[0]);
+                elements.Remove(first);
             }
-            return elements[0];
+            return first;
         }
     
         /// <summary> Gets one of the given weighted elements that is not excluded, with probability proportional to its

@@ -217,7 +217,7 @@ public class Waypoint : MonoBehaviour
             
             if (playerCharacter.Stats.CurrentWeaponType != WeaponType.None && playerCharacter.Stats.CurrentWeapon.IsAlive && ai.Stats.TrapEnterWaypoint != null)
             {
-                if (ai.Stats.TrapEnterWaypoint == this || ai.Stats.TrapEnterWaypoint.ActivateAfter[0] == this )
+                if (ai.Stats.TrapEnterWaypoint == this || ai.Stats.TrapEnterWaypoint.ActivateAfter.Length > 0 && ai.Stats.TrapEnterWaypoint.ActivateAfter[0] == this )
                 {
                     ai.Stats.ClearWaypoints();
                 }
@@ -460,7 +460,7 @@ public class Waypoint : MonoBehaviour
                         if (AheadTrap.transform.localScale.x > 0 && ((AheadTrap as TrapPendulum).Rotation > 0 && AheadTrap.transform.position.x < transform.position.x ||
                             (AheadTrap as TrapPendulum).Rotation < 0 && AheadTrap.transform.position.x > transform.position.x) ||
                             (AheadTrap.transform.localScale.x < 0 && ((AheadTrap as TrapPendulum).Rotation < 0 && AheadTrap.transform.position.x > transform.position.x ||
-                            (AheadTrap as TrapPendulum).Rotation < 0 && AheadTrap.transform.position.x > transform.position.x)))
+                            (AheadTrap as TrapPendulum).Rotation > 0 && AheadTrap.transform.position.x < transform.position.x)))
                         {
                             Player.CurrentPlayer.Components.DialogueManager.PlayActionOneliner($"{(AheadTrap as TrapPendulum).PendulumType}pendulum_almostkilled");
                             DebugX.LogWarning("Von Wanst says something about just cloesly escaping a pendulum", DebugX.Team.Braretra);
@@ -657,7 +657,7 @@ public class Waypoint : MonoBehaviour
                                 if (ai.Stats.Waypoints.Peek() == EvaluateWaypoints[i])
                                 {
                                     ai.Stats.RemoveWaypoint();
-                                    i = 0;
+                                    i = -1;
                                 }
                             }
                         }
@@ -802,7 +802,7 @@ public class Waypoint : MonoBehaviour
     {
         if (checkViewDirection)
         {
-            return (ai.Stats.Direction.x > 1 ? transform.position.x > ai.transform.position.x : transform.position.x < ai.transform.position.x) && CheckEnterDirection();
+            return (ai.Stats.Direction.x > 0 ? transform.position.x > ai.transform.position.x : transform.position.x < ai.transform.position.x) && CheckEnterDirection();
         }
 
         return (EnterDirection == EnterDirections.Left && transform.position.x > ai.transform.position.x) ||

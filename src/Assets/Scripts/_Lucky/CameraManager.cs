@@ -739,6 +739,7 @@ namespace LuckyTower
             TurnOffVignetteOccluders();
             
             StopAllCoroutines();
+            m_circleRoutine = null;
             StartCoroutine(ExecuteCameraShakes());
             if (m_useCircle)
             {
@@ -758,6 +759,7 @@ namespace LuckyTower
             TurnOffVignetteOccluders();
             
             StopAllCoroutines();
+            m_circleRoutine = null;
             StartCoroutine(ExecuteCameraShakes());
             if (m_useCircle)
             {
@@ -953,7 +955,7 @@ namespace LuckyTower
                 {
                     if (kvp == null)
                     {
-                        yield return null;
+                        continue;
                     }
 
                     if (kvp.InternalTimer >= kvp.Duration)
@@ -1031,9 +1033,9 @@ namespace LuckyTower
 
         private System.Collections.IEnumerator FadeBackground(float duration, bool fadeIn, float target = 1)
         {
-            float start = BackgroundRenderer.color.a;
-            start = fadeIn ? target : start;
-            target = fadeIn ? start : target;
+            float current = BackgroundRenderer.color.a;
+            float start = fadeIn ? target : current;
+            target = fadeIn ? current : target;
             float time = 0;
 
             if (FogSystem.Instance)

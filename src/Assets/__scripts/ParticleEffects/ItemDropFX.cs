@@ -23,6 +23,7 @@ public class ItemDropFX : MonoBehaviour
                     itemHitFX.transform.position = fxPosition;
                     itemHitFX.Play();
                     needToInstantiateNew = false;
+                    break;
                 }
 
             }

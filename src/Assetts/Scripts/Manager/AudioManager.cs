@@ -211,7 +211,7 @@ namespace LuckyTower
                 {
                     foreach (var item in soundShit.DropSoundCombinations)
                     {
-                        m_dropMaterialSounds.Add(item.Key, item.Value);
+                        m_dropMaterialSounds[item.Key] = item.Value;
                     }
                 }
 
@@ -219,7 +219,7 @@ namespace LuckyTower
                 {
                     foreach (var item in soundShit.HitSoundCombinations)
                     {
-                        m_hitMaterialSounds.Add(item.Key, item.Value);
+                        m_hitMaterialSounds[item.Key] = item.Value;
                     }
                 }
 
@@ -227,7 +227,7 @@ namespace LuckyTower
                 {
                     foreach (var item in soundShit.BreakSoundCombinations)
                     {
-                        m_breakMaterialSounds.Add(item.Key, item.Value);
+                        m_breakMaterialSounds[item.Key] = item.Value;
                     }
                 }
 

@@ -487,11 +487,11 @@ namespace LuckyTower
 
         IEnumerator CreateNextSegmentRoutine(TowerSegment segment, System.Action afterCreateAction = null)
         {
-            int nextSegment = (int)segment + 1;
+            int id = segment == TowerSegment.Exit ? m_exitID : segment == TowerSegment.Cave ? m_firstCaveID : segment == TowerSegment.Balcony ? m_balconyID : m_firstDungeonID + (segment - TowerSegment.DungeonOne);
             CurrentlyCreating = (int)segment;
 
-            if (nextSegment >= m_segmentList.Count ||
-                (m_segmentList[(int)segment].Created && segment != TowerSegment.Balcony))
+            if (id >= m_segmentList.Count ||
+                (m_segmentList[id].Created && segment != TowerSegment.Balcony))
             {
                 afterCreateAction?.Invoke();
                 yield break;
@@ -536,7 +536,7 @@ namespace LuckyTower
                     }
             }
 
-            m_segmentList[(int)segment].Created = true;
+            m_segmentList[id].Created = true;
 
             yield return null;
 
@@ -554,13 +554,13 @@ namespace LuckyTower
                 };
             }
 
-            if (m_segmentList[(int)segment].ExitRoom)
+            if (m_segmentList[id].ExitRoom)
             {
-                Room exit = m_segmentList[(int)segment].ExitRoom;
+                Room exit = m_segmentList[id].ExitRoom;
 
                 if (segment == TowerSegment.DungeonFour)
                 {
-                    m_segmentList[(int)segment].ExitRoom.OnPlayerEntersFirst += (() =>
+                    m_segmentList[id].ExitRoom.OnPlayerEntersFirst += (() =>
                     {
                         CreateNextSegment(TowerSegment.Exit);
                     });
@@ -575,18 +575,18 @@ namespace LuckyTower
                 }
                 else if (segment != TowerSegment.Balcony)
                 {
-                    m_segmentList[(int)segment].ExitRoom.OnPlayerEntersFirst += (() =>
+                    m_segmentList[id].ExitRoom.OnPlayerEntersFirst += (() =>
                     {
                         CreateNextSegment(segment + 1);
                     });
                 }
 
-                if (m_segmentList[(int)segment - 1].ExitRoom && m_segmentList[(int)segment - 1].ExitRoom.EndElement)
+                if (m_segmentList[id - 1].ExitRoom && m_segmentList[id - 1].ExitRoom.EndElement)
                 {
-                    StartNewSegmentTrigger trigger = m_segmentList[(int)segment - 1].ExitRoom.EndElement.GetComponentInChildren<StartNewSegmentTrigger>();
+                    StartNewSegmentTrigger trigger = m_segmentList[id - 1].ExitRoom.EndElement.GetComponentInChildren<StartNewSegmentTrigger>();
                     if (trigger != null)
                     {
-                        trigger.TargetRoom = m_segmentList[(int)segment].StartRoom;
+                        trigger.TargetRoom = m_segmentList[id].StartRoom;
                     }
                 }
             }

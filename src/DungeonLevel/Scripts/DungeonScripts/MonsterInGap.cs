@@ -65,7 +65,7 @@ public class MonsterInGap : MonoBehaviour
             {
                 if(col.gameObject.GetComponentInChildren<MonsterInGapTrigger>() != null || col.gameObject.GetComponent<MonsterInGapTrigger>()!=null)
                 {
-                    return;
+                    continue;
                 }
 
                 honkHandler.HonkReaction(transform.position);

@@ -3,7 +3,7 @@ using LuckyTower.CharacterSystem;
 using LuckyTower.RoomGeneration;
 using UnityEngine;
 
-public class ConveyorProfile : MonoBehaviour
+public class ConveyorProfile
 {
     public Character Character;
     public float SavedMultiplier;
@@ -153,7 +153,6 @@ public class ConveyorBeltManager : MonoBehaviour
             character.Character.StatusEffects.OnAddStatus -= character.FastStatusChange;
             character.Character.StatusEffects.OnRemoveStatus -= character.FastStatusChange;
             m_storedCharacters.Remove(characterID);
-            Destroy(character);
         }
     }
 }

@@ -125,16 +125,17 @@ namespace LuckyTower.Evelius
                 };
 
                 System.Action PlayerExits = null;
+                var cloudRoom = GameManager.Instance.CurrentRoom;
 
                 PlayerExits = () =>
                 {
                     if (cloud != null && cloud.gameObject != null)
                         Destroy(cloud.gameObject);
 
-                    GameManager.Instance.CurrentRoom.OnPlayerEnters -= PlayerExits;
+                    cloudRoom.OnPlayerExits -= PlayerExits;
                 };
 
-                GameManager.Instance.CurrentRoom.OnPlayerEnters += PlayerExits;
+                cloudRoom.OnPlayerExits += PlayerExits;
             }
         }
 

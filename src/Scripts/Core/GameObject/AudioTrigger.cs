@@ -153,9 +153,9 @@ public class AudioTrigger : MonoBehaviour
         if (Player.CurrentPlayer != null && m_companion.Count > 0 && UtilityFunctions.TryGetComponentInParent(collision.gameObject, out Character companion) &&
             companion.gameObject.tag == m_companionTag && m_companion[0] != null && MoveEyes)
         {
-            m_companion[0].Utilities.Delay = m_delayReset;
-            m_companion[0].Utilities.ObjectNearCharacter = null;
-            m_companion.Remove(m_companion[0]);
+            companion.Utilities.Delay = m_delayReset;
+            companion.Utilities.ObjectNearCharacter = null;
+            m_companion.Remove(companion);
         }
         if (!m_inList)
         {

@@ -134,7 +134,7 @@ public class CrusherManager : DungeonEndCrusherMisc
                 if (m_roomCrushers[2].gameObject.activeInHierarchy && !m_roomCrushers[2].Moving)
                     m_roomCrushers[2].StartCrusher();
             }
-            else if (x > m_doorC.transform.position.x)
+            else if (x < m_doorC.transform.position.x)
             {
                 m_doorCCollider.enabled = false;
             }

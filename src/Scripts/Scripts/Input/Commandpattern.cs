@@ -224,6 +224,18 @@ public class CommandPattern : ScriptableObject
             l_commands.Add(swapCommand);
         }
 
+        if (CanTalk)
+        {
+            if (talkCommand == null)
+            {
+                talkCommand = new TalkCommand(character, RewiredConsts.InputActions.Talk);
+                talkCommand.TimeHoldToActivate = TalkProperties.TimeHoldToActivate;
+                talkCommand.CommandCooldownTime = TalkProperties.CommandCooldownTime;
+            }
+
+            l_commands.Add(talkCommand);
+        }
+
         if (CanEnterDoor)
         {
             if(enterDoorCommand == null)

@@ -28,6 +28,7 @@ namespace LuckyTower.UI
 
             if (Player.CurrentPlayer != null && Player.CurrentPlayer.Stats.ItemToPickUp != null && Player.CurrentPlayer.Stats.ItemToPickUp.CompareTag("Coin") && HasTargetGoldSack())
             {
+                m_sackToFill.OnAddGold -= equipAction;
                 m_sackToFill.OnAddGold += equipAction;
                 m_spriteOffset.x = Mathf.Abs(Player.CurrentPlayer.Stats.ItemToPickUp.transform.position.x - Player.CurrentPlayer.transform.position.x);
                 ConditionMet();

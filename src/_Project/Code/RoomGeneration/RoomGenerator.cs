@@ -1752,7 +1752,7 @@ namespace LuckyTower.RoomGeneration
             m_currentRoom.OutPoint = endElement.OutPointWorld;
 
 
-            for (int i = 0; i < m_rules.Count; i++)
+            for (int i = m_rules.Count - 1; i >= 0; i--)
             {
                 if (m_rules[i])
                 {

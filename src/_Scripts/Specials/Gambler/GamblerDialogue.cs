@@ -55,6 +55,7 @@ public class GamblerDialogue : DialogueTrigger, ITransformReaction
     Action OnPlayerEntersFirstHandler;
     Action OnPlayerExitsHandler;
     Action<int> OnWeightChangedHandler;
+    void OnWeightChanged(int x) => OnWeightChangedHandler?.Invoke(x);
     Action ItemEventHandler;
     Action OnGameEnd;
     Action<Character> OnPickupPrize;
@@ -309,6 +310,7 @@ public class GamblerDialogue : DialogueTrigger, ITransformReaction
         {
             case GameState.PlayerPoint:
             case GameState.PlayerMatch:
+            case GameState.Tie:
                 m_gambler.PlayerPicked();
                 yield return StartCoroutine(DialogueManager.PlayDialogueRoutine(null, m_audioComponents, r));
                 break;
@@ -559,7 +561,7 @@ public class GamblerDialogue : DialogueTrigger, ITransformReaction
         };
 
 
-        m_triggerPlate.OnWeightIncreased += OnWeightChangedHandler;
+        m_triggerPlate.OnWeightIncreased += OnWeightChanged;
         m_gambler.SetPickupEvents += ItemEventHandler;
     }
 
@@ -596,7 +598,7 @@ public class GamblerDialogue : DialogueTrigger, ITransformReaction
         if (m_triggerPlate != null)
         {
 
-            m_triggerPlate.OnWeightIncreased -= OnWeightChangedHandler;
+            m_triggerPlate.OnWeightIncreased -= OnWeightChanged;
         }
 
         if (m_gambler != null)

@@ -60,6 +60,9 @@ namespace UnityEngine
         public void AddClip(AnimationClip clip) { m_clips.Add(clip); }
         /// <summary>Stand-in: declares a parameter.</summary>
         public void AddParameter(string name, AnimatorControllerParameterType type) { m_parameters.Add(new AnimatorControllerParameter { name = name, type = type }); }
+        internal readonly Dictionary<int, string> m_triggerTransitions = new Dictionary<int, string>();
+        /// <summary>Stand-in: a transition from any state to toState, taken by the animator's next update once the trigger is set; it consumes the trigger.</summary>
+        public void AddTransition(string trigger, string toState) { m_triggerTransitions[Animator.StringToHash(trigger)] = toState; }
         internal AnimationClip FindClip(int stateHash)
         {
             foreach (var c in animationClips) if (c != null && Animator.StringToHash(c.name) == stateHash) return c;
@@ -144,7 +147,7 @@ namespace UnityEngine
             return h;
         }
 
-        sealed class Param { public AnimatorControllerParameterType type; public string name; public float f; public int i; public bool b; }
+        sealed class Param { public AnimatorControllerParameterType type; public string name; public float f; public int i; public bool b; public int setFrame; }
         sealed class LayerState { public int hash; public float startTime, startNorm; public float weight; }
 
         readonly Dictionary<int, Param> m_params = new Dictionary<int, Param>();
@@ -205,11 +208,19 @@ namespace UnityEngine
             return p;
         }
         public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
-        public void SetBool(int id, bool value) { Get(id, AnimatorControllerParameterType.Bool).b = value; }
+        public void SetBool(int id, bool value) { var p = Get(id, AnimatorControllerParameterType.Bool); p.b = value; p.setFrame = Time.frameCount; }
         public bool GetBool(string name) { return GetBool(StringToHash(name)); }
-        public bool GetBool(int id) { return Declared().TryGetValue(id, out var p) && p.b; }
+        public bool GetBool(int id) { TakeTransitions(); return Declared().TryGetValue(id, out var p) && p.b; }
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
-        public void SetTrigger(int id) { Get(id, AnimatorControllerParameterType.Trigger).b = true; }
+        public void SetTrigger(int id) { var p = Get(id, AnimatorControllerParameterType.Trigger); p.b = true; p.setFrame = Time.frameCount; }
+        // The animator's update after the frame a trigger was set in: the controller's transition on it plays its state and consumes it.
+        void TakeTransitions()
+        {
+            if (m_controller == null || m_controller.m_triggerTransitions.Count == 0) return;
+            foreach (var t in m_controller.m_triggerTransitions)
+                if (Declared().TryGetValue(t.Key, out var p) && p.type == AnimatorControllerParameterType.Trigger && p.b && p.setFrame < Time.frameCount)
+                { p.b = false; Play(StringToHash(t.Value), 0, 0f); }
+        }
         public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
         public void ResetTrigger(int id) { Get(id, AnimatorControllerParameterType.Trigger).b = false; }
         public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
@@ -258,6 +269,7 @@ namespace UnityEngine
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
+            TakeTransitions();
             var l = Layer(layerIndex);
             var clip = m_controller != null ? m_controller.FindClip(l.hash) : null;
             s_names.TryGetValue(l.hash, out var n);

@@ -75,7 +75,7 @@ namespace LuckyTower.UI
             if (m_followUpHint != null)
             {
                 Vector2 go;
-                go.x = m_followUpHint.HintOffset.x + Player.CurrentPlayer.transform.position.x * Player.CurrentPlayer.transform.localScale.x;
+                go.x = Player.CurrentPlayer.transform.position.x + m_followUpHint.HintOffset.x * Player.CurrentPlayer.transform.localScale.x;
                 go.y = m_followUpHint.HintOffset.y + Player.CurrentPlayer.transform.position.y;
                 m_followUpHint = Instantiate(m_followUpHint, go, Quaternion.identity, Player.CurrentPlayer.transform);
             }

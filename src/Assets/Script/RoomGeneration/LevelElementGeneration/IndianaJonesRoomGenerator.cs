@@ -105,8 +105,8 @@ public class IndianaJonesRoomGenerator : MonoBehaviour
     {
         float timePerPlatform = 1;
         IndianaJonesSpikes spikes = ceilingSpikeParent.GetComponent<IndianaJonesSpikes>();
-        spikes.DescendSpeed = spikes.Height / (numElements * timePerPlatform);
         spikes.NumberOfElements = numElements;
+        spikes.DescendSpeed = spikes.Height / (numElements * timePerPlatform);
     }
 
     /// <summary>

@@ -334,7 +334,7 @@ namespace LuckyTower.RoomGeneration
 
         private IEnumerator MoveUpItemCoroutine(int column, int row)
         {
-            Vector3 goal = m_objects[column][row].transform.parent.localPosition + m_positions[column][row];
+            Vector3 goal = m_positions[column][row];
             Vector3 direction = (goal - m_objects[column][row].transform.localPosition).normalized;
             while (Vector3.Distance(goal, m_objects[column][row].transform.localPosition) > c_epsilon)
             {

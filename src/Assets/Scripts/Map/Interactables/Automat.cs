@@ -363,7 +363,7 @@ namespace LuckyTower.RoomGeneration
         
         private void SetWorldScale(Transform obj, Vector3 targetWorldScale)
         {
-            Vector3 parentLossyScale = obj.lossyScale;
+            Vector3 parentLossyScale = obj.parent.lossyScale;
             Vector3 newLocalScale = obj.localScale;
 
             if (parentLossyScale.x != 0f)

@@ -30,7 +30,7 @@ public class DropCommand : Command
 
     public override void GetKey()
     {
-        if (!m_unequipping && character.CharacterName == LuckyTower.LocaDatabase.Characters.Monkey)
+        if (!m_unequipping || character.CharacterName == LuckyTower.LocaDatabase.Characters.Monkey)
         {
             return;
         }

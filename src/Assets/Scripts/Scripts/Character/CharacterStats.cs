@@ -174,7 +174,12 @@ namespace LuckyTower.CharacterSystem
         public GameObject HubClue { get => m_hubClue; set => m_hubClue = value; }
         public ItemAnimationSheet OverrideAnimator { get => m_overrideAnimator; set => m_overrideAnimator = value; }
         public LookAwayStats LookAwayStats { get => m_lookAwayStats; set => m_lookAwayStats = value; }
-        public List<Command> Commands { get => m_commands; set => m_commands = value; }
+        /// <summary>The input commands: built from the command pattern (its Can* switches) for this character, else the list set.</summary>
+        public List<Command> Commands
+        {
+            get => m_commandPattern != null && m_character != null ? (m_commands = m_commandPattern.GetCommands(m_character)) : m_commands;
+            set => m_commands = value;
+        }
         public CommandPattern CommandPattern { get => m_commandPattern; set => m_commandPattern = value; }
 
         /// <summary>

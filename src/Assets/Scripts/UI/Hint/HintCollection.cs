@@ -67,7 +67,7 @@ namespace LuckyTower.UI
 
             foreach (var hint in m_hintsToInitialize)
             {
-                m_offset.x = (hint.HintObject.HintOffset.x + Player.CurrentPlayer.transform.position.x) * Player.CurrentPlayer.transform.localScale.x;
+                m_offset.x = Player.CurrentPlayer.transform.position.x + hint.HintObject.HintOffset.x * Player.CurrentPlayer.transform.localScale.x;
                 m_offset.y = hint.HintObject.HintOffset.y + Player.CurrentPlayer.transform.position.y;
 
                 Instantiate(hint.HintObject, m_offset, Quaternion.identity, HintManager.Instance.transform);

@@ -656,7 +656,7 @@ namespace LuckyTower.Village
         public void OpenSack()
         {
             GameManager.Instance.Player.Utilities.RemoveCoins(m_currentPrice);
-            GameManager.Instance.Player.Utilities.SpawnCoins(m_currentPrice, m_destroyCoins.transform.position, m_goldDuration, -1.0f);
+            GameManager.Instance.Player.Utilities.SpawnCoins(m_currentPrice, m_destroyCoins.transform.position, 0f, m_goldDuration);
         }
 
         private Dictionary<int, int> ItemListRef => DataManager.Instance.VillageData.PawnshopItems;

@@ -134,7 +134,7 @@ namespace LuckyTower.Traps
             m_lightsOut = false;
             AudioManager.Instance.ReactivateMainTrack();
 
-            foreach (var handler in m_lightsOutHandlers)
+            foreach (var handler in m_lightsOutHandlers.ToList())
             {
                 if (handler != null)
                 {
@@ -191,7 +191,7 @@ namespace LuckyTower.Traps
                
             }
 
-            foreach (var handler in m_lightsOutHandlers)
+            foreach (var handler in m_lightsOutHandlers.ToList())
             {
                 if (handler != null)
                 {

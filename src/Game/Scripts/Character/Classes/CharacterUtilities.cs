@@ -568,7 +568,7 @@ namespace LuckyTower.CharacterSystem
             {
                 int remove = Mathf.Min(m_character.Stats.CurrentGoldSack.CurrentGold, removeAmount);
                  m_character.Stats.CurrentGoldSack.RemoveCoin(remove);
-                m_character.Components.Animator.ChangeGoldSackSprite(GameManager.Instance.Player.Stats.CurrentGoldSack.CurrentGold);
+                m_character.Components.Animator.ChangeGoldSackSprite(m_character.Stats.CurrentGoldSack.CurrentGold);
             }
         }
 
@@ -688,7 +688,7 @@ namespace LuckyTower.CharacterSystem
                 }
                 else if (secondItem.TryGetComponent(out MagicLampSpecialItem secondLamp))
                 {
-                    secondData.BonusValue = secondLamp.Usable ? 1 : 0;
+                    secondData.Value = secondLamp.Usable ? 1 : 0;
                 }
 
                 if (secondItem.GetComponentInChildren<HiveSpecialItem>() != null)

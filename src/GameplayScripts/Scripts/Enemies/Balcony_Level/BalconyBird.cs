@@ -76,7 +76,7 @@ public class BalconyBird : MonoBehaviour
     {
         if (m_isMovementBlocked) return;
         
-        transform.Translate(Vector2.right * m_flyingSpeed * m_directionMultiplier * Time.deltaTime * 2f);
+        transform.Translate(Vector2.right * m_setFlyingSpeed * m_directionMultiplier * Time.deltaTime * 2f);
         m_rigidbody2D.velocity = new Vector2(0, 0);
 
         if ((m_isFlyingToLeft && transform.position.x < m_endPointX) ||

@@ -745,6 +745,7 @@ namespace LuckyTower.CharacterSystem
                 m_lonelyDuration += Time.deltaTime;
                 yield return null;
             }
+            m_lonelyTimer = null;
 
             if (m_character.Stats.Loyality > m_deepestLonelyDrop)
             {
@@ -752,7 +753,7 @@ namespace LuckyTower.CharacterSystem
                 m_lonelyDropCount++;
 
                 if (m_lonelyDropCount < m_maxLonelyDrop)
-                    m_lonelyTimer = GameManager.Instance.Player.StartCoroutine(LeaveCompanionAlone());
+                    m_lonelyTimer = GameManager.Instance.StartCoroutine(LeaveCompanionAlone());
             }
         }
 

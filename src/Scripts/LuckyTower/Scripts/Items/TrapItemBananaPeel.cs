@@ -125,7 +125,7 @@ namespace LuckyTower.Items
       {
         character.Actions.UnequipArmor();
       }
-      float original = GameManager.Instance.Player.Stats.CalculateMovementMultiplier();
+      float original = character.Stats.CalculateMovementMultiplier();
 
       float elapsed = 0.0f;
       if (character.Stats.Direction.x == 0)

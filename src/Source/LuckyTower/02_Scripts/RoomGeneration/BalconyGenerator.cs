@@ -645,7 +645,7 @@ namespace LuckyTower.RoomGeneration
                 }
                 if (windows[currentStep.x, currentStep.y + 1] == BalconyTypes.Window)
                 {
-                    steps.Add(new Vector2Int(currentStep.x, currentStep.y - 1));
+                    steps.Add(new Vector2Int(currentStep.x, currentStep.y + 1));
                 }
                 if (windows[currentStep.x, currentStep.y - 1] == BalconyTypes.Window)
                 {

@@ -324,12 +324,12 @@ public class BridgePlatform : Trap
 
     public void TriggerOpenBridge()
     {
-        m_moveBridgePlatform = true;
+        MoveBridge(true);
     }
 
     public void TriggerCloseBridge()
     {
-        m_moveBridgePlatform = false;
+        MoveBridge(false);
     }
 
     private IEnumerator MoveBridgeCoroutine(bool active)

@@ -267,7 +267,7 @@ public class GamblerBehavior : MonoBehaviour, ILootLocation
         {
             prize.Active = false;
         }
-        prizes[m_indexOfCurrentPrize] = null;
+        if (m_indexOfCurrentPrize >= 0) prizes[m_indexOfCurrentPrize] = null;
         m_doneGambling = true;
         BlindsOpen(false);
         m_playerWon = true;
@@ -429,7 +429,7 @@ public class GamblerBehavior : MonoBehaviour, ILootLocation
     /// <param name="index"> 0 - 2 the index of the prize being interacted with. -1 to reset to new another object can be picked up. </param>
     public void SelectNewPrize(int index)
     {
-        if (index > 3 || m_doneGambling || index == m_indexOfCurrentPrize)
+        if (index >= prizes.Length || m_doneGambling || index == m_indexOfCurrentPrize)
             return;
         
         if (m_indexOfCurrentPrize != -1 && m_indexOfCurrentPrize >= 0 && m_indexOfCurrentPrize < prizes.Length)

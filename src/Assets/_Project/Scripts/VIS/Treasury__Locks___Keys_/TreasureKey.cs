@@ -25,5 +25,8 @@ public class TreasureKey : MonoBehaviour
 
     public void UnlockChest(Damagable item)
     {
+        TreasureChest chest = item.GetComponentInParent<TreasureChest>();
+        if (chest != null && chest.HasLock && chest.SceneNameEqual(m_sceneName))
+            chest.OpenChest(gameObject);
     }
 }

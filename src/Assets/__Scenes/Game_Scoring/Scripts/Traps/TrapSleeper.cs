@@ -459,7 +459,7 @@ public class TrapSleeper : Trap, IHonkHandler
                 m_almostCaught = true;
             }
 
-            if (Player.CurrentPlayer != null && m_playerInAttackRange && !m_damagable.Invincible && Input.GetKeyDown(Player.CurrentPlayer.Stats.CommandPattern.AttackKeys[0].KeyCode))
+            if (Player.CurrentPlayer != null && m_playerInAttackRange && !m_damagable.Invincible && Player.CurrentPlayer.PlayerInput.GetButtonDown((int)Inputs.Action))
             {
                 StartCoroutine(WaitForSurpriseAttack());
             }

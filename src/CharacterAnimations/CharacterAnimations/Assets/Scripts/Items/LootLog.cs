@@ -412,7 +412,7 @@ namespace LuckyTower.Items
                         if (!m_gameStarted)
                         {
                             m_required.Add(new Loot(item.ItemName, item, NumberOfRemainingLoot) { IgnoredLootLocation = lootableObject });
-                            m_required.Last().LatestLootAfter = GetPotentialLootLocations(m_required.Last());
+                            m_required.Last().PotentialDropLocations = GetPotentialLootLocations(m_required.Last());
                             m_required.Last().GuaranteedThisSegment = true;
                             ItemsToFindInThisSegment.Add(m_required.Last());
                         }

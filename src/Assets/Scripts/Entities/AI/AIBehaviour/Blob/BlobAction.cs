@@ -116,7 +116,7 @@ namespace LuckyTower.CharacterSystem {
 
         public void AddItemsToBlob(System.Collections.Generic.List<PickupItem> items, bool instantiate, bool deleteExiting = false) {
             if (deleteExiting) {
-                for (int i = m_itemsInBlob.Count - 1; i >= 0; i--) MonoBehaviour.Destroy(m_itemsInBlob[i]);
+                for (int i = m_itemsInBlob.Count - 1; i >= 0; i--) MonoBehaviour.Destroy(m_itemsInBlob[i].gameObject);
                 m_itemsInBlob.Clear();
             }
 

@@ -182,7 +182,7 @@ public class Hook : Trap
     {
         if (m_killedCharacter)
         {
-            yield return null;
+            yield break;
         }
 
         m_isHookMovingUp = !isGoingDown;

@@ -82,7 +82,8 @@ public class MonsterInWall : MonoBehaviour
     private GameObject m_parentObject;
     private GameObject m_currentGrabingItem;
 
-    private Transform m_currentItemBeforeTransform;
+    private Vector3 m_currentItemBeforePosition;
+    private Quaternion m_currentItemBeforeRotation;
     #endregion
 
 
@@ -376,8 +377,8 @@ public class MonsterInWall : MonoBehaviour
             m_currentGrabingItem.gameObject.GetComponent<PickupItem>().EnableItemPush = true;
 
             m_currentGrabingItem.transform.localScale = new Vector3(1f, 1f, 1f);
-            m_currentGrabingItem.transform.localPosition = m_currentItemBeforeTransform.localPosition;
-            m_currentGrabingItem.transform.localRotation = m_currentItemBeforeTransform.localRotation;
+            m_currentGrabingItem.transform.localPosition = m_currentItemBeforePosition;
+            m_currentGrabingItem.transform.localRotation = m_currentItemBeforeRotation;
 
             // Make the object movable
             m_currentGrabingItem.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Dynamic;
@@ -535,7 +536,8 @@ public class MonsterInWall : MonoBehaviour
             m_grabItemCollider.enabled = false;
             m_currentGrabingItem.gameObject.GetComponent<PickupItem>().EnablePickup = false;
             m_currentGrabingItem.gameObject.GetComponent<PickupItem>().EnableItemPush = false;
-            m_currentItemBeforeTransform = m_currentGrabingItem.transform;
+            m_currentItemBeforePosition = m_currentGrabingItem.transform.localPosition;
+            m_currentItemBeforeRotation = m_currentGrabingItem.transform.localRotation;
             m_currentGrabingItem.transform.parent = m_itemAttachment.transform;
 
             // Some weapons could be too heavy, which prompts the player to drop them.
@@ -558,7 +560,8 @@ public class MonsterInWall : MonoBehaviour
         m_grabItemCollider.enabled = false;
         m_currentGrabingItem.gameObject.GetComponent<PickupItem>().EnablePickup = false;
         m_currentGrabingItem.gameObject.GetComponent<PickupItem>().EnableItemPush = false;
-        m_currentItemBeforeTransform = m_currentGrabingItem.transform;
+        m_currentItemBeforePosition = m_currentGrabingItem.transform.localPosition;
+        m_currentItemBeforeRotation = m_currentGrabingItem.transform.localRotation;
 
         // Some weapons could be too heavy, which prompts the player to drop them.
         // Stop the wiggling effect by changing the gravity on the weapon. 

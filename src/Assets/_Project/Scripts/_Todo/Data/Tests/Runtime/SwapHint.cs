@@ -64,8 +64,8 @@ namespace LuckyTower.UI
                     m_itemInHand.OnDropEvent -= dropAction;
                 m_itemInHand = null;
                 Player.CurrentPlayer.Actions.OnSwitchHands -= swapAction;
-                Player.CurrentPlayer.Actions.OnEquip += equipAction;
-                Player.CurrentPlayer.Actions.OnEat += equipAction;
+                Player.CurrentPlayer.Actions.OnEquip -= equipAction;
+                Player.CurrentPlayer.Actions.OnEat -= equipAction;
 
                 AllowInput(true);
 

@@ -198,7 +198,7 @@ namespace LuckyTower.Combat{
             foreach(Character c in companions){
                 if(m_currentFightEnemies.Contains(c)){
                     DebugX.Log($"tried to add {c.Stats.CharacterName} as companion, while also fighting said companion", DebugX.Team.All);
-                    return;
+                    continue;
                 }
                 if(c.Stats.Waypoints.Count > 0){
                     UtilityFunctions.WaitUntil(() => {return c.Stats.Waypoints.Count == 0;}, () => AddCompanion(c));

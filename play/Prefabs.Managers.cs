@@ -1,0 +1,165 @@
+// The GameManager of a game scene with its managers (as prefabs it instantiates), its libraries and settings.
+// MasterScene uses it; Tutorial and VillageScene reuse it with their own scene name, player, spawn point and tower.
+using Cinemachine;
+using LuckyTower.Combat;
+using LuckyTower.Items;
+using LuckyTower.Potions;
+using LuckyTower.UI;
+using UnityEngine;
+using UnityEngine.Audio;
+
+namespace LuckyTower.Play
+{
+    public static partial class Prefabs
+    {
+        /// <summary>What varies per game scene for the GameManager.</summary>
+        public class GameManagerSetup
+        {
+            public GameData.SceneName SceneName = GameData.SceneName.Master;
+            public CharacterSystem.Player PlayerPrefab;
+            public Transform SpawnPoint;
+            /// <summary>The tower generator (MasterScene); null where the scene's rooms are placed by hand.</summary>
+            public SegmentManager SegmentManager;
+        }
+
+        /// <summary>
+        /// Creates the scene's GameManager (live, in the scene being built) with its manager prefabs, libraries and
+        /// settings, then activates it: Awake → Initialize runs now, as when Unity loads the scene.
+        /// </summary>
+        public static GameManager GameManager(GameManagerSetup setup)
+        {
+            EnsureMainCamera();
+            GameObject root = Kit.Object("GameManager");
+            GameManager manager = root.AddComponent<GameManager>();
+            Kit.Set(manager, "m_sceneName", setup.SceneName);
+            Kit.Set(manager, "m_playerPrefab", setup.PlayerPrefab);
+            Kit.Set(manager, "m_spawnPoint", setup.SpawnPoint);
+            Kit.Set(manager, "m_segmentManager", setup.SegmentManager);
+                        using (EngineLoop.BuildingAssets())
+            {
+                Kit.Set(manager, "m_cameraManager", CameraManagerPrefab());
+                Kit.Set(manager, "m_audioManager", AudioManagerPrefab());
+                Kit.Set(manager, "m_uiManager", UIManagerPrefab());
+                Kit.Set(manager, "m_lootLog", LootLogPrefab());
+                Kit.Set(manager, "m_headManager", Kit.Prefab("VonWanstHeadManager").AddComponent<RoomGeneration.VonWanstHeadManager>());
+                Kit.Set(manager, "m_fxManager", Kit.Prefab("FXManager").AddComponent<FXManager>());
+
+                Kit.Set(manager, "m_itemLibrary", Kit.Asset<ItemLibrary>("ItemLibrary"));
+                Kit.Set(manager, "m_videoLibrary", Kit.Asset<VideoLibrary>("VideoLibrary"));
+                Kit.Set(manager, "m_renderLayerLibrary", Kit.Asset<RenderLayerLibrary>("RenderLayerLibrary"));
+                Kit.Set(manager, "m_locaDatabase", Kit.Asset<LocaDatabase>("LocaDatabase"));
+                Kit.Set(manager, "m_colorLibrary", ColorLibraryAsset());
+                Kit.Set(manager, "m_dataLibrary", DataLibraryAsset());
+                Kit.Set(manager, "m_materialLibrary", Kit.Asset<MaterialLibrary>("MaterialLibrary"));
+                Kit.Set(manager, "m_camShakeLibrary", Kit.Asset<CamShakeLibrary>("CamShakeLibrary"));
+                Kit.Set(manager, "m_enemyLibrary", Kit.Asset<EnemyLibrary>("EnemyLibrary"));
+                Kit.Set(manager, "m_monsterColorLibrary", Kit.Asset<MonsterColorLibrary>("MonsterColorLibrary"));
+                Kit.Set(manager, "m_masterMixer", new AudioMixer { name = "MasterMixer" });
+                Kit.Set(manager, "m_combatSettings", Kit.Asset<CombatSettings>("CombatSettings"));
+                Kit.Set(manager, "m_potionSettings", Kit.Asset<PotionSettings>("PotionSettings"));
+            }
+            root.SetActive(true);
+            return manager;
+        }
+
+        /// <summary>
+        /// The run's lasting services (kept with DontDestroyOnLoad by their own Awake): AchievementManager and
+        /// RunTimeTracker, created here when no earlier scene brought them.
+        /// </summary>
+        public static void RunServices()
+        {
+            if (Object.FindObjectOfType<AchievementManager>() == null)
+            {
+                GameObject achievements = Kit.Object("AchievementManager");
+                achievements.AddComponent<AchievementManager>();
+                achievements.SetActive(true);
+            }
+            if (Object.FindObjectOfType<RunTimeTracker>() == null)
+            {
+                GameObject tracker = Kit.Object("RunTimeTracker");
+                tracker.AddComponent<RunTimeTracker>();
+                tracker.SetActive(true);
+            }
+        }
+
+        /// <summary>The scene's main camera (Camera.main), with its background and vignette children.</summary>
+        static Camera EnsureMainCamera()
+        {
+            if (Camera.main != null) return Camera.main;
+            GameObject cameraObject = Kit.Object("Main Camera");
+            cameraObject.tag = "MainCamera";
+            cameraObject.transform.position = new Vector3(0f, 0f, -10f);
+            Camera camera = cameraObject.AddComponent<Camera>();
+            camera.orthographic = true;
+            cameraObject.AddComponent<CinemachineBrain>();
+            KitArt.SpriteChild("Background", cameraObject.transform, Vector2.one);
+            KitArt.SpriteChild("Vignette", cameraObject.transform, Vector2.one);
+            cameraObject.SetActive(true);
+            return camera;
+        }
+
+        static CameraManager CameraManagerPrefab()
+        {
+            GameObject root = Kit.Prefab("CameraManager");
+            root.AddComponent<CinemachineVirtualCamera>();
+            root.AddComponent<CinemachineConfiner>();
+            root.AddComponent<CinemachineStoryboard>();
+            root.AddComponent<Cinemachine.PostFX.CinemachineVolumeSettings>();
+            return root.AddComponent<CameraManager>();
+        }
+
+        static AudioManager AudioManagerPrefab()
+        {
+            GameObject root = Kit.Prefab("AudioManager");
+            AudioManager audio = root.AddComponent<AudioManager>();
+            Kit.Set(audio, "m_musicTrack", KitArt.Child("Music", root.transform).gameObject.AddComponent<AudioSource>());
+            Kit.Set(audio, "m_sfxSource", KitArt.Child("SFX", root.transform).gameObject.AddComponent<AudioSource>());
+            Kit.Set(audio, "m_audioLibrary", Kit.Asset<AudioLibrary>("AudioLibrary"));
+            return audio;
+        }
+
+        static UIManager UIManagerPrefab()
+        {
+            GameObject root = Kit.Prefab("UIManager");
+            UIManager ui = root.AddComponent<UIManager>();
+            Kit.Set(ui, "m_canvasVersionName", Kit.Prefab("FrameCanvas"));
+            Kit.Set(ui, "m_eventSystem", KitArt.Child("EventSystem", root.transform).gameObject.AddComponent<UnityEngine.EventSystems.EventSystem>());
+            var menuPanel = KitArt.Child("MenuPanel", root.transform).gameObject.AddComponent<CanvasGroup>();
+            menuPanel.alpha = 0f;
+            Kit.Set(ui, "m_menuPanel", menuPanel);
+            return ui;
+        }
+
+        static LootLog LootLogPrefab()
+        {
+            GameObject root = Kit.Prefab("LootLog");
+            LootLog log = root.AddComponent<LootLog>();
+            Kit.Set(log, "m_settings", Kit.Asset<LootSettings>("LootSettings"));
+            return log;
+        }
+
+        /// <summary>One colour compound per tower segment (grey placeholders).</summary>
+        static ColorLibrary ColorLibraryAsset()
+        {
+            ColorLibrary library = Kit.Asset<ColorLibrary>("ColorLibrary");
+            var segments = new ColorLibrary.ColorCompound[8];
+            for (int i = 0; i < segments.Length; i++)
+            {
+                object compound = new ColorLibrary.ColorCompound();
+                Kit.Set(compound, "m_mainColor", Color.gray);
+                Kit.Set(compound, "m_secondaryColor", Color.black);
+                segments[i] = (ColorLibrary.ColorCompound)compound;
+            }
+            Kit.Set(library, "m_segments", segments);
+            return library;
+        }
+
+        static DataLibrary DataLibraryAsset()
+        {
+            DataLibrary library = Kit.Asset<DataLibrary>("DataLibrary");
+            Kit.Set(library, "m_spawnFX", Kit.Prefab("SpawnFX").AddComponent<ParticleSystem>());
+            KitSound.FillClipLists(library);
+            return library;
+        }
+    }
+}

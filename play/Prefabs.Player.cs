@@ -1,0 +1,142 @@
+// The player prefab (Von Wanst): Player (a Character) with the components its code looks up and the stats that let
+// it walk and jump, and the CommandPattern asset that turns Rewired actions into the game's commands.
+using LuckyTower.CharacterSystem;
+using UnityEngine;
+using UnityEngine.Rendering;
+
+namespace LuckyTower.Play
+{
+    public static partial class Prefabs
+    {
+        /// <summary>The player prefab (an asset: GameManager instantiates it at the spawn point).</summary>
+        public static Player PlayerPrefab()
+        {
+            using (EngineLoop.BuildingAssets())
+            {
+                GameObject root = Kit.Prefab("VonWanst");
+                root.layer = Layers.Player;
+                root.tag = "Player";
+                Player player = root.AddComponent<Player>();
+                var body = root.AddComponent<Rigidbody2D>();
+                body.freezeRotation = true;
+                var collider = root.AddComponent<BoxCollider2D>();
+                collider.size = new Vector2(0.6f, 1.6f);
+                collider.offset = new Vector2(0f, 0.8f);
+                root.AddComponent<ObjectLayerSet>();
+                var audio = root.AddComponent<AudioSource>();
+                var sortingGroup = root.AddComponent<SortingGroup>();
+
+                GameObject animatorObject = KitArt.Child("Animator", root.transform).gameObject;
+                animatorObject.AddComponent<Animator>().runtimeAnimatorController = PlayerAnimatorController();
+                CharacterAnimator animator = animatorObject.AddComponent<CharacterAnimator>();
+                SpriteRenderer bodyRenderer = KitArt.SpriteChild("Body", animatorObject.transform, new Vector2(0.6f, 1.6f), new Vector3(0f, 0.8f, 0f));
+
+                Transform shadowObject = KitArt.Child("Shadow", root.transform);
+                shadowObject.gameObject.AddComponent<Animator>();
+                TwoDShadow shadow = shadowObject.gameObject.AddComponent<TwoDShadow>();
+                SpriteRenderer shadowSprite = KitArt.SpriteChild("ShadowSprite", shadowObject, new Vector2(0.8f, 0.2f));
+                DialogueManager dialogue = KitArt.Child("Dialogue", root.transform, new Vector3(0f, 2f, 0f)).gameObject.AddComponent<DialogueManager>();
+                Transform focus = KitArt.Child("CameraFocusPoint", root.transform, new Vector3(0f, 1f, 0f));
+                Transform weapon = KitArt.Child("WeaponAttachment", root.transform, new Vector3(0.3f, 0.8f, 0f));
+                GameObject fogTarget = KitArt.Child("FogTarget", root.transform, new Vector3(0f, 1f, 0f)).gameObject;
+                GameObject pickupObject = KitArt.Child("PickupRange", root.transform, new Vector3(0f, 0.8f, 0f)).gameObject;
+                var pickupRange = pickupObject.AddComponent<CircleCollider2D>();
+                pickupRange.isTrigger = true;
+                pickupRange.radius = 1f;
+                InteractionWindow window = KitArt.Child("InteractionWindow", root.transform, new Vector3(0f, 2.5f, 0f)).gameObject.AddComponent<InteractionWindow>();
+
+                Kit.Set(shadow, "m_character", player);
+                Kit.Set(shadow, "m_fogTarget", fogTarget.transform);
+                Kit.Set(shadow, "m_shadowSprite", shadowSprite.gameObject);
+                Kit.Set(shadow, "m_shadowSpriteAnimated", shadowSprite);
+                Kit.Set(shadow, "m_shadowAnimator", shadowObject.GetComponent<Animator>());
+
+                CharacterComponents components = player.Components;
+                Kit.Set(components, "rigidbody", body);
+                Kit.Set(components, "collider", collider);
+                Kit.Set(components, "animator", animator);
+                Kit.Set(components, "audioSource", audio);
+                Kit.Set(components, "weaponAttachment", weapon);
+                Kit.Set(components, "m_sortingGroup", sortingGroup);
+                Kit.Set(components, "bodySpriteRenderer", bodyRenderer);
+                Kit.Set(components, "m_dialogueManager", dialogue);
+                Kit.Set(components, "m_twoDShadow", shadow);
+                Kit.Set(components, "m_cameraFocusPoint", focus);
+                Kit.Set(components, "m_fogTarget", fogTarget);
+                Kit.Set(components, "m_pickupRange", pickupRange);
+                Kit.Set(components, "m_interactionWindow", window);
+                // The mouth's two tooth holes (hidden while entering a door: CharacterAction.EnterDoorAnimation).
+                Kit.Set(components, "m_toothHole1", KitArt.SpriteChild("ToothHole1", animatorObject.transform, new Vector2(0.1f, 0.1f), new Vector3(0.1f, 1.4f, 0f)).gameObject);
+                Kit.Set(components, "m_toothHole2", KitArt.SpriteChild("ToothHole2", animatorObject.transform, new Vector2(0.1f, 0.1f), new Vector3(0.2f, 1.4f, 0f)).gameObject);
+                Kit.Set(components, "groundLayer", (LayerMask)(1 << Layers.Ground));
+                Kit.Set(components, "doorLayer", (LayerMask)(1 << Layers.Door));
+                Kit.Set(components, "pickUpLayer", (LayerMask)(1 << Layers.Items));
+                Kit.Set(components, "m_oneWayLayer", (LayerMask)(1 << Layers.OneWayPlatforms));
+                Kit.Set(components, "groundCheckDistance", 0.1f);
+                Kit.Set(components, "knockbackEaseOut", AnimationCurve.Linear(0f, 1f, 1f, 0f));
+
+                var mixer = new UnityEngine.Audio.AudioMixer { name = "PlayerMixer" };
+                Kit.Set(player.Sounds, "m_audioMixer", mixer);
+                Kit.Set(player.Sounds, "m_soundEffectsOneShotSource", audio);
+                Kit.Set(player.Sounds, "m_walkSoundSource", audio);
+                Kit.Set(player.Sounds, "m_equipmentSoundSource", audio);
+                Kit.Set(player.Sounds, "m_hurtSoundSource", audio);
+                Kit.Set(player.Sounds, "m_animationSource", audio);
+                Kit.Set(player.Sounds, "m_characterSounds", KitSound.FillClipLists(Kit.Asset<LuckyTower.Sound.CharacterSoundList>("WanstSounds")));
+                KitSound.FillClipLists(player.Sounds);
+
+                CharacterStats stats = player.Stats;
+                Kit.Set(stats, "m_characterType", CharacterTypes.Player);
+                Kit.Set(stats, "m_characterName", "VonWanst");
+                Kit.Set(stats, "m_health", 3);
+                Kit.Set(stats, "m_movementSpeed", 2.5f);
+                Kit.Set(stats, "m_clampSpeed", 20f);
+                Kit.Set(stats, "m_jumpForce", 7f);
+                Kit.Set(stats, "m_canFall", true);
+                Kit.Set(stats, "m_falldamageThreshold", -25f);
+                Kit.Set(stats, "m_movementSmoothIn", AnimationCurve.Linear(0f, 0f, 0.2f, 1f));
+                Kit.Set(stats, "m_movementCurve", AnimationCurve.Linear(0f, 1f, 1f, 1f));
+                Kit.Set(stats, "m_commandPattern", CommandPatternAsset());
+                Kit.Set(stats, "m_standardWeapon", FistPrefab());
+                Kit.Set(player, "m_character", LocaDatabase.Characters.Wanst);
+                return player;
+            }
+        }
+
+        /// <summary>
+        /// The player's animator controller, reduced to what the game's code waits on: the EnterDoor trigger, taken
+        /// by the transition to the "enterDoor" state (which consumes it, as GameManager.EnterDoorRoutine waits for).
+        /// </summary>
+        static RuntimeAnimatorController PlayerAnimatorController()
+        {
+            var controller = new RuntimeAnimatorController { name = "VonWanstController", defaultState = "idle" };
+            controller.AddClip(new AnimationClip { name = "idle", isLooping = true });
+            controller.AddClip(new AnimationClip { name = "enterDoor", length = 0.5f });
+            controller.AddParameter("EnterDoor", AnimatorControllerParameterType.Trigger);
+            controller.AddTransition("EnterDoor", "enterDoor");
+            return controller;
+        }
+
+        /// <summary>The player's bare hands: the standard weapon that the player holds when it holds nothing else.</summary>
+        static Weapon FistPrefab()
+        {
+            GameObject root = Kit.Prefab("Fist");
+            return root.AddComponent<Weapon>();
+        }
+
+        /// <summary>The player's input: walk, jump, jump down and enter doors, by the Rewired actions.</summary>
+        public static CommandPattern CommandPatternAsset()
+        {
+            CommandPattern pattern = Kit.Asset<CommandPattern>("PlayerCommandPattern");
+            pattern.CanJump = true;
+            pattern.CanJumpDown = true;
+            pattern.CanEnterDoor = true;
+            // A hold time below 0 fires a command on the frame its key goes down (CharacterUtilities.HandleInput waits
+            // while the time held is <= the hold time, so 0 would still ask for a second frame of holding).
+            pattern.JumpProperties = new CommandProperties { TimeHoldToActivate = -1f };
+            pattern.JumpDownProperties = new CommandProperties { TimeHoldToActivate = -1f };
+            pattern.EnterDoorProperties = new CommandProperties { TimeHoldToActivate = -1f };
+            return pattern;
+        }
+    }
+}

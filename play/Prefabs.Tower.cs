@@ -1,0 +1,203 @@
+// The tower's content for MasterScene: one segment configuration and the fewest room templates that SegmentManager
+// and RoomGenerator need to build the first segment for a seed (a start hub with three doors; entrance, platform,
+// end and exit elements; a wall), each with blank placeholder art and the colliders the player walks on.
+using System.Collections.Generic;
+using LuckyTower.Evelius;
+using LuckyTower.Utilities;
+using LuckyTower.RoomGeneration;
+using UnityEngine;
+
+namespace LuckyTower.Play
+{
+    public static partial class Prefabs
+    {
+        /// <summary>The layers that the scenes' colliders use (names as the game's code asks for them).</summary>
+        public static class Layers
+        {
+            public const int Ground = 8, Player = 9, Door = 10, Wall = 11, Items = 12, OneWayPlatforms = 13, Room = 14;
+
+            public static void Name()
+            {
+                LayerMask.SetLayerName(Ground, "Ground");
+                LayerMask.SetLayerName(Player, "Player");
+                LayerMask.SetLayerName(Door, "Door");
+                LayerMask.SetLayerName(Wall, "Wall");
+                LayerMask.SetLayerName(Items, "Items");
+                LayerMask.SetLayerName(OneWayPlatforms, "OneWayPlatforms");
+                LayerMask.SetLayerName(Room, "Room");
+            }
+        }
+
+        const float c_elementWidth = 6f;
+        const float c_roomHeight = 8f;
+
+        /// <summary>The SegmentManager prefab with its RoomGenerator and the content of the first segment (Dungeon 1, one floor).</summary>
+        public static SegmentManager SegmentManagerPrefab(int seed)
+        {
+            using (EngineLoop.BuildingAssets())
+            {
+                SegmentConfiguration config = DungeonOneConfiguration();
+                ConfigList configList = Kit.Asset<ConfigList>("DungeonOneConfigs");
+                Kit.Set(configList, "m_configs", new List<WeightedElement<SegmentConfiguration>> { new WeightedElement<SegmentConfiguration>(config) });
+                CaveConfiguration caves = Kit.Asset<CaveConfiguration>("CaveConfiguration");
+                Kit.Set(caves, "m_clusterCount", 0);
+
+                GameObject generatorObject = Kit.Prefab("RoomGenerator");
+                RoomGenerator generator = generatorObject.AddComponent<RoomGenerator>();
+                Kit.Set(generator, "m_roomPrefab", RoomTemplate("Room", false));
+                Kit.Set(generator, "m_companionSettings", Kit.Asset<CompanionSettings>("CompanionSettings"));
+
+                GameObject managerObject = Kit.Prefab("SegmentManager");
+                SegmentManager manager = managerObject.AddComponent<SegmentManager>();
+                Kit.Set(manager, "m_roomGenerator", generator);
+                Kit.Set(manager, "m_configLists", new List<ConfigList> { configList });
+                Kit.Set(manager, "m_topOfTowerConfig", config);
+                Kit.Set(manager, "m_caveConfiguration", caves);
+                Kit.Set(manager, "m_totalFloorCount", 2);
+                Kit.Set(manager, "m_useSeed", true);
+                Kit.Set(manager, "m_seed", seed);
+                return manager;
+            }
+        }
+
+        /// <summary>Dungeon 1 with one floor: the start hub, then rooms of entrance + one platform + end element between two walls.</summary>
+        static SegmentConfiguration DungeonOneConfiguration()
+        {
+            SegmentConfiguration config = Kit.Asset<SegmentConfiguration>("DungeonOne");
+            Kit.Set(config, "m_segment", LuckyTower.SegmentManager.TowerSegment.DungeonOne);
+            Kit.Set(config, "m_floorCount", 1);
+            Kit.Set(config, "m_baseDifficuty", 0);
+            Kit.Set(config, "m_difficultyIncrement", 0);
+            Kit.Set(config, "m_uniqueRoomRange", Vector2Int.zero);
+            Kit.Set(config, "m_gooChance", 0f);
+            Kit.Set(config, "m_enemyDifficulty", new AnimationCurve());
+            Kit.Set(config, "m_floorHUBs", Weighted(StartHub()));
+
+            LevelElement entrance = Element("Entrance", true);
+            LevelElement exit = Element("Exit", true);
+            LevelElement end = Element("EndPlatform", true);
+            LevelElement platform = Element("Platform", false);
+            Kit.Set(config, "m_entrances", Weighted(entrance));
+            Kit.Set(config, "m_exits", Weighted(exit));
+            Kit.Set(config, "m_endElements", Weighted(end));
+            Kit.Set(config, "m_regularElements", Weighted(platform));
+            Kit.Set(config, "m_segmentEnds", Weighted(end));
+            Kit.Set(config, "m_threeDoors", Weighted(platform));
+            Kit.Set(config, "m_threeDoorsRoomCenter", Weighted(platform));
+            Kit.Set(config, "m_wall", WallElement());
+
+            EveliusSettings evelius = Kit.Asset<EveliusSettings>("EveliusSettings");
+            Kit.Set(evelius, "m_moodRange", Vector2Int.zero);
+            Kit.Set(config, "m_eveliusSettings", evelius);
+            return config;
+        }
+
+        static List<WeightedElement<T>> Weighted<T>(T element)
+        {
+            return new List<WeightedElement<T>> { new WeightedElement<T>(element) };
+        }
+
+        /// <summary>A Room template: trigger bounds, composite collider, element parent, four black borders, depth shapes.</summary>
+        static Room RoomTemplate(string name, bool startRoom)
+        {
+            GameObject root = Kit.Prefab(name);
+            root.layer = Layers.Room;
+            Room room = root.AddComponent<Room>();
+            var bounds = root.AddComponent<BoxCollider2D>();
+            bounds.isTrigger = true;
+            bounds.size = new Vector2(20f, c_roomHeight);
+            bounds.offset = new Vector2(0f, c_roomHeight / 2f);
+            var composite = root.AddComponent<CompositeCollider2D>();
+            Transform elements = KitArt.Child("LevelElements", root.transform);
+            var borders = new SpriteRenderer[4];
+            string[] borderNames = { "BorderTop", "BorderBottom", "BorderRight", "BorderLeft" };
+            for (int i = 0; i < 4; i++) borders[i] = KitArt.SpriteChild(borderNames[i], root.transform, Vector2.one);
+            VertexShape depthBg = KitArt.Child("DepthBg", root.transform).gameObject.AddComponent<VertexShape>();
+            VertexShape depthFg = KitArt.Child("DepthFg", root.transform).gameObject.AddComponent<VertexShape>();
+            // The start hub's random decoration (EnableRandomObject enables one of its objects on start and on leaving).
+            EnableRandomObject randomObject = root.AddComponent<EnableRandomObject>();
+            GameObject decoration = KitArt.SpriteChild("Decoration", root.transform, Vector2.one, new Vector3(-3f, 3f, 0.5f)).gameObject;
+            decoration.SetActive(false);
+            Kit.Set(randomObject, "m_objects", new List<WeightedElement<GameObject>> { new WeightedElement<GameObject>(decoration) });
+
+            Kit.Set(room, "m_levelElementParent", elements);
+            Kit.Set(room, "m_collider", bounds);
+            Kit.Set(room, "m_compositeCollider", composite);
+            Kit.Set(room, "m_borders", borders);
+            Kit.Set(room, "m_depthBgShape", depthBg);
+            Kit.Set(room, "m_depthFgShape", depthFg);
+            Kit.Set(room, "m_enableFog", false);
+            Kit.Set(room, "m_enablePlayerViewFog", false);
+            return room;
+        }
+
+        /// <summary>The start hub (the player's first room): a floor 20 units wide at y 0 with three doors, at the world origin.</summary>
+        static Room StartHub()
+        {
+            Room hub = RoomTemplate("StartHub", true);
+            Kit.Set(hub, "m_roomType", RoomType.HUB);
+            Transform elements = (Transform)Kit.Get(hub, "m_levelElementParent");
+            Ground("Floor", elements, new Vector2(20f, 1f), new Vector3(0f, -0.5f, 0f));
+            KitArt.SpriteChild("FloorArt", elements, new Vector2(20f, 1f), new Vector3(0f, -0.5f, 0f));
+            Ground("WallLeft", hub.transform, new Vector2(1f, c_roomHeight), new Vector3(-10.5f, c_roomHeight / 2f, 0f)).gameObject.layer = Layers.Wall;
+            Ground("WallRight", hub.transform, new Vector2(1f, c_roomHeight), new Vector3(10.5f, c_roomHeight / 2f, 0f)).gameObject.layer = Layers.Wall;
+            DoorObject("Door1", elements, new Vector3(-6f, 0f, 0f));
+            DoorObject("Door2", elements, new Vector3(0f, 0f, 0f));
+            DoorObject("Door3", elements, new Vector3(6f, 0f, 0f));
+            return hub;
+        }
+
+        /// <summary>A solid box on the ground layer.</summary>
+        static BoxCollider2D Ground(string name, Transform parent, Vector2 size, Vector3 localPosition)
+        {
+            Transform t = KitArt.Child(name, parent, localPosition);
+            t.gameObject.layer = Layers.Ground;
+            var box = t.gameObject.AddComponent<BoxCollider2D>();
+            box.size = size;
+            return box;
+        }
+
+        /// <summary>A door standing on the floor at localPosition: trigger on the door layer, Animator, its centre 1.5 up.</summary>
+        static Door DoorObject(string name, Transform parent, Vector3 localPosition)
+        {
+            Transform t = KitArt.Child(name, parent, localPosition);
+            t.gameObject.layer = Layers.Door;
+            var trigger = t.gameObject.AddComponent<BoxCollider2D>();
+            trigger.isTrigger = true;
+            trigger.size = new Vector2(1.5f, 2.5f);
+            trigger.offset = new Vector2(0f, 1.25f);
+            t.gameObject.AddComponent<Animator>();
+            Door door = t.gameObject.AddComponent<Door>();
+            door.DoorCenter = KitArt.Child("DoorCenter", t, new Vector3(0f, 1.5f, 0f));
+            KitArt.SpriteChild("DoorArt", t, new Vector2(1.5f, 2.5f), new Vector3(0f, 1.25f, 0.1f));
+            return door;
+        }
+
+        /// <summary>A level element 6 units wide: a floor from its in point to its out point, and a door in its middle if asked.</summary>
+        static LevelElement Element(string name, bool withDoor)
+        {
+            GameObject root = Kit.Prefab(name);
+            LevelElement element = root.AddComponent<LevelElement>();
+            Kit.Set(element, "m_inPoint", new Vector2(-c_elementWidth / 2f, 0f));
+            Kit.Set(element, "m_outPoint", new Vector2(c_elementWidth / 2f, 0f));
+            Kit.Set(element, "m_elementDirection", ElementDirection.Any);
+            Ground("Floor", root.transform, new Vector2(c_elementWidth, 1f), new Vector3(0f, -0.5f, 0f));
+            KitArt.SpriteChild("FloorArt", root.transform, new Vector2(c_elementWidth, 1f), new Vector3(0f, -0.5f, 0f));
+            if (withDoor) DoorObject("Door", root.transform, Vector3.zero);
+            return element;
+        }
+
+        /// <summary>The wall closing a room at either end.</summary>
+        static LevelElement WallElement()
+        {
+            GameObject root = Kit.Prefab("Wall");
+            LevelElement element = root.AddComponent<LevelElement>();
+            Kit.Set(element, "m_inPoint", Vector2.zero);
+            Kit.Set(element, "m_outPoint", Vector2.zero);
+            Transform wall = KitArt.Child("Wall", root.transform);
+            wall.gameObject.AddComponent<Wall>();
+            Ground("Collider", root.transform, new Vector2(1f, 12f), Vector3.zero).gameObject.layer = Layers.Wall;
+            return element;
+        }
+    }
+}
