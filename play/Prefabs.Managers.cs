@@ -41,17 +41,20 @@ namespace LuckyTower.Play
                 Kit.Set(manager, "m_audioManager", AudioManagerPrefab());
                 Kit.Set(manager, "m_uiManager", UIManagerPrefab());
                 Kit.Set(manager, "m_lootLog", LootLogPrefab());
+                Kit.Set(manager, "m_hintManager", HintManagerPrefab());
                 Kit.Set(manager, "m_headManager", Kit.Prefab("VonWanstHeadManager").AddComponent<RoomGeneration.VonWanstHeadManager>());
                 Kit.Set(manager, "m_fxManager", Kit.Prefab("FXManager").AddComponent<FXManager>());
 
                 Kit.Set(manager, "m_itemLibrary", Kit.Asset<ItemLibrary>("ItemLibrary"));
                 Kit.Set(manager, "m_videoLibrary", Kit.Asset<VideoLibrary>("VideoLibrary"));
                 Kit.Set(manager, "m_renderLayerLibrary", Kit.Asset<RenderLayerLibrary>("RenderLayerLibrary"));
-                Kit.Set(manager, "m_locaDatabase", Kit.Asset<LocaDatabase>("LocaDatabase"));
+                LocaDatabase loca = Kit.Asset<LocaDatabase>("LocaDatabase");
+                Kit.Set(loca, "m_fallBackAudios", new[] { KitSound.Silent });
+                Kit.Set(manager, "m_locaDatabase", loca);
                 Kit.Set(manager, "m_colorLibrary", ColorLibraryAsset());
                 Kit.Set(manager, "m_dataLibrary", DataLibraryAsset());
                 Kit.Set(manager, "m_materialLibrary", Kit.Asset<MaterialLibrary>("MaterialLibrary"));
-                Kit.Set(manager, "m_camShakeLibrary", Kit.Asset<CamShakeLibrary>("CamShakeLibrary"));
+                Kit.Set(manager, "m_camShakeLibrary", CamShakeLibraryAsset());
                 Kit.Set(manager, "m_enemyLibrary", Kit.Asset<EnemyLibrary>("EnemyLibrary"));
                 Kit.Set(manager, "m_monsterColorLibrary", Kit.Asset<MonsterColorLibrary>("MonsterColorLibrary"));
                 Kit.Set(manager, "m_masterMixer", new AudioMixer { name = "MasterMixer" });
@@ -123,11 +126,22 @@ namespace LuckyTower.Play
             GameObject root = Kit.Prefab("UIManager");
             UIManager ui = root.AddComponent<UIManager>();
             Kit.Set(ui, "m_canvasVersionName", Kit.Prefab("FrameCanvas"));
-            Kit.Set(ui, "m_eventSystem", KitArt.Child("EventSystem", root.transform).gameObject.AddComponent<UnityEngine.EventSystems.EventSystem>());
+            GameObject eventObject = KitArt.Child("EventSystem", root.transform).gameObject;
+            Kit.Set(ui, "m_eventSystem", eventObject.AddComponent<UnityEngine.EventSystems.EventSystem>());
+            eventObject.AddComponent<RewiredUiInputModule>();
             var menuPanel = KitArt.Child("MenuPanel", root.transform).gameObject.AddComponent<CanvasGroup>();
             menuPanel.alpha = 0f;
             Kit.Set(ui, "m_menuPanel", menuPanel);
             return ui;
+        }
+
+        /// <summary>The in-game hints (none in the collection here: no hint art or texts ship).</summary>
+        static HintManager HintManagerPrefab()
+        {
+            GameObject root = Kit.Prefab("HintManager");
+            HintManager hints = root.AddComponent<HintManager>();
+            Kit.Set(hints, "m_hintCollection", Kit.Asset<HintCollection>("HintCollection"));
+            return hints;
         }
 
         static LootLog LootLogPrefab()
@@ -151,6 +165,23 @@ namespace LuckyTower.Play
                 segments[i] = (ColorLibrary.ColorCompound)compound;
             }
             Kit.Set(library, "m_segments", segments);
+            return library;
+        }
+
+        /// <summary>Every camera shake of the library: a short shake that fades out (placeholder values).</summary>
+        static CamShakeLibrary CamShakeLibraryAsset()
+        {
+            CamShakeLibrary library = Kit.Asset<CamShakeLibrary>("CamShakeLibrary");
+            foreach (System.Reflection.FieldInfo field in typeof(CamShakeLibrary).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
+            {
+                if (field.FieldType != typeof(CameraShakeProfile)) continue;
+                CameraShakeProfile shake = Kit.Asset<CameraShakeProfile>(field.Name.Substring(2));
+                Kit.Set(shake, "intensityProgression", AnimationCurve.Linear(0f, 1f, 1f, 0f));
+                Kit.Set(shake, "amplitude", 1f);
+                Kit.Set(shake, "frequency", 10f);
+                Kit.Set(shake, "duration", 0.2f);
+                field.SetValue(library, shake);
+            }
             return library;
         }
 

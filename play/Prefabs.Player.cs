@@ -51,7 +51,40 @@ namespace LuckyTower.Play
                 Kit.Set(shadow, "m_shadowSpriteAnimated", shadowSprite);
                 Kit.Set(shadow, "m_shadowAnimator", shadowObject.GetComponent<Animator>());
 
+                // The dust under the feet, one particle system for every kind of floor.
+                Transform trekObject = KitArt.Child("TrekParticles", root.transform);
+                TrekParticles trek = trekObject.gameObject.AddComponent<TrekParticles>();
+                ParticleSystem dust = KitArt.Child("Dust", trekObject).gameObject.AddComponent<ParticleSystem>();
+                foreach (string floor in new[] { "m_towerStone", "m_mossyStone", "m_dirt", "m_grass", "m_none", "m_slipperyGoo", "m_stickyGoo" })
+                    Kit.Set(trek, floor, dust);
+
+                // The range in which enemies are noticed.
+                GameObject detectionObject = KitArt.Child("EnemyDetectionRange", root.transform, new Vector3(0f, 0.8f, 0f)).gameObject;
+                var detectionCollider = detectionObject.AddComponent<CircleCollider2D>();
+                detectionCollider.isTrigger = true;
+                detectionCollider.radius = 4f;
+                var detection = detectionObject.AddComponent<LuckyTower.Combat.EnemyDetectionRange>();
+                Kit.Set(detection, "m_detectionRange", detectionCollider);
+
+                // The colour and material switcher of the body (no material variants here: the placeholder body keeps its look).
+                ReplaceColor colorReplacer = animatorObject.AddComponent<ReplaceColor>();
+                Kit.Set(colorReplacer, "m_randomizeMaterial", false);
+
+                // The speech bubble: what the player says (DialogueManager talks through these audio components).
+                GameObject speechObject = KitArt.Child("Speech", root.transform, new Vector3(0f, 2.2f, 0f)).gameObject;
+                var speechText = KitArt.Child("Text", speechObject.transform).gameObject.AddComponent<TMPro.TextMeshPro>();
+                speechText.gameObject.SetActive(false);
+                var speech = speechObject.AddComponent<CharacterAudioComponents>();
+                Kit.Set(speech, "m_audioSource", speechObject.AddComponent<AudioSource>());
+                Kit.Set(speech, "m_animator", animator);
+                Kit.Set(speech, "m_textBox", speechText);
+
                 CharacterComponents components = player.Components;
+                Kit.Set(components, "audioComponents", speech);
+                Kit.Set(components, "m_textBox", speechText);
+                Kit.Set(components, "m_colorReplacement", colorReplacer);
+                Kit.Set(components, "m_detectionRange", detection);
+                Kit.Set(components, "m_trekParticles", trek);
                 Kit.Set(components, "rigidbody", body);
                 Kit.Set(components, "collider", collider);
                 Kit.Set(components, "animator", animator);
@@ -105,7 +138,8 @@ namespace LuckyTower.Play
 
         /// <summary>
         /// The player's animator controller, reduced to what the game's code waits on: the EnterDoor trigger, taken
-        /// by the transition to the "enterDoor" state (which consumes it, as GameManager.EnterDoorRoutine waits for).
+        /// by the transition to the "enterDoor" state (which consumes it, as GameManager.EnterDoorRoutine waits for),
+        /// and back to idle once that state has played.
         /// </summary>
         static RuntimeAnimatorController PlayerAnimatorController()
         {
@@ -114,6 +148,7 @@ namespace LuckyTower.Play
             controller.AddClip(new AnimationClip { name = "enterDoor", length = 0.5f });
             controller.AddParameter("EnterDoor", AnimatorControllerParameterType.Trigger);
             controller.AddTransition("EnterDoor", "enterDoor");
+            controller.AddExitTransition("enterDoor", "idle");
             return controller;
         }
 

@@ -89,8 +89,17 @@ namespace LuckyTower.Play
             EveliusSettings evelius = Kit.Asset<EveliusSettings>("EveliusSettings");
             Kit.Set(evelius, "m_moodRange", Vector2Int.zero);
             Kit.Set(config, "m_eveliusSettings", evelius);
+            AddEvelius(config, evelius);   // Prefabs.Evelius.cs
+            AddItems(config);
+            AddTraps(config);
+            AddCharacters(config);
             return config;
         }
+
+        // The segment's content beside its rooms, each built in its own file (Prefabs.Items, Prefabs.Traps, Prefabs.Characters).
+        static partial void AddItems(SegmentConfiguration config);
+        static partial void AddTraps(SegmentConfiguration config);
+        static partial void AddCharacters(SegmentConfiguration config);
 
         static List<WeightedElement<T>> Weighted<T>(T element)
         {
@@ -114,11 +123,17 @@ namespace LuckyTower.Play
             for (int i = 0; i < 4; i++) borders[i] = KitArt.SpriteChild(borderNames[i], root.transform, Vector2.one);
             VertexShape depthBg = KitArt.Child("DepthBg", root.transform).gameObject.AddComponent<VertexShape>();
             VertexShape depthFg = KitArt.Child("DepthFg", root.transform).gameObject.AddComponent<VertexShape>();
-            // The start hub's random decoration (EnableRandomObject enables one of its objects on start and on leaving).
+            // The start room's random decorations: EnableRandomObject shows one of them on Start and one more when
+            // the player first leaves (each drawn from the list and taken out of it).
             EnableRandomObject randomObject = root.AddComponent<EnableRandomObject>();
-            GameObject decoration = KitArt.SpriteChild("Decoration", root.transform, Vector2.one, new Vector3(-3f, 3f, 0.5f)).gameObject;
-            decoration.SetActive(false);
-            Kit.Set(randomObject, "m_objects", new List<WeightedElement<GameObject>> { new WeightedElement<GameObject>(decoration) });
+            var decorations = new List<WeightedElement<GameObject>>();
+            for (int i = 0; i < 2; i++)
+            {
+                GameObject decoration = KitArt.SpriteChild("Decoration" + (i + 1), root.transform, Vector2.one, new Vector3(-3f + 6f * i, 4f, 0.5f)).gameObject;
+                decoration.SetActive(false);
+                decorations.Add(new WeightedElement<GameObject>(decoration));
+            }
+            Kit.Set(randomObject, "m_objects", decorations);
 
             Kit.Set(room, "m_levelElementParent", elements);
             Kit.Set(room, "m_collider", bounds);
@@ -194,9 +209,24 @@ namespace LuckyTower.Play
             LevelElement element = root.AddComponent<LevelElement>();
             Kit.Set(element, "m_inPoint", Vector2.zero);
             Kit.Set(element, "m_outPoint", Vector2.zero);
-            Transform wall = KitArt.Child("Wall", root.transform);
-            wall.gameObject.AddComponent<Wall>();
-            Ground("Collider", root.transform, new Vector2(1f, 12f), Vector3.zero).gameObject.layer = Layers.Wall;
+            // The wall piece stacks copies of itself upwards (Wall.HandleWalls) until it meets a border or its count.
+            Transform piece = KitArt.Child("Wall", root.transform);
+            piece.gameObject.layer = Layers.Wall;
+            Wall wall = piece.gameObject.AddComponent<Wall>();
+            var itemCollider = piece.gameObject.AddComponent<BoxCollider2D>();
+            itemCollider.size = new Vector2(1f, 3.6f);
+            itemCollider.offset = new Vector2(0f, 1.8f);
+            KitArt.SpriteChild("WallArt", piece, new Vector2(1f, 3.6f), new Vector3(0f, 1.8f, 0f));
+            GameObject masking = KitArt.Child("Masking", piece).gameObject;
+            masking.SetActive(false);
+            GameObject fade = KitArt.Child("Fade", piece).gameObject;
+            fade.SetActive(false);
+            Kit.Set(wall, "m_wallMasking", masking);
+            Kit.Set(wall, "m_fade", fade);
+            Kit.Set(wall, "m_front", KitArt.Child("Front", piece, new Vector3(-0.5f, 0f, 0f)));
+            Kit.Set(wall, "m_back", KitArt.Child("Back", piece, new Vector3(0.5f, 0f, 0f)));
+            Kit.Set(wall, "m_itemCollider", itemCollider);
+            Kit.Set(wall, "m_wallPrefab", wall);
             return element;
         }
     }

@@ -69,6 +69,16 @@ namespace LuckyTower.Play
             s_held = -1;
         }
 
+        /// <summary>Runs one typed line to its end as the program's loop does, without pacing (for tests).</summary>
+        public static void Run(string line)
+        {
+            for (int frames = Apply(line); frames > 0; frames--)
+            {
+                if (frames == 1) ReleaseHeld();
+                EngineLoop.Step();
+            }
+        }
+
         /// <summary>Applies one typed line; answers how many frames it takes (-1: quit). A press or hold ends with one
         /// frame with the action let go, so that the next command's press is a new press (GetButtonDown).</summary>
         public static int Apply(string line)

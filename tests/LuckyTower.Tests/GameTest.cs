@@ -16,11 +16,14 @@ namespace LuckyTower.Tests
         static GameTest()
         {
             Environment.SetEnvironmentVariable("LUCKYTOWER_DATA", DataFolder);
+            // The shipped data (FrameText, LocaDatabase) into the data folder, before anything touches FilePaths.
+            LuckyTower.Play.ShippedData.Seed();
         }
 
         protected GameTest()
         {
             EngineLoop.Reset();
+            Rewired.ReInput.Reset();   // no action still held from an earlier test
         }
 
         public virtual void Dispose()

@@ -13,14 +13,26 @@ namespace LuckyTower.Tests
     {
         public StartTests()
         {
-            ShippedData.Seed();
+            ForgetProfileOne();
             Scenes.RegisterAll();
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            ForgetProfileOne();
+        }
+
+        /// <summary>The tests play on profile 1 from a fresh start and leave no save behind (other tests share the folder).</summary>
+        static void ForgetProfileOne()
+        {
+            string profile = Path.Combine(Application.streamingAssetsPath, "SaveFiles", "CloudFiles", "PROFILE_ONE");
+            if (Directory.Exists(profile)) Directory.Delete(profile, true);
         }
 
         static void Type(string command)
         {
-            int frames = Commands.Apply(command);
-            EngineLoop.Run(frames);
+            Commands.Run(command);
         }
 
         static bool InMainMenu()
@@ -45,8 +57,6 @@ namespace LuckyTower.Tests
         [Fact]
         public void NewGameFromTheMainMenuPlaysTheIntroAndThenLoadsTheTower()
         {
-            string profile = Path.Combine(Application.streamingAssetsPath, "SaveFiles", "CloudFiles", "PROFILE_ONE");
-            if (Directory.Exists(profile)) Directory.Delete(profile, true);
             Scenes.Start();
             Assert.True(EngineLoop.RunUntil(InMainMenu, 10));
             EngineLoop.Run(10);
@@ -76,6 +86,47 @@ namespace LuckyTower.Tests
             Vector3 start = GameManager.Instance.Player.transform.position;
             Type("hold MoveRight 30");
             Assert.True(GameManager.Instance.Player.transform.position.x > start.x + 1f);
+        }
+
+        [Fact]
+        public void NewGameOnAProfileThatLastLeftInTheVillageLoadsTheVillage()
+        {
+            Scenes.Start();
+            Assert.True(EngineLoop.RunUntil(InMainMenu, 10));
+            EngineLoop.Run(10);
+            Type("Submit");   // Play
+            Type("Submit");   // Profile 1
+            DataManager.Instance.GameData.StartScene = GameData.SceneName.Village;
+            DataManager.Instance.GameData.Save();
+            Type("Submit");   // Start
+
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "VillageScene" && GameManager.Instance.Initialized, 120));
+            Assert.Equal("Overworld", GameManager.Instance.CurrentRoom.name);
+            Vector3 start = GameManager.Instance.Player.transform.position;
+            Type("hold MoveRight 30");
+            Assert.True(GameManager.Instance.Player.transform.position.x > start.x + 1f);
+        }
+
+        [Fact]
+        public void TheFinalTowerStartsInTheFinalRoomWithEveliusAndTheExitToTheVillage()
+        {
+            Scenes.Start();
+            Assert.True(EngineLoop.RunUntil(InMainMenu, 10));
+            DataManager.Instance.VillageData.Save();   // FinalEvelius reads the profile's village file
+            var errors = new System.Collections.Generic.List<string>();
+            Application.LogCallback onLog = (text, stack, type) => { if (type == LogType.Exception) errors.Add(text); };
+            Application.logMessageReceived += onLog;
+            try
+            {
+                SceneManager.LoadScene("FinalTower");
+                Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "FinalTower" && GameManager.Instance.Initialized, 10));
+                EngineLoop.Run(5);
+            }
+            finally { Application.logMessageReceived -= onLog; }
+
+            Assert.Equal("FinalRoom", GameManager.Instance.CurrentRoom.name);
+            Assert.NotNull(Object.FindObjectOfType<FinalEvelius>());
+            Assert.Empty(errors);
         }
     }
 }

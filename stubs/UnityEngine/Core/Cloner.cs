@@ -104,8 +104,20 @@ namespace UnityEngine
             if (depth > 7) return;
             foreach (FieldInfo f in FieldsOf(obj.GetType()))
             {
-                if (IsStubType(f.DeclaringType) || f.GetValue(obj) != null) continue;
+                if (IsStubType(f.DeclaringType)) continue;
                 Type t = f.FieldType;
+                if (t.IsValueType)
+                {
+                    // A [Serializable] struct of the game's gets the same defaults inside (its arrays, lists, classes).
+                    if (!t.IsPrimitive && !t.IsEnum && !IsStubType(t) && Serializable(t))
+                    {
+                        object boxed = f.GetValue(obj);
+                        FillSerializedDefaults(boxed, depth + 1);
+                        f.SetValue(obj, boxed);
+                    }
+                    continue;
+                }
+                if (f.GetValue(obj) != null) continue;
                 if (t == typeof(string)) f.SetValue(obj, "");
                 else if (t.IsArray) f.SetValue(obj, Array.CreateInstance(t.GetElementType(), 0));
                 else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(obj, Activator.CreateInstance(t));

@@ -337,7 +337,9 @@ namespace UnityEngine
 
         internal static void ResetState()
         {
-            DestroyAll(g => true);
+            // OnDestroy may create objects (a singleton's getter making a new one when its object went first): they go too.
+            for (int round = 0; round < 8 && s_gameObjects.Exists(g => !g.m_destroyed && !g.m_isAsset && g.m_transform.m_parent == null); round++)
+                DestroyAll(g => true);
             foreach (ScriptableObject so in s_scriptables.ToArray()) if (!so.m_isAsset) DestroyNow(so);
             s_gameObjects.RemoveAll(g => g.m_destroyed || !IsAssetGO(g));
             s_scriptables.RemoveAll(s => s.m_destroyed || !s.m_isAsset);

@@ -63,6 +63,9 @@ namespace UnityEngine
         internal readonly Dictionary<int, string> m_triggerTransitions = new Dictionary<int, string>();
         /// <summary>Stand-in: a transition from any state to toState, taken by the animator's next update once the trigger is set; it consumes the trigger.</summary>
         public void AddTransition(string trigger, string toState) { m_triggerTransitions[Animator.StringToHash(trigger)] = toState; }
+        internal readonly Dictionary<int, string> m_exitTransitions = new Dictionary<int, string>();
+        /// <summary>Stand-in: a transition with exit time, from fromState to toState once fromState's clip has played once.</summary>
+        public void AddExitTransition(string fromState, string toState) { m_exitTransitions[Animator.StringToHash(fromState)] = toState; }
         internal AnimationClip FindClip(int stateHash)
         {
             foreach (var c in animationClips) if (c != null && Animator.StringToHash(c.name) == stateHash) return c;
@@ -216,10 +219,12 @@ namespace UnityEngine
         // The animator's update after the frame a trigger was set in: the controller's transition on it plays its state and consumes it.
         void TakeTransitions()
         {
-            if (m_controller == null || m_controller.m_triggerTransitions.Count == 0) return;
+            if (m_controller == null) return;
             foreach (var t in m_controller.m_triggerTransitions)
                 if (Declared().TryGetValue(t.Key, out var p) && p.type == AnimatorControllerParameterType.Trigger && p.b && p.setFrame < Time.frameCount)
                 { p.b = false; Play(StringToHash(t.Value), 0, 0f); }
+            if (m_layers.TryGetValue(0, out var l) && m_controller.m_exitTransitions.TryGetValue(l.hash, out var next) && Normalized(l) >= 1f)
+                Play(StringToHash(next), 0, 0f);
         }
         public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
         public void ResetTrigger(int id) { Get(id, AnimatorControllerParameterType.Trigger).b = false; }

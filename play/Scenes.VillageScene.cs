@@ -1,0 +1,214 @@
+// VillageScene (build index 5): the GameManager with its managers (the shared builder) with the scene name Village
+// and no tower, and the VillageManager with what its Initialize looks up: the overworld and the house rooms
+// (each a room with its entrance door, placed apart from the others), the doors in the overworld that
+// ConnectDoors joins to them, the player's hut (outside and inside, its item save), the spawn points, the tower in
+// the background, the blocked door prefab and the pawnshop's base stock. The tavern keeper, the monster cave, the
+// banker and the mayor (the save helpers of their rooms) stand in their rooms.
+using System.Collections.Generic;
+using LuckyTower.Items;
+using LuckyTower.RoomGeneration;
+using LuckyTower.Village;
+using UnityEngine;
+
+namespace LuckyTower.Play
+{
+    public static partial class Scenes
+    {
+        static partial void BuildVillageScene()
+        {
+            Prefabs.Layers.Name();
+            // The GameManager wakes first (its Awake spawns the player that the village's items look up when they
+            // are enabled); it finds the VillageManager built after it, as Unity's find sees a scene's objects
+            // before their Awake.
+            Prefabs.RunServices();
+            Prefabs.GameManager(new Prefabs.GameManagerSetup
+            {
+                SceneName = GameData.SceneName.Village,
+                PlayerPrefab = Prefabs.PlayerPrefab(),
+                SpawnPoint = null,   // the village spawns at VillageManager.GetSpawnPosition
+                SegmentManager = null,
+            });
+
+
+            // The overworld: a long street; its doors lead into the houses.
+            Room overworld = Prefabs.VillageRoom("Overworld", Vector3.zero, 64f);
+            Transform street = (Transform)Kit.Get(overworld, "m_levelElementParent");
+            string[] houses = { "Pawnshop", "AlvaHut", "HubertHut", "TowerRuin", "CityHall", "Bank", "Barber", "SpawnHut", "Cave", "Castle", "Tavern" };
+            var outsideDoors = new Dictionary<string, Door>();
+            var rooms = new Dictionary<string, Room>();
+            for (int i = 0; i < houses.Length; i++)
+            {
+                outsideDoors[houses[i]] = Prefabs.VillageDoor(houses[i] + "Door", street, new Vector3(-25f + 5f * i, 0f, 0f));
+                rooms[houses[i]] = Prefabs.VillageRoom(houses[i] + "Room", new Vector3(0f, 20f * (i + 1), 0f), 20f);
+            }
+            Room throne = Prefabs.VillageRoom("ThroneRoom", new Vector3(0f, 20f * (houses.Length + 1), 0f), 20f);
+            Transform castleInside = (Transform)Kit.Get(rooms["Castle"], "m_levelElementParent");
+            Door throneDoor = Prefabs.VillageDoor("ThroneDoor", castleInside, new Vector3(6f, 0f, 0f));
+            Door secretVillage = Prefabs.VillageDoor("SecretVillageDoor", street, new Vector3(30f, 0f, 0f));
+            Door secretThrone = Prefabs.VillageDoor("SecretThroneDoor", (Transform)Kit.Get(throne, "m_levelElementParent"), new Vector3(6f, 0f, 0f));
+
+            // Hubert's hut shows a fake door (a dialogue) when he can't be visited.
+            GameObject fake = KitArt.Child("HubertHutFakeDoor", street, outsideDoors["HubertHut"].transform.localPosition).gameObject;
+            fake.AddComponent<BoxCollider2D>().isTrigger = true;
+            DialogueFakeDoor fakeDoor = fake.AddComponent<DialogueFakeDoor>();
+            fake.SetActive(false);
+
+            // The player's hut: the house outside (one per house level) and its inside, whose collider sizes the hut room.
+            GameObject houseOutside = KitArt.SpriteChild("PlayerHouse0", street, new Vector2(4f, 4f), new Vector3(10f, 2f, 1f)).gameObject;
+            Transform hutElements = (Transform)Kit.Get(rooms["SpawnHut"], "m_levelElementParent");
+            GameObject houseInside = KitArt.Child("PlayerHouseInside0", hutElements).gameObject;
+            var insideBox = KitArt.Child("Bounds", houseInside.transform).gameObject.AddComponent<BoxCollider2D>();
+            insideBox.isTrigger = true;
+            insideBox.size = new Vector2(20f, 8f);
+            insideBox.offset = new Vector2(0f, 4f);
+            PlayerHutItemSave hutSave = KitArt.Child("PlayerHutItemSave", rooms["SpawnHut"].transform).gameObject.AddComponent<PlayerHutItemSave>();
+            // The hut's item area: a room of its own inside the hut, which PlayerHutItemSave fills and then switches off.
+            Room hutItems = KitArt.Child("HutItems", hutElements).gameObject.AddComponent<Room>();
+            Kit.Set(hutSave, "m_room", hutItems);
+            Kit.Set(hutSave, "m_spawnPoint", KitArt.Child("ItemSpawn", hutElements, new Vector3(0f, 1f, 0f)));
+
+            // The tavern keeper and the monster cave: their rooms' save helpers.
+            Transform tavernInside = (Transform)Kit.Get(rooms["Tavern"], "m_levelElementParent");
+            GameObject keeper = KitArt.Child("Barkeeper", tavernInside, new Vector3(4f, 0f, 0f)).gameObject;
+            keeper.AddComponent<BoxCollider2D>().isTrigger = true;
+            Barkeeper barkeeper = keeper.AddComponent<Barkeeper>();
+            Kit.Set(barkeeper, "m_room", rooms["Tavern"]);
+            Kit.Set(barkeeper, "m_woodenBar", KitArt.Child("WoodenBar", keeper.transform).gameObject.AddComponent<Animator>());
+            Kit.Set(barkeeper, "m_dialogueOptions", new DialoguePriorityOptions());
+            Transform caveInside = (Transform)Kit.Get(rooms["Cave"], "m_levelElementParent");
+            GameObject caveObject = KitArt.Child("MonsterCave", caveInside, new Vector3(-4f, 0f, 0f)).gameObject;
+            caveObject.AddComponent<BoxCollider2D>().isTrigger = true;
+            MonsterCave cave = caveObject.AddComponent<MonsterCave>();
+            Kit.Set(cave, "m_room", rooms["Cave"]);
+            Kit.Set(cave, "m_dialogueOptions", new DialoguePriorityOptions());
+
+            // The banker and the mayor (the bank's and the city hall's save helpers), each with the coin pile they keep.
+            Transform bankInside = (Transform)Kit.Get(rooms["Bank"], "m_levelElementParent");
+            GameObject bankerObject = KitArt.Child("Banker", bankInside, new Vector3(4f, 0f, 0f)).gameObject;
+            bankerObject.AddComponent<BoxCollider2D>().isTrigger = true;
+            Banker banker = bankerObject.AddComponent<Banker>();
+            Kit.Set(banker, "m_room", rooms["Bank"]);
+            Kit.Set(banker, "m_dropToPosition", Prefabs.CoinPile("BankCoins", bankInside, new Vector3(0f, 0.5f, 0f)));
+            Kit.Set(banker, "m_dialogueOptions", new DialoguePriorityOptions());
+            Transform hallInside = (Transform)Kit.Get(rooms["CityHall"], "m_levelElementParent");
+            GameObject mayorObject = KitArt.Child("Mayor", hallInside, new Vector3(4f, 0f, 0f)).gameObject;
+            mayorObject.AddComponent<BoxCollider2D>().isTrigger = true;
+            Mayor mayor = mayorObject.AddComponent<Mayor>();
+            Kit.Set(mayor, "m_room", rooms["CityHall"]);
+            Kit.Set(mayor, "m_dropToPosition", Prefabs.CoinPile("MayorCoins", hallInside, new Vector3(0f, 0.5f, 0f)));
+            Kit.Set(mayor, "m_bountyText", KitArt.Child("BountyText", mayorObject.transform).gameObject.AddComponent<TMPro.TextMeshPro>());
+            Kit.Set(mayor, "m_citizenText", KitArt.Child("CitizenText", mayorObject.transform).gameObject.AddComponent<TMPro.TextMeshPro>());
+            Kit.Set(mayor, "m_dialogueOptions", new DialoguePriorityOptions());
+
+            GameObject blocked;
+            using (EngineLoop.BuildingAssets())
+            {
+                blocked = Kit.Prefab("BlockedDoor");
+                blocked.AddComponent<Animator>();
+                Door blockedDoor = Prefabs.VillageDoor("Door", blocked.transform, Vector3.zero);
+                Kit.Set(blocked.AddComponent<BlockedDoor>(), "m_door", blockedDoor);
+            }
+
+            // Made after the rooms, so that it is also the last to go when the scene unloads (the hut's save calls it then).
+            GameObject root = Kit.Object("VillageManager");
+            VillageManager village = root.AddComponent<VillageManager>();
+            Kit.Set(village, "m_overworld", overworld);
+            Kit.Set(village, "m_pawnshopBaseItems", Kit.Asset<PawnshopBaseItems>("PawnshopBaseItems"));
+            Kit.Set(village, "m_blockedPrefab", blocked.GetComponent<BlockedDoor>());
+            Kit.Set(village, "m_tavernDoor", outsideDoors["Tavern"]);
+            Kit.Set(village, "m_tavernRoom", rooms["Tavern"]);
+            Kit.Set(village, "m_cityHallDoor", outsideDoors["CityHall"]);
+            Kit.Set(village, "m_cityHallRoom", rooms["CityHall"]);
+            Kit.Set(village, "m_bankDoor", outsideDoors["Bank"]);
+            Kit.Set(village, "m_bankRoom", rooms["Bank"]);
+            Kit.Set(village, "m_pawnshopDoor", outsideDoors["Pawnshop"]);
+            Kit.Set(village, "m_pawnshopRoom", rooms["Pawnshop"]);
+            Kit.Set(village, "m_spawnHutDoor", outsideDoors["SpawnHut"]);
+            Kit.Set(village, "m_spawnHutRoom", rooms["SpawnHut"]);
+            Kit.Set(village, "m_hubertHutFake", fakeDoor);
+            Kit.Set(village, "m_hubertHutDoor", outsideDoors["HubertHut"]);
+            Kit.Set(village, "m_hubertHutRoom", rooms["HubertHut"]);
+            Kit.Set(village, "m_alvaHutDoor", outsideDoors["AlvaHut"]);
+            Kit.Set(village, "m_alvaHutRoom", rooms["AlvaHut"]);
+            Kit.Set(village, "m_caveDoor", outsideDoors["Cave"]);
+            Kit.Set(village, "m_caveRoom", rooms["Cave"]);
+            Kit.Set(village, "m_castleDoor", outsideDoors["Castle"]);
+            Kit.Set(village, "m_castleRoom", rooms["Castle"]);
+            Kit.Set(village, "m_barberDoor", outsideDoors["Barber"]);
+            Kit.Set(village, "m_barberRoom", rooms["Barber"]);
+            Kit.Set(village, "m_throneDoor", throneDoor);
+            Kit.Set(village, "m_throneRoom", throne);
+            Kit.Set(village, "m_secretVillage", secretVillage);
+            Kit.Set(village, "m_secretThrone", secretThrone);
+            Kit.Set(village, "m_towerRuinDoor", outsideDoors["TowerRuin"]);
+            Kit.Set(village, "m_towerRuinRoom", rooms["TowerRuin"]);
+            Kit.Set(village, "m_tower", KitArt.SpriteChild("Tower", overworld.transform, new Vector2(6f, 30f), new Vector3(0f, 15f, 5f)));
+            Kit.Set(village, "m_playerHouses", new[] { houseOutside });
+            Kit.Set(village, "m_playerHouseInside", new[] { houseInside });
+            Kit.Set(village, "m_forrestSpawnPosition", KitArt.Child("ForrestSpawn", street, new Vector3(-29f, 0f, 0f)));
+            Kit.Set(village, "m_regularSpawnPoint", KitArt.Child("RegularSpawn", street, new Vector3(-29f, 0f, 0f)));
+            Kit.Set(village, "m_caveSpawnPoint", KitArt.Child("CaveSpawn", street, outsideDoors["Cave"].transform.localPosition));
+            Kit.Set(village, "m_leftDropSpot", KitArt.Child("LeftDropSpot", street, new Vector3(-20f, 1f, 0f)));
+            Kit.Set(village, "m_rightDropSpot", KitArt.Child("RightDropSpot", street, new Vector3(20f, 1f, 0f)));
+            Kit.Set(village, "m_npcCount", new Vector2Int(0, 1));
+            root.SetActive(true);
+
+        }
+    }
+
+    public static partial class Prefabs
+    {
+        /// <summary>A village room in the scene: the room template (width units wide) at a position, with a floor, walls
+        /// and its entrance door at the left.</summary>
+        public static Room VillageRoom(string name, Vector3 position, float width)
+        {
+            Room template;
+            using (EngineLoop.BuildingAssets())
+            {
+                template = RoomTemplate(name, false);
+                var bounds = (BoxCollider2D)Kit.Get(template, "m_collider");
+                bounds.size = new Vector2(width, c_roomHeight);
+                Transform elements = (Transform)Kit.Get(template, "m_levelElementParent");
+                Ground("Floor", elements, new Vector2(width, 1f), new Vector3(0f, -0.5f, 0f));
+                KitArt.SpriteChild("FloorArt", elements, new Vector2(width, 1f), new Vector3(0f, -0.5f, 0f));
+                Ground("WallLeft", template.transform, new Vector2(1f, c_roomHeight), new Vector3(-width / 2f - 0.5f, c_roomHeight / 2f, 0f)).gameObject.layer = Layers.Wall;
+                Ground("WallRight", template.transform, new Vector2(1f, c_roomHeight), new Vector3(width / 2f + 0.5f, c_roomHeight / 2f, 0f)).gameObject.layer = Layers.Wall;
+                Door entrance = DoorObject("EntranceDoor", elements, new Vector3(-width / 2f + 3f, 0f, 0f));
+                entrance.Type = Door.DoorType.Entrance;
+                template.EntranceDoor = entrance;
+            }
+            Room room = Object.Instantiate(template, position, Quaternion.identity);
+            room.name = name;
+            return room;
+        }
+
+        /// <summary>A pile of coins lying where a DropToPosition keeps it: a gold coin item (PickupItem with its
+        /// body, collider, blank sprite, sorting group and animator) with its CoinSpecialItem.</summary>
+        public static DropToPosition CoinPile(string name, Transform parent, Vector3 localPosition)
+        {
+            Transform spot = KitArt.Child(name, parent, localPosition);
+            DropToPosition drop = spot.gameObject.AddComponent<DropToPosition>();
+            GameObject coin = KitArt.SpriteChild("GoldCoin", spot, new Vector2(0.5f, 0.5f)).gameObject;
+            coin.tag = "Coin";
+            coin.layer = Layers.Items;
+            var body = coin.AddComponent<Rigidbody2D>();
+            body.isKinematic = true;
+            var collider = coin.AddComponent<BoxCollider2D>();
+            PickupItem item = coin.AddComponent<PickupItem>();
+            Kit.Set(item, "m_rigidbody", body);
+            Kit.Set(item, "m_collider", collider);
+            Kit.Set(item, "m_renderer", coin.GetComponent<SpriteRenderer>());
+            Kit.Set(item, "m_sortingGroup", coin.AddComponent<UnityEngine.Rendering.SortingGroup>());
+            Kit.Set(item, "m_animator", coin.AddComponent<Animator>());
+            coin.AddComponent<CoinSpecialItem>();
+            drop.ItemPosition = spot;
+            return drop;
+        }
+
+        /// <summary>A door in the scene (not a prefab) at a local position under parent.</summary>
+        public static Door VillageDoor(string name, Transform parent, Vector3 localPosition)
+        {
+            return DoorObject(name, parent, localPosition);
+        }
+    }
+}
