@@ -71,6 +71,7 @@ namespace LuckyTower.Play
             // The camera that frames her while she talks.
             GameObject cameraObject = KitArt.Child("CameraSnap", evelius.transform, new Vector3(-1.5f, 2f, -10f)).gameObject;
             cameraObject.AddComponent<CinemachineVirtualCamera>();
+            cameraObject.AddComponent<Cinemachine.PostFX.CinemachineVolumeSettings>();
             SnapCameraToCollider cameraSnap = cameraObject.AddComponent<SnapCameraToCollider>();
             Kit.Set(cameraSnap, "m_snapOnEnter", false);
             cameraSnap.OnFirstEnter = new UnityEngine.Events.UnityEvent();
@@ -133,32 +134,215 @@ namespace LuckyTower.Play
             return go;
         }
 
-        /// <summary>Evelius's animator: the triggers and bools EveliusController sets, on one idle state.</summary>
+        /// <summary>
+        /// Evelius's animator: a state for each trigger EveliusController sets, back to idle when played, whose clip
+        /// calls back at its end (and, for the acts, midway) the way her animation events call EveliusController.
+        /// </summary>
         static RuntimeAnimatorController EveliusAnimatorController()
         {
             var controller = new RuntimeAnimatorController { name = "EveliusController", defaultState = "idle" };
             controller.AddClip(new AnimationClip { name = "idle", isLooping = true });
-            foreach (string trigger in new[] { "Appear", "AppearCloud", "Disappear", "AppearFromChest", "LoseFreepass", "TransformHunter", "Snap",
-                "GiveItem", "DropItem", "EatItem", "ThrowBall", "Poison", "Burp", "Laugh", "Attacked", "Push", "Sleeping", "WakeUp", "OpenDoor",
-                "CloudTrigger", "TableTrigger", "FogOnly" })
+            // trigger, the event midway (or none), the event at the end (or none)
+            string[,] states =
+            {
+                { "Appear", null, "AfterAppearAnimation" }, { "AppearCloud", null, "AfterAppearAnimation" },
+                { "AppearFromChest", null, "AfterAppearAnimation" }, { "FogOnly", null, null }, { "Disappear", null, null },
+                { "LoseFreepass", null, "AfterLoseFreepassAnimation" }, { "TransformHunter", null, null },
+                { "Snap", "EveliusSnap", "AfterSnapAnimation" }, { "GiveItem", null, "AfterGiftAnimation" },
+                { "DropItem", null, "AfterDropAnimation" }, { "EatItem", "EatItem", "AfterEatAnimation" },
+                { "ThrowBall", "ThrowObject", "AfterThrowAnimation" }, { "Poison", "AddPoisonStatus", "AfterPoisonAnimation" },
+                { "Burp", null, "AfterBurpAnimation" }, { "Laugh", null, "AfterLaughAnimation" },
+                { "Attacked", null, "AfterAttackedAnimation" }, { "Push", null, "AfterPushAnimation" }, { "Sleeping", null, null },
+                { "WakeUp", null, "AfterWakeUpAnimation" }, { "OpenDoor", "OpenDoor", "AfterOpenDoorAnimation" },
+                { "CloudTrigger", null, null }, { "TableTrigger", null, null },
+            };
+            for (int i = 0; i < states.GetLength(0); i++)
+            {
+                string trigger = states[i, 0], state = "ev_" + trigger.ToLowerInvariant();
+                var clip = new AnimationClip { name = state, length = 0.5f };
+                if (states[i, 1] != null) clip.AddEvent(new AnimationEvent { time = 0.25f, functionName = states[i, 1] });
+                if (states[i, 2] != null) clip.AddEvent(new AnimationEvent { time = 0.5f, functionName = states[i, 2] });
+                controller.AddClip(clip);
                 controller.AddParameter(trigger, AnimatorControllerParameterType.Trigger);
+                controller.AddTransition(trigger, state);
+                controller.AddExitTransition(state, "idle");
+            }
             controller.AddParameter("IsCloud", AnimatorControllerParameterType.Bool);
             controller.AddParameter("AtTable", AnimatorControllerParameterType.Bool);
             return controller;
         }
 
-        /// <summary>The puff of smoke monsters and the hunter appear from (its animation fires FireEvent).</summary>
+        /// <summary>The puff of smoke monsters and the hunter appear from: midway its animation fires FireEvent, then it goes.</summary>
         static HunterCloud HunterCloudPrefab()
         {
             GameObject root = Kit.Prefab("HunterCloud");
             KitArt.SpriteChild("Cloud", root.transform, new Vector2(1.5f, 1.5f));
+            var controller = new RuntimeAnimatorController { name = "HunterCloudController", defaultState = "cloud" };
+            var clip = new AnimationClip { name = "cloud", length = 1f };
+            clip.AddEvent(new AnimationEvent { time = 0.5f, functionName = "FireEvent" });
+            clip.AddEvent(new AnimationEvent { time = 1f, functionName = "DestroyObject" });
+            controller.AddClip(clip);
+            root.AddComponent<Animator>().runtimeAnimatorController = controller;
             return root.AddComponent<HunterCloud>();
         }
 
-        /// <summary>The hunter boss (filled in below).</summary>
+        /// <summary>
+        /// The hunter boss: a flying EveliusHunter (kinematic, trigger body) whose shield is a Damagable, that the
+        /// player can pick up when stunned (PickupItem with its gravity collider), with the actions and the movement
+        /// (follow, attack, dash, knockback, stun) as serialized parts and an animator for the states they play.
+        /// </summary>
         static EveliusHunter EveliusHunterPrefab()
         {
-            return null;
+            GameObject root = Kit.Prefab("EveliusHunter");
+            root.tag = "EveliusHunter";
+            var body = root.AddComponent<Rigidbody2D>();
+            body.bodyType = RigidbodyType2D.Kinematic;
+            body.gravityScale = 0f;
+            var trigger = root.AddComponent<BoxCollider2D>();
+            trigger.isTrigger = true;
+            trigger.size = new Vector2(1.2f, 1.2f);
+            var speech = root.AddComponent<CharacterAudioComponents>();
+            Kit.Set(speech, "m_audioSource", root.AddComponent<AudioSource>());
+
+            GameObject animatorObject = KitArt.Child("Animator", root.transform).gameObject;
+            animatorObject.AddComponent<Animator>().runtimeAnimatorController = HunterAnimatorController();
+            animatorObject.AddComponent<HunterAnimationEvents>();
+            SpriteRenderer bodyRenderer = KitArt.SpriteChild("Body", animatorObject.transform, new Vector2(1.2f, 1.2f));
+            var speechText = KitArt.Child("Text", root.transform, new Vector3(0f, 1.2f, 0f)).gameObject.AddComponent<TMPro.TextMeshPro>();
+            speechText.gameObject.SetActive(false);
+            Kit.Set(speech, "m_textBox", speechText);
+
+            // The gravity collider it falls on when stunned (a pickup item then).
+            GameObject gravityObject = KitArt.Child("Gravity", root.transform).gameObject;
+            var gravity = gravityObject.AddComponent<BoxCollider2D>();
+            gravity.size = new Vector2(1f, 1f);
+            PickupItem pickup = root.AddComponent<PickupItem>();
+            Kit.Set(pickup, "m_rigidbody", body);
+            Kit.Set(pickup, "m_renderer", bodyRenderer);
+            Kit.Set(pickup, "m_gravityCollider", gravity);
+            Kit.Set(pickup, "m_itemName", "EveliusHunter");
+            pickup.EnablePickup = false;
+
+            // Its shield: what the player's hits take down.
+            GameObject shieldObject = KitArt.Child("Shield", root.transform).gameObject;
+            var shieldCollider = shieldObject.AddComponent<BoxCollider2D>();
+            shieldCollider.isTrigger = true;
+            shieldCollider.size = new Vector2(1.2f, 1.2f);
+            Damagable shield = shieldObject.AddComponent<Damagable>();
+
+            Collider2D Attack(string name)
+            {
+                var c = KitArt.Child(name, root.transform).gameObject.AddComponent<BoxCollider2D>();
+                c.isTrigger = true;
+                c.enabled = false;
+                return c;
+            }
+
+            object actions = new HunterActions();
+            Kit.Set(actions, "m_startHealth", 30);
+            Kit.Set(actions, "m_shieldValue", 10);
+            Kit.Set(actions, "m_shieldResetTime", 5f);
+            Kit.Set(actions, "m_lowShieldIndex", 3);
+            Kit.Set(actions, "m_stunDamage", 10);
+            Kit.Set(actions, "m_maxWeight", 10);
+            Kit.Set(actions, "m_stunSelfDamage", 5);
+            Kit.Set(actions, "m_damagable", shield);
+            Kit.Set(actions, "m_pickupItem", pickup);
+            Kit.Set(actions, "m_getUpPushbackArea", Attack("GetUpPushback"));
+            Kit.Set(actions, "m_transformPushbackArea", Attack("TransformPushback"));
+            Kit.Set(actions, "m_bodyRenderers", new[] { bodyRenderer });
+            Kit.Set(actions, "m_damageTextures", new SpriteRenderer[0]);
+            Kit.Set(actions, "m_damageTextureSprites", new Sprite[0]);
+            Kit.Set(actions, "m_biteArmorPosition", KitArt.Child("BiteArmor", root.transform));
+            Kit.Set(actions, "m_objectsToDisableOnHiding", new List<GameObject>());
+            Kit.Set(actions, "m_renderersLowShield", new List<SpriteRenderer> { bodyRenderer });
+            Kit.Set(actions, "m_renderersDeath", new List<SpriteRenderer> { bodyRenderer });
+            Kit.Set(actions, "m_stairLayer", (LayerMask)0);
+            Kit.Set(actions, "m_platformLayer", (LayerMask)(1 << Layers.Ground));
+
+            object movement = new HunterMovement();
+            AnimationCurve flat = AnimationCurve.Linear(0f, 0f, 1f, 0f), one = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+            foreach (string curve in new[] { "m_magnitudeYChangeStage1", "m_magnitudeYChangeStage2", "m_magnitudeYChangeStage3" })
+                Kit.Set(movement, curve, flat);
+            foreach (string curve in new[] { "m_knockbackEaseCurve", "m_retreatCurve", "m_easeCurve", "m_dashCurve", "m_getUpEaseCurve" })
+                Kit.Set(movement, curve, one);
+            Kit.Set(movement, "m_nosePinchCollider", Attack("NosePinch"));
+            Kit.Set(movement, "m_scratchCollider", Attack("Scratch"));
+            Kit.Set(movement, "m_stairLayer", (LayerMask)0);
+            Kit.Set(movement, "m_platformLayer", (LayerMask)(1 << Layers.Ground));
+
+            EveliusHunter hunter = root.AddComponent<EveliusHunter>();
+            Kit.Set(hunter, "m_actions", actions);
+            Kit.Set(hunter, "m_movement", movement);
+            Kit.Set(hunter, "m_damageCollider", trigger);
+            Kit.Set(hunter, "m_targetLayer", (LayerMask)(1 << Layers.Player));
+            hunter.m_bodyRenderers = new[] { bodyRenderer };
+            Kit.Set(hunter, "m_appearCloud", HunterCloudPrefab());
+            Kit.Set(hunter, "m_mouthPosition", KitArt.Child("Mouth", root.transform, new Vector3(-0.3f, 0f, 0f)));
+            GameObject burp = Kit.Prefab("HunterBurpFX");
+            burp.AddComponent<ParticleSystem>();
+            Kit.Set(hunter, "m_burpFX", burp);
+            Kit.Set(hunter, "m_jitterFX", Inactive("JitterFX", root.transform));
+            Kit.Set(hunter, "m_shellFX", KitArt.Child("ShellFX", root.transform).gameObject.AddComponent<ParticleSystem>());
+            return hunter;
+        }
+
+        /// <summary>
+        /// The hunter's animator: its states by the names HunterMovement plays (EveliusAnimations) and the stage
+        /// parameter; each clip calls HunterAnimationEvents the way the hunter's animation events do (the bat attack
+        /// ends without spawning bats: the segment has no bat prefab).
+        /// </summary>
+        static RuntimeAnimatorController HunterAnimatorController()
+        {
+            var controller = new RuntimeAnimatorController { name = "EveliusHunterController", defaultState = EveliusAnimations.ev_flying_idle.ToString() };
+            var events = new Dictionary<EveliusAnimations, string[]>
+            {
+                { EveliusAnimations.ev_flying_turn, new[] { null, "TurnEnd" } },
+                { EveliusAnimations.ev_attack_anticipate, new[] { null, "AnticipationEnd" } },
+                { EveliusAnimations.ev_flying_retreat_end, new[] { null, "AnticipationEnd" } },
+                { EveliusAnimations.ev_flying_attack_bite, new[] { null, "BiteEnd" } },
+                { EveliusAnimations.ev_flying_attack_bite_armor, new[] { null, "BiteArmorEnd" } },
+                { EveliusAnimations.ev_flying_attack_scratch, new[] { "StartScratch", "EndScratch" } },
+                { EveliusAnimations.ev_flying_attack_puke, new[] { "PukeAttack", "EndPuke" } },
+                { EveliusAnimations.ev_flying_attack_bats, new[] { null, "EndBats" } },
+                { EveliusAnimations.ev_flying_stunned_getup, new[] { "StartGetUp", "GetUpEnd" } },
+                { EveliusAnimations.ev_flying_dead, new[] { null, "DeathEnd" } },
+            };
+            foreach (EveliusAnimations state in System.Enum.GetValues(typeof(EveliusAnimations)))
+            {
+                var clip = new AnimationClip { name = state.ToString(), length = 0.5f, isLooping = state == EveliusAnimations.ev_flying_idle };
+                if (events.TryGetValue(state, out string[] calls))
+                {
+                    if (calls[0] != null) clip.AddEvent(new AnimationEvent { time = 0.25f, functionName = calls[0] });
+                    clip.AddEvent(new AnimationEvent { time = 0.5f, functionName = calls[1] });
+                }
+                controller.AddClip(clip);
+            }
+            controller.AddClip(new AnimationClip { name = "ev_flying_enter room door", length = 0.5f });
+            controller.AddParameter("StagePercent", AnimatorControllerParameterType.Float);
+            return controller;
+        }
+
+        /// <summary>
+        /// Tutorial Evelius's animator (TutorialEvelius sets "Appear"): the appear state, whose animation event
+        /// ActivateSalsa lets him speak, then idle; and the lip-sync component that event switches on.
+        /// </summary>
+        public static Animator TutorialEveliusAnimator(GameObject evelius)
+        {
+            var salsa = evelius.AddComponent<CrazyMinnow.SALSA.Salsa>();
+            salsa.enabled = false;
+            var controller = new RuntimeAnimatorController { name = "TutorialEveliusController", defaultState = "hidden" };
+            controller.AddClip(new AnimationClip { name = "hidden", isLooping = true });
+            controller.AddClip(new AnimationClip { name = "idle", isLooping = true });
+            var appear = new AnimationClip { name = "appear", length = 1f };
+            appear.AddEvent(new AnimationEvent { time = 1f, functionName = "ActivateSalsa" });
+            controller.AddClip(appear);
+            controller.AddParameter("Appear", AnimatorControllerParameterType.Trigger);
+            controller.AddTransition("Appear", "appear");
+            controller.AddExitTransition("appear", "idle");
+            Animator animator = evelius.AddComponent<Animator>();
+            animator.runtimeAnimatorController = controller;
+            return animator;
         }
     }
 }

@@ -43,9 +43,12 @@ namespace LuckyTower.Play
                 Kit.Set(manager, "m_lootLog", LootLogPrefab());
                 Kit.Set(manager, "m_hintManager", HintManagerPrefab());
                 Kit.Set(manager, "m_headManager", Kit.Prefab("VonWanstHeadManager").AddComponent<RoomGeneration.VonWanstHeadManager>());
-                Kit.Set(manager, "m_fxManager", Kit.Prefab("FXManager").AddComponent<FXManager>());
+                // The FX manager with its item impact FX (eating, hits; no particle art here).
+                GameObject fx = Kit.Prefab("FXManager");
+                fx.AddComponent<ItemImpactFX>();
+                Kit.Set(manager, "m_fxManager", fx.AddComponent<FXManager>());
 
-                Kit.Set(manager, "m_itemLibrary", Kit.Asset<ItemLibrary>("ItemLibrary"));
+                Kit.Set(manager, "m_itemLibrary", ItemLibraryAsset());   // Prefabs.Items.cs
                 Kit.Set(manager, "m_videoLibrary", Kit.Asset<VideoLibrary>("VideoLibrary"));
                 Kit.Set(manager, "m_renderLayerLibrary", Kit.Asset<RenderLayerLibrary>("RenderLayerLibrary"));
                 LocaDatabase loca = Kit.Asset<LocaDatabase>("LocaDatabase");
@@ -55,10 +58,11 @@ namespace LuckyTower.Play
                 Kit.Set(manager, "m_dataLibrary", DataLibraryAsset());
                 Kit.Set(manager, "m_materialLibrary", Kit.Asset<MaterialLibrary>("MaterialLibrary"));
                 Kit.Set(manager, "m_camShakeLibrary", CamShakeLibraryAsset());
-                Kit.Set(manager, "m_enemyLibrary", Kit.Asset<EnemyLibrary>("EnemyLibrary"));
+                Kit.Set(manager, "m_enemyLibrary", EnemyLibraryAsset());
                 Kit.Set(manager, "m_monsterColorLibrary", Kit.Asset<MonsterColorLibrary>("MonsterColorLibrary"));
                 Kit.Set(manager, "m_masterMixer", new AudioMixer { name = "MasterMixer" });
-                Kit.Set(manager, "m_combatSettings", Kit.Asset<CombatSettings>("CombatSettings"));
+                // A thrown item leaves the hand at 8 units a second forward and 4 up.
+                Kit.Set(manager, "m_combatSettings", Kit.Set(Kit.Asset<CombatSettings>("CombatSettings"), "m_throwStrength", new Vector2(8f, 4f)));
                 Kit.Set(manager, "m_potionSettings", Kit.Asset<PotionSettings>("PotionSettings"));
             }
             root.SetActive(true);
@@ -105,6 +109,10 @@ namespace LuckyTower.Play
         {
             GameObject root = Kit.Prefab("CameraManager");
             root.AddComponent<CinemachineVirtualCamera>();
+            // The shake noise, still until CameraManager's shakes set its gains.
+            var noise = root.AddComponent<CinemachineBasicMultiChannelPerlin>();
+            noise.m_AmplitudeGain = 0f;
+            noise.m_FrequencyGain = 0f;
             root.AddComponent<CinemachineConfiner>();
             root.AddComponent<CinemachineStoryboard>();
             root.AddComponent<Cinemachine.PostFX.CinemachineVolumeSettings>();
@@ -117,7 +125,7 @@ namespace LuckyTower.Play
             AudioManager audio = root.AddComponent<AudioManager>();
             Kit.Set(audio, "m_musicTrack", KitArt.Child("Music", root.transform).gameObject.AddComponent<AudioSource>());
             Kit.Set(audio, "m_sfxSource", KitArt.Child("SFX", root.transform).gameObject.AddComponent<AudioSource>());
-            Kit.Set(audio, "m_audioLibrary", Kit.Asset<AudioLibrary>("AudioLibrary"));
+            Kit.Set(audio, "m_audioLibrary", AudioLibraryAsset());   // Prefabs.Ui.cs
             return audio;
         }
 
@@ -132,15 +140,36 @@ namespace LuckyTower.Play
             var menuPanel = KitArt.Child("MenuPanel", root.transform).gameObject.AddComponent<CanvasGroup>();
             menuPanel.alpha = 0f;
             Kit.Set(ui, "m_menuPanel", menuPanel);
+            // The game over screen (shown on the player's death: GameManager.ShowDeathUI) with its restart button.
+            GameObject gameOver = KitArt.Child("GameOverScreen", root.transform).gameObject;
+            gameOver.SetActive(false);
+            GameObject restart = KitArt.Child("RestartButton", gameOver.transform).gameObject;
+            restart.AddComponent<UnityEngine.UI.Button>();
+            Kit.Set(ui, "m_GameOverScreen", gameOver);
+            Kit.Set(ui, "m_restartButton", restart);
+            PauseMenu(ui);   // Scenes.MainMenu.cs
+            // The end screen (tavern, cave, throne, funeral): its text and the menu / new run buttons, hidden until shown.
+            GameObject endText = KitArt.Child("EndScreenText", root.transform).gameObject;
+            Kit.Set(ui, "m_endframeText", endText.AddComponent<TMPro.TextMeshProUGUI>());
+            Kit.Set(ui, "m_textObject", endText);
+            GameObject endMenu = KitArt.Child("EndScreenMenu", root.transform).gameObject;
+            GameObject endNewRun = KitArt.Child("EndScreenNewRun", root.transform).gameObject;
+            Kit.Set(ui, "m_menuButton", endMenu.AddComponent<UnityEngine.UI.Button>());
+            Kit.Set(ui, "m_newRunButton", endNewRun.AddComponent<UnityEngine.UI.Button>());
+            Kit.Set(ui, "m_quitButton", endMenu);
+            Kit.Set(ui, "m_startButton", endNewRun);
+            endText.SetActive(false);
+            endMenu.SetActive(false);
+            endNewRun.SetActive(false);
             return ui;
         }
 
-        /// <summary>The in-game hints (none in the collection here: no hint art or texts ship).</summary>
+        /// <summary>The in-game hints (the collection: Prefabs.Ui.cs).</summary>
         static HintManager HintManagerPrefab()
         {
             GameObject root = Kit.Prefab("HintManager");
             HintManager hints = root.AddComponent<HintManager>();
-            Kit.Set(hints, "m_hintCollection", Kit.Asset<HintCollection>("HintCollection"));
+            Kit.Set(hints, "m_hintCollection", HintCollectionAsset());   // Prefabs.Ui.cs
             return hints;
         }
 

@@ -39,10 +39,17 @@ namespace LuckyTower.Play
                 Transform focus = KitArt.Child("CameraFocusPoint", root.transform, new Vector3(0f, 1f, 0f));
                 Transform weapon = KitArt.Child("WeaponAttachment", root.transform, new Vector3(0.3f, 0.8f, 0f));
                 GameObject fogTarget = KitArt.Child("FogTarget", root.transform, new Vector3(0f, 1f, 0f)).gameObject;
+                // The pickup range is a box (CharacterUtilities.WaitForPickupIndicator casts it to BoxCollider2D).
                 GameObject pickupObject = KitArt.Child("PickupRange", root.transform, new Vector3(0f, 0.8f, 0f)).gameObject;
-                var pickupRange = pickupObject.AddComponent<CircleCollider2D>();
+                var pickupRange = pickupObject.AddComponent<BoxCollider2D>();
                 pickupRange.isTrigger = true;
-                pickupRange.radius = 1f;
+                pickupRange.size = new Vector2(2f, 1.6f);
+                // The talk range: an untagged trigger on the player layer (what DialogueTriggers and TalkCommand look for).
+                GameObject talkObject = KitArt.Child("TalkRange", root.transform, new Vector3(0f, 0.8f, 0f)).gameObject;
+                talkObject.layer = Layers.Player;
+                var talkRange = talkObject.AddComponent<CircleCollider2D>();
+                talkRange.isTrigger = true;
+                talkRange.radius = 1f;
                 InteractionWindow window = KitArt.Child("InteractionWindow", root.transform, new Vector3(0f, 2.5f, 0f)).gameObject.AddComponent<InteractionWindow>();
 
                 Kit.Set(shadow, "m_character", player);
@@ -65,10 +72,22 @@ namespace LuckyTower.Play
                 detectionCollider.radius = 4f;
                 var detection = detectionObject.AddComponent<LuckyTower.Combat.EnemyDetectionRange>();
                 Kit.Set(detection, "m_detectionRange", detectionCollider);
+                Kit.Set(detection, "m_detectionLayer", (LayerMask)(1 << CharacterLayers.Enemy));   // the monsters (Prefabs.Characters)
 
                 // The colour and material switcher of the body (no material variants here: the placeholder body keeps its look).
                 ReplaceColor colorReplacer = animatorObject.AddComponent<ReplaceColor>();
                 Kit.Set(colorReplacer, "m_randomizeMaterial", false);
+                // Its effect objects (cleared when the player sits down in the tavern), hidden.
+                foreach (string fx in new[] { "m_clearFX", "strengthFX", "speedFX" })
+                {
+                    GameObject fxObject = KitArt.Child(fx, animatorObject.transform).gameObject;
+                    // A particle system with its burst child (the Fast status's speed lines play both).
+                    fxObject.AddComponent<ParticleSystem>();
+                    KitArt.Child("Burst", fxObject.transform).gameObject.AddComponent<ParticleSystem>();
+                    fxObject.SetActive(false);
+                    Kit.Set(colorReplacer, fx, fxObject);
+                }
+                Kit.Set(colorReplacer, "m_hitGroundFX", new ParticleSystem[0]);
 
                 // The speech bubble: what the player says (DialogueManager talks through these audio components).
                 GameObject speechObject = KitArt.Child("Speech", root.transform, new Vector3(0f, 2.2f, 0f)).gameObject;
@@ -78,6 +97,7 @@ namespace LuckyTower.Play
                 Kit.Set(speech, "m_audioSource", speechObject.AddComponent<AudioSource>());
                 Kit.Set(speech, "m_animator", animator);
                 Kit.Set(speech, "m_textBox", speechText);
+                InteractionWindowContent(window, speechObject.transform);   // Prefabs.Ui.cs
 
                 CharacterComponents components = player.Components;
                 Kit.Set(components, "audioComponents", speech);
@@ -97,10 +117,34 @@ namespace LuckyTower.Play
                 Kit.Set(components, "m_cameraFocusPoint", focus);
                 Kit.Set(components, "m_fogTarget", fogTarget);
                 Kit.Set(components, "m_pickupRange", pickupRange);
+                Kit.Set(components, "m_talkRange", talkRange);
                 Kit.Set(components, "m_interactionWindow", window);
                 // The mouth's two tooth holes (hidden while entering a door: CharacterAction.EnterDoorAnimation).
                 Kit.Set(components, "m_toothHole1", KitArt.SpriteChild("ToothHole1", animatorObject.transform, new Vector2(0.1f, 0.1f), new Vector3(0.1f, 1.4f, 0f)).gameObject);
                 Kit.Set(components, "m_toothHole2", KitArt.SpriteChild("ToothHole2", animatorObject.transform, new Vector2(0.1f, 0.1f), new Vector3(0.2f, 1.4f, 0f)).gameObject);
+                // The armour slot, the start of the reach (dropped items are kept out of walls), the hand that holds the
+                // second item, the underpants and the shaking signs of a held unequip.
+                Kit.Set(components, "m_armorInventory", KitArt.Child("ArmorInventory", root.transform, new Vector3(0f, 0.8f, 0f)));
+                Kit.Set(components, "m_weaponRangeStart", KitArt.Child("WeaponRangeStart", root.transform, new Vector3(0.3f, 0.8f, 0f)));
+                Kit.Set(components, "m_secondHand", KitArt.Child("SecondHand", root.transform, new Vector3(-0.3f, 0.8f, 0f)));
+                Kit.Set(components, "m_underpants", KitArt.Child("Underpants", animatorObject.transform).gameObject);
+                Kit.Set(components, "m_unequipBodyIndicator", KitArt.Child("UnequipBodyIndicator", root.transform, new Vector3(0f, 1f, 0f)).gameObject.AddComponent<ShakeObject>());
+                Kit.Set(components, "m_unequipHelmetIndicator", KitArt.Child("UnequipHelmetIndicator", root.transform, new Vector3(0f, 1.8f, 0f)).gameObject.AddComponent<ShakeObject>());
+                Kit.Set(components, "m_unequipGoldIndicator", KitArt.Child("UnequipGoldIndicator", root.transform, new Vector3(-0.3f, 1f, 0f)).gameObject.AddComponent<ShakeObject>());
+                // The back arm that holds the second item, one per kind of item (bulk, normal, potion): the arm's sprite
+                // resolver shows the hand's look, the hand holds the item.
+                foreach (string arm in new[] { "bulk", "normal", "potion" })
+                {
+                    Transform armObject = KitArt.Child(arm + "BackArm", animatorObject.transform, new Vector3(-0.3f, 0.8f, 0f));
+                    armObject.gameObject.AddComponent<UnityEngine.U2D.Animation.SpriteResolver>();
+                    armObject.gameObject.SetActive(arm == "bulk");
+                    Kit.Set(components, "m_" + arm + "BackArm", armObject.gameObject);
+                    Kit.Set(components, "m_" + arm + "BackHand", KitArt.Child("Hand", armObject).gameObject);
+                }
+                Kit.Set(components, "m_receiveGoldParticles", Kit.Prefab("ReceiveGoldParticles").AddComponent<ParticleSystem>());
+                // The teeth the player spits out when hit (without them a hit costs no tooth and never kills).
+                Kit.Set(components, "m_normalTooth", ToothPrefab("Tooth"));
+                Kit.Set(components, "m_brokenTooth", ToothPrefab("BrokenTooth"));
                 Kit.Set(components, "groundLayer", (LayerMask)(1 << Layers.Ground));
                 Kit.Set(components, "doorLayer", (LayerMask)(1 << Layers.Door));
                 Kit.Set(components, "pickUpLayer", (LayerMask)(1 << Layers.Items));
@@ -149,14 +193,61 @@ namespace LuckyTower.Play
             controller.AddParameter("EnterDoor", AnimatorControllerParameterType.Trigger);
             controller.AddTransition("EnterDoor", "enterDoor");
             controller.AddExitTransition("enterDoor", "idle");
+
+            // The arms (layer 2): one-shot states entered while their bool is set; each clip sends the event at which
+            // the game's action happens (CharacterAnimator relays it to CharacterAction) and switches its bool off
+            // before it ends, then the arms are back at "Nothing".
+            controller.AddClip(new AnimationClip { name = "Nothing", isLooping = true });
+            ArmsState(controller, "Grab", "Grab", 0.3f, "PickUp");
+            ArmsState(controller, "Drop", "Drop", 0.3f, "DropItem");
+            ArmsState(controller, "Swap", "Swapping", 0.3f, "SwapItems");
+            ArmsState(controller, "attack", "Throw", 0.4f, "ActivateDamageArea");   // the throw: ThrowCommand lets go of the item 20 % in
+            MeleeAttackEvents(controller, c_armsLayer);   // the melee attack plays the same state (Prefabs.Characters)
+            ArmsState(controller, "eat", "Eat", 0.5f, "Eat");
+            ArmsState(controller, "drinkPotion", "Drink", 0.5f, "DrinkPotion");
+            // The coin animation reaches the sack twice: the sack comes into the hand, then goes onto the back (or the
+            // coin into it).
+            // "UseCoin" is taken as the state starts (a coin goes in only once it is off: CharacterAction.PickupGoldCoin).
+            ArmsState(controller, "useCoin", "UseCoin", 0.5f, "PickupGoldCoin", "PickupGoldCoin", "DeactivateCoinPickupPhase");
+            foreach (AnimationClip clip in controller.animationClips)
+                if (clip.name == "useCoin")
+                    foreach (AnimationEvent e in clip.events)
+                        if (e.functionName == "ResetBool") e.time = 0.05f;
             return controller;
+        }
+
+        const int c_armsLayer = 2;
+
+        /// <summary>A one-shot state of the arms layer, entered while the bool is set; its clip sends the action events
+        /// from 30 % on (one every 20 %) and switches the bool off at 80 %.</summary>
+        static void ArmsState(RuntimeAnimatorController controller, string state, string parameter, float length, params string[] events)
+        {
+            var clip = new AnimationClip { name = state, length = length };
+            for (int i = 0; i < events.Length; i++)
+                if (events[i] != null) clip.AddEvent(new AnimationEvent { time = length * (0.3f + 0.2f * i), functionName = events[i] });
+            clip.AddEvent(new AnimationEvent { time = length * 0.8f, functionName = "ResetBool", stringParameter = parameter });
+            controller.AddClip(clip);
+            controller.AddParameter(parameter, AnimatorControllerParameterType.Bool);
+            controller.AddTransition(parameter, state, c_armsLayer);
+            controller.AddExitTransition(state, "Nothing");
+        }
+
+        /// <summary>A tooth knocked out of the mouth: a small body that falls.</summary>
+        static GameObject ToothPrefab(string name)
+        {
+            GameObject tooth = Kit.Prefab(name);
+            tooth.AddComponent<Rigidbody2D>();
+            KitArt.SpriteChild("Sprite", tooth.transform, new Vector2(0.1f, 0.1f));
+            return tooth;
         }
 
         /// <summary>The player's bare hands: the standard weapon that the player holds when it holds nothing else.</summary>
         static Weapon FistPrefab()
         {
             GameObject root = Kit.Prefab("Fist");
-            return root.AddComponent<Weapon>();
+            Weapon fist = root.AddComponent<Weapon>();
+            fist.TargetLayerMask = 1 << CharacterLayers.Enemy;   // the monsters (Prefabs.Characters)
+            return fist;
         }
 
         /// <summary>The player's input: walk, jump, jump down and enter doors, by the Rewired actions.</summary>
@@ -171,6 +262,17 @@ namespace LuckyTower.Play
             pattern.JumpProperties = new CommandProperties { TimeHoldToActivate = -1f };
             pattern.JumpDownProperties = new CommandProperties { TimeHoldToActivate = -1f };
             pattern.EnterDoorProperties = new CommandProperties { TimeHoldToActivate = -1f };
+            pattern.CanAttack = true;
+            pattern.AttackProperties = new CommandProperties { TimeHoldToActivate = -1f };
+            // The item commands: PickUp picks up, drops and (held 0.5 s) takes off gear, Down + PickUp drops, Throw
+            // throws, Use equips, eats, drinks and uses, Swap changes hands, Attack twice quickly loots.
+            pattern.CanPickUp = pattern.CanDrop = pattern.CanThrow = pattern.CanEquip = pattern.CanSwapItems = pattern.CanLoot = true;
+            pattern.PickupProperties = new PickupComandProperties { TimeHoldToActivate = -1f, HoldToUnequipTime = 0.5f };
+            pattern.DropProperties = new PickupComandProperties { TimeHoldToActivate = -1f, HoldToUnequipTime = 0.5f };
+            pattern.ThrowProperties = new CommandProperties { TimeHoldToActivate = -1f };
+            pattern.EquipProperties = new CommandProperties { TimeHoldToActivate = -1f };
+            pattern.SwapProperties = new CommandProperties { TimeHoldToActivate = -1f };
+            pattern.LootProperties = new CommandProperties { TimeHoldToActivate = -1f };
             return pattern;
         }
     }

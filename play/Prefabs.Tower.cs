@@ -31,7 +31,8 @@ namespace LuckyTower.Play
         const float c_elementWidth = 6f;
         const float c_roomHeight = 8f;
 
-        /// <summary>The SegmentManager prefab with its RoomGenerator and the content of the first segment (Dungeon 1, one floor).</summary>
+        /// <summary>The SegmentManager prefab with its RoomGenerator, the content of the first segment (Dungeon 1, one floor)
+        /// and of the second (Prefabs.Segments).</summary>
         public static SegmentManager SegmentManagerPrefab(int seed)
         {
             using (EngineLoop.BuildingAssets())
@@ -45,15 +46,17 @@ namespace LuckyTower.Play
                 GameObject generatorObject = Kit.Prefab("RoomGenerator");
                 RoomGenerator generator = generatorObject.AddComponent<RoomGenerator>();
                 Kit.Set(generator, "m_roomPrefab", RoomTemplate("Room", false));
-                Kit.Set(generator, "m_companionSettings", Kit.Asset<CompanionSettings>("CompanionSettings"));
+                Kit.Set(generator, "m_companionSettings", CompanionSettingsAsset());
 
                 GameObject managerObject = Kit.Prefab("SegmentManager");
                 SegmentManager manager = managerObject.AddComponent<SegmentManager>();
                 Kit.Set(manager, "m_roomGenerator", generator);
-                Kit.Set(manager, "m_configLists", new List<ConfigList> { configList });
+                var configLists = new List<ConfigList> { configList };
+                configLists.AddRange(FurtherDungeonConfigLists());
+                Kit.Set(manager, "m_configLists", configLists);
                 Kit.Set(manager, "m_topOfTowerConfig", config);
                 Kit.Set(manager, "m_caveConfiguration", caves);
-                Kit.Set(manager, "m_totalFloorCount", 2);
+                Kit.Set(manager, "m_totalFloorCount", configLists.Count);
                 Kit.Set(manager, "m_useSeed", true);
                 Kit.Set(manager, "m_seed", seed);
                 return manager;
@@ -81,7 +84,7 @@ namespace LuckyTower.Play
             Kit.Set(config, "m_exits", Weighted(exit));
             Kit.Set(config, "m_endElements", Weighted(end));
             Kit.Set(config, "m_regularElements", Weighted(platform));
-            Kit.Set(config, "m_segmentEnds", Weighted(end));
+            Kit.Set(config, "m_segmentEnds", Weighted(SegmentEndGap()));
             Kit.Set(config, "m_threeDoors", Weighted(platform));
             Kit.Set(config, "m_threeDoorsRoomCenter", Weighted(platform));
             Kit.Set(config, "m_wall", WallElement());
@@ -116,7 +119,11 @@ namespace LuckyTower.Play
             bounds.isTrigger = true;
             bounds.size = new Vector2(20f, c_roomHeight);
             bounds.offset = new Vector2(0f, c_roomHeight / 2f);
+            // The camera bounds (CameraManager's confiner): the composite of the room's bounds box, on a static body.
+            root.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Static;
             var composite = root.AddComponent<CompositeCollider2D>();
+            composite.isTrigger = true;
+            bounds.usedByComposite = true;
             Transform elements = KitArt.Child("LevelElements", root.transform);
             var borders = new SpriteRenderer[4];
             string[] borderNames = { "BorderTop", "BorderBottom", "BorderRight", "BorderLeft" };
@@ -149,7 +156,13 @@ namespace LuckyTower.Play
         /// <summary>The start hub (the player's first room): a floor 20 units wide at y 0 with three doors, at the world origin.</summary>
         static Room StartHub()
         {
-            Room hub = RoomTemplate("StartHub", true);
+            return HubRoom("StartHub");
+        }
+
+        /// <summary>A hub room: a floor 20 units wide at y 0 with three doors.</summary>
+        static Room HubRoom(string name)
+        {
+            Room hub = RoomTemplate(name, true);
             Kit.Set(hub, "m_roomType", RoomType.HUB);
             Transform elements = (Transform)Kit.Get(hub, "m_levelElementParent");
             Ground("Floor", elements, new Vector2(20f, 1f), new Vector3(0f, -0.5f, 0f));
@@ -159,6 +172,7 @@ namespace LuckyTower.Play
             DoorObject("Door1", elements, new Vector3(-6f, 0f, 0f));
             DoorObject("Door2", elements, new Vector3(0f, 0f, 0f));
             DoorObject("Door3", elements, new Vector3(6f, 0f, 0f));
+            Painting(elements, new Vector3(-8.5f, 0f, 0f));   // Prefabs.Ui.cs
             return hub;
         }
 

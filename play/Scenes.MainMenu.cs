@@ -1,7 +1,10 @@
 // MainMenu (build index 1): MainMenuHandler and UIManager on one canvas with the main panel (play, continue,
 // tutorial, options, quit), the profile panel (three profiles, their delete buttons, start = new game, back), the
 // tutorial question, the settings panel with the controls MainMenuHandler sets up, and the EventSystem with the UI
-// input module. The buttons' onClick calls are what the scene file wires in the inspector (MainMenuHandler's public
+// input module; the settings panel also holds the language buttons (LanguageSelector) and the play button's label
+// follows the text language (LocalizeText); the frame canvas shows FrameText's first line (SetFrameTextFromFile).
+// Prefabs.PauseMenu (below) gives the game scenes' UIManager prefab its pause menu with the same options.
+// The buttons' onClick calls are what the scene file wires in the inspector (MainMenuHandler's public
 // handlers have no callers in the code). Everything sits under one root, so the buttons' OnDestroy still finds the
 // UIManager when the scene unloads.
 using System;
@@ -89,18 +92,34 @@ namespace LuckyTower.Play
             Transform settings = KitArt.Child("SettingsPanel", canvas.transform);
             settings.gameObject.SetActive(false);
             Button settingsBack = MenuButton("SettingsBackButton", settings);
-            Button nude = MenuButton("UnderpantsButton", settings);
-            Toggle windowed = MenuToggle("WindowedToggle", settings);
-            Toggle subtitles = MenuToggle("SubtitleToggle", settings);
-            Toggle mute = MenuToggle("MuteToggle", settings);
-            Toggle frame = MenuToggle("FrameToggle", settings);
-            Slider master = MenuSlider("MasterVolume", settings, 0, 10, 8);
-            Slider music = MenuSlider("MusicVolume", settings, 0, 10, 6);
-            Slider sfx = MenuSlider("SfxVolume", settings, 0, 10, 8);
-            Slider dialogue = MenuSlider("DialogueVolume", settings, 0, 10, 8);
-            Slider lens = MenuSlider("LensSize", settings, 1, 10, 1);
-            Slider brightness = MenuSlider("Brightness", settings, -10, 10, 0);
-            Slider shake = MenuSlider("ScreenShake", settings, 0, 10, 10);
+            var (nude, windowed, master) = OptionsControls(menu, settings, canvas);
+
+            // Language selection: LanguageSelector with one button per text language (its ButtonHandler's image is
+            // the one it colours); the play button's label follows the language (LocalizeText, UI loca key "main_play").
+            Transform languages = KitArt.Child("Languages", settings);
+            var languageButtons = new System.Collections.Generic.List<LanguageSelector.LanguageButton>();
+            Selectable previousLanguage = master;
+            foreach (LocaDatabase.Locale language in Enum.GetValues(typeof(LocaDatabase.Locale)))
+            {
+                if (language == LocaDatabase.Locale.None) continue;
+                Button button = MenuButton(language + "Button", languages);
+                ButtonHandler handler = button.GetComponent<ButtonHandler>();
+                handler.m_imagesToHighlight = new[] { button.gameObject.AddComponent<Image>() };
+                object entry = new LanguageSelector.LanguageButton();
+                Kit.Set(entry, "m_button", handler);
+                Kit.Set(entry, "m_language", language);
+                languageButtons.Add((LanguageSelector.LanguageButton)entry);
+                Navigate(button, up: previousLanguage);
+                previousLanguage = button;
+            }
+            var languageSelector = languages.gameObject.AddComponent<LanguageSelector>();
+            Kit.Set(languageSelector, "m_mainMenuHandler", menu);
+            Kit.Set(languageSelector, "m_selectedLanguage", new Color(0.8f, 0.68f, 0.68f, 1f));
+            Kit.Set(languageSelector, "m_currentSetLanguage", new Color(1f, 0.85f, 0.4f, 1f));
+            Kit.Set(languageSelector, "m_buttons", languageButtons);
+            GameObject playLabel = KitArt.Child("Text", play.transform).gameObject;
+            playLabel.AddComponent<TextMeshProUGUI>();
+            Kit.Set(playLabel.AddComponent<LocalizeText>(), "m_key", "main_play");
             Navigate(settingsBack, down: nude);
             Navigate(nude, up: settingsBack, down: windowed);
             Navigate(windowed, up: nude, down: master);
@@ -112,14 +131,17 @@ namespace LuckyTower.Play
 
             // Sounds (blank placeholders).
             var buttonClick = canvas.AddComponent<AudioSource>();
-            AudioClip clickClip = AudioClip.Create("Click", 441, 1, 44100, false);
+            AudioClip clickClip = KitSound.Silent;
 
-            VolumeProfile profile = Kit.Asset<VolumeProfile>("GlobalVolumeProfile");
-            profile.Add<ColorAdjustments>();
-            profile.Add<ShadowsMidtonesHighlights>();
-            var mixer = new AudioMixer { name = "MainMixer" };
-
-            GameObject frameCanvas = Kit.Prefab("FrameCanvas");
+            // The frame canvas with the version label (line 1 of FrameText, set by SetFrameTextFromFile).
+            GameObject frameCanvas;
+            using (EngineLoop.BuildingAssets())
+            {
+                frameCanvas = Kit.Prefab("FrameCanvas");
+                GameObject versionLabel = KitArt.Child("VersionText", frameCanvas.transform).gameObject;
+                versionLabel.AddComponent<TextMeshProUGUI>();
+                versionLabel.AddComponent<SetFrameTextFromFile>();
+            }
 
             Kit.Set(ui, "m_eventSystem", eventSystem);
             Kit.Set(ui, "m_canvasRaycaster", raycaster);
@@ -146,33 +168,6 @@ namespace LuckyTower.Play
                 Kit.Set(menu, "m_deleteProfile" + numbers[i], deleteButtons[i]);
             }
             Kit.Set(menu, "m_quickstartAvailable", quickstartAvailable);
-            Kit.Set(menu, "m_nudeToggle", nude);
-            Kit.Set(menu, "m_nudeText", KitArt.Child("Text", nude.transform).gameObject.AddComponent<TextMeshProUGUI>());
-            Kit.Set(menu, "m_frameToggle", frame);
-            Kit.Set(menu, "m_subtitleToggle", subtitles);
-            Kit.Set(menu, "m_muteToggle", mute);
-            Kit.Set(menu, "m_windowedToggle", windowed);
-            Kit.Set(menu, "m_masterVolumeSlider", master);
-            Kit.Set(menu, "m_masterVolume", Label(master));
-            Kit.Set(menu, "m_musicVolumeSlider", music);
-            Kit.Set(menu, "m_musicVolume", Label(music));
-            Kit.Set(menu, "m_sfxVolumeSlider", sfx);
-            Kit.Set(menu, "m_sfxVolume", Label(sfx));
-            Kit.Set(menu, "m_dialogueVolumeSlider", dialogue);
-            Kit.Set(menu, "m_dialogueVolume", Label(dialogue));
-            Kit.Set(menu, "m_lensSizeSlider", lens);
-            Kit.Set(menu, "m_lensSize", Label(lens));
-            Kit.Set(menu, "m_brightnessSlider", brightness);
-            Kit.Set(menu, "m_brightness", Label(brightness));
-            Kit.Set(menu, "m_screenShakeIntensitySlider", shake);
-            Kit.Set(menu, "m_screenShakeIntensity", Label(shake));
-            Kit.Set(menu, "m_volumeProfile", new System.Collections.Generic.List<VolumeProfile> { profile });
-            Kit.Set(menu, "m_audioMixer", mixer);
-            Kit.Set(menu, "m_sounddesignGroup", mixer.AddGroup("Sounddesign"));
-            Kit.Set(menu, "m_dialougeGroup", mixer.AddGroup("Dialogue"));
-            Kit.Set(menu, "m_testSource", canvas.AddComponent<AudioSource>());
-            Kit.Set(menu, "m_foleyTest", clickClip);
-            Kit.Set(menu, "m_dialogueTest", clickClip);
             Kit.Set(menu, "TutorialCheck", tutorialCheck.gameObject);
             Kit.Set(menu, "m_regularGraphics", regularGraphics);
             Kit.Set(menu, "m_goldenGraphics", goldenGraphics);
@@ -240,24 +235,80 @@ namespace LuckyTower.Play
             canvas.SetActive(true);
         }
 
+        /// <summary>
+        /// The options of a menu (MainMenuHandler's settings controls) under its settings panel: underpants button,
+        /// windowed/subtitle/mute/frame toggles, the volume, zoom, brightness and shake sliders with their labels, the
+        /// URP volume profile, the mixer with its groups and the test sounds. Used by the main menu and the pause menu.
+        /// </summary>
+        internal static (Button nude, Toggle windowed, Slider master) OptionsControls(MainMenuHandler menu, Transform settings, GameObject host,
+            bool buttonHandlers = true)
+        {
+            Button nude = MenuButton("UnderpantsButton", settings, buttonHandlers);
+            Toggle windowed = MenuToggle("WindowedToggle", settings, buttonHandlers);
+            Toggle subtitles = MenuToggle("SubtitleToggle", settings, buttonHandlers);
+            Toggle mute = MenuToggle("MuteToggle", settings, buttonHandlers);
+            Toggle frame = MenuToggle("FrameToggle", settings, buttonHandlers);
+            Slider master = MenuSlider("MasterVolume", settings, 0, 10, 8, buttonHandlers);
+            Slider music = MenuSlider("MusicVolume", settings, 0, 10, 6, buttonHandlers);
+            Slider sfx = MenuSlider("SfxVolume", settings, 0, 10, 8, buttonHandlers);
+            Slider dialogue = MenuSlider("DialogueVolume", settings, 0, 10, 8, buttonHandlers);
+            Slider lens = MenuSlider("LensSize", settings, 1, 4, 1, buttonHandlers);
+            Slider brightness = MenuSlider("Brightness", settings, -10, 10, 0, buttonHandlers);
+            Slider shake = MenuSlider("ScreenShake", settings, 0, 10, 10, buttonHandlers);
+
+            VolumeProfile profile = Kit.Asset<VolumeProfile>("GlobalVolumeProfile");
+            profile.Add<ColorAdjustments>();
+            profile.Add<ShadowsMidtonesHighlights>();
+            var mixer = new AudioMixer { name = "MainMixer" };
+
+            Kit.Set(menu, "m_nudeToggle", nude);
+            Kit.Set(menu, "m_nudeText", KitArt.Child("Text", nude.transform).gameObject.AddComponent<TextMeshProUGUI>());
+            Kit.Set(menu, "m_frameToggle", frame);
+            Kit.Set(menu, "m_subtitleToggle", subtitles);
+            Kit.Set(menu, "m_muteToggle", mute);
+            Kit.Set(menu, "m_windowedToggle", windowed);
+            Kit.Set(menu, "m_masterVolumeSlider", master);
+            Kit.Set(menu, "m_masterVolume", Label(master));
+            Kit.Set(menu, "m_musicVolumeSlider", music);
+            Kit.Set(menu, "m_musicVolume", Label(music));
+            Kit.Set(menu, "m_sfxVolumeSlider", sfx);
+            Kit.Set(menu, "m_sfxVolume", Label(sfx));
+            Kit.Set(menu, "m_dialogueVolumeSlider", dialogue);
+            Kit.Set(menu, "m_dialogueVolume", Label(dialogue));
+            Kit.Set(menu, "m_lensSizeSlider", lens);
+            Kit.Set(menu, "m_lensSize", Label(lens));
+            Kit.Set(menu, "m_brightnessSlider", brightness);
+            Kit.Set(menu, "m_brightness", Label(brightness));
+            Kit.Set(menu, "m_screenShakeIntensitySlider", shake);
+            Kit.Set(menu, "m_screenShakeIntensity", Label(shake));
+            Kit.Set(menu, "m_volumeProfile", new System.Collections.Generic.List<VolumeProfile> { profile });
+            Kit.Set(menu, "m_audioMixer", mixer);
+            Kit.Set(menu, "m_sounddesignGroup", mixer.AddGroup("Sounddesign"));
+            Kit.Set(menu, "m_dialougeGroup", mixer.AddGroup("Dialogue"));
+            Kit.Set(menu, "m_testSource", host.AddComponent<AudioSource>());
+            Kit.Set(menu, "m_foleyTest", KitSound.Silent);
+            Kit.Set(menu, "m_dialogueTest", KitSound.Silent);
+            return (nude, windowed, master);
+        }
+
         /// <summary>A menu button: Button and ButtonHandler (its serializable settings as Unity creates them).</summary>
-        static Button MenuButton(string name, Transform parent)
+        internal static Button MenuButton(string name, Transform parent, bool handler = true)
         {
             GameObject go = KitArt.Child(name, parent).gameObject;
             var button = go.AddComponent<Button>();
-            Kit.Set(go.AddComponent<ButtonHandler>(), "m_settings", new InputMapperButtonSettings());
+            if (handler) Kit.Set(go.AddComponent<ButtonHandler>(), "m_settings", new InputMapperButtonSettings());
             return button;
         }
 
-        static Toggle MenuToggle(string name, Transform parent)
+        static Toggle MenuToggle(string name, Transform parent, bool handler = true)
         {
             GameObject go = KitArt.Child(name, parent).gameObject;
             var toggle = go.AddComponent<Toggle>();
-            Kit.Set(go.AddComponent<ButtonHandler>(), "m_settings", new InputMapperButtonSettings());
+            if (handler) Kit.Set(go.AddComponent<ButtonHandler>(), "m_settings", new InputMapperButtonSettings());
             return toggle;
         }
 
-        static Slider MenuSlider(string name, Transform parent, float min, float max, float value)
+        static Slider MenuSlider(string name, Transform parent, float min, float max, float value, bool handler = true)
         {
             GameObject go = KitArt.Child(name, parent).gameObject;
             var slider = go.AddComponent<Slider>();
@@ -265,7 +316,7 @@ namespace LuckyTower.Play
             slider.maxValue = max;
             slider.wholeNumbers = true;
             slider.SetValueWithoutNotify(value);
-            Kit.Set(go.AddComponent<ButtonHandler>(), "m_settings", new InputMapperButtonSettings());
+            if (handler) Kit.Set(go.AddComponent<ButtonHandler>(), "m_settings", new InputMapperButtonSettings());
             return slider;
         }
 
@@ -274,7 +325,7 @@ namespace LuckyTower.Play
             return KitArt.Child("Value", control.transform).gameObject.AddComponent<TextMeshProUGUI>();
         }
 
-        static void Navigate(Selectable from, Selectable up = null, Selectable down = null, Selectable left = null, Selectable right = null)
+        internal static void Navigate(Selectable from, Selectable up = null, Selectable down = null, Selectable left = null, Selectable right = null)
         {
             from.navigation = new Navigation
             {
@@ -292,6 +343,68 @@ namespace LuckyTower.Play
             Kit.Set(boxed, "m_clip", clip);
             Kit.Set(boxed, "m_volume", volume);
             return (AdjustableAudioClip)boxed;
+        }
+    }
+
+    public static partial class Prefabs
+    {
+        /// <summary>
+        /// The pause menu of the game scenes' UIManager prefab (UIManager.Update opens it on OpenMenu; Cancel closes
+        /// it): the menu panel (a CanvasGroup, shaken by MenuShaker) with the button panel (resume, play, settings,
+        /// quit), the settings panel with its sub panels and MainMenuHandler's options (zoom, shake, volumes), the
+        /// closed cheat console and the canvas raycaster. Plain selectables (no ButtonHandler: no click/toggle sounds,
+        /// which would draw on the run's seeded Random when MainMenuHandler sets its toggles). Called inside
+        /// GameManager's asset scope.
+        /// </summary>
+        public static void PauseMenu(UIManager ui)
+        {
+            GameObject root = ui.gameObject;
+            var menuPanel = (CanvasGroup)Kit.Get(ui, "m_menuPanel");
+            var panelRect = menuPanel.gameObject.AddComponent<RectTransform>();
+            Transform buttons = KitArt.Child("ButtonPanel", menuPanel.transform);
+            Button resume = Scenes.MenuButton("ResumeButton", buttons, false);
+            Button play = Scenes.MenuButton("PlayButton", buttons, false);
+            Button settingsButton = Scenes.MenuButton("SettingsButton", buttons, false);
+            Button quit = Scenes.MenuButton("QuitButton", buttons, false);
+            Scenes.Navigate(resume, down: play);
+            Scenes.Navigate(play, up: resume, down: settingsButton);
+            Scenes.Navigate(settingsButton, up: play, down: quit);
+            Scenes.Navigate(quit, up: settingsButton);
+
+            Transform settings = KitArt.Child("SettingsPanel", menuPanel.transform);
+            settings.gameObject.SetActive(false);
+            var menu = root.AddComponent<MainMenuHandler>();
+            Scenes.OptionsControls(menu, settings, root, false);
+            Kit.Set(menu, "m_ingameQuitButton", quit);
+
+            MenuShaker shaker = menuPanel.gameObject.AddComponent<MenuShaker>();
+            Kit.Set(shaker, "m_rectTransforms", new System.Collections.Generic.List<RectTransform> { panelRect });
+            Kit.Set(shaker, "m_shakeFrequencyProgression", AnimationCurve.Linear(0f, 1f, 1f, 1f));
+            Kit.Set(shaker, "m_shakeIntensityProgression", AnimationCurve.Linear(0f, 1f, 1f, 0f));
+
+            GameObject console = KitArt.Child("CheatConsole", root.transform).gameObject;
+            var cheatConsole = console.AddComponent<CheatConsoleBehaviour>();
+            cheatConsole.InputField = KitArt.Child("InputField", console.transform).gameObject.AddComponent<TMP_InputField>();
+            console.SetActive(false);
+
+            Kit.Set(ui, "m_canvasRaycaster", root.AddComponent<GraphicRaycaster>());
+            Kit.Set(ui, "m_settingsPanel", settings.gameObject);
+            foreach (string part in new[] { "m_control", "m_graphics", "m_sound", "m_other" })
+            {
+                GameObject panel = KitArt.Child(part.Substring(2), menuPanel.transform).gameObject;
+                panel.SetActive(false);
+                Kit.Set(ui, part, panel);
+            }
+            Kit.Set(ui, "m_buttonPanel", buttons.gameObject);
+            Kit.Set(ui, "m_resumeButton", resume.gameObject);
+            Kit.Set(ui, "m_playButton", play.gameObject);
+            Kit.Set(ui, "m_settingsButton", settingsButton);
+            Kit.Set(ui, "m_menuShaker", shaker);
+            Kit.Set(ui, "m_cheatConsole", cheatConsole);
+            Kit.Set(ui, "m_mainMenuHandler", menu);
+            Kit.Set(ui, "m_buttonClick", root.AddComponent<AudioSource>());
+            Kit.Set(ui, "m_clickClips", KitSound.Clips());
+            Kit.Set(ui, "m_toggleClips", KitSound.Clips());
         }
     }
 }

@@ -42,7 +42,7 @@ namespace LuckyTower.Play
 
             GameObject evelius = Kit.Object("TutorialEvelius");
             evelius.transform.position = new Vector3(0f, 4f, 0f);
-            evelius.AddComponent<Animator>();
+            Prefabs.TutorialEveliusAnimator(evelius);   // his appear animation and lip-sync (Prefabs.Evelius.cs)
             var tutor = evelius.AddComponent<TutorialEvelius>();
             var textbox = KitArt.Child("Textbox", evelius.transform).gameObject.AddComponent<TextMeshPro>();
             textbox.gameObject.SetActive(false);

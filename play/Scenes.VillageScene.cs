@@ -29,7 +29,6 @@ namespace LuckyTower.Play
                 SegmentManager = null,
             });
 
-
             // The overworld: a long street; its doors lead into the houses.
             Room overworld = Prefabs.VillageRoom("Overworld", Vector3.zero, 64f);
             Transform street = (Transform)Kit.Get(overworld, "m_levelElementParent");
@@ -47,24 +46,38 @@ namespace LuckyTower.Play
             Door secretVillage = Prefabs.VillageDoor("SecretVillageDoor", street, new Vector3(30f, 0f, 0f));
             Door secretThrone = Prefabs.VillageDoor("SecretThroneDoor", (Transform)Kit.Get(throne, "m_levelElementParent"), new Vector3(6f, 0f, 0f));
 
+            // The tavern's door is wired in the scene (ConnectDoors leaves it alone).
+            Door tavernInsideDoor = rooms["Tavern"].EntranceDoor;
+            outsideDoors["Tavern"].Room = overworld;
+            outsideDoors["Tavern"].TargetDoor = tavernInsideDoor;
+            tavernInsideDoor.Room = rooms["Tavern"];
+            tavernInsideDoor.TargetDoor = outsideDoors["Tavern"];
+
             // Hubert's hut shows a fake door (a dialogue) when he can't be visited.
             GameObject fake = KitArt.Child("HubertHutFakeDoor", street, outsideDoors["HubertHut"].transform.localPosition).gameObject;
             fake.AddComponent<BoxCollider2D>().isTrigger = true;
             DialogueFakeDoor fakeDoor = fake.AddComponent<DialogueFakeDoor>();
             fake.SetActive(false);
 
-            // The player's hut: the house outside (one per house level) and its inside, whose collider sizes the hut room.
-            GameObject houseOutside = KitArt.SpriteChild("PlayerHouse0", street, new Vector2(4f, 4f), new Vector3(10f, 2f, 1f)).gameObject;
+            // The player's hut: the house outside (one per house level 0-4: none yet, then the bought ones) and its
+            // inside (one per bought level 1-4), whose collider sizes the hut room.
+            var houseOutside = new GameObject[5];
+            var houseInside = new GameObject[4];
             Transform hutElements = (Transform)Kit.Get(rooms["SpawnHut"], "m_levelElementParent");
-            GameObject houseInside = KitArt.Child("PlayerHouseInside0", hutElements).gameObject;
-            var insideBox = KitArt.Child("Bounds", houseInside.transform).gameObject.AddComponent<BoxCollider2D>();
-            insideBox.isTrigger = true;
-            insideBox.size = new Vector2(20f, 8f);
-            insideBox.offset = new Vector2(0f, 4f);
+            for (int level = 0; level < houseOutside.Length; level++)
+            {
+                houseOutside[level] = KitArt.SpriteChild("PlayerHouse" + level, street, new Vector2(4f, 4f), new Vector3(10f, 2f, 1f)).gameObject;
+                if (level == 0) continue;
+                houseInside[level - 1] = KitArt.Child("PlayerHouseInside" + level, hutElements).gameObject;
+                var insideBox = KitArt.Child("Bounds", houseInside[level - 1].transform).gameObject.AddComponent<BoxCollider2D>();
+                insideBox.isTrigger = true;
+                insideBox.size = new Vector2(20f, 8f);
+                insideBox.offset = new Vector2(0f, 4f);
+            }
             PlayerHutItemSave hutSave = KitArt.Child("PlayerHutItemSave", rooms["SpawnHut"].transform).gameObject.AddComponent<PlayerHutItemSave>();
-            // The hut's item area: a room of its own inside the hut, which PlayerHutItemSave fills and then switches off.
-            Room hutItems = KitArt.Child("HutItems", hutElements).gameObject.AddComponent<Room>();
-            Kit.Set(hutSave, "m_room", hutItems);
+            // The hut's items: what the player left in the hut room (saved when the player leaves it, spawned back into
+            // it on the next visit; the hut room is switched off again until the player enters it).
+            Kit.Set(hutSave, "m_room", rooms["SpawnHut"]);
             Kit.Set(hutSave, "m_spawnPoint", KitArt.Child("ItemSpawn", hutElements, new Vector3(0f, 1f, 0f)));
 
             // The tavern keeper and the monster cave: their rooms' save helpers.
@@ -75,6 +88,24 @@ namespace LuckyTower.Play
             Kit.Set(barkeeper, "m_room", rooms["Tavern"]);
             Kit.Set(barkeeper, "m_woodenBar", KitArt.Child("WoodenBar", keeper.transform).gameObject.AddComponent<Animator>());
             Kit.Set(barkeeper, "m_dialogueOptions", new DialoguePriorityOptions());
+            Kit.Set(barkeeper, "m_audioComponents", Prefabs.NpcVoice(keeper.transform));
+            // The bar behind the keeper (opened for the cut scene), the stool the player walks to, and the tavern end
+            // screen room where the player sits with the friends of the run (none placed here: no rando seats).
+            GameObject bar = KitArt.Child("Blocker", tavernInside, new Vector3(6f, 1f, 0f)).gameObject;
+            bar.layer = Prefabs.Layers.Wall;
+            bar.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 2f);
+            Kit.Set(barkeeper, "m_blocker", bar.GetComponent<BoxCollider2D>());
+            Kit.Set(barkeeper, "m_walktarget", KitArt.Child("WalkTarget", tavernInside, new Vector3(7f, 0f, 0f)));
+            Room tavernEnd = Prefabs.VillageRoom("TavernEndscreenRoom", new Vector3(0f, 20f * (houses.Length + 2), 0f), 20f);
+            Transform tavernEndInside = (Transform)Kit.Get(tavernEnd, "m_levelElementParent");
+            Kit.Set(barkeeper, "m_playerPosition", KitArt.Child("Seat", tavernEndInside, new Vector3(0f, 0.5f, 0f)));
+            Kit.Set(barkeeper, "m_randoPositions", new RandoTavernSpot[0]);
+            foreach (string friend in new[] { "alva", "hubert", "sobu" })
+            {
+                GameObject placeholder = KitArt.Child("Tavern_" + friend, tavernEndInside).gameObject;
+                placeholder.SetActive(false);
+                Kit.Set(barkeeper, "m_" + friend, placeholder);
+            }
             Transform caveInside = (Transform)Kit.Get(rooms["Cave"], "m_levelElementParent");
             GameObject caveObject = KitArt.Child("MonsterCave", caveInside, new Vector3(-4f, 0f, 0f)).gameObject;
             caveObject.AddComponent<BoxCollider2D>().isTrigger = true;
@@ -82,23 +113,29 @@ namespace LuckyTower.Play
             Kit.Set(cave, "m_room", rooms["Cave"]);
             Kit.Set(cave, "m_dialogueOptions", new DialoguePriorityOptions());
 
-            // The banker and the mayor (the bank's and the city hall's save helpers), each with the coin pile they keep.
+            // The banker and the mayor (the bank's and the city hall's save helpers), each with the coin pile they keep
+            // behind them (coins dropped in front of the pile fly onto it).
             Transform bankInside = (Transform)Kit.Get(rooms["Bank"], "m_levelElementParent");
             GameObject bankerObject = KitArt.Child("Banker", bankInside, new Vector3(4f, 0f, 0f)).gameObject;
             bankerObject.AddComponent<BoxCollider2D>().isTrigger = true;
             Banker banker = bankerObject.AddComponent<Banker>();
             Kit.Set(banker, "m_room", rooms["Bank"]);
-            Kit.Set(banker, "m_dropToPosition", Prefabs.CoinPile("BankCoins", bankInside, new Vector3(0f, 0.5f, 0f)));
+            Kit.Set(banker, "m_dropToPosition", Prefabs.CoinPile("BankCoins", bankInside, new Vector3(7f, 0.5f, 0f)));
             Kit.Set(banker, "m_dialogueOptions", new DialoguePriorityOptions());
+            Kit.Set(banker, "m_audioComponents", Prefabs.NpcVoice(bankerObject.transform));
+            Kit.Set(banker, "m_iconPosition", KitArt.Child("Icon", bankerObject.transform, new Vector3(0f, 2f, 0f)));
+            Kit.Set(banker, "m_bankerAnimator", bankerObject.AddComponent<Animator>());
+            Kit.Set(banker, "m_gateAnimator", KitArt.Child("Gate", bankInside, new Vector3(5.5f, 0f, 0f)).gameObject.AddComponent<Animator>());
             Transform hallInside = (Transform)Kit.Get(rooms["CityHall"], "m_levelElementParent");
             GameObject mayorObject = KitArt.Child("Mayor", hallInside, new Vector3(4f, 0f, 0f)).gameObject;
             mayorObject.AddComponent<BoxCollider2D>().isTrigger = true;
             Mayor mayor = mayorObject.AddComponent<Mayor>();
             Kit.Set(mayor, "m_room", rooms["CityHall"]);
-            Kit.Set(mayor, "m_dropToPosition", Prefabs.CoinPile("MayorCoins", hallInside, new Vector3(0f, 0.5f, 0f)));
+            Kit.Set(mayor, "m_dropToPosition", Prefabs.CoinPile("MayorCoins", hallInside, new Vector3(7f, 0.5f, 0f)));
             Kit.Set(mayor, "m_bountyText", KitArt.Child("BountyText", mayorObject.transform).gameObject.AddComponent<TMPro.TextMeshPro>());
             Kit.Set(mayor, "m_citizenText", KitArt.Child("CitizenText", mayorObject.transform).gameObject.AddComponent<TMPro.TextMeshPro>());
             Kit.Set(mayor, "m_dialogueOptions", new DialoguePriorityOptions());
+            Kit.Set(mayor, "m_audioComponents", Prefabs.NpcVoice(mayorObject.transform));
 
             GameObject blocked;
             using (EngineLoop.BuildingAssets())
@@ -109,6 +146,11 @@ namespace LuckyTower.Play
                 Kit.Set(blocked.AddComponent<BlockedDoor>(), "m_door", blockedDoor);
             }
 
+            // The scene fade (the end screens fade out before they load the next scene).
+            GameObject fade = Kit.Object("Fade");
+            Kit.Set(fade.AddComponent<SceneFadeManager>(), "m_image", fade.AddComponent<UnityEngine.UI.Image>());
+            fade.SetActive(true);
+
             // Made after the rooms, so that it is also the last to go when the scene unloads (the hut's save calls it then).
             GameObject root = Kit.Object("VillageManager");
             VillageManager village = root.AddComponent<VillageManager>();
@@ -117,6 +159,7 @@ namespace LuckyTower.Play
             Kit.Set(village, "m_blockedPrefab", blocked.GetComponent<BlockedDoor>());
             Kit.Set(village, "m_tavernDoor", outsideDoors["Tavern"]);
             Kit.Set(village, "m_tavernRoom", rooms["Tavern"]);
+            Kit.Set(village, "m_tavernEndscreen", tavernEnd);
             Kit.Set(village, "m_cityHallDoor", outsideDoors["CityHall"]);
             Kit.Set(village, "m_cityHallRoom", rooms["CityHall"]);
             Kit.Set(village, "m_bankDoor", outsideDoors["Bank"]);
@@ -143,8 +186,8 @@ namespace LuckyTower.Play
             Kit.Set(village, "m_towerRuinDoor", outsideDoors["TowerRuin"]);
             Kit.Set(village, "m_towerRuinRoom", rooms["TowerRuin"]);
             Kit.Set(village, "m_tower", KitArt.SpriteChild("Tower", overworld.transform, new Vector2(6f, 30f), new Vector3(0f, 15f, 5f)));
-            Kit.Set(village, "m_playerHouses", new[] { houseOutside });
-            Kit.Set(village, "m_playerHouseInside", new[] { houseInside });
+            Kit.Set(village, "m_playerHouses", houseOutside);
+            Kit.Set(village, "m_playerHouseInside", houseInside);
             Kit.Set(village, "m_forrestSpawnPosition", KitArt.Child("ForrestSpawn", street, new Vector3(-29f, 0f, 0f)));
             Kit.Set(village, "m_regularSpawnPoint", KitArt.Child("RegularSpawn", street, new Vector3(-29f, 0f, 0f)));
             Kit.Set(village, "m_caveSpawnPoint", KitArt.Child("CaveSpawn", street, outsideDoors["Cave"].transform.localPosition));
@@ -200,9 +243,26 @@ namespace LuckyTower.Play
             Kit.Set(item, "m_renderer", coin.GetComponent<SpriteRenderer>());
             Kit.Set(item, "m_sortingGroup", coin.AddComponent<UnityEngine.Rendering.SortingGroup>());
             Kit.Set(item, "m_animator", coin.AddComponent<Animator>());
+            Kit.Set(item, "m_audioSource", coin.AddComponent<AudioSource>());
+            Kit.Set(item, "m_itemName", "GoldCoin");
+            item.GoldValue = 1;
+            coin.AddComponent<Weapon>();   // every item can be swung (the pickup indicator reads its Weapon)
             coin.AddComponent<CoinSpecialItem>();
             drop.ItemPosition = spot;
             return drop;
+        }
+
+        /// <summary>What a villager's lines play on: its voice (an audio source) and its figure on screen.</summary>
+        public static CharacterAudioComponents NpcVoice(Transform npc)
+        {
+            SpriteRenderer figure = KitArt.SpriteChild("Figure", npc, new Vector2(1f, 2f), new Vector3(0f, 1f, 0.2f));
+            CharacterAudioComponents audio = figure.gameObject.AddComponent<CharacterAudioComponents>();
+            Kit.Set(audio, "m_audioSource", figure.gameObject.AddComponent<AudioSource>());
+            Kit.Set(audio, "m_talkingToRenderer", figure);
+            var text = KitArt.Child("Text", npc, new Vector3(0f, 2.5f, 0f)).gameObject.AddComponent<TMPro.TextMeshPro>();
+            text.gameObject.SetActive(false);
+            Kit.Set(audio, "m_textBox", text);
+            return audio;
         }
 
         /// <summary>A door in the scene (not a prefab) at a local position under parent.</summary>

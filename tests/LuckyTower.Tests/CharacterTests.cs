@@ -26,42 +26,6 @@ namespace LuckyTower.Tests
                 && Player.CurrentPlayer.Components.Rigidbody.bodyType == RigidbodyType2D.Dynamic && Player.CurrentPlayer.Utilities.IsGrounded(), 300));
             EngineLoop.Run(30);
             m_player = Player.CurrentPlayer;
-            FillSceneGaps();
-        }
-
-        /// <summary>
-        /// Values the scene lacks (play does not build them yet; they belong in play's GameManager and player prefabs).
-        /// </summary>
-        void FillSceneGaps()
-        {
-            CamShakeLibrary shakes = GameManager.Instance.CamShakeLibrary;
-            foreach (var field in typeof(CamShakeLibrary).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
-            {
-                CameraShakeProfile shake = Kit.Asset<CameraShakeProfile>(field.Name);
-                shake.Duration = 0.1f;
-                shake.IntensityProgression = AnimationCurve.Linear(0f, 1f, 1f, 0f);
-                field.SetValue(shakes, shake);
-            }
-
-            // The player's armour slot, the start of its reach (dropped items are kept out of walls) and the teeth it
-            // spits out when hit.
-            CharacterComponents components = m_player.Components;
-            Kit.Set(components, "m_armorInventory", KitArt.Child("ArmorInventory", m_player.transform, new Vector3(0f, 0.8f, 0f)));
-            Kit.Set(components, "m_weaponRangeStart", KitArt.Child("WeaponRangeStart", m_player.transform, new Vector3(0.3f, 0.8f, 0f)));
-            GameObject tooth = Kit.Prefab("Tooth");
-            tooth.AddComponent<Rigidbody2D>();
-            Kit.Set(components, "m_normalTooth", tooth);
-            Kit.Set(components, "m_brokenTooth", tooth);
-            Kit.Set(components, "m_underpants", KitArt.Child("Underpants", m_player.transform).gameObject);
-            // The pickup range is a box (CharacterUtilities.WaitForPickupIndicator casts it to BoxCollider2D).
-            GameObject pickupObject = components.PickupRange.gameObject;
-            Object.DestroyImmediate(components.PickupRange);
-            var pickupRange = pickupObject.AddComponent<BoxCollider2D>();
-            pickupRange.isTrigger = true;
-            pickupRange.size = new Vector2(2f, 1.6f);
-            Kit.Set(components, "m_pickupRange", pickupRange);
-            // The speech bubble the interaction window moves (closed on death: DialogueManager.StopAllAudio).
-            Kit.Set(components.InteractionWindow, "m_playerTextBox", m_player.transform.Find("Speech").gameObject.AddComponent<TextboxPositionHandler>());
         }
 
         public override void Dispose()

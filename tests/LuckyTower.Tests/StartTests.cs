@@ -35,6 +35,13 @@ namespace LuckyTower.Tests
             Commands.Run(command);
         }
 
+        /// <summary>The scene is active and its GameManager has initialised.</summary>
+        static bool InGame(string scene)
+        {
+            var game = Object.FindObjectOfType<GameManager>();
+            return SceneManager.GetActiveScene().name == scene && game != null && game.Initialized;
+        }
+
         static bool InMainMenu()
         {
             var menu = Object.FindObjectOfType<MainMenuHandler>();
@@ -81,7 +88,7 @@ namespace LuckyTower.Tests
             Type("Submit");   // the question
             Type("Submit");   // yes
 
-            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Tutorial" && GameManager.Instance.Initialized, 120));
+            Assert.True(EngineLoop.RunUntil(() => InGame("Tutorial"), 120));
             Assert.Equal("TutorialRoom", GameManager.Instance.CurrentRoom.name);
             Vector3 start = GameManager.Instance.Player.transform.position;
             Type("hold MoveRight 30");
@@ -100,7 +107,7 @@ namespace LuckyTower.Tests
             DataManager.Instance.GameData.Save();
             Type("Submit");   // Start
 
-            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "VillageScene" && GameManager.Instance.Initialized, 120));
+            Assert.True(EngineLoop.RunUntil(() => InGame("VillageScene"), 120));
             Assert.Equal("Overworld", GameManager.Instance.CurrentRoom.name);
             Vector3 start = GameManager.Instance.Player.transform.position;
             Type("hold MoveRight 30");
@@ -119,7 +126,7 @@ namespace LuckyTower.Tests
             try
             {
                 SceneManager.LoadScene("FinalTower");
-                Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "FinalTower" && GameManager.Instance.Initialized, 10));
+                Assert.True(EngineLoop.RunUntil(() => InGame("FinalTower"), 10));
                 EngineLoop.Run(5);
             }
             finally { Application.logMessageReceived -= onLog; }

@@ -44,6 +44,7 @@ public class ThrowCommand : Command
         else
         {
             m_character.Components.Animator.SetAnimatorParameter("Throw", true);
+            m_character.StartCoroutine(WaitForAnimationStart());
         }
 
         AllActionsDone = true;

@@ -274,8 +274,44 @@ namespace LuckyTower
         }
         #endregion
 
+        #region Animation events (sent by the clips of the character's states)
+        /// <summary>The hand closes on the item of the grab animation (CharacterAction.PickUpAnimation chose it).</summary>
+        public void PickUp() => m_character?.Actions.PickUp();
+
+        /// <summary>The hand lets go of the item of the drop animation.</summary>
+        public void DropItem() => m_character?.Actions.DropItem();
+
+        /// <summary>The hands have crossed in the swap animation: the items change hands.</summary>
+        public void SwapItems() => m_character?.Actions.SwapItemsInHand();
+
+        /// <summary>The bite of the eat animation.</summary>
+        public void Eat() => m_character?.Actions.Eat();
+
+        /// <summary>The sip of the drink animation.</summary>
+        public void DrinkPotion() => m_character?.Actions.DrinkPotion();
+
+        /// <summary>The coin of the coin animation reaches the sack.</summary>
+        public void PickupGoldCoin() => m_character?.Actions.PickupGoldCoin();
+
+        /// <summary>The end of a one-shot animation switches its bool off (e.g. "Grab", "Drop", "Swapping", "Throw").</summary>
+        public void ResetBool(string name) => SetAnimatorParameter(name, false);
+        #endregion
+
         #region Animator bools (also called from animation events)
         public void ActivateAlertBool() => SetAnimatorParameter("Alert", true);
+
+        /// <summary>
+        /// The end of the alert animation (an animation event): the character that noticed the player acts again
+        /// (CombatManager.AddEnemy stopped its input for the animation).
+        /// </summary>
+        public void DeactivateAlertBool()
+        {
+            SetAnimatorParameter("Alert", false);
+            if (m_character != null && m_character.Stats.Health > 0)
+            {
+                m_character.Stats.InputAllowed = true;
+            }
+        }
 
         public void ActivateSwapBool() => SetAnimatorParameter("Swapping", true);
 
@@ -324,6 +360,17 @@ namespace LuckyTower
         public void DeactivateCoinPickupPhase() => SetAnimatorParameter("UseCoinPhase", false);
 
         /// <summary>
+        /// The hit of the attack animation (an animation event): the held weapon's damage starts.
+        /// </summary>
+        public void ActivateDamageArea()
+        {
+            if (m_character != null && m_character.Stats.CurrentWeapon != null)
+            {
+                m_character.Stats.CurrentWeapon.StartDamage(false, false);
+            }
+        }
+
+        /// <summary>
         /// Switches the damage of the held weapon and of the jump attack off.
         /// </summary>
         public void DeactivateDamageArea()
@@ -335,6 +382,7 @@ namespace LuckyTower
 
             if (m_character.Stats.CurrentWeapon != null)
             {
+                m_character.Stats.CurrentWeapon.StopDamage();
                 DamageOnTouch damage = m_character.Stats.CurrentWeapon.GetComponentInChildren<DamageOnTouch>();
                 if (damage != null)
                 {

@@ -60,7 +60,7 @@ namespace LuckyTower.Village
                 return false;
             }
 
-            PickupItem[] items = m_room.gameObject.GetComponentsInChildren<PickupItem>();
+            PickupItem[] items = m_room.gameObject.GetComponentsInChildren<PickupItem>(true);
             List<ItemData> itemDatas = new List<ItemData>();
             foreach (PickupItem item in items)
             {

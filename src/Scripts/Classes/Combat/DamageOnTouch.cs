@@ -178,6 +178,9 @@ public class DamageOnTouch : MonoBehaviour
 		// Never hurt the character this collider belongs to (for instance its push knockback area)
 		if (character != null && character == GetComponentInParent<Character>())
 			return;
+		// A character is hit through its body, not through the trigger ranges it senses with (talk, pickup, detection)
+		if (character != null && collision.isTrigger)
+			return;
 
 		Damagable damagable = character == null ? collision.GetComponentInParent<Damagable>() : null;
 		GameObject target = character != null ? character.gameObject : (damagable != null ? damagable.gameObject : collision.gameObject);

@@ -951,7 +951,7 @@ namespace LuckyTower.RoomGeneration
                 }
 
                 RoomType roomType = RoomType.None;
-                roomType |= roomIndex == floorDoors ? RoomType.HUB : m_exitIndices.Contains(m_roomIndex) ? floorNumber == m_floorCount - 1 ? RoomType.Exit : RoomType.SegmentEnd : m_companionRoomIndices.Contains(m_roomIndex) ? RoomType.Companion : m_balconyIndex == m_roomIndex ? SegmentManager.Instance.CurrentlyCreating == SegmentManager.Instance.BalconyEntranceID ? RoomType.BalconyEntrance : RoomType.BalconyExit : m_fakeDoorIndex == m_roomIndex ? 0 : m_cauldronIndex == m_roomIndex ? RoomType.Cauldron : m_uniqueIndices.Contains(m_roomIndex) ? RoomType.Unique : Random.Range(0, 101) < m_enemyOnlyProbability ? RoomType.EnemyOnly : RoomType.Regular;
+                roomType |= roomIndex == floorDoors ? RoomType.HUB : m_exitIndices.Contains(m_roomIndex) ? floorNumber == m_floorCount - 1 ? RoomType.SegmentEnd : RoomType.Exit : m_companionRoomIndices.Contains(m_roomIndex) ? RoomType.Companion : m_balconyIndex == m_roomIndex ? SegmentManager.Instance.CurrentlyCreating == SegmentManager.Instance.BalconyEntranceID ? RoomType.BalconyEntrance : RoomType.BalconyExit : m_fakeDoorIndex == m_roomIndex ? 0 : m_cauldronIndex == m_roomIndex ? RoomType.Cauldron : m_uniqueIndices.Contains(m_roomIndex) ? RoomType.Unique : Random.Range(0, 101) < m_enemyOnlyProbability ? RoomType.EnemyOnly : RoomType.Regular;
 
                 if (roomIndex == floorDoors && m_companionHUBIndices.Contains(floorNumber))
                 {

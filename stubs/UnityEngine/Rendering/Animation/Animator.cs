@@ -1,4 +1,5 @@
-// Stand-in for Unity's Animator, its controller and clips, and the legacy Animation component: parameters and the played state are real, no state machine runs.
+// Stand-in for Unity's Animator, its controller and clips, and the legacy Animation component: parameters and the played state are real;
+// the controller's few declared transitions (on a trigger or a bool, with exit time) are taken and clip events are sent, no blending.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -60,11 +61,15 @@ namespace UnityEngine
         public void AddClip(AnimationClip clip) { m_clips.Add(clip); }
         /// <summary>Stand-in: declares a parameter.</summary>
         public void AddParameter(string name, AnimatorControllerParameterType type) { m_parameters.Add(new AnimatorControllerParameter { name = name, type = type }); }
-        internal readonly Dictionary<int, string> m_triggerTransitions = new Dictionary<int, string>();
+        internal sealed class Transition { public int parameter; public string toState; public int layer; }
+        internal readonly List<Transition> m_transitions = new List<Transition>();
         /// <summary>Stand-in: a transition from any state to toState, taken by the animator's next update once the trigger is set; it consumes the trigger.</summary>
-        public void AddTransition(string trigger, string toState) { m_triggerTransitions[Animator.StringToHash(trigger)] = toState; }
+        public void AddTransition(string trigger, string toState) { AddTransition(trigger, toState, 0); }
+        /// <summary>Stand-in: a transition from any other state of the layer to toState, taken by the animator's update while the
+        /// parameter holds: a trigger once set (it consumes it), a bool while true.</summary>
+        public void AddTransition(string parameter, string toState, int layer) { m_transitions.Add(new Transition { parameter = Animator.StringToHash(parameter), toState = toState, layer = layer }); }
         internal readonly Dictionary<int, string> m_exitTransitions = new Dictionary<int, string>();
-        /// <summary>Stand-in: a transition with exit time, from fromState to toState once fromState's clip has played once.</summary>
+        /// <summary>Stand-in: a transition with exit time, from fromState (on any layer) to toState once fromState's clip has played once.</summary>
         public void AddExitTransition(string fromState, string toState) { m_exitTransitions[Animator.StringToHash(fromState)] = toState; }
         internal AnimationClip FindClip(int stateHash)
         {
@@ -151,7 +156,7 @@ namespace UnityEngine
         }
 
         sealed class Param { public AnimatorControllerParameterType type; public string name; public float f; public int i; public bool b; public int setFrame; }
-        sealed class LayerState { public int hash; public float startTime, startNorm; public float weight; }
+        sealed class LayerState { public int hash; public float startTime, startNorm; public float weight; public float eventsSent = float.NegativeInfinity; }
 
         readonly Dictionary<int, Param> m_params = new Dictionary<int, Param>();
         readonly Dictionary<int, LayerState> m_layers = new Dictionary<int, LayerState>();
@@ -220,11 +225,38 @@ namespace UnityEngine
         void TakeTransitions()
         {
             if (m_controller == null) return;
-            foreach (var t in m_controller.m_triggerTransitions)
-                if (Declared().TryGetValue(t.Key, out var p) && p.type == AnimatorControllerParameterType.Trigger && p.b && p.setFrame < Time.frameCount)
-                { p.b = false; Play(StringToHash(t.Value), 0, 0f); }
-            if (m_layers.TryGetValue(0, out var l) && m_controller.m_exitTransitions.TryGetValue(l.hash, out var next) && Normalized(l) >= 1f)
-                Play(StringToHash(next), 0, 0f);
+            foreach (var t in m_controller.m_transitions)
+            {
+                if (!Declared().TryGetValue(t.parameter, out var p) || !p.b) continue;
+                if (p.type == AnimatorControllerParameterType.Trigger && p.setFrame < Time.frameCount) { p.b = false; Play(StringToHash(t.toState), t.layer, 0f); }
+                else if (p.type == AnimatorControllerParameterType.Bool && Layer(t.layer).hash != StringToHash(t.toState)) Play(StringToHash(t.toState), t.layer, 0f);
+            }
+            foreach (var layer in new List<int>(m_layers.Keys))
+                if (m_controller.m_exitTransitions.TryGetValue(m_layers[layer].hash, out var next) && Normalized(m_layers[layer]) >= 1f)
+                    Play(StringToHash(next), layer, 0f);
+        }
+        // Unity's animator update: the events of the clips played since the last update are sent (SendMessage to the
+        // animator's object, with the event's string or object parameter), then the transitions are taken.
+        void Update()
+        {
+            if (m_controller == null) return;
+            Layer(0);   // the default state plays from the first update on, even if nothing asked for it yet
+            foreach (var layer in new List<int>(m_layers.Keys))
+            {
+                LayerState l = m_layers[layer];
+                AnimationClip clip = m_controller.FindClip(l.hash);
+                float now = Normalized(l), from = l.eventsSent;
+                l.eventsSent = now;
+                if (clip == null || clip.length <= 0f) continue;
+                foreach (AnimationEvent e in clip.events)
+                {
+                    float at = e.time / clip.length;
+                    for (float loop = Mathf.Max(0f, Mathf.Floor(from)); loop <= now && (loop == 0f || clip.isLooping); loop++)
+                        if (at + loop > from && at + loop <= now && l.hash == m_layers[layer].hash)
+                            EngineLoop.SendMessage(gameObject, e.functionName, !string.IsNullOrEmpty(e.stringParameter) ? e.stringParameter : (object)e.objectReferenceParameter);
+                }
+            }
+            TakeTransitions();
         }
         public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
         public void ResetTrigger(int id) { Get(id, AnimatorControllerParameterType.Trigger).b = false; }
@@ -262,7 +294,7 @@ namespace UnityEngine
         {
             var l = Layer(layer < 0 ? 0 : layer);
             if (float.IsNegativeInfinity(normalizedTime)) { if (l.hash == stateNameHash) return; normalizedTime = 0f; }
-            l.hash = stateNameHash; l.startNorm = normalizedTime; l.startTime = Now;
+            l.hash = stateNameHash; l.startNorm = normalizedTime; l.startTime = Now; l.eventsSent = normalizedTime - 1e-4f;
         }
         public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = 0f) { int h = StringToHash(stateName); Play(h, layer, fixedTime / ClipLength(h)); }
         public void CrossFade(string stateName, float normalizedTransitionDuration) { Play(stateName, -1, 0f); }

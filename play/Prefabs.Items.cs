@@ -1,0 +1,143 @@
+// The items: prefabs built as the game's items are (a PickupItem that is also a Weapon, on the Items layer, with its
+// body, collider, sprite and Animator; the special behaviour on a child) and the ItemLibrary that GameManager answers
+// GetItem with, by ID and by name ("GoldCoin", "GoldSack01", "Key", ...). Blank placeholder art.
+using System.Collections.Generic;
+using LuckyTower.CharacterSystem;
+using LuckyTower.Items;
+using LuckyTower.Potions;
+using UnityEngine;
+
+namespace LuckyTower.Play
+{
+    public static partial class Prefabs
+    {
+        /// <summary>The library of every item prefab.</summary>
+        public static ItemLibrary ItemLibraryAsset()
+        {
+            using (EngineLoop.BuildingAssets())
+            {
+                PickupItem coin = GoldCoinPrefab(), stick = PlainItem("Stick", 1);
+                var items = new List<PickupItem>
+                {
+                    stick, PlainItem("Bone", 2), PlainItem("Key", 1).gameObject.AddComponent<TreasureKey>().GetComponent<PickupItem>(),
+                    coin, GoldSackPrefab(coin.gameObject), ArmourPrefab("PeasantArmor", 2), HelmetPrefab("PeasantCap", 1),
+                    FoodPrefab("Apple", NutritiousSpecialItem.NutritiousItemStatus.Nutritious, Status.Fast),
+                    PotionPrefab("FastPotion", Status.Fast),
+                };
+                ItemLibrary library = Kit.Asset<ItemLibrary>("ItemLibrary");
+                Kit.Set(library, "m_items", items);
+                library.InitializeItemDictionary();
+                return library;
+            }
+        }
+
+        /// <summary>
+        /// An item prefab: a PickupItem that is also a Weapon (every item can be swung; DropItem reads its ItemWeapon),
+        /// with its body, collider, sprite, Animator and sound source, named and weighted.
+        /// </summary>
+        static PickupItem ItemPrefab(string name, int weight)
+        {
+            GameObject prefab = Kit.Prefab(name);
+            prefab.layer = Layers.Items;
+            var body = prefab.AddComponent<Rigidbody2D>();
+            body.freezeRotation = true;
+            var collider = prefab.AddComponent<BoxCollider2D>();
+            collider.size = new Vector2(0.6f, 0.6f);
+            collider.offset = new Vector2(0f, 0.3f);
+            prefab.AddComponent<Animator>();
+            PickupItem item = prefab.AddComponent<PickupItem>();
+            Kit.Set(item, "m_rigidbody", body);
+            Kit.Set(item, "m_renderer", KitArt.SpriteChild("Sprite", prefab.transform, new Vector2(0.6f, 0.6f), new Vector3(0f, 0.3f, 0f)));
+            Kit.Set(item, "m_collider", collider);
+            Kit.Set(item, "m_gravityCollider", collider);
+            Kit.Set(item, "m_audioSource", prefab.AddComponent<AudioSource>());
+            Kit.Set(item, "m_itemName", name);
+            item.Weight = weight;
+            prefab.AddComponent<Weapon>();
+            return item;
+        }
+
+        /// <summary>An item's special behaviour, on its child "Special".</summary>
+        static T Special<T>(PickupItem item) where T : SpecialItem
+        {
+            return KitArt.Child("Special", item.transform).gameObject.AddComponent<T>();
+        }
+
+        static PickupItem PlainItem(string name, int weight) { return ItemPrefab(name, weight); }
+
+        /// <summary>A coin: tagged "Coin" (what sacks and the pickup range look for), worth one gold.</summary>
+        static PickupItem GoldCoinPrefab()
+        {
+            PickupItem coin = ItemPrefab("GoldCoin", 1);
+            coin.gameObject.tag = "Coin";
+            coin.GoldValue = 1;
+            Special<CoinSpecialItem>(coin);
+            return coin;
+        }
+
+        /// <summary>A gold sack: a weapon whose weight and damage grow with its gold; it can be worn on the back.</summary>
+        static PickupItem GoldSackPrefab(GameObject coin)
+        {
+            PickupItem sackItem = ItemPrefab("GoldSack01", 1);
+            GoldSack sack = sackItem.gameObject.AddComponent<GoldSack>();
+            Kit.Set(sack, "m_animator", sackItem.GetComponent<Animator>());
+            Kit.Set(sack, "m_sackWeapon", sackItem.GetComponent<Weapon>());
+            Kit.Set(sack, "m_pickupItem", sackItem);
+            Kit.Set(sack, "m_goldCoin", coin);
+            GoldSackSpecialItem special = Special<GoldSackSpecialItem>(sackItem);
+            // The area where dropped coins land, shown while the sack lies on the ground.
+            Kit.Set(special, "m_dropToPosition", KitArt.Child("DropToPosition", sackItem.transform).gameObject);
+            return sackItem;
+        }
+
+        /// <summary>Body armour that takes armorValue hits.</summary>
+        static PickupItem ArmourPrefab(string name, int armorValue)
+        {
+            PickupItem item = ItemPrefab(name, 2);
+            Armor armor = item.gameObject.AddComponent<Armor>();
+            armor.ArmorItem = Kit.Asset<ArmorItem>(name + "Item");
+            armor.ArmorItem.armorValue = armorValue;
+            Special<ArmorSpecialItem>(item);
+            return item;
+        }
+
+        /// <summary>A helmet that takes armorValue hits.</summary>
+        static PickupItem HelmetPrefab(string name, int armorValue)
+        {
+            PickupItem item = ItemPrefab(name, 1);
+            Helmet helmet = item.gameObject.AddComponent<Helmet>();
+            helmet.HelmetItem = Kit.Asset<HelmetItem>(name + "Item");
+            helmet.HelmetItem.armorValue = armorValue;
+            Special<HelmetSpecialItem>(item);
+            return item;
+        }
+
+        /// <summary>Food: eaten with Use; nutritious food heals poison and may give a status.</summary>
+        static PickupItem FoodPrefab(string name, NutritiousSpecialItem.NutritiousItemStatus kind, Status statusOnEat)
+        {
+            PickupItem item = ItemPrefab(name, 1);
+            NutritiousSpecialItem food = Special<NutritiousSpecialItem>(item);
+            Kit.Set(food, "m_statusOnItem", kind);
+            Kit.Set(food, "m_statusOnEat", statusOnEat);
+            Kit.Set(food, "m_statusChance", 100);
+            Kit.Set(food, "m_eatStatusDuration", 10f);
+            return item;
+        }
+
+        /// <summary>A potion: drunk with Use (its status on the drinker), broken when thrown (its status around).</summary>
+        static PickupItem PotionPrefab(string name, Status status)
+        {
+            PickupItem bottle = ItemPrefab("EmptyBottle", 1);
+            bottle.gameObject.AddComponent<BreakFromFall>();
+
+            PickupItem item = ItemPrefab(name, 1);
+            item.gameObject.AddComponent<BreakFromFall>();
+            PuzzlePotion potion = item.gameObject.AddComponent<PuzzlePotion>();
+            potion.PotionStatusEffect = status;
+            Kit.Set(potion, "m_effectTime", 10f);
+            Kit.Set(potion, "m_liquidInBottle", KitArt.SpriteChild("Liquid", item.transform, new Vector2(0.3f, 0.3f), new Vector3(0f, 0.2f, 0f)));
+            Kit.Set(potion, "m_emptyBottle", bottle.gameObject);
+            return item;
+        }
+    }
+}

@@ -1,0 +1,127 @@
+// The tower after its first segment: Dungeon 2, which SegmentManager builds when the player first enters the exit room
+// of Dungeon 1, and the elements that join and fill it: the segment end (a gap whose StartNewSegmentTrigger drops the
+// player into the next segment), stairs that lead into a deeper depth layer (two LayerSwitches and a
+// RuleDepthLayerIncrement) and a gap element with a rule that no gap follows it. Blank placeholder art throughout.
+// Only two dungeons: with three or more dungeon configurations SegmentManager puts a balcony entrance into Dungeon 1
+// or 2 (for the master seed behind the start hub's third door), and the balcony is not built here; so Dungeon 3–4,
+// the tower exit and the cave are not reached (entering Dungeon 2's exit room asks for Dungeon 3's configuration).
+using System.Collections.Generic;
+using LuckyTower.LevelLayers;
+using LuckyTower.RoomGeneration;
+using LuckyTower.Utilities;
+using UnityEngine;
+
+namespace LuckyTower.Play
+{
+    public static partial class Prefabs
+    {
+        /// <summary>The camera size and music of Dungeon 2's hub (Room.EnterRoom sets them).</summary>
+        public const float SegmentHubCamSize = 7f;
+        public const AudioManager.MusicTypes SegmentHubMusic = AudioManager.MusicTypes.DungeonMusic;
+
+        /// <summary>The config list of Dungeon 2.</summary>
+        static List<ConfigList> FurtherDungeonConfigLists()
+        {
+            Room hub = HubRoom("SegmentHub");
+            Kit.Set(hub, "m_overrideCamsize", SegmentHubCamSize);
+            Kit.Set(hub, "m_roomMusic", SegmentHubMusic);
+            ConfigList list = Kit.Asset<ConfigList>("DungeonTwoConfigs");
+            Kit.Set(list, "m_configs", Weighted(FurtherDungeonConfiguration(SegmentManager.TowerSegment.DungeonTwo, hub)));
+            return new List<ConfigList> { list };
+        }
+
+        /// <summary>A dungeon of one floor whose rooms are made of ledges, gaps and stairs (difficulty 1 each, 4 per room).</summary>
+        static SegmentConfiguration FurtherDungeonConfiguration(SegmentManager.TowerSegment segment, Room hub)
+        {
+            SegmentConfiguration config = Kit.Asset<SegmentConfiguration>(segment.ToString());
+            Kit.Set(config, "m_segment", segment);
+            Kit.Set(config, "m_floorCount", 1);
+            Kit.Set(config, "m_baseDifficuty", 4);
+            Kit.Set(config, "m_difficultyIncrement", 0);
+            Kit.Set(config, "m_uniqueRoomRange", Vector2Int.zero);
+            Kit.Set(config, "m_gooChance", 0f);
+            Kit.Set(config, "m_enemyDifficulty", new AnimationCurve());
+            Kit.Set(config, "m_floorHUBs", Weighted(hub));
+
+            LevelElement end = Element("EndPlatform", true);
+            LevelElement platform = Element("Platform", false);
+            Kit.Set(config, "m_entrances", Weighted(Element("Entrance", true)));
+            Kit.Set(config, "m_exits", Weighted(Element("Exit", true)));
+            Kit.Set(config, "m_endElements", Weighted(end));
+            Kit.Set(config, "m_segmentEnds", Weighted(SegmentEndGap()));
+            Kit.Set(config, "m_threeDoors", Weighted(platform));
+            Kit.Set(config, "m_threeDoorsRoomCenter", Weighted(platform));
+            Kit.Set(config, "m_wall", WallElement());
+
+            LevelElement ledge = Element("Ledge", false);
+            Kit.Set(ledge, "m_difficulty", 1);
+            LevelElement gap = Element("Gap", false);
+            Kit.Set(gap, "m_difficulty", 1);
+            Kit.Set(gap, "m_elementType", LevelElementType.Gap);
+            RuleLevelElementType noGap = Kit.Asset<RuleLevelElementType>("NoGapAfterGap");
+            noGap.once = true;
+            noGap.type = LevelElementType.Gap;
+            Kit.Set(noGap, "selection", System.Enum.Parse(typeof(RuleLevelElementType).GetNestedType("typeSelectionEnum", System.Reflection.BindingFlags.NonPublic), "not"));
+            Kit.Set(gap, "m_elementRules", new Rule[] { noGap });
+            LevelElement stairs = DepthStairs();
+            Kit.Set(config, "m_regularElements", new List<WeightedElement<LevelElement>>
+            {
+                new WeightedElement<LevelElement>(ledge, 1f),
+                new WeightedElement<LevelElement>(gap, 4f),
+                new WeightedElement<LevelElement>(stairs, 1f),
+            });
+            Kit.Set(config, "m_bigStairs", stairs);
+            return config;
+        }
+
+        /// <summary>The end of a segment's exit room: a floor, then a gap whose trigger takes the player to the next segment.</summary>
+        static LevelElement SegmentEndGap()
+        {
+            GameObject root = Kit.Prefab("SegmentEnd");
+            LevelElement element = root.AddComponent<LevelElement>();
+            Kit.Set(element, "m_inPoint", new Vector2(-4f, 0f));
+            Kit.Set(element, "m_outPoint", new Vector2(4f, 0f));
+            Kit.Set(element, "m_elementDirection", ElementDirection.Any);
+            Ground("Floor", root.transform, new Vector2(4f, 1f), new Vector3(-2f, -0.5f, 0f));
+            KitArt.SpriteChild("FloorArt", root.transform, new Vector2(4f, 1f), new Vector3(-2f, -0.5f, 0f));
+            Transform gap = KitArt.Child("Gap", root.transform, new Vector3(1.5f, -3f, 0f));
+            var trigger = gap.gameObject.AddComponent<BoxCollider2D>();
+            trigger.isTrigger = true;
+            trigger.size = new Vector2(3f, 2f);
+            gap.gameObject.AddComponent<StartNewSegmentTrigger>();
+            return element;
+        }
+
+        /// <summary>Stairs into the next depth layer: a floor with a LayerSwitch at either end (RoomGenerator gives them the
+        /// room's layer and the one below), a railing that is solid only while the player is on its layer or above, and
+        /// the rule that puts the elements after it one depth layer deeper.</summary>
+        static LevelElement DepthStairs()
+        {
+            LevelElement element = Element("Stairs", false);
+            Kit.Set(element, "m_difficulty", 1);
+            Kit.Set(element, "m_elementType", LevelElementType.BigStairs);
+            // The outline of its floor, where RoomGenerator starts the shape over the deeper layer.
+            var outline = element.transform.Find("Floor").gameObject.AddComponent<EdgeCollider2D>();
+            outline.points = new[] { new Vector2(-c_elementWidth / 2f, 0.5f), new Vector2(c_elementWidth / 2f, 0.5f) };
+            for (int i = 0; i < 2; i++)
+            {
+                Transform t = KitArt.Child(i == 0 ? "SwitchUpper" : "SwitchLower", element.transform, new Vector3(i == 0 ? -2f : 2f, 1f, 0f));
+                var trigger = t.gameObject.AddComponent<BoxCollider2D>();
+                trigger.isTrigger = true;
+                trigger.size = new Vector2(0.5f, 2f);
+                t.gameObject.AddComponent<LayerSwitch>();
+            }
+            Transform railing = KitArt.Child("Railing", element.transform, new Vector3(0f, 4f, 0f));
+            railing.gameObject.layer = Layers.Ground;
+            var railingCollider = railing.gameObject.AddComponent<BoxCollider2D>();
+            railingCollider.size = new Vector2(c_elementWidth, 0.2f);
+            ObjectLayerSet layerSet = railing.gameObject.AddComponent<ObjectLayerSet>();
+            Kit.Set(layerSet, "activeCollider", railingCollider);
+            Kit.Set(layerSet, "deactivateColliderIfHigherThanPlayer", true);
+            RuleDepthLayerIncrement deeper = Kit.Asset<RuleDepthLayerIncrement>("DepthLayerIncrement");
+            deeper.once = true;
+            Kit.Set(element, "m_elementRules", new Rule[] { deeper });
+            return element;
+        }
+    }
+}

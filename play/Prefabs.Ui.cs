@@ -1,0 +1,108 @@
+// Dialogue, hints and sound content of the game scenes: the hint collection that HintManager spawns from (the move
+// hint), the audio library that AudioManager draws its music from, and a talking painting (PaintingTalk) for a room.
+using System.Collections.Generic;
+using LuckyTower.UI;
+using UnityEngine;
+
+namespace LuckyTower.Play
+{
+    public static partial class Prefabs
+    {
+        /// <summary>The in-game hints: the move hint (shown at the start of a run until the player walks).</summary>
+        public static HintCollection HintCollectionAsset()
+        {
+            HintCollection collection = Kit.Asset<HintCollection>("HintCollection");
+            object hint = new Hint();
+            Kit.Set(hint, "m_hint", HintPrefab<MoveHint>("MoveHint", new Vector2(0f, 2.5f)));
+            Kit.Set(collection, "m_hints", new List<Hint> { (Hint)hint });
+            return collection;
+        }
+
+        /// <summary>A hint prefab: the hint component with its name, its Animator (the "Appear" bool) and a blank sprite.</summary>
+        static T HintPrefab<T>(string name, Vector2 offset) where T : HintObject
+        {
+            GameObject root = Kit.Prefab(name);
+            root.AddComponent<Animator>();
+            T hint = root.AddComponent<T>();
+            Kit.Set(hint, "m_hintName", name);
+            Kit.Set(hint, "m_spriteOffset", offset);
+            Kit.Set(hint, "m_triggerBefore", new List<HintObject>());
+            Kit.Set(hint, "m_objectsToFlip", new[] { KitArt.SpriteChild("Sprite", root.transform, Vector2.one).gameObject });
+            GameObject skip = KitArt.Child("SkipText", root.transform).gameObject;
+            skip.SetActive(false);
+            Kit.Set(hint, "m_skipText", skip);
+            return hint;
+        }
+
+        /// <summary>
+        /// The player's interaction window (the A/S/D choice bubbles over the head): three action animators with their
+        /// key sprites, the two talk keys, the text box it pushes up while open, the cloud puff and click sounds.
+        /// </summary>
+        public static InteractionWindow InteractionWindowContent(InteractionWindow window, Transform playerTextBox)
+        {
+            Transform t = window.transform;
+            string[] slots = { "First", "Second", "Third" };
+            for (int i = 0; i < 3; i++)
+            {
+                Vector3 at = new Vector3(-1f + i, 0f, 0f);
+                Animator action = KitArt.SpriteChild(slots[i] + "Action", t, Vector2.one * 0.6f, at).gameObject.AddComponent<Animator>();
+                Kit.Set(window, "m_" + slots[i].ToLower() + "ActionAnimator", action);
+                Kit.Set(window, "m_" + slots[i].ToLower() + "KeyRenderer", KitArt.SpriteChild(slots[i] + "Key", t, Vector2.one * 0.3f, at + Vector3.down * 0.5f));
+            }
+            Kit.Set(window, "m_talkFirstKeyRenderer", KitArt.SpriteChild("TalkFirstKey", t, Vector2.one * 0.3f, new Vector3(-0.3f, -0.5f, 0f)));
+            Kit.Set(window, "m_talkThirdKeyRenderer", KitArt.SpriteChild("TalkThirdKey", t, Vector2.one * 0.3f, new Vector3(0.3f, -0.5f, 0f)));
+            Kit.Set(window, "m_playerTextBox", playerTextBox.gameObject.AddComponent<TextboxPositionHandler>());
+            foreach (string key in new[] { "m_singleA", "m_singleS", "m_singleD", "m_allA", "m_allS", "m_allD" })
+                Kit.Set(window, key, KitArt.Blank);
+            Kit.Set(window, "m_cloudFX", Kit.Prefab("CloudFX").AddComponent<ParticleSystem>());
+            KitSound.FillClipLists(window);
+            return window;
+        }
+
+        /// <summary>The music AudioManager plays: one silent minute-long track per kind.</summary>
+        public static AudioLibrary AudioLibraryAsset()
+        {
+            AudioLibrary library = Kit.Asset<AudioLibrary>("AudioLibrary");
+            Kit.Set(library, "m_dungeonMusic", new List<AudioClip> { Music("DungeonMusic") });
+            Kit.Set(library, "m_monsterMusic", new List<AudioClip> { Music("MonsterMusic") });
+            Kit.Set(library, "m_headroomMusic", Music("HeadroomMusic"));
+            Kit.Set(library, "m_powderkegMusic", Music("PowderkegMusic"));
+            foreach (string field in new[] { "m_hunterMusic", "m_villageOutside", "m_villageInside", "m_monsterCave", "m_tavernMusic" })
+            {
+                Sound.AdjustableAudioClip clip = KitSound.Clip();
+                Kit.Set(clip, "m_clip", Music(field.Substring(2)));
+                Kit.Set(library, field, clip);
+            }
+            return library;
+        }
+
+        static AudioClip Music(string name)
+        {
+            return AudioClip.Create(name, 44100 * 60, 2, 44100, false);
+        }
+
+        /// <summary>
+        /// A painting on the wall that Wanst comments on (PaintingTalk, a DialogueTrigger): its trigger area on the
+        /// floor in front of it; entering it opens the talk prompt, talking plays a "wanst_painting" line.
+        /// </summary>
+        public static PaintingTalk Painting(Transform parent, Vector3 localPosition)
+        {
+            Transform t = KitArt.Child("Painting", parent, localPosition);
+            var area = t.gameObject.AddComponent<BoxCollider2D>();
+            area.isTrigger = true;
+            area.size = new Vector2(2f, 2f);
+            area.offset = new Vector2(0f, 1f);
+            SpriteRenderer art = KitArt.SpriteChild("PaintingArt", t, new Vector2(1.2f, 1f), new Vector3(0f, 3f, 0.2f));
+            // What the dialogue talks to: the painting on screen (the dialogue ends when it leaves the screen).
+            CharacterAudioComponents audio = art.gameObject.AddComponent<CharacterAudioComponents>();
+            Kit.Set(audio, "m_audioSource", art.gameObject.AddComponent<AudioSource>());
+            Kit.Set(audio, "m_talkingToRenderer", art);
+            PaintingTalk painting = t.gameObject.AddComponent<PaintingTalk>();
+            Kit.Set(painting, "m_dialogueOptions", new DialoguePriorityOptions());
+            Kit.Set(painting, "m_audioComponents", audio);
+            // Wanst's voice line about it (LocaDatabase key "wanst_painting_1_1"), an addressable clip per audio language.
+            UnityEngine.AddressableAssets.Addressables.Register("wanst_painting_1_1_en", AudioClip.Create("wanst_painting_1_1_en", 44100 * 2, 1, 44100, false));
+            return painting;
+        }
+    }
+}

@@ -1,0 +1,193 @@
+// Dialogue, hints and the player's feedback in the tower (MasterScene as play builds it): the talking painting in the
+// start hub, the move hint, AudioManager's music, CameraManager's follow, room size and shake, DebugX's team filter.
+using System.Collections.Generic;
+using System.IO;
+using LuckyTower.CharacterSystem;
+using LuckyTower.Play;
+using LuckyTower.RoomGeneration;
+using LuckyTower.UI;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace LuckyTower.Tests
+{
+    public class DialogueAndFeedbackTests : GameTest
+    {
+        readonly List<string> m_exceptions = new List<string>();
+        readonly List<string> m_log = new List<string>();
+
+        public DialogueAndFeedbackTests()
+        {
+            ShippedData.Seed();
+            string profile = Path.Combine(Application.streamingAssetsPath, "SaveFiles", "CloudFiles", "PROFILE_ONE");
+            if (Directory.Exists(profile)) Directory.Delete(profile, true);
+            if (File.Exists(FilePaths.IngameClues)) File.Delete(FilePaths.IngameClues);   // no hint done yet
+            Scenes.RegisterAll();
+            Application.logMessageReceived += OnLog;
+        }
+
+        public override void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            base.Dispose();
+        }
+
+        void OnLog(string text, string stack, LogType type)
+        {
+            m_log.Add(text);
+            if (type == LogType.Exception) m_exceptions.Add(text + "\n" + stack);
+        }
+
+        void AssertNoExceptions() => Assert.True(m_exceptions.Count == 0, string.Join("\n", m_exceptions));
+
+        void RunUntil(System.Func<bool> condition, int maxFrames, string what)
+        {
+            Assert.True(EngineLoop.RunUntil(condition, maxFrames), what + (m_exceptions.Count > 0 ? "\n" + string.Join("\n", m_exceptions) : ""));
+        }
+
+        static void Type(string command)
+        {
+            EngineLoop.Run(Commands.Apply(command));
+            Commands.ReleaseHeld();
+        }
+
+        /// <summary>MasterScene loaded, the player spawned in the start hub and standing (input allowed).</summary>
+        Player EnterTower()
+        {
+            // The camera settings as the main menu leaves them on a first start (zoom 1).
+            DataManager.Instance.CameraSettings.SetValues(1f, 1f, false, ResolutionSelector.AspectRatios.Sixteen_Nine, 1920, 1080);
+            SceneManager.LoadScene("MasterScene");
+            RunUntil(() => GameManager.Instance != null && GameManager.Instance.Initialized && Player.CurrentPlayer != null
+                && Player.CurrentPlayer.Stats.InputAllowed && Player.CurrentPlayer.Utilities.IsGrounded(), 240, "the player stands in the tower");
+            EngineLoop.Run(10);
+            return Player.CurrentPlayer;
+        }
+
+        static bool Appears(HintObject hint) => hint != null && hint.GetComponent<Animator>().GetBool("Appear");
+
+        [Fact]
+        public void TheMoveHintShowsAtTheStartOfARunAndIsDoneForGoodOnceThePlayerWalks()
+        {
+            EnterTower();
+            HintObject hint = HintManager.Instance.CurrentHint;
+            Assert.IsType<MoveHint>(hint);
+            Assert.Contains("MoveHint", File.ReadAllText(FilePaths.IngameClues));
+            RunUntil(() => Appears(hint), 180, "the move hint fades in");
+
+            Type("hold MoveRight 10");
+            Assert.Null(HintManager.Instance.CurrentHint);
+            Assert.False(Appears(hint));
+            Assert.DoesNotContain("MoveHint", File.ReadAllText(FilePaths.IngameClues));
+
+            // The next run (HintManager's Awake and Start: a fresh collection, the hints left in ingameClues) does not show it again.
+            int shown = Object.FindObjectsOfType<MoveHint>().Length;
+            HintManager.Instance.Collection.ResetHints();
+            HintManager.Instance.InitializeHints();
+            EngineLoop.Run(5);
+            Assert.Null(HintManager.Instance.CurrentHint);
+            Assert.Equal(shown, Object.FindObjectsOfType<MoveHint>().Length);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void WalkingUpToThePaintingOpensTheTalkPromptAndTalkingPlaysWanstsLineWithItsSubtitle()
+        {
+            Player player = EnterTower();
+            InteractionWindow window = player.Components.InteractionWindow;
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            input.Hold(RewiredConsts.InputActions.MoveLeft);
+            RunUntil(() => window.IsOpen, 400, "walking left up to the painting opens the talk prompt");
+            input.Release(RewiredConsts.InputActions.MoveLeft);
+            Assert.Equal(TalkState.TalkPrompt, window.State);
+            Assert.IsType<PaintingTalk>(player.Components.DialogueManager.CurrentDialogueTrigger);
+            RunUntil(() => window.IsVisible && window.SecondAction != null, 60, "the prompt shows and takes the talk key");
+
+            Type("hold SecondOption 3");
+            TMPro.TMP_Text subtitle = player.Components.AudioComponents.TextBox;
+            RunUntil(() => subtitle.gameObject.activeInHierarchy, 60, "Wanst says his line");
+            Assert.Equal("Who paints a tower inside a tower? Ah, art.", subtitle.text);
+            Assert.True(player.Components.DialogueManager.InDialogue);
+            AudioSource voice = player.Components.AudioComponents.AudioSource;
+            Assert.Equal("wanst_painting_1_1_en", voice.clip.name);
+            Assert.True(voice.isPlaying);
+            Assert.False(window.IsOpen);
+
+            RunUntil(() => !subtitle.gameObject.activeInHierarchy && !player.Components.DialogueManager.InDialogue, 300, "the line ends");
+            Assert.False(voice.isPlaying);
+            Assert.Null(player.Components.DialogueManager.CurrentDialogueTrigger);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheTowerFadesInTheDungeonMusic()
+        {
+            EnterTower();
+            AudioManager audio = AudioManager.Instance;
+            Assert.Equal(AudioManager.MusicTypes.DungeonMusic, audio.CurrentMusic);
+            Assert.Same(audio.AudioLibrary.DungeonMusic[0], audio.MusicTrack.clip);
+            Assert.True(audio.MusicTrack.isPlaying);
+            Assert.True(audio.MusicTrack.loop);
+            Assert.True(audio.MusicTrack.volume < 0.5f);
+            EngineLoop.Run(150);
+            Assert.Equal(0.5f, audio.MusicTrack.volume, 2);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheCameraFollowsThePlayerIntoTheNextRoomAtTheRoomsSizeAndShakesOnAHit()
+        {
+            Player player = EnterTower();
+            CameraManager cameras = CameraManager.Instance;
+            Room hub = GameManager.Instance.CurrentRoom;
+            Assert.Same(player.Components.CameraFocusPoint, cameras.VirtualCamera.Follow);
+            Assert.Equal(6.3f, Camera.main.orthographicSize, 3);   // the regular size at zoom 1
+            Assert.Equal(hub.CompositeCollider.bounds.center.x, Camera.main.transform.position.x, 2);
+
+            // Through the hub's rightmost door into the next room: the camera goes along, confined to that room.
+            Door door = hub.ExitDoors[0];
+            foreach (Door d in hub.ExitDoors) if (d.transform.position.x > door.transform.position.x) door = d;
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            input.Hold(RewiredConsts.InputActions.MoveRight);
+            RunUntil(() => player.transform.position.x >= door.transform.position.x - 0.1f, 300, "the player walks to the door");
+            input.Release(RewiredConsts.InputActions.MoveRight);
+            EngineLoop.Run(20);
+            Type("Up");
+            RunUntil(() => GameManager.Instance.CurrentRoom == door.TargetRoom && !GameManager.Instance.InEnterDoor, 600, "the player goes through the door");
+            EngineLoop.Run(10);
+            Bounds room = door.TargetRoom.CompositeCollider.bounds;
+            Assert.Same(door.TargetRoom.CompositeCollider, cameras.CameraConfiner.m_BoundingShape2D);
+            Assert.True(room.Contains(new Vector3(Camera.main.transform.position.x, Camera.main.transform.position.y, room.center.z)), "camera at " + Camera.main.transform.position + ", room " + room);
+            Assert.Equal(6.3f, cameras.VirtualCamera.m_Lens.OrthographicSize, 3);
+
+            // A hit shakes the camera (the damage shake of the hit character), and the shake dies down.
+            var noise = cameras.VirtualCamera.GetCinemachineComponent<Cinemachine.CinemachineBasicMultiChannelPerlin>();
+            Assert.Equal(0f, noise.m_AmplitudeGain);
+            GameObject prefab = Kit.Prefab("Spikes");
+            prefab.AddComponent<BoxCollider2D>().isTrigger = true;
+            DamageOnTouch spikes = prefab.AddComponent<DamageOnTouch>();
+            spikes.DamageCaused = 1;
+            spikes.TargetLayerMask = 1 << Prefabs.Layers.Player;
+            Object.Instantiate(spikes, player.transform.position + new Vector3(0f, 0.5f, 0f), Quaternion.identity);
+            RunUntil(() => noise.m_AmplitudeGain > 0f, 10, "the camera shakes");
+            RunUntil(() => noise.m_AmplitudeGain == 0f, 120, "the shake ends");
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void DebugXPrintsOnlyTheTeamsOfTheTeamMemberAndWhatIsForAll()
+        {
+            EnterTower();
+            Kit.Set(GameManager.Instance, "m_teamMember", DebugX.Team.Zalsavel | DebugX.Team.Bene);
+            m_log.Clear();
+            DebugX.Log("for zalsavel", DebugX.Team.Zalsavel);
+            DebugX.LogWarning("for bene", DebugX.Team.Bene);
+            DebugX.LogError("for braretra", DebugX.Team.Braretra);
+            DebugX.Log("for all");
+            Assert.Equal(3, m_log.Count);
+            Assert.Contains("for zalsavel", m_log[0]);
+            Assert.Contains("for bene", m_log[1]);
+            Assert.Contains("for all", m_log[2]);
+        }
+    }
+}

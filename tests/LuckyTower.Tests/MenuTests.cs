@@ -1,0 +1,270 @@
+// Start-up gates and the menus as play joins them: the build-date expiry, the first-launch save wipe, the frame text
+// switches, the run bookkeeping of a tower start, and the main menu's options.
+using System.IO;
+using LuckyTower.Play;
+using LuckyTower.UI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace LuckyTower.Tests
+{
+    public class MenuTests : GameTest
+    {
+        readonly System.Collections.Generic.List<string> m_exceptions = new System.Collections.Generic.List<string>();
+
+        public MenuTests()
+        {
+            ShippedData.Seed();
+            ForgetProfileOne();
+            Scenes.RegisterAll();
+            Application.logMessageReceived += OnLog;
+        }
+
+        public override void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            base.Dispose();
+            ShippedData.Seed();   // the shipped FrameText again
+            ForgetProfileOne();
+        }
+
+        void OnLog(string text, string stack, LogType type)
+        {
+            if (type == LogType.Exception) m_exceptions.Add(text + "\n" + stack);
+        }
+
+        void AssertNoExceptions()
+        {
+            Assert.True(m_exceptions.Count == 0, string.Join("\n", m_exceptions));
+        }
+
+        static void ForgetProfileOne()
+        {
+            string profile = Path.Combine(Application.streamingAssetsPath, "SaveFiles", "CloudFiles", "PROFILE_ONE");
+            if (Directory.Exists(profile)) Directory.Delete(profile, true);
+        }
+
+        static bool InMainMenu()
+        {
+            var menu = Object.FindObjectOfType<MainMenuHandler>();
+            return SceneManager.GetActiveScene().name == "MainMenu" && menu != null && (bool)Kit.Get(menu, "m_initialized");
+        }
+
+        static bool InTower()
+        {
+            return SceneManager.GetActiveScene().name == "MasterScene" && GameManager.Instance != null && GameManager.Instance.Initialized;
+        }
+
+        void BootToMainMenu()
+        {
+            Scenes.Start();
+            Assert.True(EngineLoop.RunUntil(InMainMenu, 10), string.Join("\n", m_exceptions));
+            EngineLoop.Run(10);
+        }
+
+        /// <summary>A scene whose only object carries BuildDateRestriction with the inspector's values.</summary>
+        static void LoadRestrictedScene(string name, System.DateTime day)
+        {
+            SceneManager.RegisterScene(name, () =>
+            {
+                GameObject go = Kit.Object("BuildDateRestriction");
+                var restriction = go.AddComponent<BuildDateRestriction>();
+                Kit.Set(restriction, "m_restricted", true);
+                Kit.Set(restriction, "m_day", day.Day);
+                Kit.Set(restriction, "m_month", System.Enum.ToObject(Kit.Get(restriction, "m_month").GetType(), day.Month - 1));
+                Kit.Set(restriction, "m_year", day.Year);
+                go.SetActive(true);
+            });
+            SceneManager.LoadScene(name);
+            EngineLoop.Run(2);
+        }
+
+        [Fact]
+        public void ARestrictedBuildQuitsOnceItsDayHasPassedAndRunsBeforeIt()
+        {
+            LoadRestrictedScene("RestrictedUntilTomorrow", System.DateTime.Now.AddDays(1));
+            Assert.False(EngineLoop.QuitRequested);
+
+            LoadRestrictedScene("RestrictedUntilYesterday", System.DateTime.Now.AddDays(-1));
+            Assert.True(EngineLoop.QuitRequested);
+        }
+
+        [Fact]
+        public void TheFirstLaunchWipesTheSavesOnceAndNeverAgain()
+        {
+            BootToMainMenu();
+            string[] saves = { FilePaths.GameData, FilePaths.VillageData, FilePaths.VillageDataBackup };
+            PlayerPrefs.DeleteKey("deletedata");
+            foreach (string save in saves)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(save));
+                File.WriteAllText(save, "old");
+            }
+
+            var oldMenu = Object.FindObjectOfType<MainMenuHandler>();
+            SceneLoader.LoadMainMenuScene();
+            Assert.True(EngineLoop.RunUntil(() => InMainMenu() && Object.FindObjectOfType<MainMenuHandler>() != oldMenu, 120));
+            Assert.All(saves, save => Assert.False(File.Exists(save)));
+            Assert.True(PlayerPrefs.HasKey("deletedata"));
+
+            File.WriteAllText(FilePaths.GameData, "kept");
+            oldMenu = Object.FindObjectOfType<MainMenuHandler>();
+            SceneLoader.LoadMainMenuScene();
+            Assert.True(EngineLoop.RunUntil(() => InMainMenu() && Object.FindObjectOfType<MainMenuHandler>() != oldMenu, 120));
+            Assert.True(File.Exists(FilePaths.GameData));
+            File.Delete(FilePaths.GameData);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheFrameTextNamesTheBuildAndItsMarksTurnOnBloodAndAttractMode()
+        {
+            File.WriteAllText(FilePaths.FrameText, "Lucky Tower Test Build\nx\nx\n");
+            BootToMainMenu();
+            TMP_Text label = UIManager.Instance.FrameCanvas.GetComponentInChildren<TMP_Text>();
+            Assert.Equal("Lucky Tower Test Build", label.text);
+
+            SceneManager.LoadScene("MasterScene");
+            Assert.True(EngineLoop.RunUntil(InTower, 10), string.Join("\n", m_exceptions));
+            Assert.True(GameManager.Instance.Blood);
+            Assert.True(GameManager.Instance.AttractMode);
+            // A display meant only for the played game (an enemy, a puzzle item) hides itself in attract mode.
+            GameObject display = new GameObject("EnemyDisplay");
+            display.AddComponent<AttractModeDisable>();
+            EngineLoop.Run(2);
+            Assert.False(display.activeSelf);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void EachTowerStartCountsARunForTheProfileAndKeepsTheUserId()
+        {
+            BootToMainMenu();
+            Commands.Run("Submit");   // Play
+            Commands.Run("Submit");   // Profile 1
+            int profileRuns = DataManager.Instance.GlobalSettings.RunCounter[0];
+            SceneLoader.LoadMasterScene();
+            Assert.True(EngineLoop.RunUntil(InTower, 120), string.Join("\n", m_exceptions));
+            int runs = PlayerPrefs.GetInt("RunCounter");
+            string user = GameManager.Instance.UserID;
+            Assert.Equal(runs, GameManager.Instance.RunCounter);
+            Assert.Equal(profileRuns + 1, DataManager.Instance.GlobalSettings.RunCounter[0]);
+
+            SceneLoader.LoadMasterScene();
+            Assert.True(EngineLoop.RunUntil(() => InTower() && GameManager.Instance.RunCounter != runs, 120));
+            Assert.Equal(runs + 1, PlayerPrefs.GetInt("RunCounter"));
+            Assert.Equal(runs + 1, GameManager.Instance.RunCounter);
+            Assert.Equal(user, GameManager.Instance.UserID);
+            Assert.Equal(profileRuns + 2, DataManager.Instance.GlobalSettings.RunCounter[0]);
+            Assert.Equal(profileRuns + 2, FileReadWrite.ReadBinaryFile<GlobalSettings>(FilePaths.GlobalSettings).RunCounter[0]);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void AVolumeSetInTheOptionsIsSavedAndComesBackWithTheMenu()
+        {
+            BootToMainMenu();
+            var menu = Object.FindObjectOfType<MainMenuHandler>();
+            var master = (Slider)Kit.Get(menu, "m_masterVolumeSlider");
+            var music = (Slider)Kit.Get(menu, "m_musicVolumeSlider");
+            master.value = 3;
+            music.value = 2;
+            AudioSettings saved = FileReadWrite.ReadBinaryFile<AudioSettings>(FilePaths.AudioSettings);
+            Assert.Equal(3f, saved.MainVolume);
+            Assert.Equal(2f, saved.MusicVolume);
+
+            SceneLoader.LoadMainMenuScene();
+            Assert.True(EngineLoop.RunUntil(() => InMainMenu() && Object.FindObjectOfType<MainMenuHandler>() != menu, 120));
+            menu = Object.FindObjectOfType<MainMenuHandler>();
+            Assert.Equal(3f, ((Slider)Kit.Get(menu, "m_masterVolumeSlider")).value);
+            Assert.Equal(2f, ((Slider)Kit.Get(menu, "m_musicVolumeSlider")).value);
+            AssertNoExceptions();
+        }
+
+        /// <summary>MasterScene, loaded as a restart does, with the player landed and free to move.</summary>
+        void LoadTheTower()
+        {
+            SceneManager.LoadScene("MasterScene");
+            Assert.True(EngineLoop.RunUntil(InTower, 10), string.Join("\n", m_exceptions));
+            Assert.True(EngineLoop.RunUntil(() => GameManager.Instance.Player.Stats.InputAllowed, 180));
+            EngineLoop.Run(10);
+        }
+
+        [Fact]
+        public void OpenMenuInTheTowerPausesTheGameAndCancelResumesIt()
+        {
+            LoadTheTower();
+            var player = GameManager.Instance.Player;
+
+            Commands.Run("OpenMenu");
+            Assert.True(UIManager.Instance.MenuOpen);
+            Assert.Equal(1f, UIManager.Instance.MenuPanel.alpha);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.False(player.Stats.InputAllowed);
+            Vector3 at = player.transform.position;
+            Commands.Run("hold MoveRight 20");
+            Assert.Equal(at, player.transform.position);
+
+            Commands.Run("Cancel");
+            Assert.False(UIManager.Instance.MenuOpen);
+            Assert.Equal(0f, UIManager.Instance.MenuPanel.alpha);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.True(player.Stats.InputAllowed);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void ZoomAndShakeSetInThePauseMenuReachTheCameraAndAreSaved()
+        {
+            LoadTheTower();
+            Commands.Run("OpenMenu");
+            var menu = UIManager.Instance.GetComponentInChildren<MainMenuHandler>(true);
+            ((Slider)Kit.Get(menu, "m_lensSizeSlider")).value = 3;            // the third zoom step
+            ((Slider)Kit.Get(menu, "m_screenShakeIntensitySlider")).value = 5; // half the shake
+
+            Assert.Equal(0.8f, CameraManager.Instance.GetZoomValue());
+            Assert.Equal(1f, CameraManager.Instance.CameraShakeIntensity);
+            CameraSettings saved = FileReadWrite.ReadBinaryFile<CameraSettings>(FilePaths.CameraSettings);
+            Assert.Equal(0.8f, saved.ZoomLevel);
+            Assert.Equal(1f, saved.ScreenShakeIntensity);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void ALanguageChosenInTheOptionsIsStoredAndSwapsTheMenuTexts()
+        {
+            BootToMainMenu();
+            GlobalSettings global = DataManager.Instance.GlobalSettings;
+            global.UILocaDictionary["main_play"] = new GlobalSettings.LocalizedTexts { EnText = "Play", DeText = "Spielen" };
+            try
+            {
+                Commands.Run("Down");     // Tutorial
+                Commands.Run("Down");     // Options
+                Commands.Run("Submit");
+                EngineLoop.Run(5);
+                var selector = Object.FindObjectOfType<LanguageSelector>();
+                Assert.NotNull(selector);
+                TMP_Text playLabel = ((Button)Kit.Get(Object.FindObjectOfType<MainMenuHandler>(), "m_playMenuButton")).GetComponentInChildren<TMP_Text>(true);
+
+                selector.transform.Find("DEButton").GetComponent<Button>().onClick.Invoke();
+                Assert.Equal(LocaDatabase.Locale.DE, global.TextLanguage);
+                Assert.Equal(LocaDatabase.Locale.DE, FileReadWrite.ReadBinaryFile<GlobalSettings>(FilePaths.GlobalSettings).TextLanguage);
+                Assert.Equal("Spielen", playLabel.text);
+
+                selector.transform.Find("ENButton").GetComponent<Button>().onClick.Invoke();
+                Assert.Equal(LocaDatabase.Locale.EN, global.TextLanguage);
+                Assert.Equal("Play", playLabel.text);
+                AssertNoExceptions();
+            }
+            finally
+            {
+                global.TextLanguage = LocaDatabase.Locale.EN;
+                global.UILocaDictionary.Remove("main_play");
+                global.Save();
+            }
+        }
+    }
+}

@@ -1,0 +1,244 @@
+// The tower run and its world generation, as play builds MasterScene: SegmentManager and RoomGenerator build the first
+// segment for the seed; the exit room of a segment builds the next segment when the player first enters it; rules on
+// level elements filter what may follow them; stairs move the player between the depth layers of a room.
+using System.Collections.Generic;
+using System.Linq;
+using LuckyTower.CharacterSystem;
+using LuckyTower.Play;
+using LuckyTower.RoomGeneration;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace LuckyTower.Tests
+{
+    public class TowerTests : GameTest
+    {
+        readonly List<string> m_exceptions = new List<string>();
+
+        public TowerTests()
+        {
+            ShippedData.Seed();
+            Scenes.RegisterAll();
+            Application.logMessageReceived += OnLog;
+        }
+
+        public override void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            base.Dispose();
+        }
+
+        void OnLog(string text, string stack, LogType type)
+        {
+            if (type == LogType.Exception) m_exceptions.Add(text + "\n" + stack);
+        }
+
+        void RunUntil(System.Func<bool> condition, int maxFrames, string what)
+        {
+            Assert.True(EngineLoop.RunUntil(condition, maxFrames), what + (m_exceptions.Count > 0 ? "\n" + string.Join("\n", m_exceptions) : ""));
+        }
+
+        void AssertNoExceptions()
+        {
+            Assert.True(m_exceptions.Count == 0, string.Join("\n", m_exceptions));
+        }
+
+        /// <summary>MasterScene loaded, the tower built, the player landed in the start hub.</summary>
+        void EnterTower()
+        {
+            SceneManager.LoadScene("MasterScene");
+            RunUntil(() => GameManager.Instance != null && GameManager.Instance.Initialized, 10, "the tower is built");
+            RunUntil(() => Player.CurrentPlayer != null && Player.CurrentPlayer.Stats.InputAllowed
+                && Player.CurrentPlayer.Components.Rigidbody.bodyType == RigidbodyType2D.Dynamic && Player.CurrentPlayer.Utilities.IsGrounded(), 180, "the player lands");
+            EngineLoop.Run(30);
+        }
+
+        /// <summary>Each generated room with its level elements: names and positions.</summary>
+        static List<string> Layout()
+        {
+            var layout = new List<string>();
+            foreach (Room room in RoomGenerator.Instance.m_rooms)
+            {
+                layout.Add(room.name + " " + room.RoomType + " " + room.transform.position);
+                foreach (LevelElement element in room.LevelElements)
+                    layout.Add("  " + element.name + " " + element.transform.position + " layer " + element.Layer);
+            }
+            return layout;
+        }
+
+        static Player ThePlayer => Player.CurrentPlayer;
+
+        /// <summary>Holds MoveRight or MoveLeft until the player reaches x.</summary>
+        void WalkTo(float x)
+        {
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            bool right = ThePlayer.transform.position.x < x;
+            int action = right ? RewiredConsts.InputActions.MoveRight : RewiredConsts.InputActions.MoveLeft;
+            input.Hold(action);
+            RunUntil(() => right ? ThePlayer.transform.position.x >= x - 0.1f : ThePlayer.transform.position.x <= x + 0.1f, 600,
+                "the player walks to " + x + " (at " + ThePlayer.transform.position + ")");
+            input.Release(action);
+            EngineLoop.Run(20);
+        }
+
+        /// <summary>Walks to the door and goes through it (Up) into the room behind it.</summary>
+        void GoThrough(Door door)
+        {
+            Room target = door.TargetRoom;
+            WalkTo(door.transform.position.x);
+            EngineLoop.Run(Commands.Apply("Up"));
+            Commands.ReleaseHeld();
+            RunUntil(() => GameManager.Instance.CurrentRoom == target && !GameManager.Instance.InEnterDoor, 600, "the player goes through the door into " + target.name);
+            EngineLoop.Run(10);
+        }
+
+        /// <summary>From the start hub through the door of Dungeon 1's exit room (which builds Dungeon 2 when the player first enters it).</summary>
+        void EnterTheExitRoom()
+        {
+            SegmentManager.SegmentRooms dungeonOne = SegmentManager.Instance.SegmentList[1];
+            GoThrough(dungeonOne.StartRoom.ExitDoors.First(d => d.TargetRoom == dungeonOne.ExitRoom));
+            RunUntil(() => SegmentManager.Instance.SegmentList[2].Created, 10, "Dungeon 2 is built");
+        }
+
+        /// <summary>From Dungeon 1's exit room down its gap into Dungeon 2's hub.</summary>
+        Room FallIntoSegmentTwo()
+        {
+            Room hub = SegmentManager.Instance.SegmentList[2].StartRoom;
+            // The way to the gap is Dungeon 1's content (traps, puzzles): the player is put over the gap and falls in.
+            StartNewSegmentTrigger gap = SegmentManager.Instance.SegmentList[1].ExitRoom.EndElement.GetComponentInChildren<StartNewSegmentTrigger>();
+            ThePlayer.transform.position = gap.transform.position + Vector3.up * 4f;
+            RunUntil(() => GameManager.Instance.CurrentRoom == hub && !GameManager.Instance.InEnterDoor, 600, "the player falls into the next segment");
+            EngineLoop.Run(30);
+            return hub;
+        }
+
+        [Fact]
+        public void TheSameSeedBuildsTheSameTowerAndAnotherSeedAnotherOne()
+        {
+            EnterTower();
+            List<string> first = Layout();
+            Assert.Equal(Scenes.MasterSeed, SegmentManager.Instance.UsedSeed);
+
+            // The tower built again (SegmentManager.Initialize, as for a new run in endgame mode) for a seed set as
+            // RestartCheat sets it: the same seed, then another one.
+            List<string> Rebuild(int seed)
+            {
+                SegmentManager.Instance.SetSeed(seed);
+                SegmentManager.Instance.Initialize();
+                EngineLoop.Run(2);
+                Assert.Equal(seed, GameManager.Instance.Seed);
+                return Layout();
+            }
+            Assert.Equal(first, Rebuild(Scenes.MasterSeed));
+            List<string> other = Rebuild(Scenes.MasterSeed + 1);
+            Assert.NotEqual(first, other);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void EnteringTheExitRoomBuildsTheNextSegmentWhoseGapTakesThePlayerThere()
+        {
+            EnterTower();
+            List<SegmentManager.SegmentRooms> segments = SegmentManager.Instance.SegmentList;
+            Assert.Equal(RoomType.SegmentEnd, segments[1].ExitRoom.RoomType);
+            Assert.False(segments[2].Created);
+            Assert.Null(segments[2].StartRoom);
+
+            EnterTheExitRoom();
+            Room hub = segments[2].StartRoom;
+            Assert.NotNull(hub);
+            Assert.Equal(SegmentManager.TowerSegment.DungeonTwo, hub.TowerSegment);
+            Assert.All(hub.ExitDoors, door => Assert.Equal(SegmentManager.TowerSegment.DungeonTwo, door.TargetRoom.TowerSegment));
+            Assert.NotNull(segments[2].ExitRoom);
+            Assert.Same(hub, segments[1].ExitRoom.EndElement.GetComponentInChildren<StartNewSegmentTrigger>().TargetRoom);
+
+            Assert.Same(hub, FallIntoSegmentTwo());
+            Assert.Equal(2, ThePlayer.Stats.SegmentID);
+            Assert.True(hub.gameObject.activeInHierarchy);
+            Assert.True(ThePlayer.Utilities.IsGrounded());
+            Assert.True(ThePlayer.Stats.InputAllowed);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void RulesOfALevelElementFilterWhatFollowsIt()
+        {
+            EnterTower();
+            EnterTheExitRoom();
+
+            // Dungeon 2's rooms: a gap's rule (RuleLevelElementType "not Gap", once) keeps the next element from being a
+            // gap; the stairs' rule (RuleDepthLayerIncrement) puts the elements after them one depth layer deeper.
+            List<Room> rooms = RoomGenerator.Instance.m_rooms;
+            int gaps = 0, stairs = 0;
+            foreach (Room room in rooms)
+            {
+                List<LevelElement> elements = room.LevelElements;
+                for (int i = 1; i < elements.Count - 2; i++)
+                {
+                    if (elements[i].ElementType.HasFlag(LevelElementType.Gap))
+                    {
+                        gaps++;
+                        Assert.False(elements[i + 1].ElementType.HasFlag(LevelElementType.Gap), room.name + ": a gap follows a gap");
+                    }
+                    if (elements[i].ElementType.HasFlag(LevelElementType.BigStairs))
+                    {
+                        stairs++;
+                        Assert.Equal(elements[i].Layer + 1, elements[i + 1].Layer);
+                    }
+                }
+            }
+            Assert.True(gaps > 1 && stairs > 0);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void RoomsSetCameraAndMusicAndStairsMoveThePlayerToTheDeeperLayer()
+        {
+            EnterTower();
+            EnterTheExitRoom();
+            Room hub = FallIntoSegmentTwo();
+
+            // Room.EnterRoom: the hub's own camera size and music.
+            Assert.Equal(Prefabs.SegmentHubCamSize, CameraManager.Instance.VirtualCamera.m_Lens.OrthographicSize);
+            Assert.Equal(Prefabs.SegmentHubMusic, AudioManager.Instance.CurrentMusic);
+
+            // A room behind the hub: the regular camera size; its stairs.
+            Door door = hub.ExitDoors.First(d => d.TargetRoom != SegmentManager.Instance.SegmentList[2].ExitRoom
+                && d.TargetRoom.LevelElements.Any(e => e.ElementType.HasFlag(LevelElementType.BigStairs)));
+            Room room = door.TargetRoom;
+            GoThrough(door);
+            Assert.Equal(CameraManager.Instance.RegularCamSize, CameraManager.Instance.VirtualCamera.m_Lens.OrthographicSize);
+            LevelElement stairsElement = room.LevelElements.First(e => e.ElementType.HasFlag(LevelElementType.BigStairs));
+            LevelSwitchPair switches = new LevelSwitchPair(stairsElement);
+            Collider2D railing = stairsElement.GetComponentInChildren<ObjectLayerSet>().GetComponent<Collider2D>();
+            Assert.Equal(0, LevelLayers.LayerManager.CurrentPlayerLayer);
+            Assert.True(railing.enabled);
+
+            // Down the stairs past the lower switch: the player is on the layer below, the railing of the layer above lets go.
+            WalkTo(switches.Lower.transform.position.x + (switches.Lower.transform.position.x - switches.Upper.transform.position.x) * 0.5f);
+            Assert.Equal(switches.Lower.OnLayer, LevelLayers.LayerManager.CurrentPlayerLayer);
+            Assert.Equal(1, switches.Lower.OnLayer);
+            Assert.False(railing.enabled);
+
+            // And back up past the upper switch.
+            WalkTo(switches.Upper.transform.position.x + (switches.Upper.transform.position.x - switches.Lower.transform.position.x) * 0.5f);
+            Assert.Equal(0, LevelLayers.LayerManager.CurrentPlayerLayer);
+            Assert.True(railing.enabled);
+            AssertNoExceptions();
+        }
+
+        /// <summary>The two LayerSwitches of a stairs element, upper (its room's layer) and lower (the next layer).</summary>
+        struct LevelSwitchPair
+        {
+            public readonly LevelLayers.LayerSwitch Upper, Lower;
+
+            public LevelSwitchPair(LevelElement stairs)
+            {
+                LevelLayers.LayerSwitch[] switches = stairs.GetComponentsInChildren<LevelLayers.LayerSwitch>();
+                Upper = switches[0].OnLayer < switches[1].OnLayer ? switches[0] : switches[1];
+                Lower = Upper == switches[0] ? switches[1] : switches[0];
+            }
+        }
+    }
+}
