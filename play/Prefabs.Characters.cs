@@ -125,103 +125,47 @@ namespace LuckyTower.Play
         }
 
         /// <summary>
-        /// A character as the player prefab is built (Prefabs.PlayerPrefab): body, animator, shadow, speech, reach,
-        /// detection range and sounds, with the stats of a character of the type on the layer.
+        /// A character built as the player prefab is (Prefabs.PlayerPrefab), from the same parts (CharacterParts): body,
+        /// animator, shadow, speech, reach, detection range and sounds, with the stats of a character of the type on the
+        /// layer.
         /// </summary>
         static T CharacterPrefab<T>(string name, CharacterTypes type, int layer) where T : Character
         {
             GameObject root = Kit.Prefab(name);
             root.layer = layer;
-            T character = root.AddComponent<T>();
-            var body = root.AddComponent<Rigidbody2D>();
-            body.freezeRotation = true;
-            var collider = root.AddComponent<BoxCollider2D>();
-            collider.size = new Vector2(0.6f, 1.6f);
-            collider.offset = new Vector2(0f, 0.8f);
-            root.AddComponent<ObjectLayerSet>();
-            var audio = root.AddComponent<AudioSource>();
-            var sortingGroup = root.AddComponent<SortingGroup>();
-
-            GameObject animatorObject = KitArt.Child("Animator", root.transform).gameObject;
-            animatorObject.AddComponent<Animator>().runtimeAnimatorController = CharacterAnimatorController(name, type == CharacterTypes.Enemy ? 0 : 2);
-            CharacterAnimator animator = animatorObject.AddComponent<CharacterAnimator>();
-            Kit.Set(animator, "m_enemyAnimator", new EnemyAnimator());
-            SpriteRenderer bodyRenderer = KitArt.SpriteChild("Body", animatorObject.transform, new Vector2(0.6f, 1.6f), new Vector3(0f, 0.8f, 0f));
-            bodyRenderer.sharedMaterial = new Material(Shader.Find("Sprites/Default"));   // placeholder: no damage texture
-
-            Transform shadowObject = KitArt.Child("Shadow", root.transform);
-            shadowObject.gameObject.AddComponent<Animator>();
-            TwoDShadow shadow = shadowObject.gameObject.AddComponent<TwoDShadow>();
-            SpriteRenderer shadowSprite = KitArt.SpriteChild("ShadowSprite", shadowObject, new Vector2(0.8f, 0.2f));
-            DialogueManager dialogue = KitArt.Child("Dialogue", root.transform, new Vector3(0f, 2f, 0f)).gameObject.AddComponent<DialogueManager>();
-            Transform focus = KitArt.Child("CameraFocusPoint", root.transform, new Vector3(0f, 1f, 0f));
-            Transform weapon = KitArt.Child("WeaponAttachment", root.transform, new Vector3(0.3f, 0.8f, 0f));
-            GameObject fogTarget = KitArt.Child("FogTarget", root.transform, new Vector3(0f, 1f, 0f)).gameObject;
-            GameObject pickupObject = KitArt.Child("PickupRange", root.transform, new Vector3(0f, 0.8f, 0f)).gameObject;
-            var pickupRange = pickupObject.AddComponent<BoxCollider2D>();
-            pickupRange.isTrigger = true;
-            pickupRange.size = new Vector2(2f, 1.6f);
+            T character = CharacterBody<T>(root, () => CharacterAnimatorController(name, type == CharacterTypes.Enemy ? 0 : 2), dressed =>
+            {
+                Kit.Set(dressed.Animator, "m_enemyAnimator", new EnemyAnimator());
+                dressed.BodyRenderer.sharedMaterial = new Material(Shader.Find("Sprites/Default"));   // placeholder: no damage texture
+            }, out CharacterParts parts);
 
             // Characters other than the player can be picked up and carried, alive or dead (NPC.Initialize listens to
             // the PickupItem, TwoDShadow follows it, CharacterAction.Die marks it as loot).
             PickupItem item = root.AddComponent<PickupItem>();
-            Kit.Set(item, "m_rigidbody", body);
-            Kit.Set(item, "m_collider", collider);
-            Kit.Set(item, "m_gravityCollider", collider);
-            Kit.Set(item, "m_renderer", bodyRenderer);
-            Kit.Set(item, "m_sortingGroup", sortingGroup);
+            Kit.Set(item, "m_rigidbody", parts.Body);
+            Kit.Set(item, "m_collider", parts.Collider);
+            Kit.Set(item, "m_gravityCollider", parts.Collider);
+            Kit.Set(item, "m_renderer", parts.BodyRenderer);
+            Kit.Set(item, "m_sortingGroup", parts.SortingGroup);
             Weapon carried = root.AddComponent<Weapon>();   // carried, the character is a living weapon
             carried.IsAlive = true;
 
-            Kit.Set(shadow, "m_character", character);
-            Kit.Set(shadow, "m_fogTarget", fogTarget.transform);
-            Kit.Set(shadow, "m_shadowSprite", shadowSprite.gameObject);
-            Kit.Set(shadow, "m_shadowSpriteAnimated", shadowSprite);
-            Kit.Set(shadow, "m_shadowAnimator", shadowObject.GetComponent<Animator>());
-
-            Transform trekObject = KitArt.Child("TrekParticles", root.transform);
-            TrekParticles trek = trekObject.gameObject.AddComponent<TrekParticles>();
-            ParticleSystem dust = KitArt.Child("Dust", trekObject).gameObject.AddComponent<ParticleSystem>();
-            foreach (string floor in new[] { "m_towerStone", "m_mossyStone", "m_dirt", "m_grass", "m_none", "m_slipperyGoo", "m_stickyGoo" })
-                Kit.Set(trek, floor, dust);
+            CharacterShadowAndTrek(parts);
 
             // What the player notices about the character (its encounter lines; the eyes stop following on death).
             AudioTrigger audioTrigger = KitArt.Child("AudioTrigger", root.transform, new Vector3(0f, 0.8f, 0f)).gameObject.AddComponent<AudioTrigger>();
             Kit.Set(audioTrigger, "m_type", type == CharacterTypes.Enemy ? LocaDatabase.ObjectType.Enemy : LocaDatabase.ObjectType.None);
             Kit.Set(audioTrigger, "m_isCompanion", type == CharacterTypes.Companion);
 
-            ReplaceColor colorReplacer = animatorObject.AddComponent<ReplaceColor>();
-            Kit.Set(colorReplacer, "m_randomizeMaterial", false);
-            Kit.Set(colorReplacer, "Body", new[] { bodyRenderer.gameObject });
+            ReplaceColor colorReplacer = CharacterColorReplacer(parts);
+            Kit.Set(colorReplacer, "Body", new[] { parts.BodyRenderer.gameObject });
             Kit.Set(colorReplacer, "BodySelective", new GameObject[0]);
 
-            GameObject speechObject = KitArt.Child("Speech", root.transform, new Vector3(0f, 2.2f, 0f)).gameObject;
-            var speechText = KitArt.Child("Text", speechObject.transform).gameObject.AddComponent<TMPro.TextMeshPro>();
-            speechText.gameObject.SetActive(false);
-            var speech = speechObject.AddComponent<CharacterAudioComponents>();
-            Kit.Set(speech, "m_audioSource", speechObject.AddComponent<AudioSource>());
-            Kit.Set(speech, "m_animator", animator);
-            Kit.Set(speech, "m_textBox", speechText);
+            CharacterSpeech(parts);
 
-            CharacterComponents components = character.Components;
-            Kit.Set(components, "audioComponents", speech);
-            Kit.Set(components, "m_textBox", speechText);
-            Kit.Set(components, "m_colorReplacement", colorReplacer);
-            Kit.Set(components, "m_trekParticles", trek);
-            Kit.Set(components, "rigidbody", body);
-            Kit.Set(components, "collider", collider);
-            Kit.Set(components, "animator", animator);
-            Kit.Set(components, "audioSource", audio);
-            Kit.Set(components, "weaponAttachment", weapon);
+            CharacterComponents components = SetCharacterComponents(parts);
             Kit.Set(components, "m_weaponRangeStart", KitArt.Child("WeaponRangeStart", root.transform, new Vector3(0.3f, 0.8f, 0f)));
             Kit.Set(components, "m_armorInventory", KitArt.Child("ArmorInventory", root.transform, new Vector3(0f, 0.8f, 0f)));
-            Kit.Set(components, "m_sortingGroup", sortingGroup);
-            Kit.Set(components, "bodySpriteRenderer", bodyRenderer);
-            Kit.Set(components, "m_dialogueManager", dialogue);
-            Kit.Set(components, "m_twoDShadow", shadow);
-            Kit.Set(components, "m_cameraFocusPoint", focus);
-            Kit.Set(components, "m_fogTarget", fogTarget);
-            Kit.Set(components, "m_pickupRange", pickupRange);
             // Where hands grab the character (and companions look for who stands behind whom).
             GameObject grabObject = KitArt.Child("PickupCollider", root.transform).gameObject;
             grabObject.layer = Layers.Items;
@@ -230,30 +174,175 @@ namespace LuckyTower.Play
             grab.size = new Vector2(0.6f, 1.6f);
             grab.offset = new Vector2(0f, 0.8f);
             Kit.Set(components, "pickupCollider", grab);
-            Kit.Set(components, "groundLayer", (LayerMask)(1 << Layers.Ground));
-            Kit.Set(components, "doorLayer", (LayerMask)(1 << Layers.Door));
-            Kit.Set(components, "pickUpLayer", (LayerMask)(1 << Layers.Items));
             Kit.Set(components, "npcLayer", (LayerMask)(1 << CharacterLayers.NPCs));
             Kit.Set(components, "playerLayer", (LayerMask)(1 << Layers.Player));
             Kit.Set(components, "m_enemyLayer", (LayerMask)(1 << CharacterLayers.Enemy));
-            Kit.Set(components, "m_oneWayLayer", (LayerMask)(1 << Layers.OneWayPlatforms));
-            Kit.Set(components, "groundCheckDistance", 0.1f);
-            Kit.Set(components, "knockbackEaseOut", AnimationCurve.Linear(0f, 1f, 1f, 0f));
 
-            Kit.Set(character.Sounds, "m_audioMixer", new UnityEngine.Audio.AudioMixer { name = name + "Mixer" });
-            Kit.Set(character.Sounds, "m_soundEffectsOneShotSource", audio);
-            Kit.Set(character.Sounds, "m_walkSoundSource", audio);
-            Kit.Set(character.Sounds, "m_equipmentSoundSource", audio);
-            Kit.Set(character.Sounds, "m_hurtSoundSource", audio);
-            Kit.Set(character.Sounds, "m_animationSource", audio);
-            Kit.Set(character.Sounds, "m_characterSounds", KitSound.FillClipLists(Kit.Asset<LuckyTower.Sound.CharacterSoundList>(name + "Sounds")));
-            KitSound.FillClipLists(character.Sounds);
+            SetCharacterSounds(parts, name + "Mixer", name + "Sounds");
 
             CommandPattern pattern = Kit.Asset<CommandPattern>(name + "CommandPattern");
             pattern.CanAttack = true;
             pattern.CanJump = true;
             pattern.CanEnterDoor = true;
 
+            SetCharacterStats(character, type, name, pattern);
+            return character;
+        }
+
+        /// <summary>
+        /// What the player (Prefabs.PlayerPrefab) and the other characters (CharacterPrefab) are both built of, made by
+        /// the steps below in the order both builders call them (each builder adds its own parts in between).
+        /// </summary>
+        sealed class CharacterParts
+        {
+            public Character Character;
+            public GameObject Root;
+            public Rigidbody2D Body;
+            public BoxCollider2D Collider;
+            public AudioSource Audio;
+            public SortingGroup SortingGroup;
+            public GameObject AnimatorObject;
+            public CharacterAnimator Animator;
+            public SpriteRenderer BodyRenderer;
+            public Transform ShadowObject;
+            public TwoDShadow Shadow;
+            public SpriteRenderer ShadowSprite;
+            public DialogueManager Dialogue;
+            public Transform Focus;
+            public Transform WeaponAttachment;
+            public GameObject FogTarget;
+            public BoxCollider2D PickupRange;
+            public TrekParticles Trek;
+            public ReplaceColor ColorReplacer;
+            public GameObject SpeechObject;
+            public TMPro.TextMeshPro SpeechText;
+            public CharacterAudioComponents Speech;
+        }
+
+        /// <summary>
+        /// The character's components on the root, the animator object with the body (dressBody, if any, finishes it
+        /// before anything else is made), the shadow, dialogue, camera focus, weapon attachment, fog target and pickup range.
+        /// </summary>
+        static T CharacterBody<T>(GameObject root, System.Func<RuntimeAnimatorController> animatorController,
+            System.Action<CharacterParts> dressBody, out CharacterParts parts) where T : Character
+        {
+            parts = new CharacterParts { Root = root };
+            T character = root.AddComponent<T>();
+            parts.Character = character;
+            parts.Body = root.AddComponent<Rigidbody2D>();
+            parts.Body.freezeRotation = true;
+            parts.Collider = root.AddComponent<BoxCollider2D>();
+            parts.Collider.size = new Vector2(0.6f, 1.6f);
+            parts.Collider.offset = new Vector2(0f, 0.8f);
+            root.AddComponent<ObjectLayerSet>();
+            parts.Audio = root.AddComponent<AudioSource>();
+            parts.SortingGroup = root.AddComponent<SortingGroup>();
+
+            parts.AnimatorObject = KitArt.Child("Animator", root.transform).gameObject;
+            parts.AnimatorObject.AddComponent<Animator>().runtimeAnimatorController = animatorController();
+            parts.Animator = parts.AnimatorObject.AddComponent<CharacterAnimator>();
+            parts.BodyRenderer = KitArt.SpriteChild("Body", parts.AnimatorObject.transform, new Vector2(0.6f, 1.6f), new Vector3(0f, 0.8f, 0f));
+            dressBody?.Invoke(parts);
+
+            parts.ShadowObject = KitArt.Child("Shadow", root.transform);
+            parts.ShadowObject.gameObject.AddComponent<Animator>();
+            parts.Shadow = parts.ShadowObject.gameObject.AddComponent<TwoDShadow>();
+            parts.ShadowSprite = KitArt.SpriteChild("ShadowSprite", parts.ShadowObject, new Vector2(0.8f, 0.2f));
+            parts.Dialogue = KitArt.Child("Dialogue", root.transform, new Vector3(0f, 2f, 0f)).gameObject.AddComponent<DialogueManager>();
+            parts.Focus = KitArt.Child("CameraFocusPoint", root.transform, new Vector3(0f, 1f, 0f));
+            parts.WeaponAttachment = KitArt.Child("WeaponAttachment", root.transform, new Vector3(0.3f, 0.8f, 0f));
+            parts.FogTarget = KitArt.Child("FogTarget", root.transform, new Vector3(0f, 1f, 0f)).gameObject;
+            // The pickup range is a box (CharacterUtilities.WaitForPickupIndicator casts it to BoxCollider2D).
+            GameObject pickupObject = KitArt.Child("PickupRange", root.transform, new Vector3(0f, 0.8f, 0f)).gameObject;
+            parts.PickupRange = pickupObject.AddComponent<BoxCollider2D>();
+            parts.PickupRange.isTrigger = true;
+            parts.PickupRange.size = new Vector2(2f, 1.6f);
+            return character;
+        }
+
+        /// <summary>The shadow's references, and the dust under the feet: one particle system for every kind of floor.</summary>
+        static void CharacterShadowAndTrek(CharacterParts parts)
+        {
+            TwoDShadow shadow = parts.Shadow;
+            Kit.Set(shadow, "m_character", parts.Character);
+            Kit.Set(shadow, "m_fogTarget", parts.FogTarget.transform);
+            Kit.Set(shadow, "m_shadowSprite", parts.ShadowSprite.gameObject);
+            Kit.Set(shadow, "m_shadowSpriteAnimated", parts.ShadowSprite);
+            Kit.Set(shadow, "m_shadowAnimator", parts.ShadowObject.GetComponent<Animator>());
+
+            Transform trekObject = KitArt.Child("TrekParticles", parts.Root.transform);
+            parts.Trek = trekObject.gameObject.AddComponent<TrekParticles>();
+            ParticleSystem dust = KitArt.Child("Dust", trekObject).gameObject.AddComponent<ParticleSystem>();
+            foreach (string floor in new[] { "m_towerStone", "m_mossyStone", "m_dirt", "m_grass", "m_none", "m_slipperyGoo", "m_stickyGoo" })
+                Kit.Set(parts.Trek, floor, dust);
+        }
+
+        /// <summary>The colour and material switcher of the body (no material variants here: the placeholder body keeps its look).</summary>
+        static ReplaceColor CharacterColorReplacer(CharacterParts parts)
+        {
+            parts.ColorReplacer = parts.AnimatorObject.AddComponent<ReplaceColor>();
+            Kit.Set(parts.ColorReplacer, "m_randomizeMaterial", false);
+            return parts.ColorReplacer;
+        }
+
+        /// <summary>The speech bubble: what the character says (DialogueManager talks through these audio components).</summary>
+        static void CharacterSpeech(CharacterParts parts)
+        {
+            parts.SpeechObject = KitArt.Child("Speech", parts.Root.transform, new Vector3(0f, 2.2f, 0f)).gameObject;
+            parts.SpeechText = KitArt.Child("Text", parts.SpeechObject.transform).gameObject.AddComponent<TMPro.TextMeshPro>();
+            parts.SpeechText.gameObject.SetActive(false);
+            parts.Speech = parts.SpeechObject.AddComponent<CharacterAudioComponents>();
+            Kit.Set(parts.Speech, "m_audioSource", parts.SpeechObject.AddComponent<AudioSource>());
+            Kit.Set(parts.Speech, "m_animator", parts.Animator);
+            Kit.Set(parts.Speech, "m_textBox", parts.SpeechText);
+        }
+
+        /// <summary>The character's CharacterComponents, given the parts both builders make, the layers and the ground check.</summary>
+        static CharacterComponents SetCharacterComponents(CharacterParts parts)
+        {
+            CharacterComponents components = parts.Character.Components;
+            Kit.Set(components, "audioComponents", parts.Speech);
+            Kit.Set(components, "m_textBox", parts.SpeechText);
+            Kit.Set(components, "m_colorReplacement", parts.ColorReplacer);
+            Kit.Set(components, "m_trekParticles", parts.Trek);
+            Kit.Set(components, "rigidbody", parts.Body);
+            Kit.Set(components, "collider", parts.Collider);
+            Kit.Set(components, "animator", parts.Animator);
+            Kit.Set(components, "audioSource", parts.Audio);
+            Kit.Set(components, "weaponAttachment", parts.WeaponAttachment);
+            Kit.Set(components, "m_sortingGroup", parts.SortingGroup);
+            Kit.Set(components, "bodySpriteRenderer", parts.BodyRenderer);
+            Kit.Set(components, "m_dialogueManager", parts.Dialogue);
+            Kit.Set(components, "m_twoDShadow", parts.Shadow);
+            Kit.Set(components, "m_cameraFocusPoint", parts.Focus);
+            Kit.Set(components, "m_fogTarget", parts.FogTarget);
+            Kit.Set(components, "m_pickupRange", parts.PickupRange);
+            Kit.Set(components, "groundLayer", (LayerMask)(1 << Layers.Ground));
+            Kit.Set(components, "doorLayer", (LayerMask)(1 << Layers.Door));
+            Kit.Set(components, "pickUpLayer", (LayerMask)(1 << Layers.Items));
+            Kit.Set(components, "m_oneWayLayer", (LayerMask)(1 << Layers.OneWayPlatforms));
+            Kit.Set(components, "groundCheckDistance", 0.1f);
+            Kit.Set(components, "knockbackEaseOut", AnimationCurve.Linear(0f, 1f, 1f, 0f));
+            return components;
+        }
+
+        /// <summary>The character's sounds: all played through the root's audio source, mixed by their own mixer.</summary>
+        static void SetCharacterSounds(CharacterParts parts, string mixerName, string soundListName)
+        {
+            CharacterSounds sounds = parts.Character.Sounds;
+            Kit.Set(sounds, "m_audioMixer", new UnityEngine.Audio.AudioMixer { name = mixerName });
+            Kit.Set(sounds, "m_soundEffectsOneShotSource", parts.Audio);
+            Kit.Set(sounds, "m_walkSoundSource", parts.Audio);
+            Kit.Set(sounds, "m_equipmentSoundSource", parts.Audio);
+            Kit.Set(sounds, "m_hurtSoundSource", parts.Audio);
+            Kit.Set(sounds, "m_animationSource", parts.Audio);
+            Kit.Set(sounds, "m_characterSounds", KitSound.FillClipLists(Kit.Asset<LuckyTower.Sound.CharacterSoundList>(soundListName)));
+            KitSound.FillClipLists(sounds);
+        }
+
+        /// <summary>The stats both builders give: type, name, the common movement and fall values, and the input.</summary>
+        static CharacterStats SetCharacterStats(Character character, CharacterTypes type, string name, CommandPattern pattern)
+        {
             CharacterStats stats = character.Stats;
             Kit.Set(stats, "m_characterType", type);
             Kit.Set(stats, "m_characterName", name);
@@ -264,7 +353,7 @@ namespace LuckyTower.Play
             Kit.Set(stats, "m_movementSmoothIn", AnimationCurve.Linear(0f, 0f, 0.2f, 1f));
             Kit.Set(stats, "m_movementCurve", AnimationCurve.Linear(0f, 1f, 1f, 1f));
             Kit.Set(stats, "m_commandPattern", pattern);
-            return character;
+            return stats;
         }
 
         /// <summary>

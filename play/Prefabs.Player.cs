@@ -16,34 +16,10 @@ namespace LuckyTower.Play
                 GameObject root = Kit.Prefab("VonWanst");
                 root.layer = Layers.Player;
                 root.tag = "Player";
-                Player player = root.AddComponent<Player>();
-                var body = root.AddComponent<Rigidbody2D>();
-                body.freezeRotation = true;
-                var collider = root.AddComponent<BoxCollider2D>();
-                collider.size = new Vector2(0.6f, 1.6f);
-                collider.offset = new Vector2(0f, 0.8f);
-                root.AddComponent<ObjectLayerSet>();
-                var audio = root.AddComponent<AudioSource>();
-                var sortingGroup = root.AddComponent<SortingGroup>();
+                // The parts every character has (Prefabs.Characters: CharacterParts), with the player's own in between.
+                Player player = CharacterBody<Player>(root, PlayerAnimatorController, null, out CharacterParts parts);
+                GameObject animatorObject = parts.AnimatorObject;
 
-                GameObject animatorObject = KitArt.Child("Animator", root.transform).gameObject;
-                animatorObject.AddComponent<Animator>().runtimeAnimatorController = PlayerAnimatorController();
-                CharacterAnimator animator = animatorObject.AddComponent<CharacterAnimator>();
-                SpriteRenderer bodyRenderer = KitArt.SpriteChild("Body", animatorObject.transform, new Vector2(0.6f, 1.6f), new Vector3(0f, 0.8f, 0f));
-
-                Transform shadowObject = KitArt.Child("Shadow", root.transform);
-                shadowObject.gameObject.AddComponent<Animator>();
-                TwoDShadow shadow = shadowObject.gameObject.AddComponent<TwoDShadow>();
-                SpriteRenderer shadowSprite = KitArt.SpriteChild("ShadowSprite", shadowObject, new Vector2(0.8f, 0.2f));
-                DialogueManager dialogue = KitArt.Child("Dialogue", root.transform, new Vector3(0f, 2f, 0f)).gameObject.AddComponent<DialogueManager>();
-                Transform focus = KitArt.Child("CameraFocusPoint", root.transform, new Vector3(0f, 1f, 0f));
-                Transform weapon = KitArt.Child("WeaponAttachment", root.transform, new Vector3(0.3f, 0.8f, 0f));
-                GameObject fogTarget = KitArt.Child("FogTarget", root.transform, new Vector3(0f, 1f, 0f)).gameObject;
-                // The pickup range is a box (CharacterUtilities.WaitForPickupIndicator casts it to BoxCollider2D).
-                GameObject pickupObject = KitArt.Child("PickupRange", root.transform, new Vector3(0f, 0.8f, 0f)).gameObject;
-                var pickupRange = pickupObject.AddComponent<BoxCollider2D>();
-                pickupRange.isTrigger = true;
-                pickupRange.size = new Vector2(2f, 1.6f);
                 // The talk range: an untagged trigger on the player layer (what DialogueTriggers and TalkCommand look for).
                 GameObject talkObject = KitArt.Child("TalkRange", root.transform, new Vector3(0f, 0.8f, 0f)).gameObject;
                 talkObject.layer = Layers.Player;
@@ -52,18 +28,7 @@ namespace LuckyTower.Play
                 talkRange.radius = 1f;
                 InteractionWindow window = KitArt.Child("InteractionWindow", root.transform, new Vector3(0f, 2.5f, 0f)).gameObject.AddComponent<InteractionWindow>();
 
-                Kit.Set(shadow, "m_character", player);
-                Kit.Set(shadow, "m_fogTarget", fogTarget.transform);
-                Kit.Set(shadow, "m_shadowSprite", shadowSprite.gameObject);
-                Kit.Set(shadow, "m_shadowSpriteAnimated", shadowSprite);
-                Kit.Set(shadow, "m_shadowAnimator", shadowObject.GetComponent<Animator>());
-
-                // The dust under the feet, one particle system for every kind of floor.
-                Transform trekObject = KitArt.Child("TrekParticles", root.transform);
-                TrekParticles trek = trekObject.gameObject.AddComponent<TrekParticles>();
-                ParticleSystem dust = KitArt.Child("Dust", trekObject).gameObject.AddComponent<ParticleSystem>();
-                foreach (string floor in new[] { "m_towerStone", "m_mossyStone", "m_dirt", "m_grass", "m_none", "m_slipperyGoo", "m_stickyGoo" })
-                    Kit.Set(trek, floor, dust);
+                CharacterShadowAndTrek(parts);
 
                 // The range in which enemies are noticed.
                 GameObject detectionObject = KitArt.Child("EnemyDetectionRange", root.transform, new Vector3(0f, 0.8f, 0f)).gameObject;
@@ -74,9 +39,7 @@ namespace LuckyTower.Play
                 Kit.Set(detection, "m_detectionRange", detectionCollider);
                 Kit.Set(detection, "m_detectionLayer", (LayerMask)(1 << CharacterLayers.Enemy));   // the monsters (Prefabs.Characters)
 
-                // The colour and material switcher of the body (no material variants here: the placeholder body keeps its look).
-                ReplaceColor colorReplacer = animatorObject.AddComponent<ReplaceColor>();
-                Kit.Set(colorReplacer, "m_randomizeMaterial", false);
+                ReplaceColor colorReplacer = CharacterColorReplacer(parts);
                 // Its effect objects (cleared when the player sits down in the tavern), hidden.
                 foreach (string fx in new[] { "m_clearFX", "strengthFX", "speedFX" })
                 {
@@ -89,34 +52,11 @@ namespace LuckyTower.Play
                 }
                 Kit.Set(colorReplacer, "m_hitGroundFX", new ParticleSystem[0]);
 
-                // The speech bubble: what the player says (DialogueManager talks through these audio components).
-                GameObject speechObject = KitArt.Child("Speech", root.transform, new Vector3(0f, 2.2f, 0f)).gameObject;
-                var speechText = KitArt.Child("Text", speechObject.transform).gameObject.AddComponent<TMPro.TextMeshPro>();
-                speechText.gameObject.SetActive(false);
-                var speech = speechObject.AddComponent<CharacterAudioComponents>();
-                Kit.Set(speech, "m_audioSource", speechObject.AddComponent<AudioSource>());
-                Kit.Set(speech, "m_animator", animator);
-                Kit.Set(speech, "m_textBox", speechText);
-                InteractionWindowContent(window, speechObject.transform);   // Prefabs.Ui.cs
+                CharacterSpeech(parts);
+                InteractionWindowContent(window, parts.SpeechObject.transform);   // Prefabs.Ui.cs
 
-                CharacterComponents components = player.Components;
-                Kit.Set(components, "audioComponents", speech);
-                Kit.Set(components, "m_textBox", speechText);
-                Kit.Set(components, "m_colorReplacement", colorReplacer);
+                CharacterComponents components = SetCharacterComponents(parts);
                 Kit.Set(components, "m_detectionRange", detection);
-                Kit.Set(components, "m_trekParticles", trek);
-                Kit.Set(components, "rigidbody", body);
-                Kit.Set(components, "collider", collider);
-                Kit.Set(components, "animator", animator);
-                Kit.Set(components, "audioSource", audio);
-                Kit.Set(components, "weaponAttachment", weapon);
-                Kit.Set(components, "m_sortingGroup", sortingGroup);
-                Kit.Set(components, "bodySpriteRenderer", bodyRenderer);
-                Kit.Set(components, "m_dialogueManager", dialogue);
-                Kit.Set(components, "m_twoDShadow", shadow);
-                Kit.Set(components, "m_cameraFocusPoint", focus);
-                Kit.Set(components, "m_fogTarget", fogTarget);
-                Kit.Set(components, "m_pickupRange", pickupRange);
                 Kit.Set(components, "m_talkRange", talkRange);
                 Kit.Set(components, "m_interactionWindow", window);
                 // The mouth's two tooth holes (hidden while entering a door: CharacterAction.EnterDoorAnimation).
@@ -145,35 +85,12 @@ namespace LuckyTower.Play
                 // The teeth the player spits out when hit (without them a hit costs no tooth and never kills).
                 Kit.Set(components, "m_normalTooth", ToothPrefab("Tooth"));
                 Kit.Set(components, "m_brokenTooth", ToothPrefab("BrokenTooth"));
-                Kit.Set(components, "groundLayer", (LayerMask)(1 << Layers.Ground));
-                Kit.Set(components, "doorLayer", (LayerMask)(1 << Layers.Door));
-                Kit.Set(components, "pickUpLayer", (LayerMask)(1 << Layers.Items));
-                Kit.Set(components, "m_oneWayLayer", (LayerMask)(1 << Layers.OneWayPlatforms));
-                Kit.Set(components, "groundCheckDistance", 0.1f);
-                Kit.Set(components, "knockbackEaseOut", AnimationCurve.Linear(0f, 1f, 1f, 0f));
 
-                var mixer = new UnityEngine.Audio.AudioMixer { name = "PlayerMixer" };
-                Kit.Set(player.Sounds, "m_audioMixer", mixer);
-                Kit.Set(player.Sounds, "m_soundEffectsOneShotSource", audio);
-                Kit.Set(player.Sounds, "m_walkSoundSource", audio);
-                Kit.Set(player.Sounds, "m_equipmentSoundSource", audio);
-                Kit.Set(player.Sounds, "m_hurtSoundSource", audio);
-                Kit.Set(player.Sounds, "m_animationSource", audio);
-                Kit.Set(player.Sounds, "m_characterSounds", KitSound.FillClipLists(Kit.Asset<LuckyTower.Sound.CharacterSoundList>("WanstSounds")));
-                KitSound.FillClipLists(player.Sounds);
+                SetCharacterSounds(parts, "PlayerMixer", "WanstSounds");
 
-                CharacterStats stats = player.Stats;
-                Kit.Set(stats, "m_characterType", CharacterTypes.Player);
-                Kit.Set(stats, "m_characterName", "VonWanst");
+                CharacterStats stats = SetCharacterStats(player, CharacterTypes.Player, "VonWanst", CommandPatternAsset());
                 Kit.Set(stats, "m_health", 3);
                 Kit.Set(stats, "m_movementSpeed", 2.5f);
-                Kit.Set(stats, "m_clampSpeed", 20f);
-                Kit.Set(stats, "m_jumpForce", 7f);
-                Kit.Set(stats, "m_canFall", true);
-                Kit.Set(stats, "m_falldamageThreshold", -25f);
-                Kit.Set(stats, "m_movementSmoothIn", AnimationCurve.Linear(0f, 0f, 0.2f, 1f));
-                Kit.Set(stats, "m_movementCurve", AnimationCurve.Linear(0f, 1f, 1f, 1f));
-                Kit.Set(stats, "m_commandPattern", CommandPatternAsset());
                 Kit.Set(stats, "m_standardWeapon", FistPrefab());
                 Kit.Set(player, "m_character", LocaDatabase.Characters.Wanst);
                 return player;

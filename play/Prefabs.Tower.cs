@@ -162,18 +162,28 @@ namespace LuckyTower.Play
         /// <summary>A hub room: a floor 20 units wide at y 0 with three doors.</summary>
         static Room HubRoom(string name)
         {
-            Room hub = RoomTemplate(name, true);
-            Kit.Set(hub, "m_roomType", RoomType.HUB);
-            Transform elements = (Transform)Kit.Get(hub, "m_levelElementParent");
-            Ground("Floor", elements, new Vector2(20f, 1f), new Vector3(0f, -0.5f, 0f));
-            KitArt.SpriteChild("FloorArt", elements, new Vector2(20f, 1f), new Vector3(0f, -0.5f, 0f));
-            Ground("WallLeft", hub.transform, new Vector2(1f, c_roomHeight), new Vector3(-10.5f, c_roomHeight / 2f, 0f)).gameObject.layer = Layers.Wall;
-            Ground("WallRight", hub.transform, new Vector2(1f, c_roomHeight), new Vector3(10.5f, c_roomHeight / 2f, 0f)).gameObject.layer = Layers.Wall;
+            Room hub = HubShell(name, out Transform elements);
             DoorObject("Door1", elements, new Vector3(-6f, 0f, 0f));
             DoorObject("Door2", elements, new Vector3(0f, 0f, 0f));
             DoorObject("Door3", elements, new Vector3(6f, 0f, 0f));
             Painting(elements, new Vector3(-8.5f, 0f, 0f));   // Prefabs.Ui.cs
             return hub;
+        }
+
+        /// <summary>
+        /// A room of the HUB type without doors: the room template with a floor 20 units wide at y 0 (and its art) among
+        /// its level elements (elements: their parent) and the walls at both ends.
+        /// </summary>
+        static Room HubShell(string name, out Transform elements)
+        {
+            Room room = RoomTemplate(name, true);
+            Kit.Set(room, "m_roomType", RoomType.HUB);
+            elements = (Transform)Kit.Get(room, "m_levelElementParent");
+            Ground("Floor", elements, new Vector2(20f, 1f), new Vector3(0f, -0.5f, 0f));
+            KitArt.SpriteChild("FloorArt", elements, new Vector2(20f, 1f), new Vector3(0f, -0.5f, 0f));
+            Ground("WallLeft", room.transform, new Vector2(1f, c_roomHeight), new Vector3(-10.5f, c_roomHeight / 2f, 0f)).gameObject.layer = Layers.Wall;
+            Ground("WallRight", room.transform, new Vector2(1f, c_roomHeight), new Vector3(10.5f, c_roomHeight / 2f, 0f)).gameObject.layer = Layers.Wall;
+            return room;
         }
 
         /// <summary>A solid box on the ground layer.</summary>

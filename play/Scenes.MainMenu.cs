@@ -173,14 +173,16 @@ namespace LuckyTower.Play
             Kit.Set(menu, "m_goldenGraphics", goldenGraphics);
             Kit.Set(eventSystem, "m_FirstSelected", play.gameObject);
 
-            // The inspector's wiring.
-            play.onClick.AddListener(() =>
+            // The inspector's wiring. Going from one panel to another hides the one, shows the other (then does what the
+            // button does besides, if anything) and selects an element of the panel shown.
+            void SwitchPanel(Component from, Component to, Component select, Action then = null)
             {
-                main.gameObject.SetActive(false);
-                profiles.gameObject.SetActive(true);
-                menu.SetBackButtonPlayMenuTo(true);
-                UIManager.Instance.SelectElement(profileButtons[0].gameObject, false);
-            });
+                from.gameObject.SetActive(false);
+                to.gameObject.SetActive(true);
+                then?.Invoke();
+                UIManager.Instance.SelectElement(select.gameObject, false);
+            }
+            play.onClick.AddListener(() => SwitchPanel(main, profiles, profileButtons[0], () => menu.SetBackButtonPlayMenuTo(true)));
             for (int i = 0; i < 3; i++)
             {
                 int number = i + 1;
@@ -193,43 +195,17 @@ namespace LuckyTower.Play
                 deleteButtons[i].onClick.AddListener(() => menu.DeleteProfile(number));
             }
             start.onClick.AddListener(menu.LoadNewGame);
-            back.onClick.AddListener(() =>
-            {
-                profiles.gameObject.SetActive(false);
-                main.gameObject.SetActive(true);
-                UIManager.Instance.SelectElement(play.gameObject, false);
-            });
+            back.onClick.AddListener(() => SwitchPanel(profiles, main, play));
             proceed.onClick.AddListener(() =>
             {
                 menu.PlayIntro(false);
                 menu.LoadNewGame();
             });
-            tutorial.onClick.AddListener(() =>
-            {
-                main.gameObject.SetActive(false);
-                tutorialCheck.gameObject.SetActive(true);
-                menu.CheckForTutorial();
-                UIManager.Instance.SelectElement(yes.gameObject, false);
-            });
+            tutorial.onClick.AddListener(() => SwitchPanel(main, tutorialCheck, yes, menu.CheckForTutorial));
             yes.onClick.AddListener(menu.LoadTutorial);
-            no.onClick.AddListener(() =>
-            {
-                tutorialCheck.gameObject.SetActive(false);
-                main.gameObject.SetActive(true);
-                UIManager.Instance.SelectElement(tutorial.gameObject, false);
-            });
-            options.onClick.AddListener(() =>
-            {
-                main.gameObject.SetActive(false);
-                settings.gameObject.SetActive(true);
-                UIManager.Instance.SelectElement(settingsBack.gameObject, false);
-            });
-            settingsBack.onClick.AddListener(() =>
-            {
-                settings.gameObject.SetActive(false);
-                main.gameObject.SetActive(true);
-                UIManager.Instance.SelectElement(options.gameObject, false);
-            });
+            no.onClick.AddListener(() => SwitchPanel(tutorialCheck, main, tutorial));
+            options.onClick.AddListener(() => SwitchPanel(main, settings, settingsBack));
+            settingsBack.onClick.AddListener(() => SwitchPanel(settings, main, options));
             quit.onClick.AddListener(menu.QuitGame);
 
             canvas.SetActive(true);

@@ -81,13 +81,7 @@ namespace LuckyTower.Play
         {
             using (EngineLoop.BuildingAssets())
             {
-                Room room = RoomTemplate("TutorialRoom", true);
-                Kit.Set(room, "m_roomType", RoomType.HUB);
-                Transform elements = (Transform)Kit.Get(room, "m_levelElementParent");
-                Ground("Floor", elements, new Vector2(20f, 1f), new Vector3(0f, -0.5f, 0f));
-                KitArt.SpriteChild("FloorArt", elements, new Vector2(20f, 1f), new Vector3(0f, -0.5f, 0f));
-                Ground("WallLeft", room.transform, new Vector2(1f, c_roomHeight), new Vector3(-10.5f, c_roomHeight / 2f, 0f)).gameObject.layer = Layers.Wall;
-                Ground("WallRight", room.transform, new Vector2(1f, c_roomHeight), new Vector3(10.5f, c_roomHeight / 2f, 0f)).gameObject.layer = Layers.Wall;
+                Room room = HubShell("TutorialRoom", out Transform elements);   // Prefabs.Tower.cs
                 Door exit = DoorObject("ExitDoor", elements, new Vector3(6f, 0f, 0f));
                 exit.Type = Door.DoorType.Exit;
                 exit.LoadSceneName = VillageManager.LoadScene.TutorialEnd;

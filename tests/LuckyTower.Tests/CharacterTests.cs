@@ -1,45 +1,20 @@
 // Damage, armour and status effects on the player that play spawns in MasterScene, through the game's own paths:
 // a DamageOnTouch trigger hits the player (CharacterAction.GetDamaged), an ArmorSpecialItem is used
 // (CharacterAction.EquipArmor), a status is added (CharacterStatusEffects.AddStatusEffect) and runs out.
-using System.Collections.Generic;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Items;
 using LuckyTower.Play;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace LuckyTower.Tests
 {
-    public class CharacterTests : GameTest
+    public class CharacterTests : SceneTest
     {
-        readonly List<string> m_exceptions = new List<string>();
-        readonly Player m_player;
-
         public CharacterTests()
         {
-            ShippedData.Seed();
-            Scenes.RegisterAll();
-            Application.logMessageReceived += OnLog;
-            SceneManager.LoadScene("MasterScene");
-            Assert.True(EngineLoop.RunUntil(() => Player.CurrentPlayer != null && Player.CurrentPlayer.Stats.InputAllowed
-                && Player.CurrentPlayer.Components.Rigidbody.bodyType == RigidbodyType2D.Dynamic && Player.CurrentPlayer.Utilities.IsGrounded(), 300));
-            EngineLoop.Run(30);
-            m_player = Player.CurrentPlayer;
+            LoadMasterScene("the player lands");
         }
-
-        public override void Dispose()
-        {
-            Application.logMessageReceived -= OnLog;
-            base.Dispose();
-        }
-
-        void OnLog(string text, string stack, LogType type)
-        {
-            if (type == LogType.Exception) m_exceptions.Add(text + "\n" + stack);
-        }
-
-        void AssertNoExceptions() => Assert.True(m_exceptions.Count == 0, string.Join("\n", m_exceptions));
 
         /// <summary>A trap's damage trigger (DamageOnTouch on a trigger collider), put over the player.</summary>
         DamageOnTouch Spikes(int damage, DamageOnTouch.DamageTypes type = DamageOnTouch.DamageTypes.Regular)

@@ -9,48 +9,18 @@ using LuckyTower.Combat;
 using LuckyTower.Play;
 using LuckyTower.RoomGeneration;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace LuckyTower.Tests
 {
-    public class CombatTests : GameTest
+    public class CombatTests : SceneTest
     {
-        readonly List<string> m_exceptions = new List<string>();
-        readonly Player m_player;
-
         public CombatTests()
         {
-            ShippedData.Seed();
-            Scenes.RegisterAll();
-            Application.logMessageReceived += OnLog;
-            SceneManager.LoadScene("MasterScene");
-            Assert.True(EngineLoop.RunUntil(() => Player.CurrentPlayer != null && Player.CurrentPlayer.Stats.InputAllowed
-                && Player.CurrentPlayer.Components.Rigidbody.bodyType == RigidbodyType2D.Dynamic && Player.CurrentPlayer.Utilities.IsGrounded(), 300));
-            EngineLoop.Run(30);
-            m_player = Player.CurrentPlayer;
+            LoadMasterScene("the player lands");
             // The combat roster is static: nothing left over from an earlier run.
             CombatManager.ClearEnemies();
             CombatManager.RemoveAllCompanions();
-        }
-
-        public override void Dispose()
-        {
-            Application.logMessageReceived -= OnLog;
-            base.Dispose();
-        }
-
-        void OnLog(string text, string stack, LogType type)
-        {
-            if (type == LogType.Exception) m_exceptions.Add(text + "\n" + stack);
-        }
-
-        void AssertNoExceptions() => Assert.True(m_exceptions.Count == 0, string.Join("\n", m_exceptions));
-
-        static void Type(string command)
-        {
-            EngineLoop.Run(Commands.Apply(command));
-            Commands.ReleaseHeld();
         }
 
         /// <summary>The segment's monster spawned at the offset from the player, in the player's room (as MonsterSpawnSpot does).</summary>
@@ -144,8 +114,7 @@ namespace LuckyTower.Tests
         {
             Character companion = Companion(-1f);
             Room hub = GameManager.Instance.CurrentRoom;
-            Door door = hub.ExitDoors[0];
-            foreach (Door d in hub.ExitDoors) if (d.transform.position.x > door.transform.position.x) door = d;
+            Door door = RightmostDoor(hub);
             Room target = door.TargetRoom;
             var input = Rewired.ReInput.players.GetPlayer(0);
             input.Hold(RewiredConsts.InputActions.MoveRight);

@@ -12,44 +12,19 @@ using Xunit;
 
 namespace LuckyTower.Tests
 {
-    public class DialogueAndFeedbackTests : GameTest
+    public class DialogueAndFeedbackTests : SceneTest
     {
-        readonly List<string> m_exceptions = new List<string>();
         readonly List<string> m_log = new List<string>();
 
         public DialogueAndFeedbackTests()
+            : base(freshProfile: true, prepare: () => { if (File.Exists(FilePaths.IngameClues)) File.Delete(FilePaths.IngameClues); })   // no hint done yet
         {
-            ShippedData.Seed();
-            string profile = Path.Combine(Application.streamingAssetsPath, "SaveFiles", "CloudFiles", "PROFILE_ONE");
-            if (Directory.Exists(profile)) Directory.Delete(profile, true);
-            if (File.Exists(FilePaths.IngameClues)) File.Delete(FilePaths.IngameClues);   // no hint done yet
-            Scenes.RegisterAll();
-            Application.logMessageReceived += OnLog;
         }
 
-        public override void Dispose()
-        {
-            Application.logMessageReceived -= OnLog;
-            base.Dispose();
-        }
-
-        void OnLog(string text, string stack, LogType type)
+        protected override void OnLog(string text, string stack, LogType type)
         {
             m_log.Add(text);
-            if (type == LogType.Exception) m_exceptions.Add(text + "\n" + stack);
-        }
-
-        void AssertNoExceptions() => Assert.True(m_exceptions.Count == 0, string.Join("\n", m_exceptions));
-
-        void RunUntil(System.Func<bool> condition, int maxFrames, string what)
-        {
-            Assert.True(EngineLoop.RunUntil(condition, maxFrames), what + (m_exceptions.Count > 0 ? "\n" + string.Join("\n", m_exceptions) : ""));
-        }
-
-        static void Type(string command)
-        {
-            EngineLoop.Run(Commands.Apply(command));
-            Commands.ReleaseHeld();
+            base.OnLog(text, stack, type);
         }
 
         /// <summary>MasterScene loaded, the player spawned in the start hub and standing (input allowed).</summary>
@@ -145,13 +120,8 @@ namespace LuckyTower.Tests
             Assert.Equal(hub.CompositeCollider.bounds.center.x, Camera.main.transform.position.x, 2);
 
             // Through the hub's rightmost door into the next room: the camera goes along, confined to that room.
-            Door door = hub.ExitDoors[0];
-            foreach (Door d in hub.ExitDoors) if (d.transform.position.x > door.transform.position.x) door = d;
-            var input = Rewired.ReInput.players.GetPlayer(0);
-            input.Hold(RewiredConsts.InputActions.MoveRight);
-            RunUntil(() => player.transform.position.x >= door.transform.position.x - 0.1f, 300, "the player walks to the door");
-            input.Release(RewiredConsts.InputActions.MoveRight);
-            EngineLoop.Run(20);
+            Door door = RightmostDoor(hub);
+            WalkRightToDoor(player, door);
             Type("Up");
             RunUntil(() => GameManager.Instance.CurrentRoom == door.TargetRoom && !GameManager.Instance.InEnterDoor, 600, "the player goes through the door");
             EngineLoop.Run(10);

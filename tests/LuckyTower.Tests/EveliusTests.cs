@@ -3,7 +3,6 @@
 // behaviour by the mood on GameManager and appearing when the player walks into its trigger; the hunter she turns into;
 // Evelius in the tutorial scene.
 using System.Collections.Generic;
-using LuckyTower.CharacterSystem;
 using LuckyTower.Evelius;
 using LuckyTower.Play;
 using LuckyTower.RoomGeneration;
@@ -13,46 +12,15 @@ using Xunit;
 
 namespace LuckyTower.Tests
 {
-    public class EveliusTests : GameTest
+    public class EveliusTests : SceneTest
     {
-        readonly List<string> m_exceptions = new List<string>();
-        Player m_player;
         Room m_room;
-
-        public EveliusTests()
-        {
-            ShippedData.Seed();
-            Scenes.RegisterAll();
-            Application.logMessageReceived += OnLog;
-        }
 
         /// <summary>MasterScene: the tower for play's seed, the player landed in the start hub.</summary>
         void EnterTower()
         {
-            SceneManager.LoadScene("MasterScene");
-            RunUntil(() => Player.CurrentPlayer != null && Player.CurrentPlayer.Stats.InputAllowed
-                && Player.CurrentPlayer.Components.Rigidbody.bodyType == RigidbodyType2D.Dynamic && Player.CurrentPlayer.Utilities.IsGrounded(), 300, "the player lands in the tower");
-            EngineLoop.Run(30);
-            m_player = Player.CurrentPlayer;
+            LoadMasterScene("the player lands in the tower");
             m_room = GameManager.Instance.CurrentRoom;
-        }
-
-        public override void Dispose()
-        {
-            Application.logMessageReceived -= OnLog;
-            base.Dispose();
-        }
-
-        void OnLog(string text, string stack, LogType type)
-        {
-            if (type == LogType.Exception) m_exceptions.Add(text + "\n" + stack);
-        }
-
-        void AssertNoExceptions() => Assert.True(m_exceptions.Count == 0, string.Join("\n", m_exceptions));
-
-        void RunUntil(System.Func<bool> condition, int maxFrames, string what)
-        {
-            Assert.True(EngineLoop.RunUntil(condition, maxFrames), what + (m_exceptions.Count > 0 ? "\n" + string.Join("\n", m_exceptions) : ""));
         }
 
         static EveliusSettings Settings => SegmentManager.Instance.DungeonConfigurations[0].EveliusSettings;
@@ -110,15 +78,9 @@ namespace LuckyTower.Tests
             Assert.True(EveliusHunter.Instance == null);
 
             // The player flees through the hub's right door: Evelius turns into the hunter behind it.
-            Door door = m_room.ExitDoors[0];
-            foreach (Door d in m_room.ExitDoors) if (d.transform.position.x > door.transform.position.x) door = d;
-            var input = Rewired.ReInput.players.GetPlayer(0);
-            input.Hold(RewiredConsts.InputActions.MoveRight);
-            RunUntil(() => m_player.transform.position.x >= door.transform.position.x - 0.1f, 300, "the player walks to the door");
-            input.Release(RewiredConsts.InputActions.MoveRight);
-            EngineLoop.Run(20);
-            EngineLoop.Run(Commands.Apply("Up"));
-            Commands.ReleaseHeld();
+            Door door = RightmostDoor(m_room);
+            WalkRightToDoor(m_player, door);
+            Type("Up");
             RunUntil(() => EveliusHunter.Instance != null, 600, "the hunter is spawned when the player goes through the door");
             EveliusHunter hunter = EveliusHunter.Instance;
             Assert.True(EveliusHunter.OnTheHunt);
@@ -133,8 +95,7 @@ namespace LuckyTower.Tests
             Assert.True(Vector2.Distance(hunter.transform.position, m_player.transform.position) < start - 0.5f);
 
             // ... and through the next door the player takes: out of a cloud beside the player.
-            EngineLoop.Run(Commands.Apply("Up"));
-            Commands.ReleaseHeld();
+            Type("Up");
             RunUntil(() => GameManager.Instance.CurrentRoom == m_room && !GameManager.Instance.InEnterDoor, 600, "the player goes back into the hub");
             RunUntil(() => Vector2.Distance(hunter.transform.position, m_player.transform.position) < 3f, 300, "the hunter comes through the door after the player");
             AssertNoExceptions();

@@ -2,49 +2,19 @@
 // ItemLibrary lies at his feet, and the typed commands (PickUp, Throw, Swap, Use, Down + PickUp) run the game's
 // commands (PickUpCommand, ThrowCommand, SwapHandCommand, EquipCommand, DropCommand), whose animations
 // send the events at which CharacterAction picks up, drops, swaps, eats and drinks.
-using System.Collections.Generic;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Items;
 using LuckyTower.Play;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace LuckyTower.Tests
 {
-    public class ItemTests : GameTest
+    public class ItemTests : SceneTest
     {
-        readonly List<string> m_exceptions = new List<string>();
-        readonly Player m_player;
-
         public ItemTests()
         {
-            ShippedData.Seed();
-            Scenes.RegisterAll();
-            Application.logMessageReceived += OnLog;
-            SceneManager.LoadScene("MasterScene");
-            Assert.True(EngineLoop.RunUntil(() => Player.CurrentPlayer != null && Player.CurrentPlayer.Stats.InputAllowed
-                && Player.CurrentPlayer.Components.Rigidbody.bodyType == RigidbodyType2D.Dynamic && Player.CurrentPlayer.Utilities.IsGrounded(), 300));
-            EngineLoop.Run(30);
-            m_player = Player.CurrentPlayer;
-        }
-
-        public override void Dispose()
-        {
-            Application.logMessageReceived -= OnLog;
-            base.Dispose();
-        }
-
-        void OnLog(string text, string stack, LogType type)
-        {
-            if (type == LogType.Exception) m_exceptions.Add(text + "\n" + stack);
-        }
-
-        void AssertNoExceptions() => Assert.True(m_exceptions.Count == 0, string.Join("\n", m_exceptions));
-
-        void RunUntil(System.Func<bool> condition, int frames, string what)
-        {
-            Assert.True(EngineLoop.RunUntil(condition, frames), what + (m_exceptions.Count > 0 ? "\n" + string.Join("\n", m_exceptions) : ""));
+            LoadMasterScene("the player lands");
         }
 
         /// <summary>The library's item laid down in the current room, dx in front of the player, and let settle.</summary>
@@ -58,7 +28,8 @@ namespace LuckyTower.Tests
             return item;
         }
 
-        static void Type(string command) => Commands.Run(command);
+        /// <summary>Runs the typed line as play's loop does (Commands.Run: the held action let go before its last frame).</summary>
+        static new void Type(string command) => Commands.Run(command);
 
         /// <summary>Types PickUp next to the item until the player holds it.</summary>
         PickupItem PickUp(string name)

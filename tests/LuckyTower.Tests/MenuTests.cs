@@ -11,58 +11,17 @@ using Xunit;
 
 namespace LuckyTower.Tests
 {
-    public class MenuTests : GameTest
+    public class MenuTests : SceneTest
     {
-        readonly System.Collections.Generic.List<string> m_exceptions = new System.Collections.Generic.List<string>();
-
-        public MenuTests()
+        public MenuTests() : base(freshProfile: true)
         {
-            ShippedData.Seed();
-            ForgetProfileOne();
-            Scenes.RegisterAll();
-            Application.logMessageReceived += OnLog;
         }
 
         public override void Dispose()
         {
-            Application.logMessageReceived -= OnLog;
             base.Dispose();
             ShippedData.Seed();   // the shipped FrameText again
             ForgetProfileOne();
-        }
-
-        void OnLog(string text, string stack, LogType type)
-        {
-            if (type == LogType.Exception) m_exceptions.Add(text + "\n" + stack);
-        }
-
-        void AssertNoExceptions()
-        {
-            Assert.True(m_exceptions.Count == 0, string.Join("\n", m_exceptions));
-        }
-
-        static void ForgetProfileOne()
-        {
-            string profile = Path.Combine(Application.streamingAssetsPath, "SaveFiles", "CloudFiles", "PROFILE_ONE");
-            if (Directory.Exists(profile)) Directory.Delete(profile, true);
-        }
-
-        static bool InMainMenu()
-        {
-            var menu = Object.FindObjectOfType<MainMenuHandler>();
-            return SceneManager.GetActiveScene().name == "MainMenu" && menu != null && (bool)Kit.Get(menu, "m_initialized");
-        }
-
-        static bool InTower()
-        {
-            return SceneManager.GetActiveScene().name == "MasterScene" && GameManager.Instance != null && GameManager.Instance.Initialized;
-        }
-
-        void BootToMainMenu()
-        {
-            Scenes.Start();
-            Assert.True(EngineLoop.RunUntil(InMainMenu, 10), string.Join("\n", m_exceptions));
-            EngineLoop.Run(10);
         }
 
         /// <summary>A scene whose only object carries BuildDateRestriction with the inspector's values.</summary>

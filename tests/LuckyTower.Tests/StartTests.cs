@@ -1,20 +1,17 @@
 // The jobs that play runs, through its own scene methods and typed commands: the boot from the splash scene to the
 // main menu, and new game from the main menu into the run.
-using System.IO;
 using LuckyTower.Play;
-using LuckyTower.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace LuckyTower.Tests
 {
-    public class StartTests : GameTest
+    public class StartTests : SceneTest
     {
-        public StartTests()
+        /// <summary>The tests play on profile 1 from a fresh start and leave no save behind (other tests share the folder).</summary>
+        public StartTests() : base(freshProfile: true, seedShippedData: false)
         {
-            ForgetProfileOne();
-            Scenes.RegisterAll();
         }
 
         public override void Dispose()
@@ -23,14 +20,8 @@ namespace LuckyTower.Tests
             ForgetProfileOne();
         }
 
-        /// <summary>The tests play on profile 1 from a fresh start and leave no save behind (other tests share the folder).</summary>
-        static void ForgetProfileOne()
-        {
-            string profile = Path.Combine(Application.streamingAssetsPath, "SaveFiles", "CloudFiles", "PROFILE_ONE");
-            if (Directory.Exists(profile)) Directory.Delete(profile, true);
-        }
-
-        static void Type(string command)
+        /// <summary>Runs the typed line as play's loop does (Commands.Run: the held action let go before its last frame).</summary>
+        static new void Type(string command)
         {
             Commands.Run(command);
         }
@@ -42,10 +33,14 @@ namespace LuckyTower.Tests
             return SceneManager.GetActiveScene().name == scene && game != null && game.Initialized;
         }
 
-        static bool InMainMenu()
+        /// <summary>The scene loads (within 120 frames) with the player in the room, and MoveRight held for 30 frames moves him.</summary>
+        static void AssertThePlayerStartsInAndWalksRight(string scene, string room)
         {
-            var menu = Object.FindObjectOfType<MainMenuHandler>();
-            return SceneManager.GetActiveScene().name == "MainMenu" && menu != null && (bool)Kit.Get(menu, "m_initialized");
+            Assert.True(EngineLoop.RunUntil(() => InGame(scene), 120));
+            Assert.Equal(room, GameManager.Instance.CurrentRoom.name);
+            Vector3 start = GameManager.Instance.Player.transform.position;
+            Type("hold MoveRight 30");
+            Assert.True(GameManager.Instance.Player.transform.position.x > start.x + 1f);
         }
 
         [Fact]
@@ -64,9 +59,7 @@ namespace LuckyTower.Tests
         [Fact]
         public void NewGameFromTheMainMenuPlaysTheIntroAndThenLoadsTheTower()
         {
-            Scenes.Start();
-            Assert.True(EngineLoop.RunUntil(InMainMenu, 10));
-            EngineLoop.Run(10);
+            BootToMainMenu();
 
             Type("Submit");   // Play
             Type("Submit");   // Profile 1
@@ -80,38 +73,26 @@ namespace LuckyTower.Tests
         [Fact]
         public void TutorialFromTheMainMenuPutsThePlayerInTheTutorialRoom()
         {
-            Scenes.Start();
-            Assert.True(EngineLoop.RunUntil(InMainMenu, 10));
-            EngineLoop.Run(10);
+            BootToMainMenu();
 
             Type("Down");     // Tutorial
             Type("Submit");   // the question
             Type("Submit");   // yes
 
-            Assert.True(EngineLoop.RunUntil(() => InGame("Tutorial"), 120));
-            Assert.Equal("TutorialRoom", GameManager.Instance.CurrentRoom.name);
-            Vector3 start = GameManager.Instance.Player.transform.position;
-            Type("hold MoveRight 30");
-            Assert.True(GameManager.Instance.Player.transform.position.x > start.x + 1f);
+            AssertThePlayerStartsInAndWalksRight("Tutorial", "TutorialRoom");
         }
 
         [Fact]
         public void NewGameOnAProfileThatLastLeftInTheVillageLoadsTheVillage()
         {
-            Scenes.Start();
-            Assert.True(EngineLoop.RunUntil(InMainMenu, 10));
-            EngineLoop.Run(10);
+            BootToMainMenu();
             Type("Submit");   // Play
             Type("Submit");   // Profile 1
             DataManager.Instance.GameData.StartScene = GameData.SceneName.Village;
             DataManager.Instance.GameData.Save();
             Type("Submit");   // Start
 
-            Assert.True(EngineLoop.RunUntil(() => InGame("VillageScene"), 120));
-            Assert.Equal("Overworld", GameManager.Instance.CurrentRoom.name);
-            Vector3 start = GameManager.Instance.Player.transform.position;
-            Type("hold MoveRight 30");
-            Assert.True(GameManager.Instance.Player.transform.position.x > start.x + 1f);
+            AssertThePlayerStartsInAndWalksRight("VillageScene", "Overworld");
         }
 
         [Fact]

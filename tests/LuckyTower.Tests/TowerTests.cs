@@ -12,46 +12,14 @@ using Xunit;
 
 namespace LuckyTower.Tests
 {
-    public class TowerTests : GameTest
+    public class TowerTests : SceneTest
     {
-        readonly List<string> m_exceptions = new List<string>();
-
-        public TowerTests()
-        {
-            ShippedData.Seed();
-            Scenes.RegisterAll();
-            Application.logMessageReceived += OnLog;
-        }
-
-        public override void Dispose()
-        {
-            Application.logMessageReceived -= OnLog;
-            base.Dispose();
-        }
-
-        void OnLog(string text, string stack, LogType type)
-        {
-            if (type == LogType.Exception) m_exceptions.Add(text + "\n" + stack);
-        }
-
-        void RunUntil(System.Func<bool> condition, int maxFrames, string what)
-        {
-            Assert.True(EngineLoop.RunUntil(condition, maxFrames), what + (m_exceptions.Count > 0 ? "\n" + string.Join("\n", m_exceptions) : ""));
-        }
-
-        void AssertNoExceptions()
-        {
-            Assert.True(m_exceptions.Count == 0, string.Join("\n", m_exceptions));
-        }
-
         /// <summary>MasterScene loaded, the tower built, the player landed in the start hub.</summary>
         void EnterTower()
         {
             SceneManager.LoadScene("MasterScene");
             RunUntil(() => GameManager.Instance != null && GameManager.Instance.Initialized, 10, "the tower is built");
-            RunUntil(() => Player.CurrentPlayer != null && Player.CurrentPlayer.Stats.InputAllowed
-                && Player.CurrentPlayer.Components.Rigidbody.bodyType == RigidbodyType2D.Dynamic && Player.CurrentPlayer.Utilities.IsGrounded(), 180, "the player lands");
-            EngineLoop.Run(30);
+            LetThePlayerLand(180);
         }
 
         /// <summary>Each generated room with its level elements: names and positions.</summary>

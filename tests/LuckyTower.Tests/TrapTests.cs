@@ -2,57 +2,20 @@
 // configuration (Prefabs.Traps): the player goes through the hub door into the room that holds one and meets it —
 // spikes (TrapSpikeConnector → TrapSpike → DamageOnTouch), a gap (DamageOnTouch TwoHit + TrapGap), a lever and a
 // weighted step that the generator linked to a portcullis (IElementSender.TriggerElements → IElementReceiver).
-using System.Collections.Generic;
 using System.Linq;
-using LuckyTower.CharacterSystem;
 using LuckyTower.Play;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Traps;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace LuckyTower.Tests
 {
-    public class TrapTests : GameTest
+    public class TrapTests : SceneTest
     {
-        readonly List<string> m_exceptions = new List<string>();
-        readonly Player m_player;
-
         public TrapTests()
         {
-            ShippedData.Seed();
-            Scenes.RegisterAll();
-            Application.logMessageReceived += OnLog;
-            SceneManager.LoadScene("MasterScene");
-            Assert.True(EngineLoop.RunUntil(() => Player.CurrentPlayer != null && Player.CurrentPlayer.Stats.InputAllowed
-                && Player.CurrentPlayer.Components.Rigidbody.bodyType == RigidbodyType2D.Dynamic && Player.CurrentPlayer.Utilities.IsGrounded(), 300));
-            EngineLoop.Run(30);
-            m_player = Player.CurrentPlayer;
-        }
-
-        public override void Dispose()
-        {
-            Application.logMessageReceived -= OnLog;
-            base.Dispose();
-        }
-
-        void OnLog(string text, string stack, LogType type)
-        {
-            if (type == LogType.Exception) m_exceptions.Add(text + "\n" + stack);
-        }
-
-        void AssertNoExceptions() => Assert.True(m_exceptions.Count == 0, string.Join("\n", m_exceptions));
-
-        void RunUntil(System.Func<bool> condition, int maxFrames, string what)
-        {
-            Assert.True(EngineLoop.RunUntil(condition, maxFrames), what + (m_exceptions.Count > 0 ? "\n" + string.Join("\n", m_exceptions) : ""));
-        }
-
-        static void Type(string command)
-        {
-            EngineLoop.Run(Commands.Apply(command));
-            Commands.ReleaseHeld();
+            LoadMasterScene("the player lands");
         }
 
         /// <summary>The generated instance of T (the first in the tower's rooms, active or not).</summary>

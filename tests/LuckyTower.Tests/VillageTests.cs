@@ -1,7 +1,6 @@
 // The village and the endings as play builds them (VillageScene, YouDidIt): the village set-up from the profile's
 // VillageData, the banker, the pawnshop, the mayor, the tavern, the hut's item save and the end screens.
 using System.Collections.Generic;
-using System.IO;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Items;
 using LuckyTower.Play;
@@ -13,41 +12,10 @@ using Xunit;
 
 namespace LuckyTower.Tests
 {
-    public class VillageTests : GameTest
+    public class VillageTests : SceneTest
     {
-        readonly List<string> m_exceptions = new List<string>();
-
-        public VillageTests()
+        public VillageTests() : base(freshProfile: true)
         {
-            ShippedData.Seed();
-            string profile = Path.Combine(Application.streamingAssetsPath, "SaveFiles", "CloudFiles", "PROFILE_ONE");
-            if (Directory.Exists(profile)) Directory.Delete(profile, true);
-            Scenes.RegisterAll();
-            Application.logMessageReceived += OnLog;
-        }
-
-        public override void Dispose()
-        {
-            Application.logMessageReceived -= OnLog;
-            base.Dispose();
-        }
-
-        void OnLog(string text, string stack, LogType type)
-        {
-            if (type == LogType.Exception) m_exceptions.Add(text + "\n" + stack);
-        }
-
-        void AssertNoExceptions() => Assert.True(m_exceptions.Count == 0, string.Join("\n", m_exceptions));
-
-        void RunUntil(System.Func<bool> condition, int maxFrames, string what)
-        {
-            Assert.True(EngineLoop.RunUntil(condition, maxFrames), what + (m_exceptions.Count > 0 ? "\n" + string.Join("\n", m_exceptions) : ""));
-        }
-
-        static void Type(string command)
-        {
-            EngineLoop.Run(Commands.Apply(command));
-            Commands.ReleaseHeld();
         }
 
         /// <summary>VillageScene loaded from the profile's saved village (after the change), the player standing.</summary>

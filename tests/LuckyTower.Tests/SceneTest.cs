@@ -1,0 +1,130 @@
+// Shared set-up for the tests that play the game's scenes: the shipped data seeded, optionally a fresh profile, the
+// scenes registered, the exceptions the game's code logs captured (and asserted), typing a command, booting to the
+// main menu, loading MasterScene and letting the player land.
+using System.Collections.Generic;
+using System.IO;
+using LuckyTower.CharacterSystem;
+using LuckyTower.Play;
+using LuckyTower.RoomGeneration;
+using LuckyTower.UI;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace LuckyTower.Tests
+{
+    public abstract class SceneTest : GameTest
+    {
+        /// <summary>What the game's code threw (logged as exceptions) during the test.</summary>
+        protected readonly List<string> m_exceptions = new List<string>();
+
+        /// <summary>The player that LoadMasterScene landed.</summary>
+        protected Player m_player;
+
+        /// <param name="freshProfile">profile 1 deleted first: a new game</param>
+        /// <param name="seedShippedData">the shipped data as it ships (other tests write their own LocaDatabase into the shared data folder)</param>
+        /// <param name="prepare">run after the data is seeded and the profile deleted, before the scenes are registered</param>
+        protected SceneTest(bool freshProfile = false, bool seedShippedData = true, System.Action prepare = null)
+        {
+            if (seedShippedData) ShippedData.Seed();
+            if (freshProfile) ForgetProfileOne();
+            prepare?.Invoke();
+            Scenes.RegisterAll();
+            Application.logMessageReceived += OnLog;
+        }
+
+        public override void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            base.Dispose();
+        }
+
+        protected virtual void OnLog(string text, string stack, LogType type)
+        {
+            if (type == LogType.Exception) m_exceptions.Add(text + "\n" + stack);
+        }
+
+        /// <summary>The game's code threw nothing on the way.</summary>
+        protected void AssertNoExceptions() => Assert.True(m_exceptions.Count == 0, string.Join("\n", m_exceptions));
+
+        /// <summary>Runs frames until the condition holds (at most maxFrames); on failure says what the game's code threw.</summary>
+        protected void RunUntil(System.Func<bool> condition, int maxFrames, string what)
+        {
+            Assert.True(EngineLoop.RunUntil(condition, maxFrames), what + (m_exceptions.Count > 0 ? "\n" + string.Join("\n", m_exceptions) : ""));
+        }
+
+        /// <summary>Runs one typed command and lets go of what it held.</summary>
+        protected static void Type(string command)
+        {
+            EngineLoop.Run(Commands.Apply(command));
+            Commands.ReleaseHeld();
+        }
+
+        /// <summary>Profile 1 deleted: the next game on it is a new game.</summary>
+        protected static void ForgetProfileOne()
+        {
+            string profile = Path.Combine(Application.streamingAssetsPath, "SaveFiles", "CloudFiles", "PROFILE_ONE");
+            if (Directory.Exists(profile)) Directory.Delete(profile, true);
+        }
+
+        protected static bool InMainMenu()
+        {
+            var menu = Object.FindObjectOfType<MainMenuHandler>();
+            return SceneManager.GetActiveScene().name == "MainMenu" && menu != null && (bool)Kit.Get(menu, "m_initialized");
+        }
+
+        protected static bool InTower()
+        {
+            return SceneManager.GetActiveScene().name == "MasterScene" && GameManager.Instance != null && GameManager.Instance.Initialized;
+        }
+
+        /// <summary>The splash scene boots into the main menu, which then settles for 10 frames.</summary>
+        protected void BootToMainMenu()
+        {
+            Scenes.Start();
+            Assert.True(EngineLoop.RunUntil(InMainMenu, 10), string.Join("\n", m_exceptions));
+            EngineLoop.Run(10);
+        }
+
+        /// <summary>The player spawned, free to move (the spawn freezes him for a second), dynamic and on the ground.</summary>
+        protected static bool PlayerLanded()
+        {
+            return Player.CurrentPlayer != null && Player.CurrentPlayer.Stats.InputAllowed
+                && Player.CurrentPlayer.Components.Rigidbody.bodyType == RigidbodyType2D.Dynamic && Player.CurrentPlayer.Utilities.IsGrounded();
+        }
+
+        /// <summary>Waits out the spawn and lets the player land (at most maxFrames), then 30 frames more.</summary>
+        protected void LetThePlayerLand(int maxFrames, string what = "the player lands")
+        {
+            RunUntil(PlayerLanded, maxFrames, what);
+            EngineLoop.Run(30);
+        }
+
+        /// <summary>MasterScene loaded (the tower for play's seed), the player landed in the start hub: m_player.</summary>
+        protected Player LoadMasterScene(string what = "the player lands in the tower")
+        {
+            SceneManager.LoadScene("MasterScene");
+            LetThePlayerLand(300, what);
+            m_player = Player.CurrentPlayer;
+            return m_player;
+        }
+
+        /// <summary>The room's exit door furthest to the right.</summary>
+        protected static Door RightmostDoor(Room room)
+        {
+            Door door = room.ExitDoors[0];
+            foreach (Door d in room.ExitDoors) if (d.transform.position.x > door.transform.position.x) door = d;
+            return door;
+        }
+
+        /// <summary>Holds MoveRight until the player stands at the door, lets go and waits 20 frames.</summary>
+        protected void WalkRightToDoor(Player player, Door door)
+        {
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            input.Hold(RewiredConsts.InputActions.MoveRight);
+            RunUntil(() => player.transform.position.x >= door.transform.position.x - 0.1f, 300, "the player walks to the door");
+            input.Release(RewiredConsts.InputActions.MoveRight);
+            EngineLoop.Run(20);
+        }
+    }
+}
