@@ -22,11 +22,11 @@ namespace LuckyTower.Play
                     stick, PlainItem("Bone", 2), PlainItem("Key", 1).gameObject.AddComponent<TreasureKey>().GetComponent<PickupItem>(),
                     coin, GoldSackPrefab(coin.gameObject), ArmourPrefab("PeasantArmor", 2), HelmetPrefab("PeasantCap", 1),
                     FoodPrefab("Apple", NutritiousSpecialItem.NutritiousItemStatus.Nutritious, Status.Fast),
-                    PotionPrefab("FastPotion", Status.Fast),
+                    PotionPrefab("FastPotion", Status.Fast), ShieldPrefab("Shield", 2),
+                    PlainItem("Cup", (int)PickupItem.WeightSteps.Light), PlainItem("Anvil", (int)PickupItem.WeightSteps.Heavy),
                 };
                 ItemLibrary library = Kit.Asset<ItemLibrary>("ItemLibrary");
                 Kit.Set(library, "m_items", items);
-                library.InitializeItemDictionary();
                 return library;
             }
         }
@@ -109,6 +109,18 @@ namespace LuckyTower.Play
             helmet.HelmetItem = Kit.Asset<HelmetItem>(name + "Item");
             helmet.HelmetItem.armorValue = armorValue;
             Special<HelmetSpecialItem>(item);
+            return item;
+        }
+
+        /// <summary>A shield: in the hand it takes the hits from the front, startValue of them, then breaks.</summary>
+        static PickupItem ShieldPrefab(string name, int startValue)
+        {
+            PickupItem item = ItemPrefab(name, 2);
+            ShieldSpecialItem shield = Special<ShieldSpecialItem>(item);
+            shield.StartValue = startValue;
+            Kit.Set(shield, "m_damageSteps", new[] { KitArt.Blank });
+            Kit.Set(shield, "m_destroyedShield", new List<GameObject>());
+            Kit.Set(shield, "m_debris", KitArt.Child("Debris", shield.transform).gameObject.AddComponent<ParticleSystem>());
             return item;
         }
 

@@ -1,9 +1,11 @@
 // Damage, armour and status effects on the player that play spawns in MasterScene, through the game's own paths:
-// a DamageOnTouch trigger hits the player (CharacterAction.GetDamaged), an ArmorSpecialItem is used
-// (CharacterAction.EquipArmor), a status is added (CharacterStatusEffects.AddStatusEffect) and runs out.
+// the generator's spikes hit the player (DamageOnTouch → CharacterAction.GetDamaged), the library's armour is put on
+// (Use → CharacterAction.EquipArmor), a status is added (CharacterStatusEffects.AddStatusEffect) and runs out.
+using System.Linq;
 using LuckyTower.CharacterSystem;
-using LuckyTower.Items;
 using LuckyTower.Play;
+using LuckyTower.RoomGeneration;
+using LuckyTower.Traps;
 using UnityEngine;
 using Xunit;
 
@@ -16,90 +18,75 @@ namespace LuckyTower.Tests
             LoadMasterScene("the player lands");
         }
 
-        /// <summary>A trap's damage trigger (DamageOnTouch on a trigger collider), put over the player.</summary>
-        DamageOnTouch Spikes(int damage, DamageOnTouch.DamageTypes type = DamageOnTouch.DamageTypes.Regular)
+        /// <summary>The library's item laid down at the player's feet.</summary>
+        PickupItem Lay(string name)
         {
-            GameObject prefab = Kit.Prefab("Spikes");
-            var collider = prefab.AddComponent<BoxCollider2D>();
-            collider.isTrigger = true;
-            collider.size = new Vector2(1f, 1f);
-            DamageOnTouch spikes = prefab.AddComponent<DamageOnTouch>();
-            spikes.DamageCaused = damage;
-            spikes.DamageType = type;
-            spikes.TargetLayerMask = 1 << Prefabs.Layers.Player;
-            return Object.Instantiate(spikes, m_player.transform.position + new Vector3(0f, 0.5f, 0f), Quaternion.identity);
+            PickupItem item = Object.Instantiate(GameManager.Instance.ItemLibrary.GetItem(name), m_player.transform.position + new Vector3(0f, 0.1f, 0f), Quaternion.identity, GameManager.Instance.CurrentRoom.transform);
+            EngineLoop.Run(10);
+            return item;
         }
 
-        /// <summary>
-        /// An item prefab as the game's items are built: a PickupItem that is also a Weapon (every item can be swung;
-        /// DropItem reads its ItemWeapon), its special behaviour on a child.
-        /// </summary>
-        static T ItemPrefab<T>(string name) where T : SpecialItem
+        /// <summary>The player puts on the library's PeasantArmor (two hits) lying at his feet (Use: CharacterAction.EquipArmor).</summary>
+        Armor WearArmour()
         {
-            using (EngineLoop.BuildingAssets())
-            {
-                GameObject prefab = Kit.Prefab(name);
-                prefab.layer = Prefabs.Layers.Items;
-                var body = prefab.AddComponent<Rigidbody2D>();
-                var collider = prefab.AddComponent<BoxCollider2D>();
-                PickupItem item = prefab.AddComponent<PickupItem>();
-                Kit.Set(item, "m_rigidbody", body);
-                Kit.Set(item, "m_renderer", KitArt.SpriteChild("Sprite", prefab.transform, new Vector2(0.6f, 0.6f)));
-                Kit.Set(item, "m_collider", collider);
-                Kit.Set(item, "m_gravityCollider", collider);
-                prefab.AddComponent<Weapon>();
-                return KitArt.Child("Special", prefab.transform).gameObject.AddComponent<T>();
-            }
-        }
-
-        /// <summary>An armour item lying at the player's feet.</summary>
-        Armor ArmourItem(int armorValue)
-        {
-            GameObject prefab = ItemPrefab<ArmorSpecialItem>("Armour").transform.parent.gameObject;
-            Armor armor;
-            using (EngineLoop.BuildingAssets())
-            {
-                armor = prefab.AddComponent<Armor>();
-                armor.ArmorItem = Kit.Asset<ArmorItem>("Breastplate");
-                armor.ArmorItem.armorValue = armorValue;
-            }
-            return Object.Instantiate(armor, m_player.transform.position, Quaternion.identity, GameManager.Instance.CurrentRoom.transform);
-        }
-
-        /// <summary>The player puts the armour on (SpecialItem.Use → CharacterAction.EquipArmor).</summary>
-        Armor WearArmour(int armorValue)
-        {
-            Armor armor = ArmourItem(armorValue);
-            Assert.True(armor.GetComponentInChildren<ArmorSpecialItem>().Use(m_player));
-            EngineLoop.Run(5);
-            Assert.Same(armor, m_player.Stats.CurrentArmorInstance);
+            Armor armor = Lay("PeasantArmor").GetComponent<Armor>();
+            Type("Use");
+            RunUntil(() => m_player.Stats.CurrentArmorInstance == armor, 60, "the player wears the armour");
             return armor;
         }
 
-        [Fact]
-        public void AHitCostsTheHeroAToothAndAHitWithoutTeethLeftKillsHim()
+        /// <summary>The player goes into the room of the generator's spikes; returns the damage trigger of the spike nearest the entrance.</summary>
+        DamageOnTouch Spikes()
         {
-            DamageOnTouch spikes = Spikes(1);
-            Kit.Set(spikes, "m_damageOnStay", true);
-            EngineLoop.Run(5);
+            TrapSpike spike = Generated<TrapSpike>();
+            float entrance = EnterRoomOf(spike).LevelElements[0].transform.position.x;
+            return spike.SpikeConnector.Spikes.OrderBy(s => Mathf.Abs(s.transform.position.x - entrance)).First().GetComponent<DamageOnTouch>();
+        }
+
+        /// <summary>From 3 units before the spike the player walks into it, holding the move until it hits him.</summary>
+        void WalkInto(DamageOnTouch spike)
+        {
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            int move = StandBefore(GameManager.Instance.CurrentRoom, spike.transform.position.x, 3f) == "MoveLeft" ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight;
+            input.Hold(move);
+            RunUntil(() => spike.LastCharacterHit == m_player, 180, "the player walks into the spikes");
+            input.Release(move);
+        }
+
+        /// <summary>The player is put onto the spike, which hits him again whenever his invincibility is over.</summary>
+        void StandIn(DamageOnTouch spike)
+        {
+            Kit.Set(spike, "m_damageOnStay", true);
+            m_player.transform.position = spike.transform.position + new Vector3(0f, 0.1f, 0f);
+            RunUntil(() => spike.LastCharacterHit == m_player, 30, "the spikes hit the player");
+        }
+
+        [Fact]
+        public void StandingInTheSpikesAHitCostsAToothAndAHitWithoutTeethLeftKillsTheHero()
+        {
+            StandIn(Spikes());
+            EngineLoop.Run(15);
             Assert.Equal(1, m_player.Stats.TeethCount);
             Assert.False(m_player.Stats.Dead);
 
-            Assert.True(EngineLoop.RunUntil(() => m_player.Stats.Dead, 300));
+            RunUntil(() => m_player.Stats.Dead, 300, "the next hit kills the hero");
             Assert.Equal(0, m_player.Stats.TeethCount);
             Assert.Equal(0, m_player.Stats.Health);
             AssertNoExceptions();
         }
 
         [Fact]
-        public void ArmourTakesTheHitInsteadOfATooth()
+        public void ArmourTakesTheHitsInsteadOfTeethUntilItBreaks()
         {
-            Armor armor = WearArmour(2);
-            Spikes(1);
+            Armor armor = WearArmour();
+            StandIn(Spikes());
             EngineLoop.Run(5);
             Assert.Equal(1, armor.CurrentArmorValue);
             Assert.Equal(2, m_player.Stats.TeethCount);
             Assert.Same(armor, m_player.Stats.CurrentArmorInstance);
+
+            RunUntil(() => !m_player.Stats.HasArmor, 120, "the next hit breaks the armour");
+            Assert.Equal(2, m_player.Stats.TeethCount);
             AssertNoExceptions();
         }
 
@@ -118,17 +105,17 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
-        // The rules those jobs rest on: damage by type against armour, the shield block, invincibility after a hit,
-        // poison running out.
+        // The rules those jobs rest on: damage by type against armour, the shield block, poison running out.
         [Theory]
-        [InlineData(DamageOnTouch.DamageTypes.Regular, 1, false, false)]    // the last armour point: the armour breaks
-        [InlineData(DamageOnTouch.DamageTypes.NudeOnly, 2, true, false)]    // only hurts the unarmoured
-        [InlineData(DamageOnTouch.DamageTypes.TwoHit, 2, false, false)]     // breaks any armour at once
-        [InlineData(DamageOnTouch.DamageTypes.Instakill, 2, true, true)]    // kills through armour
-        public void DamageTypesAgainstArmour(DamageOnTouch.DamageTypes type, int armorValue, bool armourStays, bool dead)
+        [InlineData(DamageOnTouch.DamageTypes.NudeOnly, true, false)]    // only hurts the unarmoured
+        [InlineData(DamageOnTouch.DamageTypes.TwoHit, false, false)]     // breaks any armour at once
+        [InlineData(DamageOnTouch.DamageTypes.Instakill, true, true)]    // kills through armour
+        public void DamageTypesAgainstArmour(DamageOnTouch.DamageTypes type, bool armourStays, bool dead)
         {
-            Armor armor = WearArmour(armorValue);
-            Spikes(1, type);
+            Armor armor = WearArmour();
+            DamageOnTouch spike = Spikes();
+            spike.DamageType = type;
+            WalkInto(spike);
             EngineLoop.Run(5);
             Assert.Equal(armourStays, m_player.Stats.HasArmor);
             Assert.Equal(armourStays, armor != null);
@@ -140,38 +127,15 @@ namespace LuckyTower.Tests
         [Fact]
         public void AShieldInHandBlocksAHitFromTheFront()
         {
-            ShieldSpecialItem shield = ItemPrefab<ShieldSpecialItem>("Shield");
-            shield.StartValue = 2;
-            Kit.Set(shield, "m_damageSteps", new[] { KitArt.Blank });
-            using (EngineLoop.BuildingAssets()) Kit.Set(shield, "m_debris", KitArt.Child("Debris", shield.transform).gameObject.AddComponent<ParticleSystem>());
-            shield = Object.Instantiate(shield.transform.parent.gameObject, m_player.transform.position, Quaternion.identity, GameManager.Instance.CurrentRoom.transform).GetComponentInChildren<ShieldSpecialItem>();
-            EngineLoop.Run(2);
-            m_player.Actions.PickUp(shield.ParentItem);
-            EngineLoop.Run(5);
-            Assert.Same(shield, m_player.Stats.CurrentShield);
-
-            DamageOnTouch spikes = Spikes(1);
-            spikes.DamageAnimationType = DamageOnTouch.DamageAnimationTypes.Regular;
-            spikes.transform.position = m_player.transform.position + new Vector3(0.2f * Mathf.Sign(m_player.transform.localScale.x), 0.5f, 0f);
+            DamageOnTouch spike = Spikes();
+            ShieldSpecialItem shield = Lay("Shield").GetComponentInChildren<ShieldSpecialItem>();
+            Type("PickUp");
+            RunUntil(() => m_player.Stats.CurrentShield == shield, 60, "the player holds the shield");
+            spike.DamageAnimationType = DamageOnTouch.DamageAnimationTypes.Regular;   // a hit as a weapon's: the one kind a shield takes
+            WalkInto(spike);
             EngineLoop.Run(5);
             Assert.Equal(1, shield.Value);
             Assert.Equal(2, m_player.Stats.TeethCount);
-            AssertNoExceptions();
-        }
-
-        [Fact]
-        public void AfterAHitThePlayerIsInvincibleForAWhile()
-        {
-            Spikes(1);
-            EngineLoop.Run(5);
-            Spikes(1);
-            EngineLoop.Run(5);
-            Assert.Equal(1, m_player.Stats.TeethCount);
-
-            EngineLoop.Run(60);
-            Spikes(1);
-            EngineLoop.Run(5);
-            Assert.Equal(0, m_player.Stats.TeethCount);
             AssertNoExceptions();
         }
 

@@ -5,6 +5,7 @@ using System.IO;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Play;
 using LuckyTower.RoomGeneration;
+using LuckyTower.Traps;
 using LuckyTower.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -112,34 +113,29 @@ namespace LuckyTower.Tests
         [Fact]
         public void TheCameraFollowsThePlayerIntoTheNextRoomAtTheRoomsSizeAndShakesOnAHit()
         {
-            Player player = EnterTower();
+            m_player = EnterTower();
             CameraManager cameras = CameraManager.Instance;
             Room hub = GameManager.Instance.CurrentRoom;
-            Assert.Same(player.Components.CameraFocusPoint, cameras.VirtualCamera.Follow);
+            Assert.Same(m_player.Components.CameraFocusPoint, cameras.VirtualCamera.Follow);
             Assert.Equal(6.3f, Camera.main.orthographicSize, 3);   // the regular size at zoom 1
             Assert.Equal(hub.CompositeCollider.bounds.center.x, Camera.main.transform.position.x, 2);
 
-            // Through the hub's rightmost door into the next room: the camera goes along, confined to that room.
-            Door door = RightmostDoor(hub);
-            WalkRightToDoor(player, door);
-            Type("Up");
-            RunUntil(() => GameManager.Instance.CurrentRoom == door.TargetRoom && !GameManager.Instance.InEnterDoor, 600, "the player goes through the door");
-            EngineLoop.Run(10);
-            Bounds room = door.TargetRoom.CompositeCollider.bounds;
-            Assert.Same(door.TargetRoom.CompositeCollider, cameras.CameraConfiner.m_BoundingShape2D);
-            Assert.True(room.Contains(new Vector3(Camera.main.transform.position.x, Camera.main.transform.position.y, room.center.z)), "camera at " + Camera.main.transform.position + ", room " + room);
+            // Through the hub's door into the room of the generator's spikes: the camera goes along, confined to that room.
+            TrapSpike spike = Generated<TrapSpike>();
+            Room room = EnterRoomOf(spike);
+            Bounds bounds = room.CompositeCollider.bounds;
+            Assert.Same(room.CompositeCollider, cameras.CameraConfiner.m_BoundingShape2D);
+            Assert.True(bounds.Contains(new Vector3(Camera.main.transform.position.x, Camera.main.transform.position.y, bounds.center.z)), "camera at " + Camera.main.transform.position + ", room " + bounds);
             Assert.Equal(6.3f, cameras.VirtualCamera.m_Lens.OrthographicSize, 3);
 
-            // A hit shakes the camera (the damage shake of the hit character), and the shake dies down.
+            // A hit by the spikes shakes the camera (the damage shake of the hit character), and the shake dies down.
             var noise = cameras.VirtualCamera.GetCinemachineComponent<Cinemachine.CinemachineBasicMultiChannelPerlin>();
             Assert.Equal(0f, noise.m_AmplitudeGain);
-            GameObject prefab = Kit.Prefab("Spikes");
-            prefab.AddComponent<BoxCollider2D>().isTrigger = true;
-            DamageOnTouch spikes = prefab.AddComponent<DamageOnTouch>();
-            spikes.DamageCaused = 1;
-            spikes.TargetLayerMask = 1 << Prefabs.Layers.Player;
-            Object.Instantiate(spikes, player.transform.position + new Vector3(0f, 0.5f, 0f), Quaternion.identity);
-            RunUntil(() => noise.m_AmplitudeGain > 0f, 10, "the camera shakes");
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            int move = StandBefore(room, spike.transform.position.x, 3f) == "MoveLeft" ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight;
+            input.Hold(move);
+            RunUntil(() => noise.m_AmplitudeGain > 0f, 180, "the player walks into the spikes and the camera shakes");
+            input.Release(move);
             RunUntil(() => noise.m_AmplitudeGain == 0f, 120, "the shake ends");
             AssertNoExceptions();
         }

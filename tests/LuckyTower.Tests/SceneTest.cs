@@ -1,8 +1,9 @@
 // Shared set-up for the tests that play the game's scenes: the shipped data seeded, optionally a fresh profile, the
 // scenes registered, the exceptions the game's code logs captured (and asserted), typing a command, booting to the
-// main menu, loading MasterScene and letting the player land.
+// main menu, loading MasterScene and letting the player land, going into the room of what the generator placed.
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Play;
 using LuckyTower.RoomGeneration;
@@ -125,6 +126,42 @@ namespace LuckyTower.Tests
             RunUntil(() => player.transform.position.x >= door.transform.position.x - 0.1f, 300, "the player walks to the door");
             input.Release(RewiredConsts.InputActions.MoveRight);
             EngineLoop.Run(20);
+        }
+
+        /// <summary>The generated instance of T (the first in the tower's rooms, active or not).</summary>
+        protected static T Generated<T>() where T : Component
+        {
+            T found = Object.FindObjectsOfType<T>(true).OrderBy(c => c.transform.position.x).FirstOrDefault();
+            Assert.True(found != null, "the generator placed no " + typeof(T).Name + " in the tower");
+            return found;
+        }
+
+        static Room RoomOf(Component c)
+        {
+            return RoomGenerator.Instance.m_rooms.First(r => r.LevelElements.Any(e => e.GetComponentsInChildren<Transform>(true).Contains(c.transform)));
+        }
+
+        /// <summary>The player goes through the hub door that leads to the trap's room (Up at the door).</summary>
+        protected Room EnterRoomOf(Component trap)
+        {
+            Room room = RoomOf(trap);
+            Door door = GameManager.Instance.SegmentStartHub.ExitDoors.First(d => d.TargetRoom == room);
+            m_player.transform.position = new Vector3(door.transform.position.x, 0.1f, m_player.transform.position.z);
+            RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player stands at the door");
+            EngineLoop.Run(10);
+            Type("Up");
+            RunUntil(() => GameManager.Instance.CurrentRoom == room && !GameManager.Instance.InEnterDoor && m_player.Stats.InputAllowed, 600, "the player enters " + room.name);
+            EngineLoop.Run(10);
+            return room;
+        }
+
+        /// <summary>Puts the player on the floor a few units before x (on the room entrance's side) and returns the move action towards x.</summary>
+        protected string StandBefore(Room room, float x, float distance)
+        {
+            float side = Mathf.Sign(room.LevelElements[0].transform.position.x - x);
+            m_player.transform.position = new Vector3(x + side * distance, room.LevelElements[0].transform.position.y + 0.1f, m_player.transform.position.z);
+            RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player lands before the trap");
+            return side > 0 ? "MoveLeft" : "MoveRight";
         }
     }
 }
