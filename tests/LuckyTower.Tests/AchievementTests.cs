@@ -1,18 +1,17 @@
 using Steamworks;
-using UnityEngine;
 using Xunit;
 
 namespace LuckyTower.Tests
 {
-    public class AchievementTests : GameTest
+    public class AchievementTests : SceneTest
     {
-        // Steam does not run here, so PlatformManager keeps PlatformType.None (it sets Steam only when
-        // SteamManager.Initialized): the tracker keeps its progress in AchievementData and nothing reaches Steam.
+        // Play's splash creates the PlatformManager and the AchievementManager. Steam does not run here, so the platform
+        // stays PlatformType.None: the tracker keeps its progress in AchievementData and nothing reaches Steam.
+        // Nothing in the game's code calls TrackRiddleWin (no riddle is won in play), so the test makes that call.
         [Fact]
         public void ARiddleWinIsKeptInAchievementDataAndNotConfirmedToSteamWithoutSteam()
         {
-            new GameObject("PlatformManager").AddComponent<PlatformManager>();
-            new GameObject("AchievementManager").AddComponent<AchievementManager>();
+            BootToMainMenu();
 
             AchievementManager.Instance.TrackRiddleWin("cup riddle");
 

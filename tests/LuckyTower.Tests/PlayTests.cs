@@ -1,6 +1,6 @@
-// The tower run as play joins it: from the splash scene through new game into MasterScene, where SegmentManager and
-// RoomGenerator have built the first segment for the seed and the player stands in its start room; then the player
-// walks (MoveRight), jumps (Jump) and goes through a door (Up) into the room behind it.
+// The tower run as play joins it: from the splash scene through new game and the tavern intro into MasterScene, where
+// SegmentManager and RoomGenerator have built the first segment for the seed and the player stands in its start room;
+// then the player walks (MoveRight), jumps (Jump) and goes through a door (Up) into the room behind it.
 using LuckyTower.CharacterSystem;
 using LuckyTower.Play;
 using LuckyTower.RoomGeneration;
@@ -25,12 +25,14 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
-        public void NewGameReachesTheGeneratedTowerAndMoveRightMovesThePlayer()
+        public void NewGamePlaysTheIntroReachesTheGeneratedTowerAndMoveRightMovesThePlayer()
         {
             BootToMainMenu();
             Type("Submit");   // Play
             Type("Submit");   // Profile 1
             Type("Submit");   // Start
+            Assert.Equal(FilePaths.Profiles.PROFILE_ONE, DataManager.Instance.GlobalSettings.LastProfile);
+            RunUntil(() => SceneManager.GetActiveScene().name == "TavernIntro", 120, "new game plays the tavern intro");
             bool inTower = EngineLoop.RunUntil(InTower, (int)(Scenes.FilmSeconds * 60) + 240);
             AssertNoExceptions();
             Assert.True(inTower);

@@ -1,5 +1,5 @@
 // The jobs that play runs, through its own scene methods and typed commands: the boot from the splash scene to the
-// main menu, and new game from the main menu into the run.
+// main menu (and the Steam build's splash without Steam), and the menu's tutorial and new game in the village.
 using LuckyTower.Play;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -57,17 +57,16 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
-        public void NewGameFromTheMainMenuPlaysTheIntroAndThenLoadsTheTower()
+        public void WithoutSteamRunningTheSteamBuildsSplashSaysSoAndNeverLoadsTheMainMenu()
         {
-            BootToMainMenu();
+            SceneManager.RegisterScene(Scenes.First, () => Scenes.Splash(checkForSteam: true));   // PlatformManager's own default
+            Scenes.Start();
+            EngineLoop.Run(120);
 
-            Type("Submit");   // Play
-            Type("Submit");   // Profile 1
-            Type("Submit");   // Start
-            Assert.Equal(FilePaths.Profiles.PROFILE_ONE, DataManager.Instance.GlobalSettings.LastProfile);
-
-            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "TavernIntro", 120));
-            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "MasterScene", (int)(Scenes.FilmSeconds * 60) + 10));
+            Assert.Equal(Scenes.First, SceneManager.GetActiveScene().name);
+            Assert.Equal("Failed connecting to Steam.", GameObject.Find("InfoText").GetComponent<TMPro.TMP_Text>().text);
+            Assert.Equal(PlatformManager.PlatformType.None, PlatformManager.Instance.Platform);
+            Assert.False(PlatformManager.Instance.IsStandaloneBuild);
         }
 
         [Fact]
@@ -85,11 +84,18 @@ namespace LuckyTower.Tests
         [Fact]
         public void NewGameOnAProfileThatLastLeftInTheVillageLoadsTheVillage()
         {
+            // The last session on profile 1: the player came into the village (in the game the tower's exit door loads
+            // it), whose GameManager saves the village as the profile's start scene; then the game was quit.
             BootToMainMenu();
             Type("Submit");   // Play
             Type("Submit");   // Profile 1
-            DataManager.Instance.GameData.StartScene = GameData.SceneName.Village;
-            DataManager.Instance.GameData.Save();
+            SceneManager.LoadScene("VillageScene");
+            Assert.True(EngineLoop.RunUntil(() => InGame("VillageScene"), 120));
+            EngineLoop.Reset();   // quit; play starts again
+
+            BootToMainMenu();
+            Type("Submit");   // Play
+            Type("Submit");   // Profile 1
             Type("Submit");   // Start
 
             AssertThePlayerStartsInAndWalksRight("VillageScene", "Overworld");
