@@ -7,7 +7,7 @@ namespace FogSystems
     /// <summary>
     /// The fog of view of dark rooms: an area of fog (EnableFog) that is cleared around its effectors, within the sight range.
     /// The main effector clears the fog around the current player and follows the player's fog target.
-    /// This class keeps the state (area, effectors, sight range, lights out); drawing the fog is left to the renderer.
+    /// This class keeps the state (effectors, sight range, lights out); drawing the fog is left to the renderer.
     /// </summary>
     public class FogSystem : MonoBehaviour
     {
@@ -42,7 +42,6 @@ namespace FogSystems
         private FogSystemEffector m_mainEffector;
         private FogSystemEffector m_eveliusEffector;
         private bool m_fogEnabled;
-        private Rect m_fogBounds;
         private bool m_lightsOut;
         private float m_lightsOutAmount;
         private bool m_trapDoor;
@@ -67,18 +66,6 @@ namespace FogSystems
         /// The player is falling through a trap door.
         /// </summary>
         public bool TrapDoor { get => m_trapDoor; set => m_trapDoor = value; }
-
-        /// <summary>
-        /// How dark the lights out made it, 0 (lit) to 1 (dark).
-        /// </summary>
-        public float LightsOutAmount => m_lightsOutAmount;
-
-        public bool FogEnabled => m_fogEnabled;
-
-        /// <summary>
-        /// The fog area in world space (corner and size given to EnableFog).
-        /// </summary>
-        public Rect FogBounds => m_fogBounds;
         #endregion
 
         #region Unity Methods
@@ -129,7 +116,6 @@ namespace FogSystems
         /// </summary>
         public void EnableFog(Vector2 size, Vector3 position)
         {
-            m_fogBounds = new Rect(position.x, position.y, size.x, size.y);
             m_fogEnabled = true;
 
             if (MainEffector != null)

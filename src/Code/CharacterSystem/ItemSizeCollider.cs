@@ -17,11 +17,6 @@ namespace LuckyTower.Items
         private List<PickupItem> m_ignoredItems = new List<PickupItem>();
         #endregion
 
-        #region Properties
-        public PickupItem.SizeSteps MaximumIgnoredSize { get => m_maximumIgnoredSize; set => m_maximumIgnoredSize = value; }
-        public List<PickupItem> IgnoredItems { get => m_ignoredItems; set => m_ignoredItems = value; }
-        #endregion
-
         #region Methods
         /// <summary> True if the item passes through this wall (the wall is to be ignored for it). </summary>
         public bool CheckItemIgnore(PickupItem item)

@@ -13,10 +13,6 @@ namespace LuckyTower.LevelLayers
         [SerializeField] private int m_layerId;
         #endregion
 
-        #region Properties
-        public int LayerId { get => m_layerId; set => m_layerId = value; }
-        #endregion
-
         #region Public Methods
         /// <summary>
         /// Name of the selected sorting layer.

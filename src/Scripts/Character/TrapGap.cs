@@ -24,10 +24,6 @@ public class TrapGap : MonoBehaviour
     private Coroutine m_holdRoutine;
     #endregion
 
-    #region Properties
-    public Character GrabbedCharacter => m_grabbedCharacter;
-    #endregion
-
     #region Methods
     /// <summary> Holds the character for the hold duration, then lets it go. One character at a time. </summary>
     public void GrabCharacter(Character character)

@@ -22,14 +22,12 @@ namespace LuckyTower
 
         #region Private Fields
         private bool m_open;
-        private readonly List<string> m_history = new List<string>();
         #endregion
 
         #region Properties
         public bool Open { get => m_open; set => m_open = value; }
         public TMP_InputField InputField { get => m_inputField; set => m_inputField = value; }
         public List<CheatCommand> Commands => m_commands;
-        public IReadOnlyList<string> History => m_history;
         #endregion
 
         #region Unity Functions
@@ -73,8 +71,6 @@ namespace LuckyTower
             string commandName = words[0];
             string[] args = new string[words.Length - 1];
             Array.Copy(words, 1, args, 0, args.Length);
-
-            m_history.Add(line);
 
             CheatCommand command = FindCommand(commandName);
             if (command == null)

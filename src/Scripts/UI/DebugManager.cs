@@ -12,7 +12,7 @@ namespace LuckyTower
     public class DebugManager : MonoBehaviour
     {
         #region Private Fields
-        private static DebugManager s_instance;
+        private static DebugManager m_instance;
         private readonly Dictionary<KeyCode, Action> m_debugActions = new Dictionary<KeyCode, Action>();
         #endregion
 
@@ -22,13 +22,13 @@ namespace LuckyTower
         {
             get
             {
-                if (s_instance == null)
+                if (m_instance == null)
                 {
                     GameObject managerObject = new GameObject("DebugManager");
                     DontDestroyOnLoad(managerObject);
-                    s_instance = managerObject.AddComponent<DebugManager>();
+                    m_instance = managerObject.AddComponent<DebugManager>();
                 }
-                return s_instance;
+                return m_instance;
             }
         }
         #endregion
@@ -36,12 +36,12 @@ namespace LuckyTower
         #region Unity Functions
         private void Awake()
         {
-            if (s_instance != null && s_instance != this)
+            if (m_instance != null && m_instance != this)
             {
                 Destroy(this);
                 return;
             }
-            s_instance = this;
+            m_instance = this;
         }
 
         private void Update()
@@ -59,8 +59,8 @@ namespace LuckyTower
 
         private void OnDestroy()
         {
-            if (s_instance == this)
-                s_instance = null;
+            if (m_instance == this)
+                m_instance = null;
         }
         #endregion
 
@@ -68,11 +68,6 @@ namespace LuckyTower
         public void AddDebugAction(KeyCode key, Action action)
         {
             m_debugActions[key] = action;
-        }
-
-        public void RemoveDebugAction(KeyCode key)
-        {
-            m_debugActions.Remove(key);
         }
         #endregion
     }

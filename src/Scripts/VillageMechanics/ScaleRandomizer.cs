@@ -13,11 +13,6 @@ namespace LuckyTower.Village
         [SerializeField] private float m_maxScale = 1.1f;
         #endregion
 
-        #region Properties
-        public float MinScale { get => m_minScale; set => m_minScale = value; }
-        public float MaxScale { get => m_maxScale; set => m_maxScale = value; }
-        #endregion
-
         #region Unity Methods
         private void Start()
         {

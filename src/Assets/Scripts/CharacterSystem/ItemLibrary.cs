@@ -33,8 +33,7 @@ namespace LuckyTower
 
         #region Initialization
         /// <summary>
-        /// Builds the look-up tables. An item whose ItemID is still 0 (0 means "no item" to the save data) gets the
-        /// next free ID, so that every item of the library can be saved and found again.
+        /// Builds the look-up tables.
         /// </summary>
         public void InitializeItemDictionary()
         {
@@ -42,25 +41,11 @@ namespace LuckyTower
             m_itemsByName = new Dictionary<string, PickupItem>(StringComparer.OrdinalIgnoreCase);
             m_charactersByName = new Dictionary<string, Character>(StringComparer.OrdinalIgnoreCase);
 
-            int nextFreeID = 1;
-            foreach (PickupItem item in m_items)
-            {
-                if (item != null && item.ItemID >= nextFreeID)
-                {
-                    nextFreeID = item.ItemID + 1;
-                }
-            }
-
             foreach (PickupItem item in m_items)
             {
                 if (item == null)
                 {
                     continue;
-                }
-
-                if (item.ItemID == 0)
-                {
-                    item.ItemID = nextFreeID++;
                 }
 
                 if (m_itemsByID.ContainsKey(item.ItemID))

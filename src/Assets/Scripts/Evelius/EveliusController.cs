@@ -971,7 +971,7 @@ private bool m_spawnGinger;
     public void ResetItemArea()
     {
         m_dropArea.DemandedItemName = null;
-        m_dropArea.OnlyPickCorrect = false;
+        m_dropArea.OnlyPickCorrect = transform;
         m_dropArea.CompanionList = null;
         m_dropArea.EatCorpses = false;
     }

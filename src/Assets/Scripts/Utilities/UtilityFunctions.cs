@@ -102,19 +102,19 @@ public static class UtilityFunctions
     /// <summary>Hidden object that runs coroutines that have no owner. Kept across scene loads.</summary>
     private class CoroutineRunner : MonoBehaviour
     {
-        private static CoroutineRunner s_instance;
+        private static CoroutineRunner m_instance;
 
         public static CoroutineRunner Instance
         {
             get
             {
-                if (s_instance == null)
+                if (m_instance == null)
                 {
                     GameObject runnerObject = new GameObject("UtilityFunctions.CoroutineRunner");
                     UnityEngine.Object.DontDestroyOnLoad(runnerObject);
-                    s_instance = runnerObject.AddComponent<CoroutineRunner>();
+                    m_instance = runnerObject.AddComponent<CoroutineRunner>();
                 }
-                return s_instance;
+                return m_instance;
             }
         }
     }

@@ -19,10 +19,6 @@ namespace LuckyTower.CharacterSystem
         private bool m_detached;
         #endregion
 
-        #region Properties
-        public bool Detached => m_detached;
-        #endregion
-
         #region Unity Methods
         private void LateUpdate()
         {

@@ -27,12 +27,12 @@ namespace LuckyTower
         private const string c_goldSackCategory = "Gold Sack";
         private const float c_tintStep = 0.25f;
 
-        private static readonly int s_walking = Animator.StringToHash("Walking");
-        private static readonly int s_jumping = Animator.StringToHash("Jumping");
-        private static readonly int s_sliding = Animator.StringToHash("Sliding");
-        private static readonly int s_idle = Animator.StringToHash("Idle");
-        private static readonly int s_attackPhase = Animator.StringToHash("AttackPhase");
-        private static readonly int s_meleeAttack = Animator.StringToHash("MeleeAttack");
+        private readonly int m_walking = Animator.StringToHash("Walking");
+        private readonly int m_jumping = Animator.StringToHash("Jumping");
+        private readonly int m_sliding = Animator.StringToHash("Sliding");
+        private readonly int m_idle = Animator.StringToHash("Idle");
+        private readonly int m_attackPhase = Animator.StringToHash("AttackPhase");
+        private readonly int m_meleeAttack = Animator.StringToHash("MeleeAttack");
         #endregion
 
         #region Serialized fields
@@ -104,12 +104,12 @@ namespace LuckyTower
         public bool StopDelayedMovementAnimations { get => m_stopDelayedMovementAnimations; set => m_stopDelayedMovementAnimations = value; }
 
         // Hashes of the parameters that the movement code sets every frame.
-        public int Walking => s_walking;
-        public int Jumping => s_jumping;
-        public int Sliding => s_sliding;
-        public int Idle => s_idle;
-        public int AttackPhase => s_attackPhase;
-        public int MeleeAttack => s_meleeAttack;
+        public int Walking => m_walking;
+        public int Jumping => m_jumping;
+        public int Sliding => m_sliding;
+        public int Idle => m_idle;
+        public int AttackPhase => m_attackPhase;
+        public int MeleeAttack => m_meleeAttack;
 
         public Action OnEnteredDoor;
         public Action OnHatSpriteChange;

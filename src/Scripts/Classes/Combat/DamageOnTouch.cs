@@ -91,8 +91,6 @@ public class DamageOnTouch : MonoBehaviour
 	public LayerMask TargetLayerMask { get => m_targetLayerMask; set => m_targetLayerMask = value; }
 	public Vector2 DamageCausedKnockbackForce { get => m_damageCausedKnockbackForce; set => m_damageCausedKnockbackForce = value; }
 	public bool ApplyKnockbackToEverything { get => m_applyKnockbackToEverything; set => m_applyKnockbackToEverything = value; }
-	public float InvincibilityDuration { get => m_invincibilityDuration; set => m_invincibilityDuration = value; }
-	public bool DamageEnabled => m_damageEnabled;
 	public Status StatusDamage => m_statusDamage;
 	public float StatusDuration => m_statusDuration;
 	public Character LastCharacterHit { get; private set; }

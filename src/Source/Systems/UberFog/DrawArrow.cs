@@ -1,27 +1,24 @@
 using UnityEngine;
 
 /// <summary>
-/// Draws an arrow for debugging (the Unity wiki snippet): a line from pos along direction with a two-line head,
-/// through Debug.DrawRay.
+/// A debug ray with an arrow head at its end (the fog occluder shows its rays with it).
 /// </summary>
 public static class DrawArrow
 {
+    #region Fields
+    private const float c_headLength = 0.25f;
+    private const float c_headAngle = 20f;
+    #endregion
+
     #region Debug
-    public static void ForDebug(Vector3 pos, Vector3 direction, float duration, Color color, float arrowHeadLength = 0.25f, float arrowHeadAngle = 20.0f)
+    public static void ForDebug(Vector3 pos, Vector3 direction, float duration, Color color)
     {
-        Debug.DrawRay(pos, direction, color, duration);
-
-        if (direction == Vector3.zero)
-            return;
-
-        // The head lies in the xy plane, pointing back from the tip
-        float baseAngle = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg + 180f;
         Vector3 tip = pos + direction;
-        Vector3 right = Quaternion.Euler(0f, 0f, baseAngle + arrowHeadAngle) * Vector3.right;
-        Vector3 left = Quaternion.Euler(0f, 0f, baseAngle - arrowHeadAngle) * Vector3.right;
+        Vector3 back = -direction.normalized * c_headLength;
 
-        Debug.DrawRay(tip, right * arrowHeadLength, color, duration);
-        Debug.DrawRay(tip, left * arrowHeadLength, color, duration);
+        Debug.DrawRay(pos, direction, color, duration);
+        Debug.DrawRay(tip, Quaternion.Euler(0f, 0f, c_headAngle) * back, color, duration);
+        Debug.DrawRay(tip, Quaternion.Euler(0f, 0f, -c_headAngle) * back, color, duration);
     }
     #endregion
 }

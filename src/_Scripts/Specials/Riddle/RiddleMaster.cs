@@ -21,22 +21,6 @@ public class RiddleMaster : MonoBehaviour
         [SerializeField] private List<PickupItem> m_solutions = new List<PickupItem>();
 
         public string Name { get => m_name; set => m_name = value; }
-        public List<PickupItem> Solutions { get => m_solutions; set => m_solutions = value; }
-
-        /// <summary>
-        /// True if the given item (compared by its ItemID) is one of the solutions.
-        /// </summary>
-        public bool IsSolution(PickupItem item)
-        {
-            if (item == null || m_solutions == null) return false;
-
-            foreach (PickupItem solution in m_solutions)
-            {
-                if (solution != null && solution.ItemID == item.ItemID) return true;
-            }
-
-            return false;
-        }
     }
     #endregion
 

@@ -17,11 +17,6 @@ namespace LuckyTower.Village
         [SerializeField] private Transform m_iconPosition;
         #endregion
 
-        #region Properties
-        public string DoorName { get => m_doorName; set => m_doorName = value; }
-        public string DialogueSuffix { get => m_dialogueSuffix; set => m_dialogueSuffix = value; }
-        #endregion
-
         #region DialogueTrigger
         protected override bool OpenMenu()
         {

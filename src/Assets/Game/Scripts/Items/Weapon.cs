@@ -182,12 +182,10 @@ public class Weapon : MonoBehaviour, IDamageSource, IAffectedByPotion
     public float CooldownTime { get => m_cooldownTime; set => m_cooldownTime = value; }
     public float HoldTime { get => m_holdTime; set => m_holdTime = value; }
     public List<int> AttackIndices { get => m_attackIndices; set => m_attackIndices = value; }
-    public bool DamageActive => m_damageActive;
 
     public DamageSteps DamageCaused { get => m_damageCaused; set => m_damageCaused = value; }
     public DamageSteps ThrowDamage { get => m_throwDamage; set => m_throwDamage = value; }
     public int DamageOnRelease { get => m_damageOnRelease; set => m_damageOnRelease = value; }
-    public float InvincibleDuration { get => m_invincibleDuration; set => m_invincibleDuration = value; }
     public List<Status> CurrentStatus { get => m_currentStatus; set => m_currentStatus = value; }
 
     /// <summary>The status a hit character gets: the one set, else the first one the weapon carries that passes on.</summary>

@@ -196,8 +196,6 @@ namespace LuckyTower.CharacterSystem
                 m_activePerks.Remove(perk);
             }
         }
-
-        public bool HasPerk(Perks perk) => m_activePerks.Contains(perk);
         #endregion
 
         #region Health and combat
@@ -512,7 +510,6 @@ namespace LuckyTower.CharacterSystem
                 return;
             }
 
-            Waypoints ??= new Stack<Waypoint>();
             Waypoints.Push(waypoint);
         }
 

@@ -1,10 +1,7 @@
-using System;
-using System.Collections.Generic;
-
 namespace LuckyTower
 {
     /// <summary>
-    /// Keeps track of the run objectives that were reached and tells listeners when one is finished.
+    /// The run objectives: logs each one that is reached.
     /// </summary>
     public static class ObjectivesManager
     {
@@ -15,36 +12,13 @@ namespace LuckyTower
         }
         #endregion
 
-        #region Fields
-        private static readonly Dictionary<ObjectiveType, int> s_finishedCount = new Dictionary<ObjectiveType, int>();
-        #endregion
-
-        #region Events
-        /// <summary>
-        /// Raised each time an objective is finished.
-        /// </summary>
-        public static event Action<ObjectiveType> ObjectiveFinished;
-        #endregion
-
         #region Public Methods
         /// <summary>
-        /// Records that the objective was reached and raises ObjectiveFinished.
+        /// Records that the objective was reached.
         /// </summary>
         public static void OnObjectiveFinished(ObjectiveType objective)
         {
-            s_finishedCount.TryGetValue(objective, out int count);
-            s_finishedCount[objective] = count + 1;
-
-            DebugX.Log($"Objective finished: {objective} ({count + 1}x)");
-            ObjectiveFinished?.Invoke(objective);
-        }
-
-        /// <summary>
-        /// True once the objective was finished at least once.
-        /// </summary>
-        public static bool IsFinished(ObjectiveType objective)
-        {
-            return s_finishedCount.TryGetValue(objective, out int count) && count > 0;
+            DebugX.Log($"Objective finished: {objective}");
         }
         #endregion
     }

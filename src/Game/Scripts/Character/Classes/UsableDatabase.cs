@@ -22,8 +22,6 @@ namespace LuckyTower.Items
 
             public int ID => m_id;
             public Enums.UsableType UsableType => m_type;
-            public System.Type ComponentType => m_componentType;
-            public bool IsDefault => m_componentType == null;
 
             public Usable(int id, Enums.UsableType type, System.Type componentType)
             {
@@ -69,14 +67,14 @@ namespace LuckyTower.Items
         #region Private Fields
         private const int c_defaultID = 0;
 
-        private static readonly Dictionary<Enums.UsableType, Dictionary<int, Usable>> s_usables = CreateDatabase();
+        private static readonly Dictionary<Enums.UsableType, Dictionary<int, Usable>> m_usables = CreateDatabase();
         #endregion
 
         #region Methods
         /// <summary> The usable with this id and type, or the default usable of the type. </summary>
         public static Usable GetUsableOrReturnDefault(int id, Enums.UsableType type)
         {
-            if (s_usables.TryGetValue(type, out Dictionary<int, Usable> usables))
+            if (m_usables.TryGetValue(type, out Dictionary<int, Usable> usables))
             {
                 if (usables.TryGetValue(id, out Usable usable))
                 {

@@ -11,13 +11,10 @@ namespace LuckyTower
         #region Serialized Fields
         [SerializeField, Tooltip("The word that calls the command; the asset name if empty")]
         private string m_commandName;
-        [SerializeField, TextArea]
-        private string m_description;
         #endregion
 
         #region Properties
         public string Name => string.IsNullOrEmpty(m_commandName) ? name : m_commandName;
-        public string Description => m_description;
         #endregion
 
         #region Command
