@@ -25,6 +25,7 @@ namespace LuckyTower.Play
                     PotionPrefab("FastPotion", Status.Fast), ShieldPrefab("Shield", 2),
                     PlainItem("Cup", (int)PickupItem.WeightSteps.Light), PlainItem("Anvil", (int)PickupItem.WeightSteps.Heavy),
                 };
+                for (int i = 0; i < items.Count; i++) items[i].ItemID = i + 1;   // each prefab its own ID (0 is "no item" to the saves), as the prefabs hold it
                 ItemLibrary library = Kit.Asset<ItemLibrary>("ItemLibrary");
                 Kit.Set(library, "m_items", items);
                 return library;
