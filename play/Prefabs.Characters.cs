@@ -88,6 +88,7 @@ namespace LuckyTower.Play
                 Kit.Set(stats, "m_resetTime", 5f);
                 Kit.Set(stats, "m_standardWeapon", WeaponPrefab("Claws", (1 << Layers.Player) | (1 << CharacterLayers.NPCs)));
                 Kit.Set(monster, "m_character", LocaDatabase.Characters.Monster);
+                monster.gameObject.AddComponent<AttractModeDisable>();   // a room's enemy is not shown in attract mode
                 s_monster = monster;
                 return monster;
             }

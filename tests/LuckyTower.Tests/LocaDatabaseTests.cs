@@ -8,6 +8,12 @@ namespace LuckyTower.Tests
 {
     public class LocaDatabaseTests : GameTest
     {
+        public override void Dispose()
+        {
+            base.Dispose();
+            LuckyTower.Play.ShippedData.Seed();   // the shipped LocaDatabase again
+        }
+
         [Fact]
         public void ALineIsAnsweredInTheTextLanguageThatIsSet()
         {

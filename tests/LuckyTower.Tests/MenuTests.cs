@@ -1,7 +1,10 @@
 // Start-up gates and the menus as play joins them: the build-date expiry, the first-launch save wipe, the frame text
 // switches, the run bookkeeping of a tower start, and the main menu's options.
 using System.IO;
+using System.Linq;
+using LuckyTower.CharacterSystem;
 using LuckyTower.Play;
+using LuckyTower.RoomGeneration;
 using LuckyTower.UI;
 using TMPro;
 using UnityEngine;
@@ -86,15 +89,18 @@ namespace LuckyTower.Tests
             TMP_Text label = UIManager.Instance.FrameCanvas.GetComponentInChildren<TMP_Text>();
             Assert.Equal("Lucky Tower Test Build", label.text);
 
-            SceneManager.LoadScene("MasterScene");
-            Assert.True(EngineLoop.RunUntil(InTower, 10), string.Join("\n", m_exceptions));
+            Player player = LoadMasterScene();
             Assert.True(GameManager.Instance.Blood);
             Assert.True(GameManager.Instance.AttractMode);
-            // A display meant only for the played game (an enemy, a puzzle item) hides itself in attract mode.
-            GameObject display = new GameObject("EnemyDisplay");
-            display.AddComponent<AttractModeDisable>();
+            // What is meant only for the played game (the monsters) hides itself in attract mode when its room is entered.
+            Room hub = GameManager.Instance.CurrentRoom;
+            WalkRightToDoor(player, RightmostDoor(hub));
+            Type("hold Up 10");
+            RunUntil(() => GameManager.Instance.CurrentRoom != hub, 300, "the player goes through the door");
             EngineLoop.Run(2);
-            Assert.False(display.activeSelf);
+            var monsters = Object.FindObjectsOfType<Enemy>(true).Where(e => e.GetComponentInParent<Room>(true) == GameManager.Instance.CurrentRoom).ToList();
+            Assert.NotEmpty(monsters);
+            Assert.All(monsters, monster => Assert.False(monster.gameObject.activeSelf));
             AssertNoExceptions();
         }
 
@@ -197,7 +203,6 @@ namespace LuckyTower.Tests
         {
             BootToMainMenu();
             GlobalSettings global = DataManager.Instance.GlobalSettings;
-            global.UILocaDictionary["main_play"] = new GlobalSettings.LocalizedTexts { EnText = "Play", DeText = "Spielen" };
             try
             {
                 Commands.Run("Down");     // Tutorial
@@ -221,7 +226,6 @@ namespace LuckyTower.Tests
             finally
             {
                 global.TextLanguage = LocaDatabase.Locale.EN;
-                global.UILocaDictionary.Remove("main_play");
                 global.Save();
             }
         }

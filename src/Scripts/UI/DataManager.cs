@@ -125,11 +125,12 @@ public class DataManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Reads all files again (global files, then the files of the last profile).
+    /// Reads all files again (global files, with the UI texts of the shipped loca file, then the files of the last profile).
     /// </summary>
     public void LoadAll()
     {
         m_globalSettings = Load(FilePaths.GlobalSettings, () => new GlobalSettings());
+        m_globalSettings.UILocaDictionary = FileReadWrite.ReadBinaryFile<LuckyTower.LocaDictionaries>(FilePaths.LocaDatabaseBuild).UiDictionary;
         m_audioSettings = Load(FilePaths.AudioSettings, () => new global::AudioSettings());
         m_cameraSettings = Load(FilePaths.CameraSettings, () => new CameraSettings());
 
