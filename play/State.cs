@@ -1,9 +1,11 @@
 // The state line that play prints after each command: frame, scene, player position, health, what the player
-// holds (weapon hand, second hand) and the current room. "-" where there is no player (menus, films).
+// holds (weapon hand, second hand) and the current room. "-" where there is no player (menus, films). Where an
+// EventSystem has a button selected: the menu, as the open panel and that button.
 using System.Globalization;
 using LuckyTower.CharacterSystem;
 using LuckyTower.RoomGeneration;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 
 namespace LuckyTower.Play
@@ -28,8 +30,10 @@ namespace LuckyTower.Play
                 }
             }
             if (game != null && game.CurrentRoom != null) room = game.CurrentRoom.name;
-            return "[frame " + Time.frameCount + "] scene " + scene + " | player " + position + " | health " + health
+            string line = "[frame " + Time.frameCount + "] scene " + scene + " | player " + position + " | health " + health
                 + " | holds " + holds + " | room " + room;
+            GameObject selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
+            return selected != null ? line + " | menu " + selected.transform.parent.name + "/" + selected.name : line;
         }
 
         static string ItemName(Component item)
