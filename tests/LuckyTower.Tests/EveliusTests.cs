@@ -114,9 +114,10 @@ namespace LuckyTower.Tests
                 if (textbox.gameObject.activeInHierarchy && (spoken.Count == 0 || spoken[spoken.Count - 1] != textbox.text)) spoken.Add(textbox.text);
                 return spoken.Count == Scenes.TutorialLines.Length && !textbox.gameObject.activeInHierarchy;
             }, 1200, "Evelius appears and speaks the four tutorial lines");
-            // Each line as "name: text", or its key where the UI dictionary has no name for Evelius (as here).
+            // Each line as "name: text", from the shipped texts (the key itself would mean a text is missing).
+            string name = DataManager.Instance.GlobalSettings.UILocaDictionary["evelius_name"].GetText();
             for (int i = 0; i < Scenes.TutorialLines.Length; i++)
-                Assert.True(spoken[i] == Scenes.TutorialLines[i] || spoken[i].EndsWith(GameManager.Instance.LocaDatabase.KeyValuePairs[Scenes.TutorialLines[i]].Text), spoken[i]);
+                Assert.Equal(name + ": " + GameManager.Instance.LocaDatabase.KeyValuePairs[Scenes.TutorialLines[i]].Text, spoken[i]);
             AssertNoExceptions();
         }
     }

@@ -165,7 +165,7 @@ public class DataManager : MonoBehaviour
     /// </summary>
     private void LoadProfileData()
     {
-        m_gameData = Load(FilePaths.GameData, () => new GameData());
+        m_gameData = Load(FilePaths.GameData, () => new GameData { DestroyedTower = false });
         if (m_gameData.Inventory == null)
         {
             m_gameData.Inventory = new PlayerInventory();
