@@ -6,8 +6,10 @@
 // or 2 (for the master seed behind the start hub's third door), and the balcony is not built here; so Dungeon 3–4,
 // the tower exit and the cave are not reached (entering Dungeon 2's exit room asks for Dungeon 3's configuration).
 using System.Collections.Generic;
+using LuckyTower.Evelius;
 using LuckyTower.LevelLayers;
 using LuckyTower.RoomGeneration;
+using LuckyTower.Traps;
 using LuckyTower.Utilities;
 using UnityEngine;
 
@@ -19,23 +21,28 @@ namespace LuckyTower.Play
         public const float SegmentHubCamSize = 7f;
         public const AudioManager.MusicTypes SegmentHubMusic = AudioManager.MusicTypes.DungeonMusic;
 
-        /// <summary>The config list of Dungeon 2.</summary>
-        static List<ConfigList> FurtherDungeonConfigLists()
+        /// <summary>The config list of Dungeon 2 (Evelius's settings shared with Dungeon 1).</summary>
+        static List<ConfigList> FurtherDungeonConfigLists(EveliusSettings evelius)
         {
             Room hub = HubRoom("SegmentHub");
             Kit.Set(hub, "m_overrideCamsize", SegmentHubCamSize);
             Kit.Set(hub, "m_roomMusic", SegmentHubMusic);
             ConfigList list = Kit.Asset<ConfigList>("DungeonTwoConfigs");
-            Kit.Set(list, "m_configs", Weighted(FurtherDungeonConfiguration(SegmentManager.TowerSegment.DungeonTwo, hub)));
+            Kit.Set(list, "m_configs", Weighted(FurtherDungeonConfiguration(SegmentManager.TowerSegment.DungeonTwo, hub, evelius)));
             return new List<ConfigList> { list };
         }
 
-        /// <summary>A dungeon of one floor whose rooms are made of ledges, gaps and stairs (difficulty 1 each, 4 per room).</summary>
-        static SegmentConfiguration FurtherDungeonConfiguration(SegmentManager.TowerSegment segment, Room hub)
+        /// <summary>
+        /// A dungeon of two floors whose rooms are made of ledges, gaps and stairs (difficulty 1 each, 4 per room). The
+        /// second floor's hub is generated (RoomGenerator, RoomType.HUB): its three doors, the stairs down and, before
+        /// them, Evelius's stairs; the vending machine and gate places get plain platforms.
+        /// </summary>
+        static SegmentConfiguration FurtherDungeonConfiguration(SegmentManager.TowerSegment segment, Room hub, EveliusSettings evelius)
         {
             SegmentConfiguration config = Kit.Asset<SegmentConfiguration>(segment.ToString());
             Kit.Set(config, "m_segment", segment);
-            Kit.Set(config, "m_floorCount", 1);
+            Kit.Set(config, "m_floorCount", 2);
+            Kit.Set(config, "m_minLevelElements", 6);   // the generated hub's doors come at the sixth element at the latest
             Kit.Set(config, "m_baseDifficuty", 4);
             Kit.Set(config, "m_difficultyIncrement", 0);
             Kit.Set(config, "m_uniqueRoomRange", Vector2Int.zero);
@@ -49,9 +56,15 @@ namespace LuckyTower.Play
             Kit.Set(config, "m_exits", Weighted(Element("Exit", true)));
             Kit.Set(config, "m_endElements", Weighted(end));
             Kit.Set(config, "m_segmentEnds", Weighted(SegmentEndGap()));
-            Kit.Set(config, "m_threeDoors", Weighted(platform));
-            Kit.Set(config, "m_threeDoorsRoomCenter", Weighted(platform));
+            LevelElement threeDoors = ThreeDoorsElement();
+            Kit.Set(config, "m_threeDoors", Weighted(threeDoors));
+            Kit.Set(config, "m_threeDoorsRoomCenter", Weighted(threeDoors));
+            Kit.Set(config, "m_automatenPlatforms", Weighted(platform));
+            Kit.Set(config, "m_automatenRoomEnd", Weighted(end));
+            Kit.Set(config, "m_hubGateElements", Weighted(HubGateElement()));
             Kit.Set(config, "m_wall", WallElement());
+            Kit.Set(config, "m_eveliusSettings", evelius);
+            Kit.Set(config, "m_eveliusStairs", EveliusStairs(evelius));   // Prefabs.Evelius.cs
 
             LevelElement ledge = Element("Ledge", false);
             Kit.Set(ledge, "m_difficulty", 1);
@@ -72,6 +85,36 @@ namespace LuckyTower.Play
             });
             Kit.Set(config, "m_bigStairs", stairs);
             return config;
+        }
+
+        /// <summary>A generated hub's three doors, on a floor three elements wide.</summary>
+        static LevelElement ThreeDoorsElement()
+        {
+            LevelElement element = Element("ThreeDoors", false);
+            Kit.Set(element, "m_inPoint", new Vector2(-1.5f * c_elementWidth, 0f));
+            Kit.Set(element, "m_outPoint", new Vector2(1.5f * c_elementWidth, 0f));
+            element.transform.Find("Floor").GetComponent<BoxCollider2D>().size = new Vector2(3f * c_elementWidth, 1f);
+            for (int i = 0; i < 3; i++) DoorObject("Door" + (i + 1), element.transform, new Vector3((i - 1) * c_elementWidth, 0f, 0f));
+            return element;
+        }
+
+        /// <summary>The generated hub's gate: a lever (hit, it locks the hub's entrance) and the floor sign's decoration.</summary>
+        static LevelElement HubGateElement()
+        {
+            LevelElement element = Element("HubGate", false);
+            Transform t = KitArt.Child("Lever", element.transform, new Vector3(-1f, 0f, 0f));
+            t.gameObject.tag = "Lever";
+            var box = t.gameObject.AddComponent<BoxCollider2D>();
+            box.isTrigger = true;
+            box.size = new Vector2(0.6f, 1.2f);
+            box.offset = new Vector2(0f, 0.6f);
+            Lever lever = t.gameObject.AddComponent<Lever>();   // and its Animator and Damagable
+            Kit.Set(t.GetComponent<Damagable>(), "_health", 1);
+            t.GetComponent<Animator>().runtimeAnimatorController = Controller("Lever", "leverDown", "leverUp");
+            lever.m_triggerTrueEvent = new UnityEngine.Events.UnityEvent();
+            lever.m_triggerFalseEvent = new UnityEngine.Events.UnityEvent();
+            KitArt.Child("FloorSign", element.transform, new Vector3(1f, 2f, 0f)).gameObject.AddComponent<Decoration>();
+            return element;
         }
 
         /// <summary>The end of a segment's exit room: a floor, then a gap whose trigger takes the player to the next segment.</summary>

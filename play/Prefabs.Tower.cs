@@ -52,11 +52,11 @@ namespace LuckyTower.Play
                 SegmentManager manager = managerObject.AddComponent<SegmentManager>();
                 Kit.Set(manager, "m_roomGenerator", generator);
                 var configLists = new List<ConfigList> { configList };
-                configLists.AddRange(FurtherDungeonConfigLists());
+                configLists.AddRange(FurtherDungeonConfigLists(config.EveliusSettings));
                 Kit.Set(manager, "m_configLists", configLists);
                 Kit.Set(manager, "m_topOfTowerConfig", config);
                 Kit.Set(manager, "m_caveConfiguration", caves);
-                Kit.Set(manager, "m_totalFloorCount", configLists.Count);
+                Kit.Set(manager, "m_totalFloorCount", 3);   // Dungeon 1 one floor, Dungeon 2 two
                 Kit.Set(manager, "m_useSeed", true);
                 Kit.Set(manager, "m_seed", seed);
                 return manager;

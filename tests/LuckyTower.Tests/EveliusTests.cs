@@ -1,7 +1,6 @@
-// Evelius in the tower, as play builds it: the segment's Evelius stairs element put into a room the way RoomGenerator
-// puts it (instantiated under the room's level elements, its floor number set), its EveliusController picking a
-// behaviour by the mood on GameManager and appearing when the player walks into its trigger; the hunter she turns into;
-// Evelius in the tutorial scene.
+// Evelius in the tower, as play builds it: the generator puts the segment's Evelius stairs into the hub it builds for
+// Dungeon 2's second floor; her EveliusController picks a behaviour by the mood that SegmentManager drew for the run
+// and appears when the player walks into her trigger; the hunter she turns into; Evelius in the tutorial scene.
 using System.Collections.Generic;
 using LuckyTower.Evelius;
 using LuckyTower.Play;
@@ -14,49 +13,76 @@ namespace LuckyTower.Tests
 {
     public class EveliusTests : SceneTest
     {
+        readonly Vector2Int m_moodRange = Prefabs.EveliusMoodRange;
         Room m_room;
 
-        /// <summary>MasterScene: the tower for play's seed, the player landed in the start hub.</summary>
-        void EnterTower()
+        /// <summary>Her settings asset lets the run draw only the worst mood.</summary>
+        public EveliusTests()
         {
-            LoadMasterScene("the player lands in the tower");
-            m_room = GameManager.Instance.CurrentRoom;
+            Prefabs.EveliusMoodRange = Vector2Int.zero;
+        }
+
+        public override void Dispose()
+        {
+            Prefabs.EveliusMoodRange = m_moodRange;
+            base.Dispose();
         }
 
         static EveliusSettings Settings => SegmentManager.Instance.DungeonConfigurations[0].EveliusSettings;
 
-        /// <summary>
-        /// The segment's Evelius stairs element in the player's room, 4 units right of the player, as RoomGenerator
-        /// places it (RoomGenerator.GenerateRoom: Instantiate under the level elements, FloorNumber set); her Start
-        /// picks the behaviour for the mood that GameManager holds then (the player has met her before).
-        /// </summary>
-        EveliusController PlaceEvelius(int mood)
+        /// <summary>Stands at the door and goes through it (Up) into the room behind it.</summary>
+        void GoThrough(Door door)
         {
-            EnterTower();
-            Settings.FirstEncounter = false;   // met before: the first meeting always gives an item, whatever the mood
-            GameManager.Instance.EveliusMood = mood;
-            var stairs = (LevelElement)Kit.Get(RoomGenerator.Instance, "m_eveliusStairs");
-            LevelElement element = Object.Instantiate(stairs, (Transform)Kit.Get(m_room, "m_levelElementParent"));
-            element.transform.position = new Vector3(m_player.transform.position.x + 4f, m_room.transform.position.y, 0f);
-            EveliusController evelius = element.GetComponentInChildren<EveliusController>();
-            evelius.FloorNumber = m_room.FloorID;
-            EngineLoop.Run(2);
-            return evelius;
+            Room target = door.TargetRoom;
+            m_player.transform.position = door.transform.position + Vector3.up * 0.5f;
+            EngineLoop.Run(20);
+            Type("Up");
+            RunUntil(() => GameManager.Instance.CurrentRoom == target && !GameManager.Instance.InEnterDoor, 600, "through the door into " + target.name);
         }
 
-        /// <summary>The player walks right until Evelius has appeared (her appear trigger takes the player).</summary>
-        void WalkIntoEvelius(EveliusController evelius)
+        /// <summary>
+        /// MasterScene; the player goes through Dungeon 1's exit room, down its gap into Dungeon 2 and through the exit
+        /// room of its first floor into the hub of the second (m_room), where the generator put Evelius. Her debug
+        /// settings give no gift at the first meeting.
+        /// </summary>
+        EveliusController EnterEveliusHub()
+        {
+            LoadMasterScene();
+            Kit.Set(Settings.DebugSettings, "m_giveItem", false);
+            List<SegmentManager.SegmentRooms> segments = SegmentManager.Instance.SegmentList;
+            GoThrough(segments[1].StartRoom.ExitDoors.Find(d => d.TargetRoom == segments[1].ExitRoom));
+            m_player.transform.position = segments[1].ExitRoom.EndElement.GetComponentInChildren<StartNewSegmentTrigger>().transform.position + Vector3.up * 4f;
+            RunUntil(() => GameManager.Instance.CurrentRoom == segments[2].StartRoom && !GameManager.Instance.InEnterDoor, 600, "the player falls into Dungeon 2");
+            LetThePlayerLand(120);
+            Door exitRoomDoor = segments[2].StartRoom.ExitDoors.Find(d => d.TargetRoom.RoomType.HasFlag(RoomType.Exit));
+            GoThrough(exitRoomDoor);
+            GoThrough(exitRoomDoor.TargetRoom.ExitDoors[0]);
+            LetThePlayerLand(120);
+            m_room = GameManager.Instance.CurrentRoom;
+            Assert.Equal(RoomType.HUB, m_room.RoomType);
+            return m_room.GetComponentInChildren<EveliusController>();
+        }
+
+        /// <summary>Holds MoveLeft or MoveRight towards x until the condition holds.</summary>
+        void WalkTowards(float x, System.Func<bool> condition, string what)
         {
             var input = Rewired.ReInput.players.GetPlayer(0);
-            input.Hold(RewiredConsts.InputActions.MoveRight);
-            RunUntil(() => m_player.Components.DialogueManager.CurrentDialogue == DialogueManager.DialogueTypes.Evelius, 240, "Evelius appears");
-            input.Release(RewiredConsts.InputActions.MoveRight);
+            int action = x < m_player.transform.position.x ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight;
+            input.Hold(action);
+            RunUntil(condition, 600, what);
+            input.Release(action);
+        }
+
+        /// <summary>The player walks towards Evelius until she has appeared (her appear trigger takes the player).</summary>
+        void WalkIntoEvelius(EveliusController evelius)
+        {
+            WalkTowards(evelius.transform.position.x, () => m_player.Components.DialogueManager.CurrentDialogue == DialogueManager.DialogueTypes.Evelius, "Evelius appears");
         }
 
         [Fact]
         public void InABadMoodEveliusAppearsWhenThePlayerWalksInAndOffersToTransformThePlayer()
         {
-            EveliusController evelius = PlaceEvelius(0);
+            EveliusController evelius = EnterEveliusHub();
             Assert.Equal(0, evelius.CurrentMood);
             Assert.False(evelius.GetComponent<Collider2D>() == null);
 
@@ -71,15 +97,16 @@ namespace LuckyTower.Tests
         [Fact]
         public void ShruggedOffEveliusAttacksAndTheHunterComesAfterThePlayerThroughTheNextDoorAndFollows()
         {
-            EveliusController evelius = PlaceEvelius(0);
+            EveliusController evelius = EnterEveliusHub();
             WalkIntoEvelius(evelius);
             // The player does not answer her offer: she takes the shrug as a no and attacks.
             RunUntil(() => evelius.Animator.GetCurrentAnimatorStateInfo(0).IsName("ev_transformhunter"), 3000, "Evelius turns into the hunter");
             Assert.True(EveliusHunter.Instance == null);
 
-            // The player flees through the hub's right door: Evelius turns into the hunter behind it.
-            Door door = RightmostDoor(m_room);
-            WalkRightToDoor(m_player, door);
+            // The player flees back through the hub's entrance: Evelius turns into the hunter behind it.
+            Door door = m_room.EntranceDoor;
+            WalkTowards(door.transform.position.x, () => Mathf.Abs(m_player.transform.position.x - door.transform.position.x) < 0.2f, "the player runs to the door");
+            EngineLoop.Run(20);
             Type("Up");
             RunUntil(() => EveliusHunter.Instance != null, 600, "the hunter is spawned when the player goes through the door");
             EveliusHunter hunter = EveliusHunter.Instance;
