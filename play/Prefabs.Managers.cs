@@ -20,6 +20,8 @@ namespace LuckyTower.Play
             public Transform SpawnPoint;
             /// <summary>The tower generator (MasterScene); null where the scene's rooms are placed by hand.</summary>
             public SegmentManager SegmentManager;
+            /// <summary>The demo build (GameManager.m_isDemo): the last dungeon's exit room ends the run with the YouDidIt film.</summary>
+            public bool IsDemo;
         }
 
         /// <summary>
@@ -35,6 +37,7 @@ namespace LuckyTower.Play
             Kit.Set(manager, "m_playerPrefab", setup.PlayerPrefab);
             Kit.Set(manager, "m_spawnPoint", setup.SpawnPoint);
             Kit.Set(manager, "m_segmentManager", setup.SegmentManager);
+            Kit.Set(manager, "m_isDemo", setup.IsDemo);
                         using (EngineLoop.BuildingAssets())
             {
                 Kit.Set(manager, "m_cameraManager", CameraManagerPrefab());

@@ -24,6 +24,7 @@ namespace LuckyTower.Play
                 PlayerPrefab = Prefabs.PlayerPrefab(),
                 SpawnPoint = spawnPoint,
                 SegmentManager = Prefabs.SegmentManagerPrefab(MasterSeed),
+                IsDemo = Demo,   // Scenes.YouDidIt.cs
             });
         }
     }
