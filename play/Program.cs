@@ -24,6 +24,7 @@ namespace LuckyTower.Play
             }) { IsBackground = true };
 
             ShippedData.Seed();
+            Scenes.Demo = Array.IndexOf(args, "--demo") >= 0;
             Scenes.RegisterAll();
             Scenes.Start();
             reader.Start();

@@ -103,6 +103,7 @@ namespace LuckyTower.Tests
         public void TheBarkeepersDrinkEndsTheRunOnTheTavernEndScreenAndNewRunStartsTheIntro()
         {
             Player player = EnterVillage();
+            Assert.NotNull(GameObject.Find("PawnshopDoor"));   // a new profile: the tower stands, the pawnshop is open
             EnterHouse(player, "Tavern");
             WalkUpTo(player);
             Type("hold SecondOption 3");   // talk: his offer
