@@ -60,7 +60,7 @@ namespace LuckyTower.Play
             Kit.Set(config, "m_threeDoors", Weighted(threeDoors));
             Kit.Set(config, "m_threeDoorsRoomCenter", Weighted(threeDoors));
             Kit.Set(config, "m_automatenPlatforms", Weighted(platform));
-            Kit.Set(config, "m_automatenRoomEnd", Weighted(end));
+            Kit.Set(config, "m_automatenRoomEnd", Weighted(platform));
             Kit.Set(config, "m_hubGateElements", Weighted(HubGateElement()));
             Kit.Set(config, "m_wall", WallElement());
             Kit.Set(config, "m_eveliusSettings", evelius);
