@@ -1,7 +1,8 @@
 // The tower after its first segment: Dungeon 2, which SegmentManager builds when the player first enters the exit room
 // of Dungeon 1, and the elements that join and fill it: the segment end (a gap whose StartNewSegmentTrigger drops the
 // player into the next segment), stairs that lead into a deeper depth layer (two LayerSwitches and a
-// RuleDepthLayerIncrement) and a gap element with a rule that no gap follows it. Blank placeholder art throughout.
+// RuleDepthLayerIncrement) and a gap element with a rule that no gap follows it; its second floor's hub, which the
+// generator builds with Evelius's stairs. Blank placeholder art throughout.
 // Only two dungeons: with three or more dungeon configurations SegmentManager puts a balcony entrance into Dungeon 1
 // or 2 (for the master seed behind the start hub's third door), and the balcony is not built here; so Dungeon 3–4,
 // the tower exit and the cave are not reached (entering Dungeon 2's exit room asks for Dungeon 3's configuration).
