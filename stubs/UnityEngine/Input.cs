@@ -71,65 +71,16 @@ namespace UnityEngine
         public static void HoldKey(KeyCode key) { InputFrame.Ensure(); s_keys.Hold(key); }
         /// <summary>Stand-in: releases a held key; GetKeyUp answers true in the next frame.</summary>
         public static void ReleaseKey(KeyCode key) { InputFrame.Ensure(); s_keys.Release(key); }
-        /// <summary>Stand-in: a named virtual button (Unity's Input Manager, e.g. "Submit") held for the next frame.</summary>
-        public static void PressButton(string buttonName) { InputFrame.Ensure(); s_buttons.Tap(buttonName); }
-        public static void HoldButton(string buttonName) { InputFrame.Ensure(); s_buttons.Hold(buttonName); }
-        public static void ReleaseButton(string buttonName) { InputFrame.Ensure(); s_buttons.Release(buttonName); }
-        /// <summary>Stand-in: sets a named axis (e.g. "Horizontal", "Player1_Axis1") until set again.</summary>
-        public static void SetAxis(string axisName, float value) { s_axes[axisName] = Mathf.Clamp(value, -1f, 1f); }
-        /// <summary>Stand-in: moves the mouse pointer (pixels).</summary>
-        public static void SetMousePosition(Vector3 position) { s_mousePosition = position; }
         internal static void SetJoystickNames(IEnumerable<string> names) { s_joystickNames.Clear(); s_joystickNames.AddRange(names); }
 
         // ---- Unity's API ----
         public static bool GetKey(KeyCode key) { InputFrame.Ensure(); return s_keys.IsHeld(key); }
         public static bool GetKeyDown(KeyCode key) { InputFrame.Ensure(); return s_keys.IsDown(key); }
-        public static bool GetKeyUp(KeyCode key) { InputFrame.Ensure(); return s_keys.IsUp(key); }
-        public static bool GetKey(string name) { return GetKey(KeyFromName(name)); }
-        public static bool GetKeyDown(string name) { return GetKeyDown(KeyFromName(name)); }
-        public static bool GetKeyUp(string name) { return GetKeyUp(KeyFromName(name)); }
-        public static bool GetButton(string buttonName) { InputFrame.Ensure(); return s_buttons.IsHeld(buttonName); }
-        public static bool GetButtonDown(string buttonName) { InputFrame.Ensure(); return s_buttons.IsDown(buttonName); }
-        public static bool GetButtonUp(string buttonName) { InputFrame.Ensure(); return s_buttons.IsUp(buttonName); }
-        public static float GetAxis(string axisName) { return GetAxisRaw(axisName); }
         public static float GetAxisRaw(string axisName) { return s_axes.TryGetValue(axisName, out float v) ? v : 0f; }
-        public static bool anyKey { get { InputFrame.Ensure(); return s_keys.AnyHeld || s_buttons.AnyHeld; } }
         public static bool anyKeyDown { get { InputFrame.Ensure(); return s_keys.AnyDown || s_buttons.AnyDown; } }
         public static Vector3 mousePosition => s_mousePosition;
-        public static string[] GetJoystickNames() { return s_joystickNames.ToArray(); }
-        /// <summary>Unity: resets all input (keys, buttons, axes) to neutral.</summary>
-        public static void ResetInputAxes() { s_keys.Clear(); s_buttons.Clear(); s_axes.Clear(); }
 
         internal static void BeginFrame() { s_keys.BeginFrame(null); s_buttons.BeginFrame(null); }
-
-        // Unity's key names for the string overloads ("a", "1", "space", "left shift", "up", "[1]", "f1", "mouse 0", "joystick 1 button 0").
-        static KeyCode KeyFromName(string name)
-        {
-            string n = (name ?? "").Trim().ToLowerInvariant();
-            if (n.Length == 1 && n[0] >= 'a' && n[0] <= 'z') return (KeyCode)n[0];
-            if (n.Length == 1 && n[0] >= '0' && n[0] <= '9') return KeyCode.Alpha0 + (n[0] - '0');
-            if (n.Length == 3 && n[0] == '[' && n[2] == ']' && char.IsDigit(n[1])) return KeyCode.Keypad0 + (n[1] - '0');
-            switch (n)
-            {
-                case "space": return KeyCode.Space; case "return": case "enter": return KeyCode.Return;
-                case "escape": return KeyCode.Escape; case "tab": return KeyCode.Tab; case "backspace": return KeyCode.Backspace;
-                case "delete": return KeyCode.Delete; case "insert": return KeyCode.Insert; case "home": return KeyCode.Home;
-                case "end": return KeyCode.End; case "page up": return KeyCode.PageUp; case "page down": return KeyCode.PageDown;
-                case "up": return KeyCode.UpArrow; case "down": return KeyCode.DownArrow;
-                case "left": return KeyCode.LeftArrow; case "right": return KeyCode.RightArrow;
-                case "left shift": return KeyCode.LeftShift; case "right shift": return KeyCode.RightShift;
-                case "left ctrl": return KeyCode.LeftControl; case "right ctrl": return KeyCode.RightControl;
-                case "left alt": return KeyCode.LeftAlt; case "right alt": return KeyCode.RightAlt;
-                case "left cmd": return KeyCode.LeftCommand; case "right cmd": return KeyCode.RightCommand;
-            }
-            if (n.StartsWith("f") && int.TryParse(n.Substring(1), out int f) && f >= 1 && f <= 15) return KeyCode.F1 + (f - 1);
-            if (n.StartsWith("mouse ") && int.TryParse(n.Substring(6), out int m) && m >= 0 && m <= 6) return KeyCode.Mouse0 + m;
-            if (n.StartsWith("joystick button ") && int.TryParse(n.Substring(16), out int b) && b >= 0 && b < 20) return KeyCode.JoystickButton0 + b;
-            string[] p = n.Split(' ');
-            if (p.Length == 4 && p[0] == "joystick" && p[2] == "button" && int.TryParse(p[1], out int j) && int.TryParse(p[3], out int jb)
-                && j >= 1 && j <= 8 && jb >= 0 && jb < 20) return KeyCode.Joystick1Button0 + (j - 1) * 20 + jb;
-            throw new ArgumentException("Input Key named: " + name + " is unknown");
-        }
     }
 
     /// <summary>Per-frame held/down/up state for keys, buttons or actions: what is held is fixed at the start of each frame.</summary>
@@ -142,11 +93,8 @@ namespace UnityEngine
         public void Tap(T k) { m_taps.Add(k); }
         public void Hold(T k) { m_holding.Add(k); m_taps.Add(k); }
         public void Release(T k) { m_holding.Remove(k); }
-        public void Clear() { m_holding.Clear(); m_taps.Clear(); m_now.Clear(); m_prev.Clear(); }
         public bool IsHeld(T k) { return m_now.Contains(k); }
         public bool IsDown(T k) { return m_now.Contains(k) && !m_prev.Contains(k); }
-        public bool IsUp(T k) { return !m_now.Contains(k) && m_prev.Contains(k); }
-        public bool AnyHeld => m_now.Count > 0;
         public IEnumerable<T> HeldNow => m_now;
         public bool AnyDown { get { foreach (T k in m_now) if (!m_prev.Contains(k)) return true; return false; } }
 

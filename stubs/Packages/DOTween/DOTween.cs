@@ -139,7 +139,6 @@ namespace DG.Tweening
 
         public Sequence Append(Tween t) { return Insert(m_end, t); }
         public Sequence Join(Tween t) { return Insert(m_lastStart, t); }
-        public Sequence AppendInterval(float interval) { m_end += Math.Max(0f, interval); m_lastStart = m_end; return this; }
         public Sequence Insert(float atPosition, Tween t)
         {
             if (t == null || t.nested || t == this) return this;
@@ -165,17 +164,12 @@ namespace DG.Tweening
     {
         public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.ease = ease == Ease.Unset ? DOTween.defaultEaseType : ease; t.easeCurve = null; return t; }
         public static T SetEase<T>(this T t, AnimationCurve animCurve) where T : Tween { t.ease = Ease.INTERNAL_Custom; t.easeCurve = animCurve; return t; }
-        public static T SetDelay<T>(this T t, float delay) where T : Tween { t.delay = Math.Max(0f, delay); return t; }
-        public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
     }
 
     public static class TweenExtensions
     {
         public static T Play<T>(this T t) where T : Tween { if (t.active && !t.nested) t.playing = true; return t; }
         public static T Pause<T>(this T t) where T : Tween { if (t.active && !t.nested) t.playing = false; return t; }
-        public static void Kill(this Tween t, bool complete = false) { t.Kill(complete); }
-        public static bool IsActive(this Tween t) { return t.active; }
-        public static bool IsPlaying(this Tween t) { return t.active && t.playing && !t.completed; }
     }
 
     public static class ShortcutExtensions

@@ -20,7 +20,6 @@ namespace Rewired
         public string name { get; }
         public string descriptiveName { get; }
         public int categoryId { get; }
-        public bool userAssignable => true;
     }
 
     /// <summary>A map category; every category is user-assignable (Rewired's default, no editor data says otherwise).</summary>
@@ -111,7 +110,6 @@ namespace Rewired
         public ModifierKeyFlags modifierKeyFlags { get; }
         public Pole axisContribution { get; }
         public bool invert { get; }
-        public string actionDescriptiveName => ReInput.mapping.GetAction(actionId)?.descriptiveName;
         public string elementIdentifierName
         {
             get
@@ -199,7 +197,6 @@ namespace Rewired
         public int elementMapId { get; }
         public int controllerMapId { get; }
         public ControllerType controllerType { get; }
-        public bool isConflict => true;
     }
 
     /// <summary>A controller map: the bindings of one controller in one category and layout.</summary>
@@ -220,20 +217,11 @@ namespace Rewired
         public int layoutId { get; }
         public bool enabled { get; set; }
         public Guid hardwareGuid { get; internal set; }
-        public string name => (ReInput.mapping.GetMapCategory(categoryId)?.name ?? categoryId.ToString()) + " " + (ReInput.mapping.GetLayout(controllerType, layoutId)?.name ?? layoutId.ToString());
         public Controller controller => m_controller ?? ReInput.controllers.GetController(controllerType, 0);
         public IEnumerable<ActionElementMap> AllMaps => m_elements.ToList();
-        public int elementMapCount => m_elements.Count;
 
         public IEnumerable<ActionElementMap> ElementMapsWithAction(int actionId) { return m_elements.Where(e => e.actionId == actionId).ToList(); }
-        public IEnumerable<ActionElementMap> ElementMapsWithAction(string actionName)
-        {
-            InputAction a = ReInput.mapping.GetAction(actionName);
-            return a == null ? Enumerable.Empty<ActionElementMap>() : ElementMapsWithAction(a.id);
-        }
-        public ActionElementMap GetElementMap(int elementMapId) { return m_elements.FirstOrDefault(e => e.id == elementMapId); }
         public bool DeleteElementMap(int elementMapId) { return m_elements.RemoveAll(e => e.id == elementMapId) > 0; }
-        public void ClearElementMaps() { m_elements.Clear(); }
 
         /// <summary>Adds a binding; with an elementMapId of an existing binding, that binding is replaced.</summary>
         public ActionElementMap CreateElementMap(ElementAssignment elementAssignment)
@@ -243,7 +231,6 @@ namespace Rewired
             m_elements.Add(aem);
             return aem;
         }
-        public ActionElementMap ReplaceOrCreateElementMap(ElementAssignment elementAssignment) { return CreateElementMap(elementAssignment); }
 
         public bool DoesElementAssignmentConflict(ActionElementMap elementMap)
         {
@@ -251,7 +238,6 @@ namespace Rewired
             ElementAssignment a = elementMap.ToAssignment();
             return m_elements.Any(e => e != elementMap && e.id != elementMap.id && e.SameElement(a));
         }
-        public bool DoesElementAssignmentConflict(ElementAssignment elementAssignment) { return ElementAssignmentConflicts(elementAssignment).Any(); }
         internal IEnumerable<ActionElementMap> ElementAssignmentConflicts(ElementAssignment a)
         {
             return m_elements.Where(e => e.id != a.elementMapId && e.SameElement(a)).ToList();
@@ -311,10 +297,6 @@ namespace Rewired
     {
         internal ControllerMapSaveData(ControllerMap map) { this.map = map; }
         public ControllerMap map { get; }
-        public ControllerType controllerType => map.controllerType;
-        public int controllerId => map.controllerId;
-        public Guid joystickHardwareTypeGuid => map.hardwareGuid;
-        public string ToJsonString() { return map.ToJsonString(); }
     }
 
     public sealed class PlayerSaveData
@@ -324,8 +306,6 @@ namespace Rewired
         internal PlayerSaveData(int playerId, List<ControllerMapSaveData> maps, List<InputBehavior> behaviors) { this.playerId = playerId; m_maps = maps; m_behaviors = behaviors; }
         public int playerId { get; }
         public IEnumerable<ControllerMapSaveData> AllControllerMapSaveData => m_maps;
-        public int controllerMapCount => m_maps.Count;
-        public IEnumerable<InputBehavior> inputBehaviors => m_behaviors;
     }
 
     /// <summary>Rewired's layout manager: Apply() enables, in the player's maps, the layouts that the enabled rule sets name

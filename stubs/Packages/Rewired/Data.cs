@@ -23,8 +23,6 @@ namespace Rewired.Data
         protected abstract void OnControllerDisconnected(ControllerStatusChangedEventArgs args);
 
         internal void StandInInitialize() { OnInitialize(); }
-        internal void StandInConnected(ControllerStatusChangedEventArgs args) { OnControllerConnected(args); }
-        internal void StandInDisconnected(ControllerStatusChangedEventArgs args) { OnControllerDisconnected(args); }
     }
 }
 

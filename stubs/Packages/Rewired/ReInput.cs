@@ -63,21 +63,12 @@ namespace Rewired
 
         static void BeginFrame() { players.BeginFrame(); }
 
-        internal static void RaiseConnected(Controller c, bool connected)
-        {
-            ControllerStatusChangedEventArgs args = new ControllerStatusChangedEventArgs(c.name, c.id, c.type);
-            UserDataStore store = s_userDataStore is object && s_userDataStore ? s_userDataStore : null;
-            if (connected) { store?.StandInConnected(args); ControllerConnectedEvent?.Invoke(args); }
-            else { store?.StandInDisconnected(args); ControllerDisconnectedEvent?.Invoke(args); }
-        }
-
         public sealed class PlayerHelper
         {
             readonly List<Player> m_players = new List<Player>();
             Player m_system;
             internal PlayerHelper() { }
             List<Player> All { get { if (m_players.Count == 0) m_players.Add(new Player(0, "Player0")); return m_players; } }
-            public int playerCount => All.Count;
             public Player GetPlayer(int playerId)
             {
                 Ensure();
@@ -86,9 +77,6 @@ namespace Rewired
                 Debug.LogError("Rewired: no player with id " + playerId);
                 return null;
             }
-            public Player GetPlayer(string name) { Ensure(); return All.FirstOrDefault(p => p.name == name); }
-            public IList<Player> GetPlayers() { Ensure(); return All.AsReadOnly(); }
-            public IList<Player> Players => GetPlayers();
             public Player SystemPlayer { get { if (m_system == null) m_system = new Player(9999999, "SystemPlayer"); return m_system; } }
             internal void BeginFrame() { foreach (Player p in All) p.BeginFrame(); m_system?.BeginFrame(); }
             internal void ResetAll() { m_players.Clear(); m_system = null; }
@@ -104,7 +92,6 @@ namespace Rewired
             public Mouse Mouse => m_mouse ?? (m_mouse = new Mouse());
             public int joystickCount => m_joysticks.Count;
             public IList<Joystick> Joysticks => m_joysticks.AsReadOnly();
-            public int controllerCount => 2 + m_joysticks.Count;
             public IEnumerable<Controller> Controllers { get { yield return Keyboard; yield return Mouse; foreach (Joystick j in m_joysticks) yield return j; } }
             public Controller GetController(ControllerType controllerType, int controllerId)
             {
@@ -115,30 +102,6 @@ namespace Rewired
                     case ControllerType.Joystick: return m_joysticks.FirstOrDefault(j => j.id == controllerId);
                     default: return null;
                 }
-            }
-            public T GetController<T>(int controllerId) where T : Controller { return Controllers.OfType<T>().FirstOrDefault(c => c.id == controllerId); }
-            public IEnumerable<Controller> GetControllers(ControllerType controllerType) { return Controllers.Where(c => c.type == controllerType); }
-
-            /// <summary>Stand-in: plugs in a joystick (assigned to player 0); raises ControllerConnectedEvent. Its buttons are the
-            /// keys JoystickButtonN / Joystick{k}ButtonN held through UnityEngine.Input.</summary>
-            public Joystick ConnectJoystick(string name, Guid hardwareTypeGuid)
-            {
-                Ensure();
-                Joystick j = new Joystick(m_nextJoystickId++, name, hardwareTypeGuid);
-                m_joysticks.Add(j);
-                Input.SetJoystickNames(m_joysticks.Select(x => x.name));
-                RaiseConnected(j, true);
-                return j;
-            }
-            /// <summary>Stand-in: unplugs a joystick; its maps leave the players; raises ControllerDisconnectedEvent.</summary>
-            public void DisconnectJoystick(int joystickId)
-            {
-                Joystick j = m_joysticks.FirstOrDefault(x => x.id == joystickId);
-                if (j == null) return;
-                m_joysticks.Remove(j);
-                Input.SetJoystickNames(m_joysticks.Select(x => x.name));
-                foreach (Player p in players.GetPlayers()) p.controllers.maps.RemoveAllMaps(j);
-                RaiseConnected(j, false);
             }
             internal int JoystickIndex(Joystick j) { return m_joysticks.IndexOf(j); }
             internal void ResetAll() { m_joysticks.Clear(); m_nextJoystickId = 0; Input.SetJoystickNames(new string[0]); }
@@ -152,28 +115,13 @@ namespace Rewired
             public IList<InputAction> Actions => RewiredCatalog.Actions;
             public IList<InputMapCategory> MapCategories => RewiredCatalog.Categories;
             public IEnumerable<InputAction> ActionsInCategory(int categoryId) { return RewiredCatalog.Actions.Where(a => a.categoryId == categoryId); }
-            public IEnumerable<InputAction> ActionsInCategory(string categoryName)
-            {
-                InputMapCategory c = GetMapCategory(categoryName);
-                return c == null ? Enumerable.Empty<InputAction>() : ActionsInCategory(c.id);
-            }
             public InputAction GetAction(int actionId) { return RewiredCatalog.Actions.FirstOrDefault(a => a.id == actionId); }
-            public InputAction GetAction(string actionName) { return RewiredCatalog.Actions.FirstOrDefault(a => a.name == actionName); }
             public InputMapCategory GetMapCategory(int categoryId) { return RewiredCatalog.Categories.FirstOrDefault(c => c.id == categoryId); }
-            public InputMapCategory GetMapCategory(string name) { return RewiredCatalog.Categories.FirstOrDefault(c => c.name == name); }
             public IList<InputLayout> MapLayouts(ControllerType controllerType) { return RewiredCatalog.Layouts(controllerType); }
             public InputLayout GetLayout(ControllerType controllerType, int layoutId) { return MapLayouts(controllerType).FirstOrDefault(l => l.id == layoutId); }
 
             /// <summary>A fresh copy of the layout rule set from the editor data (RewiredConsts.LayoutManagerRuleSet).</summary>
             public ControllerMapLayoutManager.RuleSet GetControllerMapLayoutManagerRuleSetInstance(int ruleSetId) { return RewiredCatalog.RuleSet(ruleSetId); }
-
-            /// <summary>Stand-in: registers a default controller map (what Rewired's editor data would hold) for its controller
-            /// type, category and layout; replaces an earlier one.</summary>
-            public void SetDefaultMap(ControllerMap map)
-            {
-                m_defaultMaps.RemoveAll(m => m.controllerType == map.controllerType && m.categoryId == map.categoryId && m.layoutId == map.layoutId);
-                m_defaultMaps.Add(map.Clone());
-            }
 
             /// <summary>A new instance of the default map for the controller, category and layout: the registered default, else an
             /// empty map; null when the category or layout does not exist.</summary>
@@ -212,12 +160,7 @@ namespace Rewired
 
     public sealed class ControllerStatusChangedEventArgs : EventArgs
     {
-        public ControllerStatusChangedEventArgs(string name, int controllerId, ControllerType controllerType)
-        { this.name = name; this.controllerId = controllerId; this.controllerType = controllerType; }
-        public string name { get; }
-        public int controllerId { get; }
         public ControllerType controllerType { get; }
-        public Controller controller => ReInput.controllers.GetController(controllerType, controllerId);
     }
 
     public struct ControllerIdentifier
@@ -338,24 +281,10 @@ namespace Rewired
         public void Hold(int actionId) { ReInput.Ensure(); m_actions.Hold(actionId); controllers.lastActive = ReInput.controllers.Keyboard; }
         /// <summary>Stand-in: releases a held action; GetButtonUp answers true in the next frame.</summary>
         public void Release(int actionId) { ReInput.Ensure(); m_actions.Release(actionId); }
-        /// <summary>Stand-in: sets an axis value (-1..1) for the action until set again (0 to let go).</summary>
-        public void SetAxis(int actionId, float value) { ReInput.Ensure(); m_axisSet[actionId] = Mathf.Clamp(value, -1f, 1f); }
-        public void Press(string actionName) { Press(ActionId(actionName)); }
-        public void Hold(string actionName) { Hold(ActionId(actionName)); }
-        public void Release(string actionName) { Release(ActionId(actionName)); }
-        public void SetAxis(string actionName, float value) { SetAxis(ActionId(actionName), value); }
 
         // ---- Rewired's API ----
         public bool GetButton(int actionId) { ReInput.Ensure(); return m_actions.IsHeld(actionId); }
         public bool GetButtonDown(int actionId) { ReInput.Ensure(); return m_actions.IsDown(actionId); }
-        public bool GetButtonUp(int actionId) { ReInput.Ensure(); return m_actions.IsUp(actionId); }
-        public float GetAxis(int actionId) { ReInput.Ensure(); return m_axisNow.TryGetValue(actionId, out float v) ? v : 0f; }
-        public float GetAxisRaw(int actionId) { return GetAxis(actionId); }
-        public bool GetButton(string actionName) { return GetButton(ActionId(actionName)); }
-        public bool GetButtonDown(string actionName) { return GetButtonDown(ActionId(actionName)); }
-        public bool GetButtonUp(string actionName) { return GetButtonUp(ActionId(actionName)); }
-        public float GetAxis(string actionName) { return GetAxis(ActionId(actionName)); }
-        public float GetAxisRaw(string actionName) { return GetAxisRaw(ActionId(actionName)); }
 
         /// <summary>The player's maps to save (only the user-assignable categories' if asked).</summary>
         public PlayerSaveData GetSaveData(bool userAssignableMapsOnly)
@@ -368,13 +297,6 @@ namespace Rewired
                 list.Add(new ControllerMapSaveData(m));
             }
             return new PlayerSaveData(id, list, Behaviors);
-        }
-
-        static int ActionId(string actionName)
-        {
-            InputAction a = ReInput.mapping.GetAction(actionName);
-            if (a == null) throw new ArgumentException("Rewired: no action named " + actionName);
-            return a.id;
         }
 
         internal void BeginFrame()
@@ -421,13 +343,8 @@ namespace Rewired
             internal Controller lastActive;
             internal ControllerHelper(Player player) { m_player = player; maps = new MapHelper(player); }
             public MapHelper maps { get; }
-            public bool hasKeyboard => true;
-            public bool hasMouse => true;
-            public Keyboard Keyboard => ReInput.controllers.Keyboard;
-            public Mouse Mouse => ReInput.controllers.Mouse;
             public int joystickCount => ReInput.controllers.joystickCount;
             public IList<Joystick> Joysticks => ReInput.controllers.Joysticks;
-            public int controllerCount => ReInput.controllers.controllerCount;
             public IEnumerable<Controller> Controllers => ReInput.controllers.Controllers;
             public Controller GetController(ControllerType controllerType, int controllerId) { return ReInput.controllers.GetController(controllerType, controllerId); }
             /// <summary>The controller that gave input last (a key bound in one of the player's maps going down, or the keyboard
@@ -451,7 +368,6 @@ namespace Rewired
                 {
                     return m_maps.FirstOrDefault(m => m.controllerType == controllerType && m.controllerId == controllerId && m.categoryId == categoryId && m.layoutId == layoutId);
                 }
-                public ControllerMap GetMap(int mapId) { return m_maps.FirstOrDefault(m => m.id == mapId); }
 
                 /// <summary>Adds the map for the controller; a map already there with the same category and layout is replaced.</summary>
                 public void AddMap(Controller controller, ControllerMap map, bool isEnabled)
@@ -462,12 +378,10 @@ namespace Rewired
                     map.enabled = isEnabled;
                     m_maps.Add(map);
                 }
-                public void AddMap(Controller controller, ControllerMap map) { AddMap(controller, map, true); }
                 public bool RemoveMap(ControllerType controllerType, int controllerId, int mapId)
                 {
                     return m_maps.RemoveAll(m => m.controllerType == controllerType && m.controllerId == controllerId && m.id == mapId) > 0;
                 }
-                internal void RemoveAllMaps(Controller controller) { m_maps.RemoveAll(m => m.controllerType == controller.type && m.controllerId == controller.id); }
 
                 /// <summary>Loads the default map (mapping.GetControllerMapInstance) for the controller, category and layout, replacing the player's.</summary>
                 public void LoadMap(ControllerType controllerType, int controllerId, int categoryId, int layoutId, bool startEnabled = true)
@@ -481,12 +395,6 @@ namespace Rewired
                 {
                     return m_maps.Where(m => !skipDisabledMaps || m.enabled).SelectMany(m => m.ElementMapsWithAction(actionId)).ToList();
                 }
-                public IEnumerable<ActionElementMap> ElementMapsWithAction(ControllerType controllerType, int actionId, bool skipDisabledMaps)
-                {
-                    return m_maps.Where(m => m.controllerType == controllerType && (!skipDisabledMaps || m.enabled)).SelectMany(m => m.ElementMapsWithAction(actionId)).ToList();
-                }
-                public void SetMapsEnabled(bool state, int categoryId) { foreach (ControllerMap m in m_maps) if (m.categoryId == categoryId) m.enabled = state; }
-                public void SetAllMapsEnabled(bool state) { foreach (ControllerMap m in m_maps) m.enabled = state; }
             }
         }
     }

@@ -15,10 +15,6 @@ namespace Steamworks
         public override bool Equals(object other) { return other is AppId_t a && Equals(a); }
         public override int GetHashCode() { return m_AppId.GetHashCode(); }
         public override string ToString() { return m_AppId.ToString(); }
-        public static bool operator ==(AppId_t x, AppId_t y) { return x.m_AppId == y.m_AppId; }
-        public static bool operator !=(AppId_t x, AppId_t y) { return !(x == y); }
-        public static explicit operator AppId_t(uint value) { return new AppId_t(value); }
-        public static explicit operator uint(AppId_t that) { return that.m_AppId; }
     }
 
     public enum EOverlayToStoreFlag { k_EOverlayToStoreFlag_None = 0, k_EOverlayToStoreFlag_AddToCart = 1, k_EOverlayToStoreFlag_AddToCartAndShow = 2 }
@@ -36,9 +32,7 @@ namespace Steamworks
         public static bool GetAchievement(string pchName, out bool pbAchieved) { pbAchieved = pchName != null && s_achieved.Contains(pchName); return !string.IsNullOrEmpty(pchName); }
         /// <summary>False (and 0) for a stat that was never set: the stat definitions live on Steam's servers.</summary>
         public static bool GetStat(string pchName, out int pData) { pData = 0; return pchName != null && s_intStats.TryGetValue(pchName, out pData); }
-        public static bool GetStat(string pchName, out float pData) { pData = 0f; return pchName != null && s_floatStats.TryGetValue(pchName, out pData); }
         public static bool SetStat(string pchName, int nData) { if (string.IsNullOrEmpty(pchName)) return false; s_intStats[pchName] = nData; return true; }
-        public static bool SetStat(string pchName, float fData) { if (string.IsNullOrEmpty(pchName)) return false; s_floatStats[pchName] = fData; return true; }
         /// <summary>Nothing to upload to: the values stay in memory.</summary>
         public static bool StoreStats() { return true; }
         /// <summary>The progress limits set with SetAchievementProgressLimits; false (0, 0) otherwise — they live on Steam's servers.</summary>
@@ -48,10 +42,6 @@ namespace Steamworks
             if (pchName == null || !s_limits.TryGetValue(pchName, out KeyValuePair<int, int> l)) return false;
             pnMinProgress = l.Key; pnMaxProgress = l.Value; return true;
         }
-        /// <summary>Stand-in: the progress limits of an achievement (what Steam's server-side definition would say).</summary>
-        public static void SetAchievementProgressLimits(string pchName, int minProgress, int maxProgress) { s_limits[pchName] = new KeyValuePair<int, int>(minProgress, maxProgress); }
-        /// <summary>Clears all stats (and the achievements too if asked).</summary>
-        public static bool ResetAllStats(bool bAchievementsToo) { s_intStats.Clear(); s_floatStats.Clear(); if (bAchievementsToo) s_achieved.Clear(); return true; }
     }
 
     public static class SteamApps

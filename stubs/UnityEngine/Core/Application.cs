@@ -21,11 +21,7 @@ namespace UnityEngine
     public static partial class Application
     {
         public static bool isPlaying => true;
-        public static bool isEditor => false;
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static string version => "1.0";
-        public static string productName => "Lucky Tower";
-        public static string companyName => "Lucky Tower";
         public static int targetFrameRate { get; set; } = -1;
 
         public static string persistentDataPath
@@ -45,11 +41,9 @@ namespace UnityEngine
                 return Path.Combine(persistentDataPath, "StreamingAssets");
             }
         }
-        public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
 
         /// <summary>Ends the game: OnApplicationQuit at the end of the frame, then EngineLoop.QuitRequested.</summary>
         public static void Quit() { EngineLoop.RequestQuit(); }
-        public static void Quit(int exitCode) { EngineLoop.RequestQuit(); }
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
 
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
@@ -102,7 +96,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue) { return Get(key, "string") ?? defaultValue; }
         public static bool HasKey(string key) { return key != null && Entries.ContainsKey(key); }
         public static void DeleteKey(string key) { if (Entries.Remove(key)) s_dirty = true; }
-        public static void DeleteAll() { Entries.Clear(); s_dirty = true; }
         public static void Save() { if (s_entries != null) Write(); }
 
         internal static void Flush() { if (s_dirty) Write(); }

@@ -25,9 +25,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() { return m_gameObject.GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_gameObject.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return m_gameObject.GetComponentInParent<T>(false); }
-        public T GetComponentInParent<T>(bool includeInactive) { return m_gameObject.GetComponentInParent<T>(includeInactive); }
-        public T[] GetComponentsInParent<T>() { return m_gameObject.GetComponentsInParent<T>(false); }
-        public T[] GetComponentsInParent<T>(bool includeInactive) { return m_gameObject.GetComponentsInParent<T>(includeInactive); }
         public bool TryGetComponent<T>(out T component) { return m_gameObject.TryGetComponent(out component); }
     }
 
@@ -67,8 +64,6 @@ namespace UnityEngine
             return c;
         }
         public void StopCoroutine(Coroutine routine) { Coroutines.Stop(this, routine); }
-        public void StopCoroutine(IEnumerator routine) { Coroutines.Stop(this, routine); }
-        public void StopCoroutine(string methodName) { Coroutines.Stop(this, methodName); }
         public void StopAllCoroutines() { Coroutines.StopAll(this); }
 
         public void Invoke(string methodName, float time) { Invokes.Add(this, methodName, time, -1f); }
@@ -78,10 +73,6 @@ namespace UnityEngine
             Invokes.Add(this, methodName, time, repeatRate == 0f ? -1f : repeatRate);
         }
         public void CancelInvoke() { Invokes.CancelAll(this); }
-        public void CancelInvoke(string methodName) { Invokes.Cancel(this, methodName); }
-        public bool IsInvoking(string methodName) { return Invokes.IsInvoking(this, methodName); }
-        public bool IsInvoking() { return Invokes.IsInvoking(this, null); }
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public partial class ScriptableObject : Object

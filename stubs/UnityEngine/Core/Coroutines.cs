@@ -63,7 +63,6 @@ namespace UnityEngine
     public sealed partial class WaitWhile : CustomYieldInstruction
     {
         readonly Func<bool> m_predicate;
-        public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
         public override bool keepWaiting => m_predicate();
     }
 
@@ -165,14 +164,6 @@ namespace UnityEngine
         {
             if (routine != null && routine.m_owner == owner) Finish(routine);
         }
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine c in s_all.ToArray()) if (c.m_owner == owner && !c.m_done && c.m_routine == routine) Finish(c);
-        }
-        internal static void Stop(MonoBehaviour owner, string methodName)
-        {
-            foreach (Coroutine c in s_all.ToArray()) if (c.m_owner == owner && !c.m_done && c.m_methodName == methodName) Finish(c);
-        }
         internal static void StopAll(MonoBehaviour owner)
         {
             if (owner.m_routineCount <= 0) return;
@@ -200,11 +191,6 @@ namespace UnityEngine
             if (s_entries.Count == 0) return;
             foreach (Entry e in s_entries) if (e.owner == owner) e.cancelled = true;
             s_entries.RemoveAll(e => e.cancelled);
-        }
-        internal static bool IsInvoking(MonoBehaviour owner, string name)
-        {
-            foreach (Entry e in s_entries) if (e.owner == owner && !e.cancelled && (name == null || e.name == name)) return true;
-            return false;
         }
         internal static void Run()
         {

@@ -16,10 +16,6 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true) { }
-        public GameObject(string name, params Type[] components) : this(name, true)
-        {
-            foreach (Type t in components) AddComponent(t);
-        }
         internal GameObject(string name, bool withTransform, Type transformType = null)
         {
             SetName(name);
@@ -33,9 +29,6 @@ namespace UnityEngine
             m_transform = t;
             m_components.Insert(0, t);
         }
-
-        /// <summary>Stand-in API: a prefab asset root (or a child of one): it lives in no scene and gets no messages; Instantiate makes live copies.</summary>
-        public static GameObject CreatePrefab(string name) { return CreatePrefab(name, null); }
         /// <summary>Stand-in API: a prefab asset GameObject under an asset parent (null: a new asset root).</summary>
         public static GameObject CreatePrefab(string name, Transform parent)
         {
@@ -111,14 +104,6 @@ namespace UnityEngine
             }
             return default(T);
         }
-        public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var l = new List<T>();
-            for (Transform t = m_transform; t != null; t = t.m_parent)
-                if (includeInactive || t.m_gameObject.activeInHierarchy) Collect(t.m_gameObject, typeof(T), l);
-            return l.ToArray();
-        }
 
         static void Collect<T>(GameObject go, Type type, List<T> into)
         {
@@ -161,17 +146,6 @@ namespace UnityEngine
                 if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
             }
             return null;
-        }
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (GameObject go in Engine.s_gameObjects.ToArray()) if (Engine.LiveAndActive(go) && go.m_tag == tag) return go;
-            return null;
-        }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var l = new List<GameObject>();
-            foreach (GameObject go in Engine.s_gameObjects.ToArray()) if (Engine.LiveAndActive(go) && go.m_tag == tag) l.Add(go);
-            return l.ToArray();
         }
         #endregion
     }

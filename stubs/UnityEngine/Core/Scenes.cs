@@ -19,14 +19,7 @@ namespace UnityEngine
         float m_progress;
         Action<AsyncOperation> m_completed;
         public bool isDone => m_isDone;
-        public float progress => m_progress;
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed
-        {
-            add { if (m_isDone) value?.Invoke(this); else m_completed += value; }
-            remove { m_completed -= value; }
-        }
         internal void SetProgress(float p) { m_progress = p; }
         internal void Complete()
         {
@@ -53,21 +46,9 @@ namespace UnityEngine.SceneManagement
         public string name => Data?.name;
         public int buildIndex => Data?.buildIndex ?? -1;
         public bool isLoaded => Data?.isLoaded ?? false;
-        public int rootCount => GetRootGameObjects().Length;
-        public bool IsValid() { return Data != null; }
-        public GameObject[] GetRootGameObjects()
-        {
-            var roots = new List<GameObject>();
-            if (Data == null) return roots.ToArray();
-            foreach (GameObject go in Engine.s_gameObjects.ToArray())
-                if (!go.m_destroyed && !go.m_isAsset && go.m_transform.m_parent == null && go.m_sceneHandle == m_handle) roots.Add(go);
-            return roots.ToArray();
-        }
         public bool Equals(Scene other) { return m_handle == other.m_handle; }
         public override bool Equals(object obj) { return obj is Scene s && Equals(s); }
         public override int GetHashCode() { return m_handle; }
-        public static bool operator ==(Scene a, Scene b) { return a.m_handle == b.m_handle; }
-        public static bool operator !=(Scene a, Scene b) { return a.m_handle != b.m_handle; }
         public override string ToString() { return name ?? "(invalid scene)"; }
     }
 
@@ -106,20 +87,11 @@ namespace UnityEngine.SceneManagement
             if (Engine.s_assetScope > 0) return 0;
             return s_building != null ? s_building.handle : s_activeHandle;
         }
-
-        public static int sceneCount => s_loaded.Count;
         public static Scene GetActiveScene() { return new Scene(s_activeHandle); }
         public static Scene GetSceneByName(string name)
         {
             foreach (SceneData d in s_loaded) if (d.name == name) return new Scene(d.handle);
             return default(Scene);
-        }
-        public static bool SetActiveScene(Scene scene)
-        {
-            SceneData d = scene.Data;
-            if (d == null || !d.isLoaded || d.handle == DontDestroyOnLoadHandle) { Debug.LogError("SceneManager.SetActiveScene failed; scene is not loaded and therefore cannot be set active"); return false; }
-            SetActive(d.handle);
-            return true;
         }
         static void SetActive(int handle)
         {

@@ -37,10 +37,7 @@ namespace UnityEngine
         }
         public Vector3 eulerAngles { get { return M.ToEuler(rotation); } set { rotation = M.Euler(value); } }
         public Vector3 lossyScale => m_parent == null ? m_localScale : M.Scale(m_parent.lossyScale, m_localScale);
-
-        public Vector3 right { get { return M.Rotate(rotation, new Vector3(1, 0, 0)); } set { rotation = M.FromToRotation(new Vector3(1, 0, 0), value); } }
         public Vector3 up { get { return M.Rotate(rotation, new Vector3(0, 1, 0)); } set { rotation = M.FromToRotation(new Vector3(0, 1, 0), value); } }
-        public Vector3 forward { get { return M.Rotate(rotation, new Vector3(0, 0, 1)); } set { rotation = M.LookRotation(value, new Vector3(0, 1, 0)); } }
 
         public Matrix4x4 localToWorldMatrix
         {
@@ -65,21 +62,17 @@ namespace UnityEngine
             Vector3 local = M.Add(m_localPosition, M.Rotate(m_localRotation, M.Scale(m_localScale, p)));
             return m_parent == null ? local : m_parent.TransformPoint(local);
         }
-        public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             Vector3 inParent = m_parent == null ? p : m_parent.InverseTransformPoint(p);
             return M.InvScale(M.Rotate(M.Inverse(m_localRotation), M.Sub(inParent, m_localPosition)), m_localScale);
         }
-        public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
         public Vector3 TransformDirection(Vector3 d) { return M.Rotate(rotation, d); }
-        public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
         public Vector3 InverseTransformDirection(Vector3 d) { return M.Rotate(M.Inverse(rotation), d); }
 
         public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
         public void Translate(Vector3 translation, Space relativeTo) { position = M.Add(position, relativeTo == Space.World ? translation : TransformDirection(translation)); }
         public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
-        public void Translate(float x, float y, float z, Space relativeTo) { Translate(new Vector3(x, y, z), relativeTo); }
 
         public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
         public void Rotate(Vector3 eulers, Space relativeTo)
@@ -89,18 +82,12 @@ namespace UnityEngine
             else rotation = M.Mul(q, rotation);
         }
         public void Rotate(float xAngle, float yAngle, float zAngle) { Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self); }
-        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo) { Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo); }
-        public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
         public void Rotate(Vector3 axis, float angle, Space relativeTo)
         {
             Quaternion q = M.AngleAxis(angle, axis);
             if (relativeTo == Space.Self) localRotation = M.Mul(m_localRotation, q);
             else rotation = M.Mul(q, rotation);
         }
-
-        public void LookAt(Transform target) { if (target != null) LookAt(target.position, new Vector3(0, 1, 0)); }
-        public void LookAt(Transform target, Vector3 worldUp) { if (target != null) LookAt(target.position, worldUp); }
-        public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, new Vector3(0, 1, 0)); }
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {
             Vector3 dir = M.Sub(worldPosition, position);
@@ -110,7 +97,6 @@ namespace UnityEngine
 
         #region Hierarchy
         public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
-        public Transform root { get { Transform t = this; while (t.m_parent != null) t = t.m_parent; return t; } }
         public int childCount => m_children.Count;
         public Transform GetChild(int index)
         {

@@ -25,10 +25,7 @@ namespace UnityEngine
 
         public AnimationCurve() { }
         public AnimationCurve(params Keyframe[] keys) { if (keys != null) { m_Curve.AddRange(keys); Sort(); } }
-
-        public Keyframe[] keys { get => m_Curve.ToArray(); set { m_Curve = new List<Keyframe>(value ?? new Keyframe[0]); Sort(); } }
         public int length => m_Curve.Count;
-        public Keyframe this[int index] => m_Curve[index];
         void Sort() { var sorted = new List<Keyframe>(m_Curve); sorted.Sort((a, b) => a.time.CompareTo(b.time)); m_Curve = sorted; }
 
         // Adds a key with smooth tangents (slope between its neighbours); -1 if a key already sits at that time.
@@ -50,8 +47,6 @@ namespace UnityEngine
             m_Curve.Insert(i, key);
             return i;
         }
-        public int MoveKey(int index, Keyframe key) { m_Curve.RemoveAt(index); int i = AddKey(key); return i; }
-        public void RemoveKey(int index) { m_Curve.RemoveAt(index); }
 
         public float Evaluate(float time)
         {
@@ -76,8 +71,5 @@ namespace UnityEngine
             float slope = (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, slope, slope), new Keyframe(timeEnd, valueEnd, slope, slope));
         }
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-            => timeStart == timeEnd ? new AnimationCurve(new Keyframe(timeStart, valueStart)) : new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
     }
 }

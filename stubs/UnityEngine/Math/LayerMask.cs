@@ -33,7 +33,6 @@ namespace UnityEngine
             s_names[layer] = string.IsNullOrEmpty(layerName) ? null : layerName;
             if (s_names[layer] != null) s_indices[layerName] = layer;
         }
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_names[layer] ?? "" : "";
         // Unknown names are given the next free layer from 8 up; -1 only when the name is empty or all 32 are taken.
         public static int NameToLayer(string layerName)
         {

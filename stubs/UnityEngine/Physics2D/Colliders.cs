@@ -36,9 +36,7 @@ namespace UnityEngine
         public bool usedByComposite { get => m_UsedByComposite; set => m_UsedByComposite = value; }
         public PhysicsMaterial2D sharedMaterial { get => m_Material; set => m_Material = value; }
         public LayerMask excludeLayers { get => m_ExcludeLayers; set => m_ExcludeLayers = value; }
-        public float density { get => m_Density; set => m_Density = value; }
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
-        public CompositeCollider2D composite => m_UsedByComposite && attachedRigidbody != null ? attachedRigidbody.GetComponent<CompositeCollider2D>() : null;
 
         /// <summary>The world box around the collider's shapes (z at the transform).</summary>
         public Bounds bounds
@@ -76,7 +74,6 @@ namespace UnityEngine
         }
         public ColliderDistance2D Distance(Collider2D collider) { return PhysicsWorld2D.Distance(this, collider); }
         public bool IsTouching(Collider2D collider) { return PhysicsWorld2D.Touching(this, collider); }
-        public bool IsTouchingLayers() { return IsTouchingLayers(Physics2D.AllLayers); }
         public bool IsTouchingLayers(int layerMask) { return PhysicsWorld2D.TouchingLayers(this, layerMask); }
         public int OverlapCollider(ContactFilter2D contactFilter, List<Collider2D> results)
         {
@@ -84,7 +81,6 @@ namespace UnityEngine
             results.AddRange(PhysicsWorld2D.OverlapCollider(this, contactFilter));
             return results.Count;
         }
-        public int OverlapCollider(ContactFilter2D contactFilter, Collider2D[] results) { return PhysicsWorld2D.CopyTo(PhysicsWorld2D.OverlapCollider(this, contactFilter), results); }
 
         internal Pose2D Pose() { return Pose2D.Of(transform); }
         internal Aabb2 WorldBox(Pose2D pose, float minX, float minY, float maxX, float maxY)
@@ -99,10 +95,7 @@ namespace UnityEngine
     {
         [SerializeField] Vector2 m_Size = new Vector2(1f, 1f);
         [SerializeField] float m_EdgeRadius;
-        [SerializeField] bool m_AutoTiling;
         public Vector2 size { get => m_Size; set => m_Size = value; }
-        public float edgeRadius { get => m_EdgeRadius; set => m_EdgeRadius = value; }
-        public bool autoTiling { get => m_AutoTiling; set => m_AutoTiling = value; }
         internal override void BuildShapes(List<Shape2D> into, Collider2D owner, Rigidbody2D body)
         {
             float hx = System.Math.Abs(m_Size.x) * 0.5f + m_EdgeRadius, hy = System.Math.Abs(m_Size.y) * 0.5f + m_EdgeRadius;
@@ -129,10 +122,6 @@ namespace UnityEngine
         [SerializeField] float m_EdgeRadius;
         public Vector2[] points { get => (Vector2[])m_Points.Clone(); set => m_Points = value == null ? new Vector2[0] : (Vector2[])value.Clone(); }
         public int pointCount => m_Points.Length;
-        public int edgeCount => System.Math.Max(0, m_Points.Length - 1);
-        public float edgeRadius { get => m_EdgeRadius; set => m_EdgeRadius = value; }
-        public bool SetPoints(List<Vector2> points) { m_Points = points.ToArray(); return true; }
-        public int GetPoints(List<Vector2> points) { points.Clear(); points.AddRange(m_Points); return m_Points.Length; }
         internal override void BuildShapes(List<Shape2D> into, Collider2D owner, Rigidbody2D body)
         {
             Pose2D pose = Pose();
@@ -152,15 +141,6 @@ namespace UnityEngine
     public partial class PolygonCollider2D : Collider2D
     {
         [SerializeField] List<Vector2[]> m_Paths = new List<Vector2[]> { new[] { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) } };
-        public Vector2[] points { get => m_Paths.Count > 0 ? (Vector2[])m_Paths[0].Clone() : new Vector2[0]; set => SetPath(0, value); }
-        public int pathCount { get => m_Paths.Count; set { while (m_Paths.Count < value) m_Paths.Add(new Vector2[0]); if (m_Paths.Count > value) m_Paths.RemoveRange(value, m_Paths.Count - value); } }
-        public int GetTotalPointCount() { int n = 0; foreach (Vector2[] p in m_Paths) n += p.Length; return n; }
-        public Vector2[] GetPath(int index) { return (Vector2[])m_Paths[index].Clone(); }
-        public void SetPath(int index, Vector2[] points)
-        {
-            if (index >= m_Paths.Count) pathCount = index + 1;
-            m_Paths[index] = points == null ? new Vector2[0] : (Vector2[])points.Clone();
-        }
         internal override void BuildShapes(List<Shape2D> into, Collider2D owner, Rigidbody2D body)
         {
             Pose2D pose = Pose();
@@ -182,8 +162,6 @@ namespace UnityEngine
     {
         [SerializeField] CompositeGeometryType m_GeometryType = CompositeGeometryType.Outlines;
         [SerializeField] CompositeGenerationType m_GenerationType = CompositeGenerationType.Synchronous;
-        public CompositeGeometryType geometryType { get => m_GeometryType; set => m_GeometryType = value; }
-        public CompositeGenerationType generationType { get => m_GenerationType; set => m_GenerationType = value; }
         /// <summary>The parts are read live from the source colliders, so there is nothing to rebuild.</summary>
         public void GenerateGeometry() { }
         internal override void BuildShapes(List<Shape2D> into, Collider2D owner, Rigidbody2D body)

@@ -18,8 +18,6 @@ namespace UnityEngine
         public static bool queriesHitTriggers { get; set; } = true;
         public static bool queriesStartInColliders { get; set; } = true;
         public static bool callbacksOnDisable { get; set; } = true;
-        public static bool autoSyncTransforms { get; set; }
-        public static float defaultContactOffset { get => PhysicsWorld2D.c_contactOffset; set { } }
 
         /// <summary>Queries read the transforms directly, so there is nothing to sync.</summary>
         public static void SyncTransforms() { }
@@ -32,20 +30,7 @@ namespace UnityEngine
             var key = new ColliderPair(collider1, collider2);
             if (ignore) PhysicsWorld2D.s_ignored.Add(key); else PhysicsWorld2D.s_ignored.Remove(key);
         }
-        public static bool GetIgnoreCollision(Collider2D collider1, Collider2D collider2) { return PhysicsWorld2D.s_ignored.Contains(new ColliderPair(collider1, collider2)); }
-        public static void IgnoreLayerCollision(int layer1, int layer2) { IgnoreLayerCollision(layer1, layer2, true); }
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore)
-        {
-            int[] m = PhysicsWorld2D.s_layerMasks;
-            if (ignore) { m[layer1 & 31] &= ~(1 << layer2); m[layer2 & 31] &= ~(1 << layer1); }
-            else { m[layer1 & 31] |= 1 << layer2; m[layer2 & 31] |= 1 << layer1; }
-        }
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) { return (PhysicsWorld2D.s_layerMasks[layer1 & 31] & (1 << layer2)) == 0; }
         public static int GetLayerCollisionMask(int layer) { return PhysicsWorld2D.s_layerMasks[layer & 31]; }
-        public static void SetLayerCollisionMask(int layer, int layerMask)
-        {
-            for (int other = 0; other < 32; other++) IgnoreLayerCollision(layer, other, (layerMask & (1 << other)) == 0);
-        }
         #endregion
 
         #region Shape filtering
@@ -162,10 +147,6 @@ namespace UnityEngine
         {
             return First(Cast(origin, 0f, 0f, direction, distance, ByMask(layerMask, minDepth, maxDepth)));
         }
-        public static int Raycast(Vector2 origin, Vector2 direction, ContactFilter2D contactFilter, RaycastHit2D[] results, float distance = float.PositiveInfinity)
-        {
-            return PhysicsWorld2D.CopyTo(Cast(origin, 0f, 0f, direction, distance, ByFilter(contactFilter)), results);
-        }
         public static int Raycast(Vector2 origin, Vector2 direction, ContactFilter2D contactFilter, List<RaycastHit2D> results, float distance = float.PositiveInfinity)
         {
             return Fill(Cast(origin, 0f, 0f, direction, distance, ByFilter(contactFilter)), results);
@@ -177,11 +158,6 @@ namespace UnityEngine
         public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
         {
             return PhysicsWorld2D.CopyTo(Cast(origin, 0f, 0f, direction, distance, ByMask(layerMask, minDepth, maxDepth)), results);
-        }
-        public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-        {
-            float dx = end.x - start.x, dy = end.y - start.y;
-            return Raycast(start, new Vector2(dx, dy), (float)Math.Sqrt(dx * dx + dy * dy), layerMask, minDepth, maxDepth);
         }
         public static RaycastHit2D BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
         {
@@ -217,10 +193,6 @@ namespace UnityEngine
         {
             return Overlap(keep, s => s.OverlapsCircle(point.x, point.y, radius));
         }
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-        {
-            return FirstOf(Overlap(ByMask(layerMask, minDepth, maxDepth), s => s.ContainsPoint(point.x, point.y)));
-        }
         public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
         {
             return Overlap(ByMask(layerMask, minDepth, maxDepth), s => s.ContainsPoint(point.x, point.y)).ToArray();
@@ -228,10 +200,6 @@ namespace UnityEngine
         public static Collider2D OverlapArea(Vector2 pointA, Vector2 pointB, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
         {
             return FirstOf(OverlapAreaList(pointA, pointB, ByMask(layerMask, minDepth, maxDepth)));
-        }
-        public static Collider2D[] OverlapAreaAll(Vector2 pointA, Vector2 pointB, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-        {
-            return OverlapAreaList(pointA, pointB, ByMask(layerMask, minDepth, maxDepth)).ToArray();
         }
         /// <summary>The box is taken axis-aligned (the angle is not applied).</summary>
         public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
@@ -251,7 +219,6 @@ namespace UnityEngine
             });
         }
         public static int OverlapCollider(Collider2D collider, ContactFilter2D contactFilter, List<Collider2D> results) { return collider.OverlapCollider(contactFilter, results); }
-        public static int OverlapCollider(Collider2D collider, ContactFilter2D contactFilter, Collider2D[] results) { return collider.OverlapCollider(contactFilter, results); }
         #endregion
     }
 

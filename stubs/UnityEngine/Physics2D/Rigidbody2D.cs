@@ -60,11 +60,6 @@ namespace UnityEngine
             if (mode == ForceMode2D.Impulse) m_Velocity = new Vector2(m_Velocity.x + force.x / m_Mass, m_Velocity.y + force.y / m_Mass);
             else { m_ForceX += force.x; m_ForceY += force.y; }
         }
-        public void AddRelativeForce(Vector2 relativeForce, ForceMode2D mode = ForceMode2D.Force)
-        {
-            float a = rotation * Mathf2.Deg2Rad, c = (float)System.Math.Cos(a), s = (float)System.Math.Sin(a);
-            AddForce(new Vector2(relativeForce.x * c - relativeForce.y * s, relativeForce.x * s + relativeForce.y * c), mode);
-        }
         public void AddForceAtPosition(Vector2 force, Vector2 position) { AddForceAtPosition(force, position, ForceMode2D.Force); }
         public void AddForceAtPosition(Vector2 force, Vector2 position, ForceMode2D mode)
         {
@@ -84,7 +79,6 @@ namespace UnityEngine
         /// <summary>Moved there during the next physics step.</summary>
         public void MovePosition(Vector2 position) { m_HasMovePosition = true; m_MovePosition = position; }
         public void MoveRotation(float angle) { m_HasMoveRotation = true; m_MoveRotation = angle; }
-        public void MoveRotation(Quaternion rotation) { MoveRotation(2f * (float)System.Math.Atan2(rotation.z, rotation.w) * Mathf2.Rad2Deg); }
 
         /// <summary>Mass times (w² + h²) / 12 of the bounds of the attached colliders.</summary>
         public float inertia
@@ -98,17 +92,6 @@ namespace UnityEngine
         }
 
         public int GetAttachedColliders(Collider2D[] results) { return PhysicsWorld2D.CopyTo(PhysicsWorld2D.AttachedColliders(this), results); }
-        public int GetAttachedColliders(List<Collider2D> results) { results.Clear(); results.AddRange(PhysicsWorld2D.AttachedColliders(this)); return results.Count; }
-        public bool IsTouching(Collider2D collider)
-        {
-            foreach (Collider2D c in PhysicsWorld2D.AttachedColliders(this)) if (PhysicsWorld2D.Touching(c, collider)) return true;
-            return false;
-        }
-        public bool IsTouchingLayers(int layerMask = -1)
-        {
-            foreach (Collider2D c in PhysicsWorld2D.AttachedColliders(this)) if (PhysicsWorld2D.TouchingLayers(c, layerMask)) return true;
-            return false;
-        }
     }
 
     /// <summary>Small constants of our own (the math stand-in owns Mathf).</summary>

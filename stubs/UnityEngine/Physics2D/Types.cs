@@ -16,9 +16,7 @@ namespace UnityEngine
         internal Collider2D m_Collider;
         public Vector2 point { get => m_Point; set => m_Point = value; }
         public Vector2 normal { get => m_Normal; set => m_Normal = value; }
-        public Vector2 centroid { get => m_Centroid; set => m_Centroid = value; }
         public float distance { get => m_Distance; set => m_Distance = value; }
-        public float fraction { get => m_Fraction; set => m_Fraction = value; }
         public Collider2D collider => m_Collider;
         public Rigidbody2D rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
         public Transform transform
@@ -40,25 +38,10 @@ namespace UnityEngine
         public bool useLayerMask;
         public bool useDepth;
         public bool useOutsideDepth;
-        public bool useNormalAngle;
-        public bool useOutsideNormalAngle;
         public LayerMask layerMask;
         public float minDepth;
         public float maxDepth;
-        public float minNormalAngle;
-        public float maxNormalAngle;
-
-        public bool isFiltering => !useTriggers || useLayerMask || useDepth || useNormalAngle;
-        public ContactFilter2D NoFilter()
-        {
-            useTriggers = true; useLayerMask = false; useDepth = false; useOutsideDepth = false; useNormalAngle = false; useOutsideNormalAngle = false;
-            layerMask.value = Physics2D.AllLayers; minDepth = float.NegativeInfinity; maxDepth = float.PositiveInfinity;
-            return this;
-        }
         public void SetLayerMask(LayerMask mask) { layerMask = mask; useLayerMask = true; }
-        public void ClearLayerMask() { useLayerMask = false; }
-        public void SetDepth(float minDepth, float maxDepth) { this.minDepth = minDepth; this.maxDepth = maxDepth; useDepth = true; }
-        public void ClearDepth() { useDepth = false; }
         public bool IsFilteringTrigger(Collider2D collider) { return !useTriggers && collider != null && collider.isTrigger; }
         public bool IsFilteringLayerMask(GameObject obj) { return useLayerMask && obj != null && (layerMask.value & (1 << obj.layer)) == 0; }
         public bool IsFilteringDepth(GameObject obj)
@@ -85,15 +68,6 @@ namespace UnityEngine
         internal Collider2D m_Collider, m_OtherCollider;
         public Vector2 point => m_Point;
         public Vector2 normal => m_Normal;
-        public Vector2 relativeVelocity => m_RelativeVelocity;
-        public float separation => m_Separation;
-        public float normalImpulse => 0f;
-        public float tangentImpulse => 0f;
-        public Collider2D collider => m_Collider;
-        public Collider2D otherCollider => m_OtherCollider;
-        public Rigidbody2D rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
-        public Rigidbody2D otherRigidbody => m_OtherCollider != null ? m_OtherCollider.attachedRigidbody : null;
-        public bool enabled => true;
     }
 
     /// <summary>The argument of OnCollisionEnter2D/Stay2D/Exit2D: collider is the other one, otherCollider the receiver's.</summary>
@@ -104,23 +78,16 @@ namespace UnityEngine
         internal ContactPoint2D[] m_Contacts = new ContactPoint2D[0];
         internal Vector2 m_RelativeVelocity;
         public Collider2D collider => m_Collider;
-        public Collider2D otherCollider => m_OtherCollider;
         public Rigidbody2D rigidbody => m_Rigidbody;
-        public Rigidbody2D otherRigidbody => m_OtherRigidbody;
         public GameObject gameObject => m_Rigidbody != null ? m_Rigidbody.gameObject : (m_Collider != null ? m_Collider.gameObject : null);
-        public Transform transform => m_Rigidbody != null ? m_Rigidbody.transform : (m_Collider != null ? m_Collider.transform : null);
-        public Vector2 relativeVelocity => m_RelativeVelocity;
-        public bool enabled => true;
         public int contactCount => m_Contacts.Length;
         public ContactPoint2D[] contacts => (ContactPoint2D[])m_Contacts.Clone();
-        public ContactPoint2D GetContact(int index) { return m_Contacts[index]; }
         public int GetContacts(ContactPoint2D[] contacts)
         {
             int n = System.Math.Min(contacts.Length, m_Contacts.Length);
             for (int i = 0; i < n; i++) contacts[i] = m_Contacts[i];
             return n;
         }
-        public int GetContacts(List<ContactPoint2D> contacts) { contacts.Clear(); contacts.AddRange(m_Contacts); return m_Contacts.Length; }
     }
 
     /// <summary>Result of Collider2D.Distance: separation (negative when overlapped), the closest points and the normal from A to B.</summary>
@@ -129,11 +96,7 @@ namespace UnityEngine
         internal Vector2 m_PointA, m_PointB, m_Normal;
         internal float m_Distance;
         internal bool m_IsValid;
-        public Vector2 pointA { get => m_PointA; set => m_PointA = value; }
-        public Vector2 pointB { get => m_PointB; set => m_PointB = value; }
         public Vector2 normal => m_Normal;
         public float distance { get => m_Distance; set => m_Distance = value; }
-        public bool isOverlapped => m_Distance < 0f;
-        public bool isValid { get => m_IsValid; set => m_IsValid = value; }
     }
 }

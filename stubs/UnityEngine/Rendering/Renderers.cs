@@ -15,11 +15,6 @@ namespace UnityEngine
     {
         static readonly List<string> s_names = new List<string> { "Background", "Walls", "Platforms", "Decoration", "Traps", "Interactables", "NPC", "Default",
             "BehindPlayer", "Player", "BeforePlayer", "FrontWalls", "Foreground", "VisibleParticles", "UI" };
-        int m_Id;
-        public int id => m_Id;
-        public string name => IDToName(m_Id);
-        public int value => GetLayerValueFromID(m_Id);
-        public static SortingLayer[] layers { get { var r = new SortingLayer[s_names.Count]; for (int i = 0; i < r.Length; i++) r[i].m_Id = i; return r; } }
         public static int NameToID(string name)
         {
             if (string.IsNullOrEmpty(name)) return 0;
@@ -28,9 +23,6 @@ namespace UnityEngine
             return i;
         }
         public static string IDToName(int id) { return id >= 0 && id < s_names.Count ? s_names[id] : "<unknown layer>"; }
-        public static bool IsValid(int id) { return id >= 0 && id < s_names.Count; }
-        public static int GetLayerValueFromID(int id) { return id - s_names.IndexOf("Default"); }
-        public static int GetLayerValueFromName(string name) { return GetLayerValueFromID(NameToID(name)); }
         internal static int DefaultID => NameToID("Default");
     }
 
@@ -39,7 +31,6 @@ namespace UnityEngine
         bool m_enabled = true;
         Material[] m_shared = new Material[0];
         Material[] m_instances;
-        MaterialPropertyBlock m_block;
         int m_sortingLayerID = SortingLayer.DefaultID;
 
         public bool enabled { get => m_enabled; set => m_enabled = value; }
@@ -64,11 +55,9 @@ namespace UnityEngine
             if (v != r.m_wasVisible) { r.m_wasVisible = v; EngineLoop.SendMessage(r.gameObject, v ? "OnBecameVisible" : "OnBecameInvisible", null); }
             return true;
         }
-        public bool forceRenderingOff { get; set; }
         public int sortingLayerID { get => m_sortingLayerID; set => m_sortingLayerID = value; }
         public string sortingLayerName { get => SortingLayer.IDToName(m_sortingLayerID); set => m_sortingLayerID = SortingLayer.NameToID(value); }
         public int sortingOrder { get; set; }
-        public int rendererPriority { get; set; }
         public uint renderingLayerMask { get; set; } = 1;
 
         public Material sharedMaterial
@@ -98,16 +87,6 @@ namespace UnityEngine
             }
             set { sharedMaterials = value; m_instances = (Material[])m_shared.Clone(); }
         }
-        public bool HasPropertyBlock() { return m_block != null; }
-        public void GetPropertyBlock(MaterialPropertyBlock properties) { properties.CopyFrom(m_block); }
-        public void GetPropertyBlock(MaterialPropertyBlock properties, int materialIndex) { GetPropertyBlock(properties); }
-        public void SetPropertyBlock(MaterialPropertyBlock properties)
-        {
-            if (properties == null) { m_block = null; return; }
-            if (m_block == null) m_block = new MaterialPropertyBlock();
-            m_block.CopyFrom(properties);
-        }
-        public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex) { SetPropertyBlock(properties); }
 
         /// <summary>World bounds; subclasses with a size answer it, others a unit box at the transform scaled by it.</summary>
         public virtual Bounds bounds
@@ -115,7 +94,6 @@ namespace UnityEngine
             get { var t = transform; var s = t.lossyScale; return new Bounds(t.position, new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z))); }
             set { }
         }
-        public virtual Bounds localBounds { get { return new Bounds(Vector3.zero, Vector3.one); } set { } }
     }
 
     public partial class SpriteRenderer : Renderer
@@ -127,7 +105,6 @@ namespace UnityEngine
         public bool flipX { get; set; }
         public bool flipY { get; set; }
         public SpriteDrawMode drawMode { get; set; }
-        public SpriteTileMode tileMode { get; set; }
         public Vector2 size { get => m_size; set => m_size = value; }
         public SpriteMaskInteraction maskInteraction { get; set; }
         public float adaptiveModeThreshold { get; set; } = 0.5f;
@@ -155,12 +132,10 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
         public float alphaCutoff { get; set; } = 0.2f;
-        public bool isCustomRangeActive { get; set; }
         public int frontSortingLayerID { get; set; }
         public int frontSortingOrder { get; set; }
         public int backSortingLayerID { get; set; }
         public int backSortingOrder { get; set; }
-        public SpriteSortPoint spriteSortPoint { get; set; }
     }
     public enum SpriteSortPoint { Center = 0, Pivot = 1 }
 
@@ -174,22 +149,13 @@ namespace UnityEngine
             get => m_positions.Count;
             set { while (m_positions.Count > value) m_positions.RemoveAt(m_positions.Count - 1); while (m_positions.Count < value) m_positions.Add(Vector3.zero); }
         }
-        public void SetPosition(int index, Vector3 position) { m_positions[index] = position; }
-        public Vector3 GetPosition(int index) { return m_positions[index]; }
         public void SetPositions(Vector3[] positions) { for (int i = 0; i < positions.Length && i < m_positions.Count; i++) m_positions[i] = positions[i]; }
-        public int GetPositions(Vector3[] positions) { int n = Math.Min(positions.Length, m_positions.Count); for (int i = 0; i < n; i++) positions[i] = m_positions[i]; return n; }
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
         public float widthMultiplier { get; set; } = 1f;
         public bool useWorldSpace { get; set; } = true;
-        public bool loop { get; set; }
-        public int numCapVertices { get; set; }
-        public int numCornerVertices { get; set; }
-        public LineTextureMode textureMode { get; set; }
-        public LineAlignment alignment { get; set; }
-        public SpriteMaskInteraction maskInteraction { get; set; }
         /// <summary>The box around the points (in world space, or placed by the transform when not useWorldSpace).</summary>
         public override Bounds bounds
         {
@@ -217,8 +183,6 @@ namespace UnityEngine
         public Color endColor { get; set; } = Color.white;
         public float minVertexDistance { get; set; } = 0.1f;
         public SpriteMaskInteraction maskInteraction { get; set; }
-        public int positionCount => 0;
-        public void Clear() { }
     }
 }
 

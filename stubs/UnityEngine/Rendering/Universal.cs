@@ -20,9 +20,7 @@ namespace UnityEngine.Rendering
         public VolumeParameter() { }
         protected VolumeParameter(T value, bool overrideState) { m_Value = value; this.overrideState = overrideState; }
         public virtual T value { get => m_Value; set => m_Value = value; }
-        public void Override(T x) { overrideState = true; value = x; }
         internal override object Boxed { get => m_Value; set => this.value = (T)value; }
-        public static implicit operator T(VolumeParameter<T> prop) { return prop.m_Value; }
     }
 
     [Serializable] public partial class FloatParameter : VolumeParameter<float> { public FloatParameter(float value, bool overrideState = false) : base(value, overrideState) { } }
@@ -38,22 +36,18 @@ namespace UnityEngine.Rendering
         public ClampedFloatParameter(float value, float min, float max, bool overrideState = false) : base(value, overrideState) { this.min = min; this.max = max; }
         public override float value { get => m_Value; set => m_Value = Math.Clamp(value, min, max); }
     }
-    [Serializable] public partial class IntParameter : VolumeParameter<int> { public IntParameter(int value, bool overrideState = false) : base(value, overrideState) { } }
+    [Serializable] public partial class IntParameter : VolumeParameter<int> { }
     [Serializable] public partial class ClampedIntParameter : IntParameter
     {
-        public int min, max;
-        public ClampedIntParameter(int value, int min, int max, bool overrideState = false) : base(value, overrideState) { this.min = min; this.max = max; }
-        public override int value { get => m_Value; set => m_Value = Math.Clamp(value, min, max); }
     }
-    [Serializable] public partial class BoolParameter : VolumeParameter<bool> { public BoolParameter(bool value, bool overrideState = false) : base(value, overrideState) { } }
+    [Serializable] public partial class BoolParameter : VolumeParameter<bool> { }
     [Serializable] public partial class ColorParameter : VolumeParameter<Color>
     {
-        public ColorParameter(Color value, bool overrideState = false) : base(value, overrideState) { }
         public ColorParameter(Color value, bool hdr, bool showAlpha, bool showEyeDropper, bool overrideState = false) : base(value, overrideState) { }
     }
-    [Serializable] public partial class Vector2Parameter : VolumeParameter<Vector2> { public Vector2Parameter(Vector2 value, bool overrideState = false) : base(value, overrideState) { } }
+    [Serializable] public partial class Vector2Parameter : VolumeParameter<Vector2> { }
     [Serializable] public partial class Vector4Parameter : VolumeParameter<Vector4> { public Vector4Parameter(Vector4 value, bool overrideState = false) : base(value, overrideState) { } }
-    [Serializable] public partial class TextureParameter : VolumeParameter<Texture> { public TextureParameter(Texture value, bool overrideState = false) : base(value, overrideState) { } }
+    [Serializable] public partial class TextureParameter : VolumeParameter<Texture> { }
 
     /// <summary>A set of parameters; its public VolumeParameter fields are its parameters.</summary>
     public partial class VolumeComponent : ScriptableObject
@@ -87,8 +81,6 @@ namespace UnityEngine.Rendering
             components.Add(c); isDirty = true;
             return c;
         }
-        public void Remove<T>() where T : VolumeComponent { components.RemoveAll(c => c is T); }
-        public bool Has<T>() where T : VolumeComponent { return Has(typeof(T)); }
         public bool Has(Type type) { foreach (var c in components) if (c != null && c.GetType() == type) return true; return false; }
         public bool TryGet<T>(out T component) where T : VolumeComponent { return TryGet(typeof(T), out component); }
         public bool TryGet<T>(Type type, out T component) where T : VolumeComponent
@@ -103,26 +95,6 @@ namespace UnityEngine.Rendering
     {
         public bool isGlobal = true;
         public float weight = 1f;
-        public float blendDistance;
-        public float priority;
-        public VolumeProfile sharedProfile;
-        [NonSerialized] VolumeProfile m_instance;
-        /// <summary>As in Unity: reading it makes this volume's own copy of the shared profile.</summary>
-        public VolumeProfile profile
-        {
-            get
-            {
-                if (m_instance == null)
-                {
-                    m_instance = ScriptableObject.CreateInstance<VolumeProfile>();
-                    if (sharedProfile != null) foreach (var c in sharedProfile.components) if (c != null) m_instance.components.Add(Object.Instantiate(c));
-                    m_instance.name = sharedProfile != null ? sharedProfile.name + " (Instance)" : "Profile";
-                }
-                return m_instance;
-            }
-            set { m_instance = value; }
-        }
-        public bool HasInstantiatedProfile() { return m_instance != null; }
     }
 }
 
@@ -157,11 +129,5 @@ namespace UnityEngine.Rendering.Universal
         public float pointLightInnerAngle { get; set; } = 360f;
         public float pointLightOuterAngle { get; set; } = 360f;
         public float falloffIntensity { get; set; } = 0.5f;
-        public float shadowIntensity { get; set; }
-        public bool shadowsEnabled { get; set; }
-        public float volumeIntensity { get; set; }
-        public bool volumetricEnabled { get; set; }
-        public int blendStyleIndex { get; set; }
-        public Sprite lightCookieSprite { get; set; }
     }
 }

@@ -18,8 +18,6 @@ namespace UnityEngine
         public float time { get; set; }
         public string functionName { get; set; } = "";
         public string stringParameter { get; set; } = "";
-        public float floatParameter { get; set; }
-        public int intParameter { get; set; }
         public Object objectReferenceParameter { get; set; }
     }
 
@@ -32,8 +30,6 @@ namespace UnityEngine
         public float frameRate { get; set; } = 60f;
         public WrapMode wrapMode { get; set; }
         public bool isLooping { get; set; }
-        public bool legacy { get; set; }
-        public bool empty => false;
         public AnimationEvent[] events { get => m_events.ToArray(); set { m_events.Clear(); if (value != null) m_events.AddRange(value); } }
         public void AddEvent(AnimationEvent evt) { m_events.Add(evt); }
     }
@@ -85,7 +81,6 @@ namespace UnityEngine
         public AnimatorOverrideController(RuntimeAnimatorController controller) { runtimeAnimatorController = controller; }
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public AnimationClip this[string name] { get { m_overrides.TryGetValue(name, out var c); return c; } set { m_overrides[name] = value; } }
-        public AnimationClip this[AnimationClip clip] { get => this[clip.name]; set => this[clip.name] = value; }
         public override AnimationClip[] animationClips
         {
             get
@@ -96,7 +91,6 @@ namespace UnityEngine
                 return l.ToArray();
             }
         }
-        public int overridesCount => m_overrides.Count;
     }
 
     public partial struct AnimatorStateInfo
@@ -104,13 +98,9 @@ namespace UnityEngine
         internal int m_Name, m_Path, m_FullPath, m_Tag; internal float m_NormalizedTime, m_Length, m_Speed; internal bool m_Loop;
         public bool IsName(string name) { int h = Animator.StringToHash(name); return h == m_FullPath || h == m_Name || h == m_Path; }
         public int fullPathHash => m_FullPath;
-        public int nameHash => m_Path;
         public int shortNameHash => m_Name;
         public float normalizedTime => m_NormalizedTime;
         public float length => m_Length;
-        public float speed => m_Speed;
-        public float speedMultiplier => 1f;
-        public int tagHash => m_Tag;
         public bool IsTag(string tag) { return Animator.StringToHash(tag) == m_Tag; }
         public bool loop => m_Loop;
     }
@@ -119,14 +109,10 @@ namespace UnityEngine
     {
         internal AnimationClip m_Clip; internal float m_Weight;
         public AnimationClip clip => m_Clip;
-        public float weight => m_Weight;
     }
 
     public partial struct AnimatorTransitionInfo
     {
-        public float normalizedTime => 0f;
-        public float duration => 0f;
-        public bool IsName(string name) { return false; }
     }
 
     /// <summary>
@@ -180,13 +166,9 @@ namespace UnityEngine
             }
             return m_params;
         }
-        public bool hasBoundPlayables => m_controller != null;
-        public bool isInitialized => true;
         public bool keepAnimatorStateOnDisable { get; set; }
         public bool logWarnings { get; set; } = true;
         public bool fireEvents { get; set; } = true;
-        public bool applyRootMotion { get; set; }
-        public AnimatorCullingMode cullingMode { get; set; }
         public AnimatorRecorderMode recorderMode { get; private set; }
         public int layerCount => 1 + (m_layers.Count > 0 ? MaxLayer() : 0);
         int MaxLayer() { int m = 0; foreach (var k in m_layers.Keys) m = Math.Max(m, k); return m; }
@@ -262,16 +244,10 @@ namespace UnityEngine
         public void ResetTrigger(int id) { Get(id, AnimatorControllerParameterType.Trigger).b = false; }
         public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
         public void SetFloat(int id, float value) { Get(id, AnimatorControllerParameterType.Float).f = value; }
-        public void SetFloat(string name, float value, float dampTime, float deltaTime) { SetFloat(name, value); }
-        public void SetFloat(int id, float value, float dampTime, float deltaTime) { SetFloat(id, value); }
         public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
         public float GetFloat(int id) { return Declared().TryGetValue(id, out var p) ? p.f : 0f; }
         public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
         public void SetInteger(int id, int value) { Get(id, AnimatorControllerParameterType.Int).i = value; }
-        public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
-        public int GetInteger(int id) { return Declared().TryGetValue(id, out var p) ? p.i : 0; }
-        public bool IsParameterControlledByCurve(string name) { return false; }
-        public int parameterCount => Declared().Count;
         public AnimatorControllerParameter[] parameters
         {
             get
@@ -281,7 +257,6 @@ namespace UnityEngine
                 return l.ToArray();
             }
         }
-        public AnimatorControllerParameter GetParameter(int index) { return parameters[index]; }
 
         // States.
         public void Play(string stateName) { Play(StringToHash(StripLayer(stateName)), -1, float.NegativeInfinity); }
@@ -296,12 +271,6 @@ namespace UnityEngine
             if (float.IsNegativeInfinity(normalizedTime)) { if (l.hash == stateNameHash) return; normalizedTime = 0f; }
             l.hash = stateNameHash; l.startNorm = normalizedTime; l.startTime = Now; l.eventsSent = normalizedTime - 1e-4f;
         }
-        public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = 0f) { int h = StringToHash(stateName); Play(h, layer, fixedTime / ClipLength(h)); }
-        public void CrossFade(string stateName, float normalizedTransitionDuration) { Play(stateName, -1, 0f); }
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) { Play(stateName, layer, 0f); }
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset) { Play(stateName, layer, normalizedTimeOffset); }
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = 0f) { Play(stateHashName, layer, normalizedTimeOffset); }
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) { PlayInFixedTime(stateName, layer, fixedTimeOffset); }
         static string StripLayer(string n) { return n != null && n.StartsWith(c_layer + ".") ? n.Substring(c_layer.Length + 1) : n; }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
@@ -316,39 +285,23 @@ namespace UnityEngine
                 m_NormalizedTime = Normalized(l), m_Length = ClipLength(l.hash), m_Speed = m_speed, m_Loop = clip != null && (clip.isLooping || clip.wrapMode == WrapMode.Loop)
             };
         }
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return default(AnimatorStateInfo); }
-        public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layerIndex) { return default(AnimatorTransitionInfo); }
         public bool IsInTransition(int layerIndex) { return false; }
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
         {
             var clip = m_controller != null ? m_controller.FindClip(Layer(layerIndex).hash) : null;
             return clip == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo { m_Clip = clip, m_Weight = 1f } };
         }
-        public int GetCurrentAnimatorClipInfoCount(int layerIndex) { return GetCurrentAnimatorClipInfo(layerIndex).Length; }
-        public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex) { return new AnimatorClipInfo[0]; }
-        public bool HasState(int layerIndex, int stateID) { return m_controller != null && m_controller.FindClip(stateID) != null; }
 
         public void SetLayerWeight(int layerIndex, float weight) { Layer(layerIndex).weight = weight; }
-        public float GetLayerWeight(int layerIndex) { return Layer(layerIndex).weight; }
-        public string GetLayerName(int layerIndex) { return layerIndex == 0 ? c_layer : "Layer " + layerIndex; }
-        public int GetLayerIndex(string layerName) { return layerName == c_layer ? 0 : -1; }
 
         // Playback: the recorded time is frozen while in playback mode.
         [NonSerialized] bool playbackMode;
         public float playbackTime { get; set; }
         public void StartPlayback() { Rebase(); playbackMode = true; recorderMode = AnimatorRecorderMode.Playback; }
         public void StopPlayback() { playbackMode = false; recorderMode = AnimatorRecorderMode.Offline; foreach (var l in m_layers.Values) l.startTime = Now; }
-        public void StartRecording(int frameCount) { recorderMode = AnimatorRecorderMode.Record; }
-        public void StopRecording() { recorderMode = AnimatorRecorderMode.Offline; }
 
         /// <summary>Parameters back to the controller's defaults and states back to the start.</summary>
         public void WriteDefaultValues() { }
-        public void Rebind()
-        {
-            m_layers.Clear();
-            foreach (var p in m_params.Values) { p.f = 0; p.i = 0; p.b = false; }
-            if (m_controller != null) foreach (var d in m_controller.m_parameters) if (m_params.TryGetValue(d.nameHash, out var p)) { p.f = d.defaultFloat; p.i = d.defaultInt; p.b = d.defaultBool; }
-        }
         /// <summary>Advances the played states by deltaTime (in addition to the clock).</summary>
         public void Update(float deltaTime) { foreach (var l in m_layers.Values) l.startNorm += deltaTime * m_speed / ClipLength(l.hash); }
     }
@@ -360,23 +313,11 @@ namespace UnityEngine
         [NonSerialized] AnimationClip m_playing; [NonSerialized] float m_start;
         public AnimationClip clip { get; set; }
         public bool playAutomatically { get; set; } = true;
-        public WrapMode wrapMode { get; set; }
-        public bool isPlaying => m_playing != null && (m_playing.isLooping || wrapMode == WrapMode.Loop || m_playing.wrapMode == WrapMode.Loop || Time.time - m_start < m_playing.length);
-        public bool IsPlaying(string name) { return isPlaying && m_playing.name == name; }
-        public void AddClip(AnimationClip clip, string newName) { m_clips[newName] = clip; }
-        public void RemoveClip(string clipName) { m_clips.Remove(clipName); }
-        public int GetClipCount() { return m_clips.Count; }
         public bool Play() { return Play(clip); }
         public bool Play(PlayMode mode) { return Play(); }
         public bool Play(string animation) { m_clips.TryGetValue(animation, out var c); if (c == null && clip != null && clip.name == animation) c = clip; return Play(c); }
         public bool Play(string animation, PlayMode mode) { return Play(animation); }
         bool Play(AnimationClip c) { if (c == null) return false; m_playing = c; m_start = Time.time; return true; }
-        public void CrossFade(string animation) { Play(animation); }
-        public void CrossFade(string animation, float fadeLength) { Play(animation); }
-        public void Stop() { m_playing = null; }
-        public void Stop(string name) { if (m_playing != null && m_playing.name == name) m_playing = null; }
-        public void Rewind() { m_start = Time.time; }
-        public void Sample() { }
         public IEnumerator GetEnumerator() { return m_clips.Values.GetEnumerator(); }
     }
 }

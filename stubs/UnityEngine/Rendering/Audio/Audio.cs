@@ -21,33 +21,12 @@ namespace UnityEngine
             return new AudioClip { name = name, m_samples = Math.Max(0, lengthSamples), m_channels = Math.Max(1, channels), m_frequency = Math.Max(1, frequency), m_data = new float[Math.Max(0, lengthSamples) * Math.Max(1, channels)] };
         }
         public float length => m_frequency > 0 ? (float)m_samples / m_frequency : 0f;
-        public int samples => m_samples;
-        public int channels => m_channels;
         public int frequency => m_frequency;
         public bool preloadAudioData { get; set; } = true;
-        public bool loadInBackground { get; set; }
-        public bool ambisonic => false;
-        public AudioClipLoadType loadType => AudioClipLoadType.DecompressOnLoad;
-        public AudioDataLoadState loadState => m_state;
-        public bool LoadAudioData() { m_state = AudioDataLoadState.Loaded; return true; }
-        public bool UnloadAudioData() { m_state = AudioDataLoadState.Unloaded; return true; }
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            int start = offsetSamples * m_channels;
-            for (int i = 0; i < data.Length; i++) { int k = start + i; data[i] = k >= 0 && k < m_data.Length ? m_data[k] : 0f; }
-            return true;
-        }
-        public bool SetData(float[] data, int offsetSamples)
-        {
-            int start = offsetSamples * m_channels;
-            for (int i = 0; i < data.Length && start + i < m_data.Length; i++) if (start + i >= 0) m_data[start + i] = data[i];
-            return true;
-        }
     }
 
     public sealed partial class AudioListener : Behaviour
     {
-        public static bool pause { get; set; }
         public static float volume { get; set; } = 1f;
     }
 
@@ -82,21 +61,12 @@ namespace UnityEngine
         public bool loop { get; set; }
         public float volume { get; set; } = 1f;
         public float pitch { get => m_pitch; set { if (m_playing && !m_paused) { m_startPos = Elapsed; m_startClock = Clock; } m_pitch = value; } }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public bool bypassEffects { get; set; }
-        public bool ignoreListenerPause { get; set; }
-        public bool ignoreListenerVolume { get; set; }
         public int priority { get; set; } = 128;
-        public float panStereo { get; set; }
-        public float spatialBlend { get; set; }
         public float dopplerLevel { get; set; } = 1f;
-        public float spread { get; set; }
         public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
         public float reverbZoneMix { get; set; } = 1f;
-        public AudioRolloffMode rolloffMode { get; set; }
-        public AudioVelocityUpdateMode velocityUpdateMode { get; set; }
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
 
         public bool isPlaying
@@ -115,7 +85,6 @@ namespace UnityEngine
             get { float e = m_playing || m_paused ? Elapsed : m_startPos; float len = ClipLength; return len <= 0 ? 0f : loop ? e % len : Math.Min(e, len); }
             set { m_startPos = Math.Max(0f, value); m_startClock = Clock; if (m_paused) m_pausedPos = m_startPos; }
         }
-        public int timeSamples { get => m_clip != null ? (int)(time * m_clip.frequency) : 0; set { if (m_clip != null) time = (float)value / m_clip.frequency; } }
 
         public void Play() { Play(0f); }
         // Any explicit Play counts as the start, so play-on-awake does not restart it later.
@@ -127,27 +96,12 @@ namespace UnityEngine
             m_playing = true; m_paused = false; m_startPos = 0f;
             m_startClock = Clock + delaySeconds;
         }
-        public void PlayDelayed(float delay) { Play(delay); }
-        public void PlayScheduled(double time) { Play(Math.Max(0f, (float)time - Clock)); }
         public void Stop() { m_playing = false; m_paused = false; m_startPos = 0f; }
         public void Pause() { if (m_playing && !m_paused) { m_pausedPos = Elapsed; m_paused = true; } }
         public void UnPause() { if (m_paused) { m_paused = false; m_startPos = m_pausedPos; m_startClock = Clock; } }
         /// <summary>One-shots do not change isPlaying or the clip (as in Unity): nothing to keep here.</summary>
         public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { PlayClipAtPoint(clip, position, 1f); }
-        /// <summary>Makes a temporary "One shot audio" object that plays the clip and is destroyed after it.</summary>
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
-        {
-            if (clip == null) return;
-            var go = new GameObject("One shot audio");
-            go.transform.position = position;
-            var s = go.AddComponent<AudioSource>();
-            s.clip = clip; s.volume = volume; s.spatialBlend = 1f; s.Play();
-            Destroy(go, clip.length);
-        }
-        public void GetOutputData(float[] samples, int channel) { Array.Clear(samples, 0, samples.Length); }
-        public void GetSpectrumData(float[] samples, int channel, FFTWindow window) { Array.Clear(samples, 0, samples.Length); }
     }
     public enum FFTWindow { Rectangular = 0, Triangle = 1, Hamming = 2, Hanning = 3, Blackman = 4, BlackmanHarris = 5 }
 }
@@ -162,36 +116,14 @@ namespace UnityEngine.Audio
         readonly Dictionary<string, float> m_values = new Dictionary<string, float>();
         internal readonly List<AudioMixerGroup> m_groups = new List<AudioMixerGroup>();
         internal readonly List<AudioMixerSnapshot> m_snapshots = new List<AudioMixerSnapshot>();
-        public AudioMixerGroup outputAudioMixerGroup { get; set; }
-        public AudioMixerUpdateMode updateMode { get; set; }
         public bool SetFloat(string name, float value) { m_values[name] = value; return true; }
         /// <summary>False (and 0) for a parameter never set.</summary>
         public bool GetFloat(string name, out float value) { return m_values.TryGetValue(name, out value); }
-        public bool ClearFloat(string name) { return m_values.Remove(name); }
-        /// <summary>Groups whose path ("Master/Music") contains the sub-path; "" or null answers them all.</summary>
-        public AudioMixerGroup[] FindMatchingGroups(string subPath)
-        {
-            if (m_groups.Count == 0) m_groups.Add(new AudioMixerGroup { name = "Master", audioMixer = this, path = "Master" });
-            var l = new List<AudioMixerGroup>();
-            foreach (var g in m_groups) if (string.IsNullOrEmpty(subPath) || g.path.IndexOf(subPath, StringComparison.OrdinalIgnoreCase) >= 0) l.Add(g);
-            return l.ToArray();
-        }
         /// <summary>Stand-in: adds a group under Master (or at top level for "Master").</summary>
         public AudioMixerGroup AddGroup(string name)
         {
             var g = new AudioMixerGroup { name = name, audioMixer = this, path = name == "Master" ? name : "Master/" + name };
             m_groups.Add(g); return g;
-        }
-        public AudioMixerSnapshot FindSnapshot(string name)
-        {
-            foreach (var s in m_snapshots) if (s.name == name) return s;
-            var n = new AudioMixerSnapshot { name = name, audioMixer = this }; m_snapshots.Add(n); return n;
-        }
-        internal AudioMixerSnapshot m_current;
-        public void TransitionToSnapshots(AudioMixerSnapshot[] snapshots, float[] weights, float timeToReach)
-        {
-            int best = 0; for (int i = 1; i < weights.Length; i++) if (weights[i] > weights[best]) best = i;
-            if (snapshots.Length > 0) m_current = snapshots[best];
         }
     }
     public partial class AudioMixerGroup : Object
@@ -201,7 +133,5 @@ namespace UnityEngine.Audio
     }
     public partial class AudioMixerSnapshot : Object
     {
-        public AudioMixer audioMixer { get; internal set; }
-        public void TransitionTo(float timeToReach) { if (audioMixer != null) audioMixer.m_current = this; }
     }
 }

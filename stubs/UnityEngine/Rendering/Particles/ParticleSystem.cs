@@ -17,31 +17,16 @@ namespace UnityEngine
 
     public partial class ParticleSystemRenderer : Renderer
     {
-        public ParticleSystemRenderMode renderMode { get; set; }
-        public SpriteMaskInteraction maskInteraction { get; set; }
-        public Material trailMaterial { get; set; }
         public float lengthScale { get; set; } = 2f;
-        public float velocityScale { get; set; }
-        public Vector3 pivot { get; set; }
-        public bool flipX { get; set; }
     }
 
     public partial struct ParticleCollisionEvent
     {
-        internal Vector3 m_Intersection, m_Normal, m_Velocity; internal Component m_Collider;
-        public Vector3 intersection => m_Intersection;
-        public Vector3 normal => m_Normal;
-        public Vector3 velocity => m_Velocity;
-        public Component colliderComponent => m_Collider;
     }
 
     public static partial class ParticlePhysicsExtensions
     {
-        /// <summary>Particles do not collide here: no collision events.</summary>
-        public static int GetCollisionEvents(this ParticleSystem ps, GameObject go, List<ParticleCollisionEvent> collisionEvents) { collisionEvents.Clear(); return 0; }
-        public static int GetSafeCollisionEventSize(this ParticleSystem ps) { return 0; }
         public static int GetTriggerParticles(this ParticleSystem ps, ParticleSystemTriggerEventType type, List<ParticleSystem.Particle> particles) { return ps.TriggerParticles(type, particles); }
-        public static void SetTriggerParticles(this ParticleSystem ps, ParticleSystemTriggerEventType type, List<ParticleSystem.Particle> particles) { }
     }
 
     /// <summary>
@@ -64,15 +49,13 @@ namespace UnityEngine
             public ParticleSystemStopAction stopAction;
             public bool emissionEnabled = true; public MinMaxCurve rateOverTime = 10f, rateOverDistance = 0f;
             public bool shapeEnabled = true; public ParticleSystemShapeType shapeType = ParticleSystemShapeType.Cone; public float radius = 1f, angle = 25f, arc = 360f; public Vector3 shapePosition, shapeRotation, shapeScale = new Vector3(1, 1, 1);
-            public bool rotationEnabled; public MinMaxCurve rotX = 0f, rotY = 0f, rotZ = 0f;
-            public bool collisionEnabled; public MinMaxCurve dampen = 0f, bounce = 1f, lifetimeLoss = 0f; public bool sendCollisionMessages;
-            public bool trailsEnabled; public MinMaxCurve widthOverTrail = 1f, trailLifetime = 1f; public float ratio = 1f;
+public MinMaxCurve rotX = 0f, rotY = 0f, rotZ = 0f;
+public MinMaxCurve dampen = 0f, bounce = 1f, lifetimeLoss = 0f; public MinMaxCurve widthOverTrail = 1f, trailLifetime = 1f; public float ratio = 1f;
             public bool triggerEnabled; public List<Component> colliders = new List<Component>(); public ParticleSystemOverlapAction enter, exit, inside, outside; public float radiusScale = 1f;
-            public bool velocityEnabled; public MinMaxCurve velX = 0f, velY = 0f, velZ = 0f, speedModifier = 1f; public ParticleSystemSimulationSpace velSpace;
-            public bool colorEnabled; public MinMaxGradient colorOverLifetime = new MinMaxGradient(Color.white);
-            public bool noiseEnabled; public MinMaxCurve noiseStrength = 1f; public float noiseFrequency = 0.5f;
-            public bool sheetEnabled; public int numTilesX = 1, numTilesY = 1; public MinMaxCurve frameOverTime = 0f;
-            public bool sizeEnabled; public MinMaxCurve size = 1f;
+public MinMaxCurve velX = 0f, velY = 0f, velZ = 0f, speedModifier = 1f; public MinMaxGradient colorOverLifetime = new MinMaxGradient(Color.white);
+public MinMaxCurve noiseStrength = 1f; public float noiseFrequency = 0.5f;
+public int numTilesX = 1, numTilesY = 1; public MinMaxCurve frameOverTime = 0f;
+public MinMaxCurve size = 1f;
             public uint randomSeed; public bool useAutoRandomSeed = true;
         }
 
@@ -146,22 +129,9 @@ namespace UnityEngine
 
         // Playing.
         public bool isPlaying { get { Advance(); return m_playing && !m_paused; } }
-        public bool isEmitting { get { Advance(); return m_playing && m_emitting && !m_paused; } }
-        public bool isPaused => m_paused;
-        public bool isStopped { get { Advance(); return !m_playing && !m_paused && m_particles.Count == 0; } }
-        public bool IsAlive() { return IsAlive(true); }
-        public bool IsAlive(bool withChildren) { if (isPlaying || particleCount > 0) return true; if (withChildren) foreach (var c in Children()) if (c != this && c.IsAlive(false)) return true; return false; }
-        public int particleCount { get { Advance(); return m_particles.Count; } }
-        public float time { get { Advance(); return m_s.loop && m_s.duration > 0 ? m_time % m_s.duration : Math.Min(m_time, m_s.duration); } set { Advance(); m_time = value; } }
-        public float totalTime { get { Advance(); return m_time; } }
         public uint randomSeed { get => m_s.randomSeed; set { m_s.randomSeed = value; m_rng = null; } }
-        public bool useAutoRandomSeed { get => m_s.useAutoRandomSeed; set => m_s.useAutoRandomSeed = value; }
         public bool playOnAwake { get => m_s.playOnAwake; set => m_s.playOnAwake = value; }
         [Obsolete] public bool enableEmission { get => m_s.emissionEnabled; set => m_s.emissionEnabled = value; }
-        [Obsolete] public float emissionRate { get => m_s.rateOverTime.constant; set => m_s.rateOverTime = value; }
-        [Obsolete] public bool loop { get => m_s.loop; set => m_s.loop = value; }
-        [Obsolete] public float startLifetime { get => m_s.startLifetime.constant; set => m_s.startLifetime = value; }
-        [Obsolete] public Color startColor { get => m_s.startColor.color; set => m_s.startColor = value; }
 
         IEnumerable<ParticleSystem> Children() { return GetComponentsInChildren<ParticleSystem>(); }
         public void Play() { Play(true); }
@@ -180,7 +150,6 @@ namespace UnityEngine
             m_playing = true; m_emitting = true; m_time = 0f; m_emitDebt = 0f; m_lastClock = Clock;
         }
         public void Stop() { Stop(true, ParticleSystemStopBehavior.StopEmitting); }
-        public void Stop(bool withChildren) { Stop(withChildren, ParticleSystemStopBehavior.StopEmitting); }
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
         {
             foreach (var p in withChildren ? Children() : new[] { this })
@@ -192,47 +161,12 @@ namespace UnityEngine
         }
         public void Pause() { Pause(true); }
         public void Pause(bool withChildren) { foreach (var p in withChildren ? Children() : new[] { this }) { p.Advance(); if (p.m_playing) p.m_paused = true; } }
-        public void Clear() { Clear(true); }
-        public void Clear(bool withChildren) { foreach (var p in withChildren ? Children() : new[] { this }) { p.Advance(); p.m_particles.Clear(); } }
-        public void Emit(int count) { Advance(); EmitNow(count); }
-        public void Emit(EmitParams emitParams, int count)
-        {
-            Advance(); int start = m_particles.Count; EmitNow(count);
-            for (int i = start; i < m_particles.Count; i++)
-            {
-                var p = m_particles[i];
-                if (emitParams.m_pos.HasValue) p.position = emitParams.m_pos.Value;
-                if (emitParams.m_vel.HasValue) p.velocity = emitParams.m_vel.Value;
-                if (emitParams.m_life.HasValue) { p.startLifetime = p.remainingLifetime = emitParams.m_life.Value; }
-                if (emitParams.m_color.HasValue) p.startColor = emitParams.m_color.Value;
-                if (emitParams.m_size.HasValue) p.startSize = emitParams.m_size.Value;
-                m_particles[i] = p;
-            }
-        }
-        public void Simulate(float t) { Simulate(t, true, true); }
-        public void Simulate(float t, bool withChildren) { Simulate(t, withChildren, true); }
-        public void Simulate(float t, bool withChildren, bool restart)
-        {
-            foreach (var p in withChildren ? Children() : new[] { this })
-            {
-                if (restart) { p.m_particles.Clear(); p.m_time = 0f; }
-                p.m_playing = true; p.m_emitting = true; p.m_lastClock = p.Clock - t / Math.Max(0.0001f, p.m_s.simulationSpeed); p.Advance(); p.m_paused = true;
-            }
-        }
         public int GetParticles(Particle[] particles) { return GetParticles(particles, particles.Length, 0); }
-        public int GetParticles(Particle[] particles, int size) { return GetParticles(particles, size, 0); }
         public int GetParticles(Particle[] particles, int size, int offset)
         {
             Advance(); int n = Math.Max(0, Math.Min(Math.Min(size, particles.Length), m_particles.Count - offset));
             for (int i = 0; i < n; i++) particles[i] = m_particles[offset + i];
             return n;
-        }
-        public void SetParticles(Particle[] particles) { SetParticles(particles, particles.Length, 0); }
-        public void SetParticles(Particle[] particles, int size) { SetParticles(particles, size, 0); }
-        public void SetParticles(Particle[] particles, int size, int offset)
-        {
-            Advance(); m_particles.RemoveRange(Math.Min(offset, m_particles.Count), Math.Max(0, m_particles.Count - offset));
-            for (int i = 0; i < size && i < particles.Length; i++) if (particles[i].remainingLifetime > 0f) m_particles.Add(particles[i]);
         }
 
         // Trigger module: which particles entered or left a trigger collider since the last frame.
@@ -271,158 +205,72 @@ namespace UnityEngine
         // Modules: views onto the system's settings, so writes through a copy change the system (as in Unity).
         public MainModule main => new MainModule(this);
         public EmissionModule emission => new EmissionModule(this);
-        public ShapeModule shape => new ShapeModule(this);
         public RotationOverLifetimeModule rotationOverLifetime => new RotationOverLifetimeModule(this);
         public CollisionModule collision => new CollisionModule(this);
         public TrailModule trails => new TrailModule(this);
         public TriggerModule trigger => new TriggerModule(this);
-        public VelocityOverLifetimeModule velocityOverLifetime => new VelocityOverLifetimeModule(this);
-        public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(this);
-        public NoiseModule noise => new NoiseModule(this);
-        public TextureSheetAnimationModule textureSheetAnimation => new TextureSheetAnimationModule(this);
-        public SizeOverLifetimeModule sizeOverLifetime => new SizeOverLifetimeModule(this);
 
         public partial struct MainModule
         {
             readonly ParticleSystem m_ps; internal MainModule(ParticleSystem ps) { m_ps = ps; }
             Settings S => m_ps.m_s;
             public float duration { get => S.duration; set => S.duration = value; }
-            public bool loop { get => S.loop; set => S.loop = value; }
-            public bool prewarm { get => S.prewarm; set => S.prewarm = value; }
-            public MinMaxCurve startDelay { get => S.startDelay; set => S.startDelay = value.constant; }
-            public float startDelayMultiplier { get => S.startDelay; set => S.startDelay = value; }
             public MinMaxCurve startLifetime { get => S.startLifetime; set => S.startLifetime = value; }
             public float startLifetimeMultiplier { get => S.startLifetimeMultiplier; set => S.startLifetimeMultiplier = value; }
-            public MinMaxCurve startSpeed { get => S.startSpeed; set => S.startSpeed = value; }
-            public float startSpeedMultiplier { get => S.startSpeedMultiplier; set => S.startSpeedMultiplier = value; }
-            public MinMaxCurve startSize { get => S.startSize; set => S.startSize = value; }
-            public float startSizeMultiplier { get => S.startSizeMultiplier; set => S.startSizeMultiplier = value; }
-            public MinMaxCurve startRotation { get => S.startRotation; set => S.startRotation = value; }
             public MinMaxGradient startColor { get => S.startColor; set => S.startColor = value; }
-            public MinMaxCurve gravityModifier { get => S.gravityModifier; set => S.gravityModifier = value; }
-            public float gravityModifierMultiplier { get => S.gravityModifierMultiplier; set => S.gravityModifierMultiplier = value; }
             public float simulationSpeed { get => S.simulationSpeed; set { m_ps.Advance(); S.simulationSpeed = value; } }
-            public ParticleSystemSimulationSpace simulationSpace { get => S.simulationSpace; set => S.simulationSpace = value; }
-            public ParticleSystemScalingMode scalingMode { get => S.scalingMode; set => S.scalingMode = value; }
-            public bool useUnscaledTime { get => S.useUnscaledTime; set { m_ps.Advance(); S.useUnscaledTime = value; m_ps.m_lastClock = m_ps.Clock; } }
-            public bool playOnAwake { get => S.playOnAwake; set => S.playOnAwake = value; }
             public int maxParticles { get => S.maxParticles; set => S.maxParticles = value; }
-            public ParticleSystemStopAction stopAction { get => S.stopAction; set => S.stopAction = value; }
         }
         public partial struct EmissionModule
         {
             readonly ParticleSystem m_ps; internal EmissionModule(ParticleSystem ps) { m_ps = ps; }
             Settings S => m_ps.m_s;
-            public bool enabled { get => S.emissionEnabled; set => S.emissionEnabled = value; }
             public MinMaxCurve rateOverTime { get => S.rateOverTime; set { m_ps.Advance(); S.rateOverTime = value; } }
-            public float rateOverTimeMultiplier { get => S.rateOverTime.constant; set { m_ps.Advance(); S.rateOverTime = value; } }
             public MinMaxCurve rateOverDistance { get => S.rateOverDistance; set => S.rateOverDistance = value; }
-            public float rateOverDistanceMultiplier { get => S.rateOverDistance.constant; set => S.rateOverDistance = value; }
         }
         public partial struct ShapeModule
         {
-            readonly ParticleSystem m_ps; internal ShapeModule(ParticleSystem ps) { m_ps = ps; }
-            Settings S => m_ps.m_s;
-            public bool enabled { get => S.shapeEnabled; set => S.shapeEnabled = value; }
-            public ParticleSystemShapeType shapeType { get => S.shapeType; set => S.shapeType = value; }
-            public float radius { get => S.radius; set => S.radius = value; }
-            public float angle { get => S.angle; set => S.angle = value; }
-            public float arc { get => S.arc; set => S.arc = value; }
-            public Vector3 position { get => S.shapePosition; set => S.shapePosition = value; }
-            public Vector3 rotation { get => S.shapeRotation; set => S.shapeRotation = value; }
-            public Vector3 scale { get => S.shapeScale; set => S.shapeScale = value; }
         }
         public partial struct RotationOverLifetimeModule
         {
             readonly ParticleSystem m_ps; internal RotationOverLifetimeModule(ParticleSystem ps) { m_ps = ps; }
             Settings S => m_ps.m_s;
-            public bool enabled { get => S.rotationEnabled; set => S.rotationEnabled = value; }
-            public MinMaxCurve x { get => S.rotX; set => S.rotX = value; }
-            public MinMaxCurve y { get => S.rotY; set => S.rotY = value; }
             public MinMaxCurve z { get => S.rotZ; set => S.rotZ = value; }
-            public float zMultiplier { get => S.rotZ.constant; set => S.rotZ = value; }
         }
         public partial struct CollisionModule
         {
             readonly ParticleSystem m_ps; internal CollisionModule(ParticleSystem ps) { m_ps = ps; }
             Settings S => m_ps.m_s;
-            public bool enabled { get => S.collisionEnabled; set => S.collisionEnabled = value; }
             public MinMaxCurve dampen { get => S.dampen; set => S.dampen = value; }
-            public float dampenMultiplier { get => S.dampen.constant; set => S.dampen = value; }
             public MinMaxCurve bounce { get => S.bounce; set => S.bounce = value; }
-            public float bounceMultiplier { get => S.bounce.constant; set => S.bounce = value; }
-            public MinMaxCurve lifetimeLoss { get => S.lifetimeLoss; set => S.lifetimeLoss = value; }
-            public bool sendCollisionMessages { get => S.sendCollisionMessages; set => S.sendCollisionMessages = value; }
         }
         public partial struct TrailModule
         {
             readonly ParticleSystem m_ps; internal TrailModule(ParticleSystem ps) { m_ps = ps; }
             Settings S => m_ps.m_s;
-            public bool enabled { get => S.trailsEnabled; set => S.trailsEnabled = value; }
             public MinMaxCurve widthOverTrail { get => S.widthOverTrail; set => S.widthOverTrail = value; }
-            public float widthOverTrailMultiplier { get => S.widthOverTrail.constant; set => S.widthOverTrail = value; }
-            public MinMaxCurve lifetime { get => S.trailLifetime; set => S.trailLifetime = value; }
-            public float ratio { get => S.ratio; set => S.ratio = value; }
         }
         public partial struct TriggerModule
         {
             readonly ParticleSystem m_ps; internal TriggerModule(ParticleSystem ps) { m_ps = ps; }
             Settings S => m_ps.m_s;
-            public bool enabled { get => S.triggerEnabled; set => S.triggerEnabled = value; }
-            public ParticleSystemOverlapAction enter { get => S.enter; set => S.enter = value; }
-            public ParticleSystemOverlapAction exit { get => S.exit; set => S.exit = value; }
-            public ParticleSystemOverlapAction inside { get => S.inside; set => S.inside = value; }
-            public ParticleSystemOverlapAction outside { get => S.outside; set => S.outside = value; }
-            public float radiusScale { get => S.radiusScale; set => S.radiusScale = value; }
-            public int colliderCount => S.colliders.Count;
             public void AddCollider(Component collider) { S.colliders.Add(collider); }
             public void RemoveCollider(int index) { S.colliders.RemoveAt(index); }
-            public void RemoveCollider(Component collider) { S.colliders.Remove(collider); }
-            public Component GetCollider(int index) { return S.colliders[index]; }
-            public void SetCollider(int index, Component collider) { while (S.colliders.Count <= index) S.colliders.Add(null); S.colliders[index] = collider; }
         }
         public partial struct VelocityOverLifetimeModule
         {
-            readonly ParticleSystem m_ps; internal VelocityOverLifetimeModule(ParticleSystem ps) { m_ps = ps; }
-            Settings S => m_ps.m_s;
-            public bool enabled { get => S.velocityEnabled; set => S.velocityEnabled = value; }
-            public MinMaxCurve x { get => S.velX; set => S.velX = value; }
-            public MinMaxCurve y { get => S.velY; set => S.velY = value; }
-            public MinMaxCurve z { get => S.velZ; set => S.velZ = value; }
-            public MinMaxCurve speedModifier { get => S.speedModifier; set => S.speedModifier = value; }
-            public ParticleSystemSimulationSpace space { get => S.velSpace; set => S.velSpace = value; }
         }
         public partial struct ColorOverLifetimeModule
         {
-            readonly ParticleSystem m_ps; internal ColorOverLifetimeModule(ParticleSystem ps) { m_ps = ps; }
-            Settings S => m_ps.m_s;
-            public bool enabled { get => S.colorEnabled; set => S.colorEnabled = value; }
-            public MinMaxGradient color { get => S.colorOverLifetime; set => S.colorOverLifetime = value; }
         }
         public partial struct NoiseModule
         {
-            readonly ParticleSystem m_ps; internal NoiseModule(ParticleSystem ps) { m_ps = ps; }
-            Settings S => m_ps.m_s;
-            public bool enabled { get => S.noiseEnabled; set => S.noiseEnabled = value; }
-            public MinMaxCurve strength { get => S.noiseStrength; set => S.noiseStrength = value; }
-            public float strengthMultiplier { get => S.noiseStrength.constant; set => S.noiseStrength = value; }
-            public float frequency { get => S.noiseFrequency; set => S.noiseFrequency = value; }
         }
         public partial struct TextureSheetAnimationModule
         {
-            readonly ParticleSystem m_ps; internal TextureSheetAnimationModule(ParticleSystem ps) { m_ps = ps; }
-            Settings S => m_ps.m_s;
-            public bool enabled { get => S.sheetEnabled; set => S.sheetEnabled = value; }
-            public int numTilesX { get => S.numTilesX; set => S.numTilesX = value; }
-            public int numTilesY { get => S.numTilesY; set => S.numTilesY = value; }
-            public MinMaxCurve frameOverTime { get => S.frameOverTime; set => S.frameOverTime = value; }
         }
         public partial struct SizeOverLifetimeModule
         {
-            readonly ParticleSystem m_ps; internal SizeOverLifetimeModule(ParticleSystem ps) { m_ps = ps; }
-            Settings S => m_ps.m_s;
-            public bool enabled { get => S.sizeEnabled; set => S.sizeEnabled = value; }
-            public MinMaxCurve size { get => S.size; set => S.size = value; }
         }
 
         /// <summary>A value that is a constant or random between two constants (curves are not kept here).</summary>
@@ -431,13 +279,6 @@ namespace UnityEngine
         {
             ParticleSystemCurveMode m_Mode; float m_ConstantMin, m_ConstantMax, m_CurveMultiplier;
             public MinMaxCurve(float constant) { m_Mode = ParticleSystemCurveMode.Constant; m_ConstantMin = m_ConstantMax = constant; m_CurveMultiplier = 1f; }
-            public MinMaxCurve(float min, float max) { m_Mode = ParticleSystemCurveMode.TwoConstants; m_ConstantMin = min; m_ConstantMax = max; m_CurveMultiplier = 1f; }
-            public ParticleSystemCurveMode mode { get => m_Mode; set => m_Mode = value; }
-            public float constant { get => m_ConstantMax; set => m_ConstantMax = value; }
-            public float constantMin { get => m_ConstantMin; set => m_ConstantMin = value; }
-            public float constantMax { get => m_ConstantMax; set => m_ConstantMax = value; }
-            public float curveMultiplier { get => m_CurveMultiplier; set => m_CurveMultiplier = value; }
-            public float Evaluate(float time) { return m_Mode == ParticleSystemCurveMode.TwoConstants ? m_ConstantMin + (m_ConstantMax - m_ConstantMin) * 0.5f : m_ConstantMax; }
             public float Evaluate(float time, float lerpFactor) { return m_Mode == ParticleSystemCurveMode.TwoConstants ? m_ConstantMin + (m_ConstantMax - m_ConstantMin) * lerpFactor : m_ConstantMax; }
             internal float Sample(System.Random r) { return Evaluate(0f, (float)r.NextDouble()); }
             public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
@@ -449,12 +290,7 @@ namespace UnityEngine
         {
             ParticleSystemGradientMode m_Mode; Color m_ColorMin, m_ColorMax;
             public MinMaxGradient(Color color) { m_Mode = ParticleSystemGradientMode.Color; m_ColorMin = m_ColorMax = color; }
-            public MinMaxGradient(Color min, Color max) { m_Mode = ParticleSystemGradientMode.TwoColors; m_ColorMin = min; m_ColorMax = max; }
-            public ParticleSystemGradientMode mode { get => m_Mode; set => m_Mode = value; }
             public Color color { get => m_ColorMax; set => m_ColorMax = value; }
-            public Color colorMin { get => m_ColorMin; set => m_ColorMin = value; }
-            public Color colorMax { get => m_ColorMax; set => m_ColorMax = value; }
-            public Color Evaluate(float time) { return m_ColorMax; }
             public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
         }
 
@@ -462,27 +298,15 @@ namespace UnityEngine
         {
             public Vector3 position { get; set; }
             public Vector3 velocity { get; set; }
-            public Vector3 rotation3D { get; set; }
-            public float rotation { get; set; }
-            public float angularVelocity { get; set; }
             public float startLifetime { get; set; }
             public float remainingLifetime { get; set; }
             public float startSize { get; set; }
-            public Vector3 startSize3D { get; set; }
             public Color32 startColor { get; set; }
             public uint randomSeed { get; set; }
-            public Color32 GetCurrentColor(ParticleSystem system) { return startColor; }
-            public float GetCurrentSize(ParticleSystem system) { return startSize; }
         }
 
         public partial struct EmitParams
         {
-            internal Vector3? m_pos, m_vel; internal float? m_life, m_size; internal Color32? m_color;
-            public Vector3 position { get => m_pos ?? Vector3.zero; set => m_pos = value; }
-            public Vector3 velocity { get => m_vel ?? Vector3.zero; set => m_vel = value; }
-            public float startLifetime { get => m_life ?? 0f; set => m_life = value; }
-            public float startSize { get => m_size ?? 0f; set => m_size = value; }
-            public Color32 startColor { get => m_color ?? new Color32(255, 255, 255, 255); set => m_color = value; }
         }
     }
 }

@@ -14,10 +14,8 @@ namespace UnityEngine.Video
     {
         public double length { get; set; }
         public double frameRate { get; set; } = 30.0;
-        public ulong frameCount => (ulong)Math.Max(0.0, Math.Round(length * frameRate));
         public uint width { get; set; } = 1920;
         public uint height { get; set; } = 1080;
-        public string originalPath => name;
     }
 
     /// <summary>
@@ -34,7 +32,6 @@ namespace UnityEngine.Video
 
         VideoClip m_clip;
         public string url { get; set; }
-        public VideoSource source { get; set; }
         public bool playOnAwake { get; set; } = true;
         public bool isLooping { get; set; }
         public bool waitForFirstFrame { get; set; } = true;
@@ -42,9 +39,6 @@ namespace UnityEngine.Video
         public VideoRenderMode renderMode { get; set; }
         public Camera targetCamera { get; set; }
         public float targetCameraAlpha { get; set; } = 1f;
-        public RenderTexture targetTexture { get; set; }
-        public VideoAspectRatio aspectRatio { get; set; }
-        public VideoAudioOutputMode audioOutputMode { get; set; }
 
         [NonSerialized] bool m_playing, m_paused, m_preparedFired, m_autoPlayed;
         [NonSerialized] int m_prepareFrame = -1;
@@ -55,19 +49,8 @@ namespace UnityEngine.Video
 
         public VideoClip clip { get => m_clip; set { if (value != m_clip) { m_clip = value; m_prepareFrame = -1; m_playing = false; m_pos = 0; } } }
         double Length => m_clip != null ? m_clip.length : 0.0;
-        public double length => Length;
         public bool isPrepared => m_prepareFrame >= 0 && Time.frameCount > m_prepareFrame;
         public bool isPlaying { get { Advance(); return m_playing && !m_paused; } }
-        public bool isPaused => m_paused;
-        public float playbackSpeed { get => m_speed; set { Advance(); m_speed = value; } }
-        public bool canSetTime => true;
-        public double time { get { Advance(); return m_pos; } set { Advance(); m_pos = Math.Max(0.0, value); } }
-        public long frame { get { Advance(); return m_clip != null ? (long)Math.Floor(m_pos * m_clip.frameRate) : -1; } set { if (m_clip != null) time = value / m_clip.frameRate; } }
-        public ulong frameCount => m_clip != null ? m_clip.frameCount : 0;
-        public double frameRate => m_clip != null ? m_clip.frameRate : 0.0;
-        public uint width => m_clip != null ? m_clip.width : 0;
-        public uint height => m_clip != null ? m_clip.height : 0;
-        public Texture texture => targetTexture;
 
         public void Prepare() { if (m_prepareFrame < 0) { m_prepareFrame = Time.frameCount; m_preparedFired = false; } }
         public void Play()
@@ -80,11 +63,7 @@ namespace UnityEngine.Video
             m_playing = true; m_pos = 0; m_lastClock = Time.time;
             started?.Invoke(this);
         }
-        public void Pause() { Advance(); if (m_playing) m_paused = true; else { Prepare(); m_paused = true; m_playing = true; m_lastClock = Time.time; } }
         public void Stop() { m_playing = false; m_paused = false; m_pos = 0; m_prepareFrame = -1; }
-        public void StepForward() { if (m_clip != null) m_pos += 1.0 / m_clip.frameRate; }
-        public void SetDirectAudioVolume(ushort trackIndex, float volume) { }
-        public void SetDirectAudioMute(ushort trackIndex, bool mute) { }
 
         // Moves the position on by the time run since the last look; returns how many times the end was passed.
         int Advance()

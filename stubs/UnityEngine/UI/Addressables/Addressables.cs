@@ -21,31 +21,14 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
     public struct AsyncOperationHandle
     {
-        internal readonly CompletedOperation m_op;
-        internal AsyncOperationHandle(CompletedOperation op) { m_op = op; }
-
-        public bool IsValid() { return m_op != null && !m_op.released; }
-        public bool IsDone { get { return m_op != null; } }
-        public AsyncOperationStatus Status { get { return m_op == null ? AsyncOperationStatus.None : m_op.status; } }
-        public object Result { get { return m_op == null ? null : m_op.result; } }
-        public Exception OperationException { get { return m_op == null ? null : m_op.error; } }
-        public float PercentComplete { get { return m_op == null ? 0f : 1f; } }
-        public Task<object> Task { get { return System.Threading.Tasks.Task.FromResult(Result); } }
-        public object WaitForCompletion() { return Result; }
-        public event Action<AsyncOperationHandle> Completed { add { if (m_op != null) value(this); } remove { } }
     }
 
     public struct AsyncOperationHandle<TObject>
     {
         internal readonly CompletedOperation m_op;
         internal AsyncOperationHandle(CompletedOperation op) { m_op = op; }
-
-        public bool IsValid() { return m_op != null && !m_op.released; }
-        public bool IsDone { get { return m_op != null; } }
         public AsyncOperationStatus Status { get { return m_op == null ? AsyncOperationStatus.None : m_op.status; } }
         public TObject Result { get { return m_op != null && m_op.result is TObject t ? t : default(TObject); } }
-        public Exception OperationException { get { return m_op == null ? null : m_op.error; } }
-        public float PercentComplete { get { return m_op == null ? 0f : 1f; } }
         /// <summary>Already completed (the operation finished when it was started).</summary>
         public Task<TObject> Task
         {
@@ -55,10 +38,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
                 return (Task<TObject>)(m_op.task ?? (m_op.task = System.Threading.Tasks.Task.FromResult(Result)));
             }
         }
-        public TObject WaitForCompletion() { return Result; }
-        /// <summary>The operation is already done, so a handler added runs at once (as Unity does for a finished operation).</summary>
-        public event Action<AsyncOperationHandle<TObject>> Completed { add { if (m_op != null) value(this); } remove { } }
-        public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> obj) { return new AsyncOperationHandle(obj.m_op); }
     }
 }
 
@@ -102,8 +81,6 @@ namespace UnityEngine.AddressableAssets
 
         /// <summary>Stand-in entry point: the start program registers each asset under its address.</summary>
         public static void Register(string key, object asset) { s_assets[key] = asset; }
-        /// <summary>Stand-in entry point: empties the registry.</summary>
-        public static void ClearRegistry() { s_assets.Clear(); }
 
         private static AsyncOperationHandle<T> Done<T>(AsyncOperationStatus status, object result, Exception error = null)
         {
@@ -131,19 +108,8 @@ namespace UnityEngine.AddressableAssets
             return Done<TObject>(AsyncOperationStatus.Failed, null, error);
         }
 
-        /// <summary>Instantiates the registered GameObject under the key.</summary>
-        public static AsyncOperationHandle<GameObject> InstantiateAsync(object key, Transform parent = null, bool instantiateInWorldSpace = false)
-        {
-            AsyncOperationHandle<GameObject> load = LoadAssetAsync<GameObject>(key);
-            if (load.Status != AsyncOperationStatus.Succeeded) return load;
-            GameObject clone = parent != null ? Object.Instantiate(load.Result, parent, instantiateInWorldSpace) : Object.Instantiate(load.Result);
-            return Done<GameObject>(AsyncOperationStatus.Succeeded, clone);
-        }
-
         /// <summary>Marks the operation released; the registered asset stays available for the next load.</summary>
         public static void Release<TObject>(AsyncOperationHandle<TObject> handle) { if (handle.m_op != null) handle.m_op.released = true; }
-        public static void Release(AsyncOperationHandle handle) { if (handle.m_op != null) handle.m_op.released = true; }
-        public static void Release<TObject>(TObject obj) { }
 
         /// <summary>Nothing is cached on disk here: completes at once with true.</summary>
         public static AsyncOperationHandle<bool> ClearDependencyCacheAsync(object key) { return Done<bool>(AsyncOperationStatus.Succeeded, true); }

@@ -90,24 +90,11 @@ namespace Cinemachine
 
         public override Transform Follow { get { return m_Follow; } set { m_Follow = value; } }
         public override Transform LookAt { get { return m_LookAt; } set { m_LookAt = value; } }
-        public LensSettings State { get { return m_Lens; } }
 
         public T GetCinemachineComponent<T>() where T : CinemachineComponentBase
         {
             T c = GetComponent<T>();
             return c != null ? c : gameObject.AddComponent<T>();
-        }
-
-        public T AddCinemachineComponent<T>() where T : CinemachineComponentBase
-        {
-            T c = GetComponent<T>();
-            return c != null ? c : gameObject.AddComponent<T>();
-        }
-
-        public void DestroyCinemachineComponent<T>() where T : CinemachineComponentBase
-        {
-            T c = GetComponent<T>();
-            if (c != null) Destroy(c);
         }
 
         private void LateUpdate() { UpdateCameraState(); }
@@ -134,14 +121,11 @@ namespace Cinemachine
     /// <summary>Base of the pipeline stages (Body, Aim, Noise) of a virtual camera.</summary>
     public abstract partial class CinemachineComponentBase : MonoBehaviour
     {
-        public CinemachineVirtualCameraBase VirtualCamera { get { return GetComponent<CinemachineVirtualCameraBase>(); } }
-        public Transform FollowTarget { get { var v = VirtualCamera; return v == null ? null : v.Follow; } }
     }
 
     /// <summary>Base of the add-ons on a virtual camera (confiner, storyboard, volume settings).</summary>
     public abstract partial class CinemachineExtension : MonoBehaviour
     {
-        public CinemachineVirtualCameraBase VirtualCamera { get { return GetComponent<CinemachineVirtualCameraBase>(); } }
     }
 
     /// <summary>Holds the framing settings; the tracked-object offset is applied when the camera follows.</summary>
@@ -158,7 +142,6 @@ namespace Cinemachine
         public float m_ScreenY = 0.5f;
         public float m_CameraDistance = 10f;
         public float m_DeadZoneWidth;
-        public float m_DeadZoneHeight;
         public float m_SoftZoneWidth = 0.8f;
         public float m_SoftZoneHeight = 0.8f;
     }
@@ -168,7 +151,6 @@ namespace Cinemachine
     {
         public float m_AmplitudeGain = 1f;
         public float m_FrequencyGain = 1f;
-        public Vector3 m_PivotOffset;
     }
 
     /// <summary>Keeps the camera's view (orthographic size, 16:9 or the main camera's aspect) inside the bounds of m_BoundingShape2D.</summary>
@@ -178,12 +160,6 @@ namespace Cinemachine
         public Mode m_ConfineMode = Mode.Confine2D;
         public Collider2D m_BoundingShape2D;
         public bool m_ConfineScreenEdges = true;
-        public float m_Damping;
-
-        /// <summary>The shape's bounds are read every frame, so there is no cache to clear.</summary>
-        public void InvalidatePathCache() { }
-
-        public bool CameraWasDisplaced(CinemachineVirtualCameraBase vcam) { return m_wasDisplaced; }
         private bool m_wasDisplaced;
 
         internal Vector3 Confine(Vector3 pos, float orthoSize)
@@ -210,7 +186,6 @@ namespace Cinemachine
         public bool m_ShowImage = true;
         public Texture m_Image;
         public float m_Alpha = 1f;
-        public bool m_MuteCamera;
     }
 
     /// <summary>On the real camera: each LateUpdate it takes the position, rotation and orthographic size of the live
@@ -219,16 +194,12 @@ namespace Cinemachine
     {
         public CinemachineBlendDefinition m_DefaultBlend = new CinemachineBlendDefinition(CinemachineBlendDefinition.Style.EaseInOut, 2f);
         public bool m_IgnoreTimeScale;
-        public bool m_ShowDebugText;
 
         private CinemachineVirtualCameraBase m_active;
         private Vector3 m_blendFromPos;
         private float m_blendFromSize;
         private float m_blendElapsed, m_blendDuration;
         private CinemachineBlendDefinition m_blend;
-
-        public ICinemachineCamera ActiveVirtualCamera { get { return m_active; } }
-        public bool IsBlending { get { return m_active != null && m_blendElapsed < m_blendDuration; } }
 
         public static CinemachineVirtualCameraBase ChooseCamera()
         {
@@ -292,7 +263,6 @@ namespace Cinemachine.PostFX
     public partial class CinemachineVolumeSettings : Cinemachine.CinemachineExtension
     {
         public UnityEngine.Rendering.VolumeProfile m_Profile;
-        public float m_FocusOffset;
     }
 }
 

@@ -13,7 +13,6 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDisable() { }
         protected virtual void OnDestroy() { }
         public virtual bool IsActive() { return isActiveAndEnabled; }
-        public bool IsDestroyed() { return this == null; }
     }
 
     public interface IEventSystemHandler { }
@@ -35,7 +34,6 @@ namespace UnityEngine.EventSystems
         protected bool m_Used;
         public virtual void Reset() { m_Used = false; }
         public virtual void Use() { m_Used = true; }
-        public virtual bool used { get { return m_Used; } }
     }
 
     public class BaseEventData : AbstractEventData
@@ -53,13 +51,7 @@ namespace UnityEngine.EventSystems
     {
         public enum InputButton { Left = 0, Right = 1, Middle = 2 }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public GameObject pointerEnter { get; set; }
-        public GameObject pointerPress { get; set; }
-        public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
-        public int clickCount { get; set; }
         public InputButton button { get; set; }
-        public int pointerId { get; set; }
     }
 
     public class AxisEventData : BaseEventData
@@ -98,14 +90,6 @@ namespace UnityEngine.EventSystems
             }
             return any;
         }
-
-        /// <summary>Executes on the first object up the hierarchy from root that handles T; returns it, or null.</summary>
-        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
-        {
-            for (Transform t = root != null ? root.transform : null; t != null; t = t.parent)
-                if (Execute(t.gameObject, eventData, callbackFunction)) return t.gameObject;
-            return null;
-        }
     }
 
     /// <summary>Keeps the selected UI object and tells the old and new selection (OnDeselect/OnSelect).
@@ -124,10 +108,7 @@ namespace UnityEngine.EventSystems
             get { return s_systems.Count > 0 ? s_systems[0] : null; }
             set { int i = s_systems.IndexOf(value); if (i > 0) { s_systems.RemoveAt(i); s_systems.Insert(0, value); } }
         }
-
-        public GameObject firstSelectedGameObject { get { return m_FirstSelected; } set { m_FirstSelected = value; } }
         public GameObject currentSelectedGameObject { get { return m_CurrentSelected != null ? m_CurrentSelected : null; } }
-        public bool sendNavigationEvents { get { return m_sendNavigationEvents; } set { m_sendNavigationEvents = value; } }
         public bool alreadySelecting { get { return m_SelectionGuard; } }
 
         protected override void OnEnable() { s_systems.Remove(this); s_systems.Add(this); }
@@ -150,10 +131,6 @@ namespace UnityEngine.EventSystems
             }
             finally { m_SelectionGuard = false; }
         }
-
-        /// <summary>No pointer over UI here: the game is played with keys and buttons.</summary>
-        public bool IsPointerOverGameObject() { return false; }
-        public bool IsPointerOverGameObject(int pointerId) { return false; }
 
         /// <summary>Stand-in entry point (Unity's input module does this): moves the selection in a direction.</summary>
         public bool SendMove(MoveDirection direction)

@@ -14,8 +14,6 @@ namespace UnityEngine.InputSystem
         public string deviceClass;
         public string manufacturer;
         public string product;
-        public string serial;
-        public string version;
     }
 
     /// <summary>Base of devices and their controls.</summary>
@@ -35,7 +33,6 @@ namespace UnityEngine.InputSystem
         public InputDevice() { m_device = this; deviceId = s_nextId++; }
         public int deviceId { get; }
         public InputDeviceDescription description { get { return m_description; } }
-        public bool added { get { return InputSystem.s_devices.Contains(this); } }
     }
 
     public partial class Keyboard : InputDevice
@@ -47,7 +44,6 @@ namespace UnityEngine.InputSystem
     public partial class Mouse : InputDevice
     {
         internal static Mouse s_current;
-        public static Mouse current { get { InputSystem.EnsureDevices(); return s_current; } }
     }
 
     /// <summary>No gamepad is connected here.</summary>
@@ -77,8 +73,6 @@ namespace UnityEngine.InputSystem
             return device;
         }
 
-        public static ReadOnlyCollection<InputDevice> devices { get { return s_devices.AsReadOnly(); } }
-
 
         /// <summary>Calling it runs the static constructor, which creates the devices.</summary>
         internal static void EnsureDevices() { }
@@ -87,15 +81,8 @@ namespace UnityEngine.InputSystem
     /// <summary>Holds the control scheme and devices it was switched to.</summary>
     public partial class PlayerInput : MonoBehaviour
     {
-        [SerializeField] private string m_DefaultControlScheme;
         private string m_currentControlScheme;
         private InputDevice[] m_devices = Array.Empty<InputDevice>();
-
-        public string defaultControlScheme { get { return m_DefaultControlScheme; } set { m_DefaultControlScheme = value; } }
-        public string currentControlScheme { get { return m_currentControlScheme ?? m_DefaultControlScheme; } }
-        public ReadOnlyCollection<InputDevice> devices { get { return Array.AsReadOnly(m_devices); } }
-
-        public void SwitchCurrentControlScheme(params InputDevice[] devices) { SwitchCurrentControlScheme(currentControlScheme, devices); }
 
         public void SwitchCurrentControlScheme(string controlScheme, params InputDevice[] devices)
         {
@@ -126,8 +113,6 @@ namespace UnityEngine.InputSystem.Users
         }
 
         public bool valid { get { return m_index > 0 && m_index <= s_users.Count && s_users[m_index - 1] != null; } }
-        public uint id { get { return (uint)m_index; } }
-        public int index { get { return m_index - 1; } }
 
         /// <summary>A snapshot of the paired devices, so unpairing while iterating is safe.</summary>
         public ReadOnlyCollection<InputDevice> pairedDevices
@@ -135,24 +120,11 @@ namespace UnityEngine.InputSystem.Users
             get { return valid ? s_users[m_index - 1].ToArray().AsReadOnlyList() : new List<InputDevice>().AsReadOnly(); }
         }
 
-        /// <summary>Pairs a device to user (a new user when user is invalid); returns the user.</summary>
-        public static InputUser PerformPairingWithDevice(InputDevice device, InputUser user = default(InputUser))
-        {
-            if (!user.valid) { s_users.Add(new List<InputDevice>()); user = new InputUser(s_users.Count); }
-            List<InputDevice> devices = s_users[user.m_index - 1];
-            if (device != null && !devices.Contains(device)) devices.Add(device);
-            return user;
-        }
-
         public void UnpairDevice(InputDevice device) { if (valid) s_users[m_index - 1].Remove(device); }
-        public void UnpairDevices() { if (valid) s_users[m_index - 1].Clear(); }
-        public void UnpairDevicesAndRemoveUser() { if (valid) s_users[m_index - 1] = null; }
 
         public bool Equals(InputUser other) { return m_index == other.m_index; }
         public override bool Equals(object obj) { return obj is InputUser u && Equals(u); }
         public override int GetHashCode() { return m_index; }
-        public static bool operator ==(InputUser a, InputUser b) { return a.m_index == b.m_index; }
-        public static bool operator !=(InputUser a, InputUser b) { return a.m_index != b.m_index; }
     }
 
     internal static class ReadOnlyListExtensions
@@ -166,9 +138,6 @@ namespace UnityEngine.InputSystem.LowLevel
     /// <summary>A pointer to an input event; no events are produced here, so it is always null.</summary>
     public struct InputEventPtr
     {
-        public bool valid { get { return false; } }
-        public int deviceId { get { return 0; } }
-        public double time { get { return 0; } }
     }
 }
 

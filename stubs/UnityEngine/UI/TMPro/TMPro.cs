@@ -24,7 +24,6 @@ namespace TMPro
     public abstract partial class TMP_Text : MaskableGraphic
     {
         [SerializeField] protected string m_text = string.Empty;
-        [SerializeField] protected TMP_FontAsset m_fontAsset;
         [SerializeField] protected float m_fontSize = 36f;
         [SerializeField] protected int m_maxVisibleCharacters = 99999;
         private TMP_TextInfo m_textInfo;
@@ -34,15 +33,11 @@ namespace TMPro
             get { return m_text; }
             set { if (m_text == value) return; m_text = value ?? string.Empty; ForceMeshUpdate(); }
         }
-        public TMP_FontAsset font { get { return m_fontAsset; } set { m_fontAsset = value; } }
-        public float fontSize { get { return m_fontSize; } set { m_fontSize = value; } }
-        public int maxVisibleCharacters { get { return m_maxVisibleCharacters; } set { m_maxVisibleCharacters = value; } }
         public float alpha
         {
             get { return color.a; }
             set { Color c = color; c.a = value; color = c; }
         }
-        public TMP_TextInfo textInfo { get { if (m_textInfo == null) ForceMeshUpdate(); return m_textInfo; } }
 
         /// <summary>Rebuilds textInfo from the current text.</summary>
         public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false)
@@ -65,38 +60,6 @@ namespace TMPro
             m_textInfo.wordCount = words;
             m_textInfo.lineCount = lines;
         }
-
-        public void SetText(string sourceText) { text = sourceText; }
-        public void SetText(string sourceText, bool syncTextInputBox) { text = sourceText; }
-        public void SetText(string sourceText, float arg0) { text = Format(sourceText, arg0); }
-        public void SetText(string sourceText, float arg0, float arg1) { text = Format(sourceText, arg0, arg1); }
-        public void SetText(string sourceText, float arg0, float arg1, float arg2) { text = Format(sourceText, arg0, arg1, arg2); }
-        public void SetText(StringBuilder sourceText) { text = sourceText == null ? string.Empty : sourceText.ToString(); }
-
-        /// <summary>TMP's own formatting: {n} writes argument n; {n:d} with d digits writes it with d decimals;
-        /// {n:00.0}-style patterns pad and round like a .NET custom format.</summary>
-        private static string Format(string source, params float[] args)
-        {
-            if (source == null) return string.Empty;
-            var sb = new StringBuilder(source.Length + 8);
-            for (int i = 0; i < source.Length; i++)
-            {
-                int close = source[i] == '{' ? source.IndexOf('}', i + 1) : -1;
-                if (close < 0) { sb.Append(source[i]); continue; }
-                string spec = source.Substring(i + 1, close - i - 1);
-                string indexPart = spec, fmt = null;
-                int colon = spec.IndexOf(':');
-                if (colon >= 0) { indexPart = spec.Substring(0, colon); fmt = spec.Substring(colon + 1); }
-                if (!int.TryParse(indexPart, NumberStyles.Integer, CultureInfo.InvariantCulture, out int n) || n < 0 || n >= args.Length)
-                { sb.Append(source[i]); continue; }
-                float v = args[n];
-                if (string.IsNullOrEmpty(fmt)) sb.Append(v.ToString(CultureInfo.InvariantCulture));
-                else if (int.TryParse(fmt, NumberStyles.Integer, CultureInfo.InvariantCulture, out int decimals)) sb.Append(v.ToString("F" + decimals, CultureInfo.InvariantCulture));
-                else sb.Append(v.ToString(fmt, CultureInfo.InvariantCulture));
-                i = close;
-            }
-            return sb.ToString();
-        }
     }
 
     /// <summary>TextMeshPro text on a canvas.</summary>
@@ -105,8 +68,6 @@ namespace TMPro
     /// <summary>TextMeshPro text in the world.</summary>
     public partial class TextMeshPro : TMP_Text
     {
-        public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
     }
 
     /// <summary>A text field: text changes fire onValueChanged; submit fires onSubmit and onEndEdit; focus is kept.</summary>
@@ -127,12 +88,9 @@ namespace TMPro
         public OnChangeEvent onValueChanged { get { return m_OnValueChanged ?? (m_OnValueChanged = new OnChangeEvent()); } set { m_OnValueChanged = value; } }
         public SubmitEvent onSubmit { get { return m_OnSubmit ?? (m_OnSubmit = new SubmitEvent()); } set { m_OnSubmit = value; } }
         public SubmitEvent onEndEdit { get { return m_OnEndEdit ?? (m_OnEndEdit = new SubmitEvent()); } set { m_OnEndEdit = value; } }
-        public TMP_Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; } }
-        public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = Math.Max(0, value); SetText(m_Text, true); } }
         public bool isFocused { get; private set; }
 
         public string text { get { return m_Text; } set { SetText(value, true); } }
-        public void SetTextWithoutNotify(string input) { SetText(input, false); }
 
         private void SetText(string value, bool sendCallback)
         {

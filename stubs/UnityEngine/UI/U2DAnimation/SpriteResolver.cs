@@ -9,21 +9,9 @@ namespace UnityEngine.U2D.Animation
     {
         private readonly Dictionary<string, Dictionary<string, Sprite>> m_categories = new Dictionary<string, Dictionary<string, Sprite>>();
 
-        public void AddCategoryLabel(Sprite sprite, string category, string label)
-        {
-            if (!m_categories.TryGetValue(category, out var labels)) m_categories[category] = labels = new Dictionary<string, Sprite>();
-            labels[label] = sprite;
-        }
-
         public Sprite GetSprite(string category, string label)
         {
             return category != null && label != null && m_categories.TryGetValue(category, out var labels) && labels.TryGetValue(label, out Sprite s) ? s : null;
-        }
-
-        public IEnumerable<string> GetCategoryNames() { return m_categories.Keys; }
-        public IEnumerable<string> GetCategoryLabelNames(string category)
-        {
-            return m_categories.TryGetValue(category, out var labels) ? labels.Keys : (IEnumerable<string>)Array.Empty<string>();
         }
     }
 
@@ -31,7 +19,6 @@ namespace UnityEngine.U2D.Animation
     public partial class SpriteLibrary : MonoBehaviour
     {
         [SerializeField] private SpriteLibraryAsset m_SpriteLibraryAsset;
-        public SpriteLibraryAsset spriteLibraryAsset { get { return m_SpriteLibraryAsset; } set { m_SpriteLibraryAsset = value; } }
         public Sprite GetSprite(string category, string label) { return m_SpriteLibraryAsset == null ? null : m_SpriteLibraryAsset.GetSprite(category, label); }
     }
 

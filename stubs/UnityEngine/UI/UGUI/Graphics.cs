@@ -10,12 +10,7 @@ namespace UnityEngine
     [RequireComponent(typeof(RectTransform))]
     public sealed partial class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
-        public int sortingOrder { get; set; }
-        public Camera worldCamera { get; set; }
-        public bool overrideSorting { get; set; }
         public float scaleFactor { get; set; } = 1f;
-        public bool isRootCanvas { get { Transform p = transform.parent; return p == null || p.GetComponentInParent<Canvas>() == null; } }
     }
 
     /// <summary>Alpha and interactivity of a UI branch; Selectable.IsInteractable consults the groups above it.</summary>
@@ -39,13 +34,8 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_RaycastTarget = true;
 
         public virtual Color color { get { return m_Color; } set { m_Color = value; } }
-        public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
         /// <summary>The object's RectTransform (null when the object was made with a plain Transform).</summary>
         public RectTransform rectTransform { get { return transform as RectTransform; } }
-        public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
-        public virtual void SetAllDirty() { }
-        public virtual void SetVerticesDirty() { }
-        public virtual void SetLayoutDirty() { }
     }
 
     public abstract partial class MaskableGraphic : Graphic
@@ -59,22 +49,13 @@ namespace UnityEngine.UI
         public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
 
         [SerializeField] private Sprite m_Sprite;
-        [SerializeField] private Type m_Type;
         [SerializeField] private float m_FillAmount = 1f;
-        [SerializeField] private bool m_PreserveAspect;
 
         public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
-        public Sprite overrideSprite { get; set; }
-        public Type type { get { return m_Type; } set { m_Type = value; } }
-        public FillMethod fillMethod { get; set; }
-        public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = value < 0 ? 0 : value > 1 ? 1 : value; } }
-        public bool preserveAspect { get { return m_PreserveAspect; } set { m_PreserveAspect = value; } }
     }
 
     public partial class RawImage : MaskableGraphic
     {
-        [SerializeField] private Texture m_Texture;
-        public Texture texture { get { return m_Texture; } set { m_Texture = value; } }
     }
 
     /// <summary>The legacy uGUI text: keeps its string.</summary>

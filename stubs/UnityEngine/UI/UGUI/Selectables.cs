@@ -11,11 +11,9 @@ namespace UnityEngine.UI
     {
         [Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
         [SerializeField] private Mode m_Mode;
-        [SerializeField] private bool m_WrapAround;
         [SerializeField] private Selectable m_SelectOnUp, m_SelectOnDown, m_SelectOnLeft, m_SelectOnRight;
 
         public Mode mode { get { return m_Mode; } set { m_Mode = value; } }
-        public bool wrapAround { get { return m_WrapAround; } set { m_WrapAround = value; } }
         public Selectable selectOnUp { get { return m_SelectOnUp; } set { m_SelectOnUp = value; } }
         public Selectable selectOnDown { get { return m_SelectOnDown; } set { m_SelectOnDown = value; } }
         public Selectable selectOnLeft { get { return m_SelectOnLeft; } set { m_SelectOnLeft = value; } }
@@ -42,9 +40,6 @@ namespace UnityEngine.UI
         [SerializeField] private SpriteState m_SpriteState;
         [SerializeField] private bool m_Interactable = true;
         [SerializeField] private Graphic m_TargetGraphic;
-
-        public static Selectable[] allSelectablesArray { get { return s_active.ToArray(); } }
-        public static int allSelectableCount { get { return s_active.Count; } }
 
         public Navigation navigation { get { return m_Navigation; } set { m_Navigation = value; } }
         public SpriteState spriteState { get { return m_SpriteState; } set { m_SpriteState = value; } }
@@ -189,22 +184,10 @@ namespace UnityEngine.UI
         [SerializeField] private ToggleGroup m_Group;
         [SerializeField] private bool m_IsOn;
         [SerializeField] private ToggleEvent m_OnValueChanged = new ToggleEvent();
-        public Graphic graphic;
 
         public ToggleEvent onValueChanged { get { return m_OnValueChanged ?? (m_OnValueChanged = new ToggleEvent()); } set { m_OnValueChanged = value; } }
         public bool isOn { get { return m_IsOn; } set { Set(value, true); } }
         public void SetIsOnWithoutNotify(bool value) { Set(value, false); }
-
-        public ToggleGroup group
-        {
-            get { return m_Group; }
-            set
-            {
-                if (m_Group != null) m_Group.UnregisterToggle(this);
-                m_Group = value;
-                if (m_Group != null && IsActive()) { m_Group.RegisterToggle(this); if (m_IsOn) m_Group.NotifyToggleOn(this); }
-            }
-        }
 
         protected override void OnEnable()
         {
@@ -269,15 +252,6 @@ namespace UnityEngine.UI
         }
 
         public bool AnyTogglesOn() { return m_Toggles.Exists(t => t != null && t.isOn); }
-        public IEnumerable<Toggle> ActiveToggles() { return m_Toggles.FindAll(t => t != null && t.isOn); }
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool old = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            foreach (Toggle t in m_Toggles.ToArray()) { if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false); }
-            m_AllowSwitchOff = old;
-        }
     }
 
     /// <summary>A value between minValue and maxValue (rounded when wholeNumbers); a change fires onValueChanged.
@@ -296,16 +270,10 @@ namespace UnityEngine.UI
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
 
         public SliderEvent onValueChanged { get { return m_OnValueChanged ?? (m_OnValueChanged = new SliderEvent()); } set { m_OnValueChanged = value; } }
-        public Direction direction { get { return m_Direction; } set { m_Direction = value; } }
         public float minValue { get { return m_MinValue; } set { if (m_MinValue == value) return; m_MinValue = value; Set(m_Value, true); } }
         public float maxValue { get { return m_MaxValue; } set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value, true); } }
         public bool wholeNumbers { get { return m_WholeNumbers; } set { if (m_WholeNumbers == value) return; m_WholeNumbers = value; Set(m_Value, true); } }
         public virtual float value { get { return m_WholeNumbers ? (float)Math.Round(m_Value) : m_Value; } set { Set(value, true); } }
-        public float normalizedValue
-        {
-            get { return m_MaxValue == m_MinValue ? 0 : Clamp01((value - m_MinValue) / (m_MaxValue - m_MinValue)); }
-            set { this.value = m_MinValue + (m_MaxValue - m_MinValue) * Clamp01(value); }
-        }
         public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
 
         private bool Horizontal { get { return m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft; } }
@@ -326,8 +294,6 @@ namespace UnityEngine.UI
             m_Value = newValue;
             if (sendCallback) onValueChanged.Invoke(newValue);
         }
-
-        private static float Clamp01(float v) { return v < 0 ? 0 : v > 1 ? 1 : v; }
 
         public override void OnMove(AxisEventData eventData)
         {
