@@ -60,11 +60,6 @@ namespace UnityEngine
         public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
         public override bool keepWaiting => !m_predicate();
     }
-    public sealed partial class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public override bool keepWaiting => m_predicate();
-    }
 
     internal static class Coroutines
     {

@@ -22,9 +22,6 @@ namespace UnityEngine
         public float surfaceArc { get => m_SurfaceArc; set => m_SurfaceArc = value; }
     }
 
-    public partial struct JointAngleLimits2D { }
-    public partial struct JointMotor2D { }
-
     public partial class Joint2D : Behaviour
     {
         [SerializeField] Rigidbody2D m_ConnectedRigidBody;

@@ -6,9 +6,6 @@ namespace UnityEngine
 {
     public enum SpriteMaskInteraction { None = 0, VisibleInsideMask = 1, VisibleOutsideMask = 2 }
     public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }
-    public enum SpriteTileMode { Continuous = 0, Adaptive = 1 }
-    public enum LineTextureMode { Stretch = 0, Tile = 1, DistributePerSegment = 2, RepeatPerSegment = 3 }
-    public enum LineAlignment { View = 0, TransformZ = 1 }
 
     /// <summary>Sorting layers: a table seeded with the game's layer order (RenderLayerLibrary); unknown names are added on first use.</summary>
     public partial struct SortingLayer
@@ -137,7 +134,6 @@ namespace UnityEngine
         public int backSortingLayerID { get; set; }
         public int backSortingOrder { get; set; }
     }
-    public enum SpriteSortPoint { Center = 0, Pivot = 1 }
 
     public partial class MeshRenderer : Renderer { }
 
@@ -196,5 +192,4 @@ namespace UnityEngine.Rendering
         public int sortingOrder { get; set; }
         public bool sortAtRoot { get; set; }
     }
-    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
 }

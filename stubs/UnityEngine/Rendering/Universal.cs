@@ -36,18 +36,11 @@ namespace UnityEngine.Rendering
         public ClampedFloatParameter(float value, float min, float max, bool overrideState = false) : base(value, overrideState) { this.min = min; this.max = max; }
         public override float value { get => m_Value; set => m_Value = Math.Clamp(value, min, max); }
     }
-    [Serializable] public partial class IntParameter : VolumeParameter<int> { }
-    [Serializable] public partial class ClampedIntParameter : IntParameter
-    {
-    }
-    [Serializable] public partial class BoolParameter : VolumeParameter<bool> { }
     [Serializable] public partial class ColorParameter : VolumeParameter<Color>
     {
         public ColorParameter(Color value, bool hdr, bool showAlpha, bool showEyeDropper, bool overrideState = false) : base(value, overrideState) { }
     }
-    [Serializable] public partial class Vector2Parameter : VolumeParameter<Vector2> { }
     [Serializable] public partial class Vector4Parameter : VolumeParameter<Vector4> { public Vector4Parameter(Vector4 value, bool overrideState = false) : base(value, overrideState) { } }
-    [Serializable] public partial class TextureParameter : VolumeParameter<Texture> { }
 
     /// <summary>A set of parameters; its public VolumeParameter fields are its parameters.</summary>
     public partial class VolumeComponent : ScriptableObject

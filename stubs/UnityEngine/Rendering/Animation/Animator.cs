@@ -7,7 +7,6 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
-    public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
     public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
     public enum AnimatorRecorderMode { Offline = 0, Playback = 1, Record = 2 }
     public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
@@ -109,10 +108,6 @@ namespace UnityEngine
     {
         internal AnimationClip m_Clip; internal float m_Weight;
         public AnimationClip clip => m_Clip;
-    }
-
-    public partial struct AnimatorTransitionInfo
-    {
     }
 
     /// <summary>

@@ -5,9 +5,6 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum AudioDataLoadState { Unloaded = 0, Loading = 1, Loaded = 2, Failed = 3 }
-    public enum AudioClipLoadType { DecompressOnLoad = 0, CompressedInMemory = 1, Streaming = 2 }
-    public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
-    public enum AudioVelocityUpdateMode { Auto = 0, Fixed = 1, Dynamic = 2 }
 
     /// <summary>A clip: samples at a frequency (a blank placeholder where the game's art is missing).</summary>
     public sealed partial class AudioClip : Object
@@ -23,11 +20,6 @@ namespace UnityEngine
         public float length => m_frequency > 0 ? (float)m_samples / m_frequency : 0f;
         public int frequency => m_frequency;
         public bool preloadAudioData { get; set; } = true;
-    }
-
-    public sealed partial class AudioListener : Behaviour
-    {
-        public static float volume { get; set; } = 1f;
     }
 
     /// <summary>
@@ -103,12 +95,10 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
-    public enum FFTWindow { Rectangular = 0, Triangle = 1, Hamming = 2, Hanning = 3, Blackman = 4, BlackmanHarris = 5 }
 }
 
 namespace UnityEngine.Audio
 {
-    public enum AudioMixerUpdateMode { Normal = 0, UnscaledTime = 1 }
 
     /// <summary>A mixer: its exposed parameters are a real store; groups and snapshots are named objects.</summary>
     public partial class AudioMixer : Object

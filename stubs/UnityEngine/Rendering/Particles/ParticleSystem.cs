@@ -12,7 +12,6 @@ namespace UnityEngine
     public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
     public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2, TwoGradients = 3, RandomColor = 4 }
     public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5, Circle = 10, Edge = 12, Rectangle = 18 }
-    public enum ParticleSystemRenderMode { Billboard = 0, Stretch = 1, HorizontalBillboard = 2, VerticalBillboard = 3, Mesh = 4, None = 5 }
     public enum ParticleSystemStopAction { None = 0, Disable = 1, Destroy = 2, Callback = 3 }
 
     public partial class ParticleSystemRenderer : Renderer
@@ -228,9 +227,6 @@ public MinMaxCurve size = 1f;
             public MinMaxCurve rateOverTime { get => S.rateOverTime; set { m_ps.Advance(); S.rateOverTime = value; } }
             public MinMaxCurve rateOverDistance { get => S.rateOverDistance; set => S.rateOverDistance = value; }
         }
-        public partial struct ShapeModule
-        {
-        }
         public partial struct RotationOverLifetimeModule
         {
             readonly ParticleSystem m_ps; internal RotationOverLifetimeModule(ParticleSystem ps) { m_ps = ps; }
@@ -256,21 +252,6 @@ public MinMaxCurve size = 1f;
             Settings S => m_ps.m_s;
             public void AddCollider(Component collider) { S.colliders.Add(collider); }
             public void RemoveCollider(int index) { S.colliders.RemoveAt(index); }
-        }
-        public partial struct VelocityOverLifetimeModule
-        {
-        }
-        public partial struct ColorOverLifetimeModule
-        {
-        }
-        public partial struct NoiseModule
-        {
-        }
-        public partial struct TextureSheetAnimationModule
-        {
-        }
-        public partial struct SizeOverLifetimeModule
-        {
         }
 
         /// <summary>A value that is a constant or random between two constants (curves are not kept here).</summary>
@@ -303,10 +284,6 @@ public MinMaxCurve size = 1f;
             public float startSize { get; set; }
             public Color32 startColor { get; set; }
             public uint randomSeed { get; set; }
-        }
-
-        public partial struct EmitParams
-        {
         }
     }
 }

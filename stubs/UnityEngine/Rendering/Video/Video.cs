@@ -5,9 +5,6 @@ using System.Collections.Generic;
 namespace UnityEngine.Video
 {
     public enum VideoRenderMode { CameraFarPlane = 0, CameraNearPlane = 1, RenderTexture = 2, MaterialOverride = 3, APIOnly = 4 }
-    public enum VideoSource { VideoClip = 0, Url = 1 }
-    public enum VideoAudioOutputMode { None = 0, AudioSource = 1, Direct = 2, APIOnly = 3 }
-    public enum VideoAspectRatio { NoScaling = 0, FitVertically = 1, FitHorizontally = 2, FitInside = 3, FitOutside = 4, Stretch = 5 }
 
     /// <summary>A clip: a name and a length (a blank placeholder here).</summary>
     public sealed partial class VideoClip : Object
@@ -25,7 +22,6 @@ namespace UnityEngine.Video
     public sealed partial class VideoPlayer : Behaviour
     {
         public delegate void EventHandler(VideoPlayer source);
-        public delegate void FrameReadyEventHandler(VideoPlayer source, long frameIdx);
         public delegate void ErrorEventHandler(VideoPlayer source, string message);
         [field: NonSerialized] public event EventHandler loopPointReached, prepareCompleted, started;
         [field: NonSerialized] public event ErrorEventHandler errorReceived;

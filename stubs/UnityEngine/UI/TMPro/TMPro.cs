@@ -9,8 +9,6 @@ using UnityEngine.UI;
 namespace TMPro
 {
     public class TMP_Asset : ScriptableObject { }
-    public partial class TMP_FontAsset : TMP_Asset { }
-    public partial class TMP_SpriteAsset : TMP_Asset { }
 
     /// <summary>What the text turned into when its "mesh" was built: here, the count of visible characters.</summary>
     public partial class TMP_TextInfo
@@ -76,7 +74,6 @@ namespace TMPro
     {
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
-        [Serializable] public class SelectionEvent : UnityEvent<string> { }
 
         [SerializeField] protected string m_Text = string.Empty;
         [SerializeField] protected TMP_Text m_TextComponent;

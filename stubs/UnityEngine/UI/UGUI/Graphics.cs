@@ -4,7 +4,6 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
 
     /// <summary>Holds its settings; nothing is drawn here.</summary>
     [RequireComponent(typeof(RectTransform))]
@@ -46,16 +45,11 @@ namespace UnityEngine.UI
     public partial class Image : MaskableGraphic
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
 
         [SerializeField] private Sprite m_Sprite;
         [SerializeField] private float m_FillAmount = 1f;
 
         public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
-    }
-
-    public partial class RawImage : MaskableGraphic
-    {
     }
 
     /// <summary>The legacy uGUI text: keeps its string.</summary>
