@@ -14,30 +14,27 @@ namespace Rewired
 
     public sealed class InputAction
     {
-        internal InputAction(int id, string name, string descriptiveName, int categoryId)
-        { this.id = id; this.name = name; this.descriptiveName = descriptiveName; this.categoryId = categoryId; }
+        internal InputAction(int id, string descriptiveName, int categoryId)
+        { this.id = id; this.descriptiveName = descriptiveName; this.categoryId = categoryId; }
         public int id { get; }
-        public string name { get; }
         public string descriptiveName { get; }
         public int categoryId { get; }
     }
 
-    /// <summary>A map category; every category is user-assignable (Rewired's default, no editor data says otherwise).</summary>
+    /// <summary>A map category; whether the user may remap it is set by its creator, as Rewired's editor data does.</summary>
     public sealed class InputMapCategory
     {
-        internal InputMapCategory(int id, string name) { this.id = id; this.name = name; descriptiveName = name; }
+        internal InputMapCategory(int id, string name, bool userAssignable) { this.id = id; this.name = name; this.userAssignable = userAssignable; }
         public int id { get; }
         public string name { get; }
-        public string descriptiveName { get; }
-        public bool userAssignable => true;
+        public bool userAssignable { get; }
     }
 
     public sealed class InputLayout
     {
-        internal InputLayout(int id, string name) { this.id = id; this.name = name; descriptiveName = name; }
+        internal InputLayout(int id, string name) { this.id = id; this.name = name; }
         public int id { get; }
         public string name { get; }
-        public string descriptiveName { get; }
     }
 
     /// <summary>An input behavior with Rewired's default values; ToJsonString/ImportJsonString round-trip them.</summary>

@@ -432,8 +432,8 @@ namespace Rewired
             {
                 if (s_categories != null) return s_categories;
                 Type t = Find("RewiredConsts.InputCategories");
-                List<InputMapCategory> list = Consts(t).Select(f => new InputMapCategory((int)f.GetRawConstantValue(), f.Name)).ToList();
-                if (t == null) return new List<InputMapCategory> { new InputMapCategory(0, "Default") };
+                List<InputMapCategory> list = Consts(t).Select(f => new InputMapCategory((int)f.GetRawConstantValue(), f.Name, true)).ToList();
+                if (t == null) return new List<InputMapCategory> { new InputMapCategory(0, "Default", true) };
                 return s_categories = list;
             }
         }
@@ -450,7 +450,7 @@ namespace Rewired
                 {
                     Rewired.Dev.ActionIdFieldInfo info = f.GetCustomAttribute<Rewired.Dev.ActionIdFieldInfo>();
                     InputMapCategory c = info == null ? null : Categories.FirstOrDefault(x => x.name == info.categoryName);
-                    list.Add(new InputAction((int)f.GetRawConstantValue(), f.Name, info?.friendlyName ?? f.Name, c?.id ?? 0));
+                    list.Add(new InputAction((int)f.GetRawConstantValue(), info?.friendlyName ?? f.Name, c?.id ?? 0));
                 }
                 return s_actions = list.OrderBy(a => a.id).ToList();
             }

@@ -137,7 +137,7 @@ namespace UnityEngine
         }
 
         sealed class Param { public AnimatorControllerParameterType type; public string name; public float f; public int i; public bool b; public int setFrame; }
-        sealed class LayerState { public int hash; public float startTime, startNorm; public float weight; public float eventsSent = float.NegativeInfinity; }
+        sealed class LayerState { public int hash; public float startTime, startNorm; public float weight; public int transitionFrame = -1; public float eventsSent = float.NegativeInfinity; }
 
         readonly Dictionary<int, Param> m_params = new Dictionary<int, Param>();
         readonly Dictionary<int, LayerState> m_layers = new Dictionary<int, LayerState>();
@@ -205,13 +205,15 @@ namespace UnityEngine
             foreach (var t in m_controller.m_transitions)
             {
                 if (!Declared().TryGetValue(t.parameter, out var p) || !p.b) continue;
-                if (p.type == AnimatorControllerParameterType.Trigger && p.setFrame < Time.frameCount) { p.b = false; Play(StringToHash(t.toState), t.layer, 0f); }
-                else if (p.type == AnimatorControllerParameterType.Bool && Layer(t.layer).hash != StringToHash(t.toState)) Play(StringToHash(t.toState), t.layer, 0f);
+                if (p.type == AnimatorControllerParameterType.Trigger && p.setFrame < Time.frameCount) { p.b = false; Transit(StringToHash(t.toState), t.layer); }
+                else if (p.type == AnimatorControllerParameterType.Bool && Layer(t.layer).hash != StringToHash(t.toState)) Transit(StringToHash(t.toState), t.layer);
             }
             foreach (var layer in new List<int>(m_layers.Keys))
                 if (m_controller.m_exitTransitions.TryGetValue(m_layers[layer].hash, out var next) && Normalized(m_layers[layer]) >= 1f)
-                    Play(StringToHash(next), layer, 0f);
+                    Transit(StringToHash(next), layer);
         }
+        // A transition has no blend time here: the state it enters counts as in transition for the frame that takes it.
+        void Transit(int hash, int layer) { Play(hash, layer, 0f); Layer(layer).transitionFrame = Time.frameCount; }
         // Unity's animator update: the events of the clips played since the last update are sent (SendMessage to the
         // animator's object, with the event's string or object parameter), then the transitions are taken.
         void Update()
@@ -264,7 +266,7 @@ namespace UnityEngine
         {
             var l = Layer(layer < 0 ? 0 : layer);
             if (float.IsNegativeInfinity(normalizedTime)) { if (l.hash == stateNameHash) return; normalizedTime = 0f; }
-            l.hash = stateNameHash; l.startNorm = normalizedTime; l.startTime = Now; l.eventsSent = normalizedTime - 1e-4f;
+            l.hash = stateNameHash; l.startNorm = normalizedTime; l.startTime = Now; l.eventsSent = normalizedTime - 1e-4f; l.transitionFrame = -1;
         }
         static string StripLayer(string n) { return n != null && n.StartsWith(c_layer + ".") ? n.Substring(c_layer.Length + 1) : n; }
 
@@ -280,7 +282,7 @@ namespace UnityEngine
                 m_NormalizedTime = Normalized(l), m_Length = ClipLength(l.hash), m_Speed = m_speed, m_Loop = clip != null && (clip.isLooping || clip.wrapMode == WrapMode.Loop)
             };
         }
-        public bool IsInTransition(int layerIndex) { return false; }
+        public bool IsInTransition(int layerIndex) { TakeTransitions(); return Layer(layerIndex).transitionFrame == Time.frameCount; }
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
         {
             var clip = m_controller != null ? m_controller.FindClip(Layer(layerIndex).hash) : null;
