@@ -163,37 +163,15 @@ namespace Rewired
     /// <summary>The element the InputMapper saw go down while listening.</summary>
     public struct ControllerPollingInfo
     {
-        internal ControllerPollingInfo(Controller controller, KeyCode key, int elementId, string elementName)
-        {
-            controllerType = controller.type; controllerId = controller.id; controllerName = controller.name;
-            keyboardKey = controller.type == ControllerType.Keyboard ? key : KeyCode.None;
-            elementType = ControllerElementType.Button; elementIdentifierId = elementId; elementIdentifierName = elementName;
-            success = true; axisPole = Pole.Positive;
-        }
-        public bool success { get; }
-        public ControllerType controllerType { get; }
-        public int controllerId { get; }
-        public string controllerName { get; }
-        public ControllerElementType elementType { get; }
-        public int elementIdentifierId { get; }
-        public string elementIdentifierName { get; }
+        internal ControllerPollingInfo(Controller controller, KeyCode key) { keyboardKey = controller.type == ControllerType.Keyboard ? key : KeyCode.None; }
         public KeyCode keyboardKey { get; }
-        public Pole axisPole { get; }
     }
 
     public sealed class ElementAssignmentConflictInfo
     {
-        internal ElementAssignmentConflictInfo(ActionElementMap existing)
-        {
-            elementMap = existing; actionId = existing.actionId; elementMapId = existing.id;
-            controllerMapId = existing.controllerMap.id; controllerType = existing.controllerMap.controllerType;
-        }
-        public ActionElementMap elementMap { get; }
+        internal ElementAssignmentConflictInfo(ActionElementMap existing) { actionId = existing.actionId; }
         public int actionId { get; }
         public InputAction action => ReInput.mapping.GetAction(actionId);
-        public int elementMapId { get; }
-        public int controllerMapId { get; }
-        public ControllerType controllerType { get; }
     }
 
     /// <summary>A controller map: the bindings of one controller in one category and layout.</summary>
@@ -300,8 +278,7 @@ namespace Rewired
     {
         readonly List<ControllerMapSaveData> m_maps;
         readonly List<InputBehavior> m_behaviors;
-        internal PlayerSaveData(int playerId, List<ControllerMapSaveData> maps, List<InputBehavior> behaviors) { this.playerId = playerId; m_maps = maps; m_behaviors = behaviors; }
-        public int playerId { get; }
+        internal PlayerSaveData(List<ControllerMapSaveData> maps, List<InputBehavior> behaviors) { m_maps = maps; m_behaviors = behaviors; }
         public IEnumerable<ControllerMapSaveData> AllControllerMapSaveData => m_maps;
     }
 
@@ -339,9 +316,6 @@ namespace Rewired
 
         public sealed class RuleSet
         {
-            internal RuleSet(int id, string tag) { this.id = id; this.tag = tag; }
-            public int id { get; }
-            public string tag { get; }
             public bool enabled { get; set; } = true;
             public List<Rule> rules { get; } = new List<Rule>();
         }

@@ -24,16 +24,12 @@ namespace Rewired
         public event Action<InputMappedEventData> InputMappedEvent;
         public event Action<StoppedEventData> StoppedEvent;
         public event Action<ConflictFoundEventData> ConflictFoundEvent;
-        public event Action<StartedEventData> StartedEvent;
-        public event Action<CanceledEventData> CanceledEvent;
-        public event Action<TimedOutEventData> TimedOutEvent;
-        public event Action<ErrorEventData> ErrorEvent;
 
-        /// <summary>Starts listening for the context; false (and an ErrorEvent) if the context has no map.</summary>
+        /// <summary>Starts listening for the context; false if the context has no map.</summary>
         public bool Start(Context context)
         {
             if (status == Status.Listening) Stop();
-            if (context == null || context.controllerMap == null) { ErrorEvent?.Invoke(new ErrorEventData(this, "The mapping context has no controller map.")); return false; }
+            if (context == null || context.controllerMap == null) return false;
             mappingContext = context;
             status = Status.Listening;
             m_timeLeft = options.timeout;
@@ -41,7 +37,6 @@ namespace Rewired
             InputFrame.Ensure();
             if (!InputFrame.s_afterKeys.Contains(s_frameAction)) InputFrame.s_afterKeys.Add(s_frameAction);
             s_listening.Add(this);
-            StartedEvent?.Invoke(new StartedEventData(this));
             return true;
         }
 
@@ -57,14 +52,12 @@ namespace Rewired
         public void Cancel()
         {
             if (status != Status.Listening) return;
-            CanceledEvent?.Invoke(new CanceledEventData(this));
             Stop();
         }
 
         public void RemoveAllEventListeners()
         {
             InputMappedEvent = null; StoppedEvent = null; ConflictFoundEvent = null;
-            StartedEvent = null; CanceledEvent = null; TimedOutEvent = null; ErrorEvent = null;
         }
 
         static void PollAll() { foreach (InputMapper m in s_listening.ToList()) if (m.status == Status.Listening) m.Poll(); }
@@ -75,7 +68,7 @@ namespace Rewired
             if (options.timeout > 0f)
             {
                 m_timeLeft -= Time.unscaledDeltaTime;
-                if (m_timeLeft <= 0f) { TimedOutEvent?.Invoke(new TimedOutEventData(this)); Stop(); return; }
+                if (m_timeLeft <= 0f) { Stop(); return; }
             }
             Controller controller = mappingContext.controllerMap.controller;
             if (controller == null) return;
@@ -90,7 +83,7 @@ namespace Rewired
                     if (isModifier && !options.allowKeyboardModifierKeyAsPrimary) continue;
                     if (!isModifier && options.allowKeyboardKeysWithModifiers) mods = HeldModifiers();
                 }
-                ControllerPollingInfo info = new ControllerPollingInfo(controller, key, elementId, elementName);
+                ControllerPollingInfo info = new ControllerPollingInfo(controller, key);
                 if (options.isElementAllowedCallback != null && !options.isElementAllowedCallback(info)) { if (status != Status.Listening) return; continue; }
                 Map(new ElementAssignment(controller.type, ControllerElementType.Button, elementId, mappingContext.actionRange,
                     controller.type == ControllerType.Keyboard ? key : KeyCode.None, mods, mappingContext.actionId,
@@ -114,7 +107,7 @@ namespace Rewired
                 if (response == ConflictResponse.Cancel) { Stop(); return; }
                 Assign(assignment, conflicts, response);
             };
-            ConflictFoundEvent(new ConflictFoundEventData(this, assignment, conflicts.Select(c => new ElementAssignmentConflictInfo(c)).ToList(), false, respond));
+            ConflictFoundEvent(new ConflictFoundEventData(this, conflicts.Select(c => new ElementAssignmentConflictInfo(c)).ToList(), false, respond));
         }
 
         void Assign(ElementAssignment assignment, List<ActionElementMap> conflicts, ConflictResponse response)
@@ -152,7 +145,6 @@ namespace Rewired
             public bool ignoreMouseYAxis { get; set; } = true;
             public bool allowKeyboardModifierKeyAsPrimary { get; set; }
             public bool allowKeyboardKeysWithModifiers { get; set; } = true;
-            public bool checkForConflicts { get; set; } = true;
             public Func<ControllerPollingInfo, bool> isElementAllowedCallback { get; set; }
         }
 
@@ -175,19 +167,10 @@ namespace Rewired
             public ActionElementMap actionElementMap { get; }
         }
         public sealed class StoppedEventData : EventData { internal StoppedEventData(InputMapper m) : base(m) { } }
-        public sealed class StartedEventData : EventData { internal StartedEventData(InputMapper m) : base(m) { } }
-        public sealed class CanceledEventData : EventData { internal CanceledEventData(InputMapper m) : base(m) { } }
-        public sealed class TimedOutEventData : EventData { internal TimedOutEventData(InputMapper m) : base(m) { } }
-        public sealed class ErrorEventData : EventData
-        {
-            internal ErrorEventData(InputMapper m, string message) : base(m) { this.message = message; }
-            public string message { get; }
-        }
         public sealed class ConflictFoundEventData : EventData
         {
-            internal ConflictFoundEventData(InputMapper m, ElementAssignment assignment, IList<ElementAssignmentConflictInfo> conflicts, bool isProtected, Action<ConflictResponse> responseCallback)
-                : base(m) { this.assignment = assignment; this.conflicts = conflicts; this.isProtected = isProtected; this.responseCallback = responseCallback; }
-            public ElementAssignment assignment { get; }
+            internal ConflictFoundEventData(InputMapper m, IList<ElementAssignmentConflictInfo> conflicts, bool isProtected, Action<ConflictResponse> responseCallback)
+                : base(m) { this.conflicts = conflicts; this.isProtected = isProtected; this.responseCallback = responseCallback; }
             public IList<ElementAssignmentConflictInfo> conflicts { get; }
             public bool isProtected { get; }
             public Action<ConflictResponse> responseCallback { get; }

@@ -165,10 +165,8 @@ namespace Rewired
 
     public struct ControllerIdentifier
     {
-        public ControllerIdentifier(ControllerType controllerType, int controllerId, Guid hardwareTypeGuid)
-        { this.controllerType = controllerType; this.controllerId = controllerId; this.hardwareTypeGuid = hardwareTypeGuid; }
+        public ControllerIdentifier(ControllerType controllerType, Guid hardwareTypeGuid) { this.controllerType = controllerType; this.hardwareTypeGuid = hardwareTypeGuid; }
         public ControllerType controllerType { get; }
-        public int controllerId { get; }
         public Guid hardwareTypeGuid { get; }
     }
 
@@ -180,7 +178,7 @@ namespace Rewired
         public string name { get; }
         public ControllerType type { get; }
         public Guid hardwareTypeGuid { get; }
-        public ControllerIdentifier identifier => new ControllerIdentifier(type, id, hardwareTypeGuid);
+        public ControllerIdentifier identifier => new ControllerIdentifier(type, hardwareTypeGuid);
         public bool isConnected => type != ControllerType.Joystick || ReInput.controllers.Joysticks.Contains(this);
         public override string ToString() { return name; }
 
@@ -267,11 +265,9 @@ namespace Rewired
         readonly Dictionary<int, float> m_axisNow = new Dictionary<int, float>();
         internal readonly List<InputBehavior> Behaviors = new List<InputBehavior> { new InputBehavior(0, "Default") };
 
-        internal Player(int id, string name) { this.id = id; this.name = name; descriptiveName = name; controllers = new ControllerHelper(this); }
+        internal Player(int id, string name) { this.id = id; descriptiveName = name; controllers = new ControllerHelper(this); }
         public int id { get; }
-        public string name { get; }
         public string descriptiveName { get; set; }
-        public bool isPlaying { get; set; } = true;
         public ControllerHelper controllers { get; }
 
         // ---- stand-in controls (for play and tests) ----
@@ -296,7 +292,7 @@ namespace Rewired
                 if (userAssignableMapsOnly && (c == null || !c.userAssignable)) continue;
                 list.Add(new ControllerMapSaveData(m));
             }
-            return new PlayerSaveData(id, list, Behaviors);
+            return new PlayerSaveData(list, Behaviors);
         }
 
         internal void BeginFrame()
@@ -472,7 +468,7 @@ namespace Rewired
         {
             FieldInfo f = Consts(Find("RewiredConsts.LayoutManagerRuleSet")).FirstOrDefault(x => (int)x.GetRawConstantValue() == ruleSetId);
             if (f == null) return null;
-            ControllerMapLayoutManager.RuleSet set = new ControllerMapLayoutManager.RuleSet(ruleSetId, f.Name);
+            ControllerMapLayoutManager.RuleSet set = new ControllerMapLayoutManager.RuleSet();
             string want = f.Name.StartsWith("Enable") ? f.Name.Substring(6) : f.Name;
             foreach (ControllerType ct in new[] { ControllerType.Keyboard, ControllerType.Mouse, ControllerType.Joystick })
                 foreach (InputLayout l in Layouts(ct))

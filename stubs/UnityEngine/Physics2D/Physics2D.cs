@@ -14,10 +14,8 @@ namespace UnityEngine
 
         public static Vector2 gravity = new Vector2(0f, -9.81f);
         public static int velocityIterations { get; set; } = 8;
-        public static int positionIterations { get; set; } = 3;
         public static bool queriesHitTriggers { get; set; } = true;
         public static bool queriesStartInColliders { get; set; } = true;
-        public static bool callbacksOnDisable { get; set; } = true;
 
         /// <summary>Queries read the transforms directly, so there is nothing to sync.</summary>
         public static void SyncTransforms() { }

@@ -59,7 +59,6 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = 2000;
         public Color color { get => GetColor(s_color); set => SetColor(s_color, value); }
-        public Vector2 mainTextureScale { get; set; } = new Vector2(1, 1);
 
         public void CopyPropertiesFromMaterial(Material mat) { if (mat != null) { m_props.CopyFrom(mat.m_props); m_keywords.Clear(); m_keywords.UnionWith(mat.m_keywords); } }
         /// <summary>True when the property was set on this material or its shader declares it.</summary>
@@ -88,9 +87,7 @@ namespace UnityEngine
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; } = 1;
         public virtual bool isReadable => false;
     }
 

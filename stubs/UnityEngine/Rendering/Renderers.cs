@@ -55,7 +55,6 @@ namespace UnityEngine
         public int sortingLayerID { get => m_sortingLayerID; set => m_sortingLayerID = value; }
         public string sortingLayerName { get => SortingLayer.IDToName(m_sortingLayerID); set => m_sortingLayerID = SortingLayer.NameToID(value); }
         public int sortingOrder { get; set; }
-        public uint renderingLayerMask { get; set; } = 1;
 
         public Material sharedMaterial
         {
@@ -104,7 +103,6 @@ namespace UnityEngine
         public SpriteDrawMode drawMode { get; set; }
         public Vector2 size { get => m_size; set => m_size = value; }
         public SpriteMaskInteraction maskInteraction { get; set; }
-        public float adaptiveModeThreshold { get; set; } = 0.5f;
 
         /// <summary>The sprite's box (or the sliced size) around its pivot, placed by the transform's position and scale.</summary>
         public override Bounds bounds
@@ -128,7 +126,6 @@ namespace UnityEngine
     public partial class SpriteMask : Renderer
     {
         public Sprite sprite { get; set; }
-        public float alphaCutoff { get; set; } = 0.2f;
         public int frontSortingLayerID { get; set; }
         public int frontSortingOrder { get; set; }
         public int backSortingLayerID { get; set; }
@@ -148,9 +145,6 @@ namespace UnityEngine
         public void SetPositions(Vector3[] positions) { for (int i = 0; i < positions.Length && i < m_positions.Count; i++) m_positions[i] = positions[i]; }
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
         public bool useWorldSpace { get; set; } = true;
         /// <summary>The box around the points (in world space, or placed by the transform when not useWorldSpace).</summary>
         public override Bounds bounds
@@ -172,12 +166,6 @@ namespace UnityEngine
         public float time { get; set; } = 5f;
         public bool emitting { get; set; } = true;
         public bool autodestruct { get; set; }
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-        public float minVertexDistance { get; set; } = 0.1f;
         public SpriteMaskInteraction maskInteraction { get; set; }
     }
 }

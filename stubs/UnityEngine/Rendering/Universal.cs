@@ -46,7 +46,6 @@ namespace UnityEngine.Rendering
     public partial class VolumeComponent : ScriptableObject
     {
         public bool active = true;
-        public string displayName { get; protected set; } = "";
         public IReadOnlyList<VolumeParameter> parameters
         {
             get
@@ -114,13 +113,8 @@ namespace UnityEngine.Rendering.Universal
     public sealed partial class Light2D : Behaviour
     {
         public enum LightType { Parametric = 0, Freeform = 1, Sprite = 2, Point = 3, Global = 4 }
-        public LightType lightType { get; set; } = LightType.Point;
         public float intensity { get; set; } = 1f;
-        public Color color { get; set; } = Color.white;
         public float pointLightInnerRadius { get; set; }
         public float pointLightOuterRadius { get; set; } = 1f;
-        public float pointLightInnerAngle { get; set; } = 360f;
-        public float pointLightOuterAngle { get; set; } = 360f;
-        public float falloffIntensity { get; set; } = 0.5f;
     }
 }

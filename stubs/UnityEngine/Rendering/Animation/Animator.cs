@@ -26,7 +26,6 @@ namespace UnityEngine
         readonly List<AnimationEvent> m_events = new List<AnimationEvent>();
         public AnimationClip() { }
         public float length { get; set; } = 1f;
-        public float frameRate { get; set; } = 60f;
         public WrapMode wrapMode { get; set; }
         public bool isLooping { get; set; }
         public AnimationEvent[] events { get => m_events.ToArray(); set { m_events.Clear(); if (value != null) m_events.AddRange(value); } }
@@ -163,7 +162,6 @@ namespace UnityEngine
         }
         public bool keepAnimatorStateOnDisable { get; set; }
         public bool logWarnings { get; set; } = true;
-        public bool fireEvents { get; set; } = true;
         public AnimatorRecorderMode recorderMode { get; private set; }
         public int layerCount => 1 + (m_layers.Count > 0 ? MaxLayer() : 0);
         int MaxLayer() { int m = 0; foreach (var k in m_layers.Keys) m = Math.Max(m, k); return m; }
@@ -309,7 +307,6 @@ namespace UnityEngine
         readonly Dictionary<string, AnimationClip> m_clips = new Dictionary<string, AnimationClip>();
         [NonSerialized] AnimationClip m_playing; [NonSerialized] float m_start;
         public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
         public bool Play() { return Play(clip); }
         public bool Play(PlayMode mode) { return Play(); }
         public bool Play(string animation) { m_clips.TryGetValue(animation, out var c); if (c == null && clip != null && clip.name == animation) c = clip; return Play(c); }

@@ -19,7 +19,6 @@ namespace UnityEngine
         }
         public float length => m_frequency > 0 ? (float)m_samples / m_frequency : 0f;
         public int frequency => m_frequency;
-        public bool preloadAudioData { get; set; } = true;
     }
 
     /// <summary>
@@ -54,11 +53,6 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get => m_pitch; set { if (m_playing && !m_paused) { m_startPos = Elapsed; m_startClock = Clock; } m_pitch = value; } }
         public bool playOnAwake { get; set; } = true;
-        public int priority { get; set; } = 128;
-        public float dopplerLevel { get; set; } = 1f;
-        public float minDistance { get; set; } = 1f;
-        public float maxDistance { get; set; } = 500f;
-        public float reverbZoneMix { get; set; } = 1f;
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
 
         public bool isPlaying

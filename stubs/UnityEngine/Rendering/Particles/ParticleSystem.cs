@@ -16,7 +16,6 @@ namespace UnityEngine
 
     public partial class ParticleSystemRenderer : Renderer
     {
-        public float lengthScale { get; set; } = 2f;
     }
 
     public partial struct ParticleCollisionEvent

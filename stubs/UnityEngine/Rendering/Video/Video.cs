@@ -10,9 +10,6 @@ namespace UnityEngine.Video
     public sealed partial class VideoClip : Object
     {
         public double length { get; set; }
-        public double frameRate { get; set; } = 30.0;
-        public uint width { get; set; } = 1920;
-        public uint height { get; set; } = 1080;
     }
 
     /// <summary>
@@ -30,11 +27,8 @@ namespace UnityEngine.Video
         public string url { get; set; }
         public bool playOnAwake { get; set; } = true;
         public bool isLooping { get; set; }
-        public bool waitForFirstFrame { get; set; } = true;
-        public bool skipOnDrop { get; set; } = true;
         public VideoRenderMode renderMode { get; set; }
         public Camera targetCamera { get; set; }
-        public float targetCameraAlpha { get; set; } = 1f;
 
         [NonSerialized] bool m_playing, m_paused, m_preparedFired, m_autoPlayed;
         [NonSerialized] int m_prepareFrame = -1;

@@ -68,9 +68,7 @@ namespace UnityEngine.AddressableAssets
 {
     public class InvalidKeyException : Exception
     {
-        public object Key { get; }
-        public Type Type { get; }
-        public InvalidKeyException(object key, Type type) : base("No Location found for Key=" + key + (type == null ? "" : ", Type=" + type)) { Key = key; Type = type; }
+        public InvalidKeyException(object key, Type type) : base("No Location found for Key=" + key + (type == null ? "" : ", Type=" + type)) { }
     }
 
     /// <summary>Loads by key from the registry. An unknown key: LoadResourceLocationsAsync answers an empty list

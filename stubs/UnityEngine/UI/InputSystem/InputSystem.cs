@@ -28,10 +28,8 @@ namespace UnityEngine.InputSystem
 
     public partial class InputDevice : InputControl
     {
-        private static int s_nextId = 1;
         internal InputDeviceDescription m_description;
-        public InputDevice() { m_device = this; deviceId = s_nextId++; }
-        public int deviceId { get; }
+        public InputDevice() { m_device = this; }
         public InputDeviceDescription description { get { return m_description; } }
     }
 

@@ -9,7 +9,6 @@ namespace UnityEngine
     [RequireComponent(typeof(RectTransform))]
     public sealed partial class Canvas : Behaviour
     {
-        public float scaleFactor { get; set; } = 1f;
     }
 
     /// <summary>Alpha and interactivity of a UI branch; Selectable.IsInteractable consults the groups above it.</summary>
@@ -39,7 +38,6 @@ namespace UnityEngine.UI
 
     public abstract partial class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     public partial class Image : MaskableGraphic
@@ -57,12 +55,10 @@ namespace UnityEngine.UI
     {
         [SerializeField] protected string m_Text = string.Empty;
         public virtual string text { get { return m_Text; } set { m_Text = value ?? string.Empty; } }
-        public int fontSize { get; set; } = 14;
     }
 
     /// <summary>Turns pointer hits on the canvas on and off (its enabled flag); no pointer here.</summary>
     public partial class GraphicRaycaster : UIBehaviour
     {
-        public bool ignoreReversedGraphics { get; set; } = true;
     }
 }
