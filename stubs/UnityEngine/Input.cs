@@ -51,17 +51,14 @@ namespace UnityEngine
 
     /// <summary>
     /// Legacy input. Nothing is read from a real keyboard: `play` and tests press keys through the stand-in methods
-    /// (PressKey = held for exactly the next frame, HoldKey/ReleaseKey, PressButton/HoldButton/ReleaseButton for the
-    /// named virtual buttons, SetAxis, SetMousePosition). Presses take effect at the start of the next frame
+    /// (PressKey = held for exactly the next frame, HoldKey/ReleaseKey); no axis or mouse moves. Presses take effect at the start of the next frame
     /// (EngineLoop.s_frameStartHooks); GetKeyDown is true only in the first frame a key is held, GetKeyUp only in the
     /// first frame after it is released.
     /// </summary>
     public static partial class Input
     {
         static readonly InputEdges<KeyCode> s_keys = new InputEdges<KeyCode>();
-        static readonly InputEdges<string> s_buttons = new InputEdges<string>();
         static readonly Dictionary<string, float> s_axes = new Dictionary<string, float>();
-        static readonly List<string> s_joystickNames = new List<string>();
         static Vector3 s_mousePosition;
 
         // ---- stand-in controls (for play and tests) ----
@@ -71,16 +68,15 @@ namespace UnityEngine
         public static void HoldKey(KeyCode key) { InputFrame.Ensure(); s_keys.Hold(key); }
         /// <summary>Stand-in: releases a held key; GetKeyUp answers true in the next frame.</summary>
         public static void ReleaseKey(KeyCode key) { InputFrame.Ensure(); s_keys.Release(key); }
-        internal static void SetJoystickNames(IEnumerable<string> names) { s_joystickNames.Clear(); s_joystickNames.AddRange(names); }
 
         // ---- Unity's API ----
         public static bool GetKey(KeyCode key) { InputFrame.Ensure(); return s_keys.IsHeld(key); }
         public static bool GetKeyDown(KeyCode key) { InputFrame.Ensure(); return s_keys.IsDown(key); }
         public static float GetAxisRaw(string axisName) { return s_axes.TryGetValue(axisName, out float v) ? v : 0f; }
-        public static bool anyKeyDown { get { InputFrame.Ensure(); return s_keys.AnyDown || s_buttons.AnyDown; } }
+        public static bool anyKeyDown { get { InputFrame.Ensure(); return s_keys.AnyDown; } }
         public static Vector3 mousePosition => s_mousePosition;
 
-        internal static void BeginFrame() { s_keys.BeginFrame(null); s_buttons.BeginFrame(null); }
+        internal static void BeginFrame() { s_keys.BeginFrame(null); }
     }
 
     /// <summary>Per-frame held/down/up state for keys, buttons or actions: what is held is fixed at the start of each frame.</summary>
@@ -95,7 +91,6 @@ namespace UnityEngine
         public void Release(T k) { m_holding.Remove(k); }
         public bool IsHeld(T k) { return m_now.Contains(k); }
         public bool IsDown(T k) { return m_now.Contains(k) && !m_prev.Contains(k); }
-        public IEnumerable<T> HeldNow => m_now;
         public bool AnyDown { get { foreach (T k in m_now) if (!m_prev.Contains(k)) return true; return false; } }
 
         /// <summary>Takes the frame edge: what is held this frame (commands, plus anything extra, e.g. mapped keys).</summary>

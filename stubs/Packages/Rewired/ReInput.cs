@@ -86,7 +86,6 @@ namespace Rewired
         {
             internal ControllerHelper() { }
             readonly List<Joystick> m_joysticks = new List<Joystick>();
-            int m_nextJoystickId;
             Keyboard m_keyboard; Mouse m_mouse;
             public Keyboard Keyboard => m_keyboard ?? (m_keyboard = new Keyboard());
             public Mouse Mouse => m_mouse ?? (m_mouse = new Mouse());
@@ -104,7 +103,7 @@ namespace Rewired
                 }
             }
             internal int JoystickIndex(Joystick j) { return m_joysticks.IndexOf(j); }
-            internal void ResetAll() { m_joysticks.Clear(); m_nextJoystickId = 0; Input.SetJoystickNames(new string[0]); }
+            internal void ResetAll() { m_joysticks.Clear(); }
         }
 
         public sealed partial class MappingHelper
@@ -255,14 +254,11 @@ namespace Rewired
 
     /// <summary>
     /// A Rewired player. Its action state is fixed at the start of each frame: an action is held while play or a test holds it
-    /// (Press = the next frame only; Hold until Release), while an axis set on it is past the behavior's button dead zone, or
-    /// while a key bound to it in one of the player's enabled maps is held (UnityEngine.Input).
+    /// (Press = the next frame only; Hold until Release), or while a key bound to it in one of the player's enabled maps is held (UnityEngine.Input).
     /// </summary>
     public sealed partial class Player
     {
         readonly InputEdges<int> m_actions = new InputEdges<int>();
-        readonly Dictionary<int, float> m_axisSet = new Dictionary<int, float>();
-        readonly Dictionary<int, float> m_axisNow = new Dictionary<int, float>();
         internal readonly List<InputBehavior> Behaviors = new List<InputBehavior> { new InputBehavior(0, "Default") };
 
         internal Player(int id, string name) { this.id = id; descriptiveName = name; controllers = new ControllerHelper(this); }
@@ -297,9 +293,7 @@ namespace Rewired
 
         internal void BeginFrame()
         {
-            float deadZone = Behaviors[0].buttonDeadZone;
             HashSet<int> extra = new HashSet<int>();
-            Dictionary<int, float> mappedAxis = new Dictionary<int, float>();
             foreach (ControllerMap map in controllers.maps.GetAllMaps())
             {
                 if (!map.enabled || map.controller == null) continue;
@@ -308,19 +302,11 @@ namespace Rewired
                     KeyCode k = map.controller.KeyOf(aem);
                     if (k == KeyCode.None || !Input.GetKey(k) || !ModifiersHeld(aem.modifierKeyFlags)) continue;
                     extra.Add(aem.actionId);
-                    float v = aem.axisContribution == Pole.Negative ? -1f : 1f;
-                    if (aem.invert) v = -v;
-                    mappedAxis[aem.actionId] = mappedAxis.TryGetValue(aem.actionId, out float o) ? Mathf.Clamp(o + v, -1f, 1f) : v;
                     if (!Input.GetKeyDown(k)) continue;
                     controllers.lastActive = map.controller;
                 }
             }
-            foreach (KeyValuePair<int, float> kv in m_axisSet) if (Math.Abs(kv.Value) >= deadZone) extra.Add(kv.Key);
             m_actions.BeginFrame(extra);
-            // Axis: a set value wins; else a mapped key's contribution; else +1 while the action is held.
-            m_axisNow.Clear();
-            foreach (int a in m_actions.HeldNow) m_axisNow[a] = mappedAxis.TryGetValue(a, out float mv) ? mv : 1f;
-            foreach (KeyValuePair<int, float> kv in m_axisSet) if (kv.Value != 0f) m_axisNow[kv.Key] = kv.Value;
         }
 
         static bool ModifiersHeld(ModifierKeyFlags f)

@@ -2,7 +2,7 @@
 //
 // Scenes come from a registry that the start program fills: SceneManager.RegisterScene(name, build), where build
 // creates the scene's objects; buildIndex is the registration order (0, 1, ...). Objects created while build runs
-// belong to that scene and get Awake/OnEnable after build returns (then sceneLoaded, then Start on the next frame).
+// belong to that scene and get Awake/OnEnable after build returns (then Start on the next frame).
 // LoadScene takes effect at the end of the current frame (or of the next frame when called between frames);
 // LoadSceneAsync at the end of a later frame (progress 0 -> 0.9 -> done; allowSceneActivation false holds it at
 // 0.9 and holds the operations queued after it). Single mode destroys every object outside DontDestroyOnLoad;
@@ -68,7 +68,6 @@ namespace UnityEngine.SceneManagement
 
         static SceneManager() { ResetScenes(true); }
 
-        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         #region Registry (stand-in API)
@@ -182,7 +181,6 @@ namespace UnityEngine.SceneManagement
                 Engine.Resume();
             }
             Scene scene = new Scene(data.handle);
-            Raise(() => sceneLoaded?.Invoke(scene, mode));
             if (mode == LoadSceneMode.Single) Raise(() => activeSceneChanged?.Invoke(default(Scene), scene));
         }
 
@@ -215,7 +213,6 @@ namespace UnityEngine.SceneManagement
             s_scenes.Clear();
             s_loaded.Clear();
             s_building = null;
-            sceneLoaded = null;
             activeSceneChanged = null;
             s_scenes[DontDestroyOnLoadHandle] = new SceneData { handle = DontDestroyOnLoadHandle, name = "DontDestroyOnLoad", buildIndex = -1, isLoaded = true };
             var untitled = new SceneData { handle = s_nextHandle++, name = "Untitled", buildIndex = -1, isLoaded = true };

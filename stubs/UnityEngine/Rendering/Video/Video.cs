@@ -13,27 +13,22 @@ namespace UnityEngine.Video
     }
 
     /// <summary>
-    /// Prepare completes on the next frame; Play runs the clip for its length on the scaled clock at playbackSpeed,
-    /// then raises loopPointReached (and stops unless isLooping).
+    /// Prepare completes on the next frame; Play runs the clip for its length on the scaled clock,
+    /// then raises loopPointReached and stops.
     /// </summary>
     public sealed partial class VideoPlayer : Behaviour
     {
         public delegate void EventHandler(VideoPlayer source);
-        public delegate void ErrorEventHandler(VideoPlayer source, string message);
-        [field: NonSerialized] public event EventHandler loopPointReached, prepareCompleted, started;
-        [field: NonSerialized] public event ErrorEventHandler errorReceived;
+        [field: NonSerialized] public event EventHandler loopPointReached;
 
         VideoClip m_clip;
-        public string url { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public bool isLooping { get; set; }
         public VideoRenderMode renderMode { get; set; }
         public Camera targetCamera { get; set; }
 
-        [NonSerialized] bool m_playing, m_paused, m_preparedFired, m_autoPlayed;
+        [NonSerialized] bool m_playing, m_paused, m_autoPlayed;
         [NonSerialized] int m_prepareFrame = -1;
         [NonSerialized] double m_pos, m_lastClock;
-        float m_speed = 1f;
 
         public VideoPlayer() { FrameWatch<VideoPlayer>.Register(this, v => { if (v.gameObject.activeInHierarchy && v.enabled) v.FrameUpdate(); return true; }); }
 
@@ -42,38 +37,33 @@ namespace UnityEngine.Video
         public bool isPrepared => m_prepareFrame >= 0 && Time.frameCount > m_prepareFrame;
         public bool isPlaying { get { Advance(); return m_playing && !m_paused; } }
 
-        public void Prepare() { if (m_prepareFrame < 0) { m_prepareFrame = Time.frameCount; m_preparedFired = false; } }
+        public void Prepare() { if (m_prepareFrame < 0) m_prepareFrame = Time.frameCount; }
         public void Play()
         {
-            if (m_clip == null && string.IsNullOrEmpty(url)) { errorReceived?.Invoke(this, "No clip or url to play"); return; }
+            if (m_clip == null) return;
             m_autoPlayed = true;
             Prepare();
             if (m_paused) { m_paused = false; m_lastClock = Time.time; return; }
             if (m_playing) return;
             m_playing = true; m_pos = 0; m_lastClock = Time.time;
-            started?.Invoke(this);
         }
         public void Stop() { m_playing = false; m_paused = false; m_pos = 0; m_prepareFrame = -1; }
 
-        // Moves the position on by the time run since the last look; returns how many times the end was passed.
-        int Advance()
+        // Moves the position on by the time run since the last look; true when it reached the end (and stopped there).
+        bool Advance()
         {
             double now = Time.time;
-            if (!m_playing || m_paused) { m_lastClock = now; return 0; }
-            m_pos += Math.Max(0.0, now - m_lastClock) * m_speed; m_lastClock = now;
+            if (!m_playing || m_paused) { m_lastClock = now; return false; }
+            m_pos += Math.Max(0.0, now - m_lastClock); m_lastClock = now;
             double len = Length;
-            if (m_pos < len) return 0;
-            if (!isLooping) { m_playing = false; m_pos = len; return 1; }
-            if (len <= 0) return 1;
-            int n = (int)(m_pos / len); m_pos -= n * len; return n;
+            if (m_pos < len) return false;
+            m_playing = false; m_pos = len; return true;
         }
         void FrameUpdate()
         {
-            if (!m_autoPlayed) { m_autoPlayed = true; if (playOnAwake && (m_clip != null || !string.IsNullOrEmpty(url))) Play(); }
-            if (!m_preparedFired && isPrepared) { m_preparedFired = true; prepareCompleted?.Invoke(this); }
+            if (!m_autoPlayed) { m_autoPlayed = true; if (playOnAwake && m_clip != null) Play(); }
             bool wasPlaying = m_playing && !m_paused;
-            int ends = Advance();
-            for (int i = 0; i < ends && wasPlaying; i++) loopPointReached?.Invoke(this);
+            if (Advance() && wasPlaying) loopPointReached?.Invoke(this);
         }
     }
 }
