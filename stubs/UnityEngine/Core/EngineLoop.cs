@@ -7,7 +7,7 @@
 //   operations; PlayerPrefs flush; Application.Quit (OnApplicationQuit, then QuitRequested).
 // Reset() destroys every live object (OnDisable/OnDestroy run), stops coroutines and timers, unloads every scene
 // (an empty scene "Untitled" becomes active), clears the scene events sceneLoaded and activeSceneChanged,
-// zeroes Time and QuitRequested. The scene registry and the Resources registry are kept; Reset(false) clears them.
+// zeroes Time and QuitRequested. The scene registry is kept; Reset(false) clears it.
 // Assets (prefabs, ScriptableObject assets) survive Reset.
 using System;
 using System.Collections.Generic;
@@ -105,14 +105,13 @@ namespace UnityEngine
 
         /// <summary>Destroys every object and scene: a clean engine for the next test (registries kept).</summary>
         public static void Reset() { Reset(true); }
-        /// <summary>As Reset(); keepRegistries false also forgets the registered scenes and Resources.</summary>
+        /// <summary>As Reset(); keepRegistries false also forgets the registered scenes.</summary>
         public static void Reset(bool keepRegistries)
         {
             Engine.ResetState();
             Coroutines.Clear();
             Invokes.Clear();
             SceneManager.ResetScenes(keepRegistries);
-            if (!keepRegistries) Resources.Clear();
             Time.ResetTime();
             QuitRequested = false;
             s_quitPending = false;

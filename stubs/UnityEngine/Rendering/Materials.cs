@@ -9,7 +9,7 @@ namespace UnityEngine
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGBAFloat = 20, RGBAHalf = 17 }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, ARGBFloat = 11, RFloat = 14, RHalf = 15, R8 = 16, DefaultHDR = 9 }
 
-    /// <summary>Property values keyed by Shader.PropertyToID; shared by Material and MaterialPropertyBlock.</summary>
+    /// <summary>Property values keyed by Shader.PropertyToID; a Material's.</summary>
     internal sealed class PropertyStore
     {
         public readonly Dictionary<int, object> values = new Dictionary<int, object>();
@@ -78,10 +78,7 @@ namespace UnityEngine
         public Color GetColor(int nameID) { return m_props.values.TryGetValue(nameID, out var v) ? (v is Color c ? c : v is Vector4 w ? new Color(w.x, w.y, w.z, w.w) : Color.white) : (nameID == s_color ? Color.white : default(Color)); }
     }
 
-    public sealed partial class MaterialPropertyBlock
-    {
-        internal readonly PropertyStore m_props = new PropertyStore();
-    }
+    public sealed partial class MaterialPropertyBlock { }
 
     public partial class Texture : Object
     {
