@@ -5,7 +5,6 @@ using UnityEngine;
 
 namespace DG.Tweening
 {
-    public delegate void TweenCallback();
 
     /// <summary>DOTween's ease names (the same order as DOTween's enum for the ones written out).</summary>
     public enum Ease { Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic, INTERNAL_Custom = 37 }
@@ -54,36 +53,31 @@ namespace DG.Tweening
         }
     }
 
-    /// <summary>A tween or a sequence: position runs from 0 through the delay and the duration; at the end it completes
-    /// (OnComplete) and is killed.</summary>
+    /// <summary>A tween or a sequence: position runs from 0 through the duration; at the end it completes
+    /// and is killed.</summary>
     public abstract class Tween
     {
         internal bool active = true, playing = true, completed, nested;
-        internal float position, delay;
+        internal float position;
         internal Ease ease;
         internal AnimationCurve easeCurve;
-        internal TweenCallback onComplete;
 
         public abstract float Duration();
-        internal float FullDuration => delay + Duration();
 
         /// <summary>Root tweens only: advances by dt while playing.</summary>
         internal void Advance(float dt) { Goto(position + dt); }
 
-        /// <summary>Puts the tween at this time (delay included) and completes it at the end.</summary>
+        /// <summary>Puts the tween at this time and completes it at the end.</summary>
         internal void Goto(float to)
         {
             if (!active || completed) return;
-            position = Math.Min(Math.Max(to, 0f), FullDuration);
-            float local = position - delay;
-            if (local < 0f) return;
             float d = Duration();
-            float x = d <= 0f ? 1f : local / d;
+            position = Math.Min(Math.Max(to, 0f), d);
+            float x = d <= 0f ? 1f : position / d;
             if (!Apply(d <= 0f ? 1f : DOTween.Evaluate(ease, easeCurve, x), x)) { Kill(false); return; }
-            if (position >= FullDuration)
+            if (position >= d)
             {
                 completed = true;
-                onComplete?.Invoke();
                 if (!nested) Kill(false);
             }
         }
@@ -94,7 +88,7 @@ namespace DG.Tweening
         internal void Kill(bool complete)
         {
             if (!active) return;
-            if (complete && !completed) Goto(FullDuration);
+            if (complete && !completed) Goto(Duration());
             active = false; playing = false;
             DOTween.Remove(this);
         }
@@ -146,7 +140,7 @@ namespace DG.Tweening
             DOTween.Remove(t);
             m_items.Add(new KeyValuePair<float, Tween>(atPosition, t));
             m_lastStart = atPosition;
-            m_end = Math.Max(m_end, atPosition + t.FullDuration);
+            m_end = Math.Max(m_end, atPosition + t.Duration());
             return this;
         }
 

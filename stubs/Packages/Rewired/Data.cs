@@ -5,7 +5,7 @@ using UnityEngine;
 namespace Rewired.Data
 {
     /// <summary>Saves and loads the players' input settings. ReInput finds the scene's store on first use and initializes it
-    /// (OnInitialize); controller connect/disconnect (ReInput.controllers.ConnectJoystick/DisconnectJoystick) reach it too.</summary>
+    /// (OnInitialize).</summary>
     public abstract class UserDataStore : MonoBehaviour
     {
         public abstract void Save();

@@ -1,4 +1,4 @@
-// Stand-in for Rewired's runtime (ReInput, Player, controllers): input comes from what `play` or a test presses (Player.Press/Hold/Release/SetAxis) and from keys held through UnityEngine.Input that the player's enabled keyboard/mouse/joystick maps bind to actions.
+// Stand-in for Rewired's runtime (ReInput, Player, controllers): input comes from what `play` or a test presses (Player.Press/Hold/Release) and from keys held through UnityEngine.Input that the player's enabled keyboard/mouse/joystick maps bind to actions.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +12,7 @@ namespace Rewired
 
     /// <summary>
     /// Rewired's entry point. Always ready (there is no InputManager object to wait for). One player (id 0), the keyboard and
-    /// the mouse; joysticks only when a test connects one (ConnectJoystick). Editor data (actions, categories, layouts,
+    /// the mouse; no joystick is connected. Editor data (actions, categories, layouts,
     /// layout rule sets) is read from the game's generated RewiredConsts by reflection; default controller maps are those
     /// that play or a test registers with mapping.SetDefaultMap (an empty map otherwise). Frame edges come from
     /// EngineLoop.s_frameStartHooks, after the keys' (see InputFrame in UnityEngine/Input.cs).
@@ -121,6 +121,14 @@ namespace Rewired
 
             /// <summary>A fresh copy of the layout rule set from the editor data (RewiredConsts.LayoutManagerRuleSet).</summary>
             public ControllerMapLayoutManager.RuleSet GetControllerMapLayoutManagerRuleSetInstance(int ruleSetId) { return RewiredCatalog.RuleSet(ruleSetId); }
+
+            /// <summary>Stand-in: registers a default controller map (what Rewired's editor data would hold) for its controller
+            /// type, category and layout; replaces an earlier one.</summary>
+            public void SetDefaultMap(ControllerMap map)
+            {
+                m_defaultMaps.RemoveAll(m => m.controllerType == map.controllerType && m.categoryId == map.categoryId && m.layoutId == map.layoutId);
+                m_defaultMaps.Add(map.Clone());
+            }
 
             /// <summary>A new instance of the default map for the controller, category and layout: the registered default, else an
             /// empty map; null when the category or layout does not exist.</summary>

@@ -23,9 +23,7 @@ namespace Steamworks
     public static class SteamUserStats
     {
         static readonly Dictionary<string, int> s_intStats = new Dictionary<string, int>();
-        static readonly Dictionary<string, float> s_floatStats = new Dictionary<string, float>();
         static readonly HashSet<string> s_achieved = new HashSet<string>();
-        static readonly Dictionary<string, KeyValuePair<int, int>> s_limits = new Dictionary<string, KeyValuePair<int, int>>();
 
         public static bool SetAchievement(string pchName) { if (string.IsNullOrEmpty(pchName)) return false; s_achieved.Add(pchName); return true; }
         public static bool ClearAchievement(string pchName) { if (string.IsNullOrEmpty(pchName)) return false; s_achieved.Remove(pchName); return true; }
@@ -35,12 +33,11 @@ namespace Steamworks
         public static bool SetStat(string pchName, int nData) { if (string.IsNullOrEmpty(pchName)) return false; s_intStats[pchName] = nData; return true; }
         /// <summary>Nothing to upload to: the values stay in memory.</summary>
         public static bool StoreStats() { return true; }
-        /// <summary>The progress limits set with SetAchievementProgressLimits; false (0, 0) otherwise — they live on Steam's servers.</summary>
+        /// <summary>False (0, 0): the progress limits live on Steam's servers.</summary>
         public static bool GetAchievementProgressLimits(string pchName, out int pnMinProgress, out int pnMaxProgress)
         {
             pnMinProgress = 0; pnMaxProgress = 0;
-            if (pchName == null || !s_limits.TryGetValue(pchName, out KeyValuePair<int, int> l)) return false;
-            pnMinProgress = l.Key; pnMaxProgress = l.Value; return true;
+            return false;
         }
     }
 
