@@ -31,32 +31,19 @@ namespace UnityEngine
         public static implicit operator bool(RaycastHit2D hit) { return hit.m_Collider != null; }
     }
 
-    /// <summary>Which results a query or overlap keeps: layer mask, triggers, depth range.</summary>
+    /// <summary>Which results a query or overlap keeps: layer mask, triggers.</summary>
     public partial struct ContactFilter2D
     {
         public bool useTriggers;
         public bool useLayerMask;
-        public bool useDepth;
-        public bool useOutsideDepth;
         public LayerMask layerMask;
-        public float minDepth;
-        public float maxDepth;
         public void SetLayerMask(LayerMask mask) { layerMask = mask; useLayerMask = true; }
         public bool IsFilteringTrigger(Collider2D collider) { return !useTriggers && collider != null && collider.isTrigger; }
         public bool IsFilteringLayerMask(GameObject obj) { return useLayerMask && obj != null && (layerMask.value & (1 << obj.layer)) == 0; }
-        public bool IsFilteringDepth(GameObject obj)
-        {
-            if (!useDepth || obj == null) return false;
-            float lo = minDepth, hi = maxDepth;
-            if (hi < lo) { float t = lo; lo = hi; hi = t; }
-            float z = obj.transform.position.z;
-            bool inside = z >= lo && z <= hi;
-            return useOutsideDepth ? inside : !inside;
-        }
-        /// <summary>True when the filter keeps this collider (triggers, layer mask and depth).</summary>
+        /// <summary>True when the filter keeps this collider (triggers and layer mask).</summary>
         internal bool Keeps(Collider2D c)
         {
-            return !IsFilteringTrigger(c) && !IsFilteringLayerMask(c.gameObject) && !IsFilteringDepth(c.gameObject);
+            return !IsFilteringTrigger(c) && !IsFilteringLayerMask(c.gameObject);
         }
     }
 

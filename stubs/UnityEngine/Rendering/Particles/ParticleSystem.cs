@@ -7,12 +7,10 @@ namespace UnityEngine
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
     public enum ParticleSystemTriggerEventType { Inside = 0, Outside = 1, Enter = 2, Exit = 3 }
     public enum ParticleSystemOverlapAction { Ignore = 0, Kill = 1, Callback = 2 }
-    public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
     public enum ParticleSystemScalingMode { Hierarchy = 0, Local = 1, Shape = 2 }
     public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
     public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2, TwoGradients = 3, RandomColor = 4 }
     public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5, Circle = 10, Edge = 12, Rectangle = 18 }
-    public enum ParticleSystemStopAction { None = 0, Disable = 1, Destroy = 2, Callback = 3 }
 
     public partial class ParticleSystemRenderer : Renderer
     {
@@ -37,19 +35,17 @@ namespace UnityEngine
         [Serializable]
         internal sealed class Settings
         {
-            public float duration = 5f, startDelay, simulationSpeed = 1f, startLifetimeMultiplier = 1f, startSpeedMultiplier = 1f, startSizeMultiplier = 1f, gravityModifierMultiplier;
-            public bool loop = true, prewarm, playOnAwake = true, useUnscaledTime;
+            public float duration = 5f, simulationSpeed = 1f, startLifetimeMultiplier = 1f, startSpeedMultiplier = 1f, startSizeMultiplier = 1f;
+            public bool loop = true, playOnAwake = true;
             public int maxParticles = 1000;
             public MinMaxCurve startLifetime = 5f, startSpeed = 5f, startSize = 1f, startRotation = 0f, gravityModifier = 0f;
             public MinMaxGradient startColor = new MinMaxGradient(Color.white);
-            public ParticleSystemSimulationSpace simulationSpace;
             public ParticleSystemScalingMode scalingMode = ParticleSystemScalingMode.Local;
-            public ParticleSystemStopAction stopAction;
             public bool emissionEnabled = true; public MinMaxCurve rateOverTime = 10f, rateOverDistance = 0f;
-            public bool shapeEnabled = true; public ParticleSystemShapeType shapeType = ParticleSystemShapeType.Cone; public float radius = 1f, angle = 25f, arc = 360f; public Vector3 shapePosition, shapeRotation, shapeScale = new Vector3(1, 1, 1);
+            public bool shapeEnabled = true; public ParticleSystemShapeType shapeType = ParticleSystemShapeType.Cone; public float radius = 1f, angle = 25f, arc = 360f; public Vector3 shapeScale = new Vector3(1, 1, 1);
 public MinMaxCurve rotX = 0f, rotY = 0f, rotZ = 0f;
 public MinMaxCurve dampen = 0f, bounce = 1f, lifetimeLoss = 0f; public MinMaxCurve widthOverTrail = 1f, trailLifetime = 1f; public float ratio = 1f;
-            public bool triggerEnabled; public List<Component> colliders = new List<Component>(); public ParticleSystemOverlapAction enter, exit, inside, outside; public float radiusScale = 1f;
+            public List<Component> colliders = new List<Component>(); public ParticleSystemOverlapAction enter, exit, inside; public float radiusScale = 1f;
 public MinMaxCurve velX = 0f, velY = 0f, velZ = 0f, speedModifier = 1f; public MinMaxGradient colorOverLifetime = new MinMaxGradient(Color.white);
 public MinMaxCurve noiseStrength = 1f; public float noiseFrequency = 0.5f;
 public int numTilesX = 1, numTilesY = 1; public MinMaxCurve frameOverTime = 0f;
@@ -69,7 +65,7 @@ public MinMaxCurve size = 1f;
 
         public ParticleSystem() { FrameWatch<ParticleSystem>.Register(this, ps => { if (ps.gameObject.activeInHierarchy) ps.FrameUpdate(); return true; }); }
 
-        float Clock => m_s.useUnscaledTime ? Time.unscaledTime : Time.time;
+        float Clock => Time.time;
 
         // Runs the simulation from the last update up to now.
         void Advance()
@@ -91,25 +87,19 @@ public MinMaxCurve size = 1f;
             {
                 float before = m_time; m_time += dt;
                 float emitEnd = m_s.loop ? m_time : Math.Min(m_time, m_s.duration);
-                float span = Math.Max(0f, emitEnd - Math.Max(before, m_s.startDelay));
+                float span = Math.Max(0f, emitEnd - before);
                 if (m_s.emissionEnabled && span > 0f) { m_emitDebt += m_s.rateOverTime.Sample(m_rng) * span; int n = (int)m_emitDebt; m_emitDebt -= n; if (n > 0) EmitNow(n, m_time - emitEnd, m_time - (emitEnd - span)); }
                 if (!m_s.loop && m_time >= m_s.duration) m_emitting = false;
             }
             else if (m_playing) m_time += dt;
             if (m_playing && !m_emitting && m_particles.Count == 0) Finish();
         }
-        void Finish()
-        {
-            m_playing = false;
-            if (m_s.stopAction == ParticleSystemStopAction.Disable) gameObject.SetActive(false);
-            else if (m_s.stopAction == ParticleSystemStopAction.Destroy) Destroy(gameObject);
-            else if (m_s.stopAction == ParticleSystemStopAction.Callback) EngineLoop.SendMessage(gameObject, "OnParticleSystemStopped", null);
-        }
+        void Finish() { m_playing = false; }
         // Emits count particles born evenly between ageMin and ageMax seconds ago (already aged and moved by then).
         void EmitNow(int count, float ageMin = 0f, float ageMax = 0f)
         {
             if (m_rng == null) m_rng = new System.Random(m_s.useAutoRandomSeed ? Environment.TickCount : (int)m_s.randomSeed);
-            var t = transform; Vector3 origin = t.position; Vector3 up = t.rotation * new Vector3(0, 1, 0);
+            Vector3 up = transform.rotation * new Vector3(0, 1, 0);
             for (int i = 0; i < count && m_particles.Count < m_s.maxParticles; i++)
             {
                 float life = m_s.startLifetime.Sample(m_rng) * m_s.startLifetimeMultiplier;
@@ -118,7 +108,7 @@ public MinMaxCurve size = 1f;
                 Vector3 v = up * (m_s.startSpeed.Sample(m_rng) * m_s.startSpeedMultiplier);
                 m_particles.Add(new Particle
                 {
-                    position = (m_s.simulationSpace == ParticleSystemSimulationSpace.World ? origin : Vector3.zero) + v * age,
+                    position = v * age,
                     velocity = v, startLifetime = life, remainingLifetime = life - age, startSize = m_s.startSize.Sample(m_rng) * m_s.startSizeMultiplier,
                     startColor = m_s.startColor.color, randomSeed = m_nextId++,
                 });
@@ -176,13 +166,13 @@ public MinMaxCurve size = 1f;
             else { Advance(); foreach (var p in m_particles) if (m_inside.Contains(p.randomSeed) == (type == ParticleSystemTriggerEventType.Inside)) list.Add(p); }
             return list.Count;
         }
-        Vector3 WorldPos(Particle p) { return m_s.simulationSpace == ParticleSystemSimulationSpace.World ? p.position : transform.position + transform.rotation * p.position; }
+        Vector3 WorldPos(Particle p) { return transform.position + transform.rotation * p.position; }
         void FrameUpdate()
         {
             if (!m_autoPlayed && m_s.playOnAwake && gameObject.activeInHierarchy) PlayOne();
             m_autoPlayed |= gameObject.activeInHierarchy;
             m_enter.Clear(); m_exit.Clear();
-            if (!m_s.triggerEnabled && m_s.colliders.Count == 0) return;
+            if (m_s.colliders.Count == 0) return;
             Advance();
             var now = new HashSet<uint>();
             foreach (var p in m_particles)
