@@ -122,7 +122,7 @@ namespace DG.Tweening
         }
     }
 
-    /// <summary>Tweens placed on a timeline (Append, Join, Insert, AppendInterval) and played as one.</summary>
+    /// <summary>Tweens placed on a timeline (Append, Join, Insert) and played as one.</summary>
     public sealed class Sequence : Tween
     {
         readonly List<KeyValuePair<float, Tween>> m_items = new List<KeyValuePair<float, Tween>>();

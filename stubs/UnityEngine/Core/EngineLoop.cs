@@ -6,7 +6,7 @@
 //   Invoke timers; LateUpdate; WaitForEndOfFrame coroutines; due Destroy calls; pending scene loads and async
 //   operations; PlayerPrefs flush; Application.Quit (OnApplicationQuit, then QuitRequested).
 // Reset() destroys every live object (OnDisable/OnDestroy run), stops coroutines and timers, unloads every scene
-// (an empty scene "Untitled" becomes active), clears the scene events sceneLoaded and activeSceneChanged,
+// (an empty scene "Untitled" becomes active), clears the scene event activeSceneChanged,
 // zeroes Time and QuitRequested. The scene registry is kept; Reset(false) clears it.
 // Assets (prefabs, ScriptableObject assets) survive Reset.
 using System;

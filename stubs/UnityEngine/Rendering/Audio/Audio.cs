@@ -1,4 +1,4 @@
-// Stand-in for Unity's audio (AudioSource, AudioClip, AudioListener, UnityEngine.Audio mixers): nothing is heard; play state follows the clock.
+// Stand-in for Unity's audio (AudioSource, AudioClip, UnityEngine.Audio mixers): nothing is heard; play state follows the clock.
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-// Stands in for uGUI's visual parts: Canvas, CanvasGroup, GraphicRaycaster, Graphic, MaskableGraphic, Image, RawImage, Text.
+// Stands in for uGUI's visual parts: Canvas, CanvasGroup, GraphicRaycaster, Graphic, MaskableGraphic, Image, Text.
 using System;
 using UnityEngine.EventSystems;
 
