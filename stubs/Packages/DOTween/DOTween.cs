@@ -5,7 +5,6 @@ using UnityEngine;
 
 namespace DG.Tweening
 {
-    public delegate void TweenCallback();
 
     /// <summary>DOTween's ease names (the same order as DOTween's enum for the ones written out).</summary>
     public enum Ease { Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic, INTERNAL_Custom = 37 }
@@ -54,36 +53,31 @@ namespace DG.Tweening
         }
     }
 
-    /// <summary>A tween or a sequence: position runs from 0 through the delay and the duration; at the end it completes
-    /// (OnComplete) and is killed.</summary>
+    /// <summary>A tween or a sequence: position runs from 0 through the duration; at the end it completes
+    /// and is killed.</summary>
     public abstract class Tween
     {
         internal bool active = true, playing = true, completed, nested;
-        internal float position, delay;
+        internal float position;
         internal Ease ease;
         internal AnimationCurve easeCurve;
-        internal TweenCallback onComplete;
 
         public abstract float Duration();
-        internal float FullDuration => delay + Duration();
 
         /// <summary>Root tweens only: advances by dt while playing.</summary>
         internal void Advance(float dt) { Goto(position + dt); }
 
-        /// <summary>Puts the tween at this time (delay included) and completes it at the end.</summary>
+        /// <summary>Puts the tween at this time and completes it at the end.</summary>
         internal void Goto(float to)
         {
             if (!active || completed) return;
-            position = Math.Min(Math.Max(to, 0f), FullDuration);
-            float local = position - delay;
-            if (local < 0f) return;
             float d = Duration();
-            float x = d <= 0f ? 1f : local / d;
+            position = Math.Min(Math.Max(to, 0f), d);
+            float x = d <= 0f ? 1f : position / d;
             if (!Apply(d <= 0f ? 1f : DOTween.Evaluate(ease, easeCurve, x), x)) { Kill(false); return; }
-            if (position >= FullDuration)
+            if (position >= d)
             {
                 completed = true;
-                onComplete?.Invoke();
                 if (!nested) Kill(false);
             }
         }
@@ -94,7 +88,7 @@ namespace DG.Tweening
         internal void Kill(bool complete)
         {
             if (!active) return;
-            if (complete && !completed) Goto(FullDuration);
+            if (complete && !completed) Goto(Duration());
             active = false; playing = false;
             DOTween.Remove(this);
         }
@@ -128,7 +122,7 @@ namespace DG.Tweening
         }
     }
 
-    /// <summary>Tweens placed on a timeline (Append, Join, Insert, AppendInterval) and played as one.</summary>
+    /// <summary>Tweens placed on a timeline (Append, Join, Insert) and played as one.</summary>
     public sealed class Sequence : Tween
     {
         readonly List<KeyValuePair<float, Tween>> m_items = new List<KeyValuePair<float, Tween>>();
@@ -139,7 +133,6 @@ namespace DG.Tweening
 
         public Sequence Append(Tween t) { return Insert(m_end, t); }
         public Sequence Join(Tween t) { return Insert(m_lastStart, t); }
-        public Sequence AppendInterval(float interval) { m_end += Math.Max(0f, interval); m_lastStart = m_end; return this; }
         public Sequence Insert(float atPosition, Tween t)
         {
             if (t == null || t.nested || t == this) return this;
@@ -147,7 +140,7 @@ namespace DG.Tweening
             DOTween.Remove(t);
             m_items.Add(new KeyValuePair<float, Tween>(atPosition, t));
             m_lastStart = atPosition;
-            m_end = Math.Max(m_end, atPosition + t.FullDuration);
+            m_end = Math.Max(m_end, atPosition + t.Duration());
             return this;
         }
 
@@ -165,17 +158,12 @@ namespace DG.Tweening
     {
         public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.ease = ease == Ease.Unset ? DOTween.defaultEaseType : ease; t.easeCurve = null; return t; }
         public static T SetEase<T>(this T t, AnimationCurve animCurve) where T : Tween { t.ease = Ease.INTERNAL_Custom; t.easeCurve = animCurve; return t; }
-        public static T SetDelay<T>(this T t, float delay) where T : Tween { t.delay = Math.Max(0f, delay); return t; }
-        public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
     }
 
     public static class TweenExtensions
     {
         public static T Play<T>(this T t) where T : Tween { if (t.active && !t.nested) t.playing = true; return t; }
         public static T Pause<T>(this T t) where T : Tween { if (t.active && !t.nested) t.playing = false; return t; }
-        public static void Kill(this Tween t, bool complete = false) { t.Kill(complete); }
-        public static bool IsActive(this Tween t) { return t.active; }
-        public static bool IsPlaying(this Tween t) { return t.active && t.playing && !t.completed; }
     }
 
     public static class ShortcutExtensions

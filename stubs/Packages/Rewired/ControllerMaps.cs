@@ -14,31 +14,27 @@ namespace Rewired
 
     public sealed class InputAction
     {
-        internal InputAction(int id, string name, string descriptiveName, int categoryId)
-        { this.id = id; this.name = name; this.descriptiveName = descriptiveName; this.categoryId = categoryId; }
+        internal InputAction(int id, string descriptiveName, int categoryId)
+        { this.id = id; this.descriptiveName = descriptiveName; this.categoryId = categoryId; }
         public int id { get; }
-        public string name { get; }
         public string descriptiveName { get; }
         public int categoryId { get; }
-        public bool userAssignable => true;
     }
 
-    /// <summary>A map category; every category is user-assignable (Rewired's default, no editor data says otherwise).</summary>
+    /// <summary>A map category; whether the user may remap it is set by its creator, as Rewired's editor data does.</summary>
     public sealed class InputMapCategory
     {
-        internal InputMapCategory(int id, string name) { this.id = id; this.name = name; descriptiveName = name; }
+        internal InputMapCategory(int id, string name, bool userAssignable) { this.id = id; this.name = name; this.userAssignable = userAssignable; }
         public int id { get; }
         public string name { get; }
-        public string descriptiveName { get; }
-        public bool userAssignable => true;
+        public bool userAssignable { get; }
     }
 
     public sealed class InputLayout
     {
-        internal InputLayout(int id, string name) { this.id = id; this.name = name; descriptiveName = name; }
+        internal InputLayout(int id, string name) { this.id = id; this.name = name; }
         public int id { get; }
         public string name { get; }
-        public string descriptiveName { get; }
     }
 
     /// <summary>An input behavior with Rewired's default values; ToJsonString/ImportJsonString round-trip them.</summary>
@@ -111,7 +107,6 @@ namespace Rewired
         public ModifierKeyFlags modifierKeyFlags { get; }
         public Pole axisContribution { get; }
         public bool invert { get; }
-        public string actionDescriptiveName => ReInput.mapping.GetAction(actionId)?.descriptiveName;
         public string elementIdentifierName
         {
             get
@@ -168,38 +163,15 @@ namespace Rewired
     /// <summary>The element the InputMapper saw go down while listening.</summary>
     public struct ControllerPollingInfo
     {
-        internal ControllerPollingInfo(Controller controller, KeyCode key, int elementId, string elementName)
-        {
-            controllerType = controller.type; controllerId = controller.id; controllerName = controller.name;
-            keyboardKey = controller.type == ControllerType.Keyboard ? key : KeyCode.None;
-            elementType = ControllerElementType.Button; elementIdentifierId = elementId; elementIdentifierName = elementName;
-            success = true; axisPole = Pole.Positive;
-        }
-        public bool success { get; }
-        public ControllerType controllerType { get; }
-        public int controllerId { get; }
-        public string controllerName { get; }
-        public ControllerElementType elementType { get; }
-        public int elementIdentifierId { get; }
-        public string elementIdentifierName { get; }
+        internal ControllerPollingInfo(Controller controller, KeyCode key) { keyboardKey = controller.type == ControllerType.Keyboard ? key : KeyCode.None; }
         public KeyCode keyboardKey { get; }
-        public Pole axisPole { get; }
     }
 
     public sealed class ElementAssignmentConflictInfo
     {
-        internal ElementAssignmentConflictInfo(ActionElementMap existing)
-        {
-            elementMap = existing; actionId = existing.actionId; elementMapId = existing.id;
-            controllerMapId = existing.controllerMap.id; controllerType = existing.controllerMap.controllerType;
-        }
-        public ActionElementMap elementMap { get; }
+        internal ElementAssignmentConflictInfo(ActionElementMap existing) { actionId = existing.actionId; }
         public int actionId { get; }
         public InputAction action => ReInput.mapping.GetAction(actionId);
-        public int elementMapId { get; }
-        public int controllerMapId { get; }
-        public ControllerType controllerType { get; }
-        public bool isConflict => true;
     }
 
     /// <summary>A controller map: the bindings of one controller in one category and layout.</summary>
@@ -220,20 +192,11 @@ namespace Rewired
         public int layoutId { get; }
         public bool enabled { get; set; }
         public Guid hardwareGuid { get; internal set; }
-        public string name => (ReInput.mapping.GetMapCategory(categoryId)?.name ?? categoryId.ToString()) + " " + (ReInput.mapping.GetLayout(controllerType, layoutId)?.name ?? layoutId.ToString());
         public Controller controller => m_controller ?? ReInput.controllers.GetController(controllerType, 0);
         public IEnumerable<ActionElementMap> AllMaps => m_elements.ToList();
-        public int elementMapCount => m_elements.Count;
 
         public IEnumerable<ActionElementMap> ElementMapsWithAction(int actionId) { return m_elements.Where(e => e.actionId == actionId).ToList(); }
-        public IEnumerable<ActionElementMap> ElementMapsWithAction(string actionName)
-        {
-            InputAction a = ReInput.mapping.GetAction(actionName);
-            return a == null ? Enumerable.Empty<ActionElementMap>() : ElementMapsWithAction(a.id);
-        }
-        public ActionElementMap GetElementMap(int elementMapId) { return m_elements.FirstOrDefault(e => e.id == elementMapId); }
         public bool DeleteElementMap(int elementMapId) { return m_elements.RemoveAll(e => e.id == elementMapId) > 0; }
-        public void ClearElementMaps() { m_elements.Clear(); }
 
         /// <summary>Adds a binding; with an elementMapId of an existing binding, that binding is replaced.</summary>
         public ActionElementMap CreateElementMap(ElementAssignment elementAssignment)
@@ -243,7 +206,6 @@ namespace Rewired
             m_elements.Add(aem);
             return aem;
         }
-        public ActionElementMap ReplaceOrCreateElementMap(ElementAssignment elementAssignment) { return CreateElementMap(elementAssignment); }
 
         public bool DoesElementAssignmentConflict(ActionElementMap elementMap)
         {
@@ -251,7 +213,6 @@ namespace Rewired
             ElementAssignment a = elementMap.ToAssignment();
             return m_elements.Any(e => e != elementMap && e.id != elementMap.id && e.SameElement(a));
         }
-        public bool DoesElementAssignmentConflict(ElementAssignment elementAssignment) { return ElementAssignmentConflicts(elementAssignment).Any(); }
         internal IEnumerable<ActionElementMap> ElementAssignmentConflicts(ElementAssignment a)
         {
             return m_elements.Where(e => e.id != a.elementMapId && e.SameElement(a)).ToList();
@@ -311,21 +272,14 @@ namespace Rewired
     {
         internal ControllerMapSaveData(ControllerMap map) { this.map = map; }
         public ControllerMap map { get; }
-        public ControllerType controllerType => map.controllerType;
-        public int controllerId => map.controllerId;
-        public Guid joystickHardwareTypeGuid => map.hardwareGuid;
-        public string ToJsonString() { return map.ToJsonString(); }
     }
 
     public sealed class PlayerSaveData
     {
         readonly List<ControllerMapSaveData> m_maps;
         readonly List<InputBehavior> m_behaviors;
-        internal PlayerSaveData(int playerId, List<ControllerMapSaveData> maps, List<InputBehavior> behaviors) { this.playerId = playerId; m_maps = maps; m_behaviors = behaviors; }
-        public int playerId { get; }
+        internal PlayerSaveData(List<ControllerMapSaveData> maps, List<InputBehavior> behaviors) { m_maps = maps; m_behaviors = behaviors; }
         public IEnumerable<ControllerMapSaveData> AllControllerMapSaveData => m_maps;
-        public int controllerMapCount => m_maps.Count;
-        public IEnumerable<InputBehavior> inputBehaviors => m_behaviors;
     }
 
     /// <summary>Rewired's layout manager: Apply() enables, in the player's maps, the layouts that the enabled rule sets name
@@ -362,9 +316,6 @@ namespace Rewired
 
         public sealed class RuleSet
         {
-            internal RuleSet(int id, string tag) { this.id = id; this.tag = tag; }
-            public int id { get; }
-            public string tag { get; }
             public bool enabled { get; set; } = true;
             public List<Rule> rules { get; } = new List<Rule>();
         }

@@ -5,7 +5,7 @@ using UnityEngine;
 namespace Rewired.Data
 {
     /// <summary>Saves and loads the players' input settings. ReInput finds the scene's store on first use and initializes it
-    /// (OnInitialize); controller connect/disconnect (ReInput.controllers.ConnectJoystick/DisconnectJoystick) reach it too.</summary>
+    /// (OnInitialize).</summary>
     public abstract class UserDataStore : MonoBehaviour
     {
         public abstract void Save();
@@ -23,8 +23,6 @@ namespace Rewired.Data
         protected abstract void OnControllerDisconnected(ControllerStatusChangedEventArgs args);
 
         internal void StandInInitialize() { OnInitialize(); }
-        internal void StandInConnected(ControllerStatusChangedEventArgs args) { OnControllerConnected(args); }
-        internal void StandInDisconnected(ControllerStatusChangedEventArgs args) { OnControllerDisconnected(args); }
     }
 }
 

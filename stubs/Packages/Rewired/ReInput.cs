@@ -1,4 +1,4 @@
-// Stand-in for Rewired's runtime (ReInput, Player, controllers): input comes from what `play` or a test presses (Player.Press/Hold/Release/SetAxis) and from keys held through UnityEngine.Input that the player's enabled keyboard/mouse/joystick maps bind to actions.
+// Stand-in for Rewired's runtime (ReInput, Player, controllers): input comes from what `play` or a test presses (Player.Press/Hold/Release) and from keys held through UnityEngine.Input that the player's enabled keyboard/mouse/joystick maps bind to actions.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +12,7 @@ namespace Rewired
 
     /// <summary>
     /// Rewired's entry point. Always ready (there is no InputManager object to wait for). One player (id 0), the keyboard and
-    /// the mouse; joysticks only when a test connects one (ConnectJoystick). Editor data (actions, categories, layouts,
+    /// the mouse; no joystick is connected. Editor data (actions, categories, layouts,
     /// layout rule sets) is read from the game's generated RewiredConsts by reflection; default controller maps are those
     /// that play or a test registers with mapping.SetDefaultMap (an empty map otherwise). Frame edges come from
     /// EngineLoop.s_frameStartHooks, after the keys' (see InputFrame in UnityEngine/Input.cs).
@@ -63,21 +63,12 @@ namespace Rewired
 
         static void BeginFrame() { players.BeginFrame(); }
 
-        internal static void RaiseConnected(Controller c, bool connected)
-        {
-            ControllerStatusChangedEventArgs args = new ControllerStatusChangedEventArgs(c.name, c.id, c.type);
-            UserDataStore store = s_userDataStore is object && s_userDataStore ? s_userDataStore : null;
-            if (connected) { store?.StandInConnected(args); ControllerConnectedEvent?.Invoke(args); }
-            else { store?.StandInDisconnected(args); ControllerDisconnectedEvent?.Invoke(args); }
-        }
-
         public sealed class PlayerHelper
         {
             readonly List<Player> m_players = new List<Player>();
             Player m_system;
             internal PlayerHelper() { }
             List<Player> All { get { if (m_players.Count == 0) m_players.Add(new Player(0, "Player0")); return m_players; } }
-            public int playerCount => All.Count;
             public Player GetPlayer(int playerId)
             {
                 Ensure();
@@ -86,9 +77,6 @@ namespace Rewired
                 Debug.LogError("Rewired: no player with id " + playerId);
                 return null;
             }
-            public Player GetPlayer(string name) { Ensure(); return All.FirstOrDefault(p => p.name == name); }
-            public IList<Player> GetPlayers() { Ensure(); return All.AsReadOnly(); }
-            public IList<Player> Players => GetPlayers();
             public Player SystemPlayer { get { if (m_system == null) m_system = new Player(9999999, "SystemPlayer"); return m_system; } }
             internal void BeginFrame() { foreach (Player p in All) p.BeginFrame(); m_system?.BeginFrame(); }
             internal void ResetAll() { m_players.Clear(); m_system = null; }
@@ -98,13 +86,11 @@ namespace Rewired
         {
             internal ControllerHelper() { }
             readonly List<Joystick> m_joysticks = new List<Joystick>();
-            int m_nextJoystickId;
             Keyboard m_keyboard; Mouse m_mouse;
             public Keyboard Keyboard => m_keyboard ?? (m_keyboard = new Keyboard());
             public Mouse Mouse => m_mouse ?? (m_mouse = new Mouse());
             public int joystickCount => m_joysticks.Count;
             public IList<Joystick> Joysticks => m_joysticks.AsReadOnly();
-            public int controllerCount => 2 + m_joysticks.Count;
             public IEnumerable<Controller> Controllers { get { yield return Keyboard; yield return Mouse; foreach (Joystick j in m_joysticks) yield return j; } }
             public Controller GetController(ControllerType controllerType, int controllerId)
             {
@@ -116,32 +102,8 @@ namespace Rewired
                     default: return null;
                 }
             }
-            public T GetController<T>(int controllerId) where T : Controller { return Controllers.OfType<T>().FirstOrDefault(c => c.id == controllerId); }
-            public IEnumerable<Controller> GetControllers(ControllerType controllerType) { return Controllers.Where(c => c.type == controllerType); }
-
-            /// <summary>Stand-in: plugs in a joystick (assigned to player 0); raises ControllerConnectedEvent. Its buttons are the
-            /// keys JoystickButtonN / Joystick{k}ButtonN held through UnityEngine.Input.</summary>
-            public Joystick ConnectJoystick(string name, Guid hardwareTypeGuid)
-            {
-                Ensure();
-                Joystick j = new Joystick(m_nextJoystickId++, name, hardwareTypeGuid);
-                m_joysticks.Add(j);
-                Input.SetJoystickNames(m_joysticks.Select(x => x.name));
-                RaiseConnected(j, true);
-                return j;
-            }
-            /// <summary>Stand-in: unplugs a joystick; its maps leave the players; raises ControllerDisconnectedEvent.</summary>
-            public void DisconnectJoystick(int joystickId)
-            {
-                Joystick j = m_joysticks.FirstOrDefault(x => x.id == joystickId);
-                if (j == null) return;
-                m_joysticks.Remove(j);
-                Input.SetJoystickNames(m_joysticks.Select(x => x.name));
-                foreach (Player p in players.GetPlayers()) p.controllers.maps.RemoveAllMaps(j);
-                RaiseConnected(j, false);
-            }
             internal int JoystickIndex(Joystick j) { return m_joysticks.IndexOf(j); }
-            internal void ResetAll() { m_joysticks.Clear(); m_nextJoystickId = 0; Input.SetJoystickNames(new string[0]); }
+            internal void ResetAll() { m_joysticks.Clear(); }
         }
 
         public sealed partial class MappingHelper
@@ -152,15 +114,8 @@ namespace Rewired
             public IList<InputAction> Actions => RewiredCatalog.Actions;
             public IList<InputMapCategory> MapCategories => RewiredCatalog.Categories;
             public IEnumerable<InputAction> ActionsInCategory(int categoryId) { return RewiredCatalog.Actions.Where(a => a.categoryId == categoryId); }
-            public IEnumerable<InputAction> ActionsInCategory(string categoryName)
-            {
-                InputMapCategory c = GetMapCategory(categoryName);
-                return c == null ? Enumerable.Empty<InputAction>() : ActionsInCategory(c.id);
-            }
             public InputAction GetAction(int actionId) { return RewiredCatalog.Actions.FirstOrDefault(a => a.id == actionId); }
-            public InputAction GetAction(string actionName) { return RewiredCatalog.Actions.FirstOrDefault(a => a.name == actionName); }
             public InputMapCategory GetMapCategory(int categoryId) { return RewiredCatalog.Categories.FirstOrDefault(c => c.id == categoryId); }
-            public InputMapCategory GetMapCategory(string name) { return RewiredCatalog.Categories.FirstOrDefault(c => c.name == name); }
             public IList<InputLayout> MapLayouts(ControllerType controllerType) { return RewiredCatalog.Layouts(controllerType); }
             public InputLayout GetLayout(ControllerType controllerType, int layoutId) { return MapLayouts(controllerType).FirstOrDefault(l => l.id == layoutId); }
 
@@ -212,20 +167,13 @@ namespace Rewired
 
     public sealed class ControllerStatusChangedEventArgs : EventArgs
     {
-        public ControllerStatusChangedEventArgs(string name, int controllerId, ControllerType controllerType)
-        { this.name = name; this.controllerId = controllerId; this.controllerType = controllerType; }
-        public string name { get; }
-        public int controllerId { get; }
         public ControllerType controllerType { get; }
-        public Controller controller => ReInput.controllers.GetController(controllerType, controllerId);
     }
 
     public struct ControllerIdentifier
     {
-        public ControllerIdentifier(ControllerType controllerType, int controllerId, Guid hardwareTypeGuid)
-        { this.controllerType = controllerType; this.controllerId = controllerId; this.hardwareTypeGuid = hardwareTypeGuid; }
+        public ControllerIdentifier(ControllerType controllerType, Guid hardwareTypeGuid) { this.controllerType = controllerType; this.hardwareTypeGuid = hardwareTypeGuid; }
         public ControllerType controllerType { get; }
-        public int controllerId { get; }
         public Guid hardwareTypeGuid { get; }
     }
 
@@ -237,7 +185,7 @@ namespace Rewired
         public string name { get; }
         public ControllerType type { get; }
         public Guid hardwareTypeGuid { get; }
-        public ControllerIdentifier identifier => new ControllerIdentifier(type, id, hardwareTypeGuid);
+        public ControllerIdentifier identifier => new ControllerIdentifier(type, hardwareTypeGuid);
         public bool isConnected => type != ControllerType.Joystick || ReInput.controllers.Joysticks.Contains(this);
         public override string ToString() { return name; }
 
@@ -314,21 +262,16 @@ namespace Rewired
 
     /// <summary>
     /// A Rewired player. Its action state is fixed at the start of each frame: an action is held while play or a test holds it
-    /// (Press = the next frame only; Hold until Release), while an axis set on it is past the behavior's button dead zone, or
-    /// while a key bound to it in one of the player's enabled maps is held (UnityEngine.Input).
+    /// (Press = the next frame only; Hold until Release), or while a key bound to it in one of the player's enabled maps is held (UnityEngine.Input).
     /// </summary>
     public sealed partial class Player
     {
         readonly InputEdges<int> m_actions = new InputEdges<int>();
-        readonly Dictionary<int, float> m_axisSet = new Dictionary<int, float>();
-        readonly Dictionary<int, float> m_axisNow = new Dictionary<int, float>();
         internal readonly List<InputBehavior> Behaviors = new List<InputBehavior> { new InputBehavior(0, "Default") };
 
-        internal Player(int id, string name) { this.id = id; this.name = name; descriptiveName = name; controllers = new ControllerHelper(this); }
+        internal Player(int id, string name) { this.id = id; descriptiveName = name; controllers = new ControllerHelper(this); }
         public int id { get; }
-        public string name { get; }
         public string descriptiveName { get; set; }
-        public bool isPlaying { get; set; } = true;
         public ControllerHelper controllers { get; }
 
         // ---- stand-in controls (for play and tests) ----
@@ -338,24 +281,10 @@ namespace Rewired
         public void Hold(int actionId) { ReInput.Ensure(); m_actions.Hold(actionId); controllers.lastActive = ReInput.controllers.Keyboard; }
         /// <summary>Stand-in: releases a held action; GetButtonUp answers true in the next frame.</summary>
         public void Release(int actionId) { ReInput.Ensure(); m_actions.Release(actionId); }
-        /// <summary>Stand-in: sets an axis value (-1..1) for the action until set again (0 to let go).</summary>
-        public void SetAxis(int actionId, float value) { ReInput.Ensure(); m_axisSet[actionId] = Mathf.Clamp(value, -1f, 1f); }
-        public void Press(string actionName) { Press(ActionId(actionName)); }
-        public void Hold(string actionName) { Hold(ActionId(actionName)); }
-        public void Release(string actionName) { Release(ActionId(actionName)); }
-        public void SetAxis(string actionName, float value) { SetAxis(ActionId(actionName), value); }
 
         // ---- Rewired's API ----
         public bool GetButton(int actionId) { ReInput.Ensure(); return m_actions.IsHeld(actionId); }
         public bool GetButtonDown(int actionId) { ReInput.Ensure(); return m_actions.IsDown(actionId); }
-        public bool GetButtonUp(int actionId) { ReInput.Ensure(); return m_actions.IsUp(actionId); }
-        public float GetAxis(int actionId) { ReInput.Ensure(); return m_axisNow.TryGetValue(actionId, out float v) ? v : 0f; }
-        public float GetAxisRaw(int actionId) { return GetAxis(actionId); }
-        public bool GetButton(string actionName) { return GetButton(ActionId(actionName)); }
-        public bool GetButtonDown(string actionName) { return GetButtonDown(ActionId(actionName)); }
-        public bool GetButtonUp(string actionName) { return GetButtonUp(ActionId(actionName)); }
-        public float GetAxis(string actionName) { return GetAxis(ActionId(actionName)); }
-        public float GetAxisRaw(string actionName) { return GetAxisRaw(ActionId(actionName)); }
 
         /// <summary>The player's maps to save (only the user-assignable categories' if asked).</summary>
         public PlayerSaveData GetSaveData(bool userAssignableMapsOnly)
@@ -367,21 +296,12 @@ namespace Rewired
                 if (userAssignableMapsOnly && (c == null || !c.userAssignable)) continue;
                 list.Add(new ControllerMapSaveData(m));
             }
-            return new PlayerSaveData(id, list, Behaviors);
-        }
-
-        static int ActionId(string actionName)
-        {
-            InputAction a = ReInput.mapping.GetAction(actionName);
-            if (a == null) throw new ArgumentException("Rewired: no action named " + actionName);
-            return a.id;
+            return new PlayerSaveData(list, Behaviors);
         }
 
         internal void BeginFrame()
         {
-            float deadZone = Behaviors[0].buttonDeadZone;
             HashSet<int> extra = new HashSet<int>();
-            Dictionary<int, float> mappedAxis = new Dictionary<int, float>();
             foreach (ControllerMap map in controllers.maps.GetAllMaps())
             {
                 if (!map.enabled || map.controller == null) continue;
@@ -390,19 +310,11 @@ namespace Rewired
                     KeyCode k = map.controller.KeyOf(aem);
                     if (k == KeyCode.None || !Input.GetKey(k) || !ModifiersHeld(aem.modifierKeyFlags)) continue;
                     extra.Add(aem.actionId);
-                    float v = aem.axisContribution == Pole.Negative ? -1f : 1f;
-                    if (aem.invert) v = -v;
-                    mappedAxis[aem.actionId] = mappedAxis.TryGetValue(aem.actionId, out float o) ? Mathf.Clamp(o + v, -1f, 1f) : v;
                     if (!Input.GetKeyDown(k)) continue;
                     controllers.lastActive = map.controller;
                 }
             }
-            foreach (KeyValuePair<int, float> kv in m_axisSet) if (Math.Abs(kv.Value) >= deadZone) extra.Add(kv.Key);
             m_actions.BeginFrame(extra);
-            // Axis: a set value wins; else a mapped key's contribution; else +1 while the action is held.
-            m_axisNow.Clear();
-            foreach (int a in m_actions.HeldNow) m_axisNow[a] = mappedAxis.TryGetValue(a, out float mv) ? mv : 1f;
-            foreach (KeyValuePair<int, float> kv in m_axisSet) if (kv.Value != 0f) m_axisNow[kv.Key] = kv.Value;
         }
 
         static bool ModifiersHeld(ModifierKeyFlags f)
@@ -421,13 +333,8 @@ namespace Rewired
             internal Controller lastActive;
             internal ControllerHelper(Player player) { m_player = player; maps = new MapHelper(player); }
             public MapHelper maps { get; }
-            public bool hasKeyboard => true;
-            public bool hasMouse => true;
-            public Keyboard Keyboard => ReInput.controllers.Keyboard;
-            public Mouse Mouse => ReInput.controllers.Mouse;
             public int joystickCount => ReInput.controllers.joystickCount;
             public IList<Joystick> Joysticks => ReInput.controllers.Joysticks;
-            public int controllerCount => ReInput.controllers.controllerCount;
             public IEnumerable<Controller> Controllers => ReInput.controllers.Controllers;
             public Controller GetController(ControllerType controllerType, int controllerId) { return ReInput.controllers.GetController(controllerType, controllerId); }
             /// <summary>The controller that gave input last (a key bound in one of the player's maps going down, or the keyboard
@@ -451,7 +358,6 @@ namespace Rewired
                 {
                     return m_maps.FirstOrDefault(m => m.controllerType == controllerType && m.controllerId == controllerId && m.categoryId == categoryId && m.layoutId == layoutId);
                 }
-                public ControllerMap GetMap(int mapId) { return m_maps.FirstOrDefault(m => m.id == mapId); }
 
                 /// <summary>Adds the map for the controller; a map already there with the same category and layout is replaced.</summary>
                 public void AddMap(Controller controller, ControllerMap map, bool isEnabled)
@@ -462,12 +368,10 @@ namespace Rewired
                     map.enabled = isEnabled;
                     m_maps.Add(map);
                 }
-                public void AddMap(Controller controller, ControllerMap map) { AddMap(controller, map, true); }
                 public bool RemoveMap(ControllerType controllerType, int controllerId, int mapId)
                 {
                     return m_maps.RemoveAll(m => m.controllerType == controllerType && m.controllerId == controllerId && m.id == mapId) > 0;
                 }
-                internal void RemoveAllMaps(Controller controller) { m_maps.RemoveAll(m => m.controllerType == controller.type && m.controllerId == controller.id); }
 
                 /// <summary>Loads the default map (mapping.GetControllerMapInstance) for the controller, category and layout, replacing the player's.</summary>
                 public void LoadMap(ControllerType controllerType, int controllerId, int categoryId, int layoutId, bool startEnabled = true)
@@ -481,12 +385,6 @@ namespace Rewired
                 {
                     return m_maps.Where(m => !skipDisabledMaps || m.enabled).SelectMany(m => m.ElementMapsWithAction(actionId)).ToList();
                 }
-                public IEnumerable<ActionElementMap> ElementMapsWithAction(ControllerType controllerType, int actionId, bool skipDisabledMaps)
-                {
-                    return m_maps.Where(m => m.controllerType == controllerType && (!skipDisabledMaps || m.enabled)).SelectMany(m => m.ElementMapsWithAction(actionId)).ToList();
-                }
-                public void SetMapsEnabled(bool state, int categoryId) { foreach (ControllerMap m in m_maps) if (m.categoryId == categoryId) m.enabled = state; }
-                public void SetAllMapsEnabled(bool state) { foreach (ControllerMap m in m_maps) m.enabled = state; }
             }
         }
     }
@@ -524,8 +422,8 @@ namespace Rewired
             {
                 if (s_categories != null) return s_categories;
                 Type t = Find("RewiredConsts.InputCategories");
-                List<InputMapCategory> list = Consts(t).Select(f => new InputMapCategory((int)f.GetRawConstantValue(), f.Name)).ToList();
-                if (t == null) return new List<InputMapCategory> { new InputMapCategory(0, "Default") };
+                List<InputMapCategory> list = Consts(t).Select(f => new InputMapCategory((int)f.GetRawConstantValue(), f.Name, true)).ToList();
+                if (t == null) return new List<InputMapCategory> { new InputMapCategory(0, "Default", true) };
                 return s_categories = list;
             }
         }
@@ -542,7 +440,7 @@ namespace Rewired
                 {
                     Rewired.Dev.ActionIdFieldInfo info = f.GetCustomAttribute<Rewired.Dev.ActionIdFieldInfo>();
                     InputMapCategory c = info == null ? null : Categories.FirstOrDefault(x => x.name == info.categoryName);
-                    list.Add(new InputAction((int)f.GetRawConstantValue(), f.Name, info?.friendlyName ?? f.Name, c?.id ?? 0));
+                    list.Add(new InputAction((int)f.GetRawConstantValue(), info?.friendlyName ?? f.Name, c?.id ?? 0));
                 }
                 return s_actions = list.OrderBy(a => a.id).ToList();
             }
@@ -564,7 +462,7 @@ namespace Rewired
         {
             FieldInfo f = Consts(Find("RewiredConsts.LayoutManagerRuleSet")).FirstOrDefault(x => (int)x.GetRawConstantValue() == ruleSetId);
             if (f == null) return null;
-            ControllerMapLayoutManager.RuleSet set = new ControllerMapLayoutManager.RuleSet(ruleSetId, f.Name);
+            ControllerMapLayoutManager.RuleSet set = new ControllerMapLayoutManager.RuleSet();
             string want = f.Name.StartsWith("Enable") ? f.Name.Substring(6) : f.Name;
             foreach (ControllerType ct in new[] { ControllerType.Keyboard, ControllerType.Mouse, ControllerType.Joystick })
                 foreach (InputLayout l in Layouts(ct))
