@@ -6,6 +6,7 @@ using LuckyTower.CharacterSystem;
 using LuckyTower.Combat;
 using LuckyTower.Items;
 using LuckyTower.RoomGeneration;
+using LuckyTower.Traps;
 using LuckyTower.Utilities;
 using UnityEngine;
 using UnityEngine.Rendering;
@@ -45,6 +46,32 @@ namespace LuckyTower.Play
             Kit.Set(config, "m_enemyElements", Weighted(platform));
             Kit.Set(config, "m_enemyProbability", EnemyProbability);
             Kit.Set(config, "m_enemyDifficulty", AnimationCurve.Linear(0f, 0f, 1f, 0f));
+            Kit.Set(config, "m_companionElements", Weighted(CompanionElement()));
+        }
+
+        /// <summary>
+        /// The end of a companion room: the companion's cage (its CompanionSpawnSpot, where the generator spawns it
+        /// captive) and the lever before it that frees it when hit (the generator listens to the TriggerOnce lever).
+        /// </summary>
+        static LevelElement CompanionElement()
+        {
+            LevelElement element = Element("CompanionCage", false);
+            KitArt.Child("CompanionSpawnSpot", element.transform, new Vector3(0.5f, 0.05f, 0f)).gameObject.AddComponent<CompanionSpawnSpot>();
+            Transform t = KitArt.Child("Lever", element.transform, new Vector3(-2f, 0f, 0f));
+            t.gameObject.layer = CharacterLayers.Enemy;   // where the player's fist strikes
+            var box = t.gameObject.AddComponent<BoxCollider2D>();
+            box.isTrigger = true;
+            box.size = new Vector2(0.6f, 1.2f);
+            box.offset = new Vector2(0f, 0.6f);
+            Lever lever = t.gameObject.AddComponent<Lever>();   // and its Animator and Damagable
+            lever.TriggerOnce = true;
+            Kit.Set(t.GetComponent<Damagable>(), "_health", 1);
+            Kit.Set(t.GetComponent<Damagable>(), "m_camShake", false);
+            t.GetComponent<Animator>().runtimeAnimatorController = Controller("Lever", "leverDown", "leverUp");
+            lever.m_triggerTrueEvent = new UnityEngine.Events.UnityEvent();
+            lever.m_triggerFalseEvent = new UnityEngine.Events.UnityEvent();
+            KitArt.SpriteChild("LeverArt", t, new Vector2(0.3f, 1.2f), new Vector3(0f, 0.6f, 0f));
+            return element;
         }
 
         /// <summary>The enemy library of the game scenes: the monster of every dungeon segment.</summary>
@@ -59,12 +86,17 @@ namespace LuckyTower.Play
             }
         }
 
-        /// <summary>The companions the generator can hand out (none drawn for a segment here: the tower stays as it is).</summary>
+        /// <summary>The companions the generator hands out: Hubert waits in a companion room of Dungeon 1, Dungeon 2 has none.</summary>
         public static CompanionSettings CompanionSettingsAsset()
         {
             using (EngineLoop.BuildingAssets())
             {
                 CompanionSettings settings = Kit.Asset<CompanionSettings>("CompanionSettings");
+                settings.Segments = new List<CompanionSettings.SegmentCompanions>
+                {
+                    new CompanionSettings.SegmentCompanions { Segment = SegmentManager.TowerSegment.DungeonOne, Candidates = new List<LocaDatabase.Characters> { LocaDatabase.Characters.Hubert } },
+                    new CompanionSettings.SegmentCompanions { Segment = SegmentManager.TowerSegment.DungeonTwo },
+                };
                 Kit.Set(settings, "m_characters", new List<Character> { CompanionPrefab() });
                 return settings;
             }
@@ -107,6 +139,25 @@ namespace LuckyTower.Play
                 Kit.Set(stats, "m_combatStyle", CombatStyles.Aggressive);
                 Kit.Set(stats, "m_standardWeapon", WeaponPrefab("CompanionFist", 1 << CharacterLayers.Enemy));
                 Kit.Set(companion, "m_character", LocaDatabase.Characters.Hubert);
+                // What the player talks to: a trigger around the companion (CompanionDialogueTrigger sizes it, caged or free).
+                GameObject talkObject = KitArt.Child("DialogueTrigger", companion.transform).gameObject;
+                talkObject.layer = CharacterLayers.NPCs;
+                var talkArea = talkObject.AddComponent<BoxCollider2D>();
+                talkArea.isTrigger = true;
+                talkArea.size = new Vector2(2f, 2f);
+                talkArea.offset = new Vector2(0f, 1f);
+                CompanionDialogueTrigger dialogue = talkObject.AddComponent<CompanionDialogueTrigger>();
+                Kit.Set(dialogue, "m_character", companion);
+                Kit.Set(dialogue, "m_dialogueOptions", new DialoguePriorityOptions());
+                Kit.Set(dialogue, "m_audioComponents", companion.Components.AudioComponents);
+                Kit.Set(dialogue, "m_onCharacterOffset", new Vector2(0f, 1f));
+                Kit.Set(dialogue, "m_onCharacterSize", new Vector2(2f, 2f));
+                Kit.Set(dialogue, "m_nonCaptiveOffset", new Vector2(0f, 1f));
+                Kit.Set(dialogue, "m_nonCaptiveSize", new Vector2(2f, 2f));
+                // The sign over its head that shows an order was taken (Follow, Stay).
+                GameObject orderFeedback = KitArt.Child("OrderFeedback", companion.transform, new Vector3(0f, 2.4f, 0f)).gameObject;
+                orderFeedback.SetActive(false);
+                Kit.Set(companion.Components, "m_orderFeedback", orderFeedback);
                 s_companion = companion;
                 return companion;
             }
@@ -174,9 +225,6 @@ namespace LuckyTower.Play
             grab.size = new Vector2(0.6f, 1.6f);
             grab.offset = new Vector2(0f, 0.8f);
             Kit.Set(components, "pickupCollider", grab);
-            Kit.Set(components, "npcLayer", (LayerMask)(1 << CharacterLayers.NPCs));
-            Kit.Set(components, "playerLayer", (LayerMask)(1 << Layers.Player));
-            Kit.Set(components, "m_enemyLayer", (LayerMask)(1 << CharacterLayers.Enemy));
 
             SetCharacterSounds(parts, name + "Mixer", name + "Sounds");
 
@@ -321,6 +369,9 @@ namespace LuckyTower.Play
             Kit.Set(components, "doorLayer", (LayerMask)(1 << Layers.Door));
             Kit.Set(components, "pickUpLayer", (LayerMask)(1 << Layers.Items));
             Kit.Set(components, "m_oneWayLayer", (LayerMask)(1 << Layers.OneWayPlatforms));
+            Kit.Set(components, "npcLayer", (LayerMask)(1 << CharacterLayers.NPCs));
+            Kit.Set(components, "playerLayer", (LayerMask)(1 << Layers.Player));
+            Kit.Set(components, "m_enemyLayer", (LayerMask)(1 << CharacterLayers.Enemy));
             Kit.Set(components, "groundCheckDistance", 0.1f);
             Kit.Set(components, "knockbackEaseOut", AnimationCurve.Linear(0f, 1f, 1f, 0f));
             return components;

@@ -8,6 +8,7 @@ using LuckyTower.CharacterSystem;
 using LuckyTower.Combat;
 using LuckyTower.Play;
 using LuckyTower.RoomGeneration;
+using LuckyTower.Traps;
 using UnityEngine;
 using Xunit;
 
@@ -76,6 +77,62 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
+        /// <summary>Holds MoveRight or MoveLeft until the player stands within 0.3 of x.</summary>
+        void WalkTo(float x)
+        {
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            int action = x > m_player.transform.position.x ? RewiredConsts.InputActions.MoveRight : RewiredConsts.InputActions.MoveLeft;
+            input.Hold(action);
+            RunUntil(() => Mathf.Abs(m_player.transform.position.x - x) < 0.3f, 600, "the player walks to " + x);
+            input.Release(action);
+            EngineLoop.Run(10);
+        }
+
+        /// <summary>
+        /// The companion that the generator caged in the companion room (CompanionSettings, the companion element): the
+        /// player goes through the hub door into that room, hits the lever that opens the cage and walks up to the
+        /// companion, who addresses him and joins him (CompanionDialogueTrigger).
+        /// </summary>
+        Character RecruitCompanion()
+        {
+            Door door = GameManager.Instance.CurrentRoom.ExitDoors.First(d => d.TargetRoom.RoomType.HasFlag(RoomType.Companion));
+            Room room = door.TargetRoom;
+            WalkTo(door.transform.position.x);
+            Type("Up");
+            RunUntil(() => GameManager.Instance.CurrentRoom == room && !GameManager.Instance.InEnterDoor, 600, "the player enters the companion room");
+            EngineLoop.Run(30);
+            NPC companion = room.GetComponentInChildren<NPC>();
+            Assert.True(companion.Stats.Captive);
+
+            // Past the room's traps and monster, before the cage: the lever of the companion element.
+            Lever lever = room.GetComponentInChildren<CompanionSpawnSpot>().GetComponentInParent<LevelElement>().GetComponentInChildren<Lever>();
+            float side = Mathf.Sign(lever.transform.position.x - m_player.transform.position.x);
+            m_player.transform.position = new Vector3(lever.transform.position.x - side * 2.5f, lever.transform.position.y + 0.1f, m_player.transform.position.z);
+            RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player lands before the cage");
+            WalkTo(lever.transform.position.x - side * 0.8f);
+            Type("Attack");
+            RunUntil(() => !companion.Stats.Captive, 120, "the lever opens the cage");
+
+            WalkTo(companion.transform.position.x - side * 1.2f);
+            TMPro.TMP_Text line = companion.Components.AudioComponents.TextBox;
+            RunUntil(() => line.gameObject.activeInHierarchy, 120, "the companion addresses the player");
+            Assert.Equal("Free at last! Hubert is the name. Mind if I come along?", line.text);
+            RunUntil(() => line.gameObject.activeInHierarchy && line.text == "Lead the way.", 900, "the companion joins the player");
+            RunUntil(() => !m_player.Components.DialogueManager.InDialogue, 900, "the line ends");
+            Assert.True(companion.Stats.InPlayerGroup);
+
+            // Beside a companion of his group the talk prompt opens; talking offers Follow first.
+            InteractionWindow window = m_player.Components.InteractionWindow;
+            RunUntil(() => window.IsOpen && window.State == TalkState.TalkPrompt && window.IsVisible && window.SecondAction != null, 300, "the talk prompt opens beside the companion");
+            Type("hold SecondOption 3");
+            RunUntil(() => window.IsOpen && window.State == TalkState.Interact && window.IsVisible && window.FirstAction != null, 120, "the companion's menu opens");
+            Type("hold FirstOption 3");
+            RunUntil(() => line.gameObject.activeInHierarchy && line.text == "Right behind you.", 120, "the companion answers the order");
+            RunUntil(() => companion.Stats.Following && !m_player.Components.DialogueManager.InDialogue, 900, "the companion follows");
+            EngineLoop.Run(30);
+            return companion;
+        }
+
         /// <summary>
         /// The generator's companion (CompanionSettings) spawned beside the player by a CompanionSpawnSpot, and taken
         /// along as the companion dialogue does (AddToPlayerGroup, Follow).
@@ -99,8 +156,10 @@ namespace LuckyTower.Tests
         [Fact]
         public void TheCombatManagerSetsACompanionOnTheEnemy()
         {
-            Character companion = Companion(-1f);
+            Character companion = RecruitCompanion();
             Assert.Contains(companion, m_player.Stats.GetCurrentPlayerGroup());
+            WalkTo(m_player.transform.position.x + 5f);   // back from the cage (to the right), the companion behind him
+            EngineLoop.Run(60);
             Enemy monster = Monster(-3.5f);
             Assert.True(EngineLoop.RunUntil(() => CombatManager.ContainsEnemy(monster), 60));
             Assert.True(CombatManager.ContainsCompanion(companion));
