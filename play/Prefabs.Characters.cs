@@ -139,9 +139,8 @@ namespace LuckyTower.Play
                 Kit.Set(stats, "m_combatStyle", CombatStyles.Aggressive);
                 Kit.Set(stats, "m_standardWeapon", WeaponPrefab("CompanionFist", 1 << CharacterLayers.Enemy));
                 Kit.Set(companion, "m_character", LocaDatabase.Characters.Hubert);
-                // What the player talks to: a trigger around the companion (CompanionDialogueTrigger sizes it, caged or free).
+                // What the player talks to: a trigger around the companion (CompanionDialogueTrigger sizes it once it is freed).
                 GameObject talkObject = KitArt.Child("DialogueTrigger", companion.transform).gameObject;
-                talkObject.layer = CharacterLayers.NPCs;
                 var talkArea = talkObject.AddComponent<BoxCollider2D>();
                 talkArea.isTrigger = true;
                 talkArea.size = new Vector2(2f, 2f);
@@ -152,8 +151,6 @@ namespace LuckyTower.Play
                 Kit.Set(dialogue, "m_audioComponents", companion.Components.AudioComponents);
                 Kit.Set(dialogue, "m_onCharacterOffset", new Vector2(0f, 1f));
                 Kit.Set(dialogue, "m_onCharacterSize", new Vector2(2f, 2f));
-                Kit.Set(dialogue, "m_nonCaptiveOffset", new Vector2(0f, 1f));
-                Kit.Set(dialogue, "m_nonCaptiveSize", new Vector2(2f, 2f));
                 // The sign over its head that shows an order was taken (Follow, Stay).
                 GameObject orderFeedback = KitArt.Child("OrderFeedback", companion.transform, new Vector3(0f, 2.4f, 0f)).gameObject;
                 orderFeedback.SetActive(false);
