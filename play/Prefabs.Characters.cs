@@ -88,6 +88,15 @@ namespace LuckyTower.Play
                 Kit.Set(stats, "m_resetTime", 5f);
                 Kit.Set(stats, "m_standardWeapon", WeaponPrefab("Claws", (1 << Layers.Player) | (1 << CharacterLayers.NPCs)));
                 Kit.Set(monster, "m_character", LocaDatabase.Characters.Monster);
+                // The ragdoll that CharacterAction.Die lets fall when the monster dies: the limp body comes on in place
+                // of the animated one, and the corpse is flung (DeathKnockBack).
+                Ragdoll ragdoll = KitArt.Child("Ragdoll", monster.transform).gameObject.AddComponent<Ragdoll>();
+                ragdoll.m_character = monster;
+                GameObject limpBody = KitArt.SpriteChild("RagdollBody", ragdoll.transform, new Vector2(0.6f, 1.6f), new Vector3(0f, 0.8f, 0f)).gameObject;
+                limpBody.SetActive(false);
+                ragdoll.objetsToTurnOn = new[] { limpBody };
+                ragdoll.objectsToTurnOff = new[] { monster.Components.Body.gameObject };
+                Kit.Set(monster.Components.Animator, "m_ragdoll", ragdoll);
                 s_monster = monster;
                 return monster;
             }
@@ -381,14 +390,22 @@ namespace LuckyTower.Play
             controller.AddParameter("Alert", AnimatorControllerParameterType.Bool);
             controller.AddTransition("Alert", "alert", 0);
             controller.AddExitTransition("alert", "idle");
-            // Hurt (layer 2): "Damaged" plays it and is switched off at its end.
+            HurtState(controller);
+            return controller;
+        }
+
+        /// <summary>
+        /// Hurt (layer 2), of the player and the other characters: "Damaged" plays it; its end switches "Damaged" and
+        /// "DamageType" off and gives a character that survived the hit its input back (DeactivateDamagedBool).
+        /// </summary>
+        static void HurtState(RuntimeAnimatorController controller)
+        {
             var hurt = new AnimationClip { name = "hurt", length = 0.3f };
-            hurt.AddEvent(new AnimationEvent { time = 0.24f, functionName = "ResetBool", stringParameter = "Damaged" });
+            hurt.AddEvent(new AnimationEvent { time = 0.24f, functionName = "DeactivateDamagedBool" });
             controller.AddClip(hurt);
             controller.AddParameter("Damaged", AnimatorControllerParameterType.Bool);
             controller.AddTransition("Damaged", "hurt", 2);
             controller.AddExitTransition("hurt", "Nothing");
-            return controller;
         }
 
         /// <summary>

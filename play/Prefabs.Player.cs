@@ -130,6 +130,7 @@ namespace LuckyTower.Play
                 if (clip.name == "useCoin")
                     foreach (AnimationEvent e in clip.events)
                         if (e.functionName == "ResetBool") e.time = 0.05f;
+            HurtState(controller);   // Prefabs.Characters
             return controller;
         }
 

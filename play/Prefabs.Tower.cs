@@ -234,13 +234,15 @@ namespace LuckyTower.Play
             Kit.Set(element, "m_inPoint", Vector2.zero);
             Kit.Set(element, "m_outPoint", Vector2.zero);
             // The wall piece stacks copies of itself upwards (Wall.HandleWalls) until it meets a border or its count.
+            // RoomGenerator stands the wall 5.63 above the room's floor: the piece reaches down to the floor and up to
+            // where HandleWalls puts the next copy (3.6 up; UpdateCollider lengthens this collider by that for each copy).
             Transform piece = KitArt.Child("Wall", root.transform);
             piece.gameObject.layer = Layers.Wall;
             Wall wall = piece.gameObject.AddComponent<Wall>();
             var itemCollider = piece.gameObject.AddComponent<BoxCollider2D>();
-            itemCollider.size = new Vector2(1f, 3.6f);
-            itemCollider.offset = new Vector2(0f, 1.8f);
-            KitArt.SpriteChild("WallArt", piece, new Vector2(1f, 3.6f), new Vector3(0f, 1.8f, 0f));
+            itemCollider.size = new Vector2(1f, 5.63f + 3.6f);
+            itemCollider.offset = new Vector2(0f, (3.6f - 5.63f) / 2f);
+            KitArt.SpriteChild("WallArt", piece, itemCollider.size, itemCollider.offset);
             GameObject masking = KitArt.Child("Masking", piece).gameObject;
             masking.SetActive(false);
             GameObject fade = KitArt.Child("Fade", piece).gameObject;

@@ -32,12 +32,13 @@ namespace LuckyTower.Tests
             return monster;
         }
 
-        /// <summary>The player walks up to the character (MoveRight) and attacks it (Attack).</summary>
+        /// <summary>The player walks up to the character (MoveRight) and attacks it (Attack) as it comes within his reach
+        /// (a monster in the fight comes at him: his blow lands before its own).</summary>
         void WalkUpAndAttack(Character target)
         {
             var input = Rewired.ReInput.players.GetPlayer(0);
             input.Hold(RewiredConsts.InputActions.MoveRight);
-            EngineLoop.RunUntil(() => target.transform.position.x - m_player.transform.position.x < 1f, 300);
+            EngineLoop.RunUntil(() => target.transform.position.x - m_player.transform.position.x < 1.5f, 300);
             input.Release(RewiredConsts.InputActions.MoveRight);
             Type("Attack");
             Type("wait 30");

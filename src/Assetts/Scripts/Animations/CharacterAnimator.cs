@@ -313,6 +313,20 @@ namespace LuckyTower
             }
         }
 
+        /// <summary>
+        /// The end of the hurt animation (an animation event): "Damaged" and the damage animation's type are off again
+        /// and the character that survived the hit acts again (CharacterAction.GetDamaged stopped its input).
+        /// </summary>
+        public void DeactivateDamagedBool()
+        {
+            SetAnimatorParameter("Damaged", false);
+            SetAnimatorParameter("DamageType", 0f);
+            if (m_character != null && m_character.Stats.Health > 0)
+            {
+                m_character.Stats.InputAllowed = true;
+            }
+        }
+
         public void ActivateSwapBool() => SetAnimatorParameter("Swapping", true);
 
         public void ActivateEnterDoorBool()
