@@ -28,8 +28,8 @@ namespace LuckyTower.Play
             {
                 new WeightedElement<LevelElement>(SpikeElement()),
                 new WeightedElement<LevelElement>(GapElement()),
-                new WeightedElement<LevelElement>(LeverElement(gate)),
-                new WeightedElement<LevelElement>(WeightedStepElement(gate)),
+                new WeightedElement<LevelElement>(WeightedStepElement(gate), 0.5f),
+                new WeightedElement<LevelElement>(LeverElement(gate), 1.5f),
             };
             Kit.Set(config, "m_trapElements", traps);
         }

@@ -89,15 +89,11 @@ namespace LuckyTower.Tests
             TMP_Text label = UIManager.Instance.FrameCanvas.GetComponentInChildren<TMP_Text>();
             Assert.Equal("Lucky Tower Test Build", label.text);
 
-            Player player = LoadMasterScene();
+            LoadMasterScene();
             Assert.True(GameManager.Instance.Blood);
             Assert.True(GameManager.Instance.AttractMode);
             // What is meant only for the played game (the monsters) hides itself in attract mode when its room is entered.
-            Room hub = GameManager.Instance.CurrentRoom;
-            WalkRightToDoor(player, RightmostDoor(hub));
-            Type("hold Up 10");
-            RunUntil(() => GameManager.Instance.CurrentRoom != hub, 300, "the player goes through the door");
-            EngineLoop.Run(2);
+            EnterRoomBehind(GameManager.Instance.SegmentStartHub.ExitDoors.First(d => d.TargetRoom.GetComponentInChildren<Enemy>(true) != null));
             var monsters = Object.FindObjectsOfType<Enemy>(true).Where(e => e.GetComponentInParent<Room>(true) == GameManager.Instance.CurrentRoom).ToList();
             Assert.NotEmpty(monsters);
             Assert.All(monsters, monster => Assert.False(monster.gameObject.activeSelf));

@@ -145,7 +145,13 @@ namespace LuckyTower.Tests
         protected Room EnterRoomOf(Component trap)
         {
             Room room = RoomOf(trap);
-            Door door = GameManager.Instance.SegmentStartHub.ExitDoors.First(d => d.TargetRoom == room);
+            return EnterRoomBehind(GameManager.Instance.SegmentStartHub.ExitDoors.First(d => d.TargetRoom == room));
+        }
+
+        /// <summary>The player goes through the start hub's door (Up) into the room behind it.</summary>
+        protected Room EnterRoomBehind(Door door)
+        {
+            Room room = door.TargetRoom;
             m_player.transform.position = new Vector3(door.transform.position.x, 0.1f, m_player.transform.position.z);
             RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player stands at the door");
             EngineLoop.Run(10);

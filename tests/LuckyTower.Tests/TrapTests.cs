@@ -3,6 +3,7 @@
 // spikes (TrapSpikeConnector → TrapSpike → DamageOnTouch), a gap (DamageOnTouch TwoHit + TrapGap), a lever and a
 // weighted step that the generator linked to a portcullis (IElementSender.TriggerElements → IElementReceiver).
 using System.Linq;
+using LuckyTower.CharacterSystem;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Traps;
 using UnityEngine;
@@ -53,7 +54,8 @@ namespace LuckyTower.Tests
         [Fact]
         public void PullingTheLeverOpensThePortcullisThatTheGeneratorLinkedToIt()
         {
-            Lever lever = Generated<Lever>();
+            // A lever in a room without a monster: only the lever and its portcullis are met.
+            Lever lever = Object.FindObjectsOfType<Lever>(true).First(l => l.GetComponentInParent<Room>(true).GetComponentInChildren<Enemy>(true) == null);
             Room room = EnterRoomOf(lever);
             PuzzlePortculis gate = room.GetComponentsInChildren<PuzzlePortculis>().OrderBy(g => Mathf.Abs(g.transform.position.x - lever.transform.position.x)).First();
             float gateX = gate.transform.position.x;

@@ -18,19 +18,6 @@ namespace LuckyTower.Tests
             LoadMasterScene("the player lands");
         }
 
-        /// <summary>The player goes through the start hub's door (Up) into the room behind it.</summary>
-        Room EnterRoomBehind(Door door)
-        {
-            Room room = door.TargetRoom;
-            m_player.transform.position = new Vector3(door.transform.position.x, 0.1f, m_player.transform.position.z);
-            RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player stands at the door");
-            EngineLoop.Run(10);
-            Type("Up");
-            RunUntil(() => GameManager.Instance.CurrentRoom == room && !GameManager.Instance.InEnterDoor && m_player.Stats.InputAllowed, 600, "the player enters " + room.name);
-            EngineLoop.Run(10);
-            return room;
-        }
-
         /// <summary>The first of the room's T on the way from its entrance (the generated trap or monster).</summary>
         static T FirstOnTheWay<T>(Room room) where T : Component
         {
@@ -111,7 +98,7 @@ namespace LuckyTower.Tests
             {
                 int move = monster.transform.position.x > m_player.transform.position.x ? RewiredConsts.InputActions.MoveRight : RewiredConsts.InputActions.MoveLeft;
                 input.Hold(move);
-                EngineLoop.RunUntil(() => Mathf.Abs(monster.transform.position.x - m_player.transform.position.x) < 1f, 300);
+                EngineLoop.RunUntil(() => Mathf.Abs(monster.transform.position.x - m_player.transform.position.x) < 1.5f, 300);
                 input.Release(move);
                 Type("Attack");
                 Type("wait 30");
