@@ -60,7 +60,8 @@ namespace LuckyTower.Play
             fake.SetActive(false);
 
             // The player's hut: the house outside (one per house level 0-4: none yet, then the bought ones) and its
-            // inside (one per bought level 1-4), whose collider sizes the hut room.
+            // inside (one per bought level 1-4), whose collider sizes the hut room (on the inside itself, where UpdatePlayerhut
+            // finds it while the hut room is switched off).
             var houseOutside = new GameObject[5];
             var houseInside = new GameObject[4];
             Transform hutElements = (Transform)Kit.Get(rooms["SpawnHut"], "m_levelElementParent");
@@ -69,14 +70,15 @@ namespace LuckyTower.Play
                 houseOutside[level] = KitArt.SpriteChild("PlayerHouse" + level, street, new Vector2(4f, 4f), new Vector3(10f, 2f, 1f)).gameObject;
                 if (level == 0) continue;
                 houseInside[level - 1] = KitArt.Child("PlayerHouseInside" + level, hutElements).gameObject;
-                var insideBox = KitArt.Child("Bounds", houseInside[level - 1].transform).gameObject.AddComponent<BoxCollider2D>();
+                var insideBox = houseInside[level - 1].AddComponent<BoxCollider2D>();
                 insideBox.isTrigger = true;
                 insideBox.size = new Vector2(20f, 8f);
                 insideBox.offset = new Vector2(0f, 4f);
             }
-            PlayerHutItemSave hutSave = KitArt.Child("PlayerHutItemSave", rooms["SpawnHut"].transform).gameObject.AddComponent<PlayerHutItemSave>();
             // The hut's items: what the player left in the hut room (saved when the player leaves it, spawned back into
-            // it on the next visit; the hut room is switched off again until the player enters it).
+            // it on the next visit; the hut room is switched off again until the player enters it). The save sits on the
+            // hut room itself, where UpdatePlayerhut finds it while the room is switched off (a house bought in the bank).
+            PlayerHutItemSave hutSave = rooms["SpawnHut"].gameObject.AddComponent<PlayerHutItemSave>();
             Kit.Set(hutSave, "m_room", rooms["SpawnHut"]);
             Kit.Set(hutSave, "m_spawnPoint", KitArt.Child("ItemSpawn", hutElements, new Vector3(0f, 1f, 0f)));
 

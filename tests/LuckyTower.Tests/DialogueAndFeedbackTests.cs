@@ -91,6 +91,7 @@ namespace LuckyTower.Tests
 
             RunUntil(() => !subtitle.gameObject.activeInHierarchy && !player.Components.DialogueManager.InDialogue, 300, "the line ends");
             Assert.False(voice.isPlaying);
+            EngineLoop.Run(1);   // a frame after the line its callback lets go of the painting
             Assert.Null(player.Components.DialogueManager.CurrentDialogueTrigger);
             AssertNoExceptions();
         }

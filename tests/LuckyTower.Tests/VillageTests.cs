@@ -81,7 +81,7 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
-        public void TheBankerOpensTheAccountOnTheFirstVisitOverThePileOfBankedCoinsAndOffersAHut()
+        public void TheBankerOpensTheAccountOnTheFirstVisitOverThePileOfBankedCoinsAndSellsTheFirstHouseOnce()
         {
             Player player = EnterVillage(data => data.CoinsBank = 20);
             EnterHouse(player, "Bank");
@@ -89,13 +89,36 @@ namespace LuckyTower.Tests
             Assert.Equal(20, pile.CurrentValue);
             Assert.False(pile.AllowPickup);
 
-            WalkUpTo(player);   // the first visit: he opens the account, then offers a house
+            // The first visit: walking up to him, the player is stopped; he opens the account, tells how the bank works,
+            // then offers a house.
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            input.Hold(RewiredConsts.InputActions.MoveRight);
+            RunUntil(() => !player.Stats.InputAllowed, 400, "the banker stops the player to open the account");
+            input.Release(RewiredConsts.InputActions.MoveRight);
             InteractionWindow window = player.Components.InteractionWindow;
             RunUntil(() => window.State == TalkState.House && window.IsVisible, 900, "the banker offers a house");
             VillageData saved = FileReadWrite.ReadBinaryFile<VillageData>(FilePaths.VillageData);
             Assert.True(saved.BankAccount);
             Assert.True(saved.InterestPayed);
             Assert.True(pile.AllowPickup);
+
+            Type("hold SecondOption 3");   // talk: the first house's price
+            RunUntil(() => window.State == TalkState.Banker15 && window.IsVisible, 600, "the banker asks 15 coins");
+            Type("hold ThirdOption 3");    // yes: he counts the banked coins and sells the house
+            RunUntil(() => window.State == TalkState.House && window.IsVisible, 1200, "the house is bought and he offers again");
+            Assert.Equal(5, pile.CurrentValue);
+            Assert.Equal(1, FileReadWrite.ReadBinaryFile<VillageData>(FilePaths.VillageData).HouseLevel);
+            var houses = (GameObject[])Kit.Get(VillageManager.Instance, "m_playerHouses");
+            Assert.False(houses[0].activeSelf);
+            Assert.True(houses[1].activeSelf);   // the hut outside upgraded, its door leads into the hut room
+            Assert.Equal("SpawnHutDoor", VillageManager.Instance.SpawnHutRoom.EntranceDoor.TargetDoor.name);
+
+            Type("hold SecondOption 3");   // talk: the upgrade's price
+            RunUntil(() => window.State == TalkState.Banker30 && window.IsVisible, 600, "the banker asks 30 coins for the upgrade");
+            Type("hold FirstOption 3");    // no
+            RunUntil(() => window.State == TalkState.House && window.IsVisible, 600, "the banker takes the no and offers again");
+            Assert.Equal(5, pile.CurrentValue);
+            Assert.Equal(1, FileReadWrite.ReadBinaryFile<VillageData>(FilePaths.VillageData).HouseLevel);
             AssertNoExceptions();
         }
 

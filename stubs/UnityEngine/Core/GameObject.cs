@@ -90,7 +90,8 @@ namespace UnityEngine
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)FindInChildren(this, typeof(T), includeInactive); }
+        /// <summary>The object it is called on is searched whether active or not (as Unity documents); its children only when active, unless includeInactive.</summary>
+        public T GetComponentInChildren<T>(bool includeInactive) { Component own = GetComponent(typeof(T)); return (T)(object)(own != null ? own : FindInChildren(this, typeof(T), includeInactive)); }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { var l = new List<T>(); CollectChildren(this, typeof(T), includeInactive, l); return l.ToArray(); }
         public T GetComponentInParent<T>() { return GetComponentInParent<T>(false); }

@@ -79,8 +79,9 @@ namespace Cinemachine
     }
 
     /// <summary>A virtual camera: with Follow set it keeps the target's x/y (plus the framing transposer's tracked
-    /// offset) and its own z, confined by a CinemachineConfiner on the same object. Pipeline components
-    /// (GetCinemachineComponent) sit on the same GameObject and are created on first ask when missing.</summary>
+    /// offset) and stands the framing transposer's camera distance back from it (without one, its own z), confined by a
+    /// CinemachineConfiner on the same object. Pipeline components (GetCinemachineComponent) sit on the same GameObject
+    /// and are created on first ask when missing.</summary>
     public partial class CinemachineVirtualCamera : CinemachineVirtualCameraBase
     {
         public Transform m_LookAt;
@@ -109,7 +110,7 @@ namespace Cinemachine
                 Vector3 target = m_Follow.position;
                 CinemachineFramingTransposer framing = GetComponent<CinemachineFramingTransposer>();
                 if (framing != null && framing.enabled) target += framing.m_TrackedObjectOffset;
-                pos = new Vector3(target.x, target.y, pos.z);
+                pos = new Vector3(target.x, target.y, framing != null && framing.enabled ? target.z - framing.m_CameraDistance : pos.z);
             }
             CinemachineConfiner confiner = GetComponent<CinemachineConfiner>();
             if (confiner != null && confiner.enabled) pos = confiner.Confine(pos, m_Lens.OrthographicSize);
