@@ -65,6 +65,8 @@ namespace LuckyTower.Play
                 Kit.Set(manager, "m_combatSettings", Kit.Set(Kit.Asset<CombatSettings>("CombatSettings"), "m_throwStrength", new Vector2(8f, 4f)));
                 Kit.Set(manager, "m_potionSettings", Kit.Asset<PotionSettings>("PotionSettings"));
             }
+            // Rewired's input manager with the game's user data store (ReInput.userDataStore finds it).
+            Kit.Object("Rewired Input Manager").AddComponent<TestStoreInput>().gameObject.SetActive(true);
             root.SetActive(true);
             return manager;
         }
@@ -148,6 +150,15 @@ namespace LuckyTower.Play
             Kit.Set(ui, "m_GameOverScreen", gameOver);
             Kit.Set(ui, "m_restartButton", restart);
             PauseMenu(ui);   // Scenes.MainMenu.cs
+            // The controls panel holds the key rebinding (RewiredInputHandler) with its controller layout, close warning and back buttons.
+            GameObject control = (GameObject)Kit.Get(ui, "m_control");
+            RewiredInputHandler input = control.AddComponent<RewiredInputHandler>();
+            Kit.Set(input, "m_controllerLayoutButton", KitArt.Child("ControllerLayoutButton", control.transform).gameObject);
+            GameObject closeWarning = KitArt.Child("CloseMenuWarning", control.transform).gameObject;
+            closeWarning.SetActive(false);
+            Kit.Set(input, "m_closeMenuWarning", closeWarning);
+            Kit.Set(input, "m_backButton", KitArt.Child("BackButton", control.transform).gameObject);
+            Kit.Set(ui, "m_inputHandler", input);
             // The end screen (tavern, cave, throne, funeral): its text and the menu / new run buttons, hidden until shown.
             GameObject endText = KitArt.Child("EndScreenText", root.transform).gameObject;
             Kit.Set(ui, "m_endframeText", endText.AddComponent<TMPro.TextMeshProUGUI>());

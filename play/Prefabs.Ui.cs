@@ -13,7 +13,10 @@ namespace LuckyTower.Play
         {
             HintCollection collection = Kit.Asset<HintCollection>("HintCollection");
             object hint = new Hint();
-            Kit.Set(hint, "m_hint", HintPrefab<MoveHint>("MoveHint", new Vector2(0f, 2.5f)));
+            MoveHint move = HintPrefab<MoveHint>("MoveHint", new Vector2(0f, 2.5f));
+            KeyGlyph(move.transform, RewiredInputHandler.ButtonMapperActions.MoveLeft, new Vector3(-0.5f, 0f, 0f));
+            KeyGlyph(move.transform, RewiredInputHandler.ButtonMapperActions.MoveRight, new Vector3(0.5f, 0f, 0f));
+            Kit.Set(hint, "m_hint", move);
             Kit.Set(collection, "m_hints", new List<Hint> { (Hint)hint });
             return collection;
         }
@@ -32,6 +35,16 @@ namespace LuckyTower.Play
             skip.SetActive(false);
             Kit.Set(hint, "m_skipText", skip);
             return hint;
+        }
+
+        /// <summary>A key glyph of the HUD (HUDButtonSetter): the sprite the action's button shows and its text.</summary>
+        static void KeyGlyph(Transform parent, RewiredInputHandler.ButtonMapperActions action, Vector3 localPosition)
+        {
+            SpriteRenderer key = KitArt.SpriteChild(action + "Key", parent, Vector2.one * 0.5f, localPosition);
+            HUDButtonSetter glyph = key.gameObject.AddComponent<HUDButtonSetter>();
+            glyph.ButtonType = action;
+            glyph.ButtonSprite = key.gameObject.AddComponent<UnityEngine.U2D.Animation.SpriteResolver>();
+            glyph.ButtonText = KitArt.Child("Text", key.transform).gameObject.AddComponent<TMPro.TextMeshPro>();
         }
 
         /// <summary>

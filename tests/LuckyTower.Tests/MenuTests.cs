@@ -225,5 +225,24 @@ namespace LuckyTower.Tests
                 global.Save();
             }
         }
+
+        [Fact]
+        public void ASecondOpenMenuClosesThePauseMenu()
+        {
+            File.Delete(FilePaths.IngameClues);   // no hint seen yet: the run starts with the move hint and its key glyphs
+            LoadTheTower();
+            var player = GameManager.Instance.Player;
+
+            Commands.Run("OpenMenu");
+            Assert.True(UIManager.Instance.MenuOpen);
+            Assert.Equal(0f, Time.timeScale);
+
+            Commands.Run("OpenMenu");
+            Assert.False(UIManager.Instance.MenuOpen);
+            Assert.Equal(0f, UIManager.Instance.MenuPanel.alpha);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.True(player.Stats.InputAllowed);
+            AssertNoExceptions();
+        }
     }
 }

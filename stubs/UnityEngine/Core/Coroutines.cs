@@ -69,7 +69,7 @@ namespace UnityEngine
 
     internal static class Coroutines
     {
-        internal enum Wait { None, NextFrame, Seconds, EndOfFrame, FixedUpdate, Routine, Async }
+        internal enum Wait { None, NextFrame, Seconds, EndOfFrame, FixedUpdate, Routine, Async, Custom }
         internal enum Phase { Update, EndOfFrame, FixedUpdate }
         static readonly List<Coroutine> s_all = new List<Coroutine>();
 
@@ -113,6 +113,8 @@ namespace UnityEngine
                     case AsyncOperation op:
                         if (op.isDone) continue;
                         SetWait(c, Wait.Async); c.m_waitingFor = op; return;
+                    // Unity first asks a yielded CustomYieldInstruction in its coroutine pass after Update, not at the yield.
+                    case CustomYieldInstruction custom: c.m_stack.Push(custom); SetWait(c, Wait.Custom); return;
                     case IEnumerator nested: c.m_stack.Push(nested); continue;
                     default: SetWait(c, Wait.NextFrame); return;
                 }
@@ -130,6 +132,7 @@ namespace UnityEngine
                 case Wait.FixedUpdate: return phase == Phase.FixedUpdate;
                 case Wait.Routine: return phase == Phase.Update && ((Coroutine)c.m_waitingFor).m_done;
                 case Wait.Async: return phase == Phase.Update && ((AsyncOperation)c.m_waitingFor).isDone;
+                case Wait.Custom: return phase == Phase.Update;
                 default: return false;
             }
         }
