@@ -66,7 +66,7 @@ namespace LuckyTower.Play
                 Kit.Set(manager, "m_potionSettings", Kit.Asset<PotionSettings>("PotionSettings"));
             }
             // Rewired's input manager with the game's user data store (ReInput.userDataStore finds it).
-            Kit.Object("Rewired Input Manager").AddComponent<TestStoreInput>().gameObject.SetActive(true);
+            KitArt.Child("Rewired Input Manager", root.transform).gameObject.AddComponent<TestStoreInput>();
             root.SetActive(true);
             return manager;
         }

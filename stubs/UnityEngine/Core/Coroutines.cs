@@ -113,7 +113,7 @@ namespace UnityEngine
                     case AsyncOperation op:
                         if (op.isDone) continue;
                         SetWait(c, Wait.Async); c.m_waitingFor = op; return;
-                    // Unity first asks a yielded CustomYieldInstruction in its coroutine pass after Update, not at the yield.
+                    // Unity asks a yielded CustomYieldInstruction in its coroutine pass after Update, not at the yield.
                     case CustomYieldInstruction custom: c.m_stack.Push(custom); SetWait(c, Wait.Custom); return;
                     case IEnumerator nested: c.m_stack.Push(nested); continue;
                     default: SetWait(c, Wait.NextFrame); return;
@@ -146,6 +146,10 @@ namespace UnityEngine
                 if (!Object.IsAlive(c.m_owner)) { Finish(c); continue; }
                 if (Ready(c, phase)) Advance(c);
             }
+            // An instruction yielded during this pass is asked in it too (Unity asks them after Update, before LateUpdate).
+            List<Coroutine> asked;
+            while (phase == Phase.Update && (asked = s_all.FindAll(c => !c.m_done && c.m_wait == Wait.Custom)).Count > 0)
+                foreach (Coroutine c in asked) if (Object.IsAlive(c.m_owner)) Advance(c); else Finish(c);
             s_all.RemoveAll(c => c.m_done);
         }
 
