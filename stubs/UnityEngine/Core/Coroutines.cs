@@ -63,7 +63,7 @@ namespace UnityEngine
 
     internal static class Coroutines
     {
-        internal enum Wait { None, NextFrame, Seconds, EndOfFrame, FixedUpdate, Routine, Async }
+        internal enum Wait { None, NextFrame, Seconds, EndOfFrame, FixedUpdate, Routine, Async, Custom }
         internal enum Phase { Update, EndOfFrame, FixedUpdate }
         static readonly List<Coroutine> s_all = new List<Coroutine>();
 
@@ -107,6 +107,8 @@ namespace UnityEngine
                     case AsyncOperation op:
                         if (op.isDone) continue;
                         SetWait(c, Wait.Async); c.m_waitingFor = op; return;
+                    // Unity asks a yielded CustomYieldInstruction in its coroutine pass after Update, not at the yield.
+                    case CustomYieldInstruction custom: c.m_stack.Push(custom); SetWait(c, Wait.Custom); return;
                     case IEnumerator nested: c.m_stack.Push(nested); continue;
                     default: SetWait(c, Wait.NextFrame); return;
                 }
@@ -124,6 +126,7 @@ namespace UnityEngine
                 case Wait.FixedUpdate: return phase == Phase.FixedUpdate;
                 case Wait.Routine: return phase == Phase.Update && ((Coroutine)c.m_waitingFor).m_done;
                 case Wait.Async: return phase == Phase.Update && ((AsyncOperation)c.m_waitingFor).isDone;
+                case Wait.Custom: return phase == Phase.Update;
                 default: return false;
             }
         }
@@ -137,6 +140,10 @@ namespace UnityEngine
                 if (!Object.IsAlive(c.m_owner)) { Finish(c); continue; }
                 if (Ready(c, phase)) Advance(c);
             }
+            // An instruction yielded during this pass is asked in it too (Unity asks them after Update, before LateUpdate).
+            List<Coroutine> asked;
+            while (phase == Phase.Update && (asked = s_all.FindAll(c => !c.m_done && c.m_wait == Wait.Custom)).Count > 0)
+                foreach (Coroutine c in asked) if (Object.IsAlive(c.m_owner)) Advance(c); else Finish(c);
             s_all.RemoveAll(c => c.m_done);
         }
 
