@@ -88,6 +88,13 @@ namespace LuckyTower.Play
                 Kit.Set(stats, "m_resetTime", 5f);
                 Kit.Set(stats, "m_standardWeapon", WeaponPrefab("Claws", (1 << Layers.Player) | (1 << CharacterLayers.NPCs)));
                 Kit.Set(monster, "m_character", LocaDatabase.Characters.Monster);
+                // What it carries (CharacterComponents.loot): a bone and a respawn bottle, shaken out of its corpse one
+                // at a time by looting (LootCommand).
+                DropItem loot = monster.gameObject.AddComponent<DropItem>();
+                loot.LootObjects = new List<WeightedElement<PickupItem>> { new WeightedElement<PickupItem>(PlainItem("Bone", 2)), new WeightedElement<PickupItem>(RespawnBottlePrefab()) };
+                loot.NumberOfItemsDropped = 2;
+                loot.Lootable = true;
+                Kit.Set(monster.Components, "loot", loot);
                 s_monster = monster;
                 return monster;
             }

@@ -24,6 +24,7 @@ namespace LuckyTower.Play
                     FoodPrefab("Apple", NutritiousSpecialItem.NutritiousItemStatus.Nutritious, Status.Fast),
                     PotionPrefab("FastPotion", Status.Fast), ShieldPrefab("Shield", 2),
                     PlainItem("Cup", (int)PickupItem.WeightSteps.Light), PlainItem("Anvil", (int)PickupItem.WeightSteps.Heavy),
+                    RespawnBottlePrefab(),
                 };
                 ItemLibrary library = Kit.Asset<ItemLibrary>("ItemLibrary");
                 Kit.Set(library, "m_items", items);
@@ -149,6 +150,21 @@ namespace LuckyTower.Play
             Kit.Set(potion, "m_effectTime", 10f);
             Kit.Set(potion, "m_liquidInBottle", KitArt.SpriteChild("Liquid", item.transform, new Vector2(0.3f, 0.3f), new Vector3(0f, 0.2f, 0f)));
             Kit.Set(potion, "m_emptyBottle", bottle.gameObject);
+            return item;
+        }
+
+        /// <summary>The respawn bottle: while it stands in the tower (or is held), a dead player comes back at it.</summary>
+        static PickupItem RespawnBottlePrefab()
+        {
+            PickupItem item = ItemPrefab("RespawnBottle", 1);
+            Special<RespawnBottleSpecialItem>(item);
+            // It notices the floor it lands on (PickupItem's ground event, which makes it stand): a trigger reaching
+            // a little below its body, and the floors' layers.
+            var feet = item.gameObject.AddComponent<BoxCollider2D>();
+            feet.isTrigger = true;
+            feet.size = new Vector2(0.6f, 0.65f);
+            feet.offset = new Vector2(0f, 0.275f);
+            Kit.Set(item, "m_groundMask", (LayerMask)((1 << Layers.Ground) | (1 << Layers.OneWayPlatforms)));
             return item;
         }
     }

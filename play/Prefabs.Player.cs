@@ -122,6 +122,7 @@ namespace LuckyTower.Play
             MeleeAttackEvents(controller, c_armsLayer);   // the melee attack plays the same state (Prefabs.Characters)
             ArmsState(controller, "eat", "Eat", 0.5f, "Eat");
             ArmsState(controller, "drinkPotion", "Drink", 0.5f, "DrinkPotion");
+            ArmsState(controller, "loot", "Loot", 0.5f, "Loot");   // the shake: what the hands hold gives up its loot
             // The coin animation reaches the sack twice: the sack comes into the hand, then goes onto the back (or the
             // coin into it).
             // "UseCoin" is taken as the state starts (a coin goes in only once it is off: CharacterAction.PickupGoldCoin).
@@ -130,6 +131,13 @@ namespace LuckyTower.Play
                 if (clip.name == "useCoin")
                     foreach (AnimationEvent e in clip.events)
                         if (e.functionName == "ResetBool") e.time = 0.05f;
+            // Death (base layer): "Alive" goes off (CharacterAnimator.SetParametersToDeath); at the end of the clip a player with
+            // a respawn bottle comes back (Respawn relays CharacterAction.RespawnAction).
+            var death = new AnimationClip { name = "death", length = 1f };
+            death.AddEvent(new AnimationEvent { time = 0.9f, functionName = "Respawn" });
+            controller.AddClip(death);
+            controller.AddParameter("Alive", AnimatorControllerParameterType.Bool, true);
+            controller.AddTransition("Alive", false, "death", 0);
             return controller;
         }
 
@@ -182,8 +190,9 @@ namespace LuckyTower.Play
             pattern.CanAttack = true;
             pattern.AttackProperties = new CommandProperties { TimeHoldToActivate = -1f };
             // The item commands: PickUp picks up, drops and (held 0.5 s) takes off gear, Down + PickUp drops, Throw
-            // throws, Use equips, eats, drinks and uses, Swap changes hands, Attack twice quickly loots.
-            pattern.CanPickUp = pattern.CanDrop = pattern.CanThrow = pattern.CanEquip = pattern.CanSwapItems = pattern.CanLoot = true;
+            // throws, Use equips, eats, drinks and uses, Swap changes hands. Looting is switched on by the game while the
+            // hands hold something lootable (CharacterAction.EquipWeapon): then Attack three times quickly loots.
+            pattern.CanPickUp = pattern.CanDrop = pattern.CanThrow = pattern.CanEquip = pattern.CanSwapItems = true;
             pattern.PickupProperties = new PickupComandProperties { TimeHoldToActivate = -1f, HoldToUnequipTime = 0.5f };
             pattern.DropProperties = new PickupComandProperties { TimeHoldToActivate = -1f, HoldToUnequipTime = 0.5f };
             pattern.ThrowProperties = new CommandProperties { TimeHoldToActivate = -1f };

@@ -18,11 +18,22 @@ namespace LuckyTower.Play
             return collection;
         }
 
-        /// <summary>A hint prefab: the hint component with its name, its Animator (the "Appear" bool) and a blank sprite.</summary>
+        /// <summary>A hint prefab: the hint component with its name, its Animator (the "Appear" bool, the fade-out clip) and a blank sprite.</summary>
         static T HintPrefab<T>(string name, Vector2 offset) where T : HintObject
         {
             GameObject root = Kit.Prefab(name);
-            root.AddComponent<Animator>();
+            // "Appear" shows it; switched off, it fades out and the end of that clip (EndOfAnimation) destroys a hint that
+            // is done (HintObject.FadeOut).
+            var controller = new RuntimeAnimatorController { name = name + "Controller", defaultState = "hidden" };
+            controller.AddClip(new AnimationClip { name = "hidden", isLooping = true });
+            controller.AddClip(new AnimationClip { name = "shown", isLooping = true });
+            var fadeOut = new AnimationClip { name = "fadeOut", length = 0.1f };
+            fadeOut.AddEvent(new AnimationEvent { time = 0.1f, functionName = "EndOfAnimation" });
+            controller.AddClip(fadeOut);
+            controller.AddParameter("Appear", AnimatorControllerParameterType.Bool);
+            controller.AddTransition("Appear", "shown", 0);
+            controller.AddTransition("Appear", false, "fadeOut", 0);
+            root.AddComponent<Animator>().runtimeAnimatorController = controller;
             T hint = root.AddComponent<T>();
             Kit.Set(hint, "m_hintName", name);
             Kit.Set(hint, "m_spriteOffset", offset);

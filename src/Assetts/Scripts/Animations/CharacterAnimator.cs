@@ -293,6 +293,21 @@ namespace LuckyTower
         /// <summary>The coin of the coin animation reaches the sack.</summary>
         public void PickupGoldCoin() => m_character?.Actions.PickupGoldCoin();
 
+        /// <summary>
+        /// The shake of the loot animation (CharacterAction.Loot): what the hands hold gives up its loot, a sack some
+        /// coins, a corpse its armour and helmet, a monster or a container one item of its DropItem.
+        /// </summary>
+        public void Loot()
+        {
+            Weapon held = m_character.Stats.CurrentWeapon;
+            if (held.TryGetComponent(out Items.GoldSack sack)) sack.Loot();
+            else if (held.TryGetComponent(out CorpseGraphicsHandler corpse)) corpse.Loot(m_character);
+            else if (held.GetComponentInChildren<DropItem>() != null) held.GetComponentInChildren<DropItem>().DropLoot();
+        }
+
+        /// <summary>The end of the death animation: a player with a respawn bottle comes back (CharacterAction.SetRespawnEvents).</summary>
+        public void Respawn() => m_character?.Actions.RespawnAction?.Invoke();
+
         /// <summary>The end of a one-shot animation switches its bool off (e.g. "Grab", "Drop", "Swapping", "Throw").</summary>
         public void ResetBool(string name) => SetAnimatorParameter(name, false);
         #endregion

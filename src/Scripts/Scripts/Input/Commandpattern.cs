@@ -140,7 +140,7 @@ public class CommandPattern : ScriptableObject
             l_commands.Add(jumpDownCommand);
         }
 
-        if (CanAttack)
+        if (CanAttack && !CanLoot)
         {
             if (attackCommand == null)
             {
@@ -297,7 +297,7 @@ public class CommandPattern : ScriptableObject
         if (!OpenMenu)
         {
             if (CanJump) jumpCommand.SetCancelKeys(FindCancleKeys((int)Inputs.Jump));
-            if (CanAttack) attackCommand.SetCancelKeys(FindCancleKeys((int)Inputs.Action));
+            if (CanAttack && !CanLoot) attackCommand.SetCancelKeys(FindCancleKeys((int)Inputs.Action));
             if (CanThrow) throwCommand.SetCancelKeys(FindCancleKeys((int)Inputs.Throw));
             if (CanLoot) lootCommand.SetCancelKeys(FindCancleKeys((int)Inputs.Action));
             if (CanPickUp) pickUpCommand.SetCancelKeys(FindCancleKeys((int)Inputs.UnequipItem));

@@ -59,15 +59,17 @@ namespace UnityEngine
         public virtual AnimationClip[] animationClips => m_clips.ToArray();
         /// <summary>Stand-in: declares a clip (its state has the clip's name).</summary>
         public void AddClip(AnimationClip clip) { m_clips.Add(clip); }
-        /// <summary>Stand-in: declares a parameter.</summary>
-        public void AddParameter(string name, AnimatorControllerParameterType type) { m_parameters.Add(new AnimatorControllerParameter { name = name, type = type }); }
-        internal sealed class Transition { public int parameter; public string toState; public int layer; }
+        /// <summary>Stand-in: declares a parameter (a bool with its default value).</summary>
+        public void AddParameter(string name, AnimatorControllerParameterType type, bool defaultBool = false) { m_parameters.Add(new AnimatorControllerParameter { name = name, type = type, defaultBool = defaultBool }); }
+        internal sealed class Transition { public int parameter; public string toState; public int layer; public bool value = true; }
         internal readonly List<Transition> m_transitions = new List<Transition>();
         /// <summary>Stand-in: a transition from any state to toState, taken by the animator's next update once the trigger is set; it consumes the trigger.</summary>
         public void AddTransition(string trigger, string toState) { AddTransition(trigger, toState, 0); }
         /// <summary>Stand-in: a transition from any other state of the layer to toState, taken by the animator's update while the
         /// parameter holds: a trigger once set (it consumes it), a bool while true.</summary>
         public void AddTransition(string parameter, string toState, int layer) { m_transitions.Add(new Transition { parameter = Animator.StringToHash(parameter), toState = toState, layer = layer }); }
+        /// <summary>Stand-in: a transition from any other state of the layer to toState, taken while the bool parameter equals value (Unity's If / IfNot condition).</summary>
+        public void AddTransition(string parameter, bool value, string toState, int layer) { m_transitions.Add(new Transition { parameter = Animator.StringToHash(parameter), toState = toState, layer = layer, value = value }); }
         internal readonly Dictionary<int, string> m_exitTransitions = new Dictionary<int, string>();
         /// <summary>Stand-in: a transition with exit time, from fromState (on any layer) to toState once fromState's clip has played once.</summary>
         public void AddExitTransition(string fromState, string toState) { m_exitTransitions[Animator.StringToHash(fromState)] = toState; }
@@ -227,7 +229,7 @@ namespace UnityEngine
             if (m_controller == null) return;
             foreach (var t in m_controller.m_transitions)
             {
-                if (!Declared().TryGetValue(t.parameter, out var p) || !p.b) continue;
+                if (!Declared().TryGetValue(t.parameter, out var p) || p.b != t.value) continue;
                 if (p.type == AnimatorControllerParameterType.Trigger && p.setFrame < Time.frameCount) { p.b = false; Play(StringToHash(t.toState), t.layer, 0f); }
                 else if (p.type == AnimatorControllerParameterType.Bool && Layer(t.layer).hash != StringToHash(t.toState)) Play(StringToHash(t.toState), t.layer, 0f);
             }
