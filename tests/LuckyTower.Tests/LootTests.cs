@@ -123,8 +123,8 @@ namespace LuckyTower.Tests
             Vector3 bottleAt = bottleObject.transform.position;   // where it stands when he comes back
             RunUntil(() => { if (bottleObject != null) bottleAt = bottleObject.transform.position; return GameManager.Instance.Player != null && GameManager.Instance.Player != dead; }, 900, "the player comes back");
             Player back = GameManager.Instance.Player;
-            EngineLoop.Run(10);
             Assert.True(Mathf.Abs(back.transform.position.x - bottleAt.x) < 0.5f, "back at " + back.transform.position + ", the bottle stood at " + bottleAt);
+            EngineLoop.Run(10);
             Assert.False(back.Stats.Dead);
             Assert.True(bottleObject == null);   // the bottle is used up
             var achievements = (List<AbstractAchievement>)Kit.Get(AchievementManager.Instance, "m_achievements");

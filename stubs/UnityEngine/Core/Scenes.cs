@@ -224,8 +224,8 @@ namespace UnityEngine.SceneManagement
 
         static void Unload(SceneData d)
         {
+            d.isLoaded = false;   // as in Unity: while its objects are destroyed, their scene no longer counts as loaded
             Engine.DestroyAll(go => go.m_sceneHandle == d.handle);
-            d.isLoaded = false;
             s_loaded.Remove(d);
             s_scenes.Remove(d.handle);
         }
