@@ -130,6 +130,13 @@ namespace LuckyTower.Play
                 ragdoll.objetsToTurnOn = new[] { limpBody };
                 ragdoll.objectsToTurnOff = new[] { monster.Components.Body.gameObject };
                 Kit.Set(monster.Components.Animator, "m_ragdoll", ragdoll);
+                // What it carries (CharacterComponents.loot): a bone and a respawn bottle, shaken out of its corpse one
+                // at a time by looting (LootCommand).
+                DropItem loot = monster.gameObject.AddComponent<DropItem>();
+                loot.LootObjects = new List<WeightedElement<PickupItem>> { new WeightedElement<PickupItem>(PlainItem("Bone", 2)), new WeightedElement<PickupItem>(RespawnBottlePrefab()) };
+                loot.NumberOfItemsDropped = 2;
+                loot.Lootable = true;
+                Kit.Set(monster.Components, "loot", loot);
                 s_monster = monster;
                 return monster;
             }
