@@ -15,8 +15,82 @@ namespace LuckyTower.Play
             object hint = new Hint();
             Kit.Set(hint, "m_hint", HintPrefab<MoveHint>("MoveHint", new Vector2(0f, 2.5f)));
             Kit.Set(collection, "m_hints", new List<Hint> { (Hint)hint });
+            AddHints(collection);
             return collection;
         }
+
+        #region The hints after the move hint
+        /// <summary>
+        /// The other hints, in the collection's order. Each hint's m_triggerBefore holds the hints that the collection
+        /// spawns only once it is done (the move hint first, then the jump hint). Priority: a hint shows over a lower
+        /// or equal one. EnterDoor and EnterAlcove live in the rooms (not spawned). None freezes the game yet: HintManager's
+        /// freeze needs the UberFogSystem and CameraManager's vignette occluders, which play's MasterScene does not hold.
+        /// </summary>
+        static void AddHints(HintCollection collection)
+        {
+            HintObject move = collection.Hints[0].HintObject;
+            JumpHint jump = HintPrefab<JumpHint>("JumpHint", new Vector2(0f, 2f), 2);
+            Kit.Set(jump, "m_hintTriggerName", "JumpGap");
+            AttackHint attack = HintPrefab<AttackHint>("AttackHint", new Vector2(0f, 2.5f), 5);
+            GrabHint grab = HintPrefab<GrabHint>("GrabHint", new Vector2(0f, 1.5f), 3);
+            FullHandGrabHint fullHand = HintPrefab<FullHandGrabHint>("FullHandGrabHint", new Vector2(0f, 1.5f), 4);
+            DropHint drop = HintPrefab<DropHint>("DropHint", new Vector2(0f, 2.5f), 3);
+            SwapHint swap = HintPrefab<SwapHint>("SwapHint", new Vector2(0f, 2.5f), 8);
+            ThrowHint throwHint = HintPrefab<ThrowHint>("ThrowHint", new Vector2(0f, 2.5f), 5);
+            ThrowAtLeverHint throwAtLever = HintPrefab<ThrowAtLeverHint>("ThrowAtLeverHint", new Vector2(0f, 2f), 6);
+            Kit.Set(throwAtLever, "m_hintTriggerName", "ThrowAtLever");
+            HitLeverHint hitLever = HintPrefab<HitLeverHint>("HitLeverHint", new Vector2(0f, 1.5f), 5);
+            DrinkPotionHint drinkPotion = HintPrefab<DrinkPotionHint>("DrinkPotionHint", new Vector2(0f, 2.5f), 8);
+            ThrowPotionHint throwPotion = HintPrefab<ThrowPotionHint>("ThrowPotionHint", new Vector2(0f, 2.5f), 6);
+            LootHint loot = HintPrefab<LootHint>("LootHint", new Vector2(0f, 2.5f), 8);
+            LootCoinHint lootCoin = HintPrefab<LootCoinHint>("LootCoinHint", new Vector2(0f, 2.5f), 5);
+            OpenChestHint openChest = HintPrefab<OpenChestHint>("OpenChestHint", new Vector2(0f, 1.5f), 4);
+            StairHint stair = HintPrefab<StairHint>("StairHint", new Vector2(0f, 2f), 2);
+            Kit.Set(stair, "m_leftButton", KitArt.Child("LeftButton", stair.transform).gameObject);
+            Kit.Set(stair, "m_rightButton", KitArt.Child("RightButton", stair.transform).gameObject);
+            TalkHint talk = HintPrefab<TalkHint>("TalkHint", new Vector2(0f, 2.5f), 10);
+            talk.gameObject.AddComponent<LuckyTower.CharacterSystem.DontFlipWithParent>();
+            UnequipHint unequip = HintPrefab<UnequipHint>("UnequipHint", new Vector2(0f, 2.5f), 8);
+            EquipArmorHint equipArmor = HintPrefab<EquipArmorHint>("EquipArmorHint", new Vector2(0f, 2.5f), 8);
+            EquipArmorFloorHint equipArmorFloor = HintPrefab<EquipArmorFloorHint>("EquipArmorFloorHint", new Vector2(0f, 1.5f), 4);
+            EquipGoldSackHint equipGoldSack = HintPrefab<EquipGoldSackHint>("EquipGoldSackHint", new Vector2(0f, 2.5f), 8);
+            EquipGoldSackFloorHint equipGoldSackFloor = HintPrefab<EquipGoldSackFloorHint>("EquipGoldSackFloorHint", new Vector2(0f, 1.5f), 4);
+            EquipCoinFloorHint equipCoinFloor = HintPrefab<EquipCoinFloorHint>("EquipCoinFloorHint", new Vector2(0f, 1.5f), 4);
+            EquipToothHint equipTooth = HintPrefab<EquipToothHint>("EquipToothHint", new Vector2(0f, 2.5f), 8);
+            EquipToothFloorHint equipToothFloor = HintPrefab<EquipToothFloorHint>("EquipToothFloorHint", new Vector2(0f, 1.5f), 4);
+            HeadroomHint headroom = HintPrefab<HeadroomHint>("HeadroomHint", new Vector2(0f, 2.5f), 7);
+            EnterDoorHint enterDoor = HintPrefab<EnterDoorHint>("EnterDoorHint", new Vector2(0f, 3f), 2);
+            Kit.Set(enterDoor, "m_dontInitialize", true);
+            EnterAlcoveHint enterAlcove = HintPrefab<EnterAlcoveHint>("EnterAlcoveHint", new Vector2(0f, 3f), 3);
+            Kit.Set(enterAlcove, "m_dontInitialize", true);
+            enterAlcove.gameObject.AddComponent<LuckyTower.CharacterSystem.DontFlipWithParent>();
+
+            Kit.Set(move, "m_triggerBefore", new List<HintObject> { jump });
+            Kit.Set(grab, "m_triggerBefore", new List<HintObject> { fullHand });
+            Kit.Set(drop, "m_triggerBefore", new List<HintObject> { swap });
+            Kit.Set(attack, "m_triggerBefore", new List<HintObject> { throwHint });
+            Kit.Set(hitLever, "m_triggerBefore", new List<HintObject> { throwAtLever });
+            Kit.Set(drinkPotion, "m_triggerBefore", new List<HintObject> { throwPotion });
+            Kit.Set(loot, "m_triggerBefore", new List<HintObject> { lootCoin });
+            Kit.Set(equipArmor, "m_triggerBefore", new List<HintObject> { unequip });
+            Kit.Set(equipGoldSack, "m_triggerBefore", new List<HintObject> { equipCoinFloor });
+            foreach (HintObject h in new HintObject[] { jump, attack, grab, fullHand, drop, swap, throwHint, throwAtLever, hitLever, drinkPotion, throwPotion,
+                loot, lootCoin, openChest, stair, talk, unequip, equipArmor, equipArmorFloor, equipGoldSack, equipGoldSackFloor, equipCoinFloor,
+                equipTooth, equipToothFloor, headroom, enterDoor, enterAlcove })
+            {
+                object entry = new Hint();
+                Kit.Set(entry, "m_hint", h);
+                collection.Hints.Add((Hint)entry);
+            }
+        }
+
+        static T HintPrefab<T>(string name, Vector2 offset, int priority) where T : HintObject
+        {
+            T hint = HintPrefab<T>(name, offset);
+            Kit.Set(hint, "m_priority", priority);
+            return hint;
+        }
+        #endregion
 
         /// <summary>A hint prefab: the hint component with its name, its Animator (the "Appear" bool) and a blank sprite.</summary>
         static T HintPrefab<T>(string name, Vector2 offset) where T : HintObject

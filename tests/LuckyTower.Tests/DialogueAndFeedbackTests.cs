@@ -67,6 +67,45 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
+        public void TheJumpHintComesOnlyOnceTheMoveHintIsDone()
+        {
+            EnterTower();
+            Assert.Empty(Object.FindObjectsOfType<JumpHint>());
+            Assert.NotEmpty(Object.FindObjectsOfType<GrabHint>());
+            Assert.Contains("JumpHint", File.ReadAllText(FilePaths.IngameClues));
+
+            Type("hold MoveRight 10");
+            Assert.Single(Object.FindObjectsOfType<JumpHint>());
+            Assert.Single(Object.FindObjectsOfType<GrabHint>());
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheDropHintShowsWhileThePlayerHoldsAnItemAndOnceDoneBringsTheHintItHeldBack()
+        {
+            Player player = EnterTower();
+            Type("hold MoveRight 10");
+            Assert.Empty(Object.FindObjectsOfType<SwapHint>());
+            PickupItem stick = Object.Instantiate(GameManager.Instance.ItemLibrary.GetItem("Stick"), player.transform.position + new Vector3(0.3f * Mathf.Sign(player.transform.localScale.x), 0.1f, 0f), Quaternion.identity, GameManager.Instance.CurrentRoom.transform);
+            EngineLoop.Run(10);
+            Type("PickUp");
+            RunUntil(() => HintManager.Instance.CurrentHint is DropHint, 60, "holding the stick brings up the drop hint");
+            HintObject drop = HintManager.Instance.CurrentHint;
+            RunUntil(() => Appears(drop), 180, "the drop hint fades in");
+
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            input.Hold(RewiredConsts.InputActions.Down);
+            Type("PickUp");
+            input.Release(RewiredConsts.InputActions.Down);
+            RunUntil(() => player.Stats.CurrentWeaponType == WeaponType.None, 60, "the player lets go of the stick");
+            EngineLoop.Run(5);
+            Assert.Null(HintManager.Instance.CurrentHint);
+            Assert.DoesNotContain("DropHint", File.ReadAllText(FilePaths.IngameClues));
+            Assert.Single(Object.FindObjectsOfType<SwapHint>());
+            AssertNoExceptions();
+        }
+
+        [Fact]
         public void WalkingUpToThePaintingOpensTheTalkPromptAndTalkingPlaysWanstsLineWithItsSubtitle()
         {
             Player player = EnterTower();
