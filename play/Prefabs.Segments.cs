@@ -72,6 +72,7 @@ namespace LuckyTower.Play
             LevelElement gap = Element("Gap", false);
             Kit.Set(gap, "m_difficulty", 1);
             Kit.Set(gap, "m_elementType", LevelElementType.Gap);
+            JumpWaypoint(gap);   // Prefabs.Ui.cs
             RuleLevelElementType noGap = Kit.Asset<RuleLevelElementType>("NoGapAfterGap");
             noGap.once = true;
             noGap.type = LevelElementType.Gap;

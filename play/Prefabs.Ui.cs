@@ -1,6 +1,7 @@
 // Dialogue, hints and sound content of the game scenes: the hint collection that HintManager spawns from (the move
 // hint), the audio library that AudioManager draws its music from, and a talking painting (PaintingTalk) for a room.
 using System.Collections.Generic;
+using LuckyTower.RoomGeneration;
 using LuckyTower.UI;
 using UnityEngine;
 
@@ -29,7 +30,7 @@ namespace LuckyTower.Play
         static void AddHints(HintCollection collection)
         {
             HintObject move = collection.Hints[0].HintObject;
-            JumpHint jump = HintPrefab<JumpHint>("JumpHint", new Vector2(0f, 2f), 2);
+            JumpHint jump = HintPrefab<JumpHint>("JumpHint", new Vector2(0f, 2f), 3);
             Kit.Set(jump, "m_hintTriggerName", "JumpGap");
             AttackHint attack = HintPrefab<AttackHint>("AttackHint", new Vector2(0f, 2.5f), 5);
             GrabHint grab = HintPrefab<GrabHint>("GrabHint", new Vector2(0f, 1.5f), 3);
@@ -89,6 +90,20 @@ namespace LuckyTower.Play
             T hint = HintPrefab<T>(name, offset);
             Kit.Set(hint, "m_priority", priority);
             return hint;
+        }
+
+        /// <summary>The waypoint at a gap element's edge whose player event ("JumpGap") brings up the jump hint.</summary>
+        static void JumpWaypoint(LevelElement gap)
+        {
+            Transform t = KitArt.Child("JumpWaypoint", gap.transform, new Vector3(-1f, 1f, 0f));
+            var trigger = t.gameObject.AddComponent<BoxCollider2D>();
+            trigger.isTrigger = true;
+            trigger.size = new Vector2(0.5f, 2f);
+            Waypoint waypoint = t.gameObject.AddComponent<Waypoint>();
+            waypoint.WaypointTarget = Waypoint.WaypointTargets.PlayerOnly;
+            waypoint.PlayerEventName = "JumpGap";
+            waypoint.TrapPlatform = gap;
+            waypoint.IgnoreLayer = true;   // the gap may lie past stairs, on a deeper layer than the waypoint's height tells
         }
         #endregion
 

@@ -2,6 +2,7 @@
 // start hub, the move hint, AudioManager's music, CameraManager's follow, room size and shake, DebugX's team filter.
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Play;
 using LuckyTower.RoomGeneration;
@@ -67,17 +68,44 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
-        public void TheJumpHintComesOnlyOnceTheMoveHintIsDone()
+        public void TheJumpHintFollowsTheMoveHintAndShowsAtAGapUntilThePlayerJumps()
         {
-            EnterTower();
+            m_player = EnterTower();
             Assert.Empty(Object.FindObjectsOfType<JumpHint>());
-            Assert.NotEmpty(Object.FindObjectsOfType<GrabHint>());
-            Assert.Contains("JumpHint", File.ReadAllText(FilePaths.IngameClues));
-
+            Assert.NotEmpty(Object.FindObjectsOfType<DropHint>());
             Type("hold MoveRight 10");
-            Assert.Single(Object.FindObjectsOfType<JumpHint>());
-            Assert.Single(Object.FindObjectsOfType<GrabHint>());
+            JumpHint jump = Assert.Single(Object.FindObjectsOfType<JumpHint>());
+
+            // Into Dungeon 1's exit room (it builds Dungeon 2), down its gap into Dungeon 2's hub, into a room with a gap.
+            List<SegmentManager.SegmentRooms> segments = SegmentManager.Instance.SegmentList;
+            GoThrough(segments[1].StartRoom.ExitDoors.First(d => d.TargetRoom == segments[1].ExitRoom));
+            m_player.transform.position = segments[1].ExitRoom.EndElement.GetComponentInChildren<StartNewSegmentTrigger>().transform.position + Vector3.up * 4f;
+            RunUntil(() => GameManager.Instance.CurrentRoom == segments[2].StartRoom && !GameManager.Instance.InEnterDoor, 600, "the player falls into Dungeon 2");
+            Door door = segments[2].StartRoom.ExitDoors[0];
+            GoThrough(door);
+
+            // Down the stairs to the gap's edge.
+            LevelElement gap = door.TargetRoom.LevelElements.First(e => e.ElementType == LevelElementType.Gap);
+            int move = gap.transform.position.x < m_player.transform.position.x ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight;
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            input.Hold(move);
+            RunUntil(() => HintManager.Instance.CurrentHint == jump, 600, "walking up to the gap brings up the jump hint");
+            input.Release(move);
+            RunUntil(() => Appears(jump), 180, "the jump hint fades in at the gap");
+            Type("Jump");
+            Assert.Null(HintManager.Instance.CurrentHint);
+            Assert.DoesNotContain("JumpHint", File.ReadAllText(FilePaths.IngameClues));
             AssertNoExceptions();
+        }
+
+        /// <summary>The player at the door, Up, until he stands in the room behind it.</summary>
+        void GoThrough(Door door)
+        {
+            m_player.transform.position = new Vector3(door.transform.position.x, door.transform.position.y + 0.1f, m_player.transform.position.z);
+            RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player stands at the door");
+            Type("Up");
+            RunUntil(() => GameManager.Instance.CurrentRoom == door.TargetRoom && !GameManager.Instance.InEnterDoor && m_player.Stats.InputAllowed, 600, "the player enters " + door.TargetRoom.name);
+            EngineLoop.Run(10);
         }
 
         [Fact]
