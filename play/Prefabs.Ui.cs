@@ -1,5 +1,6 @@
-// Dialogue, hints and sound content of the game scenes: the hint collection that HintManager spawns from (the move
-// hint), the audio library that AudioManager draws its music from, and a talking painting (PaintingTalk) for a room.
+// Dialogue, hints and sound content of the game scenes: the hint collection that HintManager spawns from (every hint
+// kind; the waypoint at a gap that brings up the jump hint), the audio library that AudioManager draws its music from,
+// and a talking painting (PaintingTalk) for a room.
 using System.Collections.Generic;
 using LuckyTower.RoomGeneration;
 using LuckyTower.UI;
@@ -9,7 +10,7 @@ namespace LuckyTower.Play
 {
     public static partial class Prefabs
     {
-        /// <summary>The in-game hints: the move hint (shown at the start of a run until the player walks).</summary>
+        /// <summary>The in-game hints: the move hint (shown at the start of a run until the player walks), then the others.</summary>
         public static HintCollection HintCollectionAsset()
         {
             HintCollection collection = Kit.Asset<HintCollection>("HintCollection");
