@@ -24,9 +24,10 @@ namespace LuckyTower.Play
         #region The hints after the move hint
         /// <summary>
         /// The other hints, in the collection's order. Each hint's m_triggerBefore holds the hints that the collection
-        /// spawns only once it is done (the move hint first, then the jump hint). Priority: a hint shows over a lower
-        /// or equal one. EnterDoor and EnterAlcove live in the rooms (not spawned). None freezes the game yet: HintManager's
-        /// freeze needs the UberFogSystem and CameraManager's vignette occluders, which play's MasterScene does not hold.
+        /// spawns only once it is done (the move hint first, then the jump hint). Priority: a hint shows only over a
+        /// lower one. EnterDoor and EnterAlcove are the rooms' own (not spawned; play's rooms hold none yet), and no
+        /// waypoint raises ThrowAtLever yet. None freezes the game yet: HintManager's freeze needs the UberFogSystem
+        /// and CameraManager's vignette occluders, which play's MasterScene does not hold.
         /// </summary>
         static void AddHints(HintCollection collection)
         {
