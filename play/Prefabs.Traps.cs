@@ -134,6 +134,7 @@ namespace LuckyTower.Play
             element.RequiredReceivers = new List<LevelElement> { gate };
             Transform t = KitArt.Child("Lever", element.transform, new Vector3(0f, 0f, 0f));
             t.gameObject.tag = "Lever";   // what HitLeverHint looks for among the weapon's targets
+            t.gameObject.layer = CharacterLayers.Enemy;   // where the player's fist strikes
             var box = t.gameObject.AddComponent<BoxCollider2D>();
             box.isTrigger = true;
             box.size = new Vector2(0.6f, 1.2f);

@@ -63,9 +63,16 @@ namespace LuckyTower.Tests
             Type("hold " + move + " 90");
             Assert.True(Mathf.Abs(m_player.transform.position.x - gateX) > 0.2f && Mathf.Sign(m_player.transform.position.x - gateX) == Mathf.Sign(lever.transform.position.x - gateX), "the closed portcullis blocks the way");
 
-            // A hit pulls the lever (its Damagable dies → LeverPulled → TriggerElements → the portcullis).
-            lever.GetComponent<Damagable>().GetDamaged(1);
-            Assert.True(lever.m_active);
+            // The hero walks back to the lever and strikes it: the hit pulls it (its Damagable dies → LeverPulled →
+            // TriggerElements → the portcullis).
+            float side = Mathf.Sign(lever.transform.position.x - gateX);
+            int back = side > 0 ? RewiredConsts.InputActions.MoveRight : RewiredConsts.InputActions.MoveLeft;
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            input.Hold(back);
+            RunUntil(() => side * (lever.transform.position.x - m_player.transform.position.x) < 0.8f, 300, "the hero walks back to the lever");
+            input.Release(back);
+            Type("Attack");
+            RunUntil(() => lever.m_active, 60, "the blow pulls the lever");
             RunUntil(() => gate.Open, 120, "the portcullis opens");
             Type("hold " + move + " 90");
             Assert.True(Mathf.Sign(m_player.transform.position.x - gateX) != Mathf.Sign(lever.transform.position.x - gateX), "the hero walks through the open portcullis");
