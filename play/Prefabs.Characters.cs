@@ -58,7 +58,7 @@ namespace LuckyTower.Play
             LevelElement element = Element("CompanionCage", false);
             KitArt.Child("CompanionSpawnSpot", element.transform, new Vector3(0.5f, 0.05f, 0f)).gameObject.AddComponent<CompanionSpawnSpot>();
             Transform t = KitArt.Child("Lever", element.transform, new Vector3(-2f, 0f, 0f));
-            t.gameObject.layer = CharacterLayers.Enemy;   // where the player's fist strikes
+            t.gameObject.layer = DamagablesLayer;   // where the player's fist strikes
             var box = t.gameObject.AddComponent<BoxCollider2D>();
             box.isTrigger = true;
             box.size = new Vector2(0.6f, 1.2f);
@@ -337,6 +337,9 @@ namespace LuckyTower.Play
         {
             parts.ColorReplacer = parts.AnimatorObject.AddComponent<ReplaceColor>();
             Kit.Set(parts.ColorReplacer, "m_randomizeMaterial", false);
+            // The renderers of what the hands hold, which SetMaterialForItems gives the held item's material.
+            Kit.Set(parts.ColorReplacer, "leftItem", KitArt.SpriteChild("LeftItem", parts.AnimatorObject.transform, Vector2.zero));
+            Kit.Set(parts.ColorReplacer, "rightItem", KitArt.SpriteChild("RightItem", parts.AnimatorObject.transform, Vector2.zero));
             return parts.ColorReplacer;
         }
 

@@ -164,7 +164,7 @@ namespace LuckyTower.Play
         {
             GameObject root = Kit.Prefab("Fist");
             Weapon fist = root.AddComponent<Weapon>();
-            fist.TargetLayerMask = 1 << CharacterLayers.Enemy;   // the monsters (Prefabs.Characters)
+            fist.TargetLayerMask = (1 << CharacterLayers.Enemy) | (1 << DamagablesLayer);   // the monsters (Prefabs.Characters) and the levers (Prefabs.Traps)
             return fist;
         }
 

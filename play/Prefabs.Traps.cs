@@ -17,6 +17,9 @@ namespace LuckyTower.Play
         /// <summary>The traps' damage layers: the player and the characters that walk the rooms.</summary>
         static LayerMask TrapTargets => 1 << Layers.Player;
 
+        /// <summary>The layer of what weapons hit that is no character (the game's HunterActions.DAMAGABLES_LAYER): the levers.</summary>
+        public const int DamagablesLayer = 26;
+
         static partial void AddTraps(SegmentConfiguration config)
         {
             // Rooms get trap elements (each worth 1 difficulty) until they reach the room difficulty.
@@ -134,7 +137,7 @@ namespace LuckyTower.Play
             element.RequiredReceivers = new List<LevelElement> { gate };
             Transform t = KitArt.Child("Lever", element.transform, new Vector3(0f, 0f, 0f));
             t.gameObject.tag = "Lever";   // what HitLeverHint looks for among the weapon's targets
-            t.gameObject.layer = CharacterLayers.Enemy;   // where the player's fist strikes
+            t.gameObject.layer = DamagablesLayer;   // where the player's fist strikes
             var box = t.gameObject.AddComponent<BoxCollider2D>();
             box.isTrigger = true;
             box.size = new Vector2(0.6f, 1.2f);

@@ -38,9 +38,10 @@ namespace LuckyTower.Tests
         void WalkUpAndAttack(Character target)
         {
             var input = Rewired.ReInput.players.GetPlayer(0);
-            input.Hold(RewiredConsts.InputActions.MoveRight);
-            EngineLoop.RunUntil(() => target.transform.position.x - m_player.transform.position.x < 1.5f, 300);
-            input.Release(RewiredConsts.InputActions.MoveRight);
+            int action = target.transform.position.x > m_player.transform.position.x ? RewiredConsts.InputActions.MoveRight : RewiredConsts.InputActions.MoveLeft;
+            input.Hold(action);
+            EngineLoop.RunUntil(() => Mathf.Abs(target.transform.position.x - m_player.transform.position.x) < 1.5f, 300);
+            input.Release(action);
             Type("Attack");
             Type("wait 30");
         }
@@ -89,10 +90,18 @@ namespace LuckyTower.Tests
             EngineLoop.Run(10);
         }
 
+        /// <summary>The player walks up to the lever and strikes it with his fist (Attack).</summary>
+        void Strike(Lever lever)
+        {
+            WalkTo(lever.transform.position.x - Mathf.Sign(lever.transform.position.x - m_player.transform.position.x) * 0.8f);
+            Type("Attack");
+        }
+
         /// <summary>
         /// The companion that the generator caged in the companion room (CompanionSettings, the companion element): the
-        /// player goes through the hub door into that room, hits the lever that opens the cage and walks up to the
-        /// companion, who addresses him and joins him (CompanionDialogueTrigger).
+        /// player goes through the hub door into that room, kills its monster, strikes the lever puzzle's lever that opens
+        /// the portcullis, hits the lever that opens the cage and walks up to the companion, who addresses him and joins
+        /// him (CompanionDialogueTrigger); he orders it to follow (SecondOption, FirstOption).
         /// </summary>
         Character RecruitCompanion()
         {
@@ -105,13 +114,23 @@ namespace LuckyTower.Tests
             NPC companion = room.GetComponentInChildren<NPC>();
             Assert.True(companion.Stats.Captive);
 
-            // Past the room's traps and monster, before the cage: the lever of the companion element.
+            // The room's monster comes at him: two blows kill it.
+            Enemy monster = room.GetComponentInChildren<Enemy>();
+            WalkUpAndAttack(monster);
+            WalkUpAndAttack(monster);
+            Assert.True(monster.Stats.Dead);
+
+            // Further in, the lever of the room's lever puzzle: a blow of the fist opens the portcullis on the way to the cage.
             Lever lever = room.GetComponentInChildren<CompanionSpawnSpot>().GetComponentInParent<LevelElement>().GetComponentInChildren<Lever>();
+            PuzzlePortculis gate = room.GetComponentInChildren<PuzzlePortculis>();
+            Strike(room.GetComponentsInChildren<Lever>().First(l => l != lever));
+            RunUntil(() => gate.Open, 120, "the puzzle lever opens the portcullis");
+
+            // Past the spikes, before the cage: the lever of the companion element.
             float side = Mathf.Sign(lever.transform.position.x - m_player.transform.position.x);
             m_player.transform.position = new Vector3(lever.transform.position.x - side * 2.5f, lever.transform.position.y + 0.1f, m_player.transform.position.z);
             RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player lands before the cage");
-            WalkTo(lever.transform.position.x - side * 0.8f);
-            Type("Attack");
+            Strike(lever);
             RunUntil(() => !companion.Stats.Captive, 120, "the lever opens the cage");
 
             WalkTo(companion.transform.position.x - side * 1.2f);
@@ -134,26 +153,6 @@ namespace LuckyTower.Tests
             return companion;
         }
 
-        /// <summary>
-        /// The generator's companion (CompanionSettings) spawned beside the player by a CompanionSpawnSpot, and taken
-        /// along as the companion dialogue does (AddToPlayerGroup, Follow).
-        /// </summary>
-        Character Companion(float offsetX)
-        {
-            var settings = (CompanionSettings)Kit.Get(RoomGenerator.Instance, "m_companionSettings");
-            GameObject spotObject = new GameObject("CompanionSpawnSpot");
-            spotObject.transform.SetParent(GameManager.Instance.CurrentRoom.transform, false);
-            spotObject.transform.position = m_player.transform.position + new Vector3(offsetX, 0f, 0f);
-            CompanionSpawnSpot spot = spotObject.AddComponent<CompanionSpawnSpot>();
-            spot.Companion = settings.GetCharacter(LocaDatabase.Characters.Hubert);
-            Character companion = spot.SpawnCompanion(false);
-            EngineLoop.Run(2);
-            companion.Actions.AddToPlayerGroup();
-            companion.Actions.Follow();
-            EngineLoop.Run(10);
-            return companion;
-        }
-
         [Fact]
         public void TheCombatManagerSetsACompanionOnTheEnemy()
         {
@@ -172,22 +171,32 @@ namespace LuckyTower.Tests
         [Fact]
         public void AFollowingCompanionGoesThroughTheDoorWithThePlayer()
         {
-            Character companion = Companion(-1f);
-            Room hub = GameManager.Instance.CurrentRoom;
-            Door door = RightmostDoor(hub);
-            Room target = door.TargetRoom;
+            Character companion = RecruitCompanion();
+            Room room = GameManager.Instance.CurrentRoom;
+            Door door = room.EntranceDoor;
+            Room hub = door.TargetRoom;
+
+            // Back through the open portcullis and over the spikes: the player lands on the monster's corpse behind them,
+            // picks it up (the corpse is loot) and carries it on to the entrance door; the companion follows.
+            float spikesX = room.GetComponentInChildren<TrapSpikeConnector>().transform.position.x;
+            WalkTo(spikesX - 3f);
             var input = Rewired.ReInput.players.GetPlayer(0);
             input.Hold(RewiredConsts.InputActions.MoveRight);
-            EngineLoop.RunUntil(() => m_player.transform.position.x >= door.transform.position.x - 0.1f, 300);
+            Type("Jump");
+            RunUntil(() => m_player.transform.position.x > spikesX + 1.5f, 120, "the player jumps over the spikes");
+            EngineLoop.Run(10);
+            Type("PickUp");
+            RunUntil(() => m_player.Stats.CurrentWeapon.GetComponent<Enemy>() != null, 30, "the player picks up the corpse");
+            RunUntil(() => m_player.transform.position.x >= door.transform.position.x - 0.1f, 600, "the player walks back to the entrance door");
             input.Release(RewiredConsts.InputActions.MoveRight);
             EngineLoop.Run(30);
-            Assert.True(companion.transform.position.x > 2f);   // it followed him to the door
+            Assert.True(Mathf.Abs(companion.transform.position.x - m_player.transform.position.x) < 3f);   // it followed him to the door
 
             Type("Up");
-            Assert.True(EngineLoop.RunUntil(() => GameManager.Instance.CurrentRoom == target && !GameManager.Instance.InEnterDoor, 600));
+            Assert.True(EngineLoop.RunUntil(() => GameManager.Instance.CurrentRoom == hub && !GameManager.Instance.InEnterDoor, 600));
             EngineLoop.Run(30);
             Assert.True(companion.gameObject.activeInHierarchy);
-            Assert.True(target.RoomCollider.bounds.Contains(new Vector3(companion.transform.position.x, companion.transform.position.y, 0f)));
+            Assert.True(hub.RoomCollider.bounds.Contains(new Vector3(companion.transform.position.x, companion.transform.position.y, 0f)));
             Assert.True(Mathf.Abs(companion.transform.position.x - m_player.transform.position.x) < 2f);
             Assert.Equal(WalkBehaviours.MoveToPlayer, companion.Stats.WalkBehaviour);
             AssertNoExceptions();
