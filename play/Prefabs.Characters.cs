@@ -121,15 +121,7 @@ namespace LuckyTower.Play
                 Kit.Set(stats, "m_standardWeapon", WeaponPrefab("Claws", (1 << Layers.Player) | (1 << CharacterLayers.NPCs)));
                 Kit.Set(monster, "m_character", LocaDatabase.Characters.Monster);
                 monster.gameObject.AddComponent<AttractModeDisable>();   // a room's enemy is not shown in attract mode
-                // The ragdoll that CharacterAction.Die lets fall when the monster dies: the limp body comes on in place
-                // of the animated one, and the corpse is flung (DeathKnockBack).
-                Ragdoll ragdoll = KitArt.Child("Ragdoll", monster.transform).gameObject.AddComponent<Ragdoll>();
-                ragdoll.m_character = monster;
-                GameObject limpBody = KitArt.SpriteChild("RagdollBody", ragdoll.transform, new Vector2(0.6f, 1.6f), new Vector3(0f, 0.8f, 0f)).gameObject;
-                limpBody.SetActive(false);
-                ragdoll.objetsToTurnOn = new[] { limpBody };
-                ragdoll.objectsToTurnOff = new[] { monster.Components.Body.gameObject };
-                Kit.Set(monster.Components.Animator, "m_ragdoll", ragdoll);
+                CharacterRagdoll(monster);
                 s_monster = monster;
                 return monster;
             }
@@ -149,6 +141,12 @@ namespace LuckyTower.Play
                 Kit.Set(stats, "m_combatStyle", CombatStyles.Aggressive);
                 Kit.Set(stats, "m_standardWeapon", WeaponPrefab("CompanionFist", 1 << CharacterLayers.Enemy));
                 Kit.Set(companion, "m_character", LocaDatabase.Characters.Hubert);
+                // What it wears without armour (NPC puts it on; its ragdoll reads it), and the ragdoll it falls as.
+                ArmorItem nude = Kit.Asset<ArmorItem>("NudeArmor");
+                Kit.Set(nude, "m_armorType", ArmorItem.ArmorTypes.Nude);
+                Kit.Set(stats, "m_nudeArmorItem", nude);
+                Ragdoll ragdoll = CharacterRagdoll(companion);
+                ragdoll.legsNude = ragdoll.legsClothed = ragdoll.underpants = new GameObject[0];   // the leg parts it switches by the armour: none in blank art
                 // What the player talks to: a trigger around the companion (CompanionDialogueTrigger sizes it once it is freed).
                 GameObject talkObject = KitArt.Child("DialogueTrigger", companion.transform).gameObject;
                 var talkArea = talkObject.AddComponent<BoxCollider2D>();
@@ -168,6 +166,22 @@ namespace LuckyTower.Play
                 s_companion = companion;
                 return companion;
             }
+        }
+
+        /// <summary>
+        /// The ragdoll that CharacterAction.Die lets fall when the character dies: the limp body comes on in place of the
+        /// animated one, and the corpse is flung (DeathKnockBack).
+        /// </summary>
+        static Ragdoll CharacterRagdoll(Character character)
+        {
+            Ragdoll ragdoll = KitArt.Child("Ragdoll", character.transform).gameObject.AddComponent<Ragdoll>();
+            ragdoll.m_character = character;
+            GameObject limpBody = KitArt.SpriteChild("RagdollBody", ragdoll.transform, new Vector2(0.6f, 1.6f), new Vector3(0f, 0.8f, 0f)).gameObject;
+            limpBody.SetActive(false);
+            ragdoll.objetsToTurnOn = new[] { limpBody };
+            ragdoll.objectsToTurnOff = new[] { character.Components.Body.gameObject };
+            Kit.Set(character.Components.Animator, "m_ragdoll", ragdoll);
+            return ragdoll;
         }
 
         /// <summary>A held weapon: what lies within its length in front of the holder on the target layers gets hit.</summary>
