@@ -58,7 +58,7 @@ namespace LuckyTower.Play
             LevelElement element = Element("CompanionCage", false);
             KitArt.Child("CompanionSpawnSpot", element.transform, new Vector3(0.5f, 0.05f, 0f)).gameObject.AddComponent<CompanionSpawnSpot>();
             Transform t = KitArt.Child("Lever", element.transform, new Vector3(-2f, 0f, 0f));
-            t.gameObject.layer = CharacterLayers.Enemy;   // where the player's fist strikes
+            t.gameObject.layer = DamagablesLayer;   // where the player's fist strikes
             var box = t.gameObject.AddComponent<BoxCollider2D>();
             box.isTrigger = true;
             box.size = new Vector2(0.6f, 1.2f);
@@ -121,15 +121,7 @@ namespace LuckyTower.Play
                 Kit.Set(stats, "m_standardWeapon", WeaponPrefab("Claws", (1 << Layers.Player) | (1 << CharacterLayers.NPCs)));
                 Kit.Set(monster, "m_character", LocaDatabase.Characters.Monster);
                 monster.gameObject.AddComponent<AttractModeDisable>();   // a room's enemy is not shown in attract mode
-                // The ragdoll that CharacterAction.Die lets fall when the monster dies: the limp body comes on in place
-                // of the animated one, and the corpse is flung (DeathKnockBack).
-                Ragdoll ragdoll = KitArt.Child("Ragdoll", monster.transform).gameObject.AddComponent<Ragdoll>();
-                ragdoll.m_character = monster;
-                GameObject limpBody = KitArt.SpriteChild("RagdollBody", ragdoll.transform, new Vector2(0.6f, 1.6f), new Vector3(0f, 0.8f, 0f)).gameObject;
-                limpBody.SetActive(false);
-                ragdoll.objetsToTurnOn = new[] { limpBody };
-                ragdoll.objectsToTurnOff = new[] { monster.Components.Body.gameObject };
-                Kit.Set(monster.Components.Animator, "m_ragdoll", ragdoll);
+                CharacterRagdoll(monster);
                 // What it carries (CharacterComponents.loot): a bone and a respawn bottle, shaken out of its corpse one
                 // at a time by looting (LootCommand).
                 DropItem loot = monster.gameObject.AddComponent<DropItem>();
@@ -156,6 +148,12 @@ namespace LuckyTower.Play
                 Kit.Set(stats, "m_combatStyle", CombatStyles.Aggressive);
                 Kit.Set(stats, "m_standardWeapon", WeaponPrefab("CompanionFist", 1 << CharacterLayers.Enemy));
                 Kit.Set(companion, "m_character", LocaDatabase.Characters.Hubert);
+                // What it wears without armour (NPC puts it on; its ragdoll reads it), and the ragdoll it falls as.
+                ArmorItem nude = Kit.Asset<ArmorItem>("NudeArmor");
+                Kit.Set(nude, "m_armorType", ArmorItem.ArmorTypes.Nude);
+                Kit.Set(stats, "m_nudeArmorItem", nude);
+                Ragdoll ragdoll = CharacterRagdoll(companion);
+                ragdoll.legsNude = ragdoll.legsClothed = ragdoll.underpants = new GameObject[0];   // the leg parts it switches by the armour: none in blank art
                 // What the player talks to: a trigger around the companion (CompanionDialogueTrigger sizes it once it is freed).
                 GameObject talkObject = KitArt.Child("DialogueTrigger", companion.transform).gameObject;
                 var talkArea = talkObject.AddComponent<BoxCollider2D>();
@@ -175,6 +173,22 @@ namespace LuckyTower.Play
                 s_companion = companion;
                 return companion;
             }
+        }
+
+        /// <summary>
+        /// The ragdoll that CharacterAction.Die lets fall when the character dies: the limp body comes on in place of the
+        /// animated one, and the corpse is flung (DeathKnockBack).
+        /// </summary>
+        static Ragdoll CharacterRagdoll(Character character)
+        {
+            Ragdoll ragdoll = KitArt.Child("Ragdoll", character.transform).gameObject.AddComponent<Ragdoll>();
+            ragdoll.m_character = character;
+            GameObject limpBody = KitArt.SpriteChild("RagdollBody", ragdoll.transform, new Vector2(0.6f, 1.6f), new Vector3(0f, 0.8f, 0f)).gameObject;
+            limpBody.SetActive(false);
+            ragdoll.objetsToTurnOn = new[] { limpBody };
+            ragdoll.objectsToTurnOff = new[] { character.Components.Body.gameObject };
+            Kit.Set(character.Components.Animator, "m_ragdoll", ragdoll);
+            return ragdoll;
         }
 
         /// <summary>A held weapon: what lies within its length in front of the holder on the target layers gets hit.</summary>
@@ -344,6 +358,9 @@ namespace LuckyTower.Play
         {
             parts.ColorReplacer = parts.AnimatorObject.AddComponent<ReplaceColor>();
             Kit.Set(parts.ColorReplacer, "m_randomizeMaterial", false);
+            // The renderers of what the hands hold, which SetMaterialForItems gives the held item's material.
+            Kit.Set(parts.ColorReplacer, "leftItem", KitArt.SpriteChild("LeftItem", parts.AnimatorObject.transform, Vector2.zero));
+            Kit.Set(parts.ColorReplacer, "rightItem", KitArt.SpriteChild("RightItem", parts.AnimatorObject.transform, Vector2.zero));
             return parts.ColorReplacer;
         }
 
