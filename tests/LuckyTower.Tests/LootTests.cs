@@ -39,12 +39,13 @@ namespace LuckyTower.Tests
         {
             m_player.transform.position = new Vector3(-6f, 0.1f, m_player.transform.position.z);
             RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player stands on the left");
+            Type("hold MoveRight 10");   // the run's move hint is done before the fight's hints take over
             Enemy monster = Monster(0.9f);
             var input = Rewired.ReInput.players.GetPlayer(0);
             for (int i = 0; i < 4 && !monster.Stats.Dead; i++)
             {
                 input.Hold(RewiredConsts.InputActions.MoveRight);
-                EngineLoop.RunUntil(() => monster.transform.position.x - m_player.transform.position.x < 1f, 300);
+                EngineLoop.RunUntil(() => monster.transform.position.x - m_player.transform.position.x < 1.5f, 300);
                 input.Release(RewiredConsts.InputActions.MoveRight);
                 Type("Attack");
                 Type("wait 30");
