@@ -30,7 +30,8 @@ namespace LuckyTower.Play
         /// spawns only once it is done (the move hint first, then the jump hint). Priority: a hint shows only over a
         /// lower one. EnterDoor and EnterAlcove are the rooms' own (not spawned; play's rooms hold none yet), and no
         /// waypoint raises ThrowAtLever yet. None freezes the game yet: HintManager's freeze needs the UberFogSystem
-        /// and CameraManager's vignette occluders, which play's MasterScene does not hold.
+        /// and CameraManager's vignette occluders, which play's MasterScene does not hold. The headroom hint waits for the
+        /// head rooms (its events are VonWanstHeadManager's, which MasterScene does not hold yet).
         /// </summary>
         static void AddHints(HintCollection collection)
         {
@@ -64,7 +65,6 @@ namespace LuckyTower.Play
             EquipCoinFloorHint equipCoinFloor = HintPrefab<EquipCoinFloorHint>("EquipCoinFloorHint", new Vector2(0f, 1.5f), 4);
             EquipToothHint equipTooth = HintPrefab<EquipToothHint>("EquipToothHint", new Vector2(0f, 2.5f), 8);
             EquipToothFloorHint equipToothFloor = HintPrefab<EquipToothFloorHint>("EquipToothFloorHint", new Vector2(0f, 1.5f), 4);
-            HeadroomHint headroom = HintPrefab<HeadroomHint>("HeadroomHint", new Vector2(0f, 2.5f), 7);
             EnterDoorHint enterDoor = HintPrefab<EnterDoorHint>("EnterDoorHint", new Vector2(0f, 3f), 2);
             Kit.Set(enterDoor, "m_dontInitialize", true);
             EnterAlcoveHint enterAlcove = HintPrefab<EnterAlcoveHint>("EnterAlcoveHint", new Vector2(0f, 3f), 3);
@@ -82,7 +82,7 @@ namespace LuckyTower.Play
             Kit.Set(equipGoldSack, "m_triggerBefore", new List<HintObject> { equipCoinFloor });
             foreach (HintObject h in new HintObject[] { jump, attack, grab, fullHand, drop, swap, throwHint, throwAtLever, hitLever, drinkPotion, throwPotion,
                 loot, lootCoin, openChest, stair, talk, unequip, equipArmor, equipArmorFloor, equipGoldSack, equipGoldSackFloor, equipCoinFloor,
-                equipTooth, equipToothFloor, headroom, enterDoor, enterAlcove })
+                equipTooth, equipToothFloor, enterDoor, enterAlcove })
             {
                 object entry = new Hint();
                 Kit.Set(entry, "m_hint", h);

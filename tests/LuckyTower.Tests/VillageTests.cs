@@ -188,7 +188,7 @@ namespace LuckyTower.Tests
             // What the game's code throws on this way in play's tower as it stands: entering Dungeon 2's exit room builds
             // Dungeon 3, which play's tower has no configuration for until the whole tower comes in; and the player's
             // OnDestroy handler (GameManager.Initialize) reads GameManager.Instance after the GameManager went with MasterScene.
-            Assert.Equal(2, m_exceptions.Count);
+            Assert.True(m_exceptions.Count == 2, string.Join("\n", m_exceptions));
             Assert.Contains("CreateNextSegmentRoutine", m_exceptions[0]);
             Assert.Contains("Player.OnDestroy", m_exceptions[1]);
         }
