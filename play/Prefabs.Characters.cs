@@ -57,20 +57,7 @@ namespace LuckyTower.Play
         {
             LevelElement element = Element("CompanionCage", false);
             KitArt.Child("CompanionSpawnSpot", element.transform, new Vector3(0.5f, 0.05f, 0f)).gameObject.AddComponent<CompanionSpawnSpot>();
-            Transform t = KitArt.Child("Lever", element.transform, new Vector3(-2f, 0f, 0f));
-            t.gameObject.layer = DamagablesLayer;   // where the player's fist strikes
-            var box = t.gameObject.AddComponent<BoxCollider2D>();
-            box.isTrigger = true;
-            box.size = new Vector2(0.6f, 1.2f);
-            box.offset = new Vector2(0f, 0.6f);
-            Lever lever = t.gameObject.AddComponent<Lever>();   // and its Animator and Damagable
-            lever.TriggerOnce = true;
-            Kit.Set(t.GetComponent<Damagable>(), "_health", 1);
-            Kit.Set(t.GetComponent<Damagable>(), "m_camShake", false);
-            t.GetComponent<Animator>().runtimeAnimatorController = Controller("Lever", "leverDown", "leverUp");
-            lever.m_triggerTrueEvent = new UnityEngine.Events.UnityEvent();
-            lever.m_triggerFalseEvent = new UnityEngine.Events.UnityEvent();
-            KitArt.SpriteChild("LeverArt", t, new Vector2(0.3f, 1.2f), new Vector3(0f, 0.6f, 0f));
+            LeverObject(element.transform, new Vector3(-2f, 0f, 0f)).TriggerOnce = true;
             return element;
         }
 

@@ -104,17 +104,7 @@ namespace LuckyTower.Play
         static LevelElement HubGateElement()
         {
             LevelElement element = Element("HubGate", false);
-            Transform t = KitArt.Child("Lever", element.transform, new Vector3(-1f, 0f, 0f));
-            t.gameObject.tag = "Lever";
-            var box = t.gameObject.AddComponent<BoxCollider2D>();
-            box.isTrigger = true;
-            box.size = new Vector2(0.6f, 1.2f);
-            box.offset = new Vector2(0f, 0.6f);
-            Lever lever = t.gameObject.AddComponent<Lever>();   // and its Animator and Damagable
-            Kit.Set(t.GetComponent<Damagable>(), "_health", 1);
-            t.GetComponent<Animator>().runtimeAnimatorController = Controller("Lever", "leverDown", "leverUp");
-            lever.m_triggerTrueEvent = new UnityEngine.Events.UnityEvent();
-            lever.m_triggerFalseEvent = new UnityEngine.Events.UnityEvent();
+            LeverObject(element.transform, new Vector3(-1f, 0f, 0f));
             KitArt.Child("FloorSign", element.transform, new Vector3(1f, 2f, 0f)).gameObject.AddComponent<Decoration>();
             return element;
         }

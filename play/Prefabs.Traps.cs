@@ -135,7 +135,14 @@ namespace LuckyTower.Play
         {
             LevelElement element = TrapElement("LeverPuzzle", SpecialElement.RequiresReceiver);
             element.RequiredReceivers = new List<LevelElement> { gate };
-            Transform t = KitArt.Child("Lever", element.transform, new Vector3(0f, 0f, 0f));
+            LeverObject(element.transform, Vector3.zero);
+            return element;
+        }
+
+        /// <summary>A lever: hit (its Damagable dies) it toggles its events.</summary>
+        static Lever LeverObject(Transform parent, Vector3 localPosition)
+        {
+            Transform t = KitArt.Child("Lever", parent, localPosition);
             t.gameObject.tag = "Lever";   // what HitLeverHint looks for among the weapon's targets
             t.gameObject.layer = DamagablesLayer;   // where the player's fist strikes
             var box = t.gameObject.AddComponent<BoxCollider2D>();
@@ -149,7 +156,7 @@ namespace LuckyTower.Play
             lever.m_triggerTrueEvent = new UnityEvent();
             lever.m_triggerFalseEvent = new UnityEvent();
             KitArt.SpriteChild("LeverArt", t, new Vector2(0.3f, 1.2f), new Vector3(0f, 0.6f, 0f));
-            return element;
+            return lever;
         }
 
         /// <summary>A weighted step on a floor: enough weight on it triggers, and the generator links it to a gate after it.</summary>

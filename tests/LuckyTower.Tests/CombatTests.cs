@@ -24,15 +24,6 @@ namespace LuckyTower.Tests
             CombatManager.RemoveAllCompanions();
         }
 
-        /// <summary>The segment's monster spawned at the offset from the player, in the player's room (as MonsterSpawnSpot does).</summary>
-        Enemy Monster(float offsetX)
-        {
-            Character prefab = GameManager.Instance.EnemyLibrary.GetMonsterBySegment(SegmentManager.TowerSegment.DungeonOne);
-            var monster = (Enemy)Object.Instantiate(prefab, m_player.transform.position + new Vector3(offsetX, 0f, 0f), Quaternion.identity, GameManager.Instance.CurrentRoom.transform);
-            EngineLoop.Run(2);
-            return monster;
-        }
-
         /// <summary>The player walks up to the character (MoveRight) and attacks it (Attack) as it comes within his reach
         /// (a monster in the fight comes at him: his blow lands before its own).</summary>
         void WalkUpAndAttack(Character target)

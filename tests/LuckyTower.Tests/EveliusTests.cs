@@ -30,16 +30,6 @@ namespace LuckyTower.Tests
 
         static EveliusSettings Settings => SegmentManager.Instance.DungeonConfigurations[0].EveliusSettings;
 
-        /// <summary>Stands at the door and goes through it (Up) into the room behind it.</summary>
-        void GoThrough(Door door)
-        {
-            Room target = door.TargetRoom;
-            m_player.transform.position = door.transform.position + Vector3.up * 0.5f;
-            EngineLoop.Run(20);
-            Type("Up");
-            RunUntil(() => GameManager.Instance.CurrentRoom == target && !GameManager.Instance.InEnterDoor, 600, "through the door into " + target.name);
-        }
-
         /// <summary>
         /// MasterScene; the player goes through Dungeon 1's exit room, down its gap into Dungeon 2 and through the exit
         /// room of its first floor into the hub of the second (m_room), where the generator put Evelius. Her debug
@@ -49,14 +39,7 @@ namespace LuckyTower.Tests
         {
             LoadMasterScene();
             Kit.Set(Settings.DebugSettings, "m_giveItem", false);
-            List<SegmentManager.SegmentRooms> segments = SegmentManager.Instance.SegmentList;
-            GoThrough(segments[1].StartRoom.ExitDoors.Find(d => d.TargetRoom == segments[1].ExitRoom));
-            m_player.transform.position = segments[1].ExitRoom.EndElement.GetComponentInChildren<StartNewSegmentTrigger>().transform.position + Vector3.up * 4f;
-            RunUntil(() => GameManager.Instance.CurrentRoom == segments[2].StartRoom && !GameManager.Instance.InEnterDoor, 600, "the player falls into Dungeon 2");
-            LetThePlayerLand(120);
-            Door exitRoomDoor = segments[2].StartRoom.ExitDoors.Find(d => d.TargetRoom.RoomType.HasFlag(RoomType.Exit));
-            GoThrough(exitRoomDoor);
-            GoThrough(exitRoomDoor.TargetRoom.ExitDoors[0]);
+            WalkIntoDungeonTwosSecondHub();
             LetThePlayerLand(120);
             m_room = GameManager.Instance.CurrentRoom;
             Assert.Equal(RoomType.HUB, m_room.RoomType);

@@ -22,15 +22,6 @@ namespace LuckyTower.Tests
             CombatManager.RemoveAllCompanions();
         }
 
-        /// <summary>The segment's monster spawned at the offset from the player, in the player's room (as MonsterSpawnSpot does).</summary>
-        Enemy Monster(float offsetX)
-        {
-            Character prefab = GameManager.Instance.EnemyLibrary.GetMonsterBySegment(SegmentManager.TowerSegment.DungeonOne);
-            var monster = (Enemy)Object.Instantiate(prefab, m_player.transform.position + new Vector3(offsetX, 0f, 0f), Quaternion.identity, GameManager.Instance.CurrentRoom.transform);
-            EngineLoop.Run(2);
-            return monster;
-        }
-
         /// <summary>
         /// The player, placed on the hub's left (the hits knock the monster along the floor, not off it), walks up to the
         /// monster and attacks it until it dies, walks up to its corpse and picks it up (PickUp).

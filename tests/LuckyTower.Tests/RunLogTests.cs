@@ -30,14 +30,7 @@ namespace LuckyTower.Tests
         {
             LoadMasterScene();
             int runsLogged = ReadLog().Count;
-            TrapGap gap = Generated<TrapGap>();
-            Room room = EnterRoomOf(gap);
-
-            string move = StandBefore(room, gap.transform.position.x, 2.5f);
-            var input = Rewired.ReInput.players.GetPlayer(0);
-            input.Hold(move == "MoveLeft" ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight);
-            RunUntil(() => m_player.Stats.Dead, 240, "the hero falls into the gap and dies");
-            input.Release(move == "MoveLeft" ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight);
+            WalkIntoTheGap(out Room room);
             GameObject gameOver = (GameObject)Kit.Get(UIManager.Instance, "m_GameOverScreen");
             RunUntil(() => gameOver.activeSelf, 300, "the game over screen");
 

@@ -7,6 +7,7 @@ using System.Linq;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Play;
 using LuckyTower.RoomGeneration;
+using LuckyTower.Traps;
 using LuckyTower.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -128,6 +129,15 @@ namespace LuckyTower.Tests
             EngineLoop.Run(20);
         }
 
+        /// <summary>The segment's monster spawned at the offset from the player, in the player's room (as MonsterSpawnSpot does).</summary>
+        protected Enemy Monster(float offsetX)
+        {
+            Character prefab = GameManager.Instance.EnemyLibrary.GetMonsterBySegment(SegmentManager.TowerSegment.DungeonOne);
+            var monster = (Enemy)Object.Instantiate(prefab, m_player.transform.position + new Vector3(offsetX, 0f, 0f), Quaternion.identity, GameManager.Instance.CurrentRoom.transform);
+            EngineLoop.Run(2);
+            return monster;
+        }
+
         /// <summary>The generated instance of T (the first in the tower's rooms, active or not).</summary>
         protected static T Generated<T>() where T : Component
         {
@@ -148,17 +158,48 @@ namespace LuckyTower.Tests
             return EnterRoomBehind(GameManager.Instance.SegmentStartHub.ExitDoors.First(d => d.TargetRoom == room));
         }
 
-        /// <summary>The player goes through the start hub's door (Up) into the room behind it.</summary>
+        /// <summary>The player stands at the door and goes through it (Up) into the room behind it.</summary>
         protected Room EnterRoomBehind(Door door)
         {
             Room room = door.TargetRoom;
-            m_player.transform.position = new Vector3(door.transform.position.x, 0.1f, m_player.transform.position.z);
+            m_player.transform.position = door.transform.position + Vector3.up * 0.1f;
             RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player stands at the door");
             EngineLoop.Run(10);
             Type("Up");
             RunUntil(() => GameManager.Instance.CurrentRoom == room && !GameManager.Instance.InEnterDoor && m_player.Stats.InputAllowed, 600, "the player enters " + room.name);
             EngineLoop.Run(10);
             return room;
+        }
+
+        /// <summary>The player goes into the room of the tower's first gap and walks into it until he dies.</summary>
+        protected TrapGap WalkIntoTheGap(out Room room)
+        {
+            TrapGap gap = Generated<TrapGap>();
+            room = EnterRoomOf(gap);
+            string move = StandBefore(room, gap.transform.position.x, 2.5f);
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            int action = move == "MoveLeft" ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight;
+            input.Hold(action);
+            RunUntil(() => m_player.Stats.Dead, 240, "the hero falls into the gap and dies");
+            input.Release(action);
+            return gap;
+        }
+
+        /// <summary>
+        /// Through Dungeon 1's exit room (it builds Dungeon 2), down its gap into Dungeon 2's hub, and through the exit
+        /// room of its first floor into the hub of the second.
+        /// </summary>
+        protected void WalkIntoDungeonTwosSecondHub()
+        {
+            List<SegmentManager.SegmentRooms> segments = SegmentManager.Instance.SegmentList;
+            EnterRoomBehind(segments[1].StartRoom.ExitDoors.Find(d => d.TargetRoom == segments[1].ExitRoom));
+            RunUntil(() => segments[2].Created, 10, "Dungeon 2 is built");
+            m_player.transform.position = segments[1].ExitRoom.EndElement.GetComponentInChildren<StartNewSegmentTrigger>().transform.position + Vector3.up * 4f;
+            RunUntil(() => GameManager.Instance.CurrentRoom == segments[2].StartRoom && !GameManager.Instance.InEnterDoor, 600, "the player falls into Dungeon 2");
+            LetThePlayerLand(120);
+            Door exitRoomDoor = segments[2].StartRoom.ExitDoors.Find(d => d.TargetRoom.RoomType.HasFlag(RoomType.Exit));
+            EnterRoomBehind(exitRoomDoor);
+            EnterRoomBehind(exitRoomDoor.TargetRoom.ExitDoors[0]);
         }
 
         /// <summary>Puts the player on the floor a few units before x (on the room entrance's side) and returns the move action towards x.</summary>

@@ -39,13 +39,7 @@ namespace LuckyTower.Tests
         [Fact]
         public void TheGapInTheFloorCatchesTheUnarmouredHero()
         {
-            TrapGap gap = Generated<TrapGap>();
-            Room room = EnterRoomOf(gap);
-
-            string move = StandBefore(room, gap.transform.position.x, 2.5f);
-            var input = Rewired.ReInput.players.GetPlayer(0);
-            input.Hold(move == "MoveLeft" ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight);
-            RunUntil(() => m_player.Stats.Dead, 240, "the hero falls into the gap and dies");
+            TrapGap gap = WalkIntoTheGap(out Room room);
             Assert.Same(m_player, gap.GetComponent<DamageOnTouch>().LastCharacterHit);
             Assert.True(m_player.transform.position.y < room.LevelElements[0].transform.position.y - 0.5f);
             AssertNoExceptions();

@@ -147,16 +147,6 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
-        /// <summary>Stands at the door and goes through it (Up) into the room behind it.</summary>
-        void GoThrough(Door door)
-        {
-            Room target = door.TargetRoom;
-            m_player.transform.position = door.transform.position + Vector3.up * 0.5f;
-            EngineLoop.Run(20);
-            Type("Up");
-            RunUntil(() => GameManager.Instance.CurrentRoom == target && !GameManager.Instance.InEnterDoor, 600, "through the door into " + target.name);
-        }
-
         [Fact]
         public void InTheDemoTheLastDungeonsExitDoorPlaysTheEndFilmAndThenReturnsToTheMainMenu()
         {
@@ -165,19 +155,10 @@ namespace LuckyTower.Tests
             finally { Scenes.Demo = false; }
             List<SegmentManager.SegmentRooms> segments = SegmentManager.Instance.SegmentList;
 
-            // Through Dungeon 1's exit room (it builds Dungeon 2) and down its gap into Dungeon 2.
-            GoThrough(segments[1].StartRoom.ExitDoors.Find(d => d.TargetRoom == segments[1].ExitRoom));
-            RunUntil(() => segments[2].Created, 10, "Dungeon 2 is built");
-            m_player.transform.position = segments[1].ExitRoom.EndElement.GetComponentInChildren<StartNewSegmentTrigger>().transform.position + Vector3.up * 4f;
-            RunUntil(() => GameManager.Instance.CurrentRoom == segments[2].StartRoom && !GameManager.Instance.InEnterDoor, 600, "the player falls into Dungeon 2");
-            LetThePlayerLand(120);
-
-            // Dungeon 2, the last: through its first floor's exit room and the second floor's hub into the segment's
-            // exit room, which ends in the demo's exit door.
-            Door exitRoomDoor = segments[2].StartRoom.ExitDoors.Find(d => d.TargetRoom.RoomType.HasFlag(RoomType.Exit));
-            GoThrough(exitRoomDoor);
-            GoThrough(exitRoomDoor.TargetRoom.ExitDoors[0]);
-            GoThrough(GameManager.Instance.CurrentRoom.ExitDoors.Find(d => d.TargetRoom == segments[2].ExitRoom));
+            // Into Dungeon 2, the last, and from its second floor's hub into the segment's exit room, which ends in the
+            // demo's exit door.
+            WalkIntoDungeonTwosSecondHub();
+            EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors.Find(d => d.TargetRoom == segments[2].ExitRoom));
             Door exit = segments[2].ExitRoom.EndElement.GetComponentInChildren<Door>();
             Assert.Equal(VillageManager.LoadScene.YouDidIt, exit.LoadSceneName);
             m_player.transform.position = exit.transform.position + Vector3.up * 0.5f;   // past the room's content
