@@ -93,7 +93,7 @@ namespace LuckyTower.Tests
             Assert.True(GameManager.Instance.Blood);
             Assert.True(GameManager.Instance.AttractMode);
             // What is meant only for the played game (the monsters) hides itself in attract mode when its room is entered.
-            EnterRoomBehind(GameManager.Instance.SegmentStartHub.ExitDoors.First(d => d.TargetRoom.GetComponentInChildren<Enemy>(true) != null));
+            EnterRoomBehind(DoorToRoomWith<Enemy>());
             var monsters = Object.FindObjectsOfType<Enemy>(true).Where(e => e.GetComponentInParent<Room>(true) == GameManager.Instance.CurrentRoom).ToList();
             Assert.NotEmpty(monsters);
             Assert.All(monsters, monster => Assert.False(monster.gameObject.activeSelf));

@@ -151,6 +151,13 @@ namespace LuckyTower.Tests
             return RoomGenerator.Instance.m_rooms.First(r => r.LevelElements.Any(e => e.GetComponentsInChildren<Transform>(true).Contains(c.transform)));
         }
 
+        /// <summary>The hub's door into a room that holds a T (not the segment's exit room: its first entry builds the next segment).</summary>
+        protected static Door DoorToRoomWith<T>() where T : Component
+        {
+            Room exitRoom = SegmentManager.Instance.SegmentList[1].ExitRoom;
+            return GameManager.Instance.SegmentStartHub.ExitDoors.First(d => d.TargetRoom != exitRoom && d.TargetRoom.GetComponentInChildren<T>(true) != null);
+        }
+
         /// <summary>The player goes through the hub door that leads to the trap's room (Up at the door).</summary>
         protected Room EnterRoomOf(Component trap)
         {

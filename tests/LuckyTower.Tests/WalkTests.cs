@@ -25,13 +25,6 @@ namespace LuckyTower.Tests
             return room.GetComponentsInChildren<T>().OrderBy(c => Mathf.Abs(c.transform.position.x - entrance)).First();
         }
 
-        /// <summary>The hub's door into a room that holds a T (not the segment's exit room: its first entry builds the next segment).</summary>
-        static Door DoorToRoomWith<T>() where T : Component
-        {
-            Room exitRoom = SegmentManager.Instance.SegmentList[1].ExitRoom;
-            return GameManager.Instance.SegmentStartHub.ExitDoors.First(d => d.TargetRoom != exitRoom && d.TargetRoom.GetComponentInChildren<T>(true) != null);
-        }
-
         [Fact]
         public void TheWallBehindTheEntranceStopsThePlayerOnTheFloor()
         {

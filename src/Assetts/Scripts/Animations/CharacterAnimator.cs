@@ -302,7 +302,7 @@ namespace LuckyTower
             Weapon held = m_character.Stats.CurrentWeapon;
             if (held.TryGetComponent(out Items.GoldSack sack)) sack.Loot();
             else if (held.TryGetComponent(out CorpseGraphicsHandler corpse)) corpse.Loot(m_character);
-            else if (held.GetComponentInChildren<DropItem>() != null) held.GetComponentInChildren<DropItem>().DropLoot();
+            else held.GetComponentInChildren<DropItem>()?.DropLoot();
         }
 
         /// <summary>The end of the death animation: a player with a respawn bottle comes back (CharacterAction.SetRespawnEvents).</summary>
