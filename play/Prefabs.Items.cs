@@ -19,7 +19,7 @@ namespace LuckyTower.Play
                 PickupItem coin = GoldCoinPrefab(), stick = PlainItem("Stick", 1);
                 var items = new List<PickupItem>
                 {
-                    stick, PlainItem("Bone", 2), PlainItem("Key", 1).gameObject.AddComponent<TreasureKey>().GetComponent<PickupItem>(),
+                    stick, Valued(PlainItem("Bone", 2), 3), PlainItem("Key", 1).gameObject.AddComponent<TreasureKey>().GetComponent<PickupItem>(),
                     coin, GoldSackPrefab(coin.gameObject), ArmourPrefab("PeasantArmor", 2), HelmetPrefab("PeasantCap", 1),
                     FoodPrefab("Apple", NutritiousSpecialItem.NutritiousItemStatus.Nutritious, Status.Fast),
                     PotionPrefab("FastPotion", Status.Fast), ShieldPrefab("Shield", 2),
@@ -49,15 +49,21 @@ namespace LuckyTower.Play
             prefab.AddComponent<Animator>();
             PickupItem item = prefab.AddComponent<PickupItem>();
             Kit.Set(item, "m_rigidbody", body);
-            Kit.Set(item, "m_renderer", KitArt.SpriteChild("Sprite", prefab.transform, new Vector2(0.6f, 0.6f), new Vector3(0f, 0.3f, 0f)));
+            SpriteRenderer sprite = KitArt.SpriteChild("Sprite", prefab.transform, new Vector2(0.6f, 0.6f), new Vector3(0f, 0.3f, 0f));
+            sprite.sharedMaterial = new Material(Shader.Find("Sprites/Default")) { name = "Sprite-Unlit-Default" };   // the sprites' default material
+            Kit.Set(item, "m_renderer", sprite);
             Kit.Set(item, "m_collider", collider);
             Kit.Set(item, "m_gravityCollider", collider);
+            Kit.Set(item, "m_impactFxTarget", KitArt.Child("ImpactFx", prefab.transform));   // at its bottom, where it meets the floor
             Kit.Set(item, "m_audioSource", prefab.AddComponent<AudioSource>());
             Kit.Set(item, "m_itemName", name);
             item.Weight = weight;
             prefab.AddComponent<Weapon>();
             return item;
         }
+
+        /// <summary>The item's worth in gold (what the pawnshop pays for it).</summary>
+        static PickupItem Valued(PickupItem item, int gold) { item.GoldValue = gold; return item; }
 
         /// <summary>An item's special behaviour, on its child "Special".</summary>
         static T Special<T>(PickupItem item) where T : SpecialItem

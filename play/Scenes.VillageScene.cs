@@ -5,6 +5,7 @@
 // the background, the blocked door prefab and the pawnshop's base stock. The tavern keeper, the monster cave, the
 // banker and the mayor (the save helpers of their rooms) stand in their rooms.
 using System.Collections.Generic;
+using LuckyTower.Evelius;
 using LuckyTower.Items;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Village;
@@ -138,6 +139,59 @@ namespace LuckyTower.Play
             Kit.Set(mayor, "m_citizenText", KitArt.Child("CitizenText", mayorObject.transform).gameObject.AddComponent<TMPro.TextMeshPro>());
             Kit.Set(mayor, "m_dialogueOptions", new DialoguePriorityOptions());
             Kit.Set(mayor, "m_audioComponents", Prefabs.NpcVoice(mayorObject.transform));
+            Kit.Set(mayor, "m_animator", mayorObject.AddComponent<Animator>());
+
+            // The pawnshop (Pawnshop with its animation-event relay Pawnshopevents): the shopkeeper behind his counter, his
+            // greeting reaching over the whole shop; the sell side before him (where the player stands to sell), the
+            // board on the counter that takes the items laid on it, and where he puts the reward down. His take-items clip
+            // takes them (TakeItems) and pays (GiveMoney).
+            Transform shopInside = (Transform)Kit.Get(rooms["Pawnshop"], "m_levelElementParent");
+            GameObject keeperObject = KitArt.Child("Pawnshop", shopInside, new Vector3(7f, 0f, 0f)).gameObject;
+            var greeting = keeperObject.AddComponent<BoxCollider2D>();
+            greeting.isTrigger = true;
+            greeting.size = new Vector2(20f, 3f);
+            greeting.offset = new Vector2(-7f, 1.5f);
+            Pawnshop pawnshop = keeperObject.AddComponent<Pawnshop>();
+            Kit.Set(pawnshop, "m_room", rooms["Pawnshop"]);
+            Kit.Set(pawnshop, "m_dialogueOptions", new DialoguePriorityOptions());
+            Kit.Set(pawnshop, "m_audioComponents", Prefabs.NpcVoice(keeperObject.transform));
+            var shopClips = new RuntimeAnimatorController { name = "PawnshopController", defaultState = "idle" };
+            shopClips.AddClip(new AnimationClip { name = "idle", isLooping = true });
+            var takeItems = new AnimationClip { name = "pawn_take_items", length = 1f };
+            takeItems.AddEvent(new AnimationEvent { time = 0.4f, functionName = "TakeItems" });
+            takeItems.AddEvent(new AnimationEvent { time = 0.8f, functionName = "GiveMoney" });
+            shopClips.AddClip(takeItems);
+            shopClips.AddParameter("TakeItems", AnimatorControllerParameterType.Trigger);
+            shopClips.AddTransition("TakeItems", "pawn_take_items");
+            shopClips.AddExitTransition("pawn_take_items", "idle");
+            Animator shopAnimator = KitArt.Child("Keeper", keeperObject.transform).gameObject.AddComponent<Animator>();
+            shopAnimator.runtimeAnimatorController = shopClips;
+            Kit.Set(shopAnimator.gameObject.AddComponent<Pawnshopevents>(), "m_pawnshop", pawnshop);
+            Kit.Set(pawnshop, "m_animator", shopAnimator);
+            Kit.Set(pawnshop, "m_buySignAnimator", KitArt.Child("BuySign", shopInside, new Vector3(8f, 3f, 0f)).gameObject.AddComponent<Animator>());
+            Kit.Set(pawnshop, "m_sellSignAnimator", KitArt.Child("SellSign", shopInside, new Vector3(4f, 3f, 0f)).gameObject.AddComponent<Animator>());
+            Kit.Set(pawnshop, "m_price", KitArt.Child("Price", shopInside, new Vector3(4f, 2f, 0f)).gameObject.AddComponent<TMPro.TextMeshPro>());
+            GameObject sellSide = KitArt.Child("SellArea", shopInside, new Vector3(3.5f, 1.5f, 0f)).gameObject;
+            var sellBox = sellSide.AddComponent<BoxCollider2D>();
+            sellBox.isTrigger = true;
+            sellBox.size = new Vector2(3f, 3f);
+            TriggerTagEvents sellArea = sellSide.AddComponent<TriggerTagEvents>();
+            sellArea.Tags.Add("Player");
+            Kit.Set(pawnshop, "m_sellAreaTrigger", sellArea);
+            GameObject board = KitArt.Child("SellBoard", shopInside, new Vector3(5.5f, 0f, 0f)).gameObject;
+            var boardBox = board.AddComponent<BoxCollider2D>();
+            boardBox.isTrigger = true;
+            boardBox.size = new Vector2(1.5f, 2f);
+            boardBox.offset = new Vector2(0f, 1f);
+            EveliusDropArea dropArea = board.AddComponent<EveliusDropArea>();
+            Kit.Set(dropArea, "m_dropLayerMask", (LayerMask)(1 << Prefabs.Layers.Items));
+            Kit.Set(pawnshop, "m_itemSellDropArea", dropArea);
+            Kit.Set(pawnshop, "m_sellItemHolder", KitArt.Child("SellItemHolder", board.transform));
+            GoldSack rewardSack = GameManager.Instance.ItemLibrary.GetItem("GoldSack01").GetComponent<GoldSack>();
+            Kit.Set(pawnshop, "m_rewardSack", rewardSack);
+            Kit.Set(pawnshop, "m_bigSack", rewardSack);
+            Kit.Set(pawnshop, "m_rewardCoin", GameManager.Instance.ItemLibrary.GetItem("GoldCoin"));
+            Kit.Set(pawnshop, "m_rewardPos", KitArt.Child("RewardPos", shopInside, new Vector3(4f, 1f, 0f)));
 
             GameObject blocked;
             using (EngineLoop.BuildingAssets())
@@ -232,6 +286,10 @@ namespace LuckyTower.Play
         public static DropToPosition CoinPile(string name, Transform parent, Vector3 localPosition)
         {
             Transform spot = KitArt.Child(name, parent, localPosition);
+            var front = spot.gameObject.AddComponent<BoxCollider2D>();   // where the player stands to drop his coins onto it
+            front.isTrigger = true;
+            front.size = new Vector2(6f, 3f);
+            front.offset = new Vector2(-3f, 1f);
             DropToPosition drop = spot.gameObject.AddComponent<DropToPosition>();
             GameObject coin = KitArt.SpriteChild("GoldCoin", spot, new Vector2(0.5f, 0.5f)).gameObject;
             coin.tag = "Coin";
@@ -249,7 +307,8 @@ namespace LuckyTower.Play
             Kit.Set(item, "m_itemName", "GoldCoin");
             item.GoldValue = 1;
             coin.AddComponent<Weapon>();   // every item can be swung (the pickup indicator reads its Weapon)
-            coin.AddComponent<CoinSpecialItem>();
+            coin.AddComponent<BoxCollider2D>().isTrigger = true;   // the coins landing on it join it
+            coin.AddComponent<CoinSpecialItem>().TargetMask = 1 << Layers.Items;
             drop.ItemPosition = spot;
             return drop;
         }

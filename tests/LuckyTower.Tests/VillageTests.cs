@@ -18,10 +18,12 @@ namespace LuckyTower.Tests
         {
         }
 
-        /// <summary>VillageScene loaded from the profile's saved village (after the change), the player standing.</summary>
-        Player EnterVillage(System.Action<VillageData> change = null)
+        /// <summary>VillageScene loaded from the profile's saved village (after the change), the player standing (with what
+        /// he brought from the tower, if given).</summary>
+        Player EnterVillage(System.Action<VillageData> change = null, PlayerInventory brought = null)
         {
             PlayerPrefs.SetInt("deletedata", 1);   // not the first launch: the saves below stay
+            if (brought != null) DataManager.Instance.GameData.Inventory = brought;
             DataManager.Instance.GameData.Save();
             var data = new VillageData();
             change?.Invoke(data);
@@ -119,6 +121,41 @@ namespace LuckyTower.Tests
             RunUntil(() => window.State == TalkState.House && window.IsVisible, 600, "the banker takes the no and offers again");
             Assert.Equal(5, pile.CurrentValue);
             Assert.Equal(1, FileReadWrite.ReadBinaryFile<VillageData>(FilePaths.VillageData).HouseLevel);
+            AssertNoExceptions();
+        }
+
+        // play's item library numbers its items from 1 in the order it lists them
+        const int c_boneID = 2;
+
+        [Fact]
+        public void ThePawnshopBuysTheItemThrownOnHisBoardAndPaysInASack()
+        {
+            Player player = EnterVillage(brought: new PlayerInventory { MainData = new ItemData { ID = c_boneID } });
+            PickupItem bone = player.Stats.WeaponItem;
+            Assert.Equal("Bone", bone.ItemName);
+            Room shop = EnterHouse(player, "Pawnshop");
+            Pawnshop keeper = shop.GetComponentInChildren<Pawnshop>();
+            var greeting = keeper.GetComponent<BoxCollider2D>();
+            RunUntil(() => greeting.size.x == 6f && !keeper.DialogueOptions.Talking, 900, "the pawnbroker greets the player");
+
+            // On the sell side before his counter, the bone thrown onto his board: he names the price and asks.
+            player.transform.position = GameObject.Find("SellArea").transform.position + new Vector3(0.8f, -1.5f, 0f);
+            EngineLoop.Run(20);
+            Type("Throw");
+            InteractionWindow window = player.Components.InteractionWindow;
+            RunUntil(() => window.State == TalkState.ThumbsUp && window.IsVisible, 900, "he names the price and asks");
+            Assert.Equal("3", ((TMPro.TMP_Text)Kit.Get(keeper, "m_price")).text);
+            Assert.Equal(GameObject.Find("SellBoard").transform.position.y, bone.transform.position.y, 1);   // it lies on the board
+
+            Type("hold SecondOption 3");   // deal: he takes the bone and puts a sack with the price down
+            GoldSack reward = null;
+            RunUntil(() => (reward = shop.GetComponentInChildren<GoldSack>()) != null, 900, "he pays in a sack");
+            Assert.True(bone == null);
+            EngineLoop.Run(60);
+            Assert.Equal(0, player.Stats.CurrentGoldCount());
+            Type("Use");   // the sack onto the back
+            RunUntil(() => player.Stats.CurrentGoldSack == reward, 60, "the player wears the sack");
+            Assert.Equal(3, player.Stats.CurrentGoldCount());
             AssertNoExceptions();
         }
 
