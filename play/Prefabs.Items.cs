@@ -79,6 +79,9 @@ namespace LuckyTower.Play
             PickupItem coin = ItemPrefab("GoldCoin", 1);
             coin.gameObject.tag = "Coin";
             coin.GoldValue = 1;
+            // It falls as the game's throws to a spot expect (CheckVelocityToPosition aims with 1.75 times the speed for
+            // Physics' gravity of 9.81, which lands on the spot under 1.75² of that).
+            coin.GetComponent<Rigidbody2D>().gravityScale = 1.75f * 1.75f;
             Special<CoinSpecialItem>(coin);
             return coin;
         }

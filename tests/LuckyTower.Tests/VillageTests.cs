@@ -18,12 +18,10 @@ namespace LuckyTower.Tests
         {
         }
 
-        /// <summary>VillageScene loaded from the profile's saved village (after the change), the player standing (with what
-        /// he brought from the tower, if given).</summary>
-        Player EnterVillage(System.Action<VillageData> change = null, PlayerInventory brought = null)
+        /// <summary>VillageScene loaded from the profile's saved village (after the change), the player standing.</summary>
+        Player EnterVillage(System.Action<VillageData> change = null)
         {
             PlayerPrefs.SetInt("deletedata", 1);   // not the first launch: the saves below stay
-            if (brought != null) DataManager.Instance.GameData.Inventory = brought;
             DataManager.Instance.GameData.Save();
             var data = new VillageData();
             change?.Invoke(data);
@@ -124,15 +122,28 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
-        // play's item library numbers its items from 1 in the order it lists them
-        const int c_boneID = 2;
+        /// <summary>The village with the item kept in the hut (by its door, where the player wakes) and the saved village
+        /// changed; the player takes the item and goes out of the hut.</summary>
+        PickupItem TakeFromTheHut(out Player player, ItemData kept, System.Action<VillageData> change)
+        {
+            kept.Position = new Vector3(-6.5f, 160.5f, 0f);
+            kept.Rotation = Quaternion.identity;
+            kept.Scale = Vector3.one;
+            player = EnterVillage(data => { data.HouseLevel = 1; data.PlayerItems.Add(kept); change(data); });
+            PickupItem item = VillageManager.Instance.SpawnHutRoom.GetComponentInChildren<PickupItem>();
+            Player taker = player;
+            Type("PickUp");
+            RunUntil(() => taker.Stats.WeaponItem == item, 60, "the player takes the " + kept.Name);
+            EngineLoop.Run(30);
+            Type("Up");
+            RunUntil(() => GameManager.Instance.CurrentRoom == VillageManager.Instance.Overworld && !GameManager.Instance.InEnterDoor, 400, "out of the hut");
+            return item;
+        }
 
         [Fact]
         public void ThePawnshopBuysTheItemThrownOnHisBoardAndPaysInASack()
         {
-            Player player = EnterVillage(brought: new PlayerInventory { MainData = new ItemData { ID = c_boneID } });
-            PickupItem bone = player.Stats.WeaponItem;
-            Assert.Equal("Bone", bone.ItemName);
+            PickupItem bone = TakeFromTheHut(out Player player, new ItemData { Name = "Bone" }, data => { });
             Room shop = EnterHouse(player, "Pawnshop");
             Pawnshop keeper = shop.GetComponentInChildren<Pawnshop>();
             var greeting = keeper.GetComponent<BoxCollider2D>();
@@ -156,6 +167,39 @@ namespace LuckyTower.Tests
             Type("Use");   // the sack onto the back
             RunUntil(() => player.Stats.CurrentGoldSack == reward, 60, "the player wears the sack");
             Assert.Equal(3, player.Stats.CurrentGoldCount());
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheLastCoinsOfTheHundredOnTheMayorsPileMakeThePlayerACitizen()
+        {
+            // 80 gold paid on earlier visits; a full sack kept in the hut.
+            GoldSack sack = TakeFromTheHut(out Player player, new ItemData { Name = "GoldSack01", Value = 20 },
+                data => { data.FirstMayor = true; data.CoinsMayor = 80; }).GetComponent<GoldSack>();
+            Assert.Equal(20, sack.CurrentGold);
+            EnterHouse(player, "CityHall");
+            CoinSpecialItem pile = GameObject.Find("MayorCoins").GetComponentInChildren<CoinSpecialItem>();
+            Assert.Equal(80, pile.CurrentValue);
+            Mayor mayor = Object.FindObjectOfType<Mayor>();
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            input.Hold(RewiredConsts.InputActions.MoveRight);
+            RunUntil(() => mayor.DialogueOptions.Talking, 600, "the mayor speaks to the stranger");
+            input.Release(RewiredConsts.InputActions.MoveRight);
+            RunUntil(() => !mayor.DialogueOptions.Talking, 600, "the mayor has told the price of citizenship");
+
+            // Three quick swings shake two coins out of the sack; they fly onto the pile behind him.
+            for (int gold = 18; gold >= 0; gold -= 2)
+            {
+                Type("Attack");
+                Type("Attack");
+                Type("Attack");
+                RunUntil(() => sack.CurrentGold == gold, 120, "the sack gives coins down to " + gold);
+                EngineLoop.Run(40);
+            }
+            RunUntil(() => DataManager.Instance.VillageData.Citizen, 300, "the hundredth coin lands on the pile");
+            Assert.Equal(100, pile.CurrentValue);
+            Assert.Equal(0, sack.CurrentGold);
+            Assert.True(FileReadWrite.ReadBinaryFile<VillageData>(FilePaths.VillageData).Citizen);
             AssertNoExceptions();
         }
 
