@@ -1,8 +1,9 @@
 // The start: does Unity's part. It registers a method per scene that creates the scene's objects from the game's
 // own classes (see Scenes), loads the splash scene, runs the frame loop at a fixed 60 frames a second and reads
 // typed commands on standard input: a Rewired action name presses it for one frame, `hold ACTION N` holds it for
-// N frames, `wait N` runs N frames, `quit` ends (a press or hold is followed by one frame with the action let go).
-// After each command it prints one state line.
+// N frames, `key KEY...` presses keys by their KeyCode names together for one frame (Unity's legacy Input),
+// `type TEXT` types a line of text into the focused input field, `wait N` runs N frames, `quit` ends (a press or hold
+// is followed by one frame with the action or keys let go). After each command it prints one state line.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -90,6 +91,20 @@ namespace LuckyTower.Play
             int count = words.Length > 1 && int.TryParse(words[words.Length - 1], out int n) ? Math.Max(n, 0) : 1;
             if (verb == "quit") return -1;
             if (verb == "wait") return count;
+            if (verb == "key" && words.Length > 1)
+            {
+                for (int i = 1; i < words.Length; i++)
+                    if (!Enum.TryParse(words[i], true, out KeyCode key)) { Console.WriteLine("unknown key: " + words[i] + " (a KeyCode name)"); return 0; }
+                for (int i = 1; i < words.Length; i++) Input.PressKey(Enum.Parse<KeyCode>(words[i], true));
+                return 2;
+            }
+            if (verb == "type")
+            {
+                foreach (TMPro.TMP_InputField field in UnityEngine.Object.FindObjectsOfType<TMPro.TMP_InputField>())
+                    if (field.isFocused) { field.text += line.Trim().Substring(verb.Length).Trim(); return 1; }
+                Console.WriteLine("no input field has the focus");
+                return 0;
+            }
             Rewired.Player input = Rewired.ReInput.players.GetPlayer(0);
             if (verb == "hold" && words.Length > 1)
             {
@@ -109,7 +124,7 @@ namespace LuckyTower.Play
         {
             foreach (var field in typeof(RewiredConsts.InputActions).GetFields())
                 if (string.Equals(field.Name, name, StringComparison.OrdinalIgnoreCase)) return (int)field.GetValue(null);
-            Console.WriteLine("unknown command: " + name + " (an action of RewiredConsts.InputActions, hold ACTION N, wait N or quit)");
+            Console.WriteLine("unknown command: " + name + " (an action of RewiredConsts.InputActions, hold ACTION N, key KEY..., type TEXT, wait N or quit)");
             return -1;
         }
     }

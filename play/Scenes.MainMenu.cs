@@ -361,6 +361,8 @@ namespace LuckyTower.Play
             GameObject console = KitArt.Child("CheatConsole", root.transform).gameObject;
             var cheatConsole = console.AddComponent<CheatConsoleBehaviour>();
             cheatConsole.InputField = KitArt.Child("InputField", console.transform).gameObject.AddComponent<TMP_InputField>();
+            // Its commands, as the scene's list holds the cheat assets: `restart [same|SEED|menu]`, `reset health|armor|input|all`.
+            Kit.Set(cheatConsole, "m_commands", new System.Collections.Generic.List<CheatCommand> { Kit.Asset<RestartCheat>("restart"), Kit.Asset<ResetCheatCommand>("reset") });
             console.SetActive(false);
 
             Kit.Set(ui, "m_canvasRaycaster", root.AddComponent<GraphicRaycaster>());
