@@ -200,6 +200,9 @@ namespace LuckyTower.Play
             pattern.EquipProperties = new CommandProperties { TimeHoldToActivate = -1f };
             pattern.SwapProperties = new CommandProperties { TimeHoldToActivate = -1f };
             pattern.LootProperties = new CommandProperties { TimeHoldToActivate = -1f };
+            // Talk: next to a villager (a DialogueTrigger on the NPCs layer) starts its dialogue; with companions near, talks to them.
+            pattern.CanTalk = true;
+            pattern.TalkProperties = new CommandProperties { TimeHoldToActivate = -1f };
             return pattern;
         }
     }

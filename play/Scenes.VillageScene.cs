@@ -85,6 +85,7 @@ namespace LuckyTower.Play
             // The tavern keeper and the monster cave: their rooms' save helpers.
             Transform tavernInside = (Transform)Kit.Get(rooms["Tavern"], "m_levelElementParent");
             GameObject keeper = KitArt.Child("Barkeeper", tavernInside, new Vector3(4f, 0f, 0f)).gameObject;
+            keeper.layer = Prefabs.CharacterLayers.NPCs;   // the villagers' talk areas lie on the NPC layer, where TalkCommand looks
             keeper.AddComponent<BoxCollider2D>().isTrigger = true;
             Barkeeper barkeeper = keeper.AddComponent<Barkeeper>();
             Kit.Set(barkeeper, "m_room", rooms["Tavern"]);
@@ -119,6 +120,7 @@ namespace LuckyTower.Play
             // behind them (coins dropped in front of the pile fly onto it).
             Transform bankInside = (Transform)Kit.Get(rooms["Bank"], "m_levelElementParent");
             GameObject bankerObject = KitArt.Child("Banker", bankInside, new Vector3(4f, 0f, 0f)).gameObject;
+            bankerObject.layer = Prefabs.CharacterLayers.NPCs;
             bankerObject.AddComponent<BoxCollider2D>().isTrigger = true;
             Banker banker = bankerObject.AddComponent<Banker>();
             Kit.Set(banker, "m_room", rooms["Bank"]);
@@ -130,6 +132,7 @@ namespace LuckyTower.Play
             Kit.Set(banker, "m_gateAnimator", KitArt.Child("Gate", bankInside, new Vector3(5.5f, 0f, 0f)).gameObject.AddComponent<Animator>());
             Transform hallInside = (Transform)Kit.Get(rooms["CityHall"], "m_levelElementParent");
             GameObject mayorObject = KitArt.Child("Mayor", hallInside, new Vector3(4f, 0f, 0f)).gameObject;
+            mayorObject.layer = Prefabs.CharacterLayers.NPCs;
             mayorObject.AddComponent<BoxCollider2D>().isTrigger = true;
             Mayor mayor = mayorObject.AddComponent<Mayor>();
             Kit.Set(mayor, "m_room", rooms["CityHall"]);

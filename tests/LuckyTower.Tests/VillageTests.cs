@@ -123,6 +123,29 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
+        public void TalkNextToTheBarkeeperOpensHisQuestionBeforeHeWouldAskByHimself()
+        {
+            Player player = EnterVillage();
+            EnterHouse(player, "Tavern");
+            WalkUpTo(player);
+            Barkeeper keeper = Object.FindObjectOfType<Barkeeper>();
+            player.transform.position = new Vector3(keeper.transform.position.x - 0.6f, player.transform.position.y, 0f);   // beside him, in his talk area
+            Type("hold SecondOption 3");   // talk: his first words
+            RunUntil(() => keeper.DialogueOptions.Talking, 120, "the barkeeper talks");
+            RunUntil(() => !keeper.DialogueOptions.Talking, 1200, "the barkeeper's first words end");
+            InteractionWindow window = player.Components.InteractionWindow;
+            Assert.False(window.IsOpen);
+            Assert.True(keeper.Cooldown > 0f);   // he would ask again only after his cool-down
+
+            Type("Talk");
+            Assert.True(window.IsOpen);
+            Assert.Equal(TalkState.YesNo, window.State);
+            Assert.Same(keeper, player.Components.DialogueManager.CurrentDialogueTrigger);
+            Assert.True(keeper.Cooldown > 0f);
+            AssertNoExceptions();
+        }
+
+        [Fact]
         public void TheBarkeepersDrinkEndsTheRunOnTheTavernEndScreenAndNewRunStartsTheIntro()
         {
             Player player = EnterVillage();
