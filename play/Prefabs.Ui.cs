@@ -197,6 +197,33 @@ namespace LuckyTower.Play
         }
 
         /// <summary>
+        /// The panel that asks to keep a resolution just applied (ConfirmResolutionPanel): the confirm button (selected
+        /// when the panel shows), whose label counts down the seconds left (UI loca key "main_confirm"), and the revert
+        /// button; it reverts by itself after 10 seconds.
+        /// </summary>
+        public static ConfirmResolutionPanel ConfirmResolutionPanelPrefab()
+        {
+            using (EngineLoop.BuildingAssets())
+            {
+                GameObject root = Kit.Prefab("ConfirmResolutionPanel");
+                UnityEngine.UI.Button confirm = Scenes.MenuButton("ConfirmButton", root.transform);
+                UnityEngine.UI.Button revert = Scenes.MenuButton("RevertButton", root.transform);
+                Scenes.Navigate(confirm, right: revert);
+                Scenes.Navigate(revert, left: confirm);
+                GameObject label = KitArt.Child("Text", confirm.transform).gameObject;
+                ButtonHandler handler = confirm.GetComponent<ButtonHandler>();
+                Kit.Set(handler.Settings, "m_buttonName", label.AddComponent<TMPro.TextMeshProUGUI>());
+                Kit.Set(label.AddComponent<LocalizeText>(), "m_key", "main_confirm");
+                Kit.Set(handler, "m_selectedOnEnable", true);
+                ConfirmResolutionPanel panel = root.AddComponent<ConfirmResolutionPanel>();
+                Kit.Set(panel, "m_revertTime", 10f);
+                Kit.Set(panel, "m_confirmButton", handler);
+                Kit.Set(panel, "m_revertButton", revert.GetComponent<ButtonHandler>());
+                return panel;
+            }
+        }
+
+        /// <summary>
         /// A painting on the wall that Wanst comments on (PaintingTalk, a DialogueTrigger): its trigger area on the
         /// floor in front of it; entering it opens the talk prompt, talking plays a "wanst_painting" line.
         /// </summary>

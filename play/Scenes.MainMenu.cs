@@ -1,7 +1,7 @@
 // MainMenu (build index 1): MainMenuHandler and UIManager on one canvas with the main panel (play, continue,
 // tutorial, options, quit), the profile panel (three profiles, their delete buttons, start = new game, back), the
-// tutorial question, the settings panel with the controls MainMenuHandler sets up, and the EventSystem with the UI
-// input module; the settings panel also holds the language buttons (LanguageSelector) and the play button's label
+// tutorial question, the settings panel with the controls MainMenuHandler sets up and the resolution slider
+// (ResolutionSelector, its confirm panel from Prefabs.Ui.cs), and the EventSystem with the UI input module; the settings panel also holds the language buttons (LanguageSelector) and the play button's label
 // follows the text language (LocalizeText); the frame canvas shows FrameText's first line (SetFrameTextFromFile).
 // Prefabs.PauseMenu (below) gives the game scenes' UIManager prefab its pause menu with the same options.
 // The buttons' onClick calls are what the scene file wires in the inspector (MainMenuHandler's public
@@ -94,6 +94,24 @@ namespace LuckyTower.Play
             Button settingsBack = MenuButton("SettingsBackButton", settings);
             var (nude, windowed, master) = OptionsControls(menu, settings, canvas);
 
+            // The resolution slider (ResolutionSelector with the inspector's list of resolutions), its apply button (shown
+            // once the slider moves) and the confirm panel that applying opens.
+            Transform resolutions = KitArt.Child("ResolutionSelector", settings);
+            Slider resolution = MenuSlider("ResolutionSlider", resolutions, 0, 0, 0);
+            Button applyResolution = MenuButton("ApplyButton", resolutions);
+            applyResolution.gameObject.SetActive(false);
+            var resolutionSelector = resolutions.gameObject.AddComponent<ResolutionSelector>();
+            Kit.Set(resolutionSelector, "m_mainMenuHandler", menu);
+            Kit.Set(resolutionSelector, "m_text", Label(resolution));
+            Kit.Set(resolutionSelector, "m_slider", resolution);
+            Kit.Set(resolutionSelector, "m_confirmButton", applyResolution.GetComponent<ButtonHandler>());
+            Kit.Set(resolutionSelector, "m_confirmPanel", Prefabs.ConfirmResolutionPanelPrefab());
+            Kit.Set(resolutionSelector, "m_resolutions", new System.Collections.Generic.List<ResolutionSelector.Resolution> {
+                new ResolutionSelector.Resolution(ResolutionSelector.AspectRatios.Sixteen_Nine, 1280, 720),
+                new ResolutionSelector.Resolution(ResolutionSelector.AspectRatios.Sixteen_Nine, 1920, 1080),
+                new ResolutionSelector.Resolution(ResolutionSelector.AspectRatios.Sixteen_Nine, 2560, 1440) });
+            Kit.Set(ui, "m_resolutionSelector", resolutionSelector);
+
             // Language selection: LanguageSelector with one button per text language (its ButtonHandler's image is
             // the one it colours); the play button's label follows the language (LocalizeText, UI loca key "main_play").
             Transform languages = KitArt.Child("Languages", settings);
@@ -122,8 +140,9 @@ namespace LuckyTower.Play
             Kit.Set(playLabel.AddComponent<LocalizeText>(), "m_key", "main_play");
             Navigate(settingsBack, down: nude);
             Navigate(nude, up: settingsBack, down: windowed);
-            Navigate(windowed, up: nude, down: master);
-            Navigate(master, up: windowed, down: settingsBack);
+            Navigate(windowed, up: nude, down: resolution);
+            Navigate(resolution, up: windowed, down: master);
+            Navigate(master, up: resolution, down: settingsBack);
 
             GameObject regularGraphics = KitArt.Child("RegularGraphics", canvas.transform).gameObject;
             GameObject goldenGraphics = KitArt.Child("GoldenGraphics", canvas.transform).gameObject;
@@ -151,6 +170,11 @@ namespace LuckyTower.Play
             Kit.Set(ui, "m_settingsPanel", settings.gameObject);
             foreach (string part in new[] { "m_control", "m_graphics", "m_sound", "m_other", "m_buttonPanel" })
                 Kit.Set(ui, part, KitArt.Child(part.Substring(2), settings).gameObject);
+            // The controls panel (closed: play's menu has no key rebinding yet) holds the RewiredInputHandler that UIManager
+            // asks for the last controller used.
+            GameObject controls = (GameObject)Kit.Get(ui, "m_control");
+            controls.SetActive(false);
+            Kit.Set(ui, "m_inputHandler", controls.AddComponent<RewiredInputHandler>());
             Kit.Set(ui, "m_buttonClick", buttonClick);
             Kit.Set(ui, "m_clickClips", new[] { Clip(clickClip, 1f) });
             Kit.Set(ui, "m_toggleClips", new[] { Clip(clickClip, 1f) });

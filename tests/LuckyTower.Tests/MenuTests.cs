@@ -145,6 +145,37 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
+        [Fact]
+        public void AResolutionNotConfirmedInTimeGoesBack()
+        {
+            BootToMainMenu();
+            Type("Down");     // Tutorial
+            Type("Down");     // Options
+            Type("Submit");
+            Type("Down");     // Underpants
+            Type("Down");     // Windowed
+            Type("Down");     // Resolution
+            var slider = (Slider)Kit.Get(Object.FindObjectOfType<ResolutionSelector>(), "m_slider");
+            Assert.Equal(slider.gameObject, UIManager.Instance.CurrentSelected);
+            Assert.Equal(1080, Screen.height);
+
+            Type("Right");    // the next resolution
+            Type("Submit");   // apply it
+            Assert.Equal(2560, Screen.width);
+            Assert.Equal(1440, Screen.height);
+            var panel = Object.FindObjectOfType<ConfirmResolutionPanel>();
+            Assert.NotNull(panel);
+            EngineLoop.Run(60);
+            Assert.Equal("Keep (9)", panel.GetComponentInChildren<TMP_Text>().text);
+
+            RunUntil(() => panel == null, 600, "the confirm panel closes when its time is up");
+            Assert.Equal(1920, Screen.width);
+            Assert.Equal(1080, Screen.height);
+            Assert.Equal(1f, slider.value);
+            Assert.Equal(1080, DataManager.Instance.CameraSettings.ScreenHeight);
+            AssertNoExceptions();
+        }
+
         /// <summary>MasterScene, loaded as a restart does, with the player landed and free to move.</summary>
         void LoadTheTower()
         {
