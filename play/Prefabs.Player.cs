@@ -57,6 +57,7 @@ namespace LuckyTower.Play
 
                 CharacterComponents components = SetCharacterComponents(parts);
                 Kit.Set(components, "m_detectionRange", detection);
+                Kit.Set(components, "m_hideoutLayer", (LayerMask)(1 << HideOutLayer));   // Prefabs.HideOut.cs
                 Kit.Set(components, "m_talkRange", talkRange);
                 Kit.Set(components, "m_interactionWindow", window);
                 // The mouth's two tooth holes (hidden while entering a door: CharacterAction.EnterDoorAnimation).

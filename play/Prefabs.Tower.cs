@@ -159,7 +159,7 @@ namespace LuckyTower.Play
             return HubRoom("StartHub");
         }
 
-        /// <summary>A hub room: a floor 20 units wide at y 0 with three doors.</summary>
+        /// <summary>A hub room: a floor 20 units wide at y 0 with three doors, a painting and a hideout.</summary>
         static Room HubRoom(string name)
         {
             Room hub = HubShell(name, out Transform elements);
@@ -167,6 +167,7 @@ namespace LuckyTower.Play
             DoorObject("Door2", elements, new Vector3(0f, 0f, 0f));
             DoorObject("Door3", elements, new Vector3(6f, 0f, 0f));
             Painting(elements, new Vector3(-8.5f, 0f, 0f));   // Prefabs.Ui.cs
+            HideOutObject(elements, new Vector3(8.5f, 0f, 0f));   // Prefabs.HideOut.cs
             return hub;
         }
 

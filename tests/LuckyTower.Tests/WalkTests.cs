@@ -1,6 +1,7 @@
 // Walking through the rooms of the tower that play builds in MasterScene: the walls that RoomGenerator stands at a
 // room's ends stop the player on the floor; a hit that he survives (a trap's or a monster's) stops him only until the
-// hurt animation ends (its clip event, CharacterAnimator.DeactivateDamagedBool); a killed monster falls as a ragdoll.
+// hurt animation ends (its clip event, CharacterAnimator.DeactivateDamagedBool); a killed monster falls as a ragdoll;
+// Up at the hub's hideout hides the player, Up again brings him out.
 using System.Linq;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Play;
@@ -102,6 +103,38 @@ namespace LuckyTower.Tests
             Assert.All(ragdoll.objetsToTurnOn, o => Assert.True(o.activeInHierarchy));
             Assert.All(ragdoll.objectsToTurnOff, o => Assert.False(o.activeSelf));
             Assert.Same(monster.GetComponent<PickupItem>(), ragdoll.currPickupItem);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void ThePlayerHidesInTheHubsHideoutAndComesOut()
+        {
+            HideOut hideOut = GameManager.Instance.SegmentStartHub.GetComponentInChildren<HideOut>();
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            input.Hold(RewiredConsts.InputActions.MoveRight);
+            RunUntil(() => m_player.transform.position.x >= hideOut.transform.position.x - 0.1f, 300, "the player walks to the hideout");
+            input.Release(RewiredConsts.InputActions.MoveRight);
+            EngineLoop.Run(20);
+
+            Type("Up");
+            Assert.True(hideOut.PlayerHiddenHere);
+            Assert.True(m_player.Stats.HiddenInHideout);
+            Assert.Same(hideOut, m_player.Stats.CurrentHideOut);
+            Assert.False(m_player.Components.Animator.gameObject.activeSelf);   // out of sight
+            Assert.True(m_player.Stats.IsInvulnerable);
+            Assert.True(hideOut.transform.Find("Curtain").gameObject.activeSelf);
+            Vector3 hidden = m_player.transform.position;
+            Type("hold MoveLeft 20");
+            Assert.Equal(hidden, m_player.transform.position);   // he stays in it
+
+            Type("Up");
+            Assert.False(hideOut.PlayerHiddenHere);
+            Assert.False(m_player.Stats.HiddenInHideout);
+            Assert.True(m_player.Components.Animator.gameObject.activeSelf);
+            Assert.False(m_player.Stats.IsInvulnerable);
+            Assert.False(hideOut.transform.Find("Curtain").gameObject.activeSelf);
+            Type("hold MoveLeft 30");
+            Assert.True(m_player.transform.position.x < hidden.x - 0.5f);   // he walks on
             AssertNoExceptions();
         }
     }
