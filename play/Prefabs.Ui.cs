@@ -1,6 +1,6 @@
 // Dialogue, hints and sound content of the game scenes: the hint collection that HintManager spawns from (every hint
 // kind; the waypoint at a gap that brings up the jump hint), the audio library that AudioManager draws its music from,
-// and a talking painting (PaintingTalk) for a room.
+// the panel that asks to keep a new resolution (ConfirmResolutionPanel) and a talking painting (PaintingTalk) for a room.
 using System.Collections.Generic;
 using LuckyTower.RoomGeneration;
 using LuckyTower.UI;

@@ -1,8 +1,9 @@
 // MainMenu (build index 1): MainMenuHandler and UIManager on one canvas with the main panel (play, continue,
 // tutorial, options, quit), the profile panel (three profiles, their delete buttons, start = new game, back), the
 // tutorial question, the settings panel with the controls MainMenuHandler sets up and the resolution slider
-// (ResolutionSelector, its confirm panel from Prefabs.Ui.cs), and the EventSystem with the UI input module; the settings panel also holds the language buttons (LanguageSelector) and the play button's label
-// follows the text language (LocalizeText); the frame canvas shows FrameText's first line (SetFrameTextFromFile).
+// (ResolutionSelector, its confirm panel from Prefabs.Ui.cs), and the EventSystem with the UI input module; the
+// settings panel also holds the language buttons (LanguageSelector) and the play button's label follows the text
+// language (LocalizeText); the frame canvas shows FrameText's first line (SetFrameTextFromFile).
 // Prefabs.PauseMenu (below) gives the game scenes' UIManager prefab its pause menu with the same options.
 // The buttons' onClick calls are what the scene file wires in the inspector (MainMenuHandler's public
 // handlers have no callers in the code). Everything sits under one root, so the buttons' OnDestroy still finds the
