@@ -1,6 +1,6 @@
 // Dialogue, hints and sound content of the game scenes: the hint collection that HintManager spawns from (every hint
 // kind; the waypoint at a gap that brings up the jump hint), the audio library that AudioManager draws its music from,
-// and a talking painting (PaintingTalk) for a room.
+// the panel that asks to keep a new resolution (ConfirmResolutionPanel) and a talking painting (PaintingTalk) for a room.
 using System.Collections.Generic;
 using LuckyTower.RoomGeneration;
 using LuckyTower.UI;
@@ -194,6 +194,33 @@ namespace LuckyTower.Play
         static AudioClip Music(string name)
         {
             return AudioClip.Create(name, 44100 * 60, 2, 44100, false);
+        }
+
+        /// <summary>
+        /// The panel that asks to keep a resolution just applied (ConfirmResolutionPanel): the confirm button (selected
+        /// when the panel shows), whose label counts down the seconds left (UI loca key "main_confirm"), and the revert
+        /// button; it reverts by itself after 10 seconds.
+        /// </summary>
+        public static ConfirmResolutionPanel ConfirmResolutionPanelPrefab()
+        {
+            using (EngineLoop.BuildingAssets())
+            {
+                GameObject root = Kit.Prefab("ConfirmResolutionPanel");
+                UnityEngine.UI.Button confirm = Scenes.MenuButton("ConfirmButton", root.transform);
+                UnityEngine.UI.Button revert = Scenes.MenuButton("RevertButton", root.transform);
+                Scenes.Navigate(confirm, right: revert);
+                Scenes.Navigate(revert, left: confirm);
+                GameObject label = KitArt.Child("Text", confirm.transform).gameObject;
+                ButtonHandler handler = confirm.GetComponent<ButtonHandler>();
+                Kit.Set(handler.Settings, "m_buttonName", label.AddComponent<TMPro.TextMeshProUGUI>());
+                Kit.Set(label.AddComponent<LocalizeText>(), "m_key", "main_confirm");
+                Kit.Set(handler, "m_selectedOnEnable", true);
+                ConfirmResolutionPanel panel = root.AddComponent<ConfirmResolutionPanel>();
+                Kit.Set(panel, "m_revertTime", 10f);
+                Kit.Set(panel, "m_confirmButton", handler);
+                Kit.Set(panel, "m_revertButton", revert.GetComponent<ButtonHandler>());
+                return panel;
+            }
         }
 
         /// <summary>
