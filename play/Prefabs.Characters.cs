@@ -112,7 +112,7 @@ namespace LuckyTower.Play
                 // What it carries (CharacterComponents.loot): a bone and a respawn bottle, shaken out of its corpse one
                 // at a time by looting (LootCommand).
                 DropItem loot = monster.gameObject.AddComponent<DropItem>();
-                loot.LootObjects = new List<WeightedElement<PickupItem>> { new WeightedElement<PickupItem>(PlainItem("Bone", 2)), new WeightedElement<PickupItem>(RespawnBottlePrefab()) };
+                loot.LootObjects = new List<WeightedElement<PickupItem>> { new WeightedElement<PickupItem>(PlainItem("Bone", 2, SoundMaterials.WOOD_SOLID_SMALL)), new WeightedElement<PickupItem>(RespawnBottlePrefab()) };
                 loot.NumberOfItemsDropped = 2;
                 loot.Lootable = true;
                 Kit.Set(monster.Components, "loot", loot);
@@ -213,6 +213,7 @@ namespace LuckyTower.Play
             Kit.Set(item, "m_gravityCollider", parts.Collider);
             Kit.Set(item, "m_renderer", parts.BodyRenderer);
             Kit.Set(item, "m_sortingGroup", parts.SortingGroup);
+            item.SoundMaterial = SoundMaterials.BODIES;
             Weapon carried = root.AddComponent<Weapon>();   // carried, the character is a living weapon
             carried.IsAlive = true;
 

@@ -221,6 +221,7 @@ namespace LuckyTower.Play
             Kit.Set(pickup, "m_renderer", bodyRenderer);
             Kit.Set(pickup, "m_gravityCollider", gravity);
             Kit.Set(pickup, "m_itemName", "EveliusHunter");
+            pickup.SoundMaterial = SoundMaterials.BODIES;
             pickup.EnablePickup = false;
 
             // Its shield: what the player's hits take down.

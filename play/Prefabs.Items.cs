@@ -16,45 +16,55 @@ namespace LuckyTower.Play
         {
             using (EngineLoop.BuildingAssets())
             {
-                PickupItem coin = GoldCoinPrefab(), stick = PlainItem("Stick", 1);
+                PickupItem coin = GoldCoinPrefab(), stick = PlainItem("Stick", 1, SoundMaterials.WOOD_SOLID_SMALL);
                 var items = new List<PickupItem>
                 {
-                    stick, PlainItem("Bone", 2), PlainItem("Key", 1).gameObject.AddComponent<TreasureKey>().GetComponent<PickupItem>(),
+                    stick, PlainItem("Bone", 2, SoundMaterials.WOOD_SOLID_SMALL), PlainItem("Key", 1, SoundMaterials.METAL_SOLID_SMALL).gameObject.AddComponent<TreasureKey>().GetComponent<PickupItem>(),
                     coin, GoldSackPrefab(coin.gameObject), ArmourPrefab("PeasantArmor", 2), HelmetPrefab("PeasantCap", 1),
                     FoodPrefab("Apple", NutritiousSpecialItem.NutritiousItemStatus.Nutritious, Status.Fast),
                     PotionPrefab("FastPotion", Status.Fast), ShieldPrefab("Shield", 2),
-                    PlainItem("Cup", (int)PickupItem.WeightSteps.Light), PlainItem("Anvil", (int)PickupItem.WeightSteps.Heavy),
+                    PlainItem("Cup", (int)PickupItem.WeightSteps.Light, SoundMaterials.METAL_HOLLOW_SMALL),
+                    PlainItem("Anvil", (int)PickupItem.WeightSteps.Heavy, SoundMaterials.METAL_SOLID_BIG),
                     RespawnBottlePrefab(),
                 };
                 for (int i = 0; i < items.Count; i++) items[i].ItemID = i + 1;   // each prefab its own ID (0 is "no item" to the saves), as the prefabs hold it
                 ItemLibrary library = Kit.Asset<ItemLibrary>("ItemLibrary");
                 Kit.Set(library, "m_items", items);
+                // The clips AudioManager loads for the items' materials, by the names the shipped SoundMaterialCombinations lists: blank.
+                foreach (string clip in FileReadWrite.ReadBinaryFile<SoundShit>(FilePaths.SoundMaterialLibrary).FileNames)
+                    UnityEngine.AddressableAssets.Addressables.Register(clip, AudioClip.Create(clip, 4410, 1, 44100, false));
                 return library;
             }
         }
 
         /// <summary>
         /// An item prefab: a PickupItem that is also a Weapon (every item can be swung; DropItem reads its ItemWeapon),
-        /// with its body, collider, sprite, Animator and sound source, named and weighted.
+        /// with its body (bouncing off the floors it falls on), its collider (off while held, and after the hand lets go
+        /// until something turns it on) and the gravity collider it lies on the floors with, sprite, Animator and sound
+        /// source, named, weighted and of the sound material that AudioManager plays when it drops, hits or breaks.
         /// </summary>
-        static PickupItem ItemPrefab(string name, int weight)
+        static PickupItem ItemPrefab(string name, int weight, SoundMaterials material)
         {
             GameObject prefab = Kit.Prefab(name);
             prefab.layer = Layers.Items;
             var body = prefab.AddComponent<Rigidbody2D>();
             body.freezeRotation = true;
-            var collider = prefab.AddComponent<BoxCollider2D>();
-            collider.size = new Vector2(0.6f, 0.6f);
-            collider.offset = new Vector2(0f, 0.3f);
+            body.sharedMaterial = new PhysicsMaterial2D("ItemBounce") { bounciness = 0.4f };
+            BoxCollider2D collider = prefab.AddComponent<BoxCollider2D>(), gravity = prefab.AddComponent<BoxCollider2D>();
+            collider.size = gravity.size = new Vector2(0.6f, 0.6f);
+            collider.offset = gravity.offset = new Vector2(0f, 0.3f);
+            collider.isTrigger = true;
             prefab.AddComponent<Animator>();
             PickupItem item = prefab.AddComponent<PickupItem>();
             Kit.Set(item, "m_rigidbody", body);
             Kit.Set(item, "m_renderer", KitArt.SpriteChild("Sprite", prefab.transform, new Vector2(0.6f, 0.6f), new Vector3(0f, 0.3f, 0f)));
             Kit.Set(item, "m_collider", collider);
-            Kit.Set(item, "m_gravityCollider", collider);
+            Kit.Set(item, "m_gravityCollider", gravity);
             Kit.Set(item, "m_audioSource", prefab.AddComponent<AudioSource>());
+            Kit.Set(item, "m_groundMask", (LayerMask)((1 << Layers.Ground) | (1 << Layers.OneWayPlatforms)));
             Kit.Set(item, "m_itemName", name);
             item.Weight = weight;
+            item.SoundMaterial = material;
             prefab.AddComponent<Weapon>();
             return item;
         }
@@ -65,12 +75,12 @@ namespace LuckyTower.Play
             return KitArt.Child("Special", item.transform).gameObject.AddComponent<T>();
         }
 
-        static PickupItem PlainItem(string name, int weight) { return ItemPrefab(name, weight); }
+        static PickupItem PlainItem(string name, int weight, SoundMaterials material) { return ItemPrefab(name, weight, material); }
 
         /// <summary>A coin: tagged "Coin" (what sacks and the pickup range look for), worth one gold.</summary>
         static PickupItem GoldCoinPrefab()
         {
-            PickupItem coin = ItemPrefab("GoldCoin", 1);
+            PickupItem coin = ItemPrefab("GoldCoin", 1, SoundMaterials.METAL_SOLID_SMALL);
             coin.gameObject.tag = "Coin";
             coin.GoldValue = 1;
             Special<CoinSpecialItem>(coin);
@@ -80,7 +90,7 @@ namespace LuckyTower.Play
         /// <summary>A gold sack: a weapon whose weight and damage grow with its gold; it can be worn on the back.</summary>
         static PickupItem GoldSackPrefab(GameObject coin)
         {
-            PickupItem sackItem = ItemPrefab("GoldSack01", 1);
+            PickupItem sackItem = ItemPrefab("GoldSack01", 1, SoundMaterials.CLOTH);   // empty; GoldSack adds GOLDSACK while it holds gold
             GoldSack sack = sackItem.gameObject.AddComponent<GoldSack>();
             Kit.Set(sack, "m_animator", sackItem.GetComponent<Animator>());
             Kit.Set(sack, "m_sackWeapon", sackItem.GetComponent<Weapon>());
@@ -95,7 +105,7 @@ namespace LuckyTower.Play
         /// <summary>Body armour that takes armorValue hits.</summary>
         static PickupItem ArmourPrefab(string name, int armorValue)
         {
-            PickupItem item = ItemPrefab(name, 2);
+            PickupItem item = ItemPrefab(name, 2, SoundMaterials.CLOTH);
             Armor armor = item.gameObject.AddComponent<Armor>();
             armor.ArmorItem = Kit.Asset<ArmorItem>(name + "Item");
             armor.ArmorItem.armorValue = armorValue;
@@ -106,7 +116,7 @@ namespace LuckyTower.Play
         /// <summary>A helmet that takes armorValue hits.</summary>
         static PickupItem HelmetPrefab(string name, int armorValue)
         {
-            PickupItem item = ItemPrefab(name, 1);
+            PickupItem item = ItemPrefab(name, 1, SoundMaterials.CLOTH);
             Helmet helmet = item.gameObject.AddComponent<Helmet>();
             helmet.HelmetItem = Kit.Asset<HelmetItem>(name + "Item");
             helmet.HelmetItem.armorValue = armorValue;
@@ -117,7 +127,7 @@ namespace LuckyTower.Play
         /// <summary>A shield: in the hand it takes the hits from the front, startValue of them, then breaks.</summary>
         static PickupItem ShieldPrefab(string name, int startValue)
         {
-            PickupItem item = ItemPrefab(name, 2);
+            PickupItem item = ItemPrefab(name, 2, SoundMaterials.WOOD_SOLID_SMALL);
             ShieldSpecialItem shield = Special<ShieldSpecialItem>(item);
             shield.StartValue = startValue;
             Kit.Set(shield, "m_damageSteps", new[] { KitArt.Blank });
@@ -129,7 +139,7 @@ namespace LuckyTower.Play
         /// <summary>Food: eaten with Use; nutritious food heals poison and may give a status.</summary>
         static PickupItem FoodPrefab(string name, NutritiousSpecialItem.NutritiousItemStatus kind, Status statusOnEat)
         {
-            PickupItem item = ItemPrefab(name, 1);
+            PickupItem item = ItemPrefab(name, 1, SoundMaterials.VEG_SOLID);
             NutritiousSpecialItem food = Special<NutritiousSpecialItem>(item);
             Kit.Set(food, "m_statusOnItem", kind);
             Kit.Set(food, "m_statusOnEat", statusOnEat);
@@ -141,10 +151,10 @@ namespace LuckyTower.Play
         /// <summary>A potion: drunk with Use (its status on the drinker), broken when thrown (its status around).</summary>
         static PickupItem PotionPrefab(string name, Status status)
         {
-            PickupItem bottle = ItemPrefab("EmptyBottle", 1);
+            PickupItem bottle = ItemPrefab("EmptyBottle", 1, SoundMaterials.METAL_HOLLOW_SMALL);
             bottle.gameObject.AddComponent<BreakFromFall>();
 
-            PickupItem item = ItemPrefab(name, 1);
+            PickupItem item = ItemPrefab(name, 1, SoundMaterials.METAL_HOLLOW_SMALL);
             item.gameObject.AddComponent<BreakFromFall>();
             PuzzlePotion potion = item.gameObject.AddComponent<PuzzlePotion>();
             potion.PotionStatusEffect = status;
@@ -157,15 +167,14 @@ namespace LuckyTower.Play
         /// <summary>The respawn bottle: while it stands in the tower (or is held), a dead player comes back at it.</summary>
         static PickupItem RespawnBottlePrefab()
         {
-            PickupItem item = ItemPrefab("RespawnBottle", 1);
+            PickupItem item = ItemPrefab("RespawnBottle", 1, SoundMaterials.METAL_HOLLOW_SMALL);
             Special<RespawnBottleSpecialItem>(item);
             // It notices the floor it lands on (PickupItem's ground event, which makes it stand): a trigger reaching
-            // a little below its body, and the floors' layers.
+            // a little below its body.
             var feet = item.gameObject.AddComponent<BoxCollider2D>();
             feet.isTrigger = true;
             feet.size = new Vector2(0.6f, 0.65f);
             feet.offset = new Vector2(0f, 0.275f);
-            Kit.Set(item, "m_groundMask", (LayerMask)((1 << Layers.Ground) | (1 << Layers.OneWayPlatforms)));
             return item;
         }
     }

@@ -46,9 +46,21 @@ namespace LuckyTower.Play
                 Kit.Set(manager, "m_lootLog", LootLogPrefab());
                 Kit.Set(manager, "m_hintManager", HintManagerPrefab());
                 Kit.Set(manager, "m_headManager", Kit.Prefab("VonWanstHeadManager").AddComponent<RoomGeneration.VonWanstHeadManager>());
-                // The FX manager with its item impact FX (eating, hits; no particle art here).
+                // The FX manager with its item impact FX (eating, hits; no particle art here) and three short puffs for
+                // items landing on a floor (an item plays its drop sound when one of them is free).
                 GameObject fx = Kit.Prefab("FXManager");
                 fx.AddComponent<ItemImpactFX>();
+                var drops = new ParticleSystem[3];
+                for (int i = 0; i < drops.Length; i++)
+                {
+                    drops[i] = KitArt.Child("ItemDropFX", fx.transform).gameObject.AddComponent<ParticleSystem>();
+                    drops[i].playOnAwake = false;
+                    ParticleSystem.MainModule main = drops[i].main;
+                    main.loop = false;
+                    main.duration = 0.2f;
+                    main.startLifetime = 0.3f;
+                }
+                Kit.Set(fx.AddComponent<ItemDropFX>(), "m_itemDropFX", drops);
                 Kit.Set(manager, "m_fxManager", fx.AddComponent<FXManager>());
 
                 Kit.Set(manager, "m_itemLibrary", ItemLibraryAsset());   // Prefabs.Items.cs

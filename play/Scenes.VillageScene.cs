@@ -247,6 +247,7 @@ namespace LuckyTower.Play
             Kit.Set(item, "m_animator", coin.AddComponent<Animator>());
             Kit.Set(item, "m_audioSource", coin.AddComponent<AudioSource>());
             Kit.Set(item, "m_itemName", "GoldCoin");
+            item.SoundMaterial = SoundMaterials.METAL_SOLID_SMALL;
             item.GoldValue = 1;
             coin.AddComponent<Weapon>();   // every item can be swung (the pickup indicator reads its Weapon)
             coin.AddComponent<CoinSpecialItem>();

@@ -68,7 +68,7 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
-        public void ThrowSendsTheHeldItemFlyingForward()
+        public void ThrowSendsTheHeldItemFlyingForwardToLandWithItsMaterialsSound()
         {
             PickupItem stick = PickUp("Stick");
             float start = stick.transform.position.x, forward = Mathf.Sign(m_player.transform.localScale.x);
@@ -77,6 +77,10 @@ namespace LuckyTower.Tests
             EngineLoop.Run(30);
             Assert.True((stick.transform.position.x - start) * forward > 1f, "the stick flew " + (stick.transform.position.x - start));
             Assert.Same(GameManager.Instance.CurrentRoom.transform, stick.transform.parent);
+            // It lands on the floor with its material's drop sound, a clip the shipped SoundMaterialCombinations names.
+            RunUntil(() => stick.AudioSource.OneShots.Count > 0, 60, "the stick lands with a sound");
+            Assert.Equal(SoundMaterials.WOOD_SOLID_SMALL, stick.SoundMaterial);
+            Assert.StartsWith("wood-solid-small_drop_", stick.AudioSource.OneShots[0].name);
             AssertNoExceptions();
         }
 

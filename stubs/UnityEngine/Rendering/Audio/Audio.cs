@@ -85,9 +85,12 @@ namespace UnityEngine
         public void Stop() { m_playing = false; m_paused = false; m_startPos = 0f; }
         public void Pause() { if (m_playing && !m_paused) { m_pausedPos = Elapsed; m_paused = true; } }
         public void UnPause() { if (m_paused) { m_paused = false; m_startPos = m_pausedPos; m_startClock = Clock; } }
-        /// <summary>One-shots do not change isPlaying or the clip (as in Unity): nothing to keep here.</summary>
+        /// <summary>One-shots do not change isPlaying or the clip (as in Unity); the source keeps which clips it played.</summary>
         public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { m_oneShots.Add(clip); }
+        [NonSerialized] readonly List<AudioClip> m_oneShots = new List<AudioClip>();
+        /// <summary>Stand-in: the clips played as one-shots, oldest first (what a listener would have heard).</summary>
+        public IReadOnlyList<AudioClip> OneShots => m_oneShots;
     }
 }
 

@@ -203,6 +203,7 @@ public MinMaxCurve size = 1f;
             readonly ParticleSystem m_ps; internal MainModule(ParticleSystem ps) { m_ps = ps; }
             Settings S => m_ps.m_s;
             public float duration { get => S.duration; set => S.duration = value; }
+            public bool loop { get => S.loop; set => S.loop = value; }
             public MinMaxCurve startLifetime { get => S.startLifetime; set => S.startLifetime = value; }
             public float startLifetimeMultiplier { get => S.startLifetimeMultiplier; set => S.startLifetimeMultiplier = value; }
             public MinMaxGradient startColor { get => S.startColor; set => S.startColor = value; }
