@@ -127,7 +127,7 @@ namespace LuckyTower.Tests
             input.Release(RewiredConsts.InputActions.Down);
             RunUntil(() => player.Stats.CurrentWeaponType == WeaponType.None, 60, "the player lets go of the stick");
             EngineLoop.Run(5);
-            Assert.Null(HintManager.Instance.CurrentHint);
+            Assert.IsType<GrabHint>(HintManager.Instance.CurrentHint);   // the stick lies at his feet, not yet grabbed under the grab hint
             Assert.DoesNotContain("DropHint", File.ReadAllText(FilePaths.IngameClues));
             Assert.Single(Object.FindObjectsOfType<SwapHint>());
             AssertNoExceptions();
