@@ -39,9 +39,9 @@ namespace LuckyTower.Play
 
         /// <summary>
         /// An item prefab: a PickupItem that is also a Weapon (every item can be swung; DropItem reads its ItemWeapon),
-        /// with its body (bouncing off the floors it falls on), its collider (off while held, and after the hand lets go
-        /// until something turns it on) and the gravity collider it lies on the floors with, sprite, Animator and sound
-        /// source, named, weighted and of the sound material that AudioManager plays when it drops, hits or breaks.
+        /// with its body (bouncing off the floors it falls on), its trigger collider (off while held) and the solid gravity
+        /// collider it lies on the floors with, sprite, Animator and sound source, named, weighted and of the sound
+        /// material that AudioManager plays when it drops, hits or breaks.
         /// </summary>
         static PickupItem ItemPrefab(string name, int weight, SoundMaterials material)
         {
