@@ -93,9 +93,10 @@ namespace LuckyTower.Play
             if (verb == "wait") return count;
             if (verb == "key" && words.Length > 1)
             {
+                var keys = new KeyCode[words.Length - 1];
                 for (int i = 1; i < words.Length; i++)
-                    if (!Enum.TryParse(words[i], true, out KeyCode key)) { Console.WriteLine("unknown key: " + words[i] + " (a KeyCode name)"); return 0; }
-                for (int i = 1; i < words.Length; i++) Input.PressKey(Enum.Parse<KeyCode>(words[i], true));
+                    if (!Enum.TryParse(words[i], true, out keys[i - 1])) { Console.WriteLine("unknown key: " + words[i] + " (a KeyCode name)"); return 0; }
+                foreach (KeyCode key in keys) Input.PressKey(key);
                 return 2;
             }
             if (verb == "type")
