@@ -3,9 +3,10 @@
 // player into the next segment), stairs that lead into a deeper depth layer (two LayerSwitches and a
 // RuleDepthLayerIncrement) and a gap element with a rule that no gap follows it; its second floor's hub, which the
 // generator builds with Evelius's stairs. Blank placeholder art throughout.
-// Only two dungeons: with three or more dungeon configurations SegmentManager puts a balcony entrance into Dungeon 1
-// or 2 (for the master seed behind the start hub's third door), and the balcony is not built here; so Dungeon 3–4,
-// the tower exit and the cave are not reached (entering Dungeon 2's exit room asks for Dungeon 3's configuration).
+// Dungeon 3 and 4 are built the same way; Dungeon 4 has one floor, whose exit room ends in the door to the tower's
+// exit room (SegmentManager.m_exitRooms: its doors lead to the village and the cave). Every dungeon holds the doors
+// onto and off the balcony, which SegmentManager places in the dungeon it draws and the one two higher. The demo's
+// tower ends with Dungeon 2.
 using System.Collections.Generic;
 using LuckyTower.Evelius;
 using LuckyTower.LevelLayers;
@@ -22,19 +23,24 @@ namespace LuckyTower.Play
         public const float SegmentHubCamSize = 7f;
         public const AudioManager.MusicTypes SegmentHubMusic = AudioManager.MusicTypes.DungeonMusic;
 
-        /// <summary>The config list of Dungeon 2 (Evelius's settings shared with Dungeon 1).</summary>
-        static List<ConfigList> FurtherDungeonConfigLists(EveliusSettings evelius)
+        /// <summary>The config lists of Dungeon 2 to 4 (Evelius's settings shared with Dungeon 1); the demo's tower ends with Dungeon 2.</summary>
+        static List<ConfigList> FurtherDungeonConfigLists(EveliusSettings evelius, bool demo)
         {
             Room hub = HubRoom("SegmentHub");
             Kit.Set(hub, "m_overrideCamsize", SegmentHubCamSize);
             Kit.Set(hub, "m_roomMusic", SegmentHubMusic);
-            ConfigList list = Kit.Asset<ConfigList>("DungeonTwoConfigs");
-            Kit.Set(list, "m_configs", Weighted(FurtherDungeonConfiguration(SegmentManager.TowerSegment.DungeonTwo, hub, evelius)));
-            return new List<ConfigList> { list };
+            var lists = new List<ConfigList>();
+            for (var segment = SegmentManager.TowerSegment.DungeonTwo; segment <= (demo ? SegmentManager.TowerSegment.DungeonTwo : SegmentManager.TowerSegment.DungeonFour); segment++)
+            {
+                ConfigList list = Kit.Asset<ConfigList>(segment + "Configs");
+                Kit.Set(list, "m_configs", Weighted(FurtherDungeonConfiguration(segment, hub, evelius)));
+                lists.Add(list);
+            }
+            return lists;
         }
 
         /// <summary>
-        /// A dungeon of two floors whose rooms are made of ledges, gaps and stairs (difficulty 1 each, 4 per room). The
+        /// A dungeon of two floors (Dungeon 4: one, ending in the door to the tower's exit) whose rooms are made of ledges, gaps and stairs (difficulty 1 each, 4 per room). The
         /// second floor's hub is generated (RoomGenerator, RoomType.HUB): its three doors, the stairs down and, before
         /// them, Evelius's stairs; the vending machine and gate places get plain platforms.
         /// </summary>
@@ -42,7 +48,7 @@ namespace LuckyTower.Play
         {
             SegmentConfiguration config = Kit.Asset<SegmentConfiguration>(segment.ToString());
             Kit.Set(config, "m_segment", segment);
-            Kit.Set(config, "m_floorCount", 2);
+            Kit.Set(config, "m_floorCount", segment == SegmentManager.TowerSegment.DungeonFour ? 1 : 2);
             Kit.Set(config, "m_minLevelElements", 6);   // the generated hub's doors come at the sixth element at the latest
             Kit.Set(config, "m_baseDifficuty", 4);
             Kit.Set(config, "m_difficultyIncrement", 0);
@@ -56,7 +62,8 @@ namespace LuckyTower.Play
             Kit.Set(config, "m_entrances", Weighted(Element("Entrance", true)));
             Kit.Set(config, "m_exits", Weighted(Element("Exit", true)));
             Kit.Set(config, "m_endElements", Weighted(end));
-            Kit.Set(config, "m_segmentEnds", Weighted(SegmentEndGap()));
+            Kit.Set(config, "m_segmentEnds", Weighted(segment == SegmentManager.TowerSegment.DungeonFour ? Element("TowerExitDoor", true) : SegmentEndGap()));
+            BalconyDoors(config);
             LevelElement threeDoors = ThreeDoorsElement();
             Kit.Set(config, "m_threeDoors", Weighted(threeDoors));
             Kit.Set(config, "m_threeDoorsRoomCenter", Weighted(threeDoors));
@@ -87,6 +94,35 @@ namespace LuckyTower.Play
             });
             Kit.Set(config, "m_bigStairs", stairs);
             return config;
+        }
+
+        /// <summary>The end elements of the rooms that lead onto the balcony (in the dungeon SegmentManager draws) and off it (two dungeons higher): a door each.</summary>
+        static void BalconyDoors(SegmentConfiguration config)
+        {
+            Kit.Set(config, "m_balconyEntrance", Element("BalconyEntrance", true));
+            Kit.Set(config, "m_balconyExit", Element("BalconyExit", true));
+        }
+
+        /// <summary>The room that Dungeon 4's last door leads into (SegmentManager.m_exitRooms): its entrance door on the left, and
+        /// three exit doors: [0] to the village, [1] a second, [2] into the cave.</summary>
+        static Room TowerExitRoom()
+        {
+            Room room = HubShell("TowerExit", out Transform elements);
+            Kit.Set(room, "m_roomType", RoomType.Exit);
+            Kit.Set(room, "m_entranceDoor", DoorObject("Entrance", elements, new Vector3(-8f, 0f, 0f)));
+            var exits = new List<Door>();
+            for (int i = 0; i < 3; i++) exits.Add(DoorObject("Exit" + (i + 1), elements, new Vector3(-2f + 4f * i, 0f, 0f)));
+            Kit.Set(room, "m_exitDoors", exits);
+            return room;
+        }
+
+        /// <summary>Dungeon 4's ceiling piece and the line below it (RoomGenerator.SpawnCeiling): blank sprites.</summary>
+        static GameObject CeilingPiece(string name, Vector2 size)
+        {
+            GameObject root = Kit.Prefab(name);
+            root.AddComponent<SpriteRenderer>().sprite = KitArt.Blank;
+            root.transform.localScale = new Vector3(size.x, size.y, 1f);
+            return root;
         }
 
         /// <summary>A generated hub's three doors, on a floor three elements wide.</summary>

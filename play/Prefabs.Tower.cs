@@ -33,7 +33,7 @@ namespace LuckyTower.Play
 
         /// <summary>The SegmentManager prefab with its RoomGenerator, the content of the first segment (Dungeon 1, one floor)
         /// and of the second (Prefabs.Segments).</summary>
-        public static SegmentManager SegmentManagerPrefab(int seed)
+        public static SegmentManager SegmentManagerPrefab(int seed, bool demo)
         {
             using (EngineLoop.BuildingAssets())
             {
@@ -47,16 +47,19 @@ namespace LuckyTower.Play
                 RoomGenerator generator = generatorObject.AddComponent<RoomGenerator>();
                 Kit.Set(generator, "m_roomPrefab", RoomTemplate("Room", false));
                 Kit.Set(generator, "m_companionSettings", CompanionSettingsAsset());
+                Kit.Set(generator, "m_segFourCeiling", CeilingPiece("SegFourCeiling", new Vector2(8f, 1f)));
+                Kit.Set(generator, "m_segFourLine", CeilingPiece("SegFourLine", new Vector2(1f, 0.1f)));
 
                 GameObject managerObject = Kit.Prefab("SegmentManager");
                 SegmentManager manager = managerObject.AddComponent<SegmentManager>();
                 Kit.Set(manager, "m_roomGenerator", generator);
                 var configLists = new List<ConfigList> { configList };
-                configLists.AddRange(FurtherDungeonConfigLists(config.EveliusSettings));
+                configLists.AddRange(FurtherDungeonConfigLists(config.EveliusSettings, demo));
                 Kit.Set(manager, "m_configLists", configLists);
                 Kit.Set(manager, "m_topOfTowerConfig", config);
                 Kit.Set(manager, "m_caveConfiguration", caves);
-                Kit.Set(manager, "m_totalFloorCount", 3);   // Dungeon 1 one floor, Dungeon 2 two
+                Kit.Set(manager, "m_exitRooms", Weighted(TowerExitRoom()));
+                Kit.Set(manager, "m_totalFloorCount", demo ? 3 : 6);   // Dungeon 1 one floor, Dungeon 2 and 3 two, Dungeon 4 one
                 Kit.Set(manager, "m_useSeed", true);
                 Kit.Set(manager, "m_seed", seed);
                 return manager;
@@ -88,6 +91,7 @@ namespace LuckyTower.Play
             Kit.Set(config, "m_threeDoors", Weighted(platform));
             Kit.Set(config, "m_threeDoorsRoomCenter", Weighted(platform));
             Kit.Set(config, "m_wall", WallElement());
+            BalconyDoors(config);   // Prefabs.Segments.cs
 
             EveliusSettings evelius = Kit.Asset<EveliusSettings>("EveliusSettings");
             Kit.Set(evelius, "m_moodRange", Vector2Int.zero);

@@ -8,7 +8,7 @@ namespace LuckyTower.Play
     public static partial class Scenes
     {
         /// <summary>The tower's seed (the same tower each run).</summary>
-        public const int MasterSeed = 1;
+        public const int MasterSeed = 60;
 
         static partial void BuildMasterScene()
         {
@@ -23,7 +23,7 @@ namespace LuckyTower.Play
                 SceneName = GameData.SceneName.Master,
                 PlayerPrefab = Prefabs.PlayerPrefab(),
                 SpawnPoint = spawnPoint,
-                SegmentManager = Prefabs.SegmentManagerPrefab(MasterSeed),
+                SegmentManager = Prefabs.SegmentManagerPrefab(MasterSeed, Demo),
                 IsDemo = Demo,   // Scenes.YouDidIt.cs
             });
         }
