@@ -33,6 +33,7 @@ namespace LuckyTower.Play
             // The overworld: a long street; its doors lead into the houses.
             Room overworld = Prefabs.VillageRoom("Overworld", Vector3.zero, 64f);
             Transform street = (Transform)Kit.Get(overworld, "m_levelElementParent");
+            Kit.Set(GameManager.Instance, "m_segmentStartHub", overworld);   // where the player comes in from the tower's exit
             string[] houses = { "Pawnshop", "AlvaHut", "HubertHut", "TowerRuin", "CityHall", "Bank", "Barber", "SpawnHut", "Cave", "Castle", "Tavern" };
             var outsideDoors = new Dictionary<string, Door>();
             var rooms = new Dictionary<string, Room>();

@@ -209,6 +209,27 @@ namespace LuckyTower.Tests
             EnterRoomBehind(exitRoomDoor.TargetRoom.ExitDoors[0]);
         }
 
+        /// <summary>Through the player's hub into the room that ends its floor: the floor's exit room, or on a segment's last floor
+        /// the segment's exit room, whose first entry builds the next segment.</summary>
+        protected Room EnterTheFloorsExitRoom()
+        {
+            return EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors.Find(d => (d.TargetRoom.RoomType & (RoomType.Exit | RoomType.SegmentEnd)) != 0));
+        }
+
+        /// <summary>From the player's hub up to the next segment's hub: through each floor's exit room, and down the segment
+        /// exit room's gap (put over it: the way there is the room's content).</summary>
+        protected Room ClimbIntoTheNextSegment()
+        {
+            int next = m_player.Stats.SegmentID + 1;
+            while (!EnterTheFloorsExitRoom().RoomType.HasFlag(RoomType.SegmentEnd)) EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors[0]);
+            List<SegmentManager.SegmentRooms> segments = SegmentManager.Instance.SegmentList;
+            RunUntil(() => segments[next].Created, 10, "the next segment is built");
+            m_player.transform.position = segments[next - 1].ExitRoom.EndElement.GetComponentInChildren<StartNewSegmentTrigger>().transform.position + Vector3.up * 4f;
+            RunUntil(() => GameManager.Instance.CurrentRoom == segments[next].StartRoom && !GameManager.Instance.InEnterDoor, 600, "the player falls into the next segment");
+            LetThePlayerLand(120);
+            return segments[next].StartRoom;
+        }
+
         /// <summary>Puts the player on the floor a few units before x (on the room entrance's side) and returns the move action towards x.</summary>
         protected string StandBefore(Room room, float x, float distance)
         {

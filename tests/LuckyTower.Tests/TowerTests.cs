@@ -6,6 +6,7 @@ using System.Linq;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Play;
 using LuckyTower.RoomGeneration;
+using LuckyTower.Village;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -193,6 +194,27 @@ namespace LuckyTower.Tests
             WalkTo(switches.Upper.transform.position.x + (switches.Upper.transform.position.x - switches.Lower.transform.position.x) * 0.5f);
             Assert.Equal(0, LevelLayers.LayerManager.CurrentPlayerLayer);
             Assert.True(railing.enabled);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheSegmentExitsLeadUpToDungeonFourAndTheTowersExitWhoseDoorLoadsTheVillage()
+        {
+            LoadMasterScene();
+            for (int segment = 2; segment <= 4; segment++)
+                Assert.Equal(SegmentManager.TowerSegment.DungeonOne + segment - 1, ClimbIntoTheNextSegment().TowerSegment);
+
+            // Dungeon 4's exit room builds the tower's exit; its last door leads into it, whose first door goes to the village.
+            Room end = EnterTheFloorsExitRoom();
+            SegmentManager.SegmentRooms exit = SegmentManager.Instance.SegmentList[SegmentManager.Instance.ExitID];
+            RunUntil(() => exit.Created, 10, "the tower's exit is built");
+            Assert.Same(exit.StartRoom, EnterRoomBehind(end.EndElement.GetComponentInChildren<Door>()));
+            m_player.transform.position = exit.StartRoom.ExitDoors[0].transform.position + Vector3.up * 0.1f;
+            EngineLoop.Run(20);
+            Type("Up");
+            RunUntil(() => SceneManager.GetActiveScene().name == "VillageScene" && Player.CurrentPlayer != null, 600, "the village loads");
+            EngineLoop.Run(10);
+            Assert.Same(VillageManager.Instance.Overworld, GameManager.Instance.CurrentRoom);
             AssertNoExceptions();
         }
 
