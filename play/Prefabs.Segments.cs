@@ -96,11 +96,22 @@ namespace LuckyTower.Play
             return config;
         }
 
-        /// <summary>The end elements of the rooms that lead onto the balcony (in the dungeon SegmentManager draws) and off it (two dungeons higher): a door each.</summary>
+        /// <summary>
+        /// The end elements of the rooms that lead onto the balcony (in the dungeon SegmentManager draws) and off it (two
+        /// dungeons higher): each is a door itself, as SegmentManager looks the door up in the element (GetComponentInChildren)
+        /// also while its room is inactive, when only the element's own object is searched.
+        /// </summary>
         static void BalconyDoors(SegmentConfiguration config)
         {
-            Kit.Set(config, "m_balconyEntrance", Element("BalconyEntrance", true));
-            Kit.Set(config, "m_balconyExit", Element("BalconyExit", true));
+            Kit.Set(config, "m_balconyEntrance", BalconyDoorElement("BalconyEntrance"));
+            Kit.Set(config, "m_balconyExit", BalconyDoorElement("BalconyExit"));
+        }
+
+        static LevelElement BalconyDoorElement(string name)
+        {
+            LevelElement element = Element(name, false);
+            DoorOn(element.transform);
+            return element;
         }
 
         /// <summary>The room that Dungeon 4's last door leads into (SegmentManager.m_exitRooms): its entrance door on the left, and

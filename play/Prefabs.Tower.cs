@@ -31,8 +31,8 @@ namespace LuckyTower.Play
         const float c_elementWidth = 6f;
         const float c_roomHeight = 8f;
 
-        /// <summary>The SegmentManager prefab with its RoomGenerator, the content of the first segment (Dungeon 1, one floor)
-        /// and of the second (Prefabs.Segments).</summary>
+        /// <summary>The SegmentManager prefab with its RoomGenerator, the content of the first segment (Dungeon 1, one floor),
+        /// of the further dungeons and the tower's exit (Prefabs.Segments), the balcony and the lair (Prefabs.Balcony).</summary>
         public static SegmentManager SegmentManagerPrefab(int seed, bool demo)
         {
             using (EngineLoop.BuildingAssets())
@@ -59,6 +59,8 @@ namespace LuckyTower.Play
                 Kit.Set(manager, "m_topOfTowerConfig", config);
                 Kit.Set(manager, "m_caveConfiguration", caves);
                 Kit.Set(manager, "m_exitRooms", Weighted(TowerExitRoom()));
+                Kit.Set(manager, "m_balconyPrefab", BalconyPrefab());   // Prefabs.Balcony.cs
+                Kit.Set(manager, "m_labTransitionRooms", Weighted(LairTransitionRoom()));
                 Kit.Set(manager, "m_totalFloorCount", demo ? 3 : 6);   // Dungeon 1 one floor, Dungeon 2 and 3 two, Dungeon 4 one
                 Kit.Set(manager, "m_useSeed", true);
                 Kit.Set(manager, "m_seed", seed);
@@ -204,7 +206,12 @@ namespace LuckyTower.Play
         /// <summary>A door standing on the floor at localPosition: trigger on the door layer, Animator, its centre 1.5 up.</summary>
         static Door DoorObject(string name, Transform parent, Vector3 localPosition)
         {
-            Transform t = KitArt.Child(name, parent, localPosition);
+            return DoorOn(KitArt.Child(name, parent, localPosition));
+        }
+
+        /// <summary>The door's parts (trigger, Animator, Door, centre, art) on the object t.</summary>
+        static Door DoorOn(Transform t)
+        {
             t.gameObject.layer = Layers.Door;
             var trigger = t.gameObject.AddComponent<BoxCollider2D>();
             trigger.isTrigger = true;

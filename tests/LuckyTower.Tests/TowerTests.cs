@@ -1,6 +1,7 @@
 // The tower run and its world generation, as play builds MasterScene: SegmentManager and RoomGenerator build the first
 // segment for the seed; the exit room of a segment builds the next segment when the player first enters it; rules on
-// level elements filter what may follow them; stairs move the player between the depth layers of a room.
+// level elements filter what may follow them; stairs move the player between the depth layers of a room; the balcony
+// entrance room leads onto the balcony, the lair and up to the dungeon two higher.
 using System.Collections.Generic;
 using System.Linq;
 using LuckyTower.CharacterSystem;
@@ -193,6 +194,48 @@ namespace LuckyTower.Tests
             WalkTo(switches.Upper.transform.position.x + (switches.Upper.transform.position.x - switches.Lower.transform.position.x) * 0.5f);
             Assert.Equal(0, LevelLayers.LayerManager.CurrentPlayerLayer);
             Assert.True(railing.enabled);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheBalconyEntranceLeadsOntoTheBalconyAndTheLairAndUpToTheDungeonTwoHigher()
+        {
+            LoadMasterScene();
+            SegmentManager segments = SegmentManager.Instance;
+            Assert.Equal(2, segments.BalconyEntranceID);   // the seed's balcony entrance is in Dungeon 2, on its second floor
+            WalkIntoDungeonTwosSecondHub();
+            Room entranceRoom = segments.SegmentList[segments.BalconyEntranceID - 1].SpecialRoom;
+            Assert.True(entranceRoom.RoomType.HasFlag(RoomType.BalconyEntrance));
+            EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors.First(d => d.TargetRoom == entranceRoom));
+            RunUntil(() => segments.BalconyCreated, 10, "entering the room builds the balcony and the lair");
+
+            // The door at the room's end leads onto the balcony, whose exit door leads into the lair's transition room.
+            Room balcony = EnterRoomBehind(entranceRoom.EndElement.GetComponentInChildren<Door>());
+            Assert.Same(segments.Balcony, balcony);
+            Room transition = segments.SegmentList[segments.BalconyID].ExitRoom;
+            Assert.Same(transition, balcony.ExitDoors[0].TargetRoom);
+
+            // The lair tower's door: the death-trap room, Evelius's lair and its door into the transition room.
+            Room deathTrap = EnterRoomBehind(balcony.GetComponentsInChildren<Door>().First(d => d.TargetDoor != null && d.TargetRoom.SegmentType == SegmentManager.SegmentType.Lair));
+            Room lair = EnterRoomBehind(deathTrap.ExitDoors[0]);
+            Assert.Same(segments.SegmentList[segments.BalconyID].NonExitRooms[0], lair);
+            Assert.Same(transition, EnterRoomBehind(lair.ExitDoors[0]));
+            Assert.Equal(segments.BalconyID, segments.LairID);
+            Assert.All(new[] { deathTrap, lair, transition }, room => Assert.Equal(segments.LairID, room.SegmentID));
+
+            // Its entrance leads back out onto the exit balcony, whose depth switch takes the player into its sorting group
+            // (and lets go of him when he goes back in).
+            Assert.Same(balcony, EnterRoomBehind(transition.EntranceDoor));
+            Assert.NotNull(m_player.transform.parent.GetComponent<UnityEngine.Rendering.SortingGroup>());
+            Assert.Same(transition, EnterRoomBehind(balcony.ExitDoors[0]));
+            Assert.Null(m_player.transform.parent);
+
+            // Entering it builds the dungeon two higher, whose balcony exit room its door leads up into.
+            RunUntil(() => transition.ExitDoors[0].TargetDoor != null, 10, "Dungeon 4 is built and joined to the transition room");
+            Room top = EnterRoomBehind(transition.ExitDoors[0]);
+            Assert.Same(segments.SegmentList[segments.BalconyEntranceID + 2].SpecialRoom, top);
+            Assert.True(top.RoomType.HasFlag(RoomType.BalconyExit));
+            Assert.Equal(SegmentManager.TowerSegment.DungeonFour, top.TowerSegment);
             AssertNoExceptions();
         }
 

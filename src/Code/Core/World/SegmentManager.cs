@@ -407,6 +407,7 @@ namespace LuckyTower
                 m_segmentList.Add(new SegmentRooms(SegmentType.Dungeon));
 
             m_balconyID = m_segmentList.Count;
+            m_lairID = m_balconyID;
             m_segmentList.Add(new SegmentRooms(SegmentType.Balcony));
 
             m_exitID = m_segmentList.Count;
