@@ -22,6 +22,8 @@ namespace LuckyTower.Play
             public SegmentManager SegmentManager;
             /// <summary>The demo build (GameManager.m_isDemo): the last dungeon's exit room ends the run with the YouDidIt film.</summary>
             public bool IsDemo;
+            /// <summary>The item library, when the tower's rooms hold its items too (MasterScene); null: a library of its own.</summary>
+            public ItemLibrary ItemLibrary;
         }
 
         /// <summary>
@@ -63,7 +65,7 @@ namespace LuckyTower.Play
                 Kit.Set(fx.AddComponent<ItemDropFX>(), "m_itemDropFX", drops);
                 Kit.Set(manager, "m_fxManager", fx.AddComponent<FXManager>());
 
-                Kit.Set(manager, "m_itemLibrary", ItemLibraryAsset());   // Prefabs.Items.cs
+                Kit.Set(manager, "m_itemLibrary", setup.ItemLibrary ?? ItemLibraryAsset());   // Prefabs.Items.cs
                 Kit.Set(manager, "m_videoLibrary", Kit.Asset<VideoLibrary>("VideoLibrary"));
                 Kit.Set(manager, "m_renderLayerLibrary", Kit.Asset<RenderLayerLibrary>("RenderLayerLibrary"));
                 LocaDatabase loca = Kit.Asset<LocaDatabase>("LocaDatabase");

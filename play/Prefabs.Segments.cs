@@ -22,14 +22,17 @@ namespace LuckyTower.Play
         public const float SegmentHubCamSize = 7f;
         public const AudioManager.MusicTypes SegmentHubMusic = AudioManager.MusicTypes.DungeonMusic;
 
-        /// <summary>The config list of Dungeon 2 (Evelius's settings shared with Dungeon 1).</summary>
-        static List<ConfigList> FurtherDungeonConfigLists(EveliusSettings evelius)
+        /// <summary>The config list of Dungeon 2 (Evelius's settings shared with Dungeon 1), with its unique room: the riddle master's.</summary>
+        static List<ConfigList> FurtherDungeonConfigLists(EveliusSettings evelius, ItemLibrary items)
         {
             Room hub = HubRoom("SegmentHub");
             Kit.Set(hub, "m_overrideCamsize", SegmentHubCamSize);
             Kit.Set(hub, "m_roomMusic", SegmentHubMusic);
+            SegmentConfiguration config = FurtherDungeonConfiguration(SegmentManager.TowerSegment.DungeonTwo, hub, evelius);
+            Kit.Set(config, "m_uniqueRooms", Weighted(RiddleRoom(items)));   // Prefabs.Riddle.cs
+            Kit.Set(config, "m_uniqueRoomRange", Vector2Int.one);
             ConfigList list = Kit.Asset<ConfigList>("DungeonTwoConfigs");
-            Kit.Set(list, "m_configs", Weighted(FurtherDungeonConfiguration(SegmentManager.TowerSegment.DungeonTwo, hub, evelius)));
+            Kit.Set(list, "m_configs", Weighted(config));
             return new List<ConfigList> { list };
         }
 

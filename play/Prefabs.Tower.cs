@@ -32,8 +32,8 @@ namespace LuckyTower.Play
         const float c_roomHeight = 8f;
 
         /// <summary>The SegmentManager prefab with its RoomGenerator, the content of the first segment (Dungeon 1, one floor)
-        /// and of the second (Prefabs.Segments).</summary>
-        public static SegmentManager SegmentManagerPrefab(int seed)
+        /// and of the second (Prefabs.Segments; its unique room holds one of the items).</summary>
+        public static SegmentManager SegmentManagerPrefab(int seed, ItemLibrary items)
         {
             using (EngineLoop.BuildingAssets())
             {
@@ -52,7 +52,7 @@ namespace LuckyTower.Play
                 SegmentManager manager = managerObject.AddComponent<SegmentManager>();
                 Kit.Set(manager, "m_roomGenerator", generator);
                 var configLists = new List<ConfigList> { configList };
-                configLists.AddRange(FurtherDungeonConfigLists(config.EveliusSettings));
+                configLists.AddRange(FurtherDungeonConfigLists(config.EveliusSettings, items));
                 Kit.Set(manager, "m_configLists", configLists);
                 Kit.Set(manager, "m_topOfTowerConfig", config);
                 Kit.Set(manager, "m_caveConfiguration", caves);

@@ -18,12 +18,14 @@ namespace LuckyTower.Play
             spawnPoint.gameObject.SetActive(true);
 
             Prefabs.RunServices();
+            ItemLibrary items = Prefabs.ItemLibraryAsset();   // the riddle master's room holds one of its items
             Prefabs.GameManager(new Prefabs.GameManagerSetup
             {
                 SceneName = GameData.SceneName.Master,
                 PlayerPrefab = Prefabs.PlayerPrefab(),
                 SpawnPoint = spawnPoint,
-                SegmentManager = Prefabs.SegmentManagerPrefab(MasterSeed),
+                SegmentManager = Prefabs.SegmentManagerPrefab(MasterSeed, items),
+                ItemLibrary = items,
                 IsDemo = Demo,   // Scenes.YouDidIt.cs
             });
         }

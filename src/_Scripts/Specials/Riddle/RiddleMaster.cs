@@ -1,12 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using LuckyTower;
+using LuckyTower.Evelius;
 using UnityEngine;
+using UnityEngine.Events;
 
 /// <summary>
-/// The riddle NPC. Its riddles come from a RiddleDatabase; the character logic itself lives in RiddleMasterAction and RiddleMasterUtilities.
+/// The riddle NPC's dialogue (its trigger type is DialoguePriorityOptions.TriggerTypes.RiddleMaster). Talked to, it asks a
+/// riddle drawn from its RiddleDatabase (the dialogue sheets hold its lines under the riddle's name); an item dropped into
+/// its drop area answers it, and any item of the riddle's solutions wins (AchievementManager.TrackRiddleWin). The
+/// character logic itself lives in RiddleMasterAction and RiddleMasterUtilities.
 /// </summary>
-public class RiddleMaster : MonoBehaviour
+public class RiddleMaster : DialogueTrigger
 {
     #region Nested Types
     /// <summary>
@@ -21,31 +27,90 @@ public class RiddleMaster : MonoBehaviour
         [SerializeField] private List<PickupItem> m_solutions = new List<PickupItem>();
 
         public string Name { get => m_name; set => m_name = value; }
+
+        public bool IsSolution(PickupItem item) => m_solutions.Any(solution => solution.ItemID == item.ItemID);
     }
     #endregion
 
     #region Fields
     [SerializeField] private RiddleDatabase m_riddleDatabase;
-    private Riddle m_currentRiddle;
+    [SerializeField] private EveliusDropArea m_dropArea;
+
+    private Riddle m_riddle;
+    private bool m_asked;
+    private bool m_solved;
+    private UnityAction OnItemDropped;
+
+    // KEYS
+    private const string c_right = "right";
+    private const string c_wrong = "wrong";
+    private const string c_solved = "solved";
     #endregion
 
-    #region Properties
-    public RiddleDatabase RiddleDatabase { get => m_riddleDatabase; set => m_riddleDatabase = value; }
-
-    /// <summary>
-    /// The riddle asked by this riddle master; picked from the database the first time it is read.
-    /// </summary>
-    public Riddle CurrentRiddle
+    #region Unity Functions
+    public override void Start()
     {
-        get
+        base.Start();
+
+        m_npcName = "riddlemaster";
+        m_riddle = m_riddleDatabase.GetRandomRiddle();
+
+        OnItemDropped = () => Answer(m_dropArea.DroppedItem);
+        m_dropArea.OnlyPickCorrect = false;
+        m_dropArea.TakeAnyItem = true;
+        m_dropArea.EatMultiple = true;
+        m_dropArea.OnWrongItemDropped.AddListener(OnItemDropped);
+    }
+
+    private void OnDestroy()
+    {
+        if (m_dropArea) m_dropArea.OnWrongItemDropped.RemoveListener(OnItemDropped);
+    }
+    #endregion
+
+    #region Dialogue
+    protected override bool OpenMenu()
+    {
+        Action interaction = delegate
         {
-            if (m_currentRiddle == null && m_riddleDatabase != null)
-            {
-                m_currentRiddle = m_riddleDatabase.GetRandomRiddle();
-            }
-            return m_currentRiddle;
+            DialogueOptions.Talking = true;
+            Talk();
+        };
+        GameManager.Instance.Player.Components.InteractionWindow.OpenWindow(interaction, interaction, interaction, TalkState.TalkPrompt, 0, true, false, true, transform, m_offset);
+        return true;
+    }
+
+    void Talk()
+    {
+        GameManager.Instance.Player.Components.DialogueManager.CurrentDialogue = DialogueManager.DialogueTypes.RiddleMaster;
+        m_talkRoutine = StartCoroutine(DialogueManager.PlayDialogueRoutine(() =>
+        {
+            m_asked = true;
+            ResetRoutine();
+        }, m_audioComponents, GetKeys(m_solved ? c_solved : m_riddle.Name)));
+    }
+
+    /// <summary>The item dropped into the drop area answers the riddle asked: a solution wins it, another item is handed back.</summary>
+    void Answer(PickupItem item)
+    {
+        m_dropArea.ItemsInArea.Remove(item);
+        bool right = m_asked && !m_solved && m_riddle.IsSolution(item);
+        if (!right)
+        {
+            item.EnablePickup = true;
+            item.EnableItemPush = true;
+            if (!m_asked || m_solved) return;
         }
-        set => m_currentRiddle = value;
+        else
+        {
+            m_solved = true;
+            AchievementManager.Instance.TrackRiddleWin(m_riddle.Name);
+        }
+
+        CancelThis();
+        DialogueOptions.Talking = true;
+        GameManager.Instance.Player.Components.DialogueManager.CurrentDialogue = DialogueManager.DialogueTypes.RiddleMaster;
+        m_talkRoutine = StartCoroutine(DialogueManager.PlayDialogueRoutine(() => ResetRoutine(), m_audioComponents, GetKeys(right ? c_right : c_wrong)));
     }
     #endregion
 }
