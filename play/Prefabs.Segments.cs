@@ -23,8 +23,9 @@ namespace LuckyTower.Play
         public const float SegmentHubCamSize = 7f;
         public const AudioManager.MusicTypes SegmentHubMusic = AudioManager.MusicTypes.DungeonMusic;
 
-        /// <summary>The config lists of Dungeon 2 to 4 (Evelius's settings shared with Dungeon 1); the demo's tower ends with Dungeon 2.</summary>
-        static List<ConfigList> FurtherDungeonConfigLists(EveliusSettings evelius, bool demo)
+        /// <summary>The config lists of Dungeon 2 to 4 (Evelius's settings shared with Dungeon 1); the demo's tower ends with Dungeon 2.
+        /// Dungeon 2 has a unique room: the riddle master's.</summary>
+        static List<ConfigList> FurtherDungeonConfigLists(EveliusSettings evelius, bool demo, ItemLibrary items)
         {
             Room hub = HubRoom("SegmentHub");
             Kit.Set(hub, "m_overrideCamsize", SegmentHubCamSize);
@@ -32,8 +33,14 @@ namespace LuckyTower.Play
             var lists = new List<ConfigList>();
             for (var segment = SegmentManager.TowerSegment.DungeonTwo; segment <= (demo ? SegmentManager.TowerSegment.DungeonTwo : SegmentManager.TowerSegment.DungeonFour); segment++)
             {
+                SegmentConfiguration config = FurtherDungeonConfiguration(segment, hub, evelius);
+                if (segment == SegmentManager.TowerSegment.DungeonTwo)
+                {
+                    Kit.Set(config, "m_uniqueRooms", Weighted(RiddleRoom(items)));   // Prefabs.Riddle.cs
+                    Kit.Set(config, "m_uniqueRoomRange", Vector2Int.one);
+                }
                 ConfigList list = Kit.Asset<ConfigList>(segment + "Configs");
-                Kit.Set(list, "m_configs", Weighted(FurtherDungeonConfiguration(segment, hub, evelius)));
+                Kit.Set(list, "m_configs", Weighted(config));
                 lists.Add(list);
             }
             return lists;

@@ -32,8 +32,9 @@ namespace LuckyTower.Play
         const float c_roomHeight = 8f;
 
         /// <summary>The SegmentManager prefab with its RoomGenerator, the content of the first segment (Dungeon 1, one floor),
-        /// of the further dungeons and the tower's exit (Prefabs.Segments), the balcony and the lair (Prefabs.Balcony).</summary>
-        public static SegmentManager SegmentManagerPrefab(int seed, bool demo)
+        /// of the further dungeons and the tower's exit (Prefabs.Segments; Dungeon 2's unique room holds one of the items), the
+        /// balcony and the lair (Prefabs.Balcony).</summary>
+        public static SegmentManager SegmentManagerPrefab(int seed, bool demo, ItemLibrary items)
         {
             using (EngineLoop.BuildingAssets())
             {
@@ -54,7 +55,7 @@ namespace LuckyTower.Play
                 SegmentManager manager = managerObject.AddComponent<SegmentManager>();
                 Kit.Set(manager, "m_roomGenerator", generator);
                 var configLists = new List<ConfigList> { configList };
-                configLists.AddRange(FurtherDungeonConfigLists(config.EveliusSettings, demo));
+                configLists.AddRange(FurtherDungeonConfigLists(config.EveliusSettings, demo, items));
                 Kit.Set(manager, "m_configLists", configLists);
                 Kit.Set(manager, "m_topOfTowerConfig", config);
                 Kit.Set(manager, "m_caveConfiguration", caves);
