@@ -92,7 +92,10 @@ namespace LuckyTower.Play
             // It falls as the game's throws to a spot expect (CheckVelocityToPosition aims with 1.75 times the speed for
             // Physics' gravity of 9.81, which lands on the spot under 1.75² of that).
             coin.GetComponent<Rigidbody2D>().gravityScale = 1.75f * 1.75f;
-            Special<CoinSpecialItem>(coin);
+            // The special's own sprite is the single coin; its children the pile that a coin worth more shows (and animates).
+            CoinSpecialItem special = Special<CoinSpecialItem>(coin);
+            special.gameObject.AddComponent<SpriteRenderer>().sprite = KitArt.Blank;
+            KitArt.SpriteChild("Pile", special.transform, new Vector2(0.8f, 0.4f), new Vector3(0f, 0.2f, 0f));
             return coin;
         }
 

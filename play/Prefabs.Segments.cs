@@ -6,7 +6,7 @@
 // Dungeon 3 and 4 are built the same way; Dungeon 4 has one floor, whose exit room ends in the door to the tower's
 // exit room (SegmentManager.m_exitRooms: its doors lead to the village and the cave). Every dungeon holds the doors
 // onto and off the balcony, which SegmentManager places in the dungeon it draws and the one two higher. The demo's
-// tower ends with Dungeon 2.
+// tower ends with Dungeon 2. Dungeon 3 holds the special rooms (Prefabs.Unique.cs).
 using System.Collections.Generic;
 using LuckyTower.Evelius;
 using LuckyTower.LevelLayers;
@@ -93,6 +93,7 @@ namespace LuckyTower.Play
                 new WeightedElement<LevelElement>(stairs, 1f),
             });
             Kit.Set(config, "m_bigStairs", stairs);
+            if (segment == SegmentManager.TowerSegment.DungeonThree) AddUniqueRooms(config);   // Prefabs.Unique.cs
             return config;
         }
 

@@ -1,6 +1,10 @@
-// Stands in for UnityEngine.Events.UnityEvent and UnityEvent<T0>: runtime listeners that really get invoked.
+// Stands in for UnityEngine.Events.UnityEvent and UnityEvent<T0>: runtime listeners that really get invoked, and the
+// persistent calls a scene or prefab wires in the inspector (a target object and its method's name), which are
+// serialized: Instantiate copies them with the target remapped into the clone, and Invoke calls them first. Also the
+// editor's UnityEditor.Events.UnityEventTools.AddPersistentListener, with which play wires them as the inspector does.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -10,6 +14,7 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         [NonSerialized] private List<Delegate> m_listeners;
+        private List<PersistentCall> m_persistentCalls;
 
         internal List<Delegate> Listeners { get { return m_listeners ?? (m_listeners = new List<Delegate>()); } }
         internal void Add(Delegate d) { if (d != null) Listeners.Add(d); }
@@ -21,6 +26,23 @@ namespace UnityEngine.Events
         /// <summary>Copy of the listeners, so a listener may add or remove listeners while the event runs.</summary>
         internal Delegate[] Snapshot() { return m_listeners == null ? Array.Empty<Delegate>() : m_listeners.ToArray(); }
 
+        internal void AddPersistent(Object target, string methodName)
+        {
+            (m_persistentCalls ?? (m_persistentCalls = new List<PersistentCall>())).Add(new PersistentCall { m_target = target, m_methodName = methodName });
+        }
+
+        /// <summary>The persistent calls, in the order wired (a destroyed target is skipped, as Unity does).</summary>
+        internal void InvokePersistent()
+        {
+            if (m_persistentCalls == null) return;
+            foreach (PersistentCall call in m_persistentCalls.ToArray())
+            {
+                if (!call.m_target) continue;
+                call.m_target.GetType().GetMethod(call.m_methodName, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null).Invoke(call.m_target, null);
+            }
+        }
+
+        /// <summary>Removes the runtime listeners only: the persistent calls stay, as in Unity.</summary>
         public void RemoveAllListeners() { m_listeners?.Clear(); }
         public override string ToString() { return base.ToString() + " " + GetType().FullName; }
     }
@@ -31,7 +53,19 @@ namespace UnityEngine.Events
         public UnityEvent() { }
         public void AddListener(UnityAction call) { Add(call); }
         public void RemoveListener(UnityAction call) { Remove(call); }
-        public void Invoke() { foreach (Delegate d in Snapshot()) ((UnityAction)d)(); }
+        public void Invoke()
+        {
+            InvokePersistent();
+            foreach (Delegate d in Snapshot()) ((UnityAction)d)();
+        }
+    }
+
+    /// <summary>A call wired in the inspector: the target object and the name of its public method without arguments.</summary>
+    [Serializable]
+    internal class PersistentCall
+    {
+        public Object m_target;
+        public string m_methodName;
     }
 
     [Serializable]
@@ -41,5 +75,20 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call) { Add(call); }
         public void RemoveListener(UnityAction<T0> call) { Remove(call); }
         public void Invoke(T0 arg0) { foreach (Delegate d in Snapshot()) ((UnityAction<T0>)d)(arg0); }
+    }
+}
+
+namespace UnityEditor.Events
+{
+    using UnityEngine.Events;
+
+    /// <summary>The editor's way to wire a persistent call, as the inspector does.</summary>
+    public static class UnityEventTools
+    {
+        /// <summary>The call's target must be an Object (a component), its method public and without arguments.</summary>
+        public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call)
+        {
+            unityEvent.AddPersistent((UnityEngine.Object)call.Target, call.Method.Name);
+        }
     }
 }

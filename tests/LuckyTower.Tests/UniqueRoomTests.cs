@@ -1,0 +1,95 @@
+// Dungeon 3's special rooms, as RoomGenerator places them from play's configuration (Prefabs.Unique) behind the doors of
+// the dungeon's second hub: the player walks down to Dungeon 3 through the segments' exit rooms, goes through the hub
+// door into the room and does what the room asks — takes the Indiana Jones room's prize (its ceiling spikes come down),
+// strikes the hidden room's button (the hidden door opens) and goes through that door (the treasure is laid out).
+using System.Collections.Generic;
+using System.Linq;
+using LuckyTower.Items;
+using LuckyTower.RoomGeneration;
+using LuckyTower.Traps;
+using UnityEngine;
+using Xunit;
+
+namespace LuckyTower.Tests
+{
+    public class UniqueRoomTests : SceneTest
+    {
+        public UniqueRoomTests()
+        {
+            LoadMasterScene();
+            WalkIntoDungeonTwosSecondHub();
+            WalkIntoDungeonThreesSecondHub();
+        }
+
+        [Fact]
+        public void TakingThePrizeFromTheIndianaJonesPedestalBringsTheCeilingSpikesDown()
+        {
+            Room room = EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors.First(d => d.TargetRoom.GetComponent<IndianaJonesRoomGenerator>() != null));
+            Assert.Equal(UniqueRoomTypes.IndianaJones, room.UniqueRoomType);
+            IndianaWeightedStep pedestal = room.GetComponentsInChildren<IndianaWeightedStep>().First(p => p.Prize.GetComponent<LuckyTower.Items.GoldSack>() == null);
+            IndianaJonesSpikes spikes = room.GetComponentInChildren<IndianaJonesSpikes>();
+            Assert.NotEmpty(spikes.GetComponentsInChildren<PuzzleCeilingSpikes>());
+            float ceiling = spikes.transform.position.y;
+
+            StandBefore(room, pedestal.transform.position.x, 0.8f);
+            EngineLoop.Run(30);
+            Assert.Equal(ceiling, spikes.transform.position.y);   // the prize on its pedestal holds the spikes up
+            Type("PickUp");
+            RunUntil(() => m_player.Stats.Dead, 600, "the ceiling spikes come down on the hero who took the prize");
+            Assert.True(spikes.transform.position.y < ceiling - 2f);
+            Assert.Contains(spikes.GetComponentsInChildren<DamageOnTouch>(), d => d.LastCharacterHit == m_player);
+            Assert.All(spikes.GetComponentsInChildren<PuzzleCeilingSpikes>(), s => Assert.False(s.ceilingCollider.enabled));
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void StrikingTheHiddenRoomsButtonOpensTheHiddenDoor()
+        {
+            Door hiddenDoor = OpenTheHiddenDoor();
+            Assert.Equal(UniqueRoomTypes.HiddenTreasure, hiddenDoor.TargetRoom.UniqueRoomType);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheTreasureRoomBehindTheHiddenDoorLaysOutItsTreasure()
+        {
+            Room room = EnterRoomBehind(OpenTheHiddenDoor());
+            List<string> items = room.GetComponentsInChildren<PickupItem>().Select(i => i.ItemName).ToList();
+            AssertNoExceptions();
+            Assert.InRange(items.Count(n => n == "GoldCoin"), 4, 6);
+            Assert.Single(items, n => n == "GoldenCup" || n == "GoldenCrown");
+            Assert.Single(items, n => n == "GoldChest");
+            AssertNoExceptions();
+        }
+
+        /// <summary>
+        /// Through Dungeon 2's last exit room (it builds Dungeon 3), down its gap into Dungeon 3's hub, and through the
+        /// exit room of its first floor into the hub of the second.
+        /// </summary>
+        void WalkIntoDungeonThreesSecondHub()
+        {
+            List<SegmentManager.SegmentRooms> segments = SegmentManager.Instance.SegmentList;
+            EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors.Find(d => d.TargetRoom == segments[2].ExitRoom));
+            RunUntil(() => segments[3].Created, 10, "Dungeon 3 is built");
+            m_player.transform.position = segments[2].ExitRoom.EndElement.GetComponentInChildren<StartNewSegmentTrigger>().transform.position + Vector3.up * 4f;
+            RunUntil(() => GameManager.Instance.CurrentRoom == segments[3].StartRoom && !GameManager.Instance.InEnterDoor, 600, "the player falls into Dungeon 3");
+            LetThePlayerLand(120);
+            Door exitRoomDoor = segments[3].StartRoom.ExitDoors.Find(d => d.TargetRoom.RoomType.HasFlag(RoomType.Exit));
+            EnterRoomBehind(exitRoomDoor);
+            EnterRoomBehind(exitRoomDoor.TargetRoom.ExitDoors[0]);
+        }
+
+        /// <summary>The player goes into the hidden room's unique room and strikes its button: its door shows, leading into the treasure room.</summary>
+        Door OpenTheHiddenDoor()
+        {
+            Room room = EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors.First(d => d.TargetRoom.GetComponentInChildren<HiddenRoom>(true) != null));
+            Lever button = room.GetComponentInChildren<Lever>();
+            Door hiddenDoor = room.GetComponentsInChildren<Door>(true).Single(d => !d.gameObject.activeSelf);
+            StandBefore(room, button.transform.position.x, 0.7f);
+            Type("Attack");
+            RunUntil(() => hiddenDoor.gameObject.activeSelf, 60, "the blow on the button opens the hidden door");
+            Assert.NotNull(hiddenDoor.TargetRoom);
+            return hiddenDoor;
+        }
+    }
+}
