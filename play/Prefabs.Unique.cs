@@ -3,7 +3,9 @@
 // to the pedestals of the prize and of a gold sack; taking the prize brings its ceiling spikes down, PuzzleCeilingSpikes with
 // DamageOnTouch) and the hidden room (a button, a Lever whose event calls HiddenRoom.EnableHiddenDoor as the scene wires
 // it: the hidden door opens onto the treasure room, whose SpawnTreasure lays out coins, a gold item and a chest).
-// Blank placeholder art.
+// Also Dungeon 3's fake doors (SegmentConfiguration.m_threeDoorVariants: RoomGenerator puts one now and then in place of
+// a door of the second hub's three): a broom closet, a cardboard door, an iron maiden and a toilet, each a TrapFakeDoor
+// that plays its trick when the player tries to go through it. Blank placeholder art.
 using System.Collections.Generic;
 using LuckyTower.Items;
 using LuckyTower.RoomGeneration;
@@ -16,9 +18,13 @@ namespace LuckyTower.Play
 {
     public static partial class Prefabs
     {
-        /// <summary>Dungeon 3's unique rooms: both of them in each run.</summary>
+        /// <summary>Dungeon 3's unique rooms (both of them in each run) and its fake doors.</summary>
         static void AddUniqueRooms(SegmentConfiguration config)
         {
+            Kit.Set(config, "m_threeDoorSpecialProbability", 30);
+            var fakeDoors = new List<WeightedElement<GameObject>>();
+            foreach (FakeDoorType type in System.Enum.GetValues(typeof(FakeDoorType))) fakeDoors.Add(new WeightedElement<GameObject>(FakeDoor(type)));
+            config.ThreeDoorVariants = fakeDoors;
             Kit.Set(config, "m_uniqueRoomRange", new Vector2Int(2, 2));
             Kit.Set(config, "m_uniqueRooms", new List<WeightedElement<Room>>
             {
@@ -42,6 +48,34 @@ namespace LuckyTower.Play
             Kit.Set(room, "m_overrideElements", new List<LevelElement> { entrance });
             return room;
         }
+
+        #region Fake doors
+        /// <summary>
+        /// A fake door where a door would stand: a trigger on the door layer (where the player looks for doors), its Animator
+        /// (the broom closet's and the cardboard door's open states) and the tint and knobs its trick shows.
+        /// </summary>
+        static GameObject FakeDoor(FakeDoorType type)
+        {
+            GameObject root = Kit.Prefab("FakeDoor" + type);
+            root.layer = Layers.Door;
+            var trigger = root.AddComponent<BoxCollider2D>();
+            trigger.isTrigger = true;
+            trigger.size = new Vector2(1.5f, 2.5f);
+            trigger.offset = new Vector2(0f, 1.25f);
+            root.AddComponent<Animator>().runtimeAnimatorController = Controller("FakeDoor", "broomDoor_openIdle", "CardBoardDoor_fallen");   // Prefabs.Traps.cs
+            TrapFakeDoor door = root.AddComponent<TrapFakeDoor>();
+            Kit.Set(door, "doorType", type);
+            GameObject tint = KitArt.SpriteChild("Tint", root.transform, new Vector2(1.5f, 2.5f), new Vector3(0f, 1.25f, -0.1f)).gameObject;
+            tint.SetActive(false);
+            Kit.Set(door, "m_tint", tint);
+            Kit.Set(door, "m_baseKnobs", new[] { KitArt.SpriteChild("Knob", root.transform, new Vector2(0.2f, 0.2f), new Vector3(0.5f, 1.2f, -0.1f)).gameObject });
+            GameObject openedKnob = KitArt.SpriteChild("OpenedKnob", root.transform, new Vector2(0.2f, 0.2f), new Vector3(0.5f, 0.9f, -0.1f)).gameObject;
+            openedKnob.SetActive(false);
+            Kit.Set(door, "m_openedKnob", openedKnob);
+            KitArt.SpriteChild("DoorArt", root.transform, new Vector2(1.5f, 2.5f), new Vector3(0f, 1.25f, 0.1f));
+            return root;
+        }
+        #endregion
 
         #region Indiana Jones
         /// <summary>
