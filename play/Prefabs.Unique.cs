@@ -24,7 +24,7 @@ namespace LuckyTower.Play
             Kit.Set(config, "m_threeDoorSpecialProbability", 30);
             var fakeDoors = new List<WeightedElement<GameObject>>();
             foreach (FakeDoorType type in System.Enum.GetValues(typeof(FakeDoorType))) fakeDoors.Add(new WeightedElement<GameObject>(FakeDoor(type)));
-            config.ThreeDoorVariants = fakeDoors;
+            Kit.Set(config, "m_threeDoorVariants", fakeDoors);
             Kit.Set(config, "m_uniqueRoomRange", new Vector2Int(2, 2));
             Kit.Set(config, "m_uniqueRooms", new List<WeightedElement<Room>>
             {
