@@ -24,21 +24,25 @@ namespace LuckyTower.Play
         public const AudioManager.MusicTypes SegmentHubMusic = AudioManager.MusicTypes.DungeonMusic;
 
         /// <summary>The config lists of Dungeon 2 to 4 (Evelius's settings shared with Dungeon 1); the demo's tower ends with Dungeon 2.
-        /// Dungeon 2 has a unique room: the riddle master's.</summary>
+        /// Dungeon 2 has a unique room, the riddle master's; Dungeon 3 two more (Prefabs.Unique).</summary>
         static List<ConfigList> FurtherDungeonConfigLists(EveliusSettings evelius, bool demo, ItemLibrary items)
         {
             Room hub = HubRoom("SegmentHub");
             Kit.Set(hub, "m_overrideCamsize", SegmentHubCamSize);
             Kit.Set(hub, "m_roomMusic", SegmentHubMusic);
+            Room riddleRoom = RiddleRoom(items);   // Prefabs.Riddle.cs
             var lists = new List<ConfigList>();
             for (var segment = SegmentManager.TowerSegment.DungeonTwo; segment <= (demo ? SegmentManager.TowerSegment.DungeonTwo : SegmentManager.TowerSegment.DungeonFour); segment++)
             {
                 SegmentConfiguration config = FurtherDungeonConfiguration(segment, hub, evelius);
                 if (segment == SegmentManager.TowerSegment.DungeonTwo)
                 {
-                    Kit.Set(config, "m_uniqueRooms", Weighted(RiddleRoom(items)));   // Prefabs.Riddle.cs
+                    Kit.Set(config, "m_uniqueRooms", Weighted(riddleRoom));
                     Kit.Set(config, "m_uniqueRoomRange", Vector2Int.one);
                 }
+                // A unique room comes once a run, and RoomGenerator counts the ones already used against each dungeon's
+                // list: Dungeon 3's holds the riddle master's room too.
+                if (segment == SegmentManager.TowerSegment.DungeonThree) config.UniqueRooms.Insert(0, new WeightedElement<Room>(riddleRoom));
                 ConfigList list = Kit.Asset<ConfigList>(segment + "Configs");
                 Kit.Set(list, "m_configs", Weighted(config));
                 lists.Add(list);
