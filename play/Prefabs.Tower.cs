@@ -32,7 +32,7 @@ namespace LuckyTower.Play
         const float c_roomHeight = 8f;
 
         /// <summary>The SegmentManager prefab with its RoomGenerator, the content of the first segment (Dungeon 1, one floor)
-        /// and of the second (Prefabs.Segments).</summary>
+        /// and of the second (Prefabs.Segments), the cave (Prefabs.Cave).</summary>
         public static SegmentManager SegmentManagerPrefab(int seed, bool demo)
         {
             using (EngineLoop.BuildingAssets())
@@ -40,8 +40,6 @@ namespace LuckyTower.Play
                 SegmentConfiguration config = DungeonOneConfiguration();
                 ConfigList configList = Kit.Asset<ConfigList>("DungeonOneConfigs");
                 Kit.Set(configList, "m_configs", new List<WeightedElement<SegmentConfiguration>> { new WeightedElement<SegmentConfiguration>(config) });
-                CaveConfiguration caves = Kit.Asset<CaveConfiguration>("CaveConfiguration");
-                Kit.Set(caves, "m_clusterCount", 0);
 
                 GameObject generatorObject = Kit.Prefab("RoomGenerator");
                 RoomGenerator generator = generatorObject.AddComponent<RoomGenerator>();
@@ -57,7 +55,7 @@ namespace LuckyTower.Play
                 configLists.AddRange(FurtherDungeonConfigLists(config.EveliusSettings, demo));
                 Kit.Set(manager, "m_configLists", configLists);
                 Kit.Set(manager, "m_topOfTowerConfig", config);
-                Kit.Set(manager, "m_caveConfiguration", caves);
+                Kit.Set(manager, "m_caveConfiguration", CaveConfigurationAsset());   // Prefabs.Cave.cs
                 Kit.Set(manager, "m_exitRooms", Weighted(TowerExitRoom()));
                 Kit.Set(manager, "m_totalFloorCount", demo ? 3 : 6);   // Dungeon 1 one floor, Dungeon 2 and 3 two, Dungeon 4 one
                 Kit.Set(manager, "m_useSeed", true);

@@ -230,6 +230,25 @@ namespace LuckyTower.Tests
             return segments[next].StartRoom;
         }
 
+        /// <summary>From Dungeon 4's hub into its exit room, which builds the tower's exit, and through its last door into the tower's exit room.</summary>
+        protected Room EnterTheTowersExit()
+        {
+            Room end = EnterTheFloorsExitRoom();
+            SegmentManager.SegmentRooms exit = SegmentManager.Instance.SegmentList[SegmentManager.Instance.ExitID];
+            RunUntil(() => exit.Created, 10, "the tower's exit is built");
+            return EnterRoomBehind(end.EndElement.GetComponentInChildren<Door>());
+        }
+
+        /// <summary>The player goes through a door that loads the village (Up) and comes out there.</summary>
+        protected void LeaveForTheVillage(Door door)
+        {
+            m_player.transform.position = door.transform.position + Vector3.up * 0.1f;
+            EngineLoop.Run(20);
+            Type("Up");
+            RunUntil(() => SceneManager.GetActiveScene().name == "VillageScene" && Player.CurrentPlayer != null, 600, "the village loads");
+            EngineLoop.Run(10);
+        }
+
         /// <summary>Puts the player on the floor a few units before x (on the room entrance's side) and returns the move action towards x.</summary>
         protected string StandBefore(Room room, float x, float distance)
         {

@@ -205,17 +205,58 @@ namespace LuckyTower.Tests
                 Assert.Equal(SegmentManager.TowerSegment.DungeonOne + segment - 1, ClimbIntoTheNextSegment().TowerSegment);
 
             // Dungeon 4's exit room builds the tower's exit; its last door leads into it, whose first door goes to the village.
-            Room end = EnterTheFloorsExitRoom();
-            SegmentManager.SegmentRooms exit = SegmentManager.Instance.SegmentList[SegmentManager.Instance.ExitID];
-            RunUntil(() => exit.Created, 10, "the tower's exit is built");
-            Assert.Same(exit.StartRoom, EnterRoomBehind(end.EndElement.GetComponentInChildren<Door>()));
-            m_player.transform.position = exit.StartRoom.ExitDoors[0].transform.position + Vector3.up * 0.1f;
-            EngineLoop.Run(20);
-            Type("Up");
-            RunUntil(() => SceneManager.GetActiveScene().name == "VillageScene" && Player.CurrentPlayer != null, 600, "the village loads");
-            EngineLoop.Run(10);
+            Room exit = EnterTheTowersExit();
+            Assert.Same(SegmentManager.Instance.SegmentList[SegmentManager.Instance.ExitID].StartRoom, exit);
+            LeaveForTheVillage(exit.ExitDoors[0]);
             Assert.Same(VillageManager.Instance.Overworld, GameManager.Instance.CurrentRoom);
             AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheCavesLastExitLoadsTheVillageCave()
+        {
+            LoadMasterScene();
+            Room hub = null;
+            for (int segment = 2; segment <= 4; segment++) hub = ClimbIntoTheNextSegment();
+
+            // Entering the tower's exit builds the cave, whose rooms are joined among themselves (Dungeon 4's hub keeps its
+            // doors); the exit's third door leads through the transit room into the first cluster.
+            Room exit = EnterTheTowersExit();
+            RunUntil(() => exit.ExitDoors[2].TargetDoor != null, 10, "the cave is built");
+            Assert.All(hub.ExitDoors, door => Assert.Equal(SegmentManager.TowerSegment.DungeonFour, door.TargetRoom.TowerSegment));
+            EnterRoomBehind(EnterRoomBehind(exit.ExitDoors[2]).ExitDoors[0]);
+
+            // Through each cluster along its doors to its exit room, whose exit door leads into the next cluster; the last one's
+            // loads the village, where the player comes out at the cave.
+            List<SegmentManager.SegmentRooms> segments = SegmentManager.Instance.SegmentList;
+            for (int cluster = SegmentManager.Instance.FirstCaveID; cluster < segments.Count; cluster++)
+            {
+                foreach (Door door in WayTo(segments[cluster].ExitRoom)) EnterRoomBehind(door);
+                Door exitDoor = segments[cluster].ExitRoom.GetComponentsInChildren<Door>().First(d => d.Type == Door.DoorType.Exit);
+                if (cluster < segments.Count - 1) EnterRoomBehind(exitDoor);
+                else LeaveForTheVillage(exitDoor);
+            }
+            Assert.Equal(VillageManager.LoadScene.VillageCave, Player.CurrentPlayer.Stats.LoadScene);
+            Assert.Equal(VillageManager.Instance.SpawnCaveRoom.EntranceDoor.TargetDoor.transform.position.x, Player.CurrentPlayer.transform.position.x, 1);
+            AssertNoExceptions();
+        }
+
+        /// <summary>The doors from the player's room to the room, the fewest (a breadth-first search along the doors' targets).</summary>
+        static List<Door> WayTo(Room room)
+        {
+            var way = new Dictionary<Room, List<Door>> { [GameManager.Instance.CurrentRoom] = new List<Door>() };
+            var next = new Queue<Room>(way.Keys);
+            while (!way.ContainsKey(room))
+            {
+                Room from = next.Dequeue();
+                foreach (Door door in from.GetComponentsInChildren<Door>(true))
+                    if (door.TargetDoor != null && !way.ContainsKey(door.TargetRoom))
+                    {
+                        way[door.TargetRoom] = new List<Door>(way[from]) { door };
+                        next.Enqueue(door.TargetRoom);
+                    }
+            }
+            return way[room];
         }
 
         /// <summary>The two LayerSwitches of a stairs element, upper (its room's layer) and lower (the next layer).</summary>

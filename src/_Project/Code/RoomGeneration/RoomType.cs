@@ -23,7 +23,7 @@ namespace LuckyTower.RoomGeneration
         LockedChest = 1 << 13,
         ChestKey = 1 << 14,
         Cave = 1 << 15,
-        CaveUnique = 1 << 16,
+        CaveUnique = Cave | 1 << 16,
         LabHUB = 1 << 17,
         LabRegular = 1 << 18,
         LabKey = 1 << 19,
