@@ -33,7 +33,7 @@ namespace LuckyTower.Play
 
         /// <summary>The SegmentManager prefab with its RoomGenerator, the content of the first segment (Dungeon 1, one floor),
         /// of the further dungeons and the tower's exit (Prefabs.Segments; Dungeon 2's unique room holds one of the items), the
-        /// balcony and the lair (Prefabs.Balcony).</summary>
+        /// balcony and the lair (Prefabs.Balcony), the cave (Prefabs.Cave).</summary>
         public static SegmentManager SegmentManagerPrefab(int seed, bool demo, ItemLibrary items)
         {
             using (EngineLoop.BuildingAssets())
@@ -41,8 +41,6 @@ namespace LuckyTower.Play
                 SegmentConfiguration config = DungeonOneConfiguration();
                 ConfigList configList = Kit.Asset<ConfigList>("DungeonOneConfigs");
                 Kit.Set(configList, "m_configs", new List<WeightedElement<SegmentConfiguration>> { new WeightedElement<SegmentConfiguration>(config) });
-                CaveConfiguration caves = Kit.Asset<CaveConfiguration>("CaveConfiguration");
-                Kit.Set(caves, "m_clusterCount", 0);
 
                 GameObject generatorObject = Kit.Prefab("RoomGenerator");
                 RoomGenerator generator = generatorObject.AddComponent<RoomGenerator>();
@@ -58,7 +56,7 @@ namespace LuckyTower.Play
                 configLists.AddRange(FurtherDungeonConfigLists(config.EveliusSettings, demo, items));
                 Kit.Set(manager, "m_configLists", configLists);
                 Kit.Set(manager, "m_topOfTowerConfig", config);
-                Kit.Set(manager, "m_caveConfiguration", caves);
+                Kit.Set(manager, "m_caveConfiguration", CaveConfigurationAsset());   // Prefabs.Cave.cs
                 Kit.Set(manager, "m_exitRooms", Weighted(TowerExitRoom()));
                 Kit.Set(manager, "m_balconyPrefab", BalconyPrefab());   // Prefabs.Balcony.cs
                 Kit.Set(manager, "m_labTransitionRooms", Weighted(LairTransitionRoom()));
