@@ -76,16 +76,25 @@ namespace LuckyTower.Tests
             Type("hold MoveRight 10");
             JumpHint jump = Assert.Single(Object.FindObjectsOfType<JumpHint>());
 
-            // Into Dungeon 1's exit room (it builds Dungeon 2), down its gap into Dungeon 2's hub, into a room with a gap.
+            // Into Dungeon 1's exit room (it builds Dungeon 2): a monster there that sees him brings up the attack hint, which
+            // stops the game until he swings his fist.
             List<SegmentManager.SegmentRooms> segments = SegmentManager.Instance.SegmentList;
             GoThrough(segments[1].StartRoom.ExitDoors.First(d => d.TargetRoom == segments[1].ExitRoom));
+            if (HintManager.Instance.CurrentHint is AttackHint)
+            {
+                Type("Attack");
+                RunUntil(() => !(HintManager.Instance.CurrentHint is AttackHint) && Time.timeScale == 1f, 120, "a swing ends the attack hint");
+            }
+
+            // Down its gap into Dungeon 2's hub, into a room whose first element past the entrance is a gap (in another room
+            // the first gap may lie beyond stairs, in another depth layer).
             m_player.transform.position = segments[1].ExitRoom.EndElement.GetComponentInChildren<StartNewSegmentTrigger>().transform.position + Vector3.up * 4f;
             RunUntil(() => GameManager.Instance.CurrentRoom == segments[2].StartRoom && !GameManager.Instance.InEnterDoor, 600, "the player falls into Dungeon 2");
-            Door door = segments[2].StartRoom.ExitDoors[0];
+            Door door = segments[2].StartRoom.ExitDoors.First(d => d.TargetRoom.LevelElements[1].ElementType == LevelElementType.Gap);
             GoThrough(door);
 
-            // Down the stairs to the gap's edge.
-            LevelElement gap = door.TargetRoom.LevelElements.First(e => e.ElementType == LevelElementType.Gap);
+            // On to the gap's edge.
+            LevelElement gap = door.TargetRoom.LevelElements[1];
             int move = gap.transform.position.x < m_player.transform.position.x ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight;
             var input = Rewired.ReInput.players.GetPlayer(0);
             input.Hold(move);
