@@ -149,9 +149,10 @@ namespace LuckyTower.Tests
         {
             Character companion = RecruitCompanion();
             Assert.Contains(companion, m_player.Stats.GetCurrentPlayerGroup());
-            WalkTo(m_player.transform.position.x + 5f);   // back from the cage (to the right), the companion behind him
+            float side = Mathf.Sign(GameManager.Instance.CurrentRoom.EntranceDoor.transform.position.x - m_player.transform.position.x);
+            WalkTo(m_player.transform.position.x + side * 5f);   // back from the cage (towards the entrance), the companion behind him
             EngineLoop.Run(60);
-            Enemy monster = Monster(-3.5f);
+            Enemy monster = Monster(-side * 3.5f);
             Assert.True(EngineLoop.RunUntil(() => CombatManager.ContainsEnemy(monster), 60));
             Assert.True(CombatManager.ContainsCompanion(companion));
             Assert.Same(monster, companion.Stats.TargetCharacter);
@@ -167,19 +168,21 @@ namespace LuckyTower.Tests
             Door door = room.EntranceDoor;
             Room hub = door.TargetRoom;
 
-            // Back through the open portcullis and over the spikes: the player lands on the monster's corpse behind them,
-            // picks it up (the corpse is loot) and carries it on to the entrance door; the companion follows.
+            // Back through the open portcullis and over the spikes (towards the entrance): the player lands on the monster's
+            // corpse behind them, picks it up (the corpse is loot) and carries it on to the entrance door; the companion follows.
             float spikesX = room.GetComponentInChildren<TrapSpikeConnector>().transform.position.x;
-            WalkTo(spikesX - 3f);
+            float side = Mathf.Sign(door.transform.position.x - spikesX);
+            int towardsDoor = side > 0f ? RewiredConsts.InputActions.MoveRight : RewiredConsts.InputActions.MoveLeft;
+            WalkTo(spikesX - side * 3f);
             var input = Rewired.ReInput.players.GetPlayer(0);
-            input.Hold(RewiredConsts.InputActions.MoveRight);
+            input.Hold(towardsDoor);
             Type("Jump");
-            RunUntil(() => m_player.transform.position.x > spikesX + 1.5f, 120, "the player jumps over the spikes");
+            RunUntil(() => (m_player.transform.position.x - spikesX) * side > 1.5f, 120, "the player jumps over the spikes");
             EngineLoop.Run(10);
             Type("PickUp");
             RunUntil(() => m_player.Stats.CurrentWeapon.GetComponent<Enemy>() != null, 30, "the player picks up the corpse");
-            RunUntil(() => m_player.transform.position.x >= door.transform.position.x - 0.1f, 600, "the player walks back to the entrance door");
-            input.Release(RewiredConsts.InputActions.MoveRight);
+            RunUntil(() => (m_player.transform.position.x - door.transform.position.x) * side >= -0.1f, 600, "the player walks back to the entrance door");
+            input.Release(towardsDoor);
             EngineLoop.Run(30);
             Assert.True(Mathf.Abs(companion.transform.position.x - m_player.transform.position.x) < 3f);   // it followed him to the door
 
