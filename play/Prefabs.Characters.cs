@@ -427,8 +427,8 @@ namespace LuckyTower.Play
         }
 
         /// <summary>
-        /// A character's animator controller: idle, entering doors, and the attack state ("attack": enemies play it on
-        /// the base layer, which their AI waits on; companions on the arms layer 2, as the player).
+        /// A character's animator controller: idle, entering doors, the attack state ("attack": enemies play it on
+        /// the base layer, which their AI waits on; companions on the arms layer 2, as the player), hurt and death.
         /// </summary>
         static RuntimeAnimatorController CharacterAnimatorController(string name, int attackLayer)
         {
@@ -452,6 +452,10 @@ namespace LuckyTower.Play
             controller.AddTransition("Alert", "alert", 0);
             controller.AddExitTransition("alert", "idle");
             HurtState(controller);
+            // Death (base layer): "Alive" goes off (CharacterAnimator.SetParametersToDeath) and ends what the character did.
+            controller.AddClip(new AnimationClip { name = "death", length = 1f });
+            controller.AddParameter("Alive", AnimatorControllerParameterType.Bool, true);
+            controller.AddTransition("Alive", false, "death", 0);
             return controller;
         }
 

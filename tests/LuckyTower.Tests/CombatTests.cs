@@ -31,6 +31,7 @@ namespace LuckyTower.Tests
             var input = Rewired.ReInput.players.GetPlayer(0);
             int action = target.transform.position.x > m_player.transform.position.x ? RewiredConsts.InputActions.MoveRight : RewiredConsts.InputActions.MoveLeft;
             input.Hold(action);
+            EngineLoop.Run(1);   // he turns to it
             EngineLoop.RunUntil(() => Mathf.Abs(target.transform.position.x - m_player.transform.position.x) < 1.5f, 300);
             input.Release(action);
             Type("Attack");
@@ -105,11 +106,20 @@ namespace LuckyTower.Tests
             NPC companion = room.GetComponentInChildren<NPC>();
             Assert.True(companion.Stats.Captive);
 
-            // The room's monster comes at him: two blows kill it.
-            Enemy monster = room.GetComponentInChildren<Enemy>();
-            WalkUpAndAttack(monster);
-            WalkUpAndAttack(monster);
-            Assert.True(monster.Stats.Dead);
+            // The room's monsters come at him: two blows kill each. The corpse of one lies in the way to the next: he goes
+            // round to its far side.
+            foreach (Enemy monster in room.GetComponentsInChildren<Enemy>().OrderBy(e => Mathf.Abs(e.transform.position.x - m_player.transform.position.x)))
+            {
+                if (room.GetComponentsInChildren<Enemy>().Any(e => e.Stats.Dead))
+                {
+                    float beyond = Mathf.Sign(monster.transform.position.x - m_player.transform.position.x);
+                    m_player.transform.position = monster.transform.position + new Vector3(beyond * 2.5f, 0.1f, 0f);
+                    RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player lands beyond the monster");
+                }
+                WalkUpAndAttack(monster);
+                WalkUpAndAttack(monster);
+                Assert.True(monster.Stats.Dead);
+            }
 
             // Further in, the lever of the room's lever puzzle: a blow of the fist opens the portcullis on the way to the cage.
             Lever lever = room.GetComponentInChildren<CompanionSpawnSpot>().GetComponentInParent<LevelElement>().GetComponentInChildren<Lever>();

@@ -202,24 +202,31 @@ namespace UnityEngine
         void TakeTransitions()
         {
             if (m_controller == null) return;
+            TakeParameterTransitions();
+            foreach (var layer in new List<int>(m_layers.Keys))
+                if (m_controller.m_exitTransitions.TryGetValue(m_layers[layer].hash, out var next) && Normalized(m_layers[layer]) >= 1f)
+                    Transit(StringToHash(next), layer);
+        }
+        // The transitions whose parameter condition holds (a state left so sends no more of its clip's events).
+        void TakeParameterTransitions()
+        {
             foreach (var t in m_controller.m_transitions)
             {
                 if (!Declared().TryGetValue(t.parameter, out var p) || p.b != t.value) continue;
                 if (p.type == AnimatorControllerParameterType.Trigger && p.setFrame < Time.frameCount) { p.b = false; Transit(StringToHash(t.toState), t.layer); }
                 else if (p.type == AnimatorControllerParameterType.Bool && Layer(t.layer).hash != StringToHash(t.toState)) Transit(StringToHash(t.toState), t.layer);
             }
-            foreach (var layer in new List<int>(m_layers.Keys))
-                if (m_controller.m_exitTransitions.TryGetValue(m_layers[layer].hash, out var next) && Normalized(m_layers[layer]) >= 1f)
-                    Transit(StringToHash(next), layer);
         }
         // A transition has no blend time here: the state it enters counts as in transition for the frame that takes it.
         void Transit(int hash, int layer) { Play(hash, layer, 0f); Layer(layer).transitionFrame = Time.frameCount; }
-        // Unity's animator update: the events of the clips played since the last update are sent (SendMessage to the
-        // animator's object, with the event's string or object parameter), then the transitions are taken.
+        // Unity's animator update: the state machine takes the transitions whose conditions hold, the events of the clips
+        // played since the last update are sent (SendMessage to the animator's object, with the event's string or object
+        // parameter), then the states whose clip ended leave by their exit transitions.
         void Update()
         {
             if (m_controller == null) return;
             Layer(0);   // the default state plays from the first update on, even if nothing asked for it yet
+            TakeParameterTransitions();
             foreach (var layer in new List<int>(m_layers.Keys))
             {
                 LayerState l = m_layers[layer];
