@@ -178,22 +178,30 @@ namespace LuckyTower.Tests
             Door door = room.EntranceDoor;
             Room hub = door.TargetRoom;
 
-            // Back through the open portcullis and over the spikes (towards the entrance): the player lands on the monster's
-            // corpse behind them, picks it up (the corpse is loot) and carries it on to the entrance door; the companion follows.
-            float spikesX = room.GetComponentInChildren<TrapSpikeConnector>().transform.position.x;
-            float side = Mathf.Sign(door.transform.position.x - spikesX);
-            int towardsDoor = side > 0f ? RewiredConsts.InputActions.MoveRight : RewiredConsts.InputActions.MoveLeft;
-            WalkTo(spikesX - side * 3f);
+            // Back through the open portcullis towards the entrance, the companion behind him. He jumps over the spikes from
+            // just before the first of them, and over the corpse of one monster onto the corpse of the other, which lies
+            // before the door (corpses are solid; on one he is not grounded). He picks that one up (the corpse is loot) and
+            // comes down at the door.
             var input = Rewired.ReInput.players.GetPlayer(0);
-            input.Hold(towardsDoor);
-            Type("Jump");
-            RunUntil(() => (m_player.transform.position.x - spikesX) * side > 1.5f, 120, "the player jumps over the spikes");
-            EngineLoop.Run(10);
+            float side = Mathf.Sign(door.transform.position.x - m_player.transform.position.x);
+            void JumpFrom(float edge, System.Func<bool> landed, string what)
+            {
+                WalkTo(edge - side * 0.6f);
+                int towardsDoor = side > 0f ? RewiredConsts.InputActions.MoveRight : RewiredConsts.InputActions.MoveLeft;
+                input.Hold(towardsDoor);
+                Type("Jump");
+                RunUntil(landed, 120, what);
+                input.Release(towardsDoor);
+            }
+            float Near(Bounds b) => side > 0f ? b.min.x : b.max.x;
+            Bounds[] spikes = room.GetComponentInChildren<TrapSpikeConnector>().Spikes.Select(t => t.GetComponent<Collider2D>().bounds)
+                .OrderBy(b => Mathf.Abs(b.center.x - m_player.transform.position.x)).ToArray();
+            JumpFrom(Near(spikes[0]), () => m_player.Utilities.IsGrounded() && (m_player.transform.position.x - spikes.Last().center.x) * side > spikes.Last().extents.x, "the player jumps over the spikes");
+            Enemy[] corpses = room.GetComponentsInChildren<Enemy>().OrderBy(e => Mathf.Abs(e.transform.position.x - door.transform.position.x)).ToArray();
+            PickupItem atDoor = corpses[0].GetComponent<PickupItem>();
+            JumpFrom(Near(corpses[1].Components.Collider.bounds), () => m_player.Stats.ItemToPickUp == atDoor && m_player.Components.Rigidbody.velocity.y == 0f, "the player jumps onto the corpse at the door");
             Type("PickUp");
-            RunUntil(() => m_player.Stats.CurrentWeapon.GetComponent<Enemy>() != null, 30, "the player picks up the corpse");
-            RunUntil(() => (m_player.transform.position.x - door.transform.position.x) * side >= -0.1f, 600, "the player walks back to the entrance door");
-            input.Release(towardsDoor);
-            EngineLoop.Run(30);
+            RunUntil(() => m_player.Stats.CurrentWeapon.GetComponent<PickupItem>() == atDoor && m_player.Utilities.IsGrounded(), 300, "the player picks up the corpse and comes down at the door");
             Assert.True(Mathf.Abs(companion.transform.position.x - m_player.transform.position.x) < 3f);   // it followed him to the door
 
             Type("Up");
