@@ -233,6 +233,11 @@ namespace LuckyTower.CharacterSystem
                     if (m_character.Stats.CharacterType == CharacterTypes.Player)
                     {
                         m_character.Components.Animator.SetSwoshAnimation(PickupItem.SwoshAnimationType.None);
+                        if (m_character.Stats.CommandPattern.CanLoot)   // the bare hands loot nothing (a sack put on the back leaves them empty)
+                        {
+                            m_character.Stats.CommandPattern.CanLoot = false;
+                            m_character.Utilities.UpdateInput();
+                        }
                     }
                 }
                 else if (weapon == m_character.Stats.StartWeapon)
