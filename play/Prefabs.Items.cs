@@ -19,7 +19,7 @@ namespace LuckyTower.Play
                 PickupItem coin = GoldCoinPrefab(), stick = PlainItem("Stick", 1, SoundMaterials.WOOD_SOLID_SMALL);
                 var items = new List<PickupItem>
                 {
-                    stick, Valued(PlainItem("Bone", 2, SoundMaterials.WOOD_SOLID_SMALL), 3), PlainItem("Key", 1, SoundMaterials.METAL_SOLID_SMALL).gameObject.AddComponent<TreasureKey>().GetComponent<PickupItem>(),
+                    stick, Valued(PlainItem("Bone", 2, SoundMaterials.WOOD_SOLID_SMALL), 3), KeyPrefab(),
                     coin, GoldSackPrefab(coin.gameObject), ArmourPrefab("PeasantArmor", 2), HelmetPrefab("PeasantCap", 1),
                     FoodPrefab("Apple", NutritiousSpecialItem.NutritiousItemStatus.Nutritious, Status.Fast),
                     PotionPrefab("FastPotion", Status.Fast), ShieldPrefab("Shield", 2),
@@ -63,6 +63,7 @@ namespace LuckyTower.Play
             Kit.Set(item, "m_collider", collider);
             Kit.Set(item, "m_gravityCollider", gravity);
             Kit.Set(item, "m_impactFxTarget", KitArt.Child("ImpactFx", prefab.transform));   // at its bottom, where it meets the floor
+            Kit.Set(item, "m_priceTagPosition", KitArt.Child("PriceTagPosition", prefab.transform, new Vector3(0f, 0.9f, 0f)));
             Kit.Set(item, "m_audioSource", prefab.AddComponent<AudioSource>());
             Kit.Set(item, "m_groundMask", (LayerMask)((1 << Layers.Ground) | (1 << Layers.OneWayPlatforms)));
             Kit.Set(item, "m_itemName", name);
@@ -82,6 +83,15 @@ namespace LuckyTower.Play
         }
 
         static PickupItem PlainItem(string name, int weight, SoundMaterials material) { return ItemPrefab(name, weight, material); }
+
+        /// <summary>The key: swung (or thrown) at a locked chest's lock it opens the chest (TreasureKey); it strikes what the fist strikes.</summary>
+        static PickupItem KeyPrefab()
+        {
+            PickupItem key = PlainItem("Key", 1, SoundMaterials.METAL_SOLID_SMALL);
+            key.gameObject.AddComponent<TreasureKey>();
+            key.GetComponent<Weapon>().TargetLayerMask = (1 << CharacterLayers.Enemy) | (1 << DamagablesLayer);
+            return key;
+        }
 
         /// <summary>A coin: tagged "Coin" (what sacks and the pickup range look for), worth one gold.</summary>
         static PickupItem GoldCoinPrefab()

@@ -240,10 +240,31 @@ namespace LuckyTower.Play
             return library;
         }
 
+        /// <summary>
+        /// The price tag that hangs over a bought item (PickupItem.AddPriceTag): its text, kept readable when the item turns
+        /// (DontFlipWithParent), and the tag that flies off when it is dropped (PriceTagValue).
+        /// </summary>
+        static GameObject PriceTagPrefab()
+        {
+            GameObject root = Kit.Prefab("PriceTag");
+            PriceTagValue value = root.AddComponent<PriceTagValue>();
+            Transform tag = KitArt.Child("Tag", root.transform);
+            tag.gameObject.AddComponent<CharacterSystem.DontFlipWithParent>();
+            Kit.Set(value, "m_oldPriceTag", tag.gameObject);
+            Kit.Set(value, "m_Tag", KitArt.Child("Text", tag).gameObject.AddComponent<TMPro.TextMeshPro>());
+            Transform flying = KitArt.Child("FlyingTag", root.transform);
+            flying.gameObject.AddComponent<Rigidbody2D>();
+            flying.gameObject.SetActive(false);
+            Kit.Set(value, "m_newPriceTag", flying.gameObject);
+            Kit.Set(value, "m_value", KitArt.Child("Value", flying).gameObject.AddComponent<TMPro.TextMeshPro>());
+            return root;
+        }
+
         static DataLibrary DataLibraryAsset()
         {
             DataLibrary library = Kit.Asset<DataLibrary>("DataLibrary");
             Kit.Set(library, "m_spawnFX", Kit.Prefab("SpawnFX").AddComponent<ParticleSystem>());
+            Kit.Set(library, "m_priceTag", PriceTagPrefab());
             KitSound.FillClipLists(library);
             return library;
         }

@@ -42,7 +42,7 @@ namespace LuckyTower.Play
         /// <summary>
         /// A dungeon of two floors (Dungeon 4: one, ending in the door to the tower's exit) whose rooms are made of ledges, gaps and stairs (difficulty 1 each, 4 per room). The
         /// second floor's hub is generated (RoomGenerator, RoomType.HUB): its three doors, the stairs down and, before
-        /// them, Evelius's stairs; the vending machine and gate places get plain platforms.
+        /// them, Evelius's stairs, the vending machines (Prefabs.Chests) and the gate; the locked chest and its key.
         /// </summary>
         static SegmentConfiguration FurtherDungeonConfiguration(SegmentManager.TowerSegment segment, Room hub, EveliusSettings evelius)
         {
@@ -58,7 +58,6 @@ namespace LuckyTower.Play
             Kit.Set(config, "m_floorHUBs", Weighted(hub));
 
             LevelElement end = Element("EndPlatform", true);
-            LevelElement platform = Element("Platform", false);
             Kit.Set(config, "m_entrances", Weighted(Element("Entrance", true)));
             Kit.Set(config, "m_exits", Weighted(Element("Exit", true)));
             Kit.Set(config, "m_endElements", Weighted(end));
@@ -67,12 +66,11 @@ namespace LuckyTower.Play
             LevelElement threeDoors = ThreeDoorsElement();
             Kit.Set(config, "m_threeDoors", Weighted(threeDoors));
             Kit.Set(config, "m_threeDoorsRoomCenter", Weighted(threeDoors));
-            Kit.Set(config, "m_automatenPlatforms", Weighted(platform));
-            Kit.Set(config, "m_automatenRoomEnd", Weighted(platform));
             Kit.Set(config, "m_hubGateElements", Weighted(HubGateElement()));
             Kit.Set(config, "m_wall", WallElement());
             Kit.Set(config, "m_eveliusSettings", evelius);
             Kit.Set(config, "m_eveliusStairs", EveliusStairs(evelius));   // Prefabs.Evelius.cs
+            AddChestsAndAutomats(config);   // Prefabs.Chests.cs
 
             LevelElement ledge = Element("Ledge", false);
             Kit.Set(ledge, "m_difficulty", 1);

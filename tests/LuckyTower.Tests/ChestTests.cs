@@ -1,0 +1,92 @@
+// The locked chest and the vending machines as play joins them in MasterScene, in Dungeon 2's second floor (the
+// generator puts a locked chest below the top floor, its key in another room off the same hub, and the vending
+// machines into the generated hub): the key picked up (PickUp) and swung at the chest's lock (Attack) opens the chest,
+// whose open clip drops its loot; coins in the worn sack pay the machine when its lever is hit, and the buy clip's
+// event gives out the item.
+using System.Linq;
+using LuckyTower.CharacterSystem;
+using LuckyTower.Items;
+using LuckyTower.Play;
+using LuckyTower.RoomGeneration;
+using UnityEngine;
+using Xunit;
+
+namespace LuckyTower.Tests
+{
+    public class ChestTests : SceneTest
+    {
+        public ChestTests()
+        {
+            LoadMasterScene("the player lands");
+            WalkIntoDungeonTwosSecondHub();
+        }
+
+        /// <summary>The library's item laid down at the player's feet in the current room, and let settle.</summary>
+        PickupItem Lay(string name)
+        {
+            PickupItem item = Object.Instantiate(GameManager.Instance.ItemLibrary.GetItem(name), m_player.transform.position + new Vector3(0f, 0.1f, 0f), Quaternion.identity, GameManager.Instance.CurrentRoom.transform);
+            EngineLoop.Run(10);
+            return item;
+        }
+
+        /// <summary>Stands the player a little before x in the room, facing it.</summary>
+        void StandFacing(Room room, float x, float distance)
+        {
+            string move = StandBefore(room, x, distance + 0.1f);
+            Type("hold " + move + " 3");
+            EngineLoop.Run(10);
+        }
+
+        /// <summary>The hub's door into the room that holds a T (the generator's placing, active or not).</summary>
+        static Door DoorToRoomOffThisHubWith<T>() where T : Component
+        {
+            return GameManager.Instance.CurrentRoom.GetComponentsInChildren<Door>().First(d => d.TargetRoom != null && d.TargetRoom.GetComponentInChildren<T>(true) != null);
+        }
+
+        [Fact]
+        public void AKeySwungAtALockedChestOpensIt()
+        {
+            Room hub = GameManager.Instance.CurrentRoom;
+            Room keyRoom = EnterRoomBehind(DoorToRoomOffThisHubWith<TreasureKey>());
+            TreasureKey key = keyRoom.GetComponentInChildren<TreasureKey>();
+            StandBefore(keyRoom, key.transform.position.x, 0.3f);
+            Type("PickUp");
+            RunUntil(() => m_player.Stats.CurrentWeapon != null && m_player.Stats.CurrentWeapon.gameObject == key.gameObject, 60, "the player holds the key");
+            EngineLoop.Run(20);
+            Assert.Same(hub, EnterRoomBehind(keyRoom.EntranceDoor));
+
+            Room chestRoom = EnterRoomBehind(DoorToRoomOffThisHubWith<ChestSpawner>());
+            EngineLoop.Run(2);
+            TreasureChest chest = chestRoom.GetComponentInChildren<TreasureChest>();
+            Assert.True(chest.HasLock);
+            StandFacing(chestRoom, chest.transform.position.x, 0.8f);
+            Type("Attack");
+            Animator animator = chest.GetComponent<Animator>();
+            RunUntil(() => animator.GetBool("OpenChest"), 120, "the key opens the chest");
+            RunUntil(() => Object.FindObjectsOfType<PickupItem>().Any(i => i.DroppedAsLoot && i.ItemName == "PeasantArmor"), 120, "the chest's loot falls out");
+            Assert.True(key == null);
+            Assert.False(((GameObject)Kit.Get(chest, "m_lock")).activeSelf);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void CoinsInTheSackBuyFromTheVendingMachine()
+        {
+            Automat automat = GameManager.Instance.CurrentRoom.GetComponentsInChildren<Automat>().First(a => !(bool)Kit.Get(a, "m_outOfOrder"));
+            int price = int.Parse(automat.PriceTag.text);
+            GoldSack sack = Lay("GoldSack01").GetComponent<GoldSack>();
+            Type("Use");
+            RunUntil(() => m_player.Stats.CurrentGoldSack == sack, 60, "the player wears the sack");
+            EngineLoop.Run(30);
+            int gold = sack.CurrentGold;
+            Assert.True(gold >= price, "the sack holds " + gold + " coins, the price is " + price);
+
+            StandFacing(GameManager.Instance.CurrentRoom, ((Component)Kit.Get(automat, "m_lever")).transform.position.x, 0.7f);
+            Type("Attack");
+            RunUntil(() => sack.CurrentGold == gold - price, 60, "the machine takes the price");
+            RunUntil(() => !Object.FindObjectsOfType<PickupItem>().Any(i => i.CompareTag("Coin")), 120, "the paid coins fly into the slot");
+            RunUntil(() => Object.FindObjectsOfType<PickupItem>().Any(i => i.ItemName == automat.Item.ItemName && i.transform.parent == GameManager.Instance.CurrentRoom.transform), 180, "the machine gives out the item");
+            AssertNoExceptions();
+        }
+    }
+}
