@@ -6,7 +6,7 @@
 // Dungeon 3 and 4 are built the same way; Dungeon 4 has one floor, whose exit room ends in the door to the tower's
 // exit room (SegmentManager.m_exitRooms: its doors lead to the village and the cave). Every dungeon holds the doors
 // onto and off the balcony, which SegmentManager places in the dungeon it draws and the one two higher. The demo's
-// tower ends with Dungeon 2.
+// tower ends with Dungeon 2. Dungeon 3 holds the special rooms (Prefabs.Unique.cs).
 using System.Collections.Generic;
 using LuckyTower.Evelius;
 using LuckyTower.LevelLayers;
@@ -23,17 +23,28 @@ namespace LuckyTower.Play
         public const float SegmentHubCamSize = 7f;
         public const AudioManager.MusicTypes SegmentHubMusic = AudioManager.MusicTypes.DungeonMusic;
 
-        /// <summary>The config lists of Dungeon 2 to 4 (Evelius's settings shared with Dungeon 1); the demo's tower ends with Dungeon 2.</summary>
-        static List<ConfigList> FurtherDungeonConfigLists(EveliusSettings evelius, bool demo)
+        /// <summary>The config lists of Dungeon 2 to 4 (Evelius's settings shared with Dungeon 1); the demo's tower ends with Dungeon 2.
+        /// Dungeon 2 has a unique room, the riddle master's; Dungeon 3 two more (Prefabs.Unique).</summary>
+        static List<ConfigList> FurtherDungeonConfigLists(EveliusSettings evelius, bool demo, ItemLibrary items)
         {
             Room hub = HubRoom("SegmentHub");
             Kit.Set(hub, "m_overrideCamsize", SegmentHubCamSize);
             Kit.Set(hub, "m_roomMusic", SegmentHubMusic);
+            Room riddleRoom = RiddleRoom(items);   // Prefabs.Riddle.cs
             var lists = new List<ConfigList>();
             for (var segment = SegmentManager.TowerSegment.DungeonTwo; segment <= (demo ? SegmentManager.TowerSegment.DungeonTwo : SegmentManager.TowerSegment.DungeonFour); segment++)
             {
+                SegmentConfiguration config = FurtherDungeonConfiguration(segment, hub, evelius);
+                if (segment == SegmentManager.TowerSegment.DungeonTwo)
+                {
+                    Kit.Set(config, "m_uniqueRooms", Weighted(riddleRoom));
+                    Kit.Set(config, "m_uniqueRoomRange", Vector2Int.one);
+                }
+                // A unique room comes once a run, and RoomGenerator counts the ones already used against each dungeon's
+                // list: Dungeon 3's holds the riddle master's room too.
+                if (segment == SegmentManager.TowerSegment.DungeonThree) config.UniqueRooms.Insert(0, new WeightedElement<Room>(riddleRoom));
                 ConfigList list = Kit.Asset<ConfigList>(segment + "Configs");
-                Kit.Set(list, "m_configs", Weighted(FurtherDungeonConfiguration(segment, hub, evelius)));
+                Kit.Set(list, "m_configs", Weighted(config));
                 lists.Add(list);
             }
             return lists;
@@ -91,14 +102,26 @@ namespace LuckyTower.Play
                 new WeightedElement<LevelElement>(stairs, 1f),
             });
             Kit.Set(config, "m_bigStairs", stairs);
+            if (segment == SegmentManager.TowerSegment.DungeonThree) AddUniqueRooms(config);   // Prefabs.Unique.cs
             return config;
         }
 
-        /// <summary>The end elements of the rooms that lead onto the balcony (in the dungeon SegmentManager draws) and off it (two dungeons higher): a door each.</summary>
+        /// <summary>
+        /// The end elements of the rooms that lead onto the balcony (in the dungeon SegmentManager draws) and off it (two
+        /// dungeons higher): each is a door itself, as SegmentManager looks the door up in the element (GetComponentInChildren)
+        /// also while its room is inactive, when only the element's own object is searched.
+        /// </summary>
         static void BalconyDoors(SegmentConfiguration config)
         {
-            Kit.Set(config, "m_balconyEntrance", Element("BalconyEntrance", true));
-            Kit.Set(config, "m_balconyExit", Element("BalconyExit", true));
+            Kit.Set(config, "m_balconyEntrance", BalconyDoorElement("BalconyEntrance"));
+            Kit.Set(config, "m_balconyExit", BalconyDoorElement("BalconyExit"));
+        }
+
+        static LevelElement BalconyDoorElement(string name)
+        {
+            LevelElement element = Element(name, false);
+            DoorOn(element.transform);
+            return element;
         }
 
         /// <summary>The room that Dungeon 4's last door leads into (SegmentManager.m_exitRooms): its entrance door on the left, and

@@ -1,6 +1,7 @@
 // The tower run and its world generation, as play builds MasterScene: SegmentManager and RoomGenerator build the first
 // segment for the seed; the exit room of a segment builds the next segment when the player first enters it; rules on
-// level elements filter what may follow them; stairs move the player between the depth layers of a room.
+// level elements filter what may follow them; stairs move the player between the depth layers of a room; the balcony
+// entrance room leads onto the balcony, the lair and up to the dungeon two higher.
 using System.Collections.Generic;
 using System.Linq;
 using LuckyTower.CharacterSystem;
@@ -205,17 +206,100 @@ namespace LuckyTower.Tests
                 Assert.Equal(SegmentManager.TowerSegment.DungeonOne + segment - 1, ClimbIntoTheNextSegment().TowerSegment);
 
             // Dungeon 4's exit room builds the tower's exit; its last door leads into it, whose first door goes to the village.
-            Room end = EnterTheFloorsExitRoom();
-            SegmentManager.SegmentRooms exit = SegmentManager.Instance.SegmentList[SegmentManager.Instance.ExitID];
-            RunUntil(() => exit.Created, 10, "the tower's exit is built");
-            Assert.Same(exit.StartRoom, EnterRoomBehind(end.EndElement.GetComponentInChildren<Door>()));
-            m_player.transform.position = exit.StartRoom.ExitDoors[0].transform.position + Vector3.up * 0.1f;
-            EngineLoop.Run(20);
-            Type("Up");
-            RunUntil(() => SceneManager.GetActiveScene().name == "VillageScene" && Player.CurrentPlayer != null, 600, "the village loads");
-            EngineLoop.Run(10);
+            Room exit = EnterTheTowersExit();
+            Assert.Same(SegmentManager.Instance.SegmentList[SegmentManager.Instance.ExitID].StartRoom, exit);
+            LeaveForTheVillage(exit.ExitDoors[0]);
             Assert.Same(VillageManager.Instance.Overworld, GameManager.Instance.CurrentRoom);
             AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheBalconyEntranceLeadsOntoTheBalconyAndTheLairAndUpToTheDungeonTwoHigher()
+        {
+            LoadMasterScene();
+            SegmentManager segments = SegmentManager.Instance;
+            Assert.Equal(2, segments.BalconyEntranceID);   // the seed's balcony entrance is in Dungeon 2, on its second floor
+            WalkIntoDungeonTwosSecondHub();
+            Room entranceRoom = segments.SegmentList[segments.BalconyEntranceID - 1].SpecialRoom;
+            Assert.True(entranceRoom.RoomType.HasFlag(RoomType.BalconyEntrance));
+            EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors.First(d => d.TargetRoom == entranceRoom));
+            RunUntil(() => segments.BalconyCreated, 10, "entering the room builds the balcony and the lair");
+
+            // The door at the room's end leads onto the balcony, whose exit door leads into the lair's transition room.
+            Room balcony = EnterRoomBehind(entranceRoom.EndElement.GetComponentInChildren<Door>());
+            Assert.Same(segments.Balcony, balcony);
+            Room transition = segments.SegmentList[segments.BalconyID].ExitRoom;
+            Assert.Same(transition, balcony.ExitDoors[0].TargetRoom);
+
+            // The lair tower's door: the death-trap room, Evelius's lair and its door into the transition room.
+            Room deathTrap = EnterRoomBehind(balcony.GetComponentsInChildren<Door>().First(d => d.TargetDoor != null && d.TargetRoom.SegmentType == SegmentManager.SegmentType.Lair));
+            Room lair = EnterRoomBehind(deathTrap.ExitDoors[0]);
+            Assert.Same(segments.SegmentList[segments.BalconyID].NonExitRooms[0], lair);
+            Assert.Same(transition, EnterRoomBehind(lair.ExitDoors[0]));
+            Assert.Equal(segments.BalconyID, segments.LairID);
+            Assert.All(new[] { deathTrap, lair, transition }, room => Assert.Equal(segments.LairID, room.SegmentID));
+
+            // Its entrance leads back out onto the exit balcony, whose depth switch takes the player into its sorting group
+            // (and lets go of him when he goes back in).
+            Assert.Same(balcony, EnterRoomBehind(transition.EntranceDoor));
+            Assert.NotNull(m_player.transform.parent.GetComponent<UnityEngine.Rendering.SortingGroup>());
+            Assert.Same(transition, EnterRoomBehind(balcony.ExitDoors[0]));
+            Assert.Null(m_player.transform.parent);
+
+            // Entering it builds the dungeon two higher, whose balcony exit room its door leads up into.
+            RunUntil(() => transition.ExitDoors[0].TargetDoor != null, 10, "Dungeon 4 is built and joined to the transition room");
+            Room top = EnterRoomBehind(transition.ExitDoors[0]);
+            Assert.Same(segments.SegmentList[segments.BalconyEntranceID + 2].SpecialRoom, top);
+            Assert.True(top.RoomType.HasFlag(RoomType.BalconyExit));
+            Assert.Equal(SegmentManager.TowerSegment.DungeonFour, top.TowerSegment);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheCavesLastExitLoadsTheVillageCave()
+        {
+            LoadMasterScene();
+            Room hub = null;
+            for (int segment = 2; segment <= 4; segment++) hub = ClimbIntoTheNextSegment();
+
+            // Entering the tower's exit builds the cave, whose rooms are joined among themselves (Dungeon 4's hub keeps its
+            // doors); the exit's third door leads through the transit room into the first cluster.
+            Room exit = EnterTheTowersExit();
+            RunUntil(() => exit.ExitDoors[2].TargetDoor != null, 10, "the cave is built");
+            Assert.All(hub.ExitDoors, door => Assert.Equal(SegmentManager.TowerSegment.DungeonFour, door.TargetRoom.TowerSegment));
+            EnterRoomBehind(EnterRoomBehind(exit.ExitDoors[2]).ExitDoors[0]);
+
+            // Through each cluster along its doors to its exit room, whose exit door leads into the next cluster; the last one's
+            // loads the village, where the player comes out at the cave.
+            List<SegmentManager.SegmentRooms> segments = SegmentManager.Instance.SegmentList;
+            for (int cluster = SegmentManager.Instance.FirstCaveID; cluster < segments.Count; cluster++)
+            {
+                foreach (Door door in WayTo(segments[cluster].ExitRoom)) EnterRoomBehind(door);
+                Door exitDoor = segments[cluster].ExitRoom.GetComponentsInChildren<Door>().First(d => d.Type == Door.DoorType.Exit);
+                if (cluster < segments.Count - 1) EnterRoomBehind(exitDoor);
+                else LeaveForTheVillage(exitDoor);
+            }
+            Assert.Equal(VillageManager.LoadScene.VillageCave, Player.CurrentPlayer.Stats.LoadScene);
+            Assert.Equal(VillageManager.Instance.SpawnCaveRoom.EntranceDoor.TargetDoor.transform.position.x, Player.CurrentPlayer.transform.position.x, 1);
+            AssertNoExceptions();
+        }
+
+        /// <summary>The doors from the player's room to the room, the fewest (a breadth-first search along the doors' targets).</summary>
+        static List<Door> WayTo(Room room)
+        {
+            var way = new Dictionary<Room, List<Door>> { [GameManager.Instance.CurrentRoom] = new List<Door>() };
+            var next = new Queue<Room>(way.Keys);
+            while (!way.ContainsKey(room))
+            {
+                Room from = next.Dequeue();
+                foreach (Door door in from.GetComponentsInChildren<Door>(true))
+                    if (door.TargetDoor != null && !way.ContainsKey(door.TargetRoom))
+                    {
+                        way[door.TargetRoom] = new List<Door>(way[from]) { door };
+                        next.Enqueue(door.TargetRoom);
+                    }
+            }
+            return way[room];
         }
 
         /// <summary>The two LayerSwitches of a stairs element, upper (its room's layer) and lower (the next layer).</summary>
