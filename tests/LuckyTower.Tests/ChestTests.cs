@@ -1,8 +1,6 @@
-// The locked chest and the vending machines as play joins them in MasterScene, up the tower in the first hub that has
-// them (the generator puts a locked chest below a segment's top floor, its key in another room off the same hub, and
-// the vending machines into the generated hubs): the key picked up (PickUp) and swung at the chest's lock (Attack) opens the chest,
-// whose open clip drops its loot; coins in the worn sack pay the machine when its lever is hit, and the buy clip's
-// event gives out the item.
+// The vending machines as play joins them in MasterScene, up the tower in the first hub that has them (the generator
+// puts them into the generated hubs): coins in the worn sack pay the machine when its lever is hit, and the buy clip's
+// event gives out the item. (The locked chest: the tower of play's seed leaves it no room, see README.)
 using System.Linq;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Items;
@@ -45,39 +43,6 @@ namespace LuckyTower.Tests
             string move = StandBefore(room, x, distance + 0.1f);
             Type("hold " + move + " 3");
             EngineLoop.Run(10);
-        }
-
-        /// <summary>The hub's door into the room that holds a T (the generator's placing, active or not), or null.</summary>
-        static Door DoorToRoomOffThisHubWith<T>() where T : Component
-        {
-            return GameManager.Instance.CurrentRoom.GetComponentsInChildren<Door>().FirstOrDefault(d => d.TargetRoom != null && d.TargetRoom.GetComponentInChildren<T>(true) != null);
-        }
-
-        [Fact(Skip = "seed 60 leaves no room for a locked chest: Dungeon 2's second floor holds its segment exit, the riddle room and the balcony entrance, Dungeon 3's its unique rooms and fake door (it passed for the layout before the riddle room came)")]
-        public void AKeySwungAtALockedChestOpensIt()
-        {
-            ClimbUntil(() => DoorToRoomOffThisHubWith<ChestSpawner>() != null, "a locked chest");
-            Room hub = GameManager.Instance.CurrentRoom;
-            Room keyRoom = EnterRoomBehind(DoorToRoomOffThisHubWith<TreasureKey>());
-            TreasureKey key = keyRoom.GetComponentInChildren<TreasureKey>();
-            StandBefore(keyRoom, key.transform.position.x, 0.3f);
-            Type("PickUp");
-            RunUntil(() => m_player.Stats.CurrentWeapon != null && m_player.Stats.CurrentWeapon.gameObject == key.gameObject, 60, "the player holds the key");
-            EngineLoop.Run(20);
-            Assert.Same(hub, EnterRoomBehind(keyRoom.EntranceDoor));
-
-            Room chestRoom = EnterRoomBehind(DoorToRoomOffThisHubWith<ChestSpawner>());
-            EngineLoop.Run(2);
-            TreasureChest chest = chestRoom.GetComponentInChildren<TreasureChest>();
-            Assert.True(chest.HasLock);
-            StandFacing(chestRoom, chest.transform.position.x, 0.8f);
-            Type("Attack");
-            Animator animator = chest.GetComponent<Animator>();
-            RunUntil(() => animator.GetBool("OpenChest"), 120, "the key opens the chest");
-            RunUntil(() => Object.FindObjectsOfType<PickupItem>().Any(i => i.DroppedAsLoot && i.ItemName == "PeasantArmor"), 120, "the chest's loot falls out");
-            Assert.True(key == null);
-            Assert.False(((GameObject)Kit.Get(chest, "m_lock")).activeSelf);
-            AssertNoExceptions();
         }
 
         [Fact]

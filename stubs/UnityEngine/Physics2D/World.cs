@@ -145,7 +145,7 @@ namespace UnityEngine
         /// <summary>Every live shape of the world, composite parts reported as their composite.</summary>
         internal static List<Shape2D> Shapes()
         {
-            s_colliders.RemoveAll(c => !Object.IsAlive(c));
+            s_colliders.RemoveAll(c => !Object.IsAlive(c) || Engine.IsAssetGO(c.gameObject));   // a prefab asset's collider never enters the world
             var list = new List<Shape2D>();
             foreach (Collider2D c in s_colliders.ToArray())
             {
@@ -334,7 +334,7 @@ namespace UnityEngine
         {
             float dt = Time.fixedDeltaTime;
             if (!(dt > 0f)) dt = 0.02f;
-            s_bodies.RemoveAll(b => !Object.IsAlive(b));
+            s_bodies.RemoveAll(b => !Object.IsAlive(b) || Engine.IsAssetGO(b.gameObject));
             var bodies = new List<Rigidbody2D>();
             foreach (Rigidbody2D b in s_bodies.ToArray()) if (IsLiveBody(b)) bodies.Add(b);
 

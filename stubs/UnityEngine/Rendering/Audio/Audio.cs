@@ -9,13 +9,12 @@ namespace UnityEngine
     /// <summary>A clip: samples at a frequency (a blank placeholder where the game's art is missing).</summary>
     public sealed partial class AudioClip : Object
     {
-        float[] m_data = new float[0];
         int m_samples, m_channels = 1, m_frequency = 44100;
         AudioDataLoadState m_state = AudioDataLoadState.Loaded;
         public AudioClip() { }
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
-            return new AudioClip { name = name, m_samples = Math.Max(0, lengthSamples), m_channels = Math.Max(1, channels), m_frequency = Math.Max(1, frequency), m_data = new float[Math.Max(0, lengthSamples) * Math.Max(1, channels)] };
+            return new AudioClip { name = name, m_samples = Math.Max(0, lengthSamples), m_channels = Math.Max(1, channels), m_frequency = Math.Max(1, frequency) };
         }
         public float length => m_frequency > 0 ? (float)m_samples / m_frequency : 0f;
         public int frequency => m_frequency;
