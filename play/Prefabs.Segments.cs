@@ -54,6 +54,7 @@ namespace LuckyTower.Play
         /// A dungeon of two floors (Dungeon 4: one, ending in the door to the tower's exit) whose rooms are made of ledges, gaps and stairs (difficulty 1 each, 4 per room). The
         /// second floor's hub is generated (RoomGenerator, RoomType.HUB): its three doors, the stairs down and, before
         /// them, Evelius's stairs, the vending machines (Prefabs.Chests) and the gate; the locked chest and its key.
+        /// Dungeon 3's and 4's rooms are decorated with trap inlets and wall monsters (Prefabs.Decorations).
         /// </summary>
         static SegmentConfiguration FurtherDungeonConfiguration(SegmentManager.TowerSegment segment, Room hub, EveliusSettings evelius)
         {
@@ -103,6 +104,7 @@ namespace LuckyTower.Play
             });
             Kit.Set(config, "m_bigStairs", stairs);
             if (segment == SegmentManager.TowerSegment.DungeonThree) AddUniqueRooms(config);   // Prefabs.Unique.cs
+            if (segment != SegmentManager.TowerSegment.DungeonTwo) AddDecorations(config);   // Prefabs.Decorations.cs
             return config;
         }
 

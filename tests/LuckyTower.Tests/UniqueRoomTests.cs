@@ -2,6 +2,7 @@
 // the dungeon's second hub: the player walks down to Dungeon 3 through the segments' exit rooms, goes through the hub
 // door into the room and does what the room asks — takes the Indiana Jones room's prize (its ceiling spikes come down),
 // strikes the hidden room's button (the hidden door opens) and goes through that door (the treasure is laid out).
+// Dungeon 3's rooms are decorated (Prefabs.Decorations): trap inlets, and wall monsters that hit the hero passing while they watch out.
 using System.Collections.Generic;
 using System.Linq;
 using LuckyTower.Items;
@@ -59,6 +60,23 @@ namespace LuckyTower.Tests
             Assert.InRange(items.Count(n => n == "GoldCoin"), 4, 6);
             Assert.Single(items, n => n == "GoldenCup" || n == "GoldenCrown");
             Assert.Single(items, n => n == "GoldChest");
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void DungeonThreesRoomsHoldTrapInletsAndWallMonstersThatHitTheHeroPassingWhileTheyWatchOut()
+        {
+            Assert.Contains(Object.FindObjectsOfType<Decoration>(true), d => d.Inlet && d.GetComponentsInChildren<StomperHookInlethide>(true).Length >= 2);
+            Room hub = GameManager.Instance.CurrentRoom;
+            MonsterInWall monster = hub.GetComponentInChildren<MonsterInWall>();
+            Animator animator = monster.GetComponent<Animator>();
+            string move = StandBefore(hub, monster.transform.position.x, 3f);
+            RunUntil(() => animator.GetCurrentAnimatorStateInfo(0).IsName("monsterInWall_watchOut"), 600, "the wall monster watches out");
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            int action = move == "MoveLeft" ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight;
+            input.Hold(action);
+            RunUntil(() => animator.GetCurrentAnimatorStateInfo(0).IsName("monsterInWall_hit"), 120, "the wall monster hits the hero passing it");
+            input.Release(action);
             AssertNoExceptions();
         }
 
