@@ -26,6 +26,9 @@ namespace LuckyTower.Play
                     PlainItem("Cup", (int)PickupItem.WeightSteps.Light, SoundMaterials.METAL_HOLLOW_SMALL),
                     PlainItem("Anvil", (int)PickupItem.WeightSteps.Heavy, SoundMaterials.METAL_SOLID_BIG),
                     RespawnBottlePrefab(),
+                    // The transformation potion (Prefabs.Player: the monster he turns into, back when its time runs out) and the
+                    // anti potion that ends every status, a transformation too.
+                    PotionPrefab<TransformationPotion>("TransformationPotion", Status.Transform), PotionPrefab<AntiPotion>("AntiPotion", Status.Anti),
                 };
                 for (int i = 0; i < items.Count; i++) items[i].ItemID = i + 1;   // each prefab its own ID (0 is "no item" to the saves), as the prefabs hold it
                 ItemLibrary library = Kit.Asset<ItemLibrary>("ItemLibrary");
@@ -161,14 +164,17 @@ namespace LuckyTower.Play
         }
 
         /// <summary>A potion: drunk with Use (its status on the drinker), broken when thrown (its status around).</summary>
-        static PickupItem PotionPrefab(string name, Status status)
+        static PickupItem PotionPrefab(string name, Status status) => PotionPrefab<PuzzlePotion>(name, status);
+
+        /// <summary>A potion whose kind (T) gives its effect its own way.</summary>
+        static PickupItem PotionPrefab<T>(string name, Status status) where T : PuzzlePotion
         {
             PickupItem bottle = ItemPrefab("EmptyBottle", 1, SoundMaterials.METAL_HOLLOW_SMALL);
             bottle.gameObject.AddComponent<BreakFromFall>();
 
             PickupItem item = ItemPrefab(name, 1, SoundMaterials.METAL_HOLLOW_SMALL);
             item.gameObject.AddComponent<BreakFromFall>();
-            PuzzlePotion potion = item.gameObject.AddComponent<PuzzlePotion>();
+            PuzzlePotion potion = item.gameObject.AddComponent<T>();
             potion.PotionStatusEffect = status;
             Kit.Set(potion, "m_effectTime", 10f);
             Kit.Set(potion, "m_liquidInBottle", KitArt.SpriteChild("Liquid", item.transform, new Vector2(0.3f, 0.3f), new Vector3(0f, 0.2f, 0f)));

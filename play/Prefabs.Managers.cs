@@ -37,6 +37,7 @@ namespace LuckyTower.Play
             GameManager manager = root.AddComponent<GameManager>();
             Kit.Set(manager, "m_sceneName", setup.SceneName);
             Kit.Set(manager, "m_playerPrefab", setup.PlayerPrefab);
+            Kit.Set(manager, "m_monsterPlayerPrefab", setup.PlayerPrefab.Components.MonsterTransformTarget);
             Kit.Set(manager, "m_spawnPoint", setup.SpawnPoint);
             Kit.Set(manager, "m_segmentManager", setup.SegmentManager);
             Kit.Set(manager, "m_isDemo", setup.IsDemo);

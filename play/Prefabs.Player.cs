@@ -1,5 +1,6 @@
 // The player prefab (Von Wanst): Player (a Character) with the components its code looks up and the stats that let
-// it walk and jump, and the CommandPattern asset that turns Rewired actions into the game's commands.
+// it walk and jump, and the CommandPattern asset that turns Rewired actions into the game's commands; the monster and
+// Evelius that he turns into (and back from).
 using LuckyTower.CharacterSystem;
 using UnityEngine;
 using UnityEngine.Rendering;
@@ -8,12 +9,32 @@ namespace LuckyTower.Play
 {
     public static partial class Prefabs
     {
-        /// <summary>The player prefab (an asset: GameManager instantiates it at the spawn point).</summary>
+        /// <summary>
+        /// The player prefab (an asset: GameManager instantiates it at the spawn point), with the players he turns into
+        /// (CharacterAction.TransformAction swaps them): the monster and Evelius, who both turn back into him. The monster
+        /// is also the GameManager's player for a run that starts as one.
+        /// </summary>
         public static Player PlayerPrefab()
         {
             using (EngineLoop.BuildingAssets())
             {
-                GameObject root = Kit.Prefab("VonWanst");
+                Player wanst = PlayerBody("VonWanst", LocaDatabase.Characters.Wanst);
+                Player monster = PlayerBody("MonsterPlayer", LocaDatabase.Characters.Monster);
+                Player evelius = PlayerBody("EveliusPlayer", LocaDatabase.Characters.Evelius);
+                Kit.Set(wanst.Components, "m_MonsterTransformTarget", monster);
+                Kit.Set(wanst.Components, "m_eveliusTransformTarget", evelius);
+                Kit.Set(monster.Components, "m_MonsterTransformTarget", wanst);
+                Kit.Set(evelius.Components, "m_MonsterTransformTarget", wanst);
+                return wanst;
+            }
+        }
+
+        /// <summary>A player: Von Wanst, or the monster or Evelius he turns into (the same body in blank art).</summary>
+        static Player PlayerBody(string name, LocaDatabase.Characters character)
+        {
+            using (EngineLoop.BuildingAssets())
+            {
+                GameObject root = Kit.Prefab(name);
                 root.layer = Layers.Player;
                 root.tag = "Player";
                 // The parts every character has (Prefabs.Characters: CharacterParts), with the player's own in between.
@@ -89,11 +110,11 @@ namespace LuckyTower.Play
 
                 SetCharacterSounds(parts, "PlayerMixer", "WanstSounds");
 
-                CharacterStats stats = SetCharacterStats(player, CharacterTypes.Player, "VonWanst", CommandPatternAsset());
+                CharacterStats stats = SetCharacterStats(player, CharacterTypes.Player, name, CommandPatternAsset());
                 Kit.Set(stats, "m_health", 3);
                 Kit.Set(stats, "m_movementSpeed", 2.5f);
                 Kit.Set(stats, "m_standardWeapon", FistPrefab());
-                Kit.Set(player, "m_character", LocaDatabase.Characters.Wanst);
+                Kit.Set(player, "m_character", character);
                 return player;
             }
         }
@@ -140,8 +161,27 @@ namespace LuckyTower.Play
             controller.AddClip(death);
             controller.AddParameter("Alive", AnimatorControllerParameterType.Bool, true);
             controller.AddTransition("Alive", false, "death", 0);
+            // Transforming (CharacterAction.Transform sets "Transform"): layer 6 plays "Transform", whose clip swaps the player
+            // for his transform target (TransformAction); the new player comes in with "TransformBack" as well and plays
+            // "transformBack" on the base layer, which switches both off at its end.
+            var transform = new AnimationClip { name = "Transform", length = 1f };
+            transform.AddEvent(new AnimationEvent { time = 0.8f, functionName = "TransformAction" });
+            controller.AddClip(transform);
+            controller.AddParameter("Transform", AnimatorControllerParameterType.Bool);
+            controller.AddParameter("TransformBack", AnimatorControllerParameterType.Bool);
+            controller.AddParameter("TransformEvelius", AnimatorControllerParameterType.Bool);
+            controller.AddTransition("Transform", true, "TransformBack", false, "Transform", c_transformLayer);
+            controller.AddExitTransition("Transform", "Nothing");
+            var transformBack = new AnimationClip { name = "transformBack", length = 1f };
+            transformBack.AddEvent(new AnimationEvent { time = 0.9f, functionName = "ResetBool", stringParameter = "Transform" });
+            transformBack.AddEvent(new AnimationEvent { time = 0.9f, functionName = "ResetBool", stringParameter = "TransformBack" });
+            controller.AddClip(transformBack);
+            controller.AddTransition("Transform", true, "TransformBack", true, "transformBack", 0);
+            controller.AddExitTransition("transformBack", "idle");
             return controller;
         }
+
+        const int c_transformLayer = 6;
 
         const int c_armsLayer = 2;
 

@@ -1,7 +1,9 @@
 // Evelius in the tower, as play builds it: the generator puts the segment's Evelius stairs into the hub it builds for
 // Dungeon 2's second floor; her EveliusController picks a behaviour by the mood that SegmentManager drew for the run
-// and appears when the player walks into her trigger; the hunter she turns into; Evelius in the tutorial scene.
+// and appears when the player walks into her trigger; the monster she turns the player into; the hunter she turns into;
+// Evelius in the tutorial scene.
 using System.Collections.Generic;
+using LuckyTower.CharacterSystem;
 using LuckyTower.Evelius;
 using LuckyTower.Play;
 using LuckyTower.RoomGeneration;
@@ -74,6 +76,34 @@ namespace LuckyTower.Tests
             RunUntil(() => evelius.TransformedPlayer, 120, "the bad-mood behaviour (monster transformation) starts");
             // Her offer spoken, the player is asked: yes, no or shrug.
             RunUntil(() => m_player.Components.InteractionWindow.IsOpen, 900, "Evelius asks whether to transform the player");
+            AssertNoExceptions();
+        }
+
+        /// <summary>
+        /// Said yes to, Evelius snaps and the player turns into the monster for good (Status.Transform without a duration);
+        /// the monster walks, and the library's anti potion, drunk, ends the status: he turns back into Von Wanst.
+        /// </summary>
+        [Fact]
+        public void SaidYesToEveliusThePlayerBecomesAMonsterWhoWalksAndTurnsBack()
+        {
+            EveliusController evelius = EnterEveliusHub();
+            WalkIntoEvelius(evelius);
+            RunUntil(() => m_player.Components.InteractionWindow.IsOpen, 900, "Evelius asks whether to transform the player");
+            Type("hold ThirdOption 3");   // yes
+            RunUntil(() => Player.CurrentPlayer.CharacterName == LocaDatabase.Characters.Monster, 900, "Evelius snaps and the player turns into the monster");
+            Player monster = Player.CurrentPlayer;
+            Assert.Equal(0f, monster.StatusEffects.TransformStatus.duration);
+            float x = monster.transform.position.x;
+            Type("hold MoveRight 60");
+            Assert.True(monster.transform.position.x > x + 1f, "the monster walks");
+
+            PickupItem anti = Object.Instantiate(GameManager.Instance.ItemLibrary.GetItem("AntiPotion"), monster.transform.position + Vector3.up * 0.1f, Quaternion.identity, m_room.transform);
+            EngineLoop.Run(10);
+            Type("PickUp");
+            RunUntil(() => monster.Stats.CurrentWeapon == anti.ItemWeapon, 60, "the monster holds the anti potion");
+            EngineLoop.Run(20);
+            Type("Use");
+            RunUntil(() => Player.CurrentPlayer != monster && Player.CurrentPlayer.CharacterName == LocaDatabase.Characters.Wanst, 300, "the monster drinks it and turns back");
             AssertNoExceptions();
         }
 

@@ -305,6 +305,9 @@ namespace LuckyTower
             else held.GetComponentInChildren<DropItem>()?.DropLoot();
         }
 
+        /// <summary>The moment of the transform animation at which the character becomes its transform target (CharacterAction.Transform chose it).</summary>
+        public void TransformAction() => m_character?.Actions.TransformAction();
+
         /// <summary>The end of the death animation: a player with a respawn bottle comes back (CharacterAction.SetRespawnEvents).</summary>
         public void Respawn() => m_character?.Actions.RespawnAction?.Invoke();
 

@@ -55,7 +55,7 @@ namespace UnityEngine
         public void AddClip(AnimationClip clip) { m_clips.Add(clip); }
         /// <summary>Stand-in: declares a parameter (a bool with its default value).</summary>
         public void AddParameter(string name, AnimatorControllerParameterType type, bool defaultBool = false) { m_parameters.Add(new AnimatorControllerParameter { name = name, type = type, defaultBool = defaultBool }); }
-        internal sealed class Transition { public int parameter; public string toState; public int layer; public bool value = true; }
+        internal sealed class Transition { public int parameter; public string toState; public int layer; public bool value = true; public Transition and; }
         internal readonly List<Transition> m_transitions = new List<Transition>();
         /// <summary>Stand-in: a transition from any state to toState, taken by the animator's next update once the trigger is set; it consumes the trigger.</summary>
         public void AddTransition(string trigger, string toState) { AddTransition(trigger, toState, 0); }
@@ -64,6 +64,8 @@ namespace UnityEngine
         public void AddTransition(string parameter, string toState, int layer) { m_transitions.Add(new Transition { parameter = Animator.StringToHash(parameter), toState = toState, layer = layer }); }
         /// <summary>Stand-in: a transition from any other state of the layer to toState, taken while the bool parameter equals value (Unity's If / IfNot condition).</summary>
         public void AddTransition(string parameter, bool value, string toState, int layer) { m_transitions.Add(new Transition { parameter = Animator.StringToHash(parameter), toState = toState, layer = layer, value = value }); }
+        /// <summary>Stand-in: as above, with a second bool condition that must hold too (Unity takes a transition when all its conditions hold).</summary>
+        public void AddTransition(string parameter, bool value, string parameter2, bool value2, string toState, int layer) { m_transitions.Add(new Transition { parameter = Animator.StringToHash(parameter), toState = toState, layer = layer, value = value, and = new Transition { parameter = Animator.StringToHash(parameter2), value = value2 } }); }
         internal readonly Dictionary<int, string> m_exitTransitions = new Dictionary<int, string>();
         /// <summary>Stand-in: a transition with exit time, from fromState (on any layer) to toState once fromState's clip has played once.</summary>
         public void AddExitTransition(string fromState, string toState) { m_exitTransitions[Animator.StringToHash(fromState)] = toState; }
@@ -213,6 +215,7 @@ namespace UnityEngine
             foreach (var t in m_controller.m_transitions)
             {
                 if (!Declared().TryGetValue(t.parameter, out var p) || p.b != t.value) continue;
+                if (t.and != null && (!Declared().TryGetValue(t.and.parameter, out var q) || q.b != t.and.value)) continue;
                 if (p.type == AnimatorControllerParameterType.Trigger && p.setFrame < Time.frameCount) { p.b = false; Transit(StringToHash(t.toState), t.layer); }
                 else if (p.type == AnimatorControllerParameterType.Bool && Layer(t.layer).hash != StringToHash(t.toState)) Transit(StringToHash(t.toState), t.layer);
             }
