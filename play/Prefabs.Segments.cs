@@ -87,6 +87,7 @@ namespace LuckyTower.Play
 
             LevelElement ledge = Element("Ledge", false);
             Kit.Set(ledge, "m_difficulty", 1);
+            Torch(ledge.transform, new Vector3(0f, 3f, 0.5f));   // Prefabs.LightsOut.cs
             LevelElement gap = Element("Gap", false);
             Kit.Set(gap, "m_difficulty", 1);
             Kit.Set(gap, "m_elementType", LevelElementType.Gap);
@@ -104,6 +105,7 @@ namespace LuckyTower.Play
                 new WeightedElement<LevelElement>(stairs, 1f),
             });
             Kit.Set(config, "m_bigStairs", stairs);
+            AddLightsOutTrap(config);   // Prefabs.LightsOut.cs
             if (segment == SegmentManager.TowerSegment.DungeonThree) AddUniqueRooms(config);   // Prefabs.Unique.cs
             return config;
         }

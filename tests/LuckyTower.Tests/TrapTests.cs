@@ -1,12 +1,14 @@
 // Traps and puzzles in the tower that play builds in MasterScene, as RoomGenerator places them from the segment
 // configuration (Prefabs.Traps): the player goes through the hub door into the room that holds one and meets it —
 // spikes (TrapSpikeConnector → TrapSpike → DamageOnTouch), a gap (DamageOnTouch TwoHit + TrapGap), a lever and a
-// weighted step that the generator linked to a portcullis (IElementSender.TriggerElements → IElementReceiver).
+// weighted step that the generator linked to a portcullis (IElementSender.TriggerElements → IElementReceiver); in
+// Dungeon 2 the lights-out trap (TrapLightsOut puts out the room's torches, its eyes hunt the hero in the dark).
 using System.Linq;
 using LuckyTower.CharacterSystem;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Traps;
 using UnityEngine;
+using UnityEngine.Rendering.Universal;
 using Xunit;
 
 namespace LuckyTower.Tests
@@ -100,6 +102,34 @@ namespace LuckyTower.Tests
             Drop("Anvil", above + Vector3.up, room);
             RunUntil(() => step.Active, 60, "the weighted step takes the weight");
             RunUntil(() => gate.Open, 120, "the portcullis opens");
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheLightsOutTrapPutsOutTheTorchesAndItsEyesEatTheHeroInTheDark()
+        {
+            WalkIntoDungeonTwosSecondHub();
+            Room room = EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors.First(d => d.TargetRoom.GetComponentInChildren<TrapLightsOut>(true) != null));
+            TrapLightsOut trap = room.GetComponentInChildren<TrapLightsOut>();
+            Light2D[] torches = room.GetComponentsInChildren<TorchLightHandler>().Select(t => t.GetComponent<Light2D>()).ToArray();
+            Assert.NotEmpty(torches);
+            RunUntil(() => torches.All(t => t.intensity > 0.5f), 300, "the torches burn");   // flickering
+
+            // Von Wanst walks into the trap: the torches go out one after the other, the dark plane covers the view.
+            string move = StandBefore(room, trap.transform.position.x, 3f);
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            int action = move == "MoveLeft" ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight;
+            input.Hold(action);
+            RunUntil(() => Mathf.Abs(m_player.transform.position.x - trap.transform.position.x) < 0.5f, 300, "the hero walks into the trap");
+            input.Release(action);
+            RunUntil(() => torches.All(t => t.intensity == 0f), 600, "the torches go out");
+            RunUntil(() => trap.lightsOutPlane.activeSelf, 600, "the dark plane comes");
+            Assert.Same(CameraManager.Instance.MainCamera.transform, trap.lightsOutPlane.transform.parent);
+
+            // In the dark the eyes come, and in the end they hunt the hero down and eat him.
+            RunUntil(() => trap.EyesSpawned, 60 * 40, "the eyes come");
+            RunUntil(() => m_player.Stats.Dead, 60 * 90, "an eye eats the hero");
+            Assert.Contains(trap.GetComponentsInChildren<LightsOutMonster>(), e => Vector2.Distance(e.transform.position, m_player.transform.position + new Vector3(0f, 1.5f, 0f)) <= 0.5f);
             AssertNoExceptions();
         }
     }

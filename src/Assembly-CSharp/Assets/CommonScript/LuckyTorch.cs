@@ -2,8 +2,9 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-public class AlphaMaskContributor : MonoBehaviour
+public class AlphaMaskContributor : MonoBehaviour, ILightsOutHandler
 {
+    public GameObject LightsOutMask { get; set; }
     [Header("Alpha mask radius")]
     [HideInInspector]
     public float InnerRadius;
