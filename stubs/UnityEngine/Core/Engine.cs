@@ -249,7 +249,7 @@ namespace UnityEngine
 
         internal static void Compact()
         {
-            s_gameObjects.RemoveAll(g => g.m_destroyed);
+            s_gameObjects.RemoveAll(g => g.m_destroyed || IsAssetGO(g));   // a prefab asset is never found in a scene
             s_scriptables.RemoveAll(s => s.m_destroyed);
             s_updaters.RemoveAll(c => c.m_destroyed);
         }
