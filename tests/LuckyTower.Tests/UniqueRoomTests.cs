@@ -86,8 +86,15 @@ namespace LuckyTower.Tests
         /// </summary>
         void WalkIntoDungeonThreesSecondHub()
         {
-            ClimbIntoTheNextSegment();
-            EnterRoomBehind(EnterTheFloorsExitRoom().ExitDoors[0]);
+            List<SegmentManager.SegmentRooms> segments = SegmentManager.Instance.SegmentList;
+            EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors.Find(d => d.TargetRoom == segments[2].ExitRoom));
+            RunUntil(() => segments[3].Created, 10, "Dungeon 3 is built");
+            m_player.transform.position = segments[2].ExitRoom.EndElement.GetComponentInChildren<StartNewSegmentTrigger>().transform.position + Vector3.up * 4f;
+            RunUntil(() => GameManager.Instance.CurrentRoom == segments[3].StartRoom && !GameManager.Instance.InEnterDoor, 600, "the player falls into Dungeon 3");
+            LetThePlayerLand(120);
+            Door exitRoomDoor = segments[3].StartRoom.ExitDoors.Find(d => d.TargetRoom.RoomType.HasFlag(RoomType.Exit));
+            EnterRoomBehind(exitRoomDoor);
+            EnterRoomBehind(exitRoomDoor.TargetRoom.ExitDoors[0]);
         }
 
         /// <summary>The player goes into the hidden room's unique room and strikes its button: its door shows, leading into the treasure room.</summary>
