@@ -57,8 +57,16 @@ namespace LuckyTower.Play
             Kit.Set(damagable, "_health", 100);
 
             // Where the player drops what she asks for: items falling in on the item layer.
-            EveliusDropArea dropArea = DropArea(evelius.transform, new Vector3(-1.5f, 0.5f, 0f), new Vector2(1.5f, 1f));
-            dropArea.gameObject.SetActive(false);
+            GameObject dropObject = KitArt.Child("DropArea", evelius.transform, new Vector3(-1.5f, 0.5f, 0f)).gameObject;
+            var dropCollider = dropObject.AddComponent<BoxCollider2D>();
+            dropCollider.isTrigger = true;
+            dropCollider.size = new Vector2(1.5f, 1f);
+            EveliusDropArea dropArea = dropObject.AddComponent<EveliusDropArea>();
+            Kit.Set(dropArea, "m_dropLayerMask", (LayerMask)(1 << Layers.Items));
+            dropArea.OnCorrectItemDropped = new UnityEngine.Events.UnityEvent();
+            dropArea.OnWrongItemDropped = new UnityEngine.Events.UnityEvent();
+            dropArea.OnPlayerEntered = new UnityEngine.Events.UnityEvent();
+            dropObject.SetActive(false);
 
             // The camera that frames her while she talks.
             GameObject cameraObject = KitArt.Child("CameraSnap", evelius.transform, new Vector3(-1.5f, 2f, -10f)).gameObject;
@@ -336,22 +344,6 @@ namespace LuckyTower.Play
             Animator animator = evelius.AddComponent<Animator>();
             animator.runtimeAnimatorController = controller;
             return animator;
-        }
-
-        /// <summary>Where the player drops what a character asks for (EveliusDropArea): a trigger box at localPosition that takes
-        /// items falling in on the item layer, its events empty.</summary>
-        static EveliusDropArea DropArea(Transform parent, Vector3 localPosition, Vector2 size)
-        {
-            GameObject dropObject = KitArt.Child("DropArea", parent, localPosition).gameObject;
-            var dropCollider = dropObject.AddComponent<BoxCollider2D>();
-            dropCollider.isTrigger = true;
-            dropCollider.size = size;
-            EveliusDropArea dropArea = dropObject.AddComponent<EveliusDropArea>();
-            Kit.Set(dropArea, "m_dropLayerMask", (LayerMask)(1 << Layers.Items));
-            dropArea.OnCorrectItemDropped = new UnityEngine.Events.UnityEvent();
-            dropArea.OnWrongItemDropped = new UnityEngine.Events.UnityEvent();
-            dropArea.OnPlayerEntered = new UnityEngine.Events.UnityEvent();
-            return dropArea;
         }
     }
 }

@@ -63,7 +63,15 @@ namespace LuckyTower.Play
             Kit.Set(stats, "m_standardWeapon", WeaponPrefab("RiddleMasterStaff", (1 << Layers.Player) | (1 << CharacterLayers.NPCs)));
             CharacterRagdoll(riddleMaster);
 
-            EveliusDropArea dropArea = DropArea(riddleMaster.transform, new Vector3(-2.5f, 1f, 0f), new Vector2(2.5f, 2f));   // Prefabs.Evelius.cs
+            GameObject dropObject = KitArt.Child("DropArea", riddleMaster.transform, new Vector3(-2.5f, 1f, 0f)).gameObject;
+            var dropCollider = dropObject.AddComponent<BoxCollider2D>();
+            dropCollider.isTrigger = true;
+            dropCollider.size = new Vector2(2.5f, 2f);
+            EveliusDropArea dropArea = dropObject.AddComponent<EveliusDropArea>();
+            Kit.Set(dropArea, "m_dropLayerMask", (LayerMask)(1 << Layers.Items));
+            dropArea.OnCorrectItemDropped = new UnityEngine.Events.UnityEvent();
+            dropArea.OnWrongItemDropped = new UnityEngine.Events.UnityEvent();
+            dropArea.OnPlayerEntered = new UnityEngine.Events.UnityEvent();
 
             GameObject talkObject = KitArt.Child("DialogueTrigger", riddleMaster.transform).gameObject;
             var talkArea = talkObject.AddComponent<BoxCollider2D>();
