@@ -48,7 +48,6 @@ namespace LuckyTower.Play
                 Kit.Set(manager, "m_uiManager", UIManagerPrefab());
                 Kit.Set(manager, "m_lootLog", LootLogPrefab());
                 Kit.Set(manager, "m_hintManager", HintManagerPrefab());
-                Kit.Set(manager, "m_headManager", Kit.Prefab("VonWanstHeadManager").AddComponent<RoomGeneration.VonWanstHeadManager>());
                 // The FX manager with its item impact FX (eating, hits; no particle art here) and three short puffs for
                 // items landing on a floor (an item plays its drop sound when one of them is free).
                 GameObject fx = Kit.Prefab("FXManager");
@@ -67,6 +66,7 @@ namespace LuckyTower.Play
                 Kit.Set(manager, "m_fxManager", fx.AddComponent<FXManager>());
 
                 Kit.Set(manager, "m_itemLibrary", setup.ItemLibrary ?? ItemLibraryAsset());   // Prefabs.Items.cs
+                Kit.Set(manager, "m_headManager", HeadManagerPrefab((ItemLibrary)Kit.Get(manager, "m_itemLibrary")));   // Prefabs.HeadRooms.cs
                 Kit.Set(manager, "m_videoLibrary", Kit.Asset<VideoLibrary>("VideoLibrary"));
                 Kit.Set(manager, "m_renderLayerLibrary", Kit.Asset<RenderLayerLibrary>("RenderLayerLibrary"));
                 LocaDatabase loca = Kit.Asset<LocaDatabase>("LocaDatabase");
@@ -268,6 +268,7 @@ namespace LuckyTower.Play
             DataLibrary library = Kit.Asset<DataLibrary>("DataLibrary");
             Kit.Set(library, "m_spawnFX", Kit.Prefab("SpawnFX").AddComponent<ParticleSystem>());
             Kit.Set(library, "m_priceTag", PriceTagPrefab());
+            Kit.Set(library, "m_wobbleFXMask", WobbleMaskPrefab());   // Prefabs.HeadRooms.cs
             KitSound.FillClipLists(library);
             return library;
         }

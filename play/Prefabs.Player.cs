@@ -75,6 +75,8 @@ namespace LuckyTower.Play
 
                 CharacterSpeech(parts);
                 InteractionWindowContent(window, parts.SpeechObject.transform);   // Prefabs.Ui.cs
+                // The hair (the barber's and the mirror's cuts show a style from the Hair category).
+                Kit.Set(parts.Animator, "m_hairSpriteResolver", KitArt.Child("Hair", animatorObject.transform, new Vector3(0f, 1.7f, 0f)).gameObject.AddComponent<UnityEngine.U2D.Animation.SpriteResolver>());
 
                 CharacterComponents components = SetCharacterComponents(parts);
                 Kit.Set(components, "m_detectionRange", detection);
@@ -244,6 +246,9 @@ namespace LuckyTower.Play
             // Talk: next to a villager (a DialogueTrigger on the NPCs layer) starts its dialogue; with companions near, talks to them.
             pattern.CanTalk = true;
             pattern.TalkProperties = new CommandProperties { TimeHoldToActivate = -1f };
+            // The standard key sets that LoadInput falls back to while no input file is saved (going into a head and out).
+            pattern.StandardKeyboardPreset = new InputPreset(pattern) { name = "StandardKeyboardPreset", IsKeyboard = true };
+            pattern.StandardControllerPreset = new InputPreset(pattern) { name = "StandardControllerPreset" };
             return pattern;
         }
     }

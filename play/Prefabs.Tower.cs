@@ -115,11 +115,14 @@ namespace LuckyTower.Play
         }
 
         /// <summary>A Room template: trigger bounds, composite collider, element parent, four black borders, depth shapes.</summary>
-        static Room RoomTemplate(string name, bool startRoom)
+        static Room RoomTemplate(string name, bool startRoom) => RoomTemplate<Room>(name, startRoom);
+
+        /// <summary>A room template whose room is of the given kind (a head room, Prefabs.HeadRooms.cs).</summary>
+        static T RoomTemplate<T>(string name, bool startRoom) where T : Room
         {
             GameObject root = Kit.Prefab(name);
             root.layer = Layers.Room;
-            Room room = root.AddComponent<Room>();
+            T room = root.AddComponent<T>();
             var bounds = root.AddComponent<BoxCollider2D>();
             bounds.isTrigger = true;
             bounds.size = new Vector2(20f, c_roomHeight);

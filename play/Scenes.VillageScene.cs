@@ -3,7 +3,7 @@
 // (each a room with its entrance door, placed apart from the others), the doors in the overworld that
 // ConnectDoors joins to them, the player's hut (outside and inside, its item save), the spawn points, the tower in
 // the background, the blocked door prefab and the pawnshop's base stock. The tavern keeper, the monster cave, the
-// banker and the mayor (the save helpers of their rooms) stand in their rooms.
+// banker, the mayor (the save helpers of their rooms) and the barber stand in their rooms.
 using System.Collections.Generic;
 using LuckyTower.Evelius;
 using LuckyTower.Items;
@@ -144,6 +144,8 @@ namespace LuckyTower.Play
             Kit.Set(mayor, "m_dialogueOptions", new DialoguePriorityOptions());
             Kit.Set(mayor, "m_audioComponents", Prefabs.NpcVoice(mayorObject.transform));
             Kit.Set(mayor, "m_animator", mayorObject.AddComponent<Animator>());
+
+            Prefabs.BarberIn(rooms["Barber"]);   // Prefabs.Barber.cs: the haircut through the head room
 
             // The pawnshop (Pawnshop with its animation-event relay Pawnshopevents): the shopkeeper behind his counter, his
             // greeting reaching over the whole shop; the sell side before him (where the player stands to sell), the

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace LuckyTower.Tests
 {
-    public class VillageTests : SceneTest
+    public partial class VillageTests : SceneTest
     {
         public VillageTests() : base(freshProfile: true)
         {

@@ -1,0 +1,81 @@
+// The rooms inside Von Wanst's head as the village reaches them: the barber's haircut chosen in his item vault (the
+// haircut put on the pedestal before the hourglass runs out), the vault left empty-handed when the time runs out.
+using LuckyTower.CharacterSystem;
+using LuckyTower.Items;
+using LuckyTower.Play;
+using LuckyTower.RoomGeneration;
+using LuckyTower.Village;
+using UnityEngine;
+using Xunit;
+
+namespace LuckyTower.Tests
+{
+    public partial class VillageTests
+    {
+        /// <summary>Into the barber's shop; past his greeting, up to him, and talk: he sends the player into his head.</summary>
+        Player IntoTheBarbersHead(Player player, out Barber barber)
+        {
+            EnterHouse(player, "Barber");
+            Barber shopkeeper = barber = Object.FindObjectOfType<Barber>();
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            input.Hold(RewiredConsts.InputActions.MoveRight);
+            RunUntil(() => shopkeeper.DialogueOptions.Talking, 400, "the barber greets the player coming in");
+            input.Release(RewiredConsts.InputActions.MoveRight);
+            RunUntil(() => !shopkeeper.AudioComponents.TextBox.gameObject.activeSelf, 900, "the barber's greeting ends");
+            WalkUpTo(player);
+            Type("hold SecondOption 3");   // talk: picture the new hair
+            RunUntil(() => VonWanstHeadManager.Instance.InHead && Player.CurrentPlayer != player, 900, "into the head room");
+            Player monkey = Player.CurrentPlayer;
+            Assert.Equal(LocaDatabase.Characters.Monkey, monkey.CharacterName);
+            Assert.Equal(HeadroomType.BarberShop, VonWanstHeadManager.Instance.InstantiatedRoom.HeadroomType);
+            return monkey;
+        }
+
+        [Fact]
+        public void TheHaircutPutOnThePedestalInTheBarbersHeadIsCutForItsPrice()
+        {
+            GoldSack sack = TakeFromTheHut(out Player player, new ItemData { Name = "GoldSack01", Value = 20 }, data => { }).GetComponent<GoldSack>();
+            Type("Use");   // the sack onto the back
+            RunUntil(() => player.Stats.CurrentGoldSack == sack, 60, "the player wears the sack");
+            Player monkey = IntoTheBarbersHead(player, out Barber barber);
+
+            // The monkey takes the fourth haircut and throws it onto the pedestal.
+            HeadRoom head = VonWanstHeadManager.Instance.InstantiatedRoom;
+            PickupItem haircut = System.Array.Find(head.GetComponentsInChildren<PickupItem>(), i => i.ItemName == "Haircut4");
+            monkey.transform.position = haircut.transform.position + new Vector3(-0.4f, 0.1f, 0f);
+            EngineLoop.Run(10);
+            Type("PickUp");
+            RunUntil(() => monkey.Stats.WeaponItem == haircut, 60, "the monkey takes the haircut");
+            Transform pedestal = head.GetComponentInChildren<HeadRoomPedestal>().transform;
+            monkey.transform.position = pedestal.position + new Vector3(-2f, 0.1f, 0f);
+            EngineLoop.Run(10);
+            Type("Throw");
+            RunUntil(() => !VonWanstHeadManager.Instance.InHead && Player.CurrentPlayer == player, 600, "the haircut chosen, back in the shop");
+            Assert.Contains(4, FileReadWrite.ReadBinaryFile<GameData>(FilePaths.GameData).UnlockedHaircuts);
+
+            // He names the price; yes: the coins into his bowl, the player onto the chair, the cut.
+            InteractionWindow window = player.Components.InteractionWindow;
+            RunUntil(() => window.State == TalkState.YesNo && window.IsVisible, 1200, "the barber asks to cut");
+            Type("hold ThirdOption 3");
+            RunUntil(() => !barber.DialogueOptions.Talking && player.Stats.AllowMovement && sack.CurrentGold == 15, 1800, "paid, cut and sent off");
+            var hair = (UnityEngine.U2D.Animation.SpriteResolver)Kit.Get(player.Components.Animator, "m_hairSpriteResolver");
+            Assert.Equal("4", hair.GetLabel());
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void WhenTheHourglassRunsOutInTheVaultThePlayerComesBackWithNothing()
+        {
+            Player player = EnterVillage();
+            Player monkey = IntoTheBarbersHead(player, out Barber barber);
+            Assert.True(VonWanstHeadManager.Instance.InstantiatedRoom.GetComponentInChildren<HeadroomHourglass>() != null);
+            RunUntil(() => !VonWanstHeadManager.Instance.InHead && Player.CurrentPlayer == player, 30 * 60 + 300, "the time runs out");
+            Assert.False(monkey.gameObject.activeSelf);
+            TMPro.TMP_Text line = barber.AudioComponents.TextBox;
+            RunUntil(() => line.gameObject.activeSelf, 120, "the barber answers");
+            Assert.Equal("Come back when you know what you want.", line.text);   // no haircut: his line for a customer who didn't choose
+            Assert.DoesNotContain(4, FileReadWrite.ReadBinaryFile<GameData>(FilePaths.GameData).UnlockedHaircuts);
+            AssertNoExceptions();
+        }
+    }
+}
