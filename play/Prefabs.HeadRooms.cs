@@ -4,7 +4,7 @@
 // item vault is a room whose items lie on the floor and whose pedestal takes the one item the monkey puts on it before
 // the hourglass runs out; the pillar walk's triggers lie ever farther out below its ledge. The monkey (the player in
 // the head), the hourglass above it and the transition sounds. The haircut items that the barber's and the mirror's
-// vaults hold (styles 3-5; the item's last digit is the hair style).
+// vaults hold (styles 0-5, the barber's 3-5; the item's last digit is the hair style). The mirror in the player's hut.
 using System.Collections.Generic;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Items;
@@ -18,8 +18,8 @@ namespace LuckyTower.Play
         /// <summary>The haircut items that the library holds (the barber's and the mirror's vaults show them).</summary>
         static PickupItem[] HaircutItems()
         {
-            var items = new PickupItem[3];
-            for (int i = 0; i < items.Length; i++) items[i] = Valued(PlainItem("Haircut" + (i + 3), 1, SoundMaterials.WOOD_SOLID_SMALL), 5);
+            var items = new PickupItem[6];
+            for (int i = 0; i < items.Length; i++) items[i] = Valued(PlainItem("Haircut" + i, 1, SoundMaterials.WOOD_SOLID_SMALL), 5);
             return items;
         }
 
@@ -33,7 +33,7 @@ namespace LuckyTower.Play
                 string[] haircuts = { "Haircut3", "Haircut4", "Haircut5" };
                 var rooms = new HeadRoom[]
                 {
-                    VaultRoom("HairMirrorHead", HeadroomType.HairMirror, haircuts, library),
+                    VaultRoom("HairMirrorHead", HeadroomType.HairMirror, new[] { "Haircut0", "Haircut1", "Haircut2", "Haircut3", "Haircut4", "Haircut5" }, library),
                     VaultRoom("PawnshopHead", HeadroomType.Pawnshop, new[] { "Apple", "Shield", "FastPotion", "PeasantCap" }, library),
                     VaultRoom("BarberShopHead", HeadroomType.BarberShop, haircuts, library),
                     VaultRoom("ItemVaultHead", HeadroomType.ItemVault, new[] { "Stick", "Bone", "Apple", "Cup" }, library),
@@ -107,7 +107,7 @@ namespace LuckyTower.Play
             {
                 PickupItem item = Object.Instantiate(library.GetItem(itemNames[i]), items);
                 item.name = itemNames[i];
-                item.transform.localPosition = new Vector3(-5.5f + 1.5f * i, 0f, 0f);
+                item.transform.localPosition = new Vector3(-5.5f + 1.2f * i, 0f, 0f);
                 // The head rooms lie in the village, whose slopes (layer 15) the items stand on from the start.
                 Kit.Set(item, "m_groundMask", (LayerMask)((LayerMask)Kit.Get(item, "m_groundMask") | (1 << 15)));
             }
@@ -169,6 +169,22 @@ namespace LuckyTower.Play
             }
             Kit.Set(walk, "m_triggers", triggers);
             return walk;
+        }
+
+        /// <summary>The mirror in the player's hut: talked to, it sends the player into the head to choose his hair.</summary>
+        public static MirrorTalk MirrorIn(Transform parent, Vector3 localPosition)
+        {
+            GameObject mirrorObject = KitArt.Child("Mirror", parent, localPosition).gameObject;
+            mirrorObject.layer = CharacterLayers.NPCs;
+            var talkArea = mirrorObject.AddComponent<BoxCollider2D>();
+            talkArea.isTrigger = true;
+            talkArea.size = new Vector2(2f, 3f);
+            talkArea.offset = new Vector2(-0.5f, 1.5f);
+            MirrorTalk mirror = mirrorObject.AddComponent<MirrorTalk>();
+            Kit.Set(mirror, "m_dialogueOptions", new DialoguePriorityOptions());
+            Kit.Set(mirror, "m_audioComponents", NpcVoice(mirrorObject.transform));
+            Kit.Set(mirror, "m_iconPosition", KitArt.Child("Icon", mirrorObject.transform, new Vector3(0f, 2f, 0f)));
+            return mirror;
         }
     }
 }

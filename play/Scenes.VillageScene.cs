@@ -80,6 +80,7 @@ namespace LuckyTower.Play
             // The hut's items: what the player left in the hut room (saved when the player leaves it, spawned back into
             // it on the next visit; the hut room is switched off again until the player enters it). The save sits on the
             // hut room itself, where UpdatePlayerhut finds it while the room is switched off (a house bought in the bank).
+            Prefabs.MirrorIn(hutElements, new Vector3(4f, 0f, 0f));   // Prefabs.HeadRooms.cs: the hair chosen in the head
             PlayerHutItemSave hutSave = rooms["SpawnHut"].gameObject.AddComponent<PlayerHutItemSave>();
             Kit.Set(hutSave, "m_room", rooms["SpawnHut"]);
             Kit.Set(hutSave, "m_spawnPoint", KitArt.Child("ItemSpawn", hutElements, new Vector3(0f, 1f, 0f)));

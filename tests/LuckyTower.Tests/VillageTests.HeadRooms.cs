@@ -1,5 +1,6 @@
 // The rooms inside Von Wanst's head as the village reaches them: the barber's haircut chosen in his item vault (the
-// haircut put on the pedestal before the hourglass runs out), the vault left empty-handed when the time runs out.
+// haircut put on the pedestal before the hourglass runs out), the vault left empty-handed when the time runs out, the
+// hair chosen through the hut's mirror.
 using LuckyTower.CharacterSystem;
 using LuckyTower.Items;
 using LuckyTower.Play;
@@ -31,6 +32,41 @@ namespace LuckyTower.Tests
             return monkey;
         }
 
+        /// <summary>In the head room, the monkey takes the item and throws it onto the pedestal.</summary>
+        void PutOnThePedestal(Player monkey, string itemName)
+        {
+            HeadRoom head = VonWanstHeadManager.Instance.InstantiatedRoom;
+            PickupItem item = System.Array.Find(head.GetComponentsInChildren<PickupItem>(), i => i.ItemName == itemName);
+            monkey.transform.position = item.transform.position + new Vector3(-0.4f, 0.1f, 0f);
+            EngineLoop.Run(10);
+            Type("PickUp");
+            RunUntil(() => monkey.Stats.WeaponItem == item, 60, "the monkey takes the " + itemName);
+            Transform pedestal = head.GetComponentInChildren<HeadRoomPedestal>().transform;
+            monkey.transform.position = pedestal.position + new Vector3(-2f, 0.1f, 0f);
+            EngineLoop.Run(10);
+            Type("Throw");
+        }
+
+        [Fact]
+        public void TheHaircutChosenInTheHeadThroughTheHutsMirrorIsTheOneHeWears()
+        {
+            Player player = EnterVillage(data => data.HouseLevel = 1);
+            Assert.Equal("SpawnHutRoom", GameManager.Instance.CurrentRoom.name);
+            WalkUpTo(player);
+            Type("hold SecondOption 3");   // talk to the mirror
+            RunUntil(() => VonWanstHeadManager.Instance.InHead && Player.CurrentPlayer != player, 900, "into the head room");
+            Assert.Equal(HeadroomType.HairMirror, VonWanstHeadManager.Instance.InstantiatedRoom.HeadroomType);
+            // Only the unlocked haircuts (0-2 on a new profile) are there to choose.
+            Assert.False(System.Array.Find(VonWanstHeadManager.Instance.InstantiatedRoom.GetComponentsInChildren<PickupItem>(true), i => i.ItemName == "Haircut4").gameObject.activeSelf);
+
+            PutOnThePedestal(Player.CurrentPlayer, "Haircut1");
+            RunUntil(() => !VonWanstHeadManager.Instance.InHead && Player.CurrentPlayer == player, 600, "the haircut chosen, back in the hut");
+            var hair = (UnityEngine.U2D.Animation.SpriteResolver)Kit.Get(player.Components.Animator, "m_hairSpriteResolver");
+            Assert.Equal("1", hair.GetLabel());
+            Assert.Equal(1, player.Stats.PreferredHairStyle);
+            AssertNoExceptions();
+        }
+
         [Fact]
         public void TheHaircutPutOnThePedestalInTheBarbersHeadIsCutForItsPrice()
         {
@@ -39,17 +75,7 @@ namespace LuckyTower.Tests
             RunUntil(() => player.Stats.CurrentGoldSack == sack, 60, "the player wears the sack");
             Player monkey = IntoTheBarbersHead(player, out Barber barber);
 
-            // The monkey takes the fourth haircut and throws it onto the pedestal.
-            HeadRoom head = VonWanstHeadManager.Instance.InstantiatedRoom;
-            PickupItem haircut = System.Array.Find(head.GetComponentsInChildren<PickupItem>(), i => i.ItemName == "Haircut4");
-            monkey.transform.position = haircut.transform.position + new Vector3(-0.4f, 0.1f, 0f);
-            EngineLoop.Run(10);
-            Type("PickUp");
-            RunUntil(() => monkey.Stats.WeaponItem == haircut, 60, "the monkey takes the haircut");
-            Transform pedestal = head.GetComponentInChildren<HeadRoomPedestal>().transform;
-            monkey.transform.position = pedestal.position + new Vector3(-2f, 0.1f, 0f);
-            EngineLoop.Run(10);
-            Type("Throw");
+            PutOnThePedestal(monkey, "Haircut4");
             RunUntil(() => !VonWanstHeadManager.Instance.InHead && Player.CurrentPlayer == player, 600, "the haircut chosen, back in the shop");
             Assert.Contains(4, FileReadWrite.ReadBinaryFile<GameData>(FilePaths.GameData).UnlockedHaircuts);
 
