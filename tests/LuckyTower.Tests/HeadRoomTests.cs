@@ -1,0 +1,57 @@
+// The pillar walk inside Von Wanst's head, as the tower reaches it: Evelius in a good mood (her settings asset lets the
+// run draw only the best mood) makes small talk about his head and sends him in; where the monkey lands below the
+// ledge is the answer she hears back (the farthest pillar: the best monkey).
+using LuckyTower.CharacterSystem;
+using LuckyTower.Evelius;
+using LuckyTower.Play;
+using LuckyTower.RoomGeneration;
+using UnityEngine;
+using Xunit;
+
+namespace LuckyTower.Tests
+{
+    public class HeadRoomTests : SceneTest
+    {
+        readonly Vector2Int m_moodRange = Prefabs.EveliusMoodRange;
+
+        public HeadRoomTests()
+        {
+            Prefabs.EveliusMoodRange = new Vector2Int(10, 10);
+        }
+
+        public override void Dispose()
+        {
+            Prefabs.EveliusMoodRange = m_moodRange;
+            base.Dispose();
+        }
+
+        [Fact]
+        public void EveliusSmallTalkSendsThePlayerOnThePillarWalkAndTheFarthestPillarIsTheBestMonkey()
+        {
+            LoadMasterScene();
+            // Her debug settings leave her only small talk: no gift, no task, no whim of any mood.
+            foreach (string behaviour in new[] { "m_giveItem", "m_uniqueTask", "m_dynamicTask", "m_anyMood" })
+                Kit.Set(SegmentManager.Instance.DungeonConfigurations[0].EveliusSettings.DebugSettings, behaviour, false);
+            WalkIntoDungeonTwosSecondHub();
+            LetThePlayerLand(120);
+            EveliusController evelius = GameManager.Instance.CurrentRoom.GetComponentInChildren<EveliusController>();
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            input.Hold(RewiredConsts.InputActions.MoveLeft);
+            RunUntil(() => m_player.Components.DialogueManager.CurrentDialogue == DialogueManager.DialogueTypes.Evelius, 600, "Evelius appears");
+            input.Release(RewiredConsts.InputActions.MoveLeft);
+            RunUntil(() => VonWanstHeadManager.Instance.InHead, 1200, "her small talk sends the player into his head");
+            HeadRoom walk = VonWanstHeadManager.Instance.InstantiatedRoom;
+            Assert.Equal(HeadroomType.PillarWalk, walk.HeadroomType);
+
+            // From the ledge the monkey jumps out as far as the last pillar.
+            Player monkey = Player.CurrentPlayer;
+            Transform last = walk.transform.Find("LevelElements/Pillar3");
+            monkey.transform.position = last.position + new Vector3(0f, 3f, 0f);
+            RunUntil(() => !VonWanstHeadManager.Instance.InHead && Player.CurrentPlayer == m_player, 300, "landed on the last pillar, back with Evelius");
+            Assert.True(evelius.EveliusSettings.HeadroomSmalltalkKeys.Count == 2);   // the small talk is spent for the run
+            TMPro.TMP_Text line = ((CharacterAudioComponents)Kit.Get(evelius, "m_audioComponents")).TextBox;
+            RunUntil(() => line.gameObject.activeSelf && line.text == "The best monkey I ever saw. I'm impressed.", 300, "Evelius hears the great answer");
+            AssertNoExceptions();
+        }
+    }
+}
