@@ -6,6 +6,13 @@ namespace LuckyTower.Tests
 {
     public class ProfileDataTests : GameTest
     {
+        /// <summary>Profile one is the last profile again (the other tests' games start on it).</summary>
+        public override void Dispose()
+        {
+            DataManager.Instance.SetProfile(FilePaths.Profiles.PROFILE_ONE);
+            base.Dispose();
+        }
+
         [Fact]
         public void VillageDataStaysWithItsProfileAndTheLastProfileIsLoadedOnTheNextStart()
         {
