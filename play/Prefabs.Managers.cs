@@ -67,7 +67,7 @@ namespace LuckyTower.Play
                 Kit.Set(manager, "m_fxManager", fx.AddComponent<FXManager>());
 
                 Kit.Set(manager, "m_itemLibrary", setup.ItemLibrary ?? ItemLibraryAsset());   // Prefabs.Items.cs
-                Kit.Set(manager, "m_videoLibrary", Kit.Asset<VideoLibrary>("VideoLibrary"));
+                Kit.Set(manager, "m_videoLibrary", VideoLibraryAsset());   // Prefabs.PowderKeg.cs
                 Kit.Set(manager, "m_renderLayerLibrary", Kit.Asset<RenderLayerLibrary>("RenderLayerLibrary"));
                 LocaDatabase loca = Kit.Asset<LocaDatabase>("LocaDatabase");
                 Kit.Set(loca, "m_fallBackAudios", new[] { KitSound.Silent });
@@ -121,6 +121,7 @@ namespace LuckyTower.Play
             cameraObject.AddComponent<CinemachineBrain>();
             KitArt.SpriteChild("Background", cameraObject.transform, Vector2.one);
             KitArt.SpriteChild("Vignette", cameraObject.transform, Vector2.one);
+            CameraVideoAndView(cameraObject);   // Prefabs.PowderKeg.cs
             cameraObject.SetActive(true);
             return camera;
         }

@@ -1,9 +1,12 @@
 // The hammer guy of Dungeon 3 and 4 (Prefabs.HammerGuy): the player climbs the tower to the first hub with a door into a
 // room that RoomGenerator closed with the hammer guy's wall, stands before the wall and waits. The wall breaks (its
 // clip's event "HammerGuyBreaksOut" lets him out), he runs at the player, grabs him and smashes him ("KillPlayer": no health left, his body hidden).
+// The powder keg of Dungeon 4 (Prefabs.PowderKeg): seen, its fuse burns down and the tower explodes (the exploding
+// tower's film, then the hero is destroyed), unless the hero walks into it first, which puts the fuse out.
 using System.Linq;
 using LuckyTower.CharacterSystem;
 using LuckyTower.RoomGeneration;
+using LuckyTower.Traps;
 using UnityEngine;
 using Xunit;
 
@@ -16,14 +19,20 @@ namespace LuckyTower.Tests
             LoadMasterScene("the player lands");
         }
 
-        /// <summary>Up the tower from Dungeon 2's second hub to the first hub with a door into a room that holds a T.</summary>
-        Room EnterTheFirstRoomWith<T>() where T : Component
+        /// <summary>Up the tower from Dungeon 2's second hub to the first hub with a door into a room that holds a T, and
+        /// into that room (room); the T as it was found there (the keg leaves the room once the camera meets it).</summary>
+        T EnterTheFirstRoomWith<T>(out Room room) where T : Component
         {
             WalkIntoDungeonTwosSecondHub();
             for (int floor = 0; ; floor++)
             {
                 Door door = GameManager.Instance.CurrentRoom.ExitDoors.FirstOrDefault(d => d.TargetRoom.GetComponentInChildren<T>(true) != null);
-                if (door != null) return EnterRoomBehind(door);
+                if (door != null)
+                {
+                    T found = door.TargetRoom.GetComponentInChildren<T>(true);
+                    room = EnterRoomBehind(door);
+                    return found;
+                }
                 Assert.True(floor < 4, "no room with a " + typeof(T).Name + " up to Dungeon 4");
                 if (GameManager.Instance.CurrentRoom.ExitDoors.Any(d => d.TargetRoom.RoomType.HasFlag(RoomType.SegmentEnd))) ClimbIntoTheNextSegment();
                 else EnterRoomBehind(EnterTheFloorsExitRoom().ExitDoors[0]);
@@ -33,8 +42,7 @@ namespace LuckyTower.Tests
         [Fact]
         public void TheHammerGuyBreaksOutOfHisWallCatchesTheHeroAndSmashesHim()
         {
-            Room room = EnterTheFirstRoomWith<HammerGuyWall>();
-            HammerGuyWall wall = room.GetComponentInChildren<HammerGuyWall>(true);
+            HammerGuyWall wall = EnterTheFirstRoomWith<HammerGuyWall>(out Room room);
             float inward = wall.transform.lossyScale.x > 0 ? -1f : 1f;   // the room lies on the side the wall's x scale turns to
             m_player.transform.position = new Vector3(wall.transform.position.x + inward * 6f, room.LevelElements[0].transform.position.y + 0.1f, m_player.transform.position.z);
             RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player stands before the wall");
@@ -48,6 +56,35 @@ namespace LuckyTower.Tests
             Assert.Equal(0, m_player.Stats.Health);
             Assert.Same(guy, m_player.Stats.LastDamageSource);
             Assert.False(m_player.Components.Animator.gameObject.activeSelf);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void ThePowderKegsFuseEndsInTheTowersExplosion()
+        {
+            TrapPowderKeg keg = EnterTheFirstRoomWith<TrapPowderKeg>(out Room room);
+            StandBefore(room, keg.transform.position.x, 6f);   // in view of the keg, out of its reach
+
+            // Seen, the keg's fuse burns down; its clip's last event has Wanst say his last words and the tower explodes.
+            RunUntil(() => CameraManager.Instance.PlayingVideo, 60 * 15, "the fuse burns down and the tower explodes");
+            Assert.Same(GameManager.Instance.VideoLibrary.ExplodingTower, CameraManager.Instance.MainVideoPlayer.clip);
+            RunUntil(() => m_player == null, 60 * 6, "the explosion destroys the hero after the film");
+            Assert.Equal(0, m_player.Stats.Health);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void WalkingIntoThePowderKegPutsItsFuseOut()
+        {
+            TrapPowderKeg keg = EnterTheFirstRoomWith<TrapPowderKeg>(out Room room);
+            Animator fuse = keg.GetComponent<Animator>();
+            Type("hold " + StandBefore(room, keg.transform.position.x, 6f) + " 120");
+
+            RunUntil(() => keg == null, 60, "the fuse goes out");   // the trap's part is done
+            Assert.False(fuse.enabled);
+            EngineLoop.Run(60 * 15);
+            Assert.False(CameraManager.Instance.PlayingVideo);
+            Assert.False(m_player.Stats.Dead);
             AssertNoExceptions();
         }
     }
