@@ -1,6 +1,7 @@
 // The hammer guy of Dungeon 3 and 4 (Prefabs.HammerGuy): the player climbs the tower to the first hub with a door into a
 // room that RoomGenerator closed with the hammer guy's wall, stands before the wall and waits. The wall breaks (its
-// clip's event "HammerGuyBreaksOut" lets him out), he runs at the player, grabs him and smashes him ("KillPlayer": no health left, his body hidden).
+// clip's event "HammerGuyBreaksOut" lets him out), he runs at the player, grabs him and smashes him ("KillPlayer": no
+// health left, his body hidden).
 // The powder keg of Dungeon 4 (Prefabs.PowderKeg): seen, its fuse burns down and the tower explodes (the exploding
 // tower's film, then the hero is destroyed), unless the hero walks into it first, which puts the fuse out.
 using System.Linq;
@@ -84,7 +85,7 @@ namespace LuckyTower.Tests
             Assert.False(fuse.enabled);
             EngineLoop.Run(60 * 15);
             Assert.False(CameraManager.Instance.PlayingVideo);
-            Assert.False(m_player.Stats.Dead);
+            Assert.True(m_player != null && !m_player.Stats.Dead);   // not destroyed by an explosion
             AssertNoExceptions();
         }
     }
