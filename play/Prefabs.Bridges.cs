@@ -1,5 +1,6 @@
 // Dungeon 2 to 4's bridges, platforms and lever puzzle (their trap elements): a gap with a lever before it whose event
 // (a persistent call, as the scene wires it) runs BridgePlatform.TriggerOpenBridge, and the bridge extends over the gap;
+// a wider gap whose bridge (BridgePlatformSemi) comes out a step for each lever struck in time, the next over its end;
 // a platform over a gap that carries on when the player steps onto it (MovingPlatform); the lever puzzle
 // (PuzzleLeverManager), which spawns its PuzzleLevers (Animator, Damagable, AudioSource: the pitch tells the order) and
 // holds the ceiling spikes (PuzzleCeilingSpikes) over them: the right order opens the portcullis that the generator
@@ -23,8 +24,9 @@ namespace LuckyTower.Play
         static void AddBridges(SegmentConfiguration config)
         {
             config.TrapElements.Add(new WeightedElement<LevelElement>(BridgeElement(), 0.3f));
+            config.TrapElements.Add(new WeightedElement<LevelElement>(SemiBridgeElement(), 0.3f));
             config.TrapElements.Add(new WeightedElement<LevelElement>(MovingPlatformElement(), 0.3f));
-            config.TrapElements.Add(new WeightedElement<LevelElement>(LeverPuzzleElement(PortcullisElement()), 0.1f));   // Prefabs.Traps.cs
+            config.TrapElements.Add(new WeightedElement<LevelElement>(LeverPuzzleElement(PortcullisElement()), 0.3f));   // Prefabs.Traps.cs
         }
 
         #region Bridge
@@ -89,27 +91,103 @@ namespace LuckyTower.Play
             return element;
         }
 
+        /// <summary>
+        /// A gap two elements wide with a bridge that comes out in steps: the start lever before it sends the bridge
+        /// to its first point (BridgePlatformSemi.ActivateNext(0), the int wired in the lever's event); from the bridge the
+        /// hero strikes the lever over its end, which sends it on (ActivateNext(1), ...). A lever not struck in time, or
+        /// the far end reached and the time to cross it gone, and the bridge draws back and the levers are reset.
+        /// </summary>
+        static LevelElement SemiBridgeElement()
+        {
+            const float gap = 2f * c_bridgeGap;
+            LevelElement element = GapShell("SemiBridgeTrap", gap, 2f * c_elementWidth);
+            Transform root = element.transform;
+            Transform t = KitArt.Child("Bridge", root, new Vector3(0f, -0.1f, 0f));
+            t.gameObject.layer = Layers.Ground;
+            var bridgeCollider = t.gameObject.AddComponent<BoxCollider2D>();
+            BridgePlatformSemi bridge = t.gameObject.AddComponent<BridgePlatformSemi>();
+            Kit.Set(bridge, "m_parentObject", root.gameObject);
+            Kit.Set(bridge, "m_audioSource", t.gameObject.AddComponent<AudioSource>());
+            Kit.Set(bridge, "m_frontBridgeTransform", KitArt.Child("BridgeFront", t, new Vector3(-gap / 2f, 0f, 0f)));
+            Kit.Set(bridge, "m_startTransform", KitArt.Child("BridgeStart", t, new Vector3(-gap / 2f, 0f, 0f)));
+            Kit.Set(bridge, "m_VisibleGraphicsTransform", KitArt.Child("VisibleGraphics", t, new Vector3(-gap / 2f + 0.1f, 0f, 0f)));
+            Kit.Set(bridge, "m_bridgeBack", KitArt.SpriteChild("BridgeBack", t, new Vector2(gap, 0.2f)).gameObject);
+            Kit.Set(bridge, "m_bridgeMiddle", KitArt.SpriteChild("BridgeMiddle", t, new Vector2(gap, 0.2f)).gameObject);
+            Kit.Set(bridge, "m_moveSpeed", 2f);
+            Kit.Set(bridge, "m_closeDuration", 1.5f);
+            Kit.Set(bridge, "m_failDuration", 3f);
+            Kit.Set(bridge, "m_fullyClosedAction", new UnityEvent());
+
+            // Its three points (a third, two thirds, the far end) and, for each, the collider's, the belt's and the detection's length and centre.
+            var points = new List<Transform>();
+            var offsets = new List<Vector2>();
+            var sizes = new List<Vector2>();
+            for (int i = 1; i <= 3; i++)
+            {
+                float x = -gap / 2f + gap * i / 3f;
+                points.Add(KitArt.Child(i < 3 ? "BridgePoint" + i : "BridgeEnd", t, new Vector3(x, 0f, 0f)));
+                offsets.Add(new Vector2((x - gap / 2f) / 2f, 0f));
+                sizes.Add(new Vector2(x + gap / 2f, 0.2f));
+            }
+            Kit.Set(bridge, "m_movingToPoints", points);
+            Kit.Set(bridge, "m_endTransform", points[2]);
+            Kit.Set(bridge, "m_bridgeCollider", bridgeCollider);
+            Kit.Set(bridge, "m_startColliderOffset", new Vector2(-gap / 2f, 0f));
+            Kit.Set(bridge, "m_startColliderSize", new Vector2(0.0001f, 0.2f));
+            Kit.Set(bridge, "m_colliderOffsetPoints", offsets);
+            Kit.Set(bridge, "m_colliderSizePoints", sizes);
+            ConveyorBeltMovement belt = BeltObject("ConveyorBelt", t, element);
+            Kit.Set(bridge, "m_conveyorBelt", belt.gameObject);
+            Kit.Set(bridge, "m_conveyorBeltMovement", belt);
+            Kit.Set(bridge, "m_beltMovement", belt.GetComponent<BoxCollider2D>());
+            Kit.Set(bridge, "m_startBeltMovementOffset", new Vector2(-gap / 2f, 0.2f));
+            Kit.Set(bridge, "m_startBeltMovementSize", new Vector2(0f, 0.2f));
+            Kit.Set(bridge, "m_conveyorBeltOffsetPoints", offsets);
+            Kit.Set(bridge, "m_conveyorBeltSizePoints", sizes);
+            var detection = KitArt.Child("ObjectDetection", t).gameObject.AddComponent<BoxCollider2D>();
+            detection.isTrigger = true;
+            Kit.Set(bridge, "m_objectDetection", detection);
+            Kit.Set(bridge, "m_startObjectDetectionOffset", new Vector2(-gap / 2f, 0.3f));
+            Kit.Set(bridge, "m_startObjectDetectionSize", new Vector2(0f, 0.3f));
+            Kit.Set(bridge, "m_objectDetectionOffsetPoints", offsets);
+            Kit.Set(bridge, "m_objectDetectionSizePoints", sizes);
+
+            // The start lever before the gap, and over each of the first two points a lever that sends the bridge on.
+            Lever start = LeverObject(root, new Vector3(-gap / 2f - 1.2f, 0f, 0f));   // Prefabs.Traps.cs
+            UnityEventTools.AddIntPersistentListener(start.m_triggerTrueEvent, bridge.ActivateNext, 0);
+            Kit.Set(bridge, "m_startLever", start);
+            var levers = new List<Lever>();
+            for (int i = 0; i < 2; i++)
+            {
+                Lever lever = LeverObject(root, new Vector3(points[i].localPosition.x - 0.5f, 0f, 0f));
+                UnityEventTools.AddIntPersistentListener(lever.m_triggerTrueEvent, bridge.ActivateNext, i + 1);
+                levers.Add(lever);
+            }
+            Kit.Set(bridge, "m_levers", levers);
+            return element;
+        }
+
         /// <summary>A trap element with a floor either side of a gap in its middle and the gap trap's pit below it.</summary>
-        static LevelElement GapShell(string name)
+        static LevelElement GapShell(string name, float gapWidth = c_bridgeGap, float width = c_elementWidth)
         {
             GameObject root = Kit.Prefab(name);
             LevelElement element = root.AddComponent<LevelElement>();
-            Kit.Set(element, "m_inPoint", new Vector2(-c_elementWidth / 2f, 0f));
-            Kit.Set(element, "m_outPoint", new Vector2(c_elementWidth / 2f, 0f));
+            Kit.Set(element, "m_inPoint", new Vector2(-width / 2f, 0f));
+            Kit.Set(element, "m_outPoint", new Vector2(width / 2f, 0f));
             element.Difficulty = 1;
             element.ElementType = LevelElementType.Trap;
             element.SpecialElement = SpecialElement.UniqueInRoom | SpecialElement.NoTrapItems;
-            float side = (c_elementWidth - c_bridgeGap) / 2f;
+            float side = (width - gapWidth) / 2f;
             for (int i = 0; i < 2; i++)
             {
-                var position = new Vector3((i == 0 ? -1f : 1f) * (c_bridgeGap + side) / 2f, -0.5f, 0f);
+                var position = new Vector3((i == 0 ? -1f : 1f) * (gapWidth + side) / 2f, -0.5f, 0f);
                 Ground("Floor" + (i + 1), root.transform, new Vector2(side, 1f), position);
                 KitArt.SpriteChild("FloorArt" + (i + 1), root.transform, new Vector2(side, 1f), position);
             }
             Transform pit = KitArt.Child("Gap", root.transform, new Vector3(0f, -2f, 0f));
             var trigger = pit.gameObject.AddComponent<BoxCollider2D>();
             trigger.isTrigger = true;
-            trigger.size = new Vector2(c_bridgeGap, 2f);
+            trigger.size = new Vector2(gapWidth, 2f);
             DamageOnTouch damage = pit.gameObject.AddComponent<DamageOnTouch>();
             damage.DamageCaused = 1;
             damage.DamageType = DamageOnTouch.DamageTypes.TwoHit;

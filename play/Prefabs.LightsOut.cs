@@ -17,7 +17,7 @@ namespace LuckyTower.Play
         /// <summary>Dungeon 2 to 4's trap chance and their trap element: the lights-out room.</summary>
         static void AddLightsOutTrap(SegmentConfiguration config)
         {
-            Kit.Set(config, "m_trapProbability", 10);
+            Kit.Set(config, "m_trapProbability", 40);   // the trap elements of Prefabs.Bridges and Prefabs.Hazards are drawn too
             config.TrapElements.Add(new WeightedElement<LevelElement>(LightsOutElement()));
         }
 

@@ -87,6 +87,7 @@ namespace LuckyTower.Play
             LevelElement ledge = Element("Ledge", false);
             Kit.Set(ledge, "m_difficulty", 1);
             Torch(ledge.transform, new Vector3(0f, 3f, 0.5f));   // Prefabs.LightsOut.cs
+            GooPatch(ledge.transform);   // Prefabs.Hazards.cs
             LevelElement gap = Element("Gap", false);
             Kit.Set(gap, "m_difficulty", 1);
             Kit.Set(gap, "m_elementType", LevelElementType.Gap);
@@ -106,6 +107,7 @@ namespace LuckyTower.Play
             Kit.Set(config, "m_bigStairs", stairs);
             AddLightsOutTrap(config);   // Prefabs.LightsOut.cs
             AddBridges(config);   // Prefabs.Bridges.cs
+            AddHazards(config);   // Prefabs.Hazards.cs
             if (segment == SegmentManager.TowerSegment.DungeonThree) AddUniqueRooms(config);   // Prefabs.Unique.cs
             if (segment != SegmentManager.TowerSegment.DungeonTwo) AddDecorations(config);   // Prefabs.Decorations.cs
             return config;

@@ -11,18 +11,20 @@ using Xunit;
 
 namespace LuckyTower.Tests
 {
-    public class BridgeTests : SceneTest
+    /// <summary>Tests that climb the tower to the room of what the generator placed in Dungeon 2 to 4.</summary>
+    public abstract class TowerClimbTest : SceneTest
     {
-        public BridgeTests()
+        protected TowerClimbTest()
         {
             LoadMasterScene("the player lands");
         }
 
-        /// <summary>Up the tower from hub to hub until a hub's door leads to a room that holds a T, and through that door.</summary>
-        Room EnterRoomWith<T>() where T : Component
+        /// <summary>Up the tower from hub to hub until the hub holds a T or a hub's door leads to a room that does, and through that door.</summary>
+        protected Room EnterRoomWith<T>() where T : Component
         {
             for (int floors = 0; ; floors++)
             {
+                if (GameManager.Instance.CurrentRoom.GetComponentInChildren<T>() != null) return GameManager.Instance.CurrentRoom;
                 Door door = GameManager.Instance.CurrentRoom.ExitDoors.FirstOrDefault(d => d.TargetRoom.GetComponentInChildren<T>(true) != null);
                 if (door != null) return EnterRoomBehind(door);
                 Assert.True(floors < 6, "no hub up to Dungeon 4 leads to a room with a " + typeof(T).Name);
@@ -31,20 +33,28 @@ namespace LuckyTower.Tests
             }
         }
 
-        /// <summary>The player walks up to the lever from the room's entrance side and strikes it.</summary>
-        void Strike(Room room, Lever lever)
+        /// <summary>The player, put down 1.5 before x on the room's entrance side, walks up to it (within the distance).</summary>
+        protected void WalkUpTo(Room room, float x, float within)
         {
-            float x = lever.transform.position.x;
             string move = StandBefore(room, x, 1.5f);
             int action = move == "MoveLeft" ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight;
             var input = Rewired.ReInput.players.GetPlayer(0);
             input.Hold(action);
-            RunUntil(() => Mathf.Abs(x - m_player.transform.position.x) < 0.8f, 120, "the hero walks up to the lever");
+            RunUntil(() => Mathf.Abs(x - m_player.transform.position.x) < within, 120, "the hero walks up to it");
             input.Release(action);
+        }
+
+        /// <summary>The player walks up to the lever from the room's entrance side and strikes it.</summary>
+        protected void Strike(Room room, Lever lever)
+        {
+            WalkUpTo(room, lever.transform.position.x, 0.8f);
             Type("Attack");
             RunUntil(() => lever.m_active, 60, "the blow pulls the lever");
         }
+    }
 
+    public class BridgeTests : TowerClimbTest
+    {
         [Fact]
         public void TheLeverBeforeTheGapExtendsTheBridgeAndTheHeroWalksOverIt()
         {
@@ -62,6 +72,32 @@ namespace LuckyTower.Tests
             Assert.True(side * (m_player.transform.position.x - gapX) < -2f, "the hero walks over the bridge");
             Assert.False(m_player.Stats.Dead);
             Assert.True(m_player.transform.position.y > bridge.transform.position.y - 0.5f);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheSemiBridgeComesOutAStepForEachLeverStruckFromItAndTheHeroCrosses()
+        {
+            Room room = EnterRoomWith<BridgePlatformSemi>();
+            BridgePlatformSemi bridge = room.GetComponentInChildren<BridgePlatformSemi>();
+            BoxCollider2D deck = bridge.GetComponent<BoxCollider2D>();
+            Lever[] levers = bridge.transform.parent.GetComponentsInChildren<Lever>().OrderBy(l => Mathf.Abs(l.transform.position.x - m_player.transform.position.x)).ToArray();
+            float gapX = bridge.transform.position.x;
+
+            // The start lever before the gap, then the one over the bridge's end, twice: each sends it on by a third.
+            for (int i = 0; i < 3; i++)
+            {
+                Strike(room, levers[i]);
+                RunUntil(() => deck.size.x > 2f * (i + 1) - 0.1f, 180, "the bridge comes out another step");
+            }
+            float side = Mathf.Sign(m_player.transform.position.x - gapX);
+            Type("hold " + (side > 0 ? "MoveLeft" : "MoveRight") + " 120");
+            Assert.True(side * (m_player.transform.position.x - gapX) < -3.5f, "the hero crosses the bridge");
+            Assert.False(m_player.Stats.Dead);
+
+            // In the end it draws back, and its levers are reset.
+            RunUntil(() => deck.size.x < 0.01f, 600, "the bridge draws back");
+            Assert.All(levers, l => Assert.False(l.m_active));
             AssertNoExceptions();
         }
 

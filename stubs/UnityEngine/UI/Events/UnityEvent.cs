@@ -1,5 +1,6 @@
 // Stands in for UnityEngine.Events.UnityEvent and UnityEvent<T0>: runtime listeners that really get invoked, and the
-// persistent calls a scene or prefab wires in the inspector (a target object and its method's name), which are
+// persistent calls a scene or prefab wires in the inspector (a target object and its method's name, with the int argument the
+// inspector may hold), which are
 // serialized: Instantiate copies them with the target remapped into the clone, and Invoke calls them first. Also the
 // editor's UnityEditor.Events.UnityEventTools.AddPersistentListener, with which play wires them as the inspector does.
 using System;
@@ -26,9 +27,12 @@ namespace UnityEngine.Events
         /// <summary>Copy of the listeners, so a listener may add or remove listeners while the event runs.</summary>
         internal Delegate[] Snapshot() { return m_listeners == null ? Array.Empty<Delegate>() : m_listeners.ToArray(); }
 
-        internal void AddPersistent(Object target, string methodName)
+        internal void AddPersistent(Object target, string methodName, PersistentCall call = null)
         {
-            (m_persistentCalls ?? (m_persistentCalls = new List<PersistentCall>())).Add(new PersistentCall { m_target = target, m_methodName = methodName });
+            call = call ?? new PersistentCall();
+            call.m_target = target;
+            call.m_methodName = methodName;
+            (m_persistentCalls ?? (m_persistentCalls = new List<PersistentCall>())).Add(call);
         }
 
         /// <summary>The persistent calls, in the order wired (a destroyed target is skipped, as Unity does).</summary>
@@ -38,7 +42,8 @@ namespace UnityEngine.Events
             foreach (PersistentCall call in m_persistentCalls.ToArray())
             {
                 if (!call.m_target) continue;
-                call.m_target.GetType().GetMethod(call.m_methodName, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null).Invoke(call.m_target, null);
+                Type[] parameters = call.m_hasInt ? new[] { typeof(int) } : Type.EmptyTypes;
+                call.m_target.GetType().GetMethod(call.m_methodName, BindingFlags.Instance | BindingFlags.Public, null, parameters, null).Invoke(call.m_target, call.m_hasInt ? new object[] { call.m_intArgument } : null);
             }
         }
 
@@ -60,12 +65,14 @@ namespace UnityEngine.Events
         }
     }
 
-    /// <summary>A call wired in the inspector: the target object and the name of its public method without arguments.</summary>
+    /// <summary>A call wired in the inspector: the target object and the name of its public method, without arguments or with the int the inspector holds.</summary>
     [Serializable]
     internal class PersistentCall
     {
         public Object m_target;
         public string m_methodName;
+        public bool m_hasInt;
+        public int m_intArgument;
     }
 
     [Serializable]
@@ -89,6 +96,12 @@ namespace UnityEditor.Events
         public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call)
         {
             unityEvent.AddPersistent((UnityEngine.Object)call.Target, call.Method.Name);
+        }
+
+        /// <summary>A persistent call of a public method with one int, given the int that the inspector holds.</summary>
+        public static void AddIntPersistentListener(UnityEventBase unityEvent, UnityAction<int> call, int argument)
+        {
+            unityEvent.AddPersistent((UnityEngine.Object)call.Target, call.Method.Name, new PersistentCall { m_hasInt = true, m_intArgument = argument });
         }
     }
 }
