@@ -1,6 +1,5 @@
-// Dungeon 2 to 4's environmental hazards: the oven (a trap element: walked into, it shuts its door and its fire's
-// DamageOnTouch burns who stays inside) and the goo on the ledges' floor (GooOnFloorActiveProbability, which the
-// generator rolls with the segment's m_gooChance: its slow goo, GooOnFloorTrigger, slows the player down). Blank art.
+// Dungeon 2 to 4's environmental hazards among their trap elements: the oven (walked into, it shuts its door and its
+// fire's DamageOnTouch burns who stays inside) and the clothesline (it bounces who runs into it). Blank art.
 using LuckyTower.RoomGeneration;
 using LuckyTower.Utilities;
 using UnityEngine;
@@ -9,11 +8,37 @@ namespace LuckyTower.Play
 {
     public static partial class Prefabs
     {
-        /// <summary>Dungeon 2 to 4's hazards among the trap elements (the oven), and the chance of the goo on their ledges.</summary>
+        /// <summary>Dungeon 2 to 4's hazards among the trap elements: the oven and the clothesline.</summary>
         static void AddHazards(SegmentConfiguration config)
         {
-            Kit.Set(config, "m_gooChance", 0.3f);
             config.TrapElements.Add(new WeightedElement<LevelElement>(OvenElement(), 0.3f));
+            config.TrapElements.Add(new WeightedElement<LevelElement>(ClotheslineElement(), 0.3f));
+        }
+
+        /// <summary>
+        /// A clothesline low over a floor: its DamageOnTouch (no damage, a knock upwards) bounces who runs into it, and the
+        /// Clothesline below it plays the line's bounce (and wiggles it while the player is near).
+        /// </summary>
+        static LevelElement ClotheslineElement()
+        {
+            LevelElement element = TrapElement("ClotheslineTrap");
+            Transform t = KitArt.Child("Clothesline", element.transform, new Vector3(0f, 0.4f, 0f));
+            var trigger = t.gameObject.AddComponent<BoxCollider2D>();
+            trigger.isTrigger = true;
+            trigger.size = new Vector2(2f, 0.3f);
+            t.gameObject.AddComponent<Animator>().runtimeAnimatorController = Controller("Clothesline", "clothesline idle", "clothesline bounce", "clothesline wiggle");
+            DamageOnTouch bounce = t.gameObject.AddComponent<DamageOnTouch>();
+            bounce.DamageCaused = 0;
+            bounce.DamageType = DamageOnTouch.DamageTypes.None;
+            bounce.DamageCausedKnockbackForce = new Vector2(0f, 9f);
+            bounce.TargetLayerMask = TrapTargets;
+            Transform line = KitArt.Child("Line", t);
+            var near = line.gameObject.AddComponent<BoxCollider2D>();
+            near.isTrigger = true;
+            near.size = new Vector2(3f, 1.5f);
+            line.gameObject.AddComponent<Clothesline>();
+            KitArt.SpriteChild("LineArt", t, new Vector2(2f, 0.05f));
+            return element;
         }
 
         /// <summary>
@@ -44,25 +69,6 @@ namespace LuckyTower.Play
             damage.TargetLayerMask = TrapTargets;
             KitArt.SpriteChild("OvenArt", t, new Vector2(1.8f, 2.2f), new Vector3(0f, 1.1f, 0.5f));
             return element;
-        }
-
-        /// <summary>
-        /// A patch of goo on an element's floor: GooOnFloorActiveProbability keeps it or not by the segment's goo chance
-        /// when the generator places the element (sure once it is kept); its slow goo's trigger slows the player on it.
-        /// </summary>
-        static void GooPatch(Transform element)
-        {
-            Transform t = KitArt.Child("Goo", element);
-            GooOnFloorActiveProbability goo = t.gameObject.AddComponent<GooOnFloorActiveProbability>();
-            Kit.Set(goo, "m_probabilityActive", 1f);
-            Transform slow = KitArt.Child("SlowGoo", t, new Vector3(0f, -0.1f, 0f));
-            var trigger = slow.gameObject.AddComponent<BoxCollider2D>();
-            trigger.isTrigger = true;
-            trigger.size = new Vector2(3f, 0.4f);
-            GooOnFloorTrigger slowGoo = slow.gameObject.AddComponent<GooOnFloorTrigger>();
-            Kit.Set(slowGoo, "m_collisionMask", (LayerMask)(1 << Layers.Player));
-            KitArt.SpriteChild("GooArt", slow, new Vector2(3f, 0.1f), new Vector3(0f, 0.1f, 0f));
-            Kit.Set(goo, "m_slowGoo", slow.gameObject);
         }
     }
 }

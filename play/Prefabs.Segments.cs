@@ -87,7 +87,6 @@ namespace LuckyTower.Play
             LevelElement ledge = Element("Ledge", false);
             Kit.Set(ledge, "m_difficulty", 1);
             Torch(ledge.transform, new Vector3(0f, 3f, 0.5f));   // Prefabs.LightsOut.cs
-            GooPatch(ledge.transform);   // Prefabs.Hazards.cs
             LevelElement gap = Element("Gap", false);
             Kit.Set(gap, "m_difficulty", 1);
             Kit.Set(gap, "m_elementType", LevelElementType.Gap);

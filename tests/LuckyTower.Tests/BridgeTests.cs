@@ -19,20 +19,6 @@ namespace LuckyTower.Tests
             LoadMasterScene("the player lands");
         }
 
-        /// <summary>Up the tower from hub to hub until the hub holds a T or a hub's door leads to a room that does, and through that door.</summary>
-        protected Room EnterRoomWith<T>() where T : Component
-        {
-            for (int floors = 0; ; floors++)
-            {
-                if (GameManager.Instance.CurrentRoom.GetComponentInChildren<T>() != null) return GameManager.Instance.CurrentRoom;
-                Door door = GameManager.Instance.CurrentRoom.ExitDoors.FirstOrDefault(d => d.TargetRoom.GetComponentInChildren<T>(true) != null);
-                if (door != null) return EnterRoomBehind(door);
-                Assert.True(floors < 6, "no hub up to Dungeon 4 leads to a room with a " + typeof(T).Name);
-                if (GameManager.Instance.CurrentRoom.ExitDoors.Any(d => d.TargetRoom.RoomType.HasFlag(RoomType.SegmentEnd))) ClimbIntoTheNextSegment();
-                else EnterRoomBehind(EnterTheFloorsExitRoom().ExitDoors[0]);
-            }
-        }
-
         /// <summary>The player, put down 1.5 before x on the room's entrance side, walks up to it (within the distance).</summary>
         protected void WalkUpTo(Room room, float x, float within)
         {

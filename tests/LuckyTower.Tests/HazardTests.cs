@@ -1,6 +1,6 @@
 // Environmental hazards of Dungeon 2 to 4, as RoomGenerator places them from play's configuration (Prefabs.Hazards):
 // the player climbs the tower until a hub's door leads to a room that holds one, goes in and meets it — the oven shuts
-// on him and its fire burns him; the goo that the segment's goo chance kept on a ledge slows him down.
+// on him and its fire burns him; the clothesline bounces him up.
 using LuckyTower.RoomGeneration;
 using UnityEngine;
 using Xunit;
@@ -23,13 +23,16 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
-        public void TheGooOnTheFloorSlowsTheHeroDown()
+        public void TheClotheslineBouncesTheHeroWhoRunsIntoIt()
         {
-            Room room = EnterRoomWith<GooOnFloorTrigger>();
-            GooOnFloorTrigger goo = room.GetComponentInChildren<GooOnFloorTrigger>();
-            float speed = m_player.Stats.MovementSpeed;
-            WalkUpTo(room, goo.transform.position.x, 0.5f);
-            Assert.True(m_player.Stats.MovementSpeed < speed, "the goo slows the hero");
+            Room room = EnterRoomWith<Clothesline>();
+            DamageOnTouch line = room.GetComponentInChildren<Clothesline>().GetComponentInParent<DamageOnTouch>();
+            float floor = m_player.transform.position.y;
+            float highest = floor;
+            WalkUpTo(room, line.transform.position.x, 0.8f);
+            RunUntil(() => line.LastCharacterHit == m_player, 60, "the hero runs into the clothesline");
+            RunUntil(() => (highest = Mathf.Max(highest, m_player.transform.position.y)) > floor + 1f, 60, "the clothesline bounces the hero up");
+            Assert.True(line.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("clothesline bounce"));
             AssertNoExceptions();
         }
     }

@@ -2,7 +2,7 @@
 // configuration (Prefabs.Traps): the player goes through the hub door into the room that holds one and meets it —
 // spikes (TrapSpikeConnector → TrapSpike → DamageOnTouch), a gap (DamageOnTouch TwoHit + TrapGap), a lever and a
 // weighted step that the generator linked to a portcullis (IElementSender.TriggerElements → IElementReceiver); in
-// Dungeon 2 the lights-out trap (TrapLightsOut puts out the room's torches, its eyes hunt the hero in the dark).
+// Dungeon 2 to 4 the lights-out trap (TrapLightsOut puts out the room's torches, its eyes hunt the hero in the dark).
 using System.Linq;
 using LuckyTower.CharacterSystem;
 using LuckyTower.RoomGeneration;
@@ -108,8 +108,7 @@ namespace LuckyTower.Tests
         [Fact]
         public void TheLightsOutTrapPutsOutTheTorchesAndItsEyesEatTheHeroInTheDark()
         {
-            WalkIntoDungeonTwosSecondHub();
-            Room room = EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors.First(d => d.TargetRoom.GetComponentInChildren<TrapLightsOut>(true) != null));
+            Room room = EnterRoomWith<TrapLightsOut>();
             TrapLightsOut trap = room.GetComponentInChildren<TrapLightsOut>();
             Light2D[] torches = room.GetComponentsInChildren<TorchLightHandler>().Select(t => t.GetComponent<Light2D>()).ToArray();
             Assert.NotEmpty(torches);

@@ -1,8 +1,8 @@
 // Stands in for UnityEngine.Events.UnityEvent and UnityEvent<T0>: runtime listeners that really get invoked, and the
-// persistent calls a scene or prefab wires in the inspector (a target object and its method's name, with the int argument the
-// inspector may hold), which are
-// serialized: Instantiate copies them with the target remapped into the clone, and Invoke calls them first. Also the
-// editor's UnityEditor.Events.UnityEventTools.AddPersistentListener, with which play wires them as the inspector does.
+// persistent calls a scene or prefab wires in the inspector (a target object, its method's name and the int argument
+// the inspector may hold), which are serialized: Instantiate copies them with the target remapped into the clone, and
+// Invoke calls them first. Also the editor's UnityEditor.Events.UnityEventTools.AddPersistentListener and
+// AddIntPersistentListener, with which play wires them as the inspector does.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
