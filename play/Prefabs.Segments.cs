@@ -107,6 +107,8 @@ namespace LuckyTower.Play
             AddLightsOutTrap(config);   // Prefabs.LightsOut.cs
             AddHammerGuyWalls(segment, config);   // Prefabs.HammerGuy.cs
             AddPowderKeg(segment, config);   // Prefabs.PowderKeg.cs
+            AddBridges(config);   // Prefabs.Bridges.cs
+            AddHazards(config);   // Prefabs.Hazards.cs
             if (segment == SegmentManager.TowerSegment.DungeonThree) AddUniqueRooms(config);   // Prefabs.Unique.cs
             if (segment != SegmentManager.TowerSegment.DungeonTwo) AddDecorations(config);   // Prefabs.Decorations.cs
             return config;
