@@ -73,8 +73,8 @@ namespace LuckyTower.Play
             }
         }
 
-        /// <summary>The companions the generator hands out: Hubert waits in a companion room of Dungeon 1, Dungeon 2 has none.</summary>
-        public static CompanionSettings CompanionSettingsAsset()
+        /// <summary>The companions the generator hands out: Hubert waits in a companion room of Dungeon 1, the further dungeons' in theirs (Prefabs.Companions).</summary>
+        public static CompanionSettings CompanionSettingsAsset(ItemLibrary items)
         {
             using (EngineLoop.BuildingAssets())
             {
@@ -82,9 +82,9 @@ namespace LuckyTower.Play
                 settings.Segments = new List<CompanionSettings.SegmentCompanions>
                 {
                     new CompanionSettings.SegmentCompanions { Segment = SegmentManager.TowerSegment.DungeonOne, Candidates = new List<LocaDatabase.Characters> { LocaDatabase.Characters.Hubert } },
-                    new CompanionSettings.SegmentCompanions { Segment = SegmentManager.TowerSegment.DungeonTwo },
                 };
                 Kit.Set(settings, "m_characters", new List<Character> { CompanionPrefab() });
+                AddFurtherCompanions(settings, items);   // Prefabs.Companions.cs
                 return settings;
             }
         }

@@ -83,6 +83,7 @@ namespace LuckyTower.Play
             Kit.Set(config, "m_eveliusSettings", evelius);
             Kit.Set(config, "m_eveliusStairs", EveliusStairs(evelius));   // Prefabs.Evelius.cs
             AddChestsAndAutomats(config);   // Prefabs.Chests.cs
+            AddCompanionRooms(config);   // Prefabs.Companions.cs
 
             LevelElement ledge = Element("Ledge", false);
             Kit.Set(ledge, "m_difficulty", 1);

@@ -45,7 +45,7 @@ namespace LuckyTower.Play
                 GameObject generatorObject = Kit.Prefab("RoomGenerator");
                 RoomGenerator generator = generatorObject.AddComponent<RoomGenerator>();
                 Kit.Set(generator, "m_roomPrefab", RoomTemplate("Room", false));
-                Kit.Set(generator, "m_companionSettings", CompanionSettingsAsset());
+                Kit.Set(generator, "m_companionSettings", CompanionSettingsAsset(items));
                 Kit.Set(generator, "m_segFourCeiling", CeilingPiece("SegFourCeiling", new Vector2(8f, 1f)));
                 Kit.Set(generator, "m_segFourLine", CeilingPiece("SegFourLine", new Vector2(1f, 0.1f)));
 
