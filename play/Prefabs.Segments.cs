@@ -159,6 +159,7 @@ namespace LuckyTower.Play
             Kit.Set(element, "m_outPoint", new Vector2(1.5f * c_elementWidth, 0f));
             element.transform.Find("Floor").GetComponent<BoxCollider2D>().size = new Vector2(3f * c_elementWidth, 1f);
             for (int i = 0; i < 3; i++) DoorObject("Door" + (i + 1), element.transform, new Vector3((i - 1) * c_elementWidth, 0f, 0f));
+            HubRoomChecks(element.transform);   // Prefabs.Companions.cs
             return element;
         }
 

@@ -1,6 +1,7 @@
-// Companions of the further dungeons as play's tower holds them (CompanionSettings, Prefabs.Companions): the companion
-// that the generator cages in a companion room of Dungeon 2 talks to the player through its CompanionDialogueTrigger,
-// joins him once he has freed it and answered, and uses its ability when he asks for it.
+// Companions of the further dungeons as play's tower holds them (CompanionSettings, Prefabs.Companions): a companion
+// that the generator cages in a companion room talks to the player through its CompanionDialogueTrigger, joins him once
+// he has freed it and answered, uses its ability when he asks for it (Alva's potions), and in a hub asks for gold
+// (Grosso, through the hub's HubRoomChecks). The player brings five coins in his sack from the village (the saved game).
 using System.Linq;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Combat;
@@ -13,7 +14,10 @@ namespace LuckyTower.Tests
 {
     public class CompanionTests : SceneTest
     {
-        public CompanionTests()
+        /// <summary>The player comes into the tower with his gold sack from the village, five coins in it (the saved game's inventory).</summary>
+        const float c_halfRoom = 4f;   // a HubRoomCheck's centre above the floor
+
+        public CompanionTests() : base(prepare: () => new GameData { Inventory = new PlayerInventory { GoldSack = true, Gold = 5 } }.Save())
         {
             LoadMasterScene("the player lands");
             CombatManager.ClearEnemies();
@@ -47,41 +51,52 @@ namespace LuckyTower.Tests
         }
 
         /// <summary>
-        /// Alva, caged in a companion room of Dungeon 2: she calls the player as he comes to her cage, he promises to free
-        /// her (FirstOption), frees her with the cage's lever and takes her along (ThirdOption); asked for her ability
-        /// (SecondOption twice) she offers her potions, and ordered (FirstOption: the anti potion, FirstOption: the order)
-        /// she hands one out.
+        /// The companion caged in a companion room: the player goes up the tower to the hub of its room and into it; beside
+        /// the cage it calls him and he promises to free it (FirstOption); he strikes the cage's lever (Attack) and, back
+        /// beside it, takes it along (ThirdOption).
         /// </summary>
-        [Fact]
-        public void AlvaJoinsThePlayerAndHandsOutAPotion()
+        NPC Recruit(LocaDatabase.Characters name)
         {
-            ClimbIntoTheNextSegment();
-            NPC alva = Object.FindObjectsOfType<NPC>(true).First(n => n.CharacterName == LocaDatabase.Characters.Alva);
-            Assert.True(alva.Stats.Captive);
-            Room room = RoomGenerator.Instance.m_rooms.First(r => r.LevelElements.Any(e => e.GetComponentsInChildren<NPC>(true).Contains(alva)));
+            NPC companion = null;
+            while (companion == null)
+            {
+                ClimbIntoTheNextSegment();
+                companion = Object.FindObjectsOfType<NPC>(true).FirstOrDefault(n => n.CharacterName == name);
+            }
+            Assert.True(companion.Stats.Captive);
+            Room room = RoomGenerator.Instance.m_rooms.First(r => r.LevelElements.Any(e => e.GetComponentsInChildren<NPC>(true).Contains(companion)));
             while (!GameManager.Instance.CurrentRoom.ExitDoors.Any(d => d.TargetRoom == room)) EnterRoomBehind(EnterTheFloorsExitRoom().ExitDoors[0]);
             EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors.First(d => d.TargetRoom == room));
 
-            // Beside her cage she calls him; he promises to get her out.
             Lever lever = room.GetComponentInChildren<CompanionSpawnSpot>().GetComponentInParent<LevelElement>().GetComponentInChildren<Lever>();
-            float side = Mathf.Sign(alva.transform.position.x - lever.transform.position.x);
-            m_player.transform.position = alva.transform.position + new Vector3(-side * 0.9f, 0.1f, 0f);
-            Says(alva, "Psst! You there! Alva, brewer of potions. Get me out of this cage, will you?");
-            Answer("FirstOption", TalkState.AddParty, "she asks to be freed");
-            Says(alva, "Splendid. The lever, dear. Hit the lever.");
+            float side = Mathf.Sign(companion.transform.position.x - lever.transform.position.x);
+            m_player.transform.position = companion.transform.position + new Vector3(-side * 0.9f, 0.1f, 0f);
+            Answer("FirstOption", TalkState.AddParty, "it asks to be freed");
+            TMPro.TMP_Text line = companion.Components.AudioComponents.TextBox;
+            RunUntil(() => line.gameObject.activeInHierarchy, 300, "it answers");
+            RunUntil(() => !line.gameObject.activeInHierarchy && !m_player.Components.DialogueManager.InDialogue, 900, "its answer ends");
 
-            // The cage's lever frees her; back beside her he takes her along.
             m_player.transform.position = lever.transform.position + new Vector3(-side * 2f, 0.1f, 0f);
             RunUntil(() => m_player.Utilities.IsGrounded() && !m_player.Components.DialogueManager.InDialogue, 600, "the player stands before the lever");
             WalkTo(lever.transform.position.x - side * 0.8f);
             Type("Attack");
-            RunUntil(() => !alva.Stats.Captive, 120, "the lever opens the cage");
-            m_player.transform.position = alva.transform.position + new Vector3(-side * 0.9f, 0.1f, 0f);
-            Answer("ThirdOption", TalkState.YesNo, "she asks to come along");
-            Says(alva, "Then we go together. Potions for whoever needs them.");
-            RunUntil(() => alva.Stats.InPlayerGroup && !m_player.Components.DialogueManager.InDialogue, 900, "she joins the player");
+            RunUntil(() => !companion.Stats.Captive, 120, "the lever opens the cage");
+            m_player.transform.position = companion.transform.position + new Vector3(-side * 0.9f, 0.1f, 0f);
+            Answer("ThirdOption", TalkState.YesNo, "it asks to come along");
+            RunUntil(() => companion.Stats.InPlayerGroup && !m_player.Components.DialogueManager.InDialogue, 900, "it joins the player");
+            return companion;
+        }
 
-            // Her ability: a potion. Ordered, she hands the anti potion out.
+        /// <summary>
+        /// Alva, caged in a companion room of Dungeon 3, calls the player, asks to be freed and to come along; asked for her
+        /// ability (SecondOption twice) she offers her potions, and ordered (FirstOption: the anti potion, FirstOption: the
+        /// order) she hands one out.
+        /// </summary>
+        [Fact]
+        public void AlvaJoinsThePlayerAndHandsOutAPotion()
+        {
+            NPC alva = Recruit(LocaDatabase.Characters.Alva);
+
             Answer("SecondOption", TalkState.TalkPrompt, "the talk prompt opens beside her");
             Answer("SecondOption", TalkState.Potion, "her menu offers potions");
             Answer("FirstOption", TalkState.Potion, "she shows her potions");
@@ -90,6 +105,54 @@ namespace LuckyTower.Tests
             Says(alva, "Fine. Here. Don't drink it all at once.");
             RunUntil(() => alva.Stats.HasWeapon && alva.Stats.CurrentWeapon.name.StartsWith("AntiPotion"), 300, "she holds out the anti potion");
             Assert.Equal(1, alva.Stats.Loyality);   // 4, one less for the order, two for the potion
+            AssertNoExceptions();
+        }
+
+        /// <summary>
+        /// Grosso, caged in Dungeon 2, joins the player and follows him (SecondOption, FirstOption) up to the next generated
+        /// hub. Walking up to its doors (down its stairs to their layer) the player passes its HubRoomChecks: at the first
+        /// Grosso offers to go in first (declined: FirstOption), at the second he asks for the gold in the player's sack,
+        /// and the player throws him coins from it (ThirdOption).
+        /// </summary>
+        [Fact]
+        public void GrossoAsksForGoldAndIsPaid()
+        {
+            NPC grosso = Recruit(LocaDatabase.Characters.Grosso);
+            Answer("SecondOption", TalkState.TalkPrompt, "the talk prompt opens beside him");
+            Answer("FirstOption", TalkState.Interact, "his menu opens");
+            RunUntil(() => grosso.Stats.Following && !m_player.Components.DialogueManager.InDialogue, 900, "he follows");
+
+            EnterRoomBehind(GameManager.Instance.CurrentRoom.EntranceDoor);
+            // Up to the next generated hub (a segment's first hub has none of the HubRoomChecks at its doors).
+            do
+            {
+                if (GameManager.Instance.CurrentRoom.ExitDoors.Any(d => d.TargetRoom.RoomType.HasFlag(RoomType.SegmentEnd))) ClimbIntoTheNextSegment();
+                else EnterRoomBehind(EnterTheFloorsExitRoom().ExitDoors[0]);
+            }
+            while (GameManager.Instance.CurrentRoom.GetComponentInChildren<HubRoomCheck>() == null);
+            Room hub = GameManager.Instance.CurrentRoom;
+            HubRoomCheck[] checks = hub.GetComponentsInChildren<HubRoomCheck>().OrderBy(c => Mathf.Abs(c.transform.position.x - hub.EntranceDoor.transform.position.x)).ToArray();
+            float towardsDoors = Mathf.Sign(checks[0].transform.position.x - m_player.transform.position.x);
+            // Down the hub's stairs to the doors' depth layer: past the lower switch of each.
+            foreach (LevelElement stairs in hub.LevelElements.Where(e => e.ElementType.HasFlag(LevelElementType.BigStairs)))
+            {
+                LevelLayers.LayerSwitch[] switches = stairs.GetComponentsInChildren<LevelLayers.LayerSwitch>().OrderBy(l => l.OnLayer).ToArray();
+                m_player.transform.position = new Vector3(switches[0].transform.position.x - towardsDoors * 1f, stairs.transform.position.y + 0.1f, m_player.transform.position.z);
+                RunUntil(() => m_player.Utilities.IsGrounded(), 120, "the player stands at the stairs");
+                WalkTo(switches[1].transform.position.x + towardsDoors * 1f);
+            }
+            m_player.transform.position = new Vector3(checks[0].transform.position.x - towardsDoors * 2f, checks[0].transform.position.y - c_halfRoom + 0.1f, m_player.transform.position.z);
+            RunUntil(() => m_player.Utilities.IsGrounded(), 120, "the player stands before the doors");
+            WalkTo(checks[0].transform.position.x);
+            Says(grosso, "I could go in first, if you like.");
+            Answer("FirstOption", TalkState.YesNoShrug, "he offers to go in first");
+            RunUntil(() => !m_player.Components.DialogueManager.InDialogue && m_player.Components.DialogueManager.CurrentDialogue == DialogueManager.DialogueTypes.None, 900, "the player declines");
+            WalkTo(checks[1].transform.position.x);
+            int gold = m_player.Stats.CurrentGoldSack.CurrentGold;
+            Says(grosso, "That sack of yours jingles. Time I got paid.");
+            Answer("ThirdOption", TalkState.YesNoShrug, "he asks for gold");
+            RunUntil(() => m_player.Stats.CurrentGoldSack.CurrentGold < gold, 600, "the player throws him coins from his sack");
+            Assert.True(grosso.Stats.TakeGold);   // he catches what comes flying
             AssertNoExceptions();
         }
     }

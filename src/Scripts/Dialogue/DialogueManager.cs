@@ -500,11 +500,11 @@ public class DialogueManager : MonoBehaviour
                 KeepMenuOpen = true;
 
             trigger.CancelThis();
-            if (CurrentDialogueTrigger.DialogueIndicator != null)
+            if (trigger.DialogueIndicator != null)
             {
-                if (CurrentDialogueTrigger.DialogueIndicator.GetCurrentAnimatorStateInfo(0).IsName("indicate spark"))
+                if (trigger.DialogueIndicator.GetCurrentAnimatorStateInfo(0).IsName("indicate spark"))
                 {
-                    CurrentDialogueTrigger.DialogueIndicator.Play("indicate spark back", 0, 1 - CurrentDialogueTrigger.DialogueIndicator.GetCurrentAnimatorStateInfo(0).normalizedTime);
+                    trigger.DialogueIndicator.Play("indicate spark back", 0, 1 - trigger.DialogueIndicator.GetCurrentAnimatorStateInfo(0).normalizedTime);
                 }
             }
 
