@@ -69,6 +69,7 @@ namespace LuckyTower.Play
                 EnemyLibrary library = Kit.Asset<EnemyLibrary>("EnemyLibrary");
                 Kit.Set(library, "m_monster", MonsterPrefab());
                 Kit.Set(library, "m_monsterCave", MonsterPrefab());
+                AddEnemiesToLibrary(library);   // Prefabs.Enemies.cs
                 return library;
             }
         }

@@ -311,6 +311,42 @@ namespace LuckyTower
         /// <summary>The end of the death animation: a player with a respawn bottle comes back (CharacterAction.SetRespawnEvents).</summary>
         public void Respawn() => m_character?.Actions.RespawnAction?.Invoke();
 
+        /// <summary>
+        /// The witch's reach for a new potion ("GetPotion", CharacterAction.RangeAttack) once the last one has flown: one of
+        /// her items to throw comes into her potion hand.
+        /// </summary>
+        public void GetPotion()
+        {
+            if (!m_character.Stats.HasWeapon) m_character.Actions.EquipThrowItem(true);
+        }
+
+        /// <summary>
+        /// The moment of the throw animation of a character that throws by itself (the ranged witch, CharacterAction.RangeAttack):
+        /// the held item leaves the hand as a throw (as ThrowCommand lets go of the player's), and the thrower, who stood
+        /// still for it (CharacterUtilities.HandleAIAttack), acts again.
+        /// </summary>
+        public void ThrowWeapon()
+        {
+            m_character.Actions.ThrowItem = true;
+            m_character.Actions.EquipWeapon(null, false, false);
+            m_character.Stats.InputAllowed = true;
+        }
+
+        /// <summary>
+        /// The cast of the ranged attack ("RangedAttack", WizardUtilities.HandleAIAttack): the spell the caster chose
+        /// (Stats.SpellItem) leaves his hand as a throw at the spot he aimed at (Stats.RangeTargetPosition).
+        /// </summary>
+        public void CastSpell()
+        {
+            PickupItem spell = Instantiate(m_character.Stats.SpellItem);
+            spell.IsSpellItem = true;
+            spell.ItemCharacter = m_character;
+            m_character.Actions.EquipWeapon(spell.ItemWeapon, false, false);
+            spell.ItemWeapon.SetTargetLayer(m_character.Components.PlayerLayer);
+            m_character.Actions.ThrowItem = true;
+            m_character.Actions.EquipWeapon(null, false, false);
+        }
+
         /// <summary>The end of a one-shot animation switches its bool off (e.g. "Grab", "Drop", "Swapping", "Throw").</summary>
         public void ResetBool(string name) => SetAnimatorParameter(name, false);
         #endregion

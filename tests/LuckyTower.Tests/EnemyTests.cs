@@ -1,0 +1,87 @@
+// The enemy families of Dungeon 2 to 4 (Prefabs.Enemies), as RoomGenerator places them on their enemy platforms: the
+// player climbs from the start hub through the segments' hubs until one of them leads into a room that holds the enemy,
+// enters it, stands a few steps from the enemy and waits for what it does.
+using System.Linq;
+using LuckyTower.CharacterSystem;
+using LuckyTower.Combat;
+using LuckyTower.RoomGeneration;
+using UnityEngine;
+using Xunit;
+
+namespace LuckyTower.Tests
+{
+    public class EnemyTests : SceneTest
+    {
+        public EnemyTests()
+        {
+            LoadMasterScene();
+            CombatManager.ClearEnemies();
+            CombatManager.RemoveAllCompanions();
+        }
+
+        /// <summary>
+        /// From the player's hub up through the tower (each floor's exit room, each segment's gap) to the first hub with a
+        /// door into a room where an enemy of the type stands far from the others, and through that door: the enemy.
+        /// </summary>
+        Enemy EnterRoomWith(CharacterStats.EnemyTypes type)
+        {
+            System.Func<Room, Enemy> enemyIn = room =>
+            {
+                Enemy[] enemies = room.GetComponentsInChildren<Enemy>(true);
+                return enemies.FirstOrDefault(e => e.Stats.EnemyType == type && enemies.All(o => o == e || Mathf.Abs(o.transform.position.x - e.transform.position.x) > 12f));
+            };
+            for (int floors = 0; floors < 8; floors++)
+            {
+                Door door = GameManager.Instance.CurrentRoom.ExitDoors.FirstOrDefault(d => d.TargetRoom != null && !d.TargetRoom.RoomType.HasFlag(RoomType.SegmentEnd) && enemyIn(d.TargetRoom) != null);
+                if (door != null) return enemyIn(EnterRoomBehind(door));
+                if (GameManager.Instance.CurrentRoom.ExitDoors.Any(d => d.TargetRoom != null && d.TargetRoom.RoomType.HasFlag(RoomType.SegmentEnd))) ClimbIntoTheNextSegment();
+                else
+                {
+                    EnterTheFloorsExitRoom();
+                    EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors[0]);
+                }
+            }
+            Assert.Fail("no room of the tower holds a " + type);
+            return null;
+        }
+
+        /// <summary>The player put on the floor the distance before the enemy, on its room's entrance side.</summary>
+        void StandBefore(Enemy enemy, float distance)
+        {
+            StandBefore(GameManager.Instance.CurrentRoom, enemy.transform.position.x, distance);
+        }
+
+        /// <summary>Runs until a thrown item that the test names flies (its throw's damage on), and returns it.</summary>
+        PickupItem Thrown(System.Func<PickupItem, bool> which, string what)
+        {
+            PickupItem thrown = null;
+            RunUntil(() => (thrown = Object.FindObjectsOfType<PickupItem>().FirstOrDefault(p => which(p) && p.ItemWeapon.WeaponWasThrown)) != null, 1500, what);
+            return thrown;
+        }
+
+        [Fact]
+        public void TheWitchThrowsHerPotionsAtThePlayerFromAfar()
+        {
+            Enemy witch = EnterRoomWith(CharacterStats.EnemyTypes.Witch);
+            Assert.True(witch.Stats.RangedWitch);
+            StandBefore(witch, 5f);
+            PickupItem potion = Thrown(p => p.name.StartsWith("WitchPotion"), "the witch throws a potion");
+            Assert.True(Mathf.Abs(witch.transform.position.x - m_player.transform.position.x) > witch.Stats.OriginalAttackDistance);   // from afar, beyond her kick
+            Assert.Equal(Mathf.Sign(m_player.transform.position.x - witch.transform.position.x), Mathf.Sign(potion.Rigidbody.velocity.x));   // at the player
+            Assert.NotSame(potion.ItemWeapon, witch.Stats.CurrentWeapon);   // out of her hand
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheWizardCastsHisSpellAtThePlayerHeSees()
+        {
+            Enemy wizard = EnterRoomWith(CharacterStats.EnemyTypes.Wizard);
+            StandBefore(wizard, 6f);
+            PickupItem spell = Thrown(p => p.IsSpellItem, "the wizard casts a spell");
+            Assert.Contains(wizard.Stats.SpellItemList, s => spell.name.StartsWith(s.Element.name));   // a spell of his list
+            Assert.True(Mathf.Abs(wizard.transform.position.x - m_player.transform.position.x) > wizard.Stats.AttackDistance);   // from afar, beyond his staff
+            Assert.Equal(Mathf.Sign(m_player.transform.position.x - wizard.transform.position.x), Mathf.Sign(spell.Rigidbody.velocity.x));   // at the player
+            AssertNoExceptions();
+        }
+    }
+}
