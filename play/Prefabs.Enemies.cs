@@ -7,6 +7,8 @@
 //   close by she kicks.
 // - The wizard (EnemyTypes.Wizard): WizardUtilities picks a spell of his list and aims it at the player he sees; his
 //   ranged attack's clip casts it (CastSpell).
+// - The snail (Snail, SnailMovement): it crawls on its element's floor, choosing a way now and then (BaseAnimalMovement),
+//   and leaves its slime trail behind (its snailFX, tagged SnailTrail, spawned as it sets off).
 // Blank placeholder art.
 using System.Collections.Generic;
 using LuckyTower.CharacterSystem;
@@ -32,6 +34,7 @@ namespace LuckyTower.Play
             {
                 new WeightedElement<LevelElement>(EnemyPlatformWith(WitchPrefab()), 1f),
                 new WeightedElement<LevelElement>(EnemyPlatformWith(WizardPrefab()), 1f),
+                new WeightedElement<LevelElement>(SnailElement(), 1f),
             });
             Kit.Set(config, "m_enemyProbability", FurtherEnemyProbability);
         }
@@ -161,6 +164,62 @@ namespace LuckyTower.Play
                 s_wizard = wizard;
                 return wizard;
             }
+        }
+        #endregion
+
+        #region Snail
+        /// <summary>A floor element with a snail on it (a critter the element holds, as a prefab nests another).</summary>
+        static LevelElement SnailElement()
+        {
+            using (EngineLoop.BuildingAssets())
+            {
+                LevelElement element = Element("SnailPlatform", false);
+                PickupItem snail = Object.Instantiate(SnailPrefab(), element.transform);
+                snail.name = "Snail";
+                snail.transform.localPosition = new Vector3(0f, 0.05f, 0f);
+                return element;
+            }
+        }
+
+        /// <summary>
+        /// The snail: an item that can be picked up (and dies when thrown at a wall), that crawls. Its animator: "Jump"
+        /// sets it off (the clip starts its movement), "Sit" rests it (the clip's end makes it choose a way again).
+        /// Its slime trail: a child tagged SnailTrail whose SnailTrailFX fades its TrailRenderer.
+        /// </summary>
+        static PickupItem SnailPrefab()
+        {
+            PickupItem snail = ItemPrefab("Snail", 1, SoundMaterials.VEG_SOLID);
+            GameObject root = snail.gameObject;
+            var controller = new RuntimeAnimatorController { name = "SnailController", defaultState = "idle" };
+            controller.AddClip(new AnimationClip { name = "idle", isLooping = true });
+            var crawl = new AnimationClip { name = "crawl", isLooping = true };
+            crawl.AddEvent(new AnimationEvent { time = 0f, functionName = "StartMovement" });
+            controller.AddClip(crawl);
+            controller.AddParameter("Jump", AnimatorControllerParameterType.Trigger);
+            controller.AddTransition("Jump", "crawl");
+            var sit = new AnimationClip { name = "sit", length = 2f };
+            sit.AddEvent(new AnimationEvent { time = 2f, functionName = "StartNewMovement" });
+            controller.AddClip(sit);
+            controller.AddParameter("Sit", AnimatorControllerParameterType.Trigger);
+            controller.AddTransition("Sit", "sit");
+            controller.AddExitTransition("sit", "idle");
+            root.GetComponent<Animator>().runtimeAnimatorController = controller;
+            root.AddComponent<Damagable>();
+            Snail critter = root.AddComponent<Snail>();
+            Kit.Set(critter, "m_playAnimationSound", root.AddComponent<PlayAnimationSound>());
+            SnailMovement movement = root.AddComponent<SnailMovement>();
+            Kit.Set(movement, "m_wallLayer", (LayerMask)(1 << Layers.Wall));
+
+            GameObject trail = Kit.Prefab("SnailTrail");
+            trail.tag = "SnailTrail";
+            Transform fx = KitArt.Child("Slime", trail.transform);
+            fx.gameObject.AddComponent<TrailRenderer>();
+            fx.gameObject.AddComponent<UnityEngine.Rendering.SortingGroup>();
+            SnailTrailFX slime = fx.gameObject.AddComponent<SnailTrailFX>();
+            Kit.Set(slime, "m_mat", new Material(Shader.Find("Sprites/Default")) { name = "Slime" });
+            Kit.Set(slime, "m_endColor", new Color(1f, 1f, 1f, 0f));
+            Kit.Set(movement, "snailFX", trail);
+            return snail;
         }
         #endregion
     }

@@ -21,14 +21,14 @@ namespace LuckyTower.Tests
 
         /// <summary>
         /// From the player's hub up through the tower (each floor's exit room, each segment's gap) to the first hub with a
-        /// door into a room where an enemy of the type stands far from the others, and through that door: the enemy.
+        /// door into a room where an enemy of the type stands far from enemies of other types, and through that door: the enemy.
         /// </summary>
         Enemy EnterRoomWith(CharacterStats.EnemyTypes type)
         {
             System.Func<Room, Enemy> enemyIn = room =>
             {
                 Enemy[] enemies = room.GetComponentsInChildren<Enemy>(true);
-                return enemies.FirstOrDefault(e => e.Stats.EnemyType == type && enemies.All(o => o == e || Mathf.Abs(o.transform.position.x - e.transform.position.x) > 12f));
+                return enemies.FirstOrDefault(e => e.Stats.EnemyType == type && enemies.All(o => o.Stats.EnemyType == type || Mathf.Abs(o.transform.position.x - e.transform.position.x) > 6f));
             };
             for (int floors = 0; floors < 8; floors++)
             {
@@ -66,6 +66,8 @@ namespace LuckyTower.Tests
             Assert.True(witch.Stats.RangedWitch);
             StandBefore(witch, 5f);
             PickupItem potion = Thrown(p => p.name.StartsWith("WitchPotion"), "the witch throws a potion");
+            witch = (Enemy)potion.ItemCharacter;   // she or a sister of hers in the room
+            Assert.Equal(CharacterStats.EnemyTypes.Witch, witch.Stats.EnemyType);
             Assert.True(Mathf.Abs(witch.transform.position.x - m_player.transform.position.x) > witch.Stats.OriginalAttackDistance);   // from afar, beyond her kick
             Assert.Equal(Mathf.Sign(m_player.transform.position.x - witch.transform.position.x), Mathf.Sign(potion.Rigidbody.velocity.x));   // at the player
             Assert.NotSame(potion.ItemWeapon, witch.Stats.CurrentWeapon);   // out of her hand
@@ -78,9 +80,36 @@ namespace LuckyTower.Tests
             Enemy wizard = EnterRoomWith(CharacterStats.EnemyTypes.Wizard);
             StandBefore(wizard, 6f);
             PickupItem spell = Thrown(p => p.IsSpellItem, "the wizard casts a spell");
+            wizard = (Enemy)spell.ItemCharacter;   // he or a brother of his in the room
+            Assert.Equal(CharacterStats.EnemyTypes.Wizard, wizard.Stats.EnemyType);
             Assert.Contains(wizard.Stats.SpellItemList, s => spell.name.StartsWith(s.Element.name));   // a spell of his list
             Assert.True(Mathf.Abs(wizard.transform.position.x - m_player.transform.position.x) > wizard.Stats.AttackDistance);   // from afar, beyond his staff
             Assert.Equal(Mathf.Sign(m_player.transform.position.x - wizard.transform.position.x), Mathf.Sign(spell.Rigidbody.velocity.x));   // at the player
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheSnailCrawlsAndLeavesItsSlimeTrail()
+        {
+            Snail snail = null;
+            for (int floors = 0; floors < 8 && snail == null; floors++)
+            {
+                Door door = GameManager.Instance.CurrentRoom.ExitDoors.FirstOrDefault(d => d.TargetRoom != null && !d.TargetRoom.RoomType.HasFlag(RoomType.SegmentEnd) && d.TargetRoom.GetComponentInChildren<Snail>(true) != null);
+                if (door != null) snail = EnterRoomBehind(door).GetComponentInChildren<Snail>();
+                else if (GameManager.Instance.CurrentRoom.ExitDoors.Any(d => d.TargetRoom != null && d.TargetRoom.RoomType.HasFlag(RoomType.SegmentEnd))) ClimbIntoTheNextSegment();
+                else
+                {
+                    EnterTheFloorsExitRoom();
+                    EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors[0]);
+                }
+            }
+            Assert.True(snail != null, "no room of the tower holds a snail");
+            float start = snail.transform.position.x;
+            RunUntil(() => Mathf.Abs(snail.transform.position.x - start) > 0.5f, 1200, "the snail crawls");
+            Transform trail = snail.GetComponentsInChildren<Transform>().FirstOrDefault(t => t.CompareTag("SnailTrail"));
+            Assert.True(trail != null, "the snail leaves no slime trail");
+            Assert.NotNull(trail.GetComponentInChildren<TrailRenderer>());
+            Assert.NotNull(trail.GetComponentInChildren<SnailTrailFX>());
             AssertNoExceptions();
         }
     }
