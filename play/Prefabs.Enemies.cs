@@ -1,4 +1,4 @@
-// The enemy families of Dungeon 2 to 4 beside play's monster (Prefabs.Characters): each stands on its own enemy platform,
+// The enemy families of Dungeon 3 and 4 beside play's monster (Prefabs.Characters): each stands on its own enemy platform,
 // a level element with an EnemyPlatform that holds the enemy (EnemyPlatform finds it among its children), which
 // RoomGenerator draws from the segment's enemy elements (SegmentConfiguration.m_enemyElements); the EnemyLibrary holds
 // them too. Character.Init picks each one's Action and Utilities by its enemy type.
@@ -21,13 +21,13 @@ namespace LuckyTower.Play
 {
     public static partial class Prefabs
     {
-        /// <summary>The percentage of a room's elements in Dungeon 2 to 4 that are enemy platforms.</summary>
-        public const int FurtherEnemyProbability = 25;
+        /// <summary>The percentage of a room's elements in Dungeon 3 and 4 that are enemy platforms.</summary>
+        public const int FurtherEnemyProbability = 35;
 
         static Character s_witch, s_wizard;
 
         #region Enemy platforms
-        /// <summary>Dungeon 2 to 4's enemy platforms: the witch's and the wizard's.</summary>
+        /// <summary>Dungeon 3 and 4's enemy platforms: the witch's, the wizard's and the snail's (Dungeon 2, whose rooms the tests walk by their layout, has none).</summary>
         static void AddEnemies(SegmentConfiguration config)
         {
             Kit.Set(config, "m_enemyElements", new List<WeightedElement<LevelElement>>

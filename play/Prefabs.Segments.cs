@@ -107,7 +107,7 @@ namespace LuckyTower.Play
             AddLightsOutTrap(config);   // Prefabs.LightsOut.cs
             if (segment == SegmentManager.TowerSegment.DungeonThree) AddUniqueRooms(config);   // Prefabs.Unique.cs
             if (segment != SegmentManager.TowerSegment.DungeonTwo) AddDecorations(config);   // Prefabs.Decorations.cs
-            AddEnemies(config);   // Prefabs.Enemies.cs
+            if (segment != SegmentManager.TowerSegment.DungeonTwo) AddEnemies(config);   // Prefabs.Enemies.cs
             return config;
         }
 

@@ -1,4 +1,4 @@
-// The enemy families of Dungeon 2 to 4 (Prefabs.Enemies), as RoomGenerator places them on their enemy platforms: the
+// The enemy families of Dungeon 3 and 4 (Prefabs.Enemies), as RoomGenerator places them on their enemy platforms: the
 // player climbs from the start hub through the segments' hubs until one of them leads into a room that holds the enemy,
 // enters it, stands a few steps from the enemy and waits for what it does.
 using System.Linq;
