@@ -1,7 +1,7 @@
 // Splash (build index 0): the standalone build's first scene. PlatformManager (Steam and Epic checks off) loads the
 // main menu from its Start; the Steam build's splash keeps the Steam check on. BuildDateRestriction keeps its check as
 // the component has it. The persistent managers that a Unity project keeps from its first scene (DataManager,
-// AchievementManager, RunTimeTracker) start here.
+// with the prophecy library it draws a new village's prophecy from, AchievementManager, RunTimeTracker) start here.
 using TMPro;
 using UnityEngine;
 
@@ -27,7 +27,7 @@ namespace LuckyTower.Play
             platform.SetActive(true);
 
             GameObject data = Kit.Object("DataManager");
-            data.AddComponent<DataManager>();
+            Kit.Set(data.AddComponent<DataManager>(), "m_prophecyLibrary", Prefabs.ProphecyLibraryAsset(Prefabs.ItemLibraryAsset()));   // Prefabs.Prophecy.cs
             data.SetActive(true);
 
             GameObject achievements = Kit.Object("AchievementManager");

@@ -3,7 +3,7 @@
 // (each a room with its entrance door, placed apart from the others), the doors in the overworld that
 // ConnectDoors joins to them, the player's hut (outside and inside, its item save), the spawn points, the tower in
 // the background, the blocked door prefab and the pawnshop's base stock. The tavern keeper, the monster cave, the
-// banker, the mayor (the save helpers of their rooms) and the barber stand in their rooms.
+// banker, the mayor (the save helpers of their rooms), the barber and the throne guard (castle) stand in their rooms.
 using System.Collections.Generic;
 using LuckyTower.Evelius;
 using LuckyTower.Items;
@@ -146,6 +146,7 @@ namespace LuckyTower.Play
             Kit.Set(mayor, "m_audioComponents", Prefabs.NpcVoice(mayorObject.transform));
             Kit.Set(mayor, "m_animator", mayorObject.AddComponent<Animator>());
 
+            Prefabs.ThroneGuardIn(rooms["Castle"], new Vector3(4f, 0f, 0f));   // Prefabs.Prophecy.cs: the prophecy checked
             Prefabs.BarberIn(rooms["Barber"]);   // Prefabs.Barber.cs: the haircut through the head room
 
             // The pawnshop (Pawnshop with its animation-event relay Pawnshopevents): the shopkeeper behind his counter, his
@@ -218,6 +219,7 @@ namespace LuckyTower.Play
             GameObject root = Kit.Object("VillageManager");
             VillageManager village = root.AddComponent<VillageManager>();
             Kit.Set(village, "m_overworld", overworld);
+            Kit.Set(village, "m_prophecyLibrary", Prefabs.ProphecyLibraryAsset(GameManager.Instance.ItemLibrary));
             Kit.Set(village, "m_pawnshopBaseItems", Kit.Asset<PawnshopBaseItems>("PawnshopBaseItems"));
             Kit.Set(village, "m_blockedPrefab", blocked.GetComponent<BlockedDoor>());
             Kit.Set(village, "m_tavernDoor", outsideDoors["Tavern"]);
