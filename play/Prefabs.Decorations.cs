@@ -4,7 +4,7 @@
 // inlets, each a StomperHookInlethide trigger, in the places it draws; no stompers, pendulums or spikes of its own) and a
 // wall monster (a Decoration marked MonsterWall: MonsterInWall idles and watches out by its animator's states; while it
 // watches, the player who passes its MonsterInWallTrigger gets hit, its event calling MonsterInWall.TriggerMonsterInWall
-// as the scene wires it). Blank placeholder art.
+// as the scene wires it; the hit clip's events switch its DamageOnTouch collider on and off). Blank placeholder art.
 using System.Collections.Generic;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Utilities;
@@ -85,7 +85,10 @@ namespace LuckyTower.Play
             {
                 if (clip.name == "monsterInWall_watchOut") clip.AddEvent(new AnimationEvent { time = 0f, functionName = "SetPlayerHitable" });
                 if (clip.name == "monsterInWall_watchOut_end") clip.AddEvent(new AnimationEvent { time = 0f, functionName = "SetPlayerUnhitable" });
-                if (clip.name == "monsterInWall_hit") clip.AddEvent(new AnimationEvent { time = clip.length, functionName = "RestartIdleAndWatchLoop" });
+                if (clip.name != "monsterInWall_hit") continue;
+                clip.AddEvent(new AnimationEvent { time = 0.05f, functionName = "ToggleDamageCollider", intParameter = 1 });
+                clip.AddEvent(new AnimationEvent { time = 0.2f, functionName = "ToggleDamageCollider", intParameter = 0 });
+                clip.AddEvent(new AnimationEvent { time = clip.length, functionName = "RestartIdleAndWatchLoop" });
             }
             Animator animator = body.gameObject.AddComponent<Animator>();
             animator.runtimeAnimatorController = controller;
@@ -101,7 +104,10 @@ namespace LuckyTower.Play
             Kit.Set(playerTrigger, "m_onTriggerEnter2D", onEnter);
             Kit.Set(monster, "m_triggerCollider", trigger);
             Kit.Set(monster, "m_monsterInWallTrigger", playerTrigger);
-            Kit.Set(monster, "m_damageCollider", TriggerBox("Damage", colliders, new Vector2(2f, 1f)));
+            BoxCollider2D damageCollider = TriggerBox("Damage", colliders, new Vector2(3.6f, 2f));   // the blow covers the trigger
+            DamageOnTouch damage = damageCollider.gameObject.AddComponent<DamageOnTouch>();
+            damage.TargetLayerMask = TrapTargets;
+            Kit.Set(monster, "m_damageCollider", damageCollider);
             Kit.Set(monster, "m_damageableCollider", TriggerBox("Damageable", colliders, new Vector2(1f, 1f)));
             Kit.Set(monster, "m_colliders", colliders.gameObject);
 

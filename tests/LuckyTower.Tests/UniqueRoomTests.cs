@@ -2,7 +2,7 @@
 // the dungeon's second hub: the player walks down to Dungeon 3 through the segments' exit rooms, goes through the hub
 // door into the room and does what the room asks — takes the Indiana Jones room's prize (its ceiling spikes come down),
 // strikes the hidden room's button (the hidden door opens) and goes through that door (the treasure is laid out).
-// Dungeon 3's rooms are decorated (Prefabs.Decorations): trap inlets, and wall monsters that hit the hero passing while they watch out.
+// Dungeon 3's rooms are decorated (Prefabs.Decorations): trap inlets, and wall monsters that hit and hurt the hero passing while they watch out.
 using System.Collections.Generic;
 using System.Linq;
 using LuckyTower.Items;
@@ -77,6 +77,8 @@ namespace LuckyTower.Tests
             input.Hold(action);
             RunUntil(() => animator.GetCurrentAnimatorStateInfo(0).IsName("monsterInWall_hit"), 120, "the wall monster hits the hero passing it");
             input.Release(action);
+            DamageOnTouch damage = monster.GetComponentInChildren<DamageOnTouch>(true);
+            RunUntil(() => damage.LastCharacterHit == m_player, 30, "its blow hurts the hero (the hit clip's events switch its damage collider on)");
             AssertNoExceptions();
         }
 

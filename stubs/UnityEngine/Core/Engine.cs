@@ -85,6 +85,19 @@ namespace UnityEngine
             }
             if (!any && requireListener) Debug.LogError("SendMessage " + message + " has no receiver!");
         }
+
+        /// <summary>An animation event: every live component's method of that name gets the event's parameter of the type it takes (or none).</summary>
+        internal static void SendAnimationEvent(GameObject go, AnimationEvent e)
+        {
+            if (!Object.IsAlive(go)) return;
+            foreach (Component c in go.m_components.ToArray())
+            {
+                if (c.m_destroyed) continue;
+                MethodInfo one = FindMethod(c.GetType(), e.functionName, 1), none = FindMethod(c.GetType(), e.functionName, 0);
+                if (one != null) Send(c, one, e.ParameterFor(one.GetParameters()[0].ParameterType));
+                else if (none != null) Send(c, none);
+            }
+        }
         #endregion
 
         #region Liveness

@@ -17,13 +17,34 @@ namespace UnityEngine
         public float time { get; set; }
         public string functionName { get; set; } = "";
         public string stringParameter { get; set; } = "";
+        public int intParameter { get; set; }
+        public float floatParameter { get; set; }
         public Object objectReferenceParameter { get; set; }
+        /// <summary>Stand-in: the argument a receiver's method with a parameter of that type gets, as Unity picks it.</summary>
+        internal object ParameterFor(Type type)
+        {
+            if (type == typeof(int)) return intParameter;
+            if (type == typeof(float)) return floatParameter;
+            if (type == typeof(string)) return stringParameter;
+            if (type == typeof(AnimationEvent)) return this;
+            return type.IsInstanceOfType(objectReferenceParameter) ? objectReferenceParameter : null;
+        }
     }
 
-    /// <summary>A clip: a name and a length (a placeholder clip here, no curves).</summary>
+    /// <summary>A clip: a name, a length, its events and the curves it plays onto the animated hierarchy.</summary>
     public partial class AnimationClip : Motion
     {
         readonly List<AnimationEvent> m_events = new List<AnimationEvent>();
+        internal sealed class Binding { public string path; public Type type; public string property; public AnimationCurve curve; }
+        internal readonly List<Binding> m_bindings = new List<Binding>();
+        /// <summary>A curve for a property of the component of the type on the object at the path under the animator ("" the animator's
+        /// own object): Transform's m_LocalPosition.x/y/z, localEulerAnglesRaw.x/y/z, m_LocalScale.x/y/z; a Behaviour's or
+        /// Collider's m_Enabled; GameObject's m_IsActive; else the component's float, int or bool field or property of that name.</summary>
+        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
+        {
+            m_bindings.RemoveAll(b => b.path == relativePath && b.type == type && b.property == propertyName);
+            if (curve != null) m_bindings.Add(new Binding { path = relativePath ?? "", type = type, property = propertyName, curve = curve });
+        }
         public AnimationClip() { }
         public float length { get; set; } = 1f;
         public WrapMode wrapMode { get; set; }
@@ -224,7 +245,8 @@ namespace UnityEngine
         void Transit(int hash, int layer) { Play(hash, layer, 0f); Layer(layer).transitionFrame = Time.frameCount; }
         // Unity's animator update: the state machine takes the transitions whose conditions hold, the events of the clips
         // played since the last update are sent (SendMessage to the animator's object, with the event's string or object
-        // parameter), then the states whose clip ended leave by their exit transitions.
+        // parameter that the receiving method takes), the clip's curves are sampled onto the animated objects, then the states
+        // whose clip ended leave by their exit transitions.
         void Update()
         {
             if (m_controller == null) return;
@@ -242,11 +264,50 @@ namespace UnityEngine
                     float at = e.time / clip.length;
                     for (float loop = Mathf.Max(0f, Mathf.Floor(from)); loop <= now && (loop == 0f || clip.isLooping); loop++)
                         if (at + loop > from && at + loop <= now && l.hash == m_layers[layer].hash)
-                            EngineLoop.SendMessage(gameObject, e.functionName, !string.IsNullOrEmpty(e.stringParameter) ? e.stringParameter : (object)e.objectReferenceParameter);
+                            Engine.SendAnimationEvent(gameObject, e);
                 }
+                if (l.hash == m_layers[layer].hash) Sample(clip, now);
             }
             TakeTransitions();
         }
+        // The clip's curves at the state's time (a looping clip wraps, another holds its end) written onto their objects.
+        void Sample(AnimationClip clip, float normalized)
+        {
+            if (clip.m_bindings.Count == 0) return;
+            float time = (clip.isLooping || clip.wrapMode == WrapMode.Loop ? normalized - Mathf.Floor(normalized) : Mathf.Clamp01(normalized)) * clip.length;
+            foreach (var b in clip.m_bindings)
+            {
+                Transform target = b.path.Length == 0 ? transform : transform.Find(b.path);
+                if (target != null) Write(target, b, b.curve.Evaluate(time));
+            }
+        }
+        static void Write(Transform target, AnimationClip.Binding b, float value)
+        {
+            int dot = b.property.LastIndexOf('.');
+            string name = dot < 0 ? b.property : b.property.Substring(0, dot);
+            int axis = dot < 0 ? -1 : "xyzw".IndexOf(b.property[dot + 1]);
+            if (b.type == typeof(GameObject)) { if (name == "m_IsActive") target.gameObject.SetActive(value > 0.5f); return; }
+            if (b.type == typeof(Transform))
+            {
+                if (name == "m_LocalPosition") target.localPosition = With(target.localPosition, axis, value);
+                else if (name == "localEulerAnglesRaw" || name == "localEulerAngles") target.localEulerAngles = With(target.localEulerAngles, axis, value);
+                else if (name == "m_LocalScale") target.localScale = With(target.localScale, axis, value);
+                return;
+            }
+            Component c = target.GetComponent(b.type);
+            if (c == null) return;
+            if (name == "m_Enabled") { if (c is Behaviour be) be.enabled = value > 0.5f; else if (c is Collider2D co) co.enabled = value > 0.5f; else if (c is Renderer r) r.enabled = value > 0.5f; return; }
+            const System.Reflection.BindingFlags any = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+            for (Type t = c.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(name, any);
+                if (f != null) { f.SetValue(c, Convert(f.FieldType, value)); return; }
+                var p = t.GetProperty(name, any);
+                if (p != null && p.CanWrite) { p.SetValue(c, Convert(p.PropertyType, value)); return; }
+            }
+        }
+        static Vector3 With(Vector3 v, int axis, float value) { if (axis == 0) v.x = value; else if (axis == 1) v.y = value; else if (axis == 2) v.z = value; return v; }
+        static object Convert(Type type, float value) { return type == typeof(bool) ? value > 0.5f : type == typeof(int) ? (object)Mathf.RoundToInt(value) : value; }
         public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
         public void ResetTrigger(int id) { Get(id, AnimatorControllerParameterType.Trigger).b = false; }
         public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
