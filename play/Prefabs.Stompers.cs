@@ -2,7 +2,9 @@
 // trap chance): a floor with a Stomper over it. The stomper rests on the floor at its start place (m_forcedStartPos), rises
 // by its travel height along its keyed m_movementCurve, waits, then after its anticipation comes down with its damage
 // trigger on (a DamageOnTouch child) and sets off the "Dust" child's animator and its own "Stomped" state. Blank art.
+using System.Collections.Generic;
 using LuckyTower.RoomGeneration;
+using LuckyTower.Traps;
 using LuckyTower.Utilities;
 using UnityEngine;
 using UnityEngine.Events;
@@ -12,31 +14,40 @@ namespace LuckyTower.Play
     public static partial class Prefabs
     {
         #region Configuration
-        /// <summary>Adds the stomper to a dungeon's trap elements.</summary>
+        /// <summary>Adds the stomper, the hook and the pendulum to a dungeon's trap elements; the upper dungeons' rooms get a trap
+        /// element at 40 in 100 of their elements.</summary>
         static void AddStompers(SegmentConfiguration config)
         {
+            Kit.Set(config, "m_trapProbability", 40);
             config.TrapElements.Add(new WeightedElement<LevelElement>(StomperElement(), 3f));
+            config.TrapElements.Add(new WeightedElement<LevelElement>(HookElement(), 3f));
+            config.TrapElements.Add(new WeightedElement<LevelElement>(PendulumElement(), 3f));
         }
         #endregion
 
         #region Stomper
-        /// <summary>A trap floor with a stomper whose start place is on the floor in its middle.</summary>
+        /// <summary>A trap floor with a stomper whose start place is its rest on the floor in the middle.</summary>
         static LevelElement StomperElement()
         {
             LevelElement element = TrapElement("StomperTrap");
-            Transform start = KitArt.Child("StomperPos", element.transform);
-            Stomper stomper = StomperObject(element.transform);
-            Kit.Set(stomper, "m_forcedStartPos", start);
+            Stomper stomper = Object.Instantiate(StomperPrefab(), element.transform).GetComponent<Stomper>();
+            stomper.name = "Stomper";
+            Kit.Set(stomper, "m_forcedStartPos", KitArt.Child("StomperPos", element.transform, new Vector3(0f, c_stomperHeight / 2f, 0f)));
             return element;
         }
 
+        /// <summary>The stomper block's height; its pivot is its middle (TrapsInletProbaility puts the crack half of it below).</summary>
+        const float c_stomperHeight = 2.4f;
+        static GameObject s_stomper;
+
         /// <summary>
-        /// The stomper: a block 1.5 wide and 2 high over its pivot, its own animator (anticipation and stomped states),
-        /// the damage trigger at its foot and the dust child with its animator.
+        /// The stomper ("Stomper", the name TrapsInletProbaility knows it by): a block 1.5 wide, its own animator (anticipation
+        /// and stomped states), the damage trigger at its foot and the dust child with its animator.
         /// </summary>
-        static Stomper StomperObject(Transform parent)
+        static GameObject StomperPrefab()
         {
-            Transform t = KitArt.Child("Stomper", parent);
+            if (s_stomper != null) return s_stomper;
+            GameObject root = Kit.Prefab("Stomper");
             RuntimeAnimatorController controller = Controller("Stomper", "stomper_idle", "stomper_anticipation", "stomper_stomped");
             controller.defaultState = "stomper_idle";
             controller.AddParameter("isAnticipation", AnimatorControllerParameterType.Bool);
@@ -44,21 +55,21 @@ namespace LuckyTower.Play
             controller.AddTransition("isAnticipation", true, "stomper_anticipation", 0);
             controller.AddTransition("Stomped", "stomper_stomped");
             controller.AddExitTransition("stomper_stomped", "stomper_idle");
-            t.gameObject.AddComponent<Animator>().runtimeAnimatorController = controller;
-            KitArt.SpriteChild("StomperArt", t, new Vector2(1.5f, 2f), new Vector3(0f, 1f, 0f));
+            root.AddComponent<Animator>().runtimeAnimatorController = controller;
+            KitArt.SpriteChild("StomperArt", root.transform, new Vector2(1.5f, c_stomperHeight));
 
-            Transform foot = KitArt.Child("Damage", t);
+            Transform foot = KitArt.Child("Damage", root.transform);
             var trigger = foot.gameObject.AddComponent<BoxCollider2D>();
             trigger.isTrigger = true;
             trigger.size = new Vector2(1.4f, 0.5f);
-            trigger.offset = new Vector2(0f, 0.25f);
+            trigger.offset = new Vector2(0f, 0.25f - c_stomperHeight / 2f);
             trigger.enabled = false;
             DamageOnTouch damage = foot.gameObject.AddComponent<DamageOnTouch>();
             damage.DamageCaused = 1;
             damage.TargetLayerMask = TrapTargets;
             damage.DamageCausedKnockbackForce = new Vector2(0f, 2f);
 
-            Transform dust = KitArt.Child("Dust", t);
+            Transform dust = KitArt.Child("Dust", root.transform, new Vector3(0f, -c_stomperHeight / 2f, 0f));
             RuntimeAnimatorController dustController = Controller("StomperDust", "dust_idle", "dust");
             dustController.defaultState = "dust_idle";
             dustController.AddParameter("Dust", AnimatorControllerParameterType.Trigger);
@@ -66,7 +77,7 @@ namespace LuckyTower.Play
             dustController.AddExitTransition("dust", "dust_idle");
             dust.gameObject.AddComponent<Animator>().runtimeAnimatorController = dustController;
 
-            Stomper stomper = t.gameObject.AddComponent<Stomper>();
+            Stomper stomper = root.AddComponent<Stomper>();
             stomper.OnDismantle = new UnityEvent();
             Kit.Set(stomper, "m_pauseDuration", new Vector2(0.5f, 1f));
             Kit.Set(stomper, "m_delayTime", new Vector2(0f, 0.5f));
@@ -75,7 +86,133 @@ namespace LuckyTower.Play
             Kit.Set(stomper, "m_timeUntilUp", new Vector2(0.8f, 1.2f));
             Kit.Set(stomper, "m_timeUntilDown", new Vector2(0.2f, 0.3f));
             Kit.Set(stomper, "m_movementCurve", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)));
-            return stomper;
+            s_stomper = root;
+            return root;
+        }
+        #endregion
+
+        #region Hook
+        /// <summary>A trap floor with a hook whose start place is under the ceiling in the middle.</summary>
+        static LevelElement HookElement()
+        {
+            LevelElement element = TrapElement("HookTrap");
+            Hook hook = Object.Instantiate(HookPrefab(), element.transform).GetComponent<Hook>();
+            hook.name = "Hook";
+            Kit.Set(hook, "m_forcedStartPos", KitArt.Child("HookPos", element.transform, new Vector3(0f, c_hookTop, 0f)));
+            return element;
+        }
+
+        /// <summary>How high above the floor the hook hangs at rest; it goes down by 3 to 3.3 units, its tip half a unit below it.</summary>
+        const float c_hookTop = 4f;
+        static GameObject s_hook;
+
+        /// <summary>
+        /// The hook ("Hook"): its animator (anticipation), the HookOnTouch trigger at its tip (the player's layer, off until
+        /// the hook is on its way down), the jiggle animator, the wound sprite, and the parent that hooked characters
+        /// and items hang from.
+        /// </summary>
+        static GameObject HookPrefab()
+        {
+            if (s_hook != null) return s_hook;
+            GameObject root = Kit.Prefab("Hook");
+            RuntimeAnimatorController controller = Controller("Hook", "hook_idle", "hook_anticipation");
+            controller.defaultState = "hook_idle";
+            controller.AddParameter("isAnticipation", AnimatorControllerParameterType.Bool);
+            controller.AddTransition("isAnticipation", true, "hook_anticipation", 0);
+            controller.AddTransition("isAnticipation", false, "hook_idle", 0);
+            root.AddComponent<Animator>().runtimeAnimatorController = controller;
+            KitArt.SpriteChild("Chain", root.transform, new Vector2(0.2f, 4f), new Vector3(0f, 2f, 0f));
+            KitArt.SpriteChild("HookArt", root.transform, new Vector2(0.6f, 0.6f), new Vector3(0f, -0.2f, 0f));
+
+            Transform tip = KitArt.Child("HookOnTouch", root.transform, new Vector3(0f, -0.5f, 0f));
+            var trigger = tip.gameObject.AddComponent<BoxCollider2D>();
+            trigger.isTrigger = true;
+            trigger.size = new Vector2(0.6f, 0.6f);
+            HookOnTouch onTouch = tip.gameObject.AddComponent<HookOnTouch>();
+            Kit.Set(onTouch, "m_collisionMask", TrapTargets);
+
+            Transform jiggle = KitArt.Child("Jiggle", root.transform);
+            RuntimeAnimatorController jiggleController = Controller("HookJiggle", "hook_still", "hook_jiggle_anim");
+            jiggleController.defaultState = "hook_still";
+            jiggleController.AddExitTransition("hook_jiggle_anim", "hook_still");
+            Animator jiggleAnimator = jiggle.gameObject.AddComponent<Animator>();
+            jiggleAnimator.runtimeAnimatorController = jiggleController;
+            GameObject wound = KitArt.SpriteChild("HookWound", root.transform, new Vector2(0.4f, 0.4f), new Vector3(0f, -0.5f, 0f)).gameObject;
+            wound.SetActive(false);
+            Transform hanging = KitArt.Child("HookedObjects", root.transform, new Vector3(0f, -0.5f, 0f));
+
+            Hook hook = root.AddComponent<Hook>();
+            hook.OnDismantle = new UnityEvent();
+            Kit.Set(onTouch, "m_hook", hook);
+            Kit.Set(hook, "m_hookOnTouch", onTouch);
+            Kit.Set(hook, "m_hookOnTouchCollider", trigger);
+            Kit.Set(hook, "m_jiggleAnimator", jiggleAnimator);
+            Kit.Set(hook, "m_hookWound", wound);
+            Kit.Set(hook, "m_hookedObjectParent", hanging.gameObject);
+            Kit.Set(hook, "m_itemHookedTransform", KitArt.Child("ItemHooked", hanging));
+            Kit.Set(hook, "m_playerHookPosition", new Vector3(0f, -0.8f, 0f));
+            Kit.Set(hook, "m_hitClips", new[] { KitSound.Clip() });
+            Kit.Set(hook, "m_hookedItemOptions", new List<WeightedElement<PickupItem>>());
+            Kit.Set(hook, "m_pauseDuration", new Vector2(0.5f, 1f));
+            Kit.Set(hook, "m_delayTime", new Vector2(0f, 0.5f));
+            Kit.Set(hook, "m_anticipationDuration", 0.3f);
+            Kit.Set(hook, "m_travelWidthRange", new Vector2(3f, 3.3f));
+            Kit.Set(hook, "m_timeUntilUp", new Vector2(0.8f, 1.2f));
+            Kit.Set(hook, "m_timeUntilDown", new Vector2(0.5f, 0.7f));
+            Kit.Set(hook, "m_movementCurve", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f)));
+            s_hook = root;
+            return root;
+        }
+        #endregion
+
+        #region Pendulum
+        /// <summary>A trap floor with a pendulum hanging from above its middle.</summary>
+        static LevelElement PendulumElement()
+        {
+            LevelElement element = TrapElement("PendulumTrap");
+            Object.Instantiate(PendulumPrefab(), element.transform.position + new Vector3(0f, c_pendulumLength + 0.7f, 0f), Quaternion.identity, element.transform).name = "Pendulum";
+            return element;
+        }
+
+        /// <summary>From the pivot to the middle of the blade; a swing's clip is 2 s long, from 60 degrees to -60 and back.</summary>
+        const float c_pendulumLength = 3.6f;
+        static GameObject s_pendulum;
+
+        /// <summary>
+        /// The pendulum: its pivot holds the animator, the audio source and the clip-event receiver (TrapPendulumAnimationEvents);
+        /// its looping swing clip turns the "Arm" child (TrapPendulum with its DamageOnTouch, the blade a trigger circle at
+        /// the arm's end) and tells it, by events, when it is on its way down or up on either side.
+        /// </summary>
+        static GameObject PendulumPrefab()
+        {
+            if (s_pendulum != null) return s_pendulum;
+            GameObject root = Kit.Prefab("Pendulum");
+            root.AddComponent<AudioSource>().clip = KitSound.Silent;
+            var swing = new AnimationClip { name = "pendulum_swing", length = 2f, isLooping = true, wrapMode = WrapMode.Loop };
+            swing.SetCurve("Arm", typeof(Transform), "localEulerAnglesRaw.z", new AnimationCurve(new Keyframe(0f, 60f), new Keyframe(1f, -60f), new Keyframe(2f, 60f)));
+            swing.AddEvent(new AnimationEvent { time = 0.5f, functionName = "WayDownRight" });
+            swing.AddEvent(new AnimationEvent { time = 1f, functionName = "OnWayUpLeft" });
+            swing.AddEvent(new AnimationEvent { time = 1.5f, functionName = "WayDownLeft" });
+            swing.AddEvent(new AnimationEvent { time = 2f, functionName = "OnWayUpRight" });
+            var controller = new RuntimeAnimatorController { name = "Pendulum", defaultState = "pendulum_swing" };
+            controller.AddClip(swing);
+            root.AddComponent<Animator>().runtimeAnimatorController = controller;
+            root.AddComponent<TrapPendulumAnimationEvents>();
+
+            Transform arm = KitArt.Child("Arm", root.transform);
+            KitArt.SpriteChild("Rod", arm, new Vector2(0.1f, c_pendulumLength), new Vector3(0f, -c_pendulumLength / 2f, 0f));
+            KitArt.SpriteChild("Blade", arm, new Vector2(1.2f, 0.6f), new Vector3(0f, -c_pendulumLength, 0f));
+            var blade = arm.gameObject.AddComponent<CircleCollider2D>();
+            blade.isTrigger = true;
+            blade.radius = 0.6f;
+            blade.offset = new Vector2(0f, -c_pendulumLength);
+            TrapPendulum pendulum = arm.gameObject.AddComponent<TrapPendulum>();   // and its DamageOnTouch
+            pendulum.OnDismantle = new UnityEvent();
+            Kit.Set(pendulum, "m_targetMask", TrapTargets);
+            Kit.Set(pendulum, "m_speedRange", new Vector2(1f, 1.5f));
+            arm.GetComponent<DamageOnTouch>().DamageCausedKnockbackForce = new Vector2(3f, 3f);
+            s_pendulum = root;
+            return root;
         }
         #endregion
     }

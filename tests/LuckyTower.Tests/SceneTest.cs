@@ -257,5 +257,32 @@ namespace LuckyTower.Tests
             RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player lands before the trap");
             return side > 0 ? "MoveLeft" : "MoveRight";
         }
+
+        /// <summary>
+        /// From Dungeon 1's hub up the tower, floor by floor, until the player's hub has a door into a room (not the floor's
+        /// exit) that holds a T; the player goes through it.
+        /// </summary>
+        protected Room EnterARoomWith<T>() where T : Component
+        {
+            ClimbIntoTheNextSegment();   // Dungeon 1 holds none
+            while (true)
+            {
+                Door door = GameManager.Instance.CurrentRoom.ExitDoors.FirstOrDefault(d => (d.TargetRoom.RoomType & (RoomType.Exit | RoomType.SegmentEnd)) == 0 && d.TargetRoom.GetComponentInChildren<T>(true) != null);
+                if (door != null) return EnterRoomBehind(door);
+                int next = m_player.Stats.SegmentID + 1;
+                if (!EnterTheFloorsExitRoom().RoomType.HasFlag(RoomType.SegmentEnd)) EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors[0]);
+                else FallIntoTheNextSegment(next);
+            }
+        }
+
+        /// <summary>From a segment's exit room down its gap into the hub of the next segment (its index in SegmentList).</summary>
+        protected void FallIntoTheNextSegment(int next)
+        {
+            var segments = SegmentManager.Instance.SegmentList;
+            RunUntil(() => segments[next].Created, 10, "the next segment is built");
+            m_player.transform.position = segments[next - 1].ExitRoom.EndElement.GetComponentInChildren<StartNewSegmentTrigger>().transform.position + Vector3.up * 4f;
+            RunUntil(() => GameManager.Instance.CurrentRoom == segments[next].StartRoom && !GameManager.Instance.InEnterDoor, 600, "the player falls into the next segment");
+            LetThePlayerLand(120);
+        }
     }
 }

@@ -1,7 +1,10 @@
 // The stomper family of traps in Dungeon 2 to 4, as RoomGenerator places them from play's configuration (Prefabs.Stompers):
-// the player climbs the tower until a hub's door leads into a room that holds one, goes in and meets it.
+// the player climbs the tower until a hub's door leads into a room that holds one, goes in and meets it: the stomper comes
+// down on him, the hook grabs him (takes his armour and lets him go, or hangs him), the pendulum's swing kills him.
 using System.Linq;
+using LuckyTower.Items;
 using LuckyTower.RoomGeneration;
+using LuckyTower.Traps;
 using UnityEngine;
 using Xunit;
 
@@ -33,31 +36,49 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
-        /// <summary>
-        /// From Dungeon 1's hub up the tower, floor by floor, until the player's hub has a door into a room (not the floor's
-        /// exit) that holds a T; the player goes through it.
-        /// </summary>
-        Room EnterARoomWith<T>() where T : Component
+        [Fact]
+        public void TheHookTakesTheArmourOffTheHeroItGrabsAndLetsHimGoThenHangsTheUnarmouredHero()
         {
-            ClimbIntoTheNextSegment();   // Dungeon 1 holds none
-            while (true)
-            {
-                Door door = GameManager.Instance.CurrentRoom.ExitDoors.FirstOrDefault(d => (d.TargetRoom.RoomType & (RoomType.Exit | RoomType.SegmentEnd)) == 0 && d.TargetRoom.GetComponentInChildren<T>(true) != null);
-                if (door != null) return EnterRoomBehind(door);
-                if (!EnterTheFloorsExitRoom().RoomType.HasFlag(RoomType.SegmentEnd)) EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors[0]);
-                else FallIntoTheNextSegment();
-            }
+            Room room = EnterARoomWith<Hook>();
+            Hook hook = room.GetComponentInChildren<Hook>();
+            HookOnTouch tip = hook.GetComponentInChildren<HookOnTouch>();
+            string move = StandBefore(room, hook.transform.position.x, 3f);
+            Armor armour = Object.Instantiate(GameManager.Instance.ItemLibrary.GetItem("PeasantArmor"), m_player.transform.position + new Vector3(0f, 0.1f, 0f), Quaternion.identity, room.transform).GetComponent<Armor>();
+            EngineLoop.Run(10);
+            Type("Use");
+            RunUntil(() => m_player.Stats.CurrentArmorInstance == armour, 60, "the player wears the armour");
+
+            // The hero walks in under the hook: it grabs him, pulls him up and lets him go without his armour.
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            int action = move == "MoveLeft" ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight;
+            input.Hold(action);
+            RunUntil(() => Mathf.Abs(m_player.transform.position.x - hook.transform.position.x) < 0.2f, 120, "the hero walks in under the hook");
+            input.Release(action);
+            RunUntil(() => tip.HookedPlayer, 600, "the hook grabs the hero");
+            Assert.Same(m_player, tip.Character);
+            RunUntil(() => !tip.HookedPlayer, 300, "the hook lets the hero go");
+            Assert.False(m_player.Stats.HasArmor);
+            Assert.False(m_player.Stats.Dead);
+            Assert.Null(m_player.transform.parent);
+
+            // Back on the floor below it, the unarmoured hero is caught again and hangs dead from the hook.
+            RunUntil(() => m_player.Stats.Dead, 900, "the hook kills the unarmoured hero");
+            Assert.True(hook.KilledCharacter);
+            AssertNoExceptions();
         }
 
-        /// <summary>From a segment's exit room down its gap into the next segment's hub.</summary>
-        void FallIntoTheNextSegment()
+        [Fact]
+        public void ThePendulumSwingsByItsClipAndKillsTheHeroInItsWay()
         {
-            int next = m_player.Stats.SegmentID + 1;
-            var segments = SegmentManager.Instance.SegmentList;
-            RunUntil(() => segments[next].Created, 10, "the next segment is built");
-            m_player.transform.position = segments[next - 1].ExitRoom.EndElement.GetComponentInChildren<StartNewSegmentTrigger>().transform.position + Vector3.up * 4f;
-            RunUntil(() => GameManager.Instance.CurrentRoom == segments[next].StartRoom && !GameManager.Instance.InEnterDoor, 600, "the player falls into the next segment");
-            LetThePlayerLand(120);
+            Room room = EnterARoomWith<TrapPendulum>();
+            TrapPendulum pendulum = room.GetComponentInChildren<TrapPendulum>();
+            float left = 0f, right = 0f;
+            RunUntil(() => (left = Mathf.Min(left, pendulum.Rotation)) < -50f && (right = Mathf.Max(right, pendulum.Rotation)) > 50f, 300, "the pendulum swings from side to side");
+
+            StandBefore(room, pendulum.transform.position.x, 0f);
+            RunUntil(() => m_player.Stats.Dead, 300, "the pendulum's blade kills the hero");
+            Assert.Same(m_player, pendulum.GetComponent<DamageOnTouch>().LastCharacterHit);
+            AssertNoExceptions();
         }
     }
 }

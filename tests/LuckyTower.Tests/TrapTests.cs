@@ -108,8 +108,7 @@ namespace LuckyTower.Tests
         [Fact]
         public void TheLightsOutTrapPutsOutTheTorchesAndItsEyesEatTheHeroInTheDark()
         {
-            WalkIntoDungeonTwosSecondHub();
-            Room room = EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors.First(d => d.TargetRoom.GetComponentInChildren<TrapLightsOut>(true) != null));
+            Room room = EnterARoomWith<TrapLightsOut>();
             TrapLightsOut trap = room.GetComponentInChildren<TrapLightsOut>();
             Light2D[] torches = room.GetComponentsInChildren<TorchLightHandler>().Select(t => t.GetComponent<Light2D>()).ToArray();
             Assert.NotEmpty(torches);
