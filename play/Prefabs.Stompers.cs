@@ -22,6 +22,9 @@ namespace LuckyTower.Play
             config.TrapElements.Add(new WeightedElement<LevelElement>(StomperElement(), 3f));
             config.TrapElements.Add(new WeightedElement<LevelElement>(HookElement(), 3f));
             config.TrapElements.Add(new WeightedElement<LevelElement>(PendulumElement(), 3f));
+            config.TrapElements.Add(new WeightedElement<LevelElement>(RhythmStomperElement(), 2f));
+            config.TrapElements.Add(new WeightedElement<LevelElement>(AimingStomperElement(), 2f));
+            config.TrapElements.Add(new WeightedElement<LevelElement>(TripleStomperElement(), 2f));
         }
         #endregion
 
@@ -213,6 +216,139 @@ namespace LuckyTower.Play
             arm.GetComponent<DamageOnTouch>().DamageCausedKnockbackForce = new Vector2(3f, 3f);
             s_pendulum = root;
             return root;
+        }
+        #endregion
+
+        #region Special stompers
+        /// <summary>How high above the floor a special stomper's middle waits under the ceiling.</summary>
+        const float c_stomperTop = 4.4f;
+
+        /// <summary>
+        /// A special stomper of the element, started by its trap (StartSpecialStomper): from its start place under the ceiling it
+        /// comes down onto its stomp place on the floor, after its delay goes back up over its re-place and its start place,
+        /// and each stomp leaves the dust prefab at its foot.
+        /// </summary>
+        static Stomper SpecialStomper(LevelElement element, string flag, float x, out Transform start)
+        {
+            Stomper stomper = Object.Instantiate(StomperPrefab(), element.transform).GetComponent<Stomper>();
+            stomper.name = "Stomper";
+            stomper.transform.localPosition = new Vector3(x, c_stomperTop, 0f);
+            Kit.Set(stomper, flag, true);
+            start = KitArt.Child("StomperStart", element.transform, new Vector3(x, c_stomperTop, 0f));
+            Kit.Set(stomper, "m_forcedStartPos", start);
+            Kit.Set(stomper, "m_stompPosition", KitArt.Child("StompPos", element.transform, new Vector3(x, c_stomperHeight / 2f, 0f)));
+            Kit.Set(stomper, "m_forcedRePos", KitArt.Child("StomperRePos", element.transform, new Vector3(x, c_stomperHeight / 2f + 1f, 0f)));
+            Kit.Set(stomper, "m_delayTime", new Vector2(1f, 1.2f));
+            Kit.Set(stomper, "m_dust", StomperDust());
+            Kit.Set(stomper, "m_dustPos", KitArt.Child("DustPos", stomper.transform, new Vector3(0f, -c_stomperHeight / 2f, 0f)));
+            Transform dustParent = element.transform.Find("Dust");
+            Kit.Set(stomper, "m_dustParent", (dustParent != null ? dustParent : KitArt.Child("Dust", element.transform)).gameObject);
+            return stomper;
+        }
+
+        static GameObject s_stomperDust;
+
+        /// <summary>The dust a special stomper leaves (its animator's "Dust" trigger plays it).</summary>
+        static GameObject StomperDust()
+        {
+            if (s_stomperDust != null) return s_stomperDust;
+            s_stomperDust = Kit.Prefab("StomperDust");
+            RuntimeAnimatorController controller = Controller("StomperDust", "dust_idle", "dust");
+            controller.defaultState = "dust_idle";
+            controller.AddParameter("Dust", AnimatorControllerParameterType.Trigger);
+            controller.AddTransition("Dust", "dust");
+            s_stomperDust.AddComponent<Animator>().runtimeAnimatorController = controller;
+            return s_stomperDust;
+        }
+
+        /// <summary>Three wave stompers that a RythmTrap sets off one after the other, in a shuffled order.</summary>
+        static LevelElement RhythmStomperElement()
+        {
+            LevelElement element = TrapElement("RhythmStomperTrap");
+            var stompers = new List<Stomper>();
+            var colliders = new List<Collider2D>();
+            var positions = new List<Transform>();
+            for (int i = 0; i < 3; i++)
+            {
+                stompers.Add(SpecialStomper(element, "m_isWaveStomper", -2f + 2f * i, out Transform start));
+                colliders.Add(stompers[i].GetComponentInChildren<DamageOnTouch>().GetComponent<Collider2D>());
+                positions.Add(start);
+            }
+            RythmTrap trap = KitArt.Child("RythmTrap", element.transform).gameObject.AddComponent<RythmTrap>();
+            Kit.Set(trap, "m_stompers", stompers);
+            Kit.Set(trap, "m_hooks", new List<Hook>());
+            Kit.Set(trap, "m_damageOnTouch", colliders);
+            Kit.Set(trap, "m_trapPositions", positions);
+            Kit.Set(trap, "m_timeBetweenStomp", 1.2f);
+            return element;
+        }
+
+        /// <summary>
+        /// A stomper that idles from side to side under the ceiling until its detection trigger over the floor feels the
+        /// player (AimingTrapPlayerDetection): then it follows him and stomps once it is over him.
+        /// </summary>
+        static LevelElement AimingStomperElement()
+        {
+            LevelElement element = TrapElement("AimingStomperTrap");
+            Stomper stomper = SpecialStomper(element, "m_isAimingStomper", 0f, out _);
+            Transform t = KitArt.Child("AimingTrap", element.transform);
+            AimingTrapBehaviour trap = t.gameObject.AddComponent<AimingTrapBehaviour>();
+            Kit.Set(stomper, "m_aimingTrap", trap);
+            Kit.Set(trap, "m_parentLevelElement", element.transform);
+            Kit.Set(trap, "m_trapTransform", stomper.transform);
+            Kit.Set(trap, "m_stomper", stomper);
+            Kit.Set(trap, "m_damageOnTouch", stomper.GetComponentInChildren<DamageOnTouch>().GetComponent<Collider2D>());
+            Kit.Set(trap, "m_leftIdlePos", KitArt.Child("LeftIdlePos", element.transform, new Vector3(-3f, c_stomperTop, 0f)));
+            Kit.Set(trap, "m_rightIdlePos", KitArt.Child("RightIdlePos", element.transform, new Vector3(3f, c_stomperTop, 0f)));
+            Kit.Set(trap, "m_moveToPlayerSpeedRange", new Vector2(2f, 3f));
+            Kit.Set(trap, "m_startCurve", new AnimationCurve(new Keyframe(0f, 0.2f), new Keyframe(1f, 1f)));
+            Kit.Set(trap, "m_endCurve", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 0.5f)));
+            Kit.Set(trap, "m_audioSource", t.gameObject.AddComponent<AudioSource>());
+            Kit.Set(trap, "m_moveClip", KitSound.Clip());
+
+            Transform detection = KitArt.Child("PlayerDetection", element.transform);
+            var trigger = detection.gameObject.AddComponent<BoxCollider2D>();
+            trigger.isTrigger = true;
+            trigger.size = new Vector2(c_elementWidth, 3f);
+            trigger.offset = new Vector2(0f, 1.5f);
+            AimingTrapPlayerDetection detector = detection.gameObject.AddComponent<AimingTrapPlayerDetection>();
+            Kit.Set(detector, "m_collisionMask", TrapTargets);
+            Kit.Set(detector, "m_playerNotMoving", new UnityEvent());
+            Kit.Set(detector, "m_aimingTrap", trap);
+            Kit.Set(trap, "m_playerDetection", detector);
+            return element;
+        }
+
+        /// <summary>Three stompers that idle from side to side under the ceiling, each at its own speed, and now and then all come down one after the other (MovingTripleTrapsBehaviour).</summary>
+        static LevelElement TripleStomperElement()
+        {
+            LevelElement element = TrapElement("TripleStomperTrap");
+            Transform t = KitArt.Child("TripleTrap", element.transform);
+            MovingTripleTrapsBehaviour trap = t.gameObject.AddComponent<MovingTripleTrapsBehaviour>();
+            var stompers = new List<GameObject>();
+            var colliders = new List<Collider2D>();
+            var positions = new List<Transform>();
+            var sources = new AudioSource[3];
+            for (int i = 0; i < 3; i++)
+            {
+                Stomper stomper = SpecialStomper(element, "m_isTripleStomper", -2f + 2f * i, out Transform start);
+                Kit.Set(stomper, "m_tripleTrap", trap);
+                Kit.Set(stomper, "m_index", i);
+                stompers.Add(stomper.gameObject);
+                colliders.Add(stomper.GetComponentInChildren<DamageOnTouch>().GetComponent<Collider2D>());
+                positions.Add(start);
+                sources[i] = stomper.gameObject.AddComponent<AudioSource>();
+            }
+            Kit.Set(trap, "m_trapGameObjects", stompers);
+            Kit.Set(trap, "m_stomperPos", positions);
+            Kit.Set(trap, "m_damageOnTouch", colliders);
+            Kit.Set(trap, "m_audioSource", sources);
+            Kit.Set(trap, "m_moveClip", KitSound.Clip());
+            Kit.Set(trap, "m_leftIdlePos", KitArt.Child("LeftIdlePos", element.transform, new Vector3(-3f, c_stomperTop, 0f)));
+            Kit.Set(trap, "m_rightIdlePos", KitArt.Child("RightIdlePos", element.transform, new Vector3(3f, c_stomperTop, 0f)));
+            Kit.Set(trap, "m_stompAllTime", new Vector2(2f, 4f));
+            Kit.Set(trap, "m_stompAllBetweenTime", new Vector2(0.2f, 0.5f));
+            return element;
         }
         #endregion
     }

@@ -260,14 +260,14 @@ namespace LuckyTower.Tests
 
         /// <summary>
         /// From Dungeon 1's hub up the tower, floor by floor, until the player's hub has a door into a room (not the floor's
-        /// exit) that holds a T; the player goes through it.
+        /// exit) that holds a T (one that passes which, if given); the player goes through it.
         /// </summary>
-        protected Room EnterARoomWith<T>() where T : Component
+        protected Room EnterARoomWith<T>(System.Func<T, bool> which = null) where T : Component
         {
             ClimbIntoTheNextSegment();   // Dungeon 1 holds none
             while (true)
             {
-                Door door = GameManager.Instance.CurrentRoom.ExitDoors.FirstOrDefault(d => (d.TargetRoom.RoomType & (RoomType.Exit | RoomType.SegmentEnd)) == 0 && d.TargetRoom.GetComponentInChildren<T>(true) != null);
+                Door door = GameManager.Instance.CurrentRoom.ExitDoors.FirstOrDefault(d => (d.TargetRoom.RoomType & (RoomType.Exit | RoomType.SegmentEnd)) == 0 && d.TargetRoom.GetComponentsInChildren<T>(true).Any(which ?? (t => true)));
                 if (door != null) return EnterRoomBehind(door);
                 int next = m_player.Stats.SegmentID + 1;
                 if (!EnterTheFloorsExitRoom().RoomType.HasFlag(RoomType.SegmentEnd)) EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors[0]);

@@ -1,6 +1,7 @@
 // The stomper family of traps in Dungeon 2 to 4, as RoomGenerator places them from play's configuration (Prefabs.Stompers):
 // the player climbs the tower until a hub's door leads into a room that holds one, goes in and meets it: the stomper comes
-// down on him, the hook grabs him (takes his armour and lets him go, or hangs him), the pendulum's swing kills him.
+// down on him, the hook grabs him (takes his armour and lets him go, or hangs him), the pendulum's swing kills him; the
+// special stompers: a rhythm trap's come down in turn, an aiming one follows him, a moving triple roams and comes down.
 using System.Linq;
 using LuckyTower.Items;
 using LuckyTower.RoomGeneration;
@@ -20,8 +21,8 @@ namespace LuckyTower.Tests
         [Fact]
         public void TheStomperRisesAndComesDownOnTheHeroStandingBelowIt()
         {
-            Room room = EnterARoomWith<Stomper>();
-            Stomper stomper = room.GetComponentInChildren<Stomper>();
+            Room room = EnterARoomWith<Stomper>(Plain);
+            Stomper stomper = room.GetComponentsInChildren<Stomper>().First(Plain);
             DamageOnTouch damage = stomper.GetComponentInChildren<DamageOnTouch>(true);
             Animator dust = stomper.transform.Find("Dust").GetComponent<Animator>();
             float floor = stomper.ForcedStartPos.position.y;   // its start place, on the floor
@@ -79,6 +80,61 @@ namespace LuckyTower.Tests
             RunUntil(() => m_player.Stats.Dead, 300, "the pendulum's blade kills the hero");
             Assert.Same(m_player, pendulum.GetComponent<DamageOnTouch>().LastCharacterHit);
             AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheRhythmTrapsStompersComeDownInTurnOnTheHeroBelowThem()
+        {
+            Room room = EnterARoomWith<RythmTrap>();
+            Transform element = room.GetComponentInChildren<RythmTrap>().transform.parent;
+            Stomper[] stompers = element.GetComponentsInChildren<Stomper>();
+            Assert.Equal(3, stompers.Length);
+            float top = stompers[0].ForcedStartPos.position.y;   // under the ceiling
+            RunUntil(() => stompers.Any(s => s.transform.position.y < top - 2f), 300, "a stomper comes down");
+
+            StandBefore(room, stompers[1].transform.position.x, 0f);
+            RunUntil(() => HitBy(element), 600, "the middle stomper comes down on the hero in its turn");
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheAimingStomperFollowsTheHeroAndStompsOnHim()
+        {
+            Room room = EnterARoomWith<AimingTrapBehaviour>();
+            AimingTrapBehaviour trap = room.GetComponentInChildren<AimingTrapBehaviour>();
+            Transform stomper = trap.TrapTransform;
+            StandBefore(room, trap.transform.position.x, 2.5f);
+            float x = m_player.transform.position.x;
+            RunUntil(() => Mathf.Abs(stomper.position.x - x) < 0.2f, 600, "the stomper comes over the hero");
+            RunUntil(() => HitBy(trap.transform.parent), 120, "the stomper stomps on the hero");
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheMovingTripleStompersRoamAndComeDownOnTheHero()
+        {
+            Room room = EnterARoomWith<MovingTripleTrapsBehaviour>();
+            Transform element = room.GetComponentInChildren<MovingTripleTrapsBehaviour>().transform.parent;
+            Stomper[] stompers = element.GetComponentsInChildren<Stomper>();
+            float start = stompers[0].transform.position.x;
+            RunUntil(() => Mathf.Abs(stompers[0].transform.position.x - start) > 0.5f, 300, "the stompers roam");
+
+            StandBefore(room, element.position.x, 0f);
+            RunUntil(() => HitBy(element), 60 * 40, "a stomper comes down on the hero");
+            AssertNoExceptions();
+        }
+
+        /// <summary>A stomper on its own, that no rhythm, aiming or triple trap of its element sets off.</summary>
+        static bool Plain(Stomper stomper)
+        {
+            return stomper.transform.parent.GetComponentInChildren<RythmTrap>(true) == null && stomper.transform.parent.GetComponentInChildren<AimingTrapBehaviour>(true) == null
+                && stomper.transform.parent.GetComponentInChildren<MovingTripleTrapsBehaviour>(true) == null;
+        }
+
+        /// <summary>Whether one of the element's damage triggers hit the hero.</summary>
+        bool HitBy(Transform element)
+        {
+            return element.GetComponentsInChildren<DamageOnTouch>(true).Any(d => d.LastCharacterHit == m_player);
         }
     }
 }
