@@ -106,6 +106,7 @@ namespace LuckyTower.Play
             Kit.Set(config, "m_bigStairs", stairs);
             AddLightsOutTrap(config);   // Prefabs.LightsOut.cs
             AddStompers(config);   // Prefabs.Stompers.cs
+            AddParkourGap(config);   // Prefabs.Parkour.cs
             if (segment == SegmentManager.TowerSegment.DungeonThree) AddUniqueRooms(config);   // Prefabs.Unique.cs
             if (segment != SegmentManager.TowerSegment.DungeonTwo) AddDecorations(config);   // Prefabs.Decorations.cs
             return config;

@@ -259,8 +259,8 @@ namespace LuckyTower.Tests
         }
 
         /// <summary>
-        /// From Dungeon 1's hub up the tower, floor by floor, until the player's hub has a door into a room (not the floor's
-        /// exit) that holds a T (one that passes which, if given); the player goes through it.
+        /// From Dungeon 1's hub up the tower, floor by floor, until the player's hub has a door into a room that holds a T (one
+        /// that passes which, if given), or the floor's exit room holds one; the player goes into that room.
         /// </summary>
         protected Room EnterARoomWith<T>(System.Func<T, bool> which = null) where T : Component
         {
@@ -270,7 +270,9 @@ namespace LuckyTower.Tests
                 Door door = GameManager.Instance.CurrentRoom.ExitDoors.FirstOrDefault(d => (d.TargetRoom.RoomType & (RoomType.Exit | RoomType.SegmentEnd)) == 0 && d.TargetRoom.GetComponentsInChildren<T>(true).Any(which ?? (t => true)));
                 if (door != null) return EnterRoomBehind(door);
                 int next = m_player.Stats.SegmentID + 1;
-                if (!EnterTheFloorsExitRoom().RoomType.HasFlag(RoomType.SegmentEnd)) EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors[0]);
+                Room end = EnterTheFloorsExitRoom();
+                if (end.GetComponentsInChildren<T>(true).Any(which ?? (t => true))) return end;
+                if (!end.RoomType.HasFlag(RoomType.SegmentEnd)) EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors[0]);
                 else FallIntoTheNextSegment(next);
             }
         }

@@ -1,7 +1,8 @@
 // The stomper family of traps in Dungeon 2 to 4, as RoomGenerator places them from play's configuration (Prefabs.Stompers):
 // the player climbs the tower until a hub's door leads into a room that holds one, goes in and meets it: the stomper comes
 // down on him, the hook grabs him (takes his armour and lets him go, or hangs him), the pendulum's swing kills him; the
-// special stompers: a rhythm trap's come down in turn, an aiming one follows him, a moving triple roams and comes down.
+// special stompers: a rhythm trap's come down in turn, an aiming one follows him, a moving triple roams and comes down;
+// the parkour gap's platforms (Prefabs.Parkour) shake and drop by their clip, and the hero on one falls into the pit.
 using System.Linq;
 using LuckyTower.Items;
 using LuckyTower.RoomGeneration;
@@ -121,6 +122,23 @@ namespace LuckyTower.Tests
 
             StandBefore(room, element.position.x, 0f);
             RunUntil(() => HitBy(element), 60 * 40, "a stomper comes down on the hero");
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheParkourGapsPlatformsShakeAndDropByTheirClipAndTheHeroOnOneFallsIntoThePit()
+        {
+            Room room = EnterARoomWith<ParkourGapInFloorTrap>();
+            ShakeObject platform = room.GetComponentInChildren<ParkourGapInFloorTrap>().GetComponentsInChildren<ShakeObject>()[1];
+            RunUntil(() => platform.JumpSave && platform.Safe && !platform.Active, 300, "the platform stands");
+            float rest = platform.transform.localPosition.y;
+            RunUntil(() => platform.Active && !platform.JumpSave, 300, "the platform shakes and is no more to be jumped on");
+            RunUntil(() => platform.transform.localPosition.y < rest - 5f && !platform.Safe, 120, "the platform drops");
+            RunUntil(() => platform.JumpSave && Mathf.Abs(platform.transform.localPosition.y - rest) < 0.01f, 120, "the platform comes back");
+
+            m_player.transform.position = platform.transform.position + Vector3.up * 0.1f;
+            RunUntil(() => m_player.Stats.Dead, 600, "the platform drops the hero into the pit");
+            Assert.True(m_player.transform.position.y < room.LevelElements[0].transform.position.y - 1f);
             AssertNoExceptions();
         }
 
