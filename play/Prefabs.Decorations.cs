@@ -1,8 +1,8 @@
 // The decoration of Dungeon 3's and 4's rooms (SegmentConfiguration.m_decorationLibrary, a DecorationLibrary): RoomGenerator
 // puts a flexible decoration on a room's level element now and then (m_flexibleProbability), drawn from the library's
 // regular no-pattern list. Two entries: a trap inlet (a Decoration marked Inlet whose TrapsInletProbaility sets its
-// inlets, each a StomperHookInlethide trigger, in the places it draws; no stompers, pendulums or spikes of its own) and a
-// wall monster (a Decoration marked MonsterWall: MonsterInWall idles and watches out by its animator's states; while it
+// inlets, each a StomperHookInlethide trigger, in the places it draws, and its stompers, hooks and pendulums (Prefabs.Stompers);
+// no spikes; not in hubs nor on stairs) and a wall monster (a Decoration marked MonsterWall: MonsterInWall idles and watches out by its animator's states; while it
 // watches, the player who passes its MonsterInWallTrigger gets hit, its event calling MonsterInWall.TriggerMonsterInWall
 // as the scene wires it; the hit clip's events switch its DamageOnTouch collider on and off). Blank placeholder art.
 using System.Collections.Generic;
@@ -44,9 +44,8 @@ namespace LuckyTower.Play
             var places = new List<Transform>();
             for (int i = 0; i < 3; i++) places.Add(KitArt.Child("InletPos" + (i + 1), root.transform, new Vector3(-2f + 2f * i, 0f, 0f)));
             Kit.Set(inlets, "m_inletTransforms", places);
-            Kit.Set(inlets, "m_noStomper", true);
-            Kit.Set(inlets, "m_noPendel", true);
             Kit.Set(inlets, "m_noSpikes", true);
+            InletTraps(inlets, decoration);   // Prefabs.Stompers.cs
             return decoration;
         }
 

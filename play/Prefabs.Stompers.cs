@@ -146,6 +146,7 @@ namespace LuckyTower.Play
 
             Hook hook = root.AddComponent<Hook>();
             hook.OnDismantle = new UnityEvent();
+            Kit.Set(hook, "m_forcedStartPos", KitArt.Child("StartPos", root.transform));   // where it hangs until a placer gives it its place
             Kit.Set(onTouch, "m_hook", hook);
             Kit.Set(hook, "m_hookOnTouch", onTouch);
             Kit.Set(hook, "m_hookOnTouchCollider", trigger);
@@ -349,6 +350,42 @@ namespace LuckyTower.Play
             Kit.Set(trap, "m_stompAllTime", new Vector2(2f, 4f));
             Kit.Set(trap, "m_stompAllBetweenTime", new Vector2(0.2f, 0.5f));
             return element;
+        }
+        #endregion
+
+        #region Trap inlets
+        /// <summary>
+        /// The trap inlet decoration's stompers, hooks and pendulums, which TrapsInletProbaility places by its difficulty: three
+        /// stomper places resting on the floor, three hook places under the inlets, two pendulum pivots (the decoration stands
+        /// its inlet height above the floor); a crack under each stomper. Not in hubs nor on stairs.
+        /// </summary>
+        static void InletTraps(TrapsInletProbaility inlets, Decoration decoration)
+        {
+            Kit.Set(decoration, "m_notInHUB", true);
+            Kit.Set(decoration, "m_notAtStairs", true);
+            float floor = -decoration.DecorationOffset.y;
+            Transform root = inlets.transform;
+            var stompers = new List<Transform>();
+            var hooks = new List<Transform>();
+            for (int i = 0; i < 3; i++)
+            {
+                stompers.Add(KitArt.Child("StomperPos" + (i + 1), root, new Vector3(-2f + 2f * i, floor + c_stomperHeight / 2f, 0f)));
+                hooks.Add(KitArt.Child("HookPos" + (i + 1), root, new Vector3(-2f + 2f * i, floor + c_hookTop, 0f)));
+            }
+            var pendulums = new List<Transform>();
+            for (int i = 0; i < 2; i++) pendulums.Add(KitArt.Child("PendulumPos" + (i + 1), root, new Vector3(-1.5f + 3f * i, floor + c_pendulumLength + 0.7f, 0f)));
+            Kit.Set(inlets, "m_stomper", StomperPrefab());
+            Kit.Set(inlets, "m_hook", HookPrefab());
+            Kit.Set(inlets, "m_pendelum", PendulumPrefab());
+            Kit.Set(inlets, "m_stomperTransforms", stompers);
+            Kit.Set(inlets, "m_hookerTransforms", hooks);
+            Kit.Set(inlets, "m_pendulumTransforms", pendulums);
+            GameObject crack = Kit.Prefab("Crack");
+            KitArt.SpriteChild("CrackArt", crack.transform, new Vector2(1.5f, 0.1f));
+            Kit.Set(inlets, "m_crack", crack);
+            Kit.Set(inlets, "m_crackOffset", c_stomperHeight / 2f);
+            Kit.Set(inlets, "m_noStomper", false);
+            Kit.Set(inlets, "m_noPendel", false);
         }
         #endregion
     }

@@ -2,7 +2,8 @@
 // the player climbs the tower until a hub's door leads into a room that holds one, goes in and meets it: the stomper comes
 // down on him, the hook grabs him (takes his armour and lets him go, or hangs him), the pendulum's swing kills him; the
 // special stompers: a rhythm trap's come down in turn, an aiming one follows him, a moving triple roams and comes down;
-// the parkour gap's platforms (Prefabs.Parkour) shake and drop by their clip, and the hero on one falls into the pit.
+// the parkour gap's platforms (Prefabs.Parkour) shake and drop by their clip, and the hero on one falls into the pit; the
+// trap inlets of Dungeon 3's and 4's rooms (Prefabs.Decorations) place stompers, hooks and pendulums.
 using System.Linq;
 using LuckyTower.Items;
 using LuckyTower.RoomGeneration;
@@ -139,6 +140,19 @@ namespace LuckyTower.Tests
             m_player.transform.position = platform.transform.position + Vector3.up * 0.1f;
             RunUntil(() => m_player.Stats.Dead, 600, "the platform drops the hero into the pit");
             Assert.True(m_player.transform.position.y < room.LevelElements[0].transform.position.y - 1f);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheTrapInletsOfTheUpperDungeonsPlaceTheirStompersHooksAndPendulumsThatMeetTheHero()
+        {
+            Room room = EnterARoomWith<TrapsInletProbaility>();
+            Transform elements = room.GetComponentInChildren<TrapsInletProbaility>().transform.Find("Elements");
+            Component[] traps = elements.GetComponentsInChildren<Stomper>().Cast<Component>().Concat(elements.GetComponentsInChildren<Hook>()).Concat(elements.GetComponentsInChildren<TrapPendulum>()).ToArray();
+            Assert.NotEmpty(traps);
+
+            StandBefore(room, traps[0].transform.position.x, 0f);
+            RunUntil(() => m_player.Stats.Dead || HitBy(elements), 900, "the inlet's trap meets the hero below it");
             AssertNoExceptions();
         }
 
