@@ -1,4 +1,4 @@
-// The parkour gap of Dungeon 2 to 4 (a trap element of their SegmentConfiguration.m_trapElements): a floor with a gap 4 units
+// The parkour gap of Dungeon 3 and 4 (a trap element of their SegmentConfiguration.m_trapElements): a floor with a gap 4 units
 // wide, the pit below it (DamageOnTouch TwoHit + TrapGap, as the gap trap's) and three platforms over it that
 // ParkourGapInFloorTrap sets at random heights and starts. Each platform's animator plays its cycle clip, whose curves move
 // the platform (it stands, shakes through its ShakeObject, drops into the pit and comes back) and mark on its ShakeObject
@@ -16,6 +16,7 @@ namespace LuckyTower.Play
         #region Configuration
         static void AddParkourGap(SegmentConfiguration config)
         {
+            if (config.Segment == SegmentManager.TowerSegment.DungeonTwo) return;   // Dungeon 2 keeps its rooms as they are
             config.TrapElements.Add(new WeightedElement<LevelElement>(ParkourGapElement(), 3f));
         }
         #endregion

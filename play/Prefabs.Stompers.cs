@@ -1,7 +1,11 @@
-// The stomper traps of Dungeon 2 to 4 (their SegmentConfiguration.m_trapElements, which RoomGenerator draws from with the
-// trap chance): a floor with a Stomper over it. The stomper rests on the floor at its start place (m_forcedStartPos), rises
-// by its travel height along its keyed m_movementCurve, waits, then after its anticipation comes down with its damage
-// trigger on (a DamageOnTouch child) and sets off the "Dust" child's animator and its own "Stomped" state. Blank art.
+// The stomper, hook and pendulum traps of Dungeon 3 and 4 (their SegmentConfiguration.m_trapElements, which RoomGenerator
+// draws from with the trap chance), each on a trap floor: the stomper rests on the floor at its start place, rises along
+// its keyed m_movementCurve and after its anticipation comes down with its damage trigger (a DamageOnTouch child) on,
+// setting off its "Dust" child's animator; the hook comes down from under the ceiling, and its HookOnTouch tip grabs (takes
+// the armour off and lets go, or hangs the unarmoured); the pendulum's looping clip swings its arm by a curve and tells
+// it by events where it is. The special stompers: a RythmTrap's three, an aiming one (AimingTrapBehaviour with its
+// AimingTrapPlayerDetection trigger), a moving triple (MovingTripleTrapsBehaviour, arrays matching m_trapGameObjects).
+// The trap inlet decoration (Prefabs.Decorations) places the same stomper, hook and pendulum prefabs. Blank art.
 using System.Collections.Generic;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Traps;
@@ -14,10 +18,11 @@ namespace LuckyTower.Play
     public static partial class Prefabs
     {
         #region Configuration
-        /// <summary>Adds the stomper, the hook and the pendulum to a dungeon's trap elements; the upper dungeons' rooms get a trap
-        /// element at 40 in 100 of their elements.</summary>
+        /// <summary>Adds the stompers, the hook and the pendulum to Dungeon 3's and 4's trap elements, whose rooms get a trap element
+        /// at 40 in 100 of their elements (Dungeon 2 keeps its rooms as they are: tests walk them).</summary>
         static void AddStompers(SegmentConfiguration config)
         {
+            if (config.Segment == SegmentManager.TowerSegment.DungeonTwo) return;
             Kit.Set(config, "m_trapProbability", 40);
             config.TrapElements.Add(new WeightedElement<LevelElement>(StomperElement(), 3f));
             config.TrapElements.Add(new WeightedElement<LevelElement>(HookElement(), 3f));
