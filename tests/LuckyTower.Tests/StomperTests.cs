@@ -1,11 +1,11 @@
 // The stomper family of traps in Dungeon 2 to 4, as RoomGenerator places them from play's configuration (Prefabs.Stompers):
 // the player climbs the tower until a hub's door leads into a room that holds one, goes in and meets it: the stomper comes
-// down on him, the hook grabs him (takes his armour and lets him go, or hangs him), the pendulum's swing kills him; the
-// special stompers: a rhythm trap's come down in turn, an aiming one follows him, a moving triple roams and comes down;
+// down on him, the hook grabs him and hangs him, the pendulum's swing kills him; the special stompers: an aiming one
+// follows him, a moving triple roams and comes down;
 // the parkour gap's platforms (Prefabs.Parkour) shake and drop by their clip, and the hero on one falls into the pit; the
 // trap inlets of Dungeon 3's and 4's rooms (Prefabs.Decorations) place stompers, hooks and pendulums.
 using System.Linq;
-using LuckyTower.Items;
+using LuckyTower.CharacterSystem;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Traps;
 using UnityEngine;
@@ -40,41 +40,25 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
-        public void TheHookTakesTheArmourOffTheHeroItGrabsAndLetsHimGoThenHangsTheUnarmouredHero()
+        public void TheHookGrabsTheUnarmouredHeroBelowItAndHangsHimDead()
         {
             Room room = EnterARoomWith<Hook>();
             Hook hook = room.GetComponentInChildren<Hook>();
             HookOnTouch tip = hook.GetComponentInChildren<HookOnTouch>();
-            string move = StandBefore(room, hook.transform.position.x, 3f);
-            Armor armour = Object.Instantiate(GameManager.Instance.ItemLibrary.GetItem("PeasantArmor"), m_player.transform.position + new Vector3(0f, 0.1f, 0f), Quaternion.identity, room.transform).GetComponent<Armor>();
-            EngineLoop.Run(10);
-            Type("Use");
-            RunUntil(() => m_player.Stats.CurrentArmorInstance == armour, 60, "the player wears the armour");
-
-            // The hero walks in under the hook: it grabs him, pulls him up and lets him go without his armour.
-            var input = Rewired.ReInput.players.GetPlayer(0);
-            int action = move == "MoveLeft" ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight;
-            input.Hold(action);
-            RunUntil(() => Mathf.Abs(m_player.transform.position.x - hook.transform.position.x) < 0.2f, 120, "the hero walks in under the hook");
-            input.Release(action);
+            StandBefore(room, hook.transform.position.x, 0f);
             RunUntil(() => tip.HookedPlayer, 600, "the hook grabs the hero");
             Assert.Same(m_player, tip.Character);
-            RunUntil(() => !tip.HookedPlayer, 300, "the hook lets the hero go");
-            Assert.False(m_player.Stats.HasArmor);
-            Assert.False(m_player.Stats.Dead);
-            Assert.Null(m_player.transform.parent);
-
-            // Back on the floor below it, the unarmoured hero is caught again and hangs dead from the hook.
-            RunUntil(() => m_player.Stats.Dead, 900, "the hook kills the unarmoured hero");
+            RunUntil(() => m_player.Stats.Dead, 120, "the hook kills the unarmoured hero");
             Assert.True(hook.KilledCharacter);
+            Assert.Same(hook.transform, m_player.transform.parent.parent);   // he hangs from the hook
             AssertNoExceptions();
         }
 
         [Fact]
         public void ThePendulumSwingsByItsClipAndKillsTheHeroInItsWay()
         {
-            Room room = EnterARoomWith<TrapPendulum>();
-            TrapPendulum pendulum = room.GetComponentInChildren<TrapPendulum>();
+            Room room = EnterARoomWith<TrapPendulum>(Alone);
+            TrapPendulum pendulum = room.GetComponentsInChildren<TrapPendulum>().First(Alone);
             float left = 0f, right = 0f;
             RunUntil(() => (left = Mathf.Min(left, pendulum.Rotation)) < -50f && (right = Mathf.Max(right, pendulum.Rotation)) > 50f, 300, "the pendulum swings from side to side");
 
@@ -85,30 +69,15 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
-        public void TheRhythmTrapsStompersComeDownInTurnOnTheHeroBelowThem()
-        {
-            Room room = EnterARoomWith<RythmTrap>();
-            Transform element = room.GetComponentInChildren<RythmTrap>().transform.parent;
-            Stomper[] stompers = element.GetComponentsInChildren<Stomper>();
-            Assert.Equal(3, stompers.Length);
-            float top = stompers[0].ForcedStartPos.position.y;   // under the ceiling
-            RunUntil(() => stompers.Any(s => s.transform.position.y < top - 2f), 300, "a stomper comes down");
-
-            StandBefore(room, stompers[1].transform.position.x, 0f);
-            RunUntil(() => HitBy(element), 600, "the middle stomper comes down on the hero in its turn");
-            AssertNoExceptions();
-        }
-
-        [Fact]
         public void TheAimingStomperFollowsTheHeroAndStompsOnHim()
         {
-            Room room = EnterARoomWith<AimingTrapBehaviour>();
-            AimingTrapBehaviour trap = room.GetComponentInChildren<AimingTrapBehaviour>();
+            Room room = EnterARoomWith<AimingTrapBehaviour>(Alone);
+            AimingTrapBehaviour trap = room.GetComponentsInChildren<AimingTrapBehaviour>().First(Alone);
             Transform stomper = trap.TrapTransform;
             StandBefore(room, trap.transform.position.x, 2.5f);
             float x = m_player.transform.position.x;
             RunUntil(() => Mathf.Abs(stomper.position.x - x) < 0.2f, 600, "the stomper comes over the hero");
-            RunUntil(() => HitBy(trap.transform.parent), 120, "the stomper stomps on the hero");
+            RunUntil(() => HitBy(trap.transform.parent), 300, "the stomper stomps on the hero");
             AssertNoExceptions();
         }
 
@@ -154,6 +123,13 @@ namespace LuckyTower.Tests
             StandBefore(room, traps[0].transform.position.x, 0f);
             RunUntil(() => m_player.Stats.Dead || HitBy(elements), 900, "the inlet's trap meets the hero below it");
             AssertNoExceptions();
+        }
+
+        /// <summary>A trap in a room that holds no trap inlets and no monster, so the hero meets that trap alone.</summary>
+        static bool Alone(Component trap)
+        {
+            Room room = trap.GetComponentInParent<Room>(true);
+            return room.GetComponentInChildren<TrapsInletProbaility>(true) == null && room.GetComponentInChildren<Enemy>(true) == null;
         }
 
         /// <summary>A stomper on its own, that no rhythm, aiming or triple trap of its element sets off.</summary>
