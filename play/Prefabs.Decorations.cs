@@ -1,10 +1,10 @@
 // The decoration of Dungeon 3's and 4's rooms (SegmentConfiguration.m_decorationLibrary, a DecorationLibrary): RoomGenerator
 // puts a flexible decoration on a room's level element now and then (m_flexibleProbability), drawn from the library's
 // regular no-pattern list. Two entries: a trap inlet (a Decoration marked Inlet whose TrapsInletProbaility sets its
-// inlets, each a StomperHookInlethide trigger, in the places it draws; no stompers, pendulums or spikes of its own) and a
-// wall monster (a Decoration marked MonsterWall: MonsterInWall idles and watches out by its animator's states; while it
+// inlets, each a StomperHookInlethide trigger, in the places it draws, and its stompers, hooks and pendulums (Prefabs.Stompers);
+// no spikes; not in hubs nor on stairs) and a wall monster (a Decoration marked MonsterWall: MonsterInWall idles and watches out by its animator's states; while it
 // watches, the player who passes its MonsterInWallTrigger gets hit, its event calling MonsterInWall.TriggerMonsterInWall
-// as the scene wires it). Blank placeholder art.
+// as the scene wires it; the hit clip's events switch its DamageOnTouch collider on and off). Blank placeholder art.
 using System.Collections.Generic;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Utilities;
@@ -44,9 +44,8 @@ namespace LuckyTower.Play
             var places = new List<Transform>();
             for (int i = 0; i < 3; i++) places.Add(KitArt.Child("InletPos" + (i + 1), root.transform, new Vector3(-2f + 2f * i, 0f, 0f)));
             Kit.Set(inlets, "m_inletTransforms", places);
-            Kit.Set(inlets, "m_noStomper", true);
-            Kit.Set(inlets, "m_noPendel", true);
             Kit.Set(inlets, "m_noSpikes", true);
+            InletTraps(inlets, decoration);   // Prefabs.Stompers.cs
             return decoration;
         }
 
@@ -85,7 +84,10 @@ namespace LuckyTower.Play
             {
                 if (clip.name == "monsterInWall_watchOut") clip.AddEvent(new AnimationEvent { time = 0f, functionName = "SetPlayerHitable" });
                 if (clip.name == "monsterInWall_watchOut_end") clip.AddEvent(new AnimationEvent { time = 0f, functionName = "SetPlayerUnhitable" });
-                if (clip.name == "monsterInWall_hit") clip.AddEvent(new AnimationEvent { time = clip.length, functionName = "RestartIdleAndWatchLoop" });
+                if (clip.name != "monsterInWall_hit") continue;
+                clip.AddEvent(new AnimationEvent { time = 0.05f, functionName = "ToggleDamageCollider", intParameter = 1 });
+                clip.AddEvent(new AnimationEvent { time = 0.2f, functionName = "ToggleDamageCollider", intParameter = 0 });
+                clip.AddEvent(new AnimationEvent { time = clip.length, functionName = "RestartIdleAndWatchLoop" });
             }
             Animator animator = body.gameObject.AddComponent<Animator>();
             animator.runtimeAnimatorController = controller;
@@ -101,7 +103,10 @@ namespace LuckyTower.Play
             Kit.Set(playerTrigger, "m_onTriggerEnter2D", onEnter);
             Kit.Set(monster, "m_triggerCollider", trigger);
             Kit.Set(monster, "m_monsterInWallTrigger", playerTrigger);
-            Kit.Set(monster, "m_damageCollider", TriggerBox("Damage", colliders, new Vector2(2f, 1f)));
+            BoxCollider2D damageCollider = TriggerBox("Damage", colliders, new Vector2(3.6f, 2f));   // the blow covers the trigger
+            DamageOnTouch damage = damageCollider.gameObject.AddComponent<DamageOnTouch>();
+            damage.TargetLayerMask = TrapTargets;
+            Kit.Set(monster, "m_damageCollider", damageCollider);
             Kit.Set(monster, "m_damageableCollider", TriggerBox("Damageable", colliders, new Vector2(1f, 1f)));
             Kit.Set(monster, "m_colliders", colliders.gameObject);
 

@@ -110,6 +110,8 @@ namespace LuckyTower.Play
             AddPowderKeg(segment, config);   // Prefabs.PowderKeg.cs
             AddBridges(config);   // Prefabs.Bridges.cs
             AddHazards(config);   // Prefabs.Hazards.cs
+            AddStompers(config);   // Prefabs.Stompers.cs
+            AddParkourGap(config);   // Prefabs.Parkour.cs
             if (segment == SegmentManager.TowerSegment.DungeonThree) AddUniqueRooms(config);   // Prefabs.Unique.cs
             if (segment != SegmentManager.TowerSegment.DungeonTwo) AddDecorations(config);   // Prefabs.Decorations.cs
             if (segment != SegmentManager.TowerSegment.DungeonTwo) AddEnemies(config);   // Prefabs.Enemies.cs

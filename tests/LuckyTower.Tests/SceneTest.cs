@@ -230,13 +230,14 @@ namespace LuckyTower.Tests
             return segments[next].StartRoom;
         }
 
-        /// <summary>Up the tower from hub to hub until the hub holds a T or a hub's door leads to a room that does, and through that door.</summary>
-        protected Room EnterRoomWith<T>() where T : Component
+        /// <summary>Up the tower from hub to hub until the hub holds a T (one that passes which, if given) or a hub's door leads to a room that does, and through that door.</summary>
+        protected Room EnterRoomWith<T>(System.Func<T, bool> which = null) where T : Component
         {
+            which ??= t => true;
             for (int floors = 0; ; floors++)
             {
-                if (GameManager.Instance.CurrentRoom.GetComponentInChildren<T>() != null) return GameManager.Instance.CurrentRoom;
-                Door door = GameManager.Instance.CurrentRoom.ExitDoors.FirstOrDefault(d => d.TargetRoom.GetComponentInChildren<T>(true) != null);
+                if (GameManager.Instance.CurrentRoom.GetComponentsInChildren<T>().Any(which)) return GameManager.Instance.CurrentRoom;
+                Door door = GameManager.Instance.CurrentRoom.ExitDoors.FirstOrDefault(d => d.TargetRoom.GetComponentsInChildren<T>(true).Any(which));
                 if (door != null) return EnterRoomBehind(door);
                 Assert.True(floors < 6, "no hub up to Dungeon 4 leads to a room with a " + typeof(T).Name);
                 if (GameManager.Instance.CurrentRoom.ExitDoors.Any(d => d.TargetRoom.RoomType.HasFlag(RoomType.SegmentEnd))) ClimbIntoTheNextSegment();
