@@ -10,15 +10,14 @@ namespace LuckyTower.Tests
     {
         // Play's splash creates the PlatformManager and the AchievementManager. Steam does not run here, so the platform
         // stays PlatformType.None: the tracker keeps its progress in AchievementData and nothing reaches Steam.
-        // The riddle master waits in Dungeon 2's unique room, behind a door of its second floor's hub: talked to, he asks
+        // The riddle master waits in a unique room of Dungeon 2 or 3, behind a hub's door: talked to, he asks
         // his riddle; the cup lying in his room, thrown into his drop area, answers it right and wins it.
         [Fact]
         public void ARiddleWonFromTheRiddleMasterIsKeptInAchievementDataAndNotConfirmedToSteamWithoutSteam()
         {
             BootToMainMenu();
             LoadMasterScene();
-            WalkIntoDungeonTwosSecondHub();
-            Room room = EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors.First(d => d.TargetRoom.GetComponentInChildren<RiddleMaster>(true) != null));
+            Room room = EnterRoomWith<RiddleMaster>();
             RiddleMaster riddleMaster = room.GetComponentInChildren<RiddleMaster>();
             DialogueManager dialogue = m_player.Components.DialogueManager;
 

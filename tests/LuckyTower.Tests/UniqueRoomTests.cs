@@ -1,6 +1,6 @@
 // Dungeon 3's special rooms, as RoomGenerator places them from play's configuration (Prefabs.Unique) behind the doors of
-// the dungeon's second hub: the player walks down to Dungeon 3 through the segments' exit rooms, goes through the hub
-// door into the room and does what the room asks — takes the Indiana Jones room's prize (its ceiling spikes come down),
+// its hubs: the player climbs the tower through the segments' exit rooms, goes through the hub door into the room and
+// does what the room asks — takes the Indiana Jones room's prize (its ceiling spikes come down),
 // strikes the hidden room's button (the hidden door opens) and goes through that door (the treasure is laid out).
 // Dungeon 3's rooms are decorated (Prefabs.Decorations): trap inlets, and wall monsters that hit and hurt the hero passing while they watch out.
 using System.Collections.Generic;
@@ -18,14 +18,12 @@ namespace LuckyTower.Tests
         public UniqueRoomTests()
         {
             LoadMasterScene();
-            WalkIntoDungeonTwosSecondHub();
-            WalkIntoDungeonThreesSecondHub();
         }
 
         [Fact]
         public void TakingThePrizeFromTheIndianaJonesPedestalBringsTheCeilingSpikesDown()
         {
-            Room room = EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors.First(d => d.TargetRoom.GetComponent<IndianaJonesRoomGenerator>() != null));
+            Room room = EnterRoomWith<IndianaJonesRoomGenerator>();
             Assert.Equal(UniqueRoomTypes.IndianaJones, room.UniqueRoomType);
             IndianaWeightedStep pedestal = room.GetComponentsInChildren<IndianaWeightedStep>().First(p => p.Prize.GetComponent<LuckyTower.Items.GoldSack>() == null);
             IndianaJonesSpikes spikes = room.GetComponentInChildren<IndianaJonesSpikes>();
@@ -66,8 +64,8 @@ namespace LuckyTower.Tests
         [Fact]
         public void DungeonThreesRoomsHoldTrapInletsAndWallMonstersThatHitTheHeroPassingWhileTheyWatchOut()
         {
+            Room hub = EnterRoomWith<MonsterInWall>();
             Assert.Contains(Object.FindObjectsOfType<Decoration>(true), d => d.Inlet && d.GetComponentsInChildren<StomperHookInlethide>(true).Length >= 2);
-            Room hub = GameManager.Instance.CurrentRoom;
             MonsterInWall monster = hub.GetComponentInChildren<MonsterInWall>();
             Animator animator = monster.GetComponent<Animator>();
             string move = StandBefore(hub, monster.transform.position.x, 3f);
@@ -82,27 +80,10 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
-        /// <summary>
-        /// Through Dungeon 2's last exit room (it builds Dungeon 3), down its gap into Dungeon 3's hub, and through the
-        /// exit room of its first floor into the hub of the second.
-        /// </summary>
-        void WalkIntoDungeonThreesSecondHub()
-        {
-            List<SegmentManager.SegmentRooms> segments = SegmentManager.Instance.SegmentList;
-            EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors.Find(d => d.TargetRoom == segments[2].ExitRoom));
-            RunUntil(() => segments[3].Created, 10, "Dungeon 3 is built");
-            m_player.transform.position = segments[2].ExitRoom.EndElement.GetComponentInChildren<StartNewSegmentTrigger>().transform.position + Vector3.up * 4f;
-            RunUntil(() => GameManager.Instance.CurrentRoom == segments[3].StartRoom && !GameManager.Instance.InEnterDoor, 600, "the player falls into Dungeon 3");
-            LetThePlayerLand(120);
-            Door exitRoomDoor = segments[3].StartRoom.ExitDoors.Find(d => d.TargetRoom.RoomType.HasFlag(RoomType.Exit));
-            EnterRoomBehind(exitRoomDoor);
-            EnterRoomBehind(exitRoomDoor.TargetRoom.ExitDoors[0]);
-        }
-
         /// <summary>The player goes into the hidden room's unique room and strikes its button: its door shows, leading into the treasure room.</summary>
         Door OpenTheHiddenDoor()
         {
-            Room room = EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors.First(d => d.TargetRoom.GetComponentInChildren<HiddenRoom>(true) != null));
+            Room room = EnterRoomWith<HiddenRoom>();
             Lever button = room.GetComponentInChildren<Lever>();
             Door hiddenDoor = room.GetComponentsInChildren<Door>(true).Single(d => !d.gameObject.activeSelf);
             StandBefore(room, button.transform.position.x, 0.7f);
