@@ -118,7 +118,7 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
-        public void TheDropHintShowsWhileThePlayerHoldsAnItemAndOnceDoneBringsTheHintItHeldBack()
+        public void TheDropHintShowsWhileThePlayerHoldsAnItemAndOnceDoneTheSwapHintShowsWithTwoItemsUntilHeSwaps()
         {
             Player player = EnterTower();
             Type("hold MoveRight 10");
@@ -138,7 +138,22 @@ namespace LuckyTower.Tests
             EngineLoop.Run(5);
             Assert.IsType<GrabHint>(HintManager.Instance.CurrentHint);   // the stick lies at his feet, not yet grabbed under the grab hint
             Assert.DoesNotContain("DropHint", File.ReadAllText(FilePaths.IngameClues));
-            Assert.Single(Object.FindObjectsOfType<SwapHint>());
+            SwapHint swap = Assert.Single(Object.FindObjectsOfType<SwapHint>());
+
+            // The swap hint it held back shows once he holds two items (the stick goes to the back hand), until he swaps.
+            EngineLoop.Run(30);   // the drop's end
+            Type("PickUp");
+            RunUntil(() => player.Stats.CurrentWeapon == stick.ItemWeapon, 60, "the player picks the stick up again");
+            PickupItem bone = Object.Instantiate(GameManager.Instance.ItemLibrary.GetItem("Bone"), player.transform.position + new Vector3(0.3f * Mathf.Sign(player.transform.localScale.x), 0.1f, 0f), Quaternion.identity, GameManager.Instance.CurrentRoom.transform);
+            EngineLoop.Run(20);
+            Type("PickUp");
+            RunUntil(() => HintManager.Instance.CurrentHint == swap, 60, "holding two items brings up the swap hint");
+            Assert.Same(stick, player.Stats.ItemInSecondHand);
+            RunUntil(() => Appears(swap), 180, "the swap hint fades in");
+            Type("Swap");
+            RunUntil(() => player.Stats.CurrentWeapon == stick.ItemWeapon, 60, "the stick back in front");
+            Assert.NotSame(swap, HintManager.Instance.CurrentHint);
+            Assert.DoesNotContain("SwapHint", File.ReadAllText(FilePaths.IngameClues));
             AssertNoExceptions();
         }
 
