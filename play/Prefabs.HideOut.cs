@@ -1,8 +1,9 @@
 // A hideout in the hubs' back wall (HideOut, as the alcoves of the game's rooms): Up at it hides the player and the
 // companions following near him (EnterDoorCommand finds it on the player's hideout layer by its tag); Up again brings
-// them out.
+// them out. The enter-alcove hint stands in it.
 using System.Collections.Generic;
 using LuckyTower.RoomGeneration;
+using LuckyTower.UI;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -40,6 +41,16 @@ namespace LuckyTower.Play
             Damagable damagable = hit.AddComponent<Damagable>();
             damagable.DamageEvent = new UnityEvent();
             hit.SetActive(false);
+
+            // The hint that shows while the player stands before it, until he hides (the alcove a level element, whose facing it keeps).
+            t.gameObject.AddComponent<LevelElement>();
+            EnterAlcoveHint hint = EnterAlcoveHintPrefab(t);   // Prefabs.Ui.cs
+            hint.transform.localPosition = new Vector3(0f, 3f, 0f);
+            Kit.Set(hint, "m_reparent", false);
+            var area = hint.gameObject.AddComponent<BoxCollider2D>();
+            area.isTrigger = true;
+            area.size = new Vector2(2.5f, 2.5f);
+            area.offset = new Vector2(0f, -1.75f);
 
             HideOut hideOut = t.gameObject.AddComponent<HideOut>();
             Kit.Set(hideOut, "m_targetPosition", KitArt.Child("HidePosition", t, new Vector3(0f, 0.1f, 0f)));

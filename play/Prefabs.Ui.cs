@@ -28,7 +28,8 @@ namespace LuckyTower.Play
         /// <summary>
         /// The other hints, in the collection's order. Each hint's m_triggerBefore holds the hints that the collection
         /// spawns only once it is done (the move hint first, then the jump hint). Priority: a hint shows only over a
-        /// lower one. EnterDoor and EnterAlcove are the rooms' own (not spawned; play's rooms hold none yet), and no
+        /// lower one. EnterDoor and EnterAlcove are the rooms' own (not spawned; the hideouts hold EnterAlcove, Prefabs.HideOut.cs,
+        /// no room holds EnterDoor yet), and no
         /// waypoint raises ThrowAtLever yet. None freezes the game yet: HintManager's freeze needs the UberFogSystem
         /// and CameraManager's vignette occluders, which play's MasterScene does not hold. The headroom hint waits for the
         /// head rooms (its events are VonWanstHeadManager's, which MasterScene does not hold yet).
@@ -67,9 +68,7 @@ namespace LuckyTower.Play
             EquipToothFloorHint equipToothFloor = HintPrefab<EquipToothFloorHint>("EquipToothFloorHint", new Vector2(0f, 1.5f), 4);
             EnterDoorHint enterDoor = HintPrefab<EnterDoorHint>("EnterDoorHint", new Vector2(0f, 3f), 2);
             Kit.Set(enterDoor, "m_dontInitialize", true);
-            EnterAlcoveHint enterAlcove = HintPrefab<EnterAlcoveHint>("EnterAlcoveHint", new Vector2(0f, 3f), 3);
-            Kit.Set(enterAlcove, "m_dontInitialize", true);
-            enterAlcove.gameObject.AddComponent<LuckyTower.CharacterSystem.DontFlipWithParent>();
+            EnterAlcoveHint enterAlcove = EnterAlcoveHintPrefab(null);
 
             Kit.Set(move, "m_triggerBefore", new List<HintObject> { jump });
             Kit.Set(grab, "m_triggerBefore", new List<HintObject> { fullHand });
@@ -97,6 +96,19 @@ namespace LuckyTower.Play
             return hint;
         }
 
+        /// <summary>
+        /// The enter-alcove hint: in the collection, and in the hideouts as the alcoves of the game's rooms hold it (parent),
+        /// where it is not spawned (m_dontInitialize) and faces as the hideout's level element does.
+        /// </summary>
+        static EnterAlcoveHint EnterAlcoveHintPrefab(Transform parent)
+        {
+            EnterAlcoveHint hint = HintPrefab<EnterAlcoveHint>("EnterAlcoveHint", new Vector2(0f, 3f), parent);
+            Kit.Set(hint, "m_priority", 3);
+            Kit.Set(hint, "m_dontInitialize", true);
+            hint.gameObject.AddComponent<LuckyTower.CharacterSystem.DontFlipWithParent>();
+            return hint;
+        }
+
         /// <summary>The waypoint at a gap element's edge whose player event ("JumpGap") brings up the jump hint.</summary>
         static void JumpWaypoint(LevelElement gap)
         {
@@ -113,9 +125,9 @@ namespace LuckyTower.Play
         #endregion
 
         /// <summary>A hint prefab: the hint component with its name, its Animator (the "Appear" bool, the fade-out clip) and a blank sprite.</summary>
-        static T HintPrefab<T>(string name, Vector2 offset) where T : HintObject
+        static T HintPrefab<T>(string name, Vector2 offset, Transform parent = null) where T : HintObject
         {
-            GameObject root = Kit.Prefab(name);
+            GameObject root = Kit.Prefab(name, parent);
             // "Appear" shows it; switched off, it fades out and the end of that clip (EndOfAnimation) destroys a hint that
             // is done (HintObject.FadeOut).
             var controller = new RuntimeAnimatorController { name = name + "Controller", defaultState = "hidden" };

@@ -107,6 +107,26 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
+        [Fact]
+        public void TheAlcoveHintInTheHubsHideoutShowsAsThePlayerWalksUpToItAndIsDoneOnceHeHides()
+        {
+            Player player = EnterTower();
+            Type("hold MoveRight 10");
+            EnterAlcoveHint alcove = GameManager.Instance.SegmentStartHub.GetComponentInChildren<EnterAlcoveHint>();
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            input.Hold(RewiredConsts.InputActions.MoveRight);
+            RunUntil(() => HintManager.Instance.CurrentHint == alcove, 300, "walking up to the hideout brings up the alcove hint");
+            RunUntil(() => player.transform.position.x >= alcove.transform.position.x - 0.1f, 300, "the player walks to the hideout");
+            input.Release(RewiredConsts.InputActions.MoveRight);
+            RunUntil(() => Appears(alcove), 180, "the alcove hint fades in");
+
+            Type("Up");
+            Assert.True(player.Stats.HiddenInHideout);
+            Assert.NotSame(alcove, HintManager.Instance.CurrentHint);
+            Assert.DoesNotContain("EnterAlcoveHint", File.ReadAllText(FilePaths.IngameClues));
+            AssertNoExceptions();
+        }
+
         /// <summary>The player at the door, Up, until he stands in the room behind it.</summary>
         void GoThrough(Door door)
         {
