@@ -57,13 +57,16 @@ namespace LuckyTower.Tests
             Assert.False(Appears(hint));
             Assert.DoesNotContain("MoveHint", File.ReadAllText(FilePaths.IngameClues));
 
-            // The next run (HintManager's Awake and Start: a fresh collection, the hints left in ingameClues) does not show it again.
-            int shown = Object.FindObjectsOfType<MoveHint>().Length;
-            HintManager.Instance.Collection.ResetHints();
-            HintManager.Instance.InitializeHints();
-            EngineLoop.Run(5);
+            // The next run (the cheat console's restart: HintManager's Awake and Start, the hints left in ingameClues) does not show it again.
+            GameManager run = GameManager.Instance;
+            Type("key Return C");
+            Type("type restart");
+            Type("Submit");
+            RunUntil(() => GameManager.Instance != run && GameManager.Instance.Initialized && Player.CurrentPlayer != null && Player.CurrentPlayer.Stats.InputAllowed, 300, "the next run starts");
+            EngineLoop.Run(10);
+            Assert.Empty(Object.FindObjectsOfType<MoveHint>());
             Assert.Null(HintManager.Instance.CurrentHint);
-            Assert.Equal(shown, Object.FindObjectsOfType<MoveHint>().Length);
+            Assert.NotEmpty(Object.FindObjectsOfType<JumpHint>());   // the hint it held back is spawned from the start now
             AssertNoExceptions();
         }
 
