@@ -136,7 +136,9 @@ namespace LuckyTower.Play
             root.AddComponent<CinemachineConfiner>();
             root.AddComponent<CinemachineStoryboard>();
             root.AddComponent<Cinemachine.PostFX.CinemachineVolumeSettings>();
-            return root.AddComponent<CameraManager>();
+            CameraManager cameraManager = root.AddComponent<CameraManager>();
+            VignetteOccluders(cameraManager);   // Prefabs.Fog.cs
+            return cameraManager;
         }
 
         static AudioManager AudioManagerPrefab()

@@ -50,6 +50,7 @@ namespace LuckyTower.Play
                 InteractionWindow window = KitArt.Child("InteractionWindow", root.transform, new Vector3(0f, 2.5f, 0f)).gameObject.AddComponent<InteractionWindow>();
 
                 CharacterShadowAndTrek(parts);
+                PlayerFogOccluders(root, animatorObject);   // Prefabs.Fog.cs
 
                 // The range in which enemies are noticed.
                 GameObject detectionObject = KitArt.Child("EnemyDetectionRange", root.transform, new Vector3(0f, 0.8f, 0f)).gameObject;

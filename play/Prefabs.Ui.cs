@@ -30,8 +30,8 @@ namespace LuckyTower.Play
         /// spawns only once it is done (the move hint first, then the jump hint). Priority: a hint shows only over a
         /// lower one. EnterDoor and EnterAlcove are the rooms' own (not spawned; the hideouts hold EnterAlcove, Prefabs.HideOut.cs,
         /// no room holds EnterDoor yet), and no
-        /// waypoint raises ThrowAtLever yet. None freezes the game yet: HintManager's freeze needs the UberFogSystem
-        /// and CameraManager's vignette occluders, which play's MasterScene does not hold. The headroom hint waits for the
+        /// waypoint raises ThrowAtLever yet. The hints whose code disallows other input while they show freeze the game
+        /// under CameraManager's vignette until done (Jump skips them: their skip text). The headroom hint waits for the
         /// head rooms (its events are VonWanstHeadManager's, which MasterScene does not hold yet).
         /// </summary>
         static void AddHints(HintCollection collection)
@@ -79,6 +79,11 @@ namespace LuckyTower.Play
             Kit.Set(loot, "m_triggerBefore", new List<HintObject> { lootCoin });
             Kit.Set(equipArmor, "m_triggerBefore", new List<HintObject> { unequip });
             Kit.Set(equipGoldSack, "m_triggerBefore", new List<HintObject> { equipCoinFloor });
+            foreach (HintObject h in new HintObject[] { swap, loot, drinkPotion, equipArmor, equipGoldSack, equipTooth })
+            {
+                Kit.Set(h, "m_freezeGame", true);
+                Kit.Set(h, "m_skipText", KitArt.Child("SkipText", h.transform).gameObject);
+            }
             foreach (HintObject h in new HintObject[] { jump, attack, grab, fullHand, drop, swap, throwHint, throwAtLever, hitLever, drinkPotion, throwPotion,
                 loot, lootCoin, openChest, stair, talk, unequip, equipArmor, equipArmorFloor, equipGoldSack, equipGoldSackFloor, equipCoinFloor,
                 equipTooth, equipToothFloor, enterDoor, enterAlcove })

@@ -1,6 +1,6 @@
 // MasterScene, the tower run: the GameManager with its managers (GameManager.Awake → Initialize spawns the player
 // and has SegmentManager/RoomGenerator build the first segment of the tower for the seed), the player prefab and
-// the spawn point in the start hub.
+// the spawn point in the start hub; the fog of view (UberFogSystem).
 using UnityEngine;
 
 namespace LuckyTower.Play
@@ -28,6 +28,7 @@ namespace LuckyTower.Play
                 ItemLibrary = items,
                 IsDemo = Demo,   // Scenes.YouDidIt.cs
             });
+            Prefabs.UberFogSystemObject();   // Prefabs.Fog.cs
         }
     }
 }

@@ -141,7 +141,7 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
-        public void TheDropHintShowsWhileThePlayerHoldsAnItemAndOnceDoneTheSwapHintShowsWithTwoItemsUntilHeSwaps()
+        public void TheDropHintShowsWhileThePlayerHoldsAnItemAndOnceDoneTheSwapHintFreezesTheGameWithTwoItemsUntilHeSwaps()
         {
             Player player = EnterTower();
             Type("hold MoveRight 10");
@@ -173,9 +173,17 @@ namespace LuckyTower.Tests
             RunUntil(() => HintManager.Instance.CurrentHint == swap, 60, "holding two items brings up the swap hint");
             Assert.Same(stick, player.Stats.ItemInSecondHand);
             RunUntil(() => Appears(swap), 180, "the swap hint fades in");
+
+            // It freezes the game under the vignette (the circle around him) until he swaps; then time runs again.
+            var circle = (UberFogOccluder)Kit.Get(CameraManager.Instance, "m_vignetteOccluder_Cirlce");
+            EngineLoop.Run(30);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.True(circle.gameObject.activeInHierarchy);
             Type("Swap");
             RunUntil(() => player.Stats.CurrentWeapon == stick.ItemWeapon, 60, "the stick back in front");
             Assert.NotSame(swap, HintManager.Instance.CurrentHint);
+            Assert.Equal(1f, Time.timeScale);
+            RunUntil(() => !circle.gameObject.activeInHierarchy, 120, "the vignette goes");
             Assert.DoesNotContain("SwapHint", File.ReadAllText(FilePaths.IngameClues));
             AssertNoExceptions();
         }
