@@ -153,8 +153,6 @@ namespace LuckyTower.Play
             Kit.Set(room, "m_borders", borders);
             Kit.Set(room, "m_depthBgShape", depthBg);
             Kit.Set(room, "m_depthFgShape", depthFg);
-            Kit.Set(room, "m_enableFog", false);
-            Kit.Set(room, "m_enablePlayerViewFog", false);
             return room;
         }
 

@@ -9,6 +9,7 @@ using LuckyTower.Combat;
 using LuckyTower.Play;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Traps;
+using LuckyTower.UI;
 using UnityEngine;
 using Xunit;
 
@@ -201,6 +202,14 @@ namespace LuckyTower.Tests
             PickupItem atDoor = corpses[0].GetComponent<PickupItem>();
             JumpFrom(Near(corpses[1].Components.Collider.bounds), () => m_player.Stats.ItemToPickUp == atDoor && m_player.Components.Rigidbody.velocity.y == 0f, "the player jumps onto the corpse at the door");
             Type("PickUp");
+            EngineLoop.Run(5);
+            if (HintManager.Instance.CurrentHint is LootHint)
+            {
+                // The loot hint stops the game until he shakes the corpse (three quick swings).
+                Type("Attack");
+                Type("Attack");
+                Type("Attack");
+            }
             RunUntil(() => m_player.Stats.CurrentWeapon.GetComponent<PickupItem>() == atDoor && m_player.Utilities.IsGrounded(), 300, "the player picks up the corpse and comes down at the door");
             Assert.True(Mathf.Abs(companion.transform.position.x - m_player.transform.position.x) < 3f);   // it followed him to the door
 

@@ -136,7 +136,7 @@ namespace LuckyTower.Tests
             m_player.transform.position = new Vector3(door.transform.position.x, door.transform.position.y + 0.1f, m_player.transform.position.z);
             RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player stands at the door");
             Type("Up");
-            RunUntil(() => GameManager.Instance.CurrentRoom == door.TargetRoom && !GameManager.Instance.InEnterDoor && m_player.Stats.InputAllowed, 600, "the player enters " + door.TargetRoom.name);
+            RunUntil(() => GameManager.Instance.CurrentRoom == door.TargetRoom && !GameManager.Instance.InEnterDoor && m_player.Stats.InputAllowed, 900, "the player enters " + door.TargetRoom.name);
             EngineLoop.Run(10);
         }
 

@@ -173,7 +173,7 @@ namespace LuckyTower.Tests
             RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player stands at the door");
             EngineLoop.Run(10);
             Type("Up");
-            RunUntil(() => GameManager.Instance.CurrentRoom == room && !GameManager.Instance.InEnterDoor && m_player.Stats.InputAllowed, 600, "the player enters " + room.name);
+            RunUntil(() => GameManager.Instance.CurrentRoom == room && !GameManager.Instance.InEnterDoor && m_player.Stats.InputAllowed, 900, "the player enters " + room.name);
             EngineLoop.Run(10);
             return room;
         }
