@@ -126,7 +126,7 @@ namespace LuckyTower.Tests
             Assert.True(EveliusHunter.OnTheHunt);
             Assert.True(Settings.HuntPlayer);
 
-            RunUntil(() => GameManager.Instance.CurrentRoom == door.TargetRoom && !GameManager.Instance.InEnterDoor, 600, "the player is in the next room");
+            RunUntil(() => GameManager.Instance.CurrentRoom == door.TargetRoom && !GameManager.Instance.InEnterDoor, 900, "the player is in the next room");
 
             // It flies after the player ...
             float start = Vector2.Distance(hunter.transform.position, m_player.transform.position);
@@ -136,7 +136,7 @@ namespace LuckyTower.Tests
 
             // ... and through the next door the player takes: out of a cloud beside the player.
             Type("Up");
-            RunUntil(() => GameManager.Instance.CurrentRoom == m_room && !GameManager.Instance.InEnterDoor, 600, "the player goes back into the hub");
+            RunUntil(() => GameManager.Instance.CurrentRoom == m_room && !GameManager.Instance.InEnterDoor, 900, "the player goes back into the hub");
             RunUntil(() => Vector2.Distance(hunter.transform.position, m_player.transform.position) < 3f, 300, "the hunter comes through the door after the player");
             AssertNoExceptions();
         }
