@@ -30,6 +30,7 @@ namespace LuckyTower.Play
                     // anti potion that ends every status, a transformation too.
                     PotionPrefab<TransformationPotion>("TransformationPotion", Status.Transform), PotionPrefab<AntiPotion>("AntiPotion", Status.Anti),
                 };
+                items.AddRange(SpecialItemPrefabs());   // Prefabs.SpecialItems.cs
                 for (int i = 0; i < items.Count; i++) items[i].ItemID = i + 1;   // each prefab its own ID (0 is "no item" to the saves), as the prefabs hold it
                 ItemLibrary library = Kit.Asset<ItemLibrary>("ItemLibrary");
                 Kit.Set(library, "m_items", items);

@@ -35,6 +35,7 @@ namespace LuckyTower.Play
             for (var segment = SegmentManager.TowerSegment.DungeonTwo; segment <= (demo ? SegmentManager.TowerSegment.DungeonTwo : SegmentManager.TowerSegment.DungeonFour); segment++)
             {
                 SegmentConfiguration config = FurtherDungeonConfiguration(segment, hub, evelius);
+                AddSpecialItems(config, evelius, items);   // Prefabs.SpecialItems.cs
                 if (segment == SegmentManager.TowerSegment.DungeonTwo)
                 {
                     Kit.Set(config, "m_uniqueRooms", Weighted(riddleRoom));
