@@ -202,10 +202,12 @@ namespace LuckyTower.Play
             outline.points = new[] { new Vector2(-c_elementWidth / 2f, 0.5f), new Vector2(c_elementWidth / 2f, 0.5f) };
             for (int i = 0; i < 2; i++)
             {
-                Transform t = KitArt.Child(i == 0 ? "SwitchUpper" : "SwitchLower", element.transform, new Vector3(i == 0 ? -2f : 2f, 1f, 0f));
+                // Its pivot in the floor, under what lies on it (LayerManager counts the switches above a thing for its layer).
+                Transform t = KitArt.Child(i == 0 ? "SwitchUpper" : "SwitchLower", element.transform, new Vector3(i == 0 ? -2f : 2f, -0.5f, 0f));
                 var trigger = t.gameObject.AddComponent<BoxCollider2D>();
                 trigger.isTrigger = true;
                 trigger.size = new Vector2(0.5f, 2f);
+                trigger.offset = new Vector2(0f, 1.5f);
                 t.gameObject.AddComponent<LayerSwitch>();
             }
             Transform railing = KitArt.Child("Railing", element.transform, new Vector3(0f, 4f, 0f));

@@ -32,7 +32,7 @@ namespace LuckyTower.Play
         static void AddSpecialItems(SegmentConfiguration config, EveliusSettings evelius, ItemLibrary items)
         {
             List<PickupItem> trapItems = items.ItemList.Where(i => s_trapItemNames.Contains(i.name)).ToList();
-            Kit.Set(config, "m_trapItemProbability", 25);
+            Kit.Set(config, "m_trapItemProbability", 50);
             Kit.Set(config, "m_trapItems", trapItems.Select(i => new WeightedElement<GameObject>(i.gameObject)).ToList());
             Kit.Set(evelius, "m_usefulItems", Weighted(items.ItemList.First(i => i.name == "Shield")));
             Kit.Set(evelius, "m_sillyItems", trapItems.Select(i => new WeightedElement<PickupItem>(i)).ToList());
@@ -42,19 +42,20 @@ namespace LuckyTower.Play
 
         /// <summary>
         /// A trap item: the item with its Animator (the ground, pickup, drop and attack parameters SpecialItem sets, and the
-        /// trap's own), and its SpecialItem T on the child "Special" with its trigger, sound and target mask.
+        /// trap's own), lying from its first landing, and its SpecialItem T on the child "Special" with its trigger, sound and target mask.
         /// </summary>
         static T TrapItem<T>(string name, SoundMaterials material, params string[] parameters) where T : SpecialItem
         {
             PickupItem item = ItemPrefab(name, 1, material);
+            Kit.Set(item, "m_firstTimeGrounded", true);   // laid on a floor, it lies there from its first landing (SpecialItem's ground)
             var controller = new RuntimeAnimatorController { name = name };
             foreach (string trigger in new[] { "ground", "pickup", "drop", "attack" }.Concat(parameters)) controller.AddParameter(trigger, AnimatorControllerParameterType.Trigger);
             controller.AddParameter("groundBool", AnimatorControllerParameterType.Bool);
-            item.GetComponent<Animator>().runtimeAnimatorController = controller;
             T special = Special<T>(item);
+            special.GetComponentInParent<Animator>().runtimeAnimatorController = controller;   // the special's own where it requires one
             var trigger2D = special.gameObject.AddComponent<BoxCollider2D>();
             trigger2D.isTrigger = true;
-            trigger2D.size = new Vector2(0.6f, 0.6f);
+            trigger2D.size = new Vector2(1.2f, 0.6f);   // reaching past its body: what walks up to it steps on it
             trigger2D.offset = new Vector2(0f, 0.3f);
             special.gameObject.AddComponent<AudioSource>();
             special.TargetMask = (1 << Layers.Player) | (1 << CharacterLayers.Enemy);

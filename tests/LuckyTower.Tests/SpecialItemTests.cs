@@ -4,6 +4,7 @@
 using System.Linq;
 using LuckyTower.Evelius;
 using LuckyTower.Items;
+using LuckyTower.LevelLayers;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Play;
 using UnityEngine;
@@ -30,16 +31,19 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
+        /// <summary>
+        /// Dungeon 2's trap items lie on the elements of its rooms; the player walks from the door of the hub's first
+        /// room that holds one onto the nearest, which goes off (snaps, squeaks, slides).
+        /// </summary>
         [Fact]
         public void ATrapItemLaidInDungeonTwoGoesOffWhenThePlayerWalksOntoIt()
         {
             LoadMasterScene();
             ClimbIntoTheNextSegment();
-            SpecialItem trapItem = Object.FindObjectsOfType<SpecialItem>(true)
-                .Where(s => s is TrapItemMouseTrap || s is TrapItemRake || s is TrapItemHonk || s is TrapItemBananaPeel || s is TrapItemExplosivePlant)
-                .Where(s => GameManager.Instance.SegmentStartHub.ExitDoors.Any(d => d.TargetRoom.transform == s.ParentItemRoot().parent))
-                .OrderBy(s => s.transform.position.x).First();
-            Room room = EnterRoomBehind(GameManager.Instance.SegmentStartHub.ExitDoors.First(d => d.TargetRoom.transform == trapItem.ParentItemRoot().parent));
+            Door door = GameManager.Instance.SegmentStartHub.ExitDoors.First(d => d.TargetRoom.GetComponentsInChildren<SpecialItem>(true).Any(IsTrapItem));
+            Room room = EnterRoomBehind(door);
+            float entrance = room.LevelElements[0].transform.position.x;
+            SpecialItem trapItem = room.GetComponentsInChildren<SpecialItem>().Where(IsTrapItem).OrderBy(t => Mathf.Abs(t.transform.position.x - entrance)).First();
             string move = StandBefore(room, trapItem.transform.position.x, 2f);
             Animator animator = trapItem.GetComponentInParent<Animator>();
             string goesOff = trapItem is TrapItemHonk ? "squeek" : "trigger";
@@ -50,10 +54,9 @@ namespace LuckyTower.Tests
             input.Release(action);
             AssertNoExceptions();
         }
+
+        static bool IsTrapItem(SpecialItem s) => s is TrapItemMouseTrap || s is TrapItemRake || s is TrapItemHonk || s is TrapItemBananaPeel || s is TrapItemExplosivePlant;
     }
 
-    static class SpecialItemTestExtensions
-    {
-        public static Transform ParentItemRoot(this SpecialItem special) => special.GetComponentInParent<PickupItem>(true).transform;
-    }
 }
+
