@@ -147,5 +147,19 @@ namespace LuckyTower.Tests
             Assert.Contains(Status.Fast, m_player.StatusEffects.CurrentStatus);
             AssertNoExceptions();
         }
+
+        [Fact]
+        public void AShieldInHandTakesTheHitsFromTheFrontUntilItBreaks()
+        {
+            PickupItem shield = PickUp("Shield");
+            ShieldSpecialItem special = shield.GetComponentInChildren<ShieldSpecialItem>();
+            int teeth = m_player.Stats.TeethCount, value = special.Value;
+            Monster(-2.5f);   // behind the player, looking at him
+            Type("MoveLeft");   // the player turns to face it
+            RunUntil(() => special.Value < value, 600, "the monster's hit lands on the shield");
+            Assert.Equal(teeth, m_player.Stats.TeethCount);
+            RunUntil(() => m_player.Stats.CurrentShield == null, 600, "the shield breaks after its last hit");
+            AssertNoExceptions();
+        }
     }
 }
