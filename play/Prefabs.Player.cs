@@ -105,7 +105,7 @@ namespace LuckyTower.Play
                 }
                 Kit.Set(components, "m_receiveGoldParticles", Kit.Prefab("ReceiveGoldParticles").AddComponent<ParticleSystem>());
                 // The teeth the player spits out when hit (without them a hit costs no tooth and never kills).
-                Kit.Set(components, "m_normalTooth", ToothPrefab("Tooth"));
+                Kit.Set(components, "m_normalTooth", ToothItemPrefab().gameObject);   // Prefabs.SpecialItems: knocked out, it can be put back
                 Kit.Set(components, "m_brokenTooth", ToothPrefab("BrokenTooth"));
 
                 SetCharacterSounds(parts, "PlayerMixer", "WanstSounds");
@@ -145,6 +145,7 @@ namespace LuckyTower.Play
             ArmsState(controller, "eat", "Eat", 0.5f, "Eat");
             ArmsState(controller, "drinkPotion", "Drink", 0.5f, "DrinkPotion");
             ArmsState(controller, "loot", "Loot", 0.5f, "Loot");   // the shake: what the hands hold gives up its loot
+            ArmsState(controller, "equipTooth", "ToothEquip", 0.5f, "EquipTooth");   // the held tooth goes into the mouth
             // The coin animation reaches the sack twice: the sack comes into the hand, then goes onto the back (or the
             // coin into it).
             // "UseCoin" is taken as the state starts (a coin goes in only once it is off: CharacterAction.PickupGoldCoin).

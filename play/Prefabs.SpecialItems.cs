@@ -2,7 +2,8 @@
 // room (SegmentConfiguration's m_trapItems, each by its chance, only in Dungeon 2 to 4) — explosive plant, honk horn,
 // mouse trap, rake, banana peel: a SpecialItem on the item's child "Special" with its trigger and target mask (the
 // player and the monsters), the item's Animator with the parameters the trap sets — and the items Evelius gives
-// (EveliusSettings' useful and silly lists: the shield, and the trap items). Blank placeholder art.
+// (EveliusSettings' useful and silly lists: the shield and the tooth, and the trap items); the tooth, which Wanst
+// puts into his mouth. Blank placeholder art.
 using System.Collections.Generic;
 using System.Linq;
 using LuckyTower.CharacterSystem;
@@ -24,7 +25,7 @@ namespace LuckyTower.Play
         {
             return new List<PickupItem>
             {
-                ExplosivePlantPrefab(), HonkHornPrefab(), MouseTrapPrefab(), RakePrefab(), BananaPeelPrefab(),
+                ExplosivePlantPrefab(), HonkHornPrefab(), MouseTrapPrefab(), RakePrefab(), BananaPeelPrefab(), ToothItemPrefab(),
             };
         }
 
@@ -34,8 +35,17 @@ namespace LuckyTower.Play
             List<PickupItem> trapItems = items.ItemList.Where(i => s_trapItemNames.Contains(i.name)).ToList();
             Kit.Set(config, "m_trapItemProbability", 50);
             Kit.Set(config, "m_trapItems", trapItems.Select(i => new WeightedElement<GameObject>(i.gameObject)).ToList());
-            Kit.Set(evelius, "m_usefulItems", Weighted(items.ItemList.First(i => i.name == "Shield")));
+            Kit.Set(evelius, "m_usefulItems", items.ItemList.Where(i => i.name == "Shield" || i.name == "Tooth").Select(i => new WeightedElement<PickupItem>(i)).ToList());
             Kit.Set(evelius, "m_sillyItems", trapItems.Select(i => new WeightedElement<PickupItem>(i)).ToList());
+        }
+
+        /// <summary>A tooth (Tooth: a normal one of one hit): used in Wanst's hand, it goes into his mouth (ToothSpecialItem).</summary>
+        static PickupItem ToothItemPrefab()
+        {
+            PickupItem item = ItemPrefab("Tooth", 1, SoundMaterials.METAL_SOLID_SMALL);
+            item.gameObject.AddComponent<Tooth>().WanstTooth = new WanstTooth(WanstTooth.ToothColor.Normal, 1);
+            Special<ToothSpecialItem>(item);
+            return item;
         }
 
         #region Trap items

@@ -161,5 +161,17 @@ namespace LuckyTower.Tests
             RunUntil(() => m_player.Stats.CurrentShield == null, 600, "the shield breaks after its last hit");
             AssertNoExceptions();
         }
+
+        [Fact]
+        public void UsingAToothInHandPutsItIntoWanstsMouth()
+        {
+            int teeth = m_player.Stats.TeethCount;
+            PickupItem tooth = PickUp("Tooth");
+            Type("Use");
+            RunUntil(() => tooth == null, 120, "the tooth goes into the mouth");
+            Assert.Equal(teeth, m_player.Stats.TeethCount);   // the mouth was full: one of its teeth fell out
+            Assert.Equal(WeaponType.None, m_player.Stats.CurrentWeaponType);
+            AssertNoExceptions();
+        }
     }
 }

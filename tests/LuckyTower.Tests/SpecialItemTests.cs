@@ -27,7 +27,7 @@ namespace LuckyTower.Tests
             RunUntil(() => evelius.GetComponentInChildren<PickupItem>(true) != null, 600, "Evelius holds out an item");
             input.Release(action);
             PickupItem gift = evelius.GetComponentInChildren<PickupItem>(true);
-            Assert.Contains(gift.ItemName, new[] { "Shield", "ExplosivePlant", "HonkHorn", "MouseTrap", "Rake", "BananaPeel" });
+            Assert.Contains(gift.ItemName, new[] { "Shield", "Tooth", "ExplosivePlant", "HonkHorn", "MouseTrap", "Rake", "BananaPeel" });
             AssertNoExceptions();
         }
 

@@ -305,6 +305,9 @@ namespace LuckyTower
             else held.GetComponentInChildren<DropItem>()?.DropLoot();
         }
 
+        /// <summary>The moment of the tooth animation (CharacterAction.EquipToothAnimation) at which the held tooth goes into the mouth.</summary>
+        public void EquipTooth() => m_character?.Actions.EquipTooth();
+
         /// <summary>The moment of the transform animation at which the character becomes its transform target (CharacterAction.Transform chose it).</summary>
         public void TransformAction() => m_character?.Actions.TransformAction();
 
