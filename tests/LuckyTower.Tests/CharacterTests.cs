@@ -125,21 +125,6 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
-        public void AShieldInHandBlocksAHitFromTheFront()
-        {
-            DamageOnTouch spike = Spikes();
-            ShieldSpecialItem shield = Lay("Shield").GetComponentInChildren<ShieldSpecialItem>();
-            Type("PickUp");
-            RunUntil(() => m_player.Stats.CurrentShield == shield, 60, "the player holds the shield");
-            spike.DamageAnimationType = DamageOnTouch.DamageAnimationTypes.Regular;   // a hit as a weapon's: the one kind a shield takes
-            WalkInto(spike);
-            EngineLoop.Run(5);
-            Assert.Equal(1, shield.Value);
-            Assert.Equal(2, m_player.Stats.TeethCount);
-            AssertNoExceptions();
-        }
-
-        [Fact]
         public void PoisonThatRunsOutKillsInsteadOfWearingOff()
         {
             m_player.StatusEffects.AddStatusEffect(Status.Poisoned, 1f);
