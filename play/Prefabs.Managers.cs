@@ -48,7 +48,6 @@ namespace LuckyTower.Play
                 Kit.Set(manager, "m_uiManager", UIManagerPrefab());
                 Kit.Set(manager, "m_lootLog", LootLogPrefab());
                 Kit.Set(manager, "m_hintManager", HintManagerPrefab());
-                Kit.Set(manager, "m_headManager", Kit.Prefab("VonWanstHeadManager").AddComponent<RoomGeneration.VonWanstHeadManager>());
                 // The FX manager with its item impact FX (eating, hits; no particle art here) and three short puffs for
                 // items landing on a floor (an item plays its drop sound when one of them is free).
                 GameObject fx = Kit.Prefab("FXManager");
@@ -67,7 +66,8 @@ namespace LuckyTower.Play
                 Kit.Set(manager, "m_fxManager", fx.AddComponent<FXManager>());
 
                 Kit.Set(manager, "m_itemLibrary", setup.ItemLibrary ?? ItemLibraryAsset());   // Prefabs.Items.cs
-                Kit.Set(manager, "m_videoLibrary", Kit.Asset<VideoLibrary>("VideoLibrary"));
+                Kit.Set(manager, "m_headManager", HeadManagerPrefab((ItemLibrary)Kit.Get(manager, "m_itemLibrary")));   // Prefabs.HeadRooms.cs
+                Kit.Set(manager, "m_videoLibrary", VideoLibraryAsset());   // Prefabs.PowderKeg.cs
                 Kit.Set(manager, "m_renderLayerLibrary", Kit.Asset<RenderLayerLibrary>("RenderLayerLibrary"));
                 LocaDatabase loca = Kit.Asset<LocaDatabase>("LocaDatabase");
                 Kit.Set(loca, "m_fallBackAudios", new[] { KitSound.Silent });
@@ -121,6 +121,7 @@ namespace LuckyTower.Play
             cameraObject.AddComponent<CinemachineBrain>();
             KitArt.SpriteChild("Background", cameraObject.transform, Vector2.one);
             KitArt.SpriteChild("Vignette", cameraObject.transform, Vector2.one);
+            CameraVideoAndView(cameraObject);   // Prefabs.PowderKeg.cs
             cameraObject.SetActive(true);
             return camera;
         }
@@ -136,7 +137,9 @@ namespace LuckyTower.Play
             root.AddComponent<CinemachineConfiner>();
             root.AddComponent<CinemachineStoryboard>();
             root.AddComponent<Cinemachine.PostFX.CinemachineVolumeSettings>();
-            return root.AddComponent<CameraManager>();
+            CameraManager cameraManager = root.AddComponent<CameraManager>();
+            VignetteOccluders(cameraManager);   // Prefabs.Fog.cs
+            return cameraManager;
         }
 
         static AudioManager AudioManagerPrefab()
@@ -268,6 +271,7 @@ namespace LuckyTower.Play
             DataLibrary library = Kit.Asset<DataLibrary>("DataLibrary");
             Kit.Set(library, "m_spawnFX", Kit.Prefab("SpawnFX").AddComponent<ParticleSystem>());
             Kit.Set(library, "m_priceTag", PriceTagPrefab());
+            Kit.Set(library, "m_wobbleFXMask", WobbleMaskPrefab());   // Prefabs.HeadRooms.cs
             KitSound.FillClipLists(library);
             return library;
         }

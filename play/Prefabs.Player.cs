@@ -50,6 +50,7 @@ namespace LuckyTower.Play
                 InteractionWindow window = KitArt.Child("InteractionWindow", root.transform, new Vector3(0f, 2.5f, 0f)).gameObject.AddComponent<InteractionWindow>();
 
                 CharacterShadowAndTrek(parts);
+                PlayerFogOccluders(root, animatorObject);   // Prefabs.Fog.cs
 
                 // The range in which enemies are noticed.
                 GameObject detectionObject = KitArt.Child("EnemyDetectionRange", root.transform, new Vector3(0f, 0.8f, 0f)).gameObject;
@@ -75,6 +76,8 @@ namespace LuckyTower.Play
 
                 CharacterSpeech(parts);
                 InteractionWindowContent(window, parts.SpeechObject.transform);   // Prefabs.Ui.cs
+                // The hair (the barber's and the mirror's cuts show a style from the Hair category).
+                Kit.Set(parts.Animator, "m_hairSpriteResolver", KitArt.Child("Hair", animatorObject.transform, new Vector3(0f, 1.7f, 0f)).gameObject.AddComponent<UnityEngine.U2D.Animation.SpriteResolver>());
 
                 CharacterComponents components = SetCharacterComponents(parts);
                 Kit.Set(components, "m_detectionRange", detection);
@@ -105,7 +108,7 @@ namespace LuckyTower.Play
                 }
                 Kit.Set(components, "m_receiveGoldParticles", Kit.Prefab("ReceiveGoldParticles").AddComponent<ParticleSystem>());
                 // The teeth the player spits out when hit (without them a hit costs no tooth and never kills).
-                Kit.Set(components, "m_normalTooth", ToothPrefab("Tooth"));
+                Kit.Set(components, "m_normalTooth", ToothItemPrefab().gameObject);   // Prefabs.SpecialItems: knocked out, it can be put back
                 Kit.Set(components, "m_brokenTooth", ToothPrefab("BrokenTooth"));
 
                 SetCharacterSounds(parts, "PlayerMixer", "WanstSounds");
@@ -145,6 +148,7 @@ namespace LuckyTower.Play
             ArmsState(controller, "eat", "Eat", 0.5f, "Eat");
             ArmsState(controller, "drinkPotion", "Drink", 0.5f, "DrinkPotion");
             ArmsState(controller, "loot", "Loot", 0.5f, "Loot");   // the shake: what the hands hold gives up its loot
+            ArmsState(controller, "equipTooth", "ToothEquip", 0.5f, "EquipTooth");   // the held tooth goes into the mouth
             // The coin animation reaches the sack twice: the sack comes into the hand, then goes onto the back (or the
             // coin into it).
             // "UseCoin" is taken as the state starts (a coin goes in only once it is off: CharacterAction.PickupGoldCoin).
@@ -244,6 +248,9 @@ namespace LuckyTower.Play
             // Talk: next to a villager (a DialogueTrigger on the NPCs layer) starts its dialogue; with companions near, talks to them.
             pattern.CanTalk = true;
             pattern.TalkProperties = new CommandProperties { TimeHoldToActivate = -1f };
+            // The standard key sets that LoadInput falls back to while no input file is saved (going into a head and out).
+            pattern.StandardKeyboardPreset = new InputPreset(pattern) { name = "StandardKeyboardPreset", IsKeyboard = true };
+            pattern.StandardControllerPreset = new InputPreset(pattern) { name = "StandardControllerPreset" };
             return pattern;
         }
     }

@@ -35,6 +35,7 @@ namespace LuckyTower.Play
             for (var segment = SegmentManager.TowerSegment.DungeonTwo; segment <= (demo ? SegmentManager.TowerSegment.DungeonTwo : SegmentManager.TowerSegment.DungeonFour); segment++)
             {
                 SegmentConfiguration config = FurtherDungeonConfiguration(segment, hub, evelius);
+                AddSpecialItems(config, evelius, items);   // Prefabs.SpecialItems.cs
                 if (segment == SegmentManager.TowerSegment.DungeonTwo)
                 {
                     Kit.Set(config, "m_uniqueRooms", Weighted(riddleRoom));
@@ -83,6 +84,7 @@ namespace LuckyTower.Play
             Kit.Set(config, "m_eveliusSettings", evelius);
             Kit.Set(config, "m_eveliusStairs", EveliusStairs(evelius));   // Prefabs.Evelius.cs
             AddChestsAndAutomats(config);   // Prefabs.Chests.cs
+            AddCompanionRooms(config);   // Prefabs.Companions.cs
 
             LevelElement ledge = Element("Ledge", false);
             Kit.Set(ledge, "m_difficulty", 1);
@@ -105,8 +107,15 @@ namespace LuckyTower.Play
             });
             Kit.Set(config, "m_bigStairs", stairs);
             AddLightsOutTrap(config);   // Prefabs.LightsOut.cs
+            AddHammerGuyWalls(segment, config);   // Prefabs.HammerGuy.cs
+            AddPowderKeg(segment, config);   // Prefabs.PowderKeg.cs
+            AddBridges(config);   // Prefabs.Bridges.cs
+            AddHazards(config);   // Prefabs.Hazards.cs
+            AddStompers(config);   // Prefabs.Stompers.cs
+            AddParkourGap(config);   // Prefabs.Parkour.cs
             if (segment == SegmentManager.TowerSegment.DungeonThree) AddUniqueRooms(config);   // Prefabs.Unique.cs
             if (segment != SegmentManager.TowerSegment.DungeonTwo) AddDecorations(config);   // Prefabs.Decorations.cs
+            if (segment != SegmentManager.TowerSegment.DungeonTwo) AddEnemies(config);   // Prefabs.Enemies.cs
             return config;
         }
 
@@ -158,6 +167,7 @@ namespace LuckyTower.Play
             Kit.Set(element, "m_outPoint", new Vector2(1.5f * c_elementWidth, 0f));
             element.transform.Find("Floor").GetComponent<BoxCollider2D>().size = new Vector2(3f * c_elementWidth, 1f);
             for (int i = 0; i < 3; i++) DoorObject("Door" + (i + 1), element.transform, new Vector3((i - 1) * c_elementWidth, 0f, 0f));
+            HubRoomChecks(element.transform);   // Prefabs.Companions.cs
             return element;
         }
 
@@ -201,10 +211,12 @@ namespace LuckyTower.Play
             outline.points = new[] { new Vector2(-c_elementWidth / 2f, 0.5f), new Vector2(c_elementWidth / 2f, 0.5f) };
             for (int i = 0; i < 2; i++)
             {
-                Transform t = KitArt.Child(i == 0 ? "SwitchUpper" : "SwitchLower", element.transform, new Vector3(i == 0 ? -2f : 2f, 1f, 0f));
+                // Its pivot in the floor, under what lies on it (LayerManager counts the switches above a thing for its layer).
+                Transform t = KitArt.Child(i == 0 ? "SwitchUpper" : "SwitchLower", element.transform, new Vector3(i == 0 ? -2f : 2f, -0.5f, 0f));
                 var trigger = t.gameObject.AddComponent<BoxCollider2D>();
                 trigger.isTrigger = true;
                 trigger.size = new Vector2(0.5f, 2f);
+                trigger.offset = new Vector2(0f, 1.5f);
                 t.gameObject.AddComponent<LayerSwitch>();
             }
             Transform railing = KitArt.Child("Railing", element.transform, new Vector3(0f, 4f, 0f));

@@ -45,7 +45,7 @@ namespace LuckyTower.Play
                 GameObject generatorObject = Kit.Prefab("RoomGenerator");
                 RoomGenerator generator = generatorObject.AddComponent<RoomGenerator>();
                 Kit.Set(generator, "m_roomPrefab", RoomTemplate("Room", false));
-                Kit.Set(generator, "m_companionSettings", CompanionSettingsAsset());
+                Kit.Set(generator, "m_companionSettings", CompanionSettingsAsset(items));
                 Kit.Set(generator, "m_segFourCeiling", CeilingPiece("SegFourCeiling", new Vector2(8f, 1f)));
                 Kit.Set(generator, "m_segFourLine", CeilingPiece("SegFourLine", new Vector2(1f, 0.1f)));
 
@@ -115,11 +115,14 @@ namespace LuckyTower.Play
         }
 
         /// <summary>A Room template: trigger bounds, composite collider, element parent, four black borders, depth shapes.</summary>
-        static Room RoomTemplate(string name, bool startRoom)
+        static Room RoomTemplate(string name, bool startRoom) => RoomTemplate<Room>(name, startRoom);
+
+        /// <summary>A room template whose room is of the given kind (a head room, Prefabs.HeadRooms.cs).</summary>
+        static T RoomTemplate<T>(string name, bool startRoom) where T : Room
         {
             GameObject root = Kit.Prefab(name);
             root.layer = Layers.Room;
-            Room room = root.AddComponent<Room>();
+            T room = root.AddComponent<T>();
             var bounds = root.AddComponent<BoxCollider2D>();
             bounds.isTrigger = true;
             bounds.size = new Vector2(20f, c_roomHeight);
@@ -153,8 +156,6 @@ namespace LuckyTower.Play
             Kit.Set(room, "m_borders", borders);
             Kit.Set(room, "m_depthBgShape", depthBg);
             Kit.Set(room, "m_depthFgShape", depthFg);
-            Kit.Set(room, "m_enableFog", false);
-            Kit.Set(room, "m_enablePlayerViewFog", false);
             return room;
         }
 

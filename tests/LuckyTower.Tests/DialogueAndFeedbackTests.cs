@@ -57,13 +57,16 @@ namespace LuckyTower.Tests
             Assert.False(Appears(hint));
             Assert.DoesNotContain("MoveHint", File.ReadAllText(FilePaths.IngameClues));
 
-            // The next run (HintManager's Awake and Start: a fresh collection, the hints left in ingameClues) does not show it again.
-            int shown = Object.FindObjectsOfType<MoveHint>().Length;
-            HintManager.Instance.Collection.ResetHints();
-            HintManager.Instance.InitializeHints();
-            EngineLoop.Run(5);
+            // The next run (the cheat console's restart: HintManager's Awake and Start, the hints left in ingameClues) does not show it again.
+            GameManager run = GameManager.Instance;
+            Type("key Return C");
+            Type("type restart");
+            Type("Submit");
+            RunUntil(() => GameManager.Instance != run && GameManager.Instance.Initialized && Player.CurrentPlayer != null && Player.CurrentPlayer.Stats.InputAllowed, 300, "the next run starts");
+            EngineLoop.Run(10);
+            Assert.Empty(Object.FindObjectsOfType<MoveHint>());
             Assert.Null(HintManager.Instance.CurrentHint);
-            Assert.Equal(shown, Object.FindObjectsOfType<MoveHint>().Length);
+            Assert.NotEmpty(Object.FindObjectsOfType<JumpHint>());   // the hint it held back is spawned from the start now
             AssertNoExceptions();
         }
 
@@ -107,18 +110,38 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
+        [Fact]
+        public void TheAlcoveHintInTheHubsHideoutShowsAsThePlayerWalksUpToItAndIsDoneOnceHeHides()
+        {
+            Player player = EnterTower();
+            Type("hold MoveRight 10");
+            EnterAlcoveHint alcove = GameManager.Instance.SegmentStartHub.GetComponentInChildren<EnterAlcoveHint>();
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            input.Hold(RewiredConsts.InputActions.MoveRight);
+            RunUntil(() => HintManager.Instance.CurrentHint == alcove, 300, "walking up to the hideout brings up the alcove hint");
+            RunUntil(() => player.transform.position.x >= alcove.transform.position.x - 0.1f, 300, "the player walks to the hideout");
+            input.Release(RewiredConsts.InputActions.MoveRight);
+            RunUntil(() => Appears(alcove), 180, "the alcove hint fades in");
+
+            Type("Up");
+            Assert.True(player.Stats.HiddenInHideout);
+            Assert.NotSame(alcove, HintManager.Instance.CurrentHint);
+            Assert.DoesNotContain("EnterAlcoveHint", File.ReadAllText(FilePaths.IngameClues));
+            AssertNoExceptions();
+        }
+
         /// <summary>The player at the door, Up, until he stands in the room behind it.</summary>
         void GoThrough(Door door)
         {
             m_player.transform.position = new Vector3(door.transform.position.x, door.transform.position.y + 0.1f, m_player.transform.position.z);
             RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player stands at the door");
             Type("Up");
-            RunUntil(() => GameManager.Instance.CurrentRoom == door.TargetRoom && !GameManager.Instance.InEnterDoor && m_player.Stats.InputAllowed, 600, "the player enters " + door.TargetRoom.name);
+            RunUntil(() => GameManager.Instance.CurrentRoom == door.TargetRoom && !GameManager.Instance.InEnterDoor && m_player.Stats.InputAllowed, 900, "the player enters " + door.TargetRoom.name);
             EngineLoop.Run(10);
         }
 
         [Fact]
-        public void TheDropHintShowsWhileThePlayerHoldsAnItemAndOnceDoneBringsTheHintItHeldBack()
+        public void TheDropHintShowsWhileThePlayerHoldsAnItemAndOnceDoneTheSwapHintFreezesTheGameWithTwoItemsUntilHeSwaps()
         {
             Player player = EnterTower();
             Type("hold MoveRight 10");
@@ -138,7 +161,30 @@ namespace LuckyTower.Tests
             EngineLoop.Run(5);
             Assert.IsType<GrabHint>(HintManager.Instance.CurrentHint);   // the stick lies at his feet, not yet grabbed under the grab hint
             Assert.DoesNotContain("DropHint", File.ReadAllText(FilePaths.IngameClues));
-            Assert.Single(Object.FindObjectsOfType<SwapHint>());
+            SwapHint swap = Assert.Single(Object.FindObjectsOfType<SwapHint>());
+
+            // The swap hint it held back shows once he holds two items (the stick goes to the back hand), until he swaps.
+            EngineLoop.Run(30);   // the drop's end
+            Type("PickUp");
+            RunUntil(() => player.Stats.CurrentWeapon == stick.ItemWeapon, 60, "the player picks the stick up again");
+            PickupItem bone = Object.Instantiate(GameManager.Instance.ItemLibrary.GetItem("Bone"), player.transform.position + new Vector3(0.3f * Mathf.Sign(player.transform.localScale.x), 0.1f, 0f), Quaternion.identity, GameManager.Instance.CurrentRoom.transform);
+            EngineLoop.Run(20);
+            Type("PickUp");
+            RunUntil(() => HintManager.Instance.CurrentHint == swap, 60, "holding two items brings up the swap hint");
+            Assert.Same(stick, player.Stats.ItemInSecondHand);
+            RunUntil(() => Appears(swap), 180, "the swap hint fades in");
+
+            // It freezes the game under the vignette (the circle around him) until he swaps; then time runs again.
+            var circle = (UberFogOccluder)Kit.Get(CameraManager.Instance, "m_vignetteOccluder_Cirlce");
+            EngineLoop.Run(30);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.True(circle.gameObject.activeInHierarchy);
+            Type("Swap");
+            RunUntil(() => player.Stats.CurrentWeapon == stick.ItemWeapon, 60, "the stick back in front");
+            Assert.NotSame(swap, HintManager.Instance.CurrentHint);
+            Assert.Equal(1f, Time.timeScale);
+            RunUntil(() => !circle.gameObject.activeInHierarchy, 120, "the vignette goes");
+            Assert.DoesNotContain("SwapHint", File.ReadAllText(FilePaths.IngameClues));
             AssertNoExceptions();
         }
 

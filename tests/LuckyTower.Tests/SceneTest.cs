@@ -173,7 +173,7 @@ namespace LuckyTower.Tests
             RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player stands at the door");
             EngineLoop.Run(10);
             Type("Up");
-            RunUntil(() => GameManager.Instance.CurrentRoom == room && !GameManager.Instance.InEnterDoor && m_player.Stats.InputAllowed, 600, "the player enters " + room.name);
+            RunUntil(() => GameManager.Instance.CurrentRoom == room && !GameManager.Instance.InEnterDoor && m_player.Stats.InputAllowed, 900, "the player enters " + room.name);
             EngineLoop.Run(10);
             return room;
         }
@@ -228,6 +228,21 @@ namespace LuckyTower.Tests
             RunUntil(() => GameManager.Instance.CurrentRoom == segments[next].StartRoom && !GameManager.Instance.InEnterDoor, 600, "the player falls into the next segment");
             LetThePlayerLand(120);
             return segments[next].StartRoom;
+        }
+
+        /// <summary>Up the tower from hub to hub until the hub holds a T (one that passes which, if given) or a hub's door leads to a room that does, and through that door.</summary>
+        protected Room EnterRoomWith<T>(System.Func<T, bool> which = null) where T : Component
+        {
+            which ??= t => true;
+            for (int floors = 0; ; floors++)
+            {
+                if (GameManager.Instance.CurrentRoom.GetComponentsInChildren<T>().Any(which)) return GameManager.Instance.CurrentRoom;
+                Door door = GameManager.Instance.CurrentRoom.ExitDoors.FirstOrDefault(d => d.TargetRoom.GetComponentsInChildren<T>(true).Any(which));
+                if (door != null) return EnterRoomBehind(door);
+                Assert.True(floors < 6, "no hub up to Dungeon 4 leads to a room with a " + typeof(T).Name);
+                if (GameManager.Instance.CurrentRoom.ExitDoors.Any(d => d.TargetRoom.RoomType.HasFlag(RoomType.SegmentEnd))) ClimbIntoTheNextSegment();
+                else EnterRoomBehind(EnterTheFloorsExitRoom().ExitDoors[0]);
+            }
         }
 
         /// <summary>From Dungeon 4's hub into its exit room, which builds the tower's exit, and through its last door into the tower's exit room.</summary>

@@ -1,0 +1,159 @@
+// Companions of the further dungeons as play's tower holds them (CompanionSettings, Prefabs.Companions): a companion
+// that the generator cages in a companion room talks to the player through its CompanionDialogueTrigger, joins him once
+// he has freed it and answered, uses its ability when he asks for it (Alva's potions), and in a hub asks for gold
+// (Grosso, through the hub's HubRoomChecks). The player brings five coins in his sack from the village (the saved game).
+using System.Linq;
+using LuckyTower.CharacterSystem;
+using LuckyTower.Combat;
+using LuckyTower.RoomGeneration;
+using LuckyTower.Traps;
+using UnityEngine;
+using Xunit;
+
+namespace LuckyTower.Tests
+{
+    public class CompanionTests : SceneTest
+    {
+        /// <summary>The player comes into the tower with his gold sack from the village, five coins in it (the saved game's inventory).</summary>
+        const float c_halfRoom = 4f;   // a HubRoomCheck's centre above the floor
+
+        public CompanionTests() : base(prepare: () => new GameData { Inventory = new PlayerInventory { GoldSack = true, Gold = 5 } }.Save())
+        {
+            LoadMasterScene("the player lands");
+            CombatManager.ClearEnemies();
+            CombatManager.RemoveAllCompanions();
+        }
+
+        /// <summary>The player holds the option (FirstOption, SecondOption, ThirdOption) once the window asks it.</summary>
+        void Answer(string option, TalkState state, string what)
+        {
+            InteractionWindow window = m_player.Components.InteractionWindow;
+            RunUntil(() => window.IsOpen && window.IsVisible && window.State == state && !m_player.Components.DialogueManager.InDialogue, 900, what);
+            Type("hold " + option + " 3");
+        }
+
+        /// <summary>Holds MoveRight or MoveLeft until the player stands within 0.3 of x.</summary>
+        void WalkTo(float x)
+        {
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            int action = x > m_player.transform.position.x ? RewiredConsts.InputActions.MoveRight : RewiredConsts.InputActions.MoveLeft;
+            input.Hold(action);
+            RunUntil(() => Mathf.Abs(m_player.transform.position.x - x) < 0.3f, 600, "the player walks to " + x);
+            input.Release(action);
+            EngineLoop.Run(10);
+        }
+
+        /// <summary>The line the companion says next.</summary>
+        void Says(Character companion, string text)
+        {
+            TMPro.TMP_Text line = companion.Components.AudioComponents.TextBox;
+            RunUntil(() => line.gameObject.activeInHierarchy && line.text == text, 900, "the companion says: " + text);
+        }
+
+        /// <summary>
+        /// The companion caged in a companion room: the player goes up the tower to the hub of its room and into it; beside
+        /// the cage it calls him and he promises to free it (FirstOption); he strikes the cage's lever (Attack) and, back
+        /// beside it, takes it along (ThirdOption).
+        /// </summary>
+        NPC Recruit(LocaDatabase.Characters name)
+        {
+            NPC companion = null;
+            while (companion == null)
+            {
+                ClimbIntoTheNextSegment();
+                companion = Object.FindObjectsOfType<NPC>(true).FirstOrDefault(n => n.CharacterName == name);
+            }
+            Assert.True(companion.Stats.Captive);
+            Room room = RoomGenerator.Instance.m_rooms.First(r => r.LevelElements.Any(e => e.GetComponentsInChildren<NPC>(true).Contains(companion)));
+            while (!GameManager.Instance.CurrentRoom.ExitDoors.Any(d => d.TargetRoom == room)) EnterRoomBehind(EnterTheFloorsExitRoom().ExitDoors[0]);
+            EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors.First(d => d.TargetRoom == room));
+
+            Lever lever = room.GetComponentInChildren<CompanionSpawnSpot>().GetComponentInParent<LevelElement>().GetComponentInChildren<Lever>();
+            float side = Mathf.Sign(companion.transform.position.x - lever.transform.position.x);
+            m_player.transform.position = companion.transform.position + new Vector3(-side * 0.9f, 0.1f, 0f);
+            Answer("FirstOption", TalkState.AddParty, "it asks to be freed");
+            TMPro.TMP_Text line = companion.Components.AudioComponents.TextBox;
+            RunUntil(() => line.gameObject.activeInHierarchy, 300, "it answers");
+            RunUntil(() => !line.gameObject.activeInHierarchy && !m_player.Components.DialogueManager.InDialogue, 900, "its answer ends");
+
+            m_player.transform.position = lever.transform.position + new Vector3(-side * 2f, 0.1f, 0f);
+            RunUntil(() => m_player.Utilities.IsGrounded() && !m_player.Components.DialogueManager.InDialogue, 600, "the player stands before the lever");
+            WalkTo(lever.transform.position.x - side * 0.8f);
+            Type("Attack");
+            RunUntil(() => !companion.Stats.Captive, 120, "the lever opens the cage");
+            m_player.transform.position = companion.transform.position + new Vector3(-side * 0.9f, 0.1f, 0f);
+            Answer("ThirdOption", TalkState.YesNo, "it asks to come along");
+            RunUntil(() => companion.Stats.InPlayerGroup && !m_player.Components.DialogueManager.InDialogue, 900, "it joins the player");
+            return companion;
+        }
+
+        /// <summary>
+        /// Alva, caged in a companion room of Dungeon 3, calls the player, asks to be freed and to come along; asked for her
+        /// ability (SecondOption twice) she offers her potions, and ordered (FirstOption: the anti potion, FirstOption: the
+        /// order) she hands one out.
+        /// </summary>
+        [Fact]
+        public void AlvaJoinsThePlayerAndHandsOutAPotion()
+        {
+            NPC alva = Recruit(LocaDatabase.Characters.Alva);
+
+            Answer("SecondOption", TalkState.TalkPrompt, "the talk prompt opens beside her");
+            Answer("SecondOption", TalkState.Potion, "her menu offers potions");
+            Answer("FirstOption", TalkState.Potion, "she shows her potions");
+            Says(alva, "And what do I get for it?");
+            Answer("FirstOption", TalkState.Dialogue, "she wants more than a please");
+            Says(alva, "Fine. Here. Don't drink it all at once.");
+            RunUntil(() => alva.Stats.HasWeapon && alva.Stats.CurrentWeapon.name.StartsWith("AntiPotion"), 300, "she holds out the anti potion");
+            Assert.Equal(1, alva.Stats.Loyality);   // 4, one less for the order, two for the potion
+            AssertNoExceptions();
+        }
+
+        /// <summary>
+        /// Grosso, caged in Dungeon 2, joins the player and follows him (SecondOption, FirstOption) up to the next generated
+        /// hub. Walking up to its doors (down its stairs to their layer) the player passes its HubRoomChecks: at the first
+        /// Grosso offers to go in first (declined: FirstOption), at the second he asks for the gold in the player's sack,
+        /// and the player throws him coins from it (ThirdOption).
+        /// </summary>
+        [Fact]
+        public void GrossoAsksForGoldAndIsPaid()
+        {
+            NPC grosso = Recruit(LocaDatabase.Characters.Grosso);
+            Answer("SecondOption", TalkState.TalkPrompt, "the talk prompt opens beside him");
+            Answer("FirstOption", TalkState.Interact, "his menu opens");
+            RunUntil(() => grosso.Stats.Following && !m_player.Components.DialogueManager.InDialogue, 900, "he follows");
+
+            EnterRoomBehind(GameManager.Instance.CurrentRoom.EntranceDoor);
+            // Up to the next generated hub (a segment's first hub has none of the HubRoomChecks at its doors).
+            do
+            {
+                if (GameManager.Instance.CurrentRoom.ExitDoors.Any(d => d.TargetRoom.RoomType.HasFlag(RoomType.SegmentEnd))) ClimbIntoTheNextSegment();
+                else EnterRoomBehind(EnterTheFloorsExitRoom().ExitDoors[0]);
+            }
+            while (GameManager.Instance.CurrentRoom.GetComponentInChildren<HubRoomCheck>() == null);
+            Room hub = GameManager.Instance.CurrentRoom;
+            HubRoomCheck[] checks = hub.GetComponentsInChildren<HubRoomCheck>().OrderBy(c => Mathf.Abs(c.transform.position.x - hub.EntranceDoor.transform.position.x)).ToArray();
+            float towardsDoors = Mathf.Sign(checks[0].transform.position.x - m_player.transform.position.x);
+            // Down the hub's stairs to the doors' depth layer: past the lower switch of each.
+            foreach (LevelElement stairs in hub.LevelElements.Where(e => e.ElementType.HasFlag(LevelElementType.BigStairs)))
+            {
+                LevelLayers.LayerSwitch[] switches = stairs.GetComponentsInChildren<LevelLayers.LayerSwitch>().OrderBy(l => l.OnLayer).ToArray();
+                m_player.transform.position = new Vector3(switches[0].transform.position.x - towardsDoors * 1f, stairs.transform.position.y + 0.1f, m_player.transform.position.z);
+                RunUntil(() => m_player.Utilities.IsGrounded(), 120, "the player stands at the stairs");
+                WalkTo(switches[1].transform.position.x + towardsDoors * 1f);
+            }
+            m_player.transform.position = new Vector3(checks[0].transform.position.x - towardsDoors * 2f, checks[0].transform.position.y - c_halfRoom + 0.1f, m_player.transform.position.z);
+            RunUntil(() => m_player.Utilities.IsGrounded(), 120, "the player stands before the doors");
+            WalkTo(checks[0].transform.position.x);
+            Says(grosso, "I could go in first, if you like.");
+            Answer("FirstOption", TalkState.YesNoShrug, "he offers to go in first");
+            RunUntil(() => !m_player.Components.DialogueManager.InDialogue && m_player.Components.DialogueManager.CurrentDialogue == DialogueManager.DialogueTypes.None, 900, "the player declines");
+            WalkTo(checks[1].transform.position.x);
+            int gold = m_player.Stats.CurrentGoldSack.CurrentGold;
+            Says(grosso, "That sack of yours jingles. Time I got paid.");
+            Answer("ThirdOption", TalkState.YesNoShrug, "he asks for gold");
+            RunUntil(() => m_player.Stats.CurrentGoldSack.CurrentGold < gold, 600, "the player throws him coins from his sack");
+            Assert.True(grosso.Stats.TakeGold);   // he catches what comes flying
+            AssertNoExceptions();
+        }
+    }
+}
