@@ -52,7 +52,7 @@ namespace LuckyTower.Play
         }
 
         /// <summary>
-        /// A dungeon of two floors (Dungeon 4: one, ending in the door to the tower's exit) whose rooms are made of ledges, gaps and stairs (difficulty 1 each, 4 per room). The
+        /// A dungeon of three floors (Dungeon 4: one; 8 in all, SegmentManager's default total; ending in the door to the tower's exit) whose rooms are made of ledges, gaps and stairs (difficulty 1 each, 4 per room). The
         /// second floor's hub is generated (RoomGenerator, RoomType.HUB): its three doors, the stairs down and, before
         /// them, Evelius's stairs, the vending machines (Prefabs.Chests) and the gate; the locked chest and its key.
         /// Dungeon 3's and 4's rooms are decorated with trap inlets and wall monsters (Prefabs.Decorations).
@@ -61,7 +61,7 @@ namespace LuckyTower.Play
         {
             SegmentConfiguration config = Kit.Asset<SegmentConfiguration>(segment.ToString());
             Kit.Set(config, "m_segment", segment);
-            Kit.Set(config, "m_floorCount", segment == SegmentManager.TowerSegment.DungeonFour ? 1 : 2);
+            Kit.Set(config, "m_floorCount", segment == SegmentManager.TowerSegment.DungeonFour ? 1 : 3);
             Kit.Set(config, "m_minLevelElements", 6);   // the generated hub's doors come at the sixth element at the latest
             Kit.Set(config, "m_baseDifficuty", 4);
             Kit.Set(config, "m_difficultyIncrement", 0);

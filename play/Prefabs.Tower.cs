@@ -60,7 +60,7 @@ namespace LuckyTower.Play
                 Kit.Set(manager, "m_exitRooms", Weighted(TowerExitRoom()));
                 Kit.Set(manager, "m_balconyPrefab", BalconyPrefab());   // Prefabs.Balcony.cs
                 Kit.Set(manager, "m_labTransitionRooms", Weighted(LairTransitionRoom()));
-                Kit.Set(manager, "m_totalFloorCount", demo ? 3 : 6);   // Dungeon 1 one floor, Dungeon 2 and 3 two, Dungeon 4 one
+                Kit.Set(manager, "m_totalFloorCount", demo ? 4 : 8);   // Dungeon 1 one floor, Dungeon 2 and 3 three, Dungeon 4 one
                 Kit.Set(manager, "m_useSeed", true);
                 Kit.Set(manager, "m_seed", seed);
                 return manager;
