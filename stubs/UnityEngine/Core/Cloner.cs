@@ -42,6 +42,7 @@ namespace UnityEngine
                 if (rotation.HasValue) ct.m_localRotation = CoreMath.Normalize(rotation.Value);
                 foreach (var pair in new List<KeyValuePair<object, object>>(map))
                     if (pair.Key is Component sc && !(sc is Transform)) CopyFields(sc, (Component)pair.Value, map);
+                Engine.s_liveVersion++;
                 if (parent != null)
                 {
                     if (Engine.s_assetScope == 0 && Engine.IsAssetGO(parent.m_gameObject)) Debug.LogError("Cannot instantiate under a Prefab Asset parent.");
@@ -65,7 +66,7 @@ namespace UnityEngine
             go.hideFlags = src.hideFlags;
             Transform t = go.m_transform, s = src.m_transform;
             t.m_localPosition = s.m_localPosition; t.m_localRotation = s.m_localRotation; t.m_localScale = s.m_localScale;
-            if (parent != null) { t.m_parent = parent; parent.m_children.Add(t); }
+            if (parent != null) { t.m_parent = parent; parent.m_children.Add(t); Engine.s_hierarchyVersion++; }
             CopyFields(s, t, map, true);
             foreach (Component c in src.m_components)
             {

@@ -101,7 +101,17 @@ namespace UnityEngine
         #endregion
 
         #region Liveness
-        internal static GameObject RootOf(GameObject go) { Transform t = go.m_transform; while (t.m_parent != null) t = t.m_parent; return t.m_gameObject; }
+        /// <summary>Bumped by every change of a transform's parent: the roots that RootOf remembers are looked up again.</summary>
+        internal static int s_hierarchyVersion;
+        /// <summary>Bumped by whatever may make an object live or not (activation, enabling, destroying, cloning, a collider or body made).</summary>
+        internal static int s_liveVersion;
+        internal static GameObject RootOf(GameObject go)
+        {
+            if (go.m_rootAt == s_hierarchyVersion && go.m_root != null) return go.m_root;
+            Transform t = go.m_transform; while (t.m_parent != null) t = t.m_parent;
+            go.m_rootAt = s_hierarchyVersion;
+            return go.m_root = t.m_gameObject;
+        }
         internal static bool IsAssetGO(GameObject go) { return RootOf(go).m_isAsset; }
         internal static bool IsAssetObject(Object o)
         {
@@ -136,6 +146,7 @@ namespace UnityEngine
         /// <summary>Brings the messages of the object and its children up to date with its active/enabled state.</summary>
         internal static void Refresh(GameObject go)
         {
+            s_liveVersion++;
             if (go == null || go.m_destroyed) return;
             if (s_suspend > 0) { if (!s_pendingActivation.Contains(go)) s_pendingActivation.Add(go); return; }
             bool assetRoot = IsAssetGO(go);
@@ -146,6 +157,7 @@ namespace UnityEngine
 
         internal static void RefreshComponent(Component c)
         {
+            s_liveVersion++;
             if (c.m_destroyed || c.m_gameObject == null) return;
             if (s_suspend > 0) { Refresh(c.m_gameObject); return; }
             GameObject go = c.m_gameObject;
@@ -269,6 +281,7 @@ namespace UnityEngine
 
         internal static void DestroyNow(Object obj)
         {
+            s_liveVersion++;
             if (!Object.IsAlive(obj)) return;
             switch (obj)
             {
@@ -331,7 +344,7 @@ namespace UnityEngine
             Subtree(go, late);
             foreach (GameObject g in late) if (!all.Contains(g)) { all.Add(g); foreach (Component c in g.m_components.ToArray()) c.m_destroying = true; }
             Transform parent = go.m_transform.m_parent;
-            if (parent != null) { parent.m_children.Remove(go.m_transform); go.m_transform.m_parent = null; }
+            if (parent != null) { parent.m_children.Remove(go.m_transform); go.m_transform.m_parent = null; s_hierarchyVersion++; }
             foreach (GameObject g in all)
             {
                 foreach (Component c in g.m_components.ToArray()) Finish(c);

@@ -9,6 +9,7 @@ namespace UnityEngine
     {
         internal readonly List<Component> m_components = new List<Component>();
         internal Transform m_transform;
+        internal GameObject m_root; internal int m_rootAt = -1;   // Engine.RootOf's last answer and the hierarchy version it holds for
         internal bool m_activeSelf = true;
         internal bool m_destroying;
         internal int m_sceneHandle;

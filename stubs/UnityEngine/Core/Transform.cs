@@ -126,6 +126,7 @@ namespace UnityEngine
             int sceneHandle = Engine.RootOf(m_gameObject).m_sceneHandle;
             if (m_parent != null) m_parent.m_children.Remove(this);
             m_parent = parent;
+            Engine.s_hierarchyVersion++;
             if (parent != null) parent.m_children.Add(this);
             else m_gameObject.m_sceneHandle = sceneHandle;
             if (worldPositionStays)
@@ -159,6 +160,7 @@ namespace UnityEngine
         {
             t.m_localPosition = m_localPosition; t.m_localRotation = m_localRotation; t.m_localScale = m_localScale;
             t.m_parent = m_parent;
+            Engine.s_hierarchyVersion++;
             if (m_parent != null) m_parent.m_children[m_parent.m_children.IndexOf(this)] = t;
             foreach (Transform c in m_children) { c.m_parent = t; t.m_children.Add(c); }
             m_children.Clear();

@@ -33,7 +33,7 @@ namespace UnityEngine
         public Vector2 offset { get => m_Offset; set => m_Offset = value; }
         public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
         public bool usedByEffector { get => m_UsedByEffector; set => m_UsedByEffector = value; }
-        public bool usedByComposite { get => m_UsedByComposite; set => m_UsedByComposite = value; }
+        public bool usedByComposite { get => m_UsedByComposite; set { m_UsedByComposite = value; Engine.s_liveVersion++; } }
         public PhysicsMaterial2D sharedMaterial { get => m_Material; set => m_Material = value; }
         public LayerMask excludeLayers { get => m_ExcludeLayers; set => m_ExcludeLayers = value; }
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();

@@ -25,7 +25,7 @@ namespace UnityEngine
 
         public RigidbodyType2D bodyType { get => m_BodyType; set { m_BodyType = value; if (value == RigidbodyType2D.Static) { m_Velocity = new Vector2(0f, 0f); m_AngularVelocity = 0f; } } }
         public bool isKinematic { get => m_BodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
-        public bool simulated { get => m_Simulated; set => m_Simulated = value; }
+        public bool simulated { get => m_Simulated; set { m_Simulated = value; Engine.s_liveVersion++; } }
         public RigidbodyConstraints2D constraints { get => m_Constraints; set => m_Constraints = value; }
         public bool freezeRotation
         {

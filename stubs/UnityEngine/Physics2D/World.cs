@@ -133,8 +133,8 @@ namespace UnityEngine
         static int[] NewLayerMasks() { var m = new int[32]; for (int i = 0; i < 32; i++) m[i] = -1; return m; }
 
         #region Registry
-        internal static void Register(Collider2D c) { s_colliders.Add(c); Hook(); }
-        internal static void Register(Rigidbody2D b) { s_bodies.Add(b); Hook(); }
+        internal static void Register(Collider2D c) { s_colliders.Add(c); Engine.s_liveVersion++; Hook(); }
+        internal static void Register(Rigidbody2D b) { s_bodies.Add(b); Engine.s_liveVersion++; Hook(); }
         internal static void Hook() { if (!EngineLoop.s_fixedStepHooks.Contains(s_step)) EngineLoop.s_fixedStepHooks.Add(s_step); }
 
         /// <summary>In the world: alive, enabled, active, and not part of a prefab asset.</summary>
@@ -142,12 +142,29 @@ namespace UnityEngine
         internal static bool IsLiveBody(Rigidbody2D b) { return Object.IsAlive(b) && b.simulated && InWorld(b.gameObject); }
         static bool InWorld(GameObject go) { return Object.IsAlive(go) && go.activeInHierarchy && !Engine.IsAssetGO(go); }
 
+        // The live colliders with their owner and body, as they stood at the live and hierarchy versions noted.
+        static readonly List<(Collider2D collider, Collider2D owner, Rigidbody2D body)> s_live = new List<(Collider2D, Collider2D, Rigidbody2D)>();
+        static int s_liveAt = -1, s_liveHierarchyAt = -1;
+
         /// <summary>Every live shape of the world, composite parts reported as their composite.</summary>
         internal static List<Shape2D> Shapes()
         {
-            s_colliders.RemoveAll(c => !Object.IsAlive(c) || Engine.IsAssetGO(c.gameObject));   // a prefab asset's collider never enters the world
+            if (s_liveAt != Engine.s_liveVersion || s_liveHierarchyAt != Engine.s_hierarchyVersion) FindLive();
             var list = new List<Shape2D>();
-            foreach (Collider2D c in s_colliders.ToArray())
+            foreach (var (c, owner, body) in s_live)
+            {
+                int start = list.Count;
+                c.BuildShapes(list, owner, body);
+                Describe(list, start, owner);
+            }
+            return list;
+        }
+
+        static void FindLive()
+        {
+            s_colliders.RemoveAll(c => !Object.IsAlive(c) || Engine.IsAssetGO(c.gameObject));   // a prefab asset's collider never enters the world
+            s_live.Clear();
+            foreach (Collider2D c in s_colliders)
             {
                 if (c is CompositeCollider2D || !IsLive(c)) continue;
                 Collider2D owner = c;
@@ -158,11 +175,10 @@ namespace UnityEngine
                     if (comp != null) { if (!IsLive(comp)) continue; owner = comp; }
                 }
                 if (body != null && !IsLiveBody(body)) continue;
-                int start = list.Count;
-                c.BuildShapes(list, owner, body);
-                Describe(list, start, owner);
+                s_live.Add((c, owner, body));
             }
-            return list;
+            s_liveAt = Engine.s_liveVersion;
+            s_liveHierarchyAt = Engine.s_hierarchyVersion;
         }
 
         /// <summary>The shapes of one collider (its parts for a composite), live or not.</summary>
