@@ -165,6 +165,14 @@ namespace LuckyTower.Play
             controller.AddClip(death);
             controller.AddParameter("Alive", AnimatorControllerParameterType.Bool, true);
             controller.AddTransition("Alive", false, "death", 0);
+            // Sliding (a banana peel or goo sets "Sliding"; jumping, doors and picking up wait until it is off): the slide
+            // clip switches it off at its end.
+            var slide = new AnimationClip { name = "slide", length = 0.5f };
+            slide.AddEvent(new AnimationEvent { time = 0.45f, functionName = "ResetBool", stringParameter = "Sliding" });
+            controller.AddClip(slide);
+            controller.AddParameter("Sliding", AnimatorControllerParameterType.Bool);
+            controller.AddTransition("Sliding", true, "slide", 0);
+            controller.AddExitTransition("slide", "idle");
             // Transforming (CharacterAction.Transform sets "Transform"): layer 6 plays "Transform", whose clip swaps the player
             // for his transform target (TransformAction); the new player comes in with "TransformBack" as well and plays
             // "transformBack" on the base layer, which switches both off at its end.
