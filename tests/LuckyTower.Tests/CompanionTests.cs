@@ -111,8 +111,8 @@ namespace LuckyTower.Tests
         /// <summary>
         /// Grosso, caged in Dungeon 2, joins the player and follows him (SecondOption, FirstOption) up to the next generated
         /// hub. Walking up to its doors (down its stairs to their layer) the player passes its HubRoomChecks: at the first
-        /// Grosso offers to go in first (declined: FirstOption), at the second he asks for the gold in the player's sack,
-        /// and the player throws him coins from it (ThirdOption).
+        /// Grosso offers to go in first, in the words of his mood (it rises with each new floor; declined: FirstOption), at the
+        /// second he asks for the gold in the player's sack, and the player throws him coins from it (ThirdOption).
         /// </summary>
         [Fact]
         public void GrossoAsksForGoldAndIsPaid()
@@ -144,7 +144,7 @@ namespace LuckyTower.Tests
             m_player.transform.position = new Vector3(checks[0].transform.position.x - towardsDoors * 2f, checks[0].transform.position.y - c_halfRoom + 0.1f, m_player.transform.position.z);
             RunUntil(() => m_player.Utilities.IsGrounded(), 120, "the player stands before the doors");
             WalkTo(checks[0].transform.position.x);
-            Says(grosso, "I could go in first, if you like.");
+            Says(grosso, grosso.Stats.GetLoyalityLevel() == CharacterStats.LoyalityLevel.Medium ? "Want me to check one of these doors?" : "I could go in first, if you like.");
             Answer("FirstOption", TalkState.YesNoShrug, "he offers to go in first");
             RunUntil(() => !m_player.Components.DialogueManager.InDialogue && m_player.Components.DialogueManager.CurrentDialogue == DialogueManager.DialogueTypes.None, 900, "the player declines");
             WalkTo(checks[1].transform.position.x);
