@@ -45,10 +45,18 @@ namespace LuckyTower.Tests
             return null;
         }
 
-        /// <summary>The player put on the floor the distance before the enemy, on its room's entrance side.</summary>
+        /// <summary>The player put on the floor the distance before the enemy, on the side farther from the room's traps (a trap
+        /// inlet's stomper by the entrance kills him before the enemy sees him).</summary>
         void StandBefore(Enemy enemy, float distance)
         {
-            StandBefore(GameManager.Instance.CurrentRoom, enemy.transform.position.x, distance);
+            Room room = GameManager.Instance.CurrentRoom;
+            float x = enemy.transform.position.x;
+            Trap[] traps = room.GetComponentsInChildren<Trap>().Where(t => t.GetComponentInParent<PickupItem>() == null).ToArray();   // not the potions and trap items
+            System.Func<float, float> fromTraps = at => traps.Select(t => Mathf.Abs(t.transform.position.x - at)).DefaultIfEmpty(float.MaxValue).Min();
+            float side = Mathf.Sign(room.LevelElements[0].transform.position.x - x);
+            if (fromTraps(x - side * distance) > fromTraps(x + side * distance)) side = -side;
+            m_player.transform.position = new Vector3(x + side * distance, room.LevelElements[0].transform.position.y + 0.1f, m_player.transform.position.z);
+            RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player lands before the enemy");
         }
 
         /// <summary>Runs until a thrown item that the test names flies (its throw's damage on), and returns it.</summary>
