@@ -36,7 +36,8 @@ namespace UnityEngine
         public bool usedByComposite { get => m_UsedByComposite; set => m_UsedByComposite = value; }
         public PhysicsMaterial2D sharedMaterial { get => m_Material; set => m_Material = value; }
         public LayerMask excludeLayers { get => m_ExcludeLayers; set => m_ExcludeLayers = value; }
-        public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
+        internal Rigidbody2D m_exitBody;   // while the exit of a collider gone from the world is sent: the body it was attached to
+        public Rigidbody2D attachedRigidbody => m_exitBody != null ? m_exitBody : GetComponentInParent<Rigidbody2D>();
 
         /// <summary>The world box around the collider's shapes (z at the transform).</summary>
         public Bounds bounds

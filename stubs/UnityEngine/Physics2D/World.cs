@@ -531,7 +531,17 @@ namespace UnityEngine
             foreach (var kv in previous) if (!current.ContainsKey(kv.Key)) exit.Add(kv.Value);
             foreach (ContactPair p in enter) Dispatch(p, "Enter");
             foreach (ContactPair p in stay) Dispatch(p, "Stay");
-            foreach (ContactPair p in exit) { p.points.Clear(); Dispatch(p, "Exit"); }
+            foreach (ContactPair p in exit) { p.points.Clear(); DispatchExit(p); }
+        }
+
+        /// <summary>Unity sends the exit of a collider disabled, deactivated or destroyed as it goes, still attached to its body: it reports that body.</summary>
+        static void DispatchExit(ContactPair p)
+        {
+            if (!IsLive(p.a)) p.a.m_exitBody = p.bodyA;
+            if (!IsLive(p.b)) p.b.m_exitBody = p.bodyB;
+            Dispatch(p, "Exit");
+            p.a.m_exitBody = null;
+            p.b.m_exitBody = null;
         }
 
         static void Dispatch(ContactPair p, string phase)
