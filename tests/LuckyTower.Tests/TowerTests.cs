@@ -218,11 +218,9 @@ namespace LuckyTower.Tests
         {
             LoadMasterScene();
             SegmentManager segments = SegmentManager.Instance;
-            Assert.Equal(2, segments.BalconyEntranceID);   // the seed's balcony entrance is in Dungeon 2, on its second floor
-            WalkIntoDungeonTwosSecondHub();
-            Room entranceRoom = segments.SegmentList[segments.BalconyEntranceID - 1].SpecialRoom;
-            Assert.True(entranceRoom.RoomType.HasFlag(RoomType.BalconyEntrance));
-            EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors.First(d => d.TargetRoom == entranceRoom));
+            Assert.Equal(2, segments.BalconyEntranceID);   // the seed's balcony entrance is in Dungeon 2
+            Room entranceRoom = EnterRoomWith<Room>(r => r.RoomType.HasFlag(RoomType.BalconyEntrance));
+            Assert.Same(segments.SegmentList[segments.BalconyEntranceID - 1].SpecialRoom, entranceRoom);
             RunUntil(() => segments.BalconyCreated, 10, "entering the room builds the balcony and the lair");
 
             // The door at the room's end leads onto the balcony, whose exit door leads into the lair's transition room.
