@@ -353,7 +353,7 @@ public class CommandPattern : ScriptableObject
         CanTalk = true;
         CanEnterDoor = true;
 
-        CanLoot = true;
+        // CanLoot stays as the held item left it (CharacterAction.EquipWeapon): with it Action loots instead of attacking
         CanEquip = true;
         CanSwapItems = true;
     }
