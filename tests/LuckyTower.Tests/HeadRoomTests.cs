@@ -36,9 +36,10 @@ namespace LuckyTower.Tests
             LetThePlayerLand(120);
             EveliusController evelius = GameManager.Instance.CurrentRoom.GetComponentInChildren<EveliusController>();
             var input = Rewired.ReInput.players.GetPlayer(0);
-            input.Hold(RewiredConsts.InputActions.MoveLeft);
+            int towards = evelius.transform.position.x < m_player.transform.position.x ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight;
+            input.Hold(towards);
             RunUntil(() => m_player.Components.DialogueManager.CurrentDialogue == DialogueManager.DialogueTypes.Evelius, 600, "Evelius appears");
-            input.Release(RewiredConsts.InputActions.MoveLeft);
+            input.Release(towards);
             RunUntil(() => VonWanstHeadManager.Instance.InHead, 1200, "her small talk sends the player into his head");
             HeadRoom walk = VonWanstHeadManager.Instance.InstantiatedRoom;
             Assert.Equal(HeadroomType.PillarWalk, walk.HeadroomType);
