@@ -89,15 +89,14 @@ namespace LuckyTower.Tests
                 RunUntil(() => !(HintManager.Instance.CurrentHint is AttackHint) && Time.timeScale == 1f, 120, "a swing ends the attack hint");
             }
 
-            // Down its gap into Dungeon 2's hub, into a room whose first element past the entrance is a gap (in another room
-            // the first gap may lie beyond stairs, in another depth layer).
+            // Down its gap into Dungeon 2's hub, and up from hub to hub into the first room whose first element past the
+            // entrance is a gap (in another room the first gap may lie beyond stairs, in another depth layer).
             m_player.transform.position = segments[1].ExitRoom.EndElement.GetComponentInChildren<StartNewSegmentTrigger>().transform.position + Vector3.up * 4f;
             RunUntil(() => GameManager.Instance.CurrentRoom == segments[2].StartRoom && !GameManager.Instance.InEnterDoor, 600, "the player falls into Dungeon 2");
-            Door door = segments[2].StartRoom.ExitDoors.First(d => d.TargetRoom.LevelElements[1].ElementType == LevelElementType.Gap);
-            GoThrough(door);
+            Room room = EnterRoomWith<Room>(r => !r.RoomType.HasFlag(RoomType.HUB) && r.LevelElements.Count > 1 && r.LevelElements[1].ElementType == LevelElementType.Gap);
 
             // On to the gap's edge.
-            LevelElement gap = door.TargetRoom.LevelElements[1];
+            LevelElement gap = room.LevelElements[1];
             int move = gap.transform.position.x < m_player.transform.position.x ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight;
             var input = Rewired.ReInput.players.GetPlayer(0);
             input.Hold(move);
