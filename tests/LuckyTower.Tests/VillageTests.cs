@@ -259,10 +259,10 @@ namespace LuckyTower.Tests
             finally { Scenes.Demo = false; }
             List<SegmentManager.SegmentRooms> segments = SegmentManager.Instance.SegmentList;
 
-            // Into Dungeon 2, the last, and from its second floor's hub into the segment's exit room, which ends in the
-            // demo's exit door.
+            // Into Dungeon 2, the last, and from its second floor's hub up its floors into the segment's exit room, which
+            // ends in the demo's exit door.
             WalkIntoDungeonTwosSecondHub();
-            EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors.Find(d => d.TargetRoom == segments[2].ExitRoom));
+            while (EnterTheFloorsExitRoom() != segments[2].ExitRoom) EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors[0]);
             Door exit = segments[2].ExitRoom.EndElement.GetComponentInChildren<Door>();
             Assert.Equal(VillageManager.LoadScene.YouDidIt, exit.LoadSceneName);
             m_player.transform.position = exit.transform.position + Vector3.up * 0.5f;   // past the room's content
