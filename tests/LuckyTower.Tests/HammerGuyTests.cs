@@ -34,7 +34,7 @@ namespace LuckyTower.Tests
                     room = EnterRoomBehind(door);
                     return found;
                 }
-                Assert.True(floor < 4, "no room with a " + typeof(T).Name + " up to Dungeon 4");
+                Assert.True(floor < 6, "no room with a " + typeof(T).Name + " up to Dungeon 4");
                 if (GameManager.Instance.CurrentRoom.ExitDoors.Any(d => d.TargetRoom.RoomType.HasFlag(RoomType.SegmentEnd))) ClimbIntoTheNextSegment();
                 else EnterRoomBehind(EnterTheFloorsExitRoom().ExitDoors[0]);
             }

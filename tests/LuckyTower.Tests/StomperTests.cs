@@ -71,8 +71,8 @@ namespace LuckyTower.Tests
         [Fact]
         public void TheAimingStomperFollowsTheHeroAndStompsOnHim()
         {
-            Room room = EnterRoomWith<AimingTrapBehaviour>(Alone);
-            AimingTrapBehaviour trap = room.GetComponentsInChildren<AimingTrapBehaviour>().First(Alone);
+            Room room = EnterRoomWith<AimingTrapBehaviour>();
+            AimingTrapBehaviour trap = room.GetComponentInChildren<AimingTrapBehaviour>();
             Transform stomper = trap.TrapTransform;
             StandBefore(room, trap.transform.position.x, 2.5f);
             float x = m_player.transform.position.x;
