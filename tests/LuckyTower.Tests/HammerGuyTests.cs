@@ -34,7 +34,7 @@ namespace LuckyTower.Tests
                     room = EnterRoomBehind(door);
                     return found;
                 }
-                Assert.True(floor < 6, "no room with a " + typeof(T).Name + " up to Dungeon 4");
+                Assert.True(floor < 5, "no room with a " + typeof(T).Name + " up to Dungeon 4");
                 if (GameManager.Instance.CurrentRoom.ExitDoors.Any(d => d.TargetRoom.RoomType.HasFlag(RoomType.SegmentEnd))) ClimbIntoTheNextSegment();
                 else EnterRoomBehind(EnterTheFloorsExitRoom().ExitDoors[0]);
             }
@@ -45,7 +45,7 @@ namespace LuckyTower.Tests
         {
             HammerGuyWall wall = EnterTheFirstRoomWith<HammerGuyWall>(out Room room);
             float inward = wall.transform.lossyScale.x > 0 ? -1f : 1f;   // the room lies on the side the wall's x scale turns to
-            m_player.transform.position = new Vector3(wall.transform.position.x + inward * 6f, room.LevelElements[0].transform.position.y + 0.1f, m_player.transform.position.z);
+            m_player.transform.position = new Vector3(wall.transform.position.x + inward * 3f, room.LevelElements[0].transform.position.y + 0.1f, m_player.transform.position.z);
             RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player stands before the wall");
 
             RunUntil(() => room.GetComponentInChildren<TrapHammerGuy>() != null, 60 * 6, "the hammer guy breaks out of the wall");

@@ -239,7 +239,7 @@ namespace LuckyTower.Tests
                 if (GameManager.Instance.CurrentRoom.GetComponentsInChildren<T>().Any(which)) return GameManager.Instance.CurrentRoom;
                 Door door = GameManager.Instance.CurrentRoom.ExitDoors.FirstOrDefault(d => d.TargetRoom.GetComponentsInChildren<T>(true).Any(which));
                 if (door != null) return EnterRoomBehind(door);
-                Assert.True(floors < 8, "no hub up to Dungeon 4 leads to a room with a " + typeof(T).Name);
+                Assert.True(floors < 7, "no hub up to Dungeon 4 leads to a room with a " + typeof(T).Name);
                 if (GameManager.Instance.CurrentRoom.ExitDoors.Any(d => d.TargetRoom.RoomType.HasFlag(RoomType.SegmentEnd))) ClimbIntoTheNextSegment();
                 else EnterRoomBehind(EnterTheFloorsExitRoom().ExitDoors[0]);
             }
