@@ -12,7 +12,7 @@ namespace LuckyTower.Play
         static void AddHazards(SegmentConfiguration config)
         {
             config.TrapElements.Add(new WeightedElement<LevelElement>(OvenElement(), 0.3f));
-            config.TrapElements.Add(new WeightedElement<LevelElement>(ClotheslineElement(), 1f));
+            config.TrapElements.Add(new WeightedElement<LevelElement>(ClotheslineElement(), 0.3f));
         }
 
         /// <summary>
