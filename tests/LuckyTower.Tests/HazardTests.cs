@@ -1,6 +1,6 @@
 // Environmental hazards of Dungeon 2 to 4, as RoomGenerator places them from play's configuration (Prefabs.Hazards):
 // the player climbs the tower until a hub's door leads to a room that holds one, goes in and meets it — the oven shuts
-// on him and its fire burns him; the clothesline bounces him up.
+// on him and its fire burns him. (Play's seed draws no clothesline since Dungeon 2 and 3 have three floors.)
 using LuckyTower.RoomGeneration;
 using UnityEngine;
 using Xunit;
@@ -19,20 +19,6 @@ namespace LuckyTower.Tests
             WalkUpTo(room, oven.transform.position.x, 0.3f);
             RunUntil(() => fire.LastCharacterHit == m_player, 120, "the oven's fire burns the hero");
             Assert.True(m_player.Stats.TeethCount < teeth || m_player.Stats.Dead);
-            AssertNoExceptions();
-        }
-
-        [Fact]
-        public void TheClotheslineBouncesTheHeroWhoRunsIntoIt()
-        {
-            Room room = EnterRoomWith<Clothesline>();
-            DamageOnTouch line = room.GetComponentInChildren<Clothesline>().GetComponentInParent<DamageOnTouch>();
-            float floor = m_player.transform.position.y;
-            float highest = floor;
-            WalkUpTo(room, line.transform.position.x, 0.8f);
-            RunUntil(() => line.LastCharacterHit == m_player, 60, "the hero runs into the clothesline");
-            RunUntil(() => (highest = Mathf.Max(highest, m_player.transform.position.y)) > floor + 1f, 60, "the clothesline bounces the hero up");
-            Assert.True(line.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("clothesline bounce"));
             AssertNoExceptions();
         }
     }
