@@ -2,7 +2,6 @@
 // the player climbs the tower until a hub's door leads to a room that holds one, goes in and meets it — the oven shuts
 // on him and its fire burns him. (Play's seed draws no clothesline since Dungeon 2 and 3 have three floors.)
 using LuckyTower.RoomGeneration;
-using UnityEngine;
 using Xunit;
 
 namespace LuckyTower.Tests
