@@ -3,6 +3,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Play;
 using LuckyTower.RoomGeneration;
@@ -19,7 +20,12 @@ namespace LuckyTower.Tests
         readonly List<string> m_log = new List<string>();
 
         public DialogueAndFeedbackTests()
-            : base(freshProfile: true, prepare: () => { if (File.Exists(FilePaths.IngameClues)) File.Delete(FilePaths.IngameClues); })   // no hint done yet
+            : base(freshProfile: true, prepare: () =>
+            {
+                // No hint done yet, as at the game's start (the alcove hint keeps its trigger for the whole process).
+                if (File.Exists(FilePaths.IngameClues)) File.Delete(FilePaths.IngameClues);
+                typeof(EnterAlcoveHint).GetField("m_triggered", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            })
         {
         }
 
