@@ -172,6 +172,21 @@ namespace LuckyTower.Play
             shopClips.AddParameter("TakeItems", AnimatorControllerParameterType.Trigger);
             shopClips.AddTransition("TakeItems", "pawn_take_items");
             shopClips.AddExitTransition("pawn_take_items", "idle");
+            // Selling to the player: his take-money clip opens the player's sack (the coins fly into his bowl) and hands
+            // the item over (GiveItem); his remove-item clip puts the item not bought away.
+            var takeMoney = new AnimationClip { name = "pawn_take_money", length = 1.5f };
+            takeMoney.AddEvent(new AnimationEvent { time = 0.2f, functionName = "OpenSack" });
+            takeMoney.AddEvent(new AnimationEvent { time = 1.4f, functionName = "GiveItem" });
+            shopClips.AddClip(takeMoney);
+            var removeItem = new AnimationClip { name = "pawn_remove_item", length = 0.5f };
+            removeItem.AddEvent(new AnimationEvent { time = 0.4f, functionName = "DestoryItemInstance" });
+            shopClips.AddClip(removeItem);
+            shopClips.AddParameter("TakeMoney", AnimatorControllerParameterType.Trigger);
+            shopClips.AddParameter("RemoveItem", AnimatorControllerParameterType.Trigger);
+            shopClips.AddTransition("TakeMoney", "pawn_take_money");
+            shopClips.AddTransition("RemoveItem", "pawn_remove_item");
+            shopClips.AddExitTransition("pawn_take_money", "idle");
+            shopClips.AddExitTransition("pawn_remove_item", "idle");
             Animator shopAnimator = KitArt.Child("Keeper", keeperObject.transform).gameObject.AddComponent<Animator>();
             shopAnimator.runtimeAnimatorController = shopClips;
             Kit.Set(shopAnimator.gameObject.AddComponent<Pawnshopevents>(), "m_pawnshop", pawnshop);
@@ -200,6 +215,27 @@ namespace LuckyTower.Play
             Kit.Set(pawnshop, "m_bigSack", rewardSack);
             Kit.Set(pawnshop, "m_rewardCoin", GameManager.Instance.ItemLibrary.GetItem("GoldCoin"));
             Kit.Set(pawnshop, "m_rewardPos", KitArt.Child("RewardPos", shopInside, new Vector3(4f, 1f, 0f)));
+            // The buy side behind him: where he holds up the item the player picked in his head, and his bowl, whose
+            // trigger takes the coins paid (and before which coins dropped fly into it; shown while he offers an item).
+            Transform buyHolder = KitArt.Child("BuyItemHolder", shopInside, new Vector3(8.5f, 1.5f, 0f));
+            buyHolder.gameObject.SetActive(false);
+            Kit.Set(pawnshop, "m_buyItemHolder", buyHolder);
+            GameObject bowl = KitArt.Child("PawnBowl", shopInside, new Vector3(9f, 1f, 0f)).gameObject;
+            var bowlBox = bowl.AddComponent<BoxCollider2D>();
+            bowlBox.isTrigger = true;
+            bowlBox.size = new Vector2(1f, 1f);
+            TriggerTagEvents destroyCoins = bowl.AddComponent<TriggerTagEvents>();
+            destroyCoins.Tags.Add("Coin");
+            Kit.Set(pawnshop, "m_destroyCoins", destroyCoins);
+            GameObject payArea = KitArt.Child("PayArea", shopInside, new Vector3(9f, 0f, 0f)).gameObject;
+            var payBox = payArea.AddComponent<BoxCollider2D>();
+            payBox.isTrigger = true;
+            payBox.size = new Vector2(4f, 3f);
+            payBox.offset = new Vector2(-2f, 1.5f);
+            DropToPosition dropCoins = payArea.AddComponent<DropToPosition>();
+            dropCoins.ItemPosition = bowl.transform;
+            payArea.SetActive(false);
+            Kit.Set(pawnshop, "m_dropCoins", dropCoins);
 
             GameObject blocked;
             using (EngineLoop.BuildingAssets())
@@ -220,7 +256,11 @@ namespace LuckyTower.Play
             VillageManager village = root.AddComponent<VillageManager>();
             Kit.Set(village, "m_overworld", overworld);
             Kit.Set(village, "m_prophecyLibrary", Prefabs.ProphecyLibraryAsset(GameManager.Instance.ItemLibrary));
-            Kit.Set(village, "m_pawnshopBaseItems", Kit.Asset<PawnshopBaseItems>("PawnshopBaseItems"));
+            // The pawnshop's first stock: one of each item his head's vault holds.
+            var pawnStock = Kit.Asset<PawnshopBaseItems>("PawnshopBaseItems");
+            foreach (string stocked in new[] { "Apple", "Shield", "FastPotion", "PeasantCap" })
+                pawnStock.Items.Add(new PawnshopBaseItems.StockEntry { Item = GameManager.Instance.ItemLibrary.GetItem(stocked) });
+            Kit.Set(village, "m_pawnshopBaseItems", pawnStock);
             Kit.Set(village, "m_blockedPrefab", blocked.GetComponent<BlockedDoor>());
             Kit.Set(village, "m_tavernDoor", outsideDoors["Tavern"]);
             Kit.Set(village, "m_tavernRoom", rooms["Tavern"]);

@@ -171,6 +171,41 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
+        public void ThePawnshopSellsTheItemPickedInHisHeadForTheCoinsOfTheSack()
+        {
+            GoldSack sack = TakeFromTheHut(out Player player, new ItemData { Name = "GoldSack01", Value = 20 }, data => { }).GetComponent<GoldSack>();
+            Type("Use");   // the sack onto the back
+            RunUntil(() => player.Stats.CurrentGoldSack == sack, 60, "the player wears the sack");
+            Room shop = EnterHouse(player, "Pawnshop");
+            Pawnshop keeper = shop.GetComponentInChildren<Pawnshop>();
+            var greeting = keeper.GetComponent<BoxCollider2D>();
+            RunUntil(() => greeting.size.x == 6f && !keeper.DialogueOptions.Talking, 900, "the pawnbroker greets the player");
+
+            // On the buy side beside him (facing him), talk: he sends the player into his head to pick from his stock.
+            player.transform.position = keeper.transform.position + new Vector3(1.2f, 0.1f, 0f);
+            Type("MoveLeft");
+            InteractionWindow window = player.Components.InteractionWindow;
+            RunUntil(() => window.IsVisible && window.SecondAction != null, 120, "the talk prompt opens");
+            Type("hold SecondOption 3");
+            RunUntil(() => VonWanstHeadManager.Instance.InHead && Player.CurrentPlayer != player, 900, "into the head room");
+            Assert.Equal(HeadroomType.Pawnshop, VonWanstHeadManager.Instance.InstantiatedRoom.HeadroomType);
+            PutOnThePedestal(Player.CurrentPlayer, "Apple");
+            RunUntil(() => !VonWanstHeadManager.Instance.InHead && Player.CurrentPlayer == player, 600, "the apple chosen, back in the shop");
+
+            // He holds the apple up and asks; yes: the coins fly into his bowl and the apple is the player's.
+            RunUntil(() => window.State == TalkState.YesNoShrug && window.IsVisible, 1200, "he names the apple's price and asks");
+            PickupItem apple = GameObject.Find("BuyItemHolder").GetComponentInChildren<PickupItem>();
+            Assert.Equal("Apple", apple.ItemName);
+            int price = Mathf.Max(1, apple.GoldValue);
+            Type("hold ThirdOption 3");
+            RunUntil(() => apple.EnablePickup && apple.transform.parent == shop.transform, 1200, "paid, he hands the apple over");
+            Assert.Equal(20 - price, sack.CurrentGold);
+            RunUntil(() => System.Array.TrueForAll(shop.GetComponentsInChildren<PickupItem>(), i => i.ItemName != "GoldCoin"), 300, "the coins paid land in his bowl");
+            Assert.False(DataManager.Instance.VillageData.PawnshopItems.ContainsKey(apple.ItemID));   // his only apple sold
+            AssertNoExceptions();
+        }
+
+        [Fact]
         public void TheLastCoinsOfTheHundredOnTheMayorsPileMakeThePlayerACitizen()
         {
             // 80 gold paid on earlier visits; a full sack kept in the hut.

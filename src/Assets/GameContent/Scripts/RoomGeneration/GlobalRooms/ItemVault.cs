@@ -221,6 +221,8 @@ namespace LuckyTower.RoomGeneration
                             break;
                         else
                         {
+                            item.gameObject.SetActive(true);
+
                             if (pricetag)
                             {
                                 if (m_itemStartPositions.TryGetValue(item.ItemID, out Vector3 newPos))
@@ -230,7 +232,6 @@ namespace LuckyTower.RoomGeneration
                                 item.AddPriceTag(-1);
                             }
 
-                            item.gameObject.SetActive(true);
                             item.Renderer.color = Color.white;
                             item.EnablePickup = true;
                         }
