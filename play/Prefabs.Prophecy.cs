@@ -26,45 +26,10 @@ namespace LuckyTower.Play
             return library;
         }
 
-        /// <summary>The throne guard standing in the castle room, left of the throne room's door.</summary>
+        /// <summary>The throne guard standing in the castle room, right of the throne room's door (Prefabs.Guards.cs).</summary>
         public static VillageGuards ThroneGuardIn(Room castle, Vector3 localPosition)
         {
-            Transform inside = (Transform)Kit.Get(castle, "m_levelElementParent");
-            GameObject guardObject = KitArt.Child("ThroneGuard", inside, localPosition).gameObject;
-            guardObject.layer = CharacterLayers.NPCs;
-            var talkArea = guardObject.AddComponent<BoxCollider2D>();
-            talkArea.isTrigger = true;
-            talkArea.size = new Vector2(4f, 3f);
-            talkArea.offset = new Vector2(0f, 1.5f);
-            VillageGuards guard = guardObject.AddComponent<VillageGuards>();
-            Kit.Set(guard, "m_guardType", VillageGuards.GuardTypes.ThroneGuard);
-            Kit.Set(guard, "m_dialogueOptions", new DialoguePriorityOptions());
-
-            // The wall he keeps shut before the throne room's door.
-            GameObject wall = KitArt.Child("Blocker", inside, localPosition + new Vector3(1f, 1f, 0f)).gameObject;
-            wall.layer = Layers.Wall;
-            var blocker = wall.AddComponent<BoxCollider2D>();
-            blocker.size = new Vector2(0.5f, 2f);
-            Kit.Set(guard, "m_blocker", blocker);
-
-            var clips = new RuntimeAnimatorController { name = "ThroneGuardController", defaultState = "idle" };
-            clips.AddClip(new AnimationClip { name = "idle", isLooping = true });
-            clips.AddParameter("Block", AnimatorControllerParameterType.Bool);
-            clips.AddParameter("Unblock", AnimatorControllerParameterType.Trigger);
-            clips.AddParameter("Monster", AnimatorControllerParameterType.Trigger);
-            Animator animator = guardObject.AddComponent<Animator>();
-            animator.runtimeAnimatorController = clips;
-            Kit.Set(guard, "m_animator", animator);
-
-            // His voice: the figure's animator carries the lip sync of the side he speaks from, at that side's pitch.
-            CharacterAudioComponents voice = NpcVoice(guardObject.transform);
-            Kit.Set(voice, "m_animator", voice.gameObject.AddComponent<CharacterAnimator>());
-            Kit.Set(guard, "m_audioComponents", voice);
-            Kit.Set(guard, "m_salsaFront", KitArt.Child("Front", guardObject.transform).gameObject.AddComponent<Salsa>());
-            Kit.Set(guard, "m_salsaBack", KitArt.Child("Back", guardObject.transform).gameObject.AddComponent<Salsa>());
-            Kit.Set(guard, "m_lowPitchGroup", new AudioMixerGroup { name = "LowPitch" });
-            Kit.Set(guard, "m_highPitchGroup", new AudioMixerGroup { name = "HighPitch" });
-            return guard;
+            return GuardIn((Transform)Kit.Get(castle, "m_levelElementParent"), "ThroneGuard", VillageGuards.GuardTypes.ThroneGuard, localPosition, new Vector3(1f, 1f, 0f));
         }
     }
 }

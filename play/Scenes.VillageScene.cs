@@ -3,7 +3,8 @@
 // (each a room with its entrance door, placed apart from the others), the doors in the overworld that
 // ConnectDoors joins to them, the player's hut (outside and inside, its item save), the spawn points, the tower in
 // the background, the blocked door prefab and the pawnshop's base stock. The tavern keeper, the monster cave, the
-// banker, the mayor (the save helpers of their rooms), the barber and the throne guard (castle) stand in their rooms.
+// banker, the mayor (the save helpers of their rooms), the barber and the throne guard (castle) stand in their rooms;
+// the castle guard and the village guard keep their ways.
 using System.Collections.Generic;
 using LuckyTower.Evelius;
 using LuckyTower.Items;
@@ -44,7 +45,9 @@ namespace LuckyTower.Play
             }
             Room throne = Prefabs.VillageRoom("ThroneRoom", new Vector3(0f, 20f * (houses.Length + 1), 0f), 20f);
             Transform castleInside = (Transform)Kit.Get(rooms["Castle"], "m_levelElementParent");
-            Door throneDoor = Prefabs.VillageDoor("ThroneDoor", castleInside, new Vector3(6f, 0f, 0f));
+            // The castle is entered from the right (its guards face the way in): the throne room's door at its far left.
+            rooms["Castle"].EntranceDoor.transform.localPosition = new Vector3(7f, 0f, 0f);
+            Door throneDoor = Prefabs.VillageDoor("ThroneDoor", castleInside, new Vector3(-6f, 0f, 0f));
             Door secretVillage = Prefabs.VillageDoor("SecretVillageDoor", street, new Vector3(30f, 0f, 0f));
             Door secretThrone = Prefabs.VillageDoor("SecretThroneDoor", (Transform)Kit.Get(throne, "m_levelElementParent"), new Vector3(6f, 0f, 0f));
 
@@ -146,7 +149,11 @@ namespace LuckyTower.Play
             Kit.Set(mayor, "m_audioComponents", Prefabs.NpcVoice(mayorObject.transform));
             Kit.Set(mayor, "m_animator", mayorObject.AddComponent<Animator>());
 
-            Prefabs.ThroneGuardIn(rooms["Castle"], new Vector3(4f, 0f, 0f));   // Prefabs.Prophecy.cs: the prophecy checked
+            Prefabs.ThroneGuardIn(rooms["Castle"], new Vector3(-4f, 0f, 0f));   // Prefabs.Prophecy.cs: the prophecy checked
+            // Prefabs.Guards.cs: the castle guard inside the castle's door (the hall shut but for a citizen) and the village
+            // guard on the street between the hut and the cave (a monster from the cave kept out).
+            Prefabs.GuardIn(castleInside, "CastleGuard", VillageGuards.GuardTypes.CastleGuard, new Vector3(4f, 0f, 0f), new Vector3(-1f, 1f, 0f));
+            Prefabs.GuardIn(street, "VillageGuard", VillageGuards.GuardTypes.VillageGuard, new Vector3(13f, 0f, 0f), new Vector3(-0.5f, 1f, 0f));
             Prefabs.BarberIn(rooms["Barber"]);   // Prefabs.Barber.cs: the haircut through the head room
 
             // The pawnshop (Pawnshop with its animation-event relay Pawnshopevents): the shopkeeper behind his counter, his
