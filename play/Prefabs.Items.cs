@@ -32,6 +32,7 @@ namespace LuckyTower.Play
                 };
                 items.AddRange(HaircutItems());   // Prefabs.HeadRooms.cs
                 items.AddRange(SpecialItemPrefabs());   // Prefabs.SpecialItems.cs
+                items.Add(PotionPrefab<EveliusPotion>("EveliusPotion", Status.Evelius));   // Alva's brew (Prefabs.Villagers.cs)
                 for (int i = 0; i < items.Count; i++) items[i].ItemID = i + 1;   // each prefab its own ID (0 is "no item" to the saves), as the prefabs hold it
                 ItemLibrary library = Kit.Asset<ItemLibrary>("ItemLibrary");
                 Kit.Set(library, "m_items", items);

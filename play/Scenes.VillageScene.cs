@@ -154,7 +154,8 @@ namespace LuckyTower.Play
             // guard on the street between the hut and the cave (a monster from the cave kept out).
             Prefabs.GuardIn(castleInside, "CastleGuard", VillageGuards.GuardTypes.CastleGuard, new Vector3(4f, 0f, 0f), new Vector3(-1f, 1f, 0f));
             Prefabs.GuardIn(street, "VillageGuard", VillageGuards.GuardTypes.VillageGuard, new Vector3(13f, 0f, 0f), new Vector3(-0.5f, 1f, 0f));
-            Prefabs.HubertsMomIn(rooms["HubertHut"]);   // Prefabs.Villagers.cs
+            Prefabs.HubertsMomIn(rooms["HubertHut"]);   // Prefabs.Villagers.cs: Hubert's mother, Alva
+            Prefabs.AlvaIn(rooms["AlvaHut"], GameManager.Instance.ItemLibrary);
             Prefabs.SobuIn(throne);   // Prefabs.Sobu.cs: Sobu on the throne, the teleporter
             Prefabs.BarberIn(rooms["Barber"]);   // Prefabs.Barber.cs: the haircut through the head room
 
@@ -287,6 +288,7 @@ namespace LuckyTower.Play
             Kit.Set(village, "m_hubertHutRoom", rooms["HubertHut"]);
             Kit.Set(village, "m_alvaHutDoor", outsideDoors["AlvaHut"]);
             Kit.Set(village, "m_alvaHutRoom", rooms["AlvaHut"]);
+            Kit.Set(village, "m_alvaIngredients", Prefabs.AlvaIngredients(GameManager.Instance.ItemLibrary));
             Kit.Set(village, "m_caveDoor", outsideDoors["Cave"]);
             Kit.Set(village, "m_caveRoom", rooms["Cave"]);
             Kit.Set(village, "m_castleDoor", outsideDoors["Castle"]);
