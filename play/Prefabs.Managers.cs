@@ -138,6 +138,8 @@ namespace LuckyTower.Play
             root.AddComponent<CinemachineStoryboard>();
             root.AddComponent<Cinemachine.PostFX.CinemachineVolumeSettings>();
             CameraManager cameraManager = root.AddComponent<CameraManager>();
+            foreach (UnityEngine.Rendering.VolumeProfile profile in VolumeProfiles())   // Scenes.MainMenu.cs: m_dungeonOneProfile, m_dungeonTwoProfile, ...
+                Kit.Set(cameraManager, "m_" + char.ToLower(profile.name[0]) + profile.name.Substring(1), profile);
             VignetteOccluders(cameraManager);   // Prefabs.Fog.cs
             return cameraManager;
         }

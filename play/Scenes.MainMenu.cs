@@ -93,7 +93,7 @@ namespace LuckyTower.Play
             Transform settings = KitArt.Child("SettingsPanel", canvas.transform);
             settings.gameObject.SetActive(false);
             Button settingsBack = MenuButton("SettingsBackButton", settings);
-            var (nude, windowed, master) = OptionsControls(menu, settings, canvas);
+            var (nude, windowed, frame, brightness, master) = OptionsControls(menu, settings, canvas);
 
             // The resolution slider (ResolutionSelector with the inspector's list of resolutions), its apply button (shown
             // once the slider moves) and the confirm panel that applying opens.
@@ -142,8 +142,10 @@ namespace LuckyTower.Play
             Navigate(settingsBack, down: nude);
             Navigate(nude, up: settingsBack, down: windowed);
             Navigate(windowed, up: nude, down: resolution);
-            Navigate(resolution, up: windowed, down: master);
-            Navigate(master, up: resolution, down: settingsBack);
+            Navigate(resolution, up: windowed, down: frame);
+            Navigate(frame, up: resolution, down: brightness);
+            Navigate(brightness, up: frame, down: master);
+            Navigate(master, up: brightness, down: settingsBack);
 
             GameObject regularGraphics = KitArt.Child("RegularGraphics", canvas.transform).gameObject;
             GameObject goldenGraphics = KitArt.Child("GoldenGraphics", canvas.transform).gameObject;
@@ -239,9 +241,10 @@ namespace LuckyTower.Play
         /// <summary>
         /// The options of a menu (MainMenuHandler's settings controls) under its settings panel: underpants button,
         /// windowed/subtitle/mute/frame toggles, the volume, zoom, brightness and shake sliders with their labels, the
-        /// URP volume profile, the mixer with its groups and the test sounds. Used by the main menu and the pause menu.
+        /// URP volume profiles (the camera's, Prefabs.VolumeProfiles), the mixer with its groups and the test sounds. Used by
+        /// the main menu and the pause menu.
         /// </summary>
-        internal static (Button nude, Toggle windowed, Slider master) OptionsControls(MainMenuHandler menu, Transform settings, GameObject host,
+        internal static (Button nude, Toggle windowed, Toggle frame, Slider brightness, Slider master) OptionsControls(MainMenuHandler menu, Transform settings, GameObject host,
             bool buttonHandlers = true)
         {
             Button nude = MenuButton("UnderpantsButton", settings, buttonHandlers);
@@ -257,9 +260,6 @@ namespace LuckyTower.Play
             Slider brightness = MenuSlider("Brightness", settings, -10, 10, 0, buttonHandlers);
             Slider shake = MenuSlider("ScreenShake", settings, 0, 10, 10, buttonHandlers);
 
-            VolumeProfile profile = Kit.Asset<VolumeProfile>("GlobalVolumeProfile");
-            profile.Add<ColorAdjustments>();
-            profile.Add<ShadowsMidtonesHighlights>();
             var mixer = new AudioMixer { name = "MainMixer" };
 
             Kit.Set(menu, "m_nudeToggle", nude);
@@ -282,14 +282,14 @@ namespace LuckyTower.Play
             Kit.Set(menu, "m_brightness", Label(brightness));
             Kit.Set(menu, "m_screenShakeIntensitySlider", shake);
             Kit.Set(menu, "m_screenShakeIntensity", Label(shake));
-            Kit.Set(menu, "m_volumeProfile", new System.Collections.Generic.List<VolumeProfile> { profile });
+            Kit.Set(menu, "m_volumeProfile", Prefabs.VolumeProfiles());
             Kit.Set(menu, "m_audioMixer", mixer);
             Kit.Set(menu, "m_sounddesignGroup", mixer.AddGroup("Sounddesign"));
             Kit.Set(menu, "m_dialougeGroup", mixer.AddGroup("Dialogue"));
             Kit.Set(menu, "m_testSource", host.AddComponent<AudioSource>());
             Kit.Set(menu, "m_foleyTest", KitSound.Silent);
             Kit.Set(menu, "m_dialogueTest", KitSound.Silent);
-            return (nude, windowed, master);
+            return (nude, windowed, frame, brightness, master);
         }
 
         /// <summary>A menu button: Button and ButtonHandler (its serializable settings as Unity creates them).</summary>
@@ -349,6 +349,28 @@ namespace LuckyTower.Play
 
     public static partial class Prefabs
     {
+        static System.Collections.Generic.List<VolumeProfile> s_volumeProfiles;
+
+        /// <summary>
+        /// The URP volume profiles of the camera's post-processing presets (CameraManager.PostProcessingPreset but None),
+        /// each with the colour adjustments and shadows that the options' brightness sets: assets, the same for the
+        /// camera manager (Prefabs.Managers.cs) and the menus, as long as the game runs.
+        /// </summary>
+        internal static System.Collections.Generic.List<VolumeProfile> VolumeProfiles()
+        {
+            if (s_volumeProfiles != null && s_volumeProfiles[0] != null) return s_volumeProfiles;
+            s_volumeProfiles = new System.Collections.Generic.List<VolumeProfile>();
+            foreach (CameraManager.PostProcessingPreset preset in Enum.GetValues(typeof(CameraManager.PostProcessingPreset)))
+            {
+                if (preset == CameraManager.PostProcessingPreset.None) continue;
+                VolumeProfile profile = Kit.Asset<VolumeProfile>(preset + "Profile");
+                profile.Add<ColorAdjustments>();
+                profile.Add<ShadowsMidtonesHighlights>();
+                s_volumeProfiles.Add(profile);
+            }
+            return s_volumeProfiles;
+        }
+
         /// <summary>
         /// The pause menu of the game scenes' UIManager prefab (UIManager.Update opens it on OpenMenu; Cancel closes
         /// it): the menu panel (a CanvasGroup, shaken by MenuShaker) with the button panel (resume, play, settings,

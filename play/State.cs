@@ -1,6 +1,6 @@
 // The state line that play prints after each command: frame, scene, player position, health, what the player
 // holds (weapon hand, second hand) and the current room. "-" where there is no player (menus, films). Where an
-// EventSystem has a button selected: the menu, as the open panel and that button.
+// EventSystem has a button selected: the menu, as the open panel and that button (a toggle on/off, a slider's value).
 using System.Globalization;
 using LuckyTower.CharacterSystem;
 using LuckyTower.RoomGeneration;
@@ -33,7 +33,11 @@ namespace LuckyTower.Play
             string line = "[frame " + Time.frameCount + "] scene " + scene + " | player " + position + " | health " + health
                 + " | holds " + holds + " | room " + room;
             GameObject selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
-            return selected != null ? line + " | menu " + selected.transform.parent.name + "/" + selected.name : line;
+            if (selected == null) return line;
+            // A toggle says whether it is on, a slider its value.
+            string value = selected.TryGetComponent(out UnityEngine.UI.Toggle toggle) ? (toggle.isOn ? " on" : " off")
+                : selected.TryGetComponent(out UnityEngine.UI.Slider slider) ? " " + slider.value.ToString(CultureInfo.InvariantCulture) : "";
+            return line + " | menu " + selected.transform.parent.name + "/" + selected.name + value;
         }
 
         static string ItemName(Component item)

@@ -173,6 +173,24 @@ namespace LuckyTower.Tests
             Assert.Equal(1080, Screen.height);
             Assert.Equal(1f, slider.value);
             Assert.Equal(1080, DataManager.Instance.CameraSettings.ScreenHeight);
+
+            // Windowed is kept in the camera settings, the frame in the global settings (saved with them),
+            // the brightness in the URP volume profiles that the tower's camera shows.
+            Type("Up");       // Windowed
+            Type("Submit");
+            Assert.False(Screen.fullScreen);
+            Assert.True(FileReadWrite.ReadBinaryFile<CameraSettings>(FilePaths.CameraSettings).Windowed);
+            Type("Down");
+            Type("Down");     // Frame
+            Type("Submit");
+            Assert.False(UIManager.Instance.FrameCanvas.activeSelf);
+            Assert.False(DataManager.Instance.GlobalSettings.Frame);
+            Type("Down");     // Brightness
+            Type("Right");
+            Type("Right");
+            LoadTheTower();
+            CameraManager.Instance.GetComponent<Cinemachine.PostFX.CinemachineVolumeSettings>().m_Profile.TryGet(out UnityEngine.Rendering.Universal.ColorAdjustments colour);
+            Assert.Equal(2 * 0.033f, colour.postExposure.value, 4);
             AssertNoExceptions();
         }
 
