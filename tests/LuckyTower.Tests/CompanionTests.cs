@@ -109,8 +109,8 @@ namespace LuckyTower.Tests
         }
 
         /// <summary>
-        /// Grosso, caged in Dungeon 2, joins the player and follows him (SecondOption, FirstOption) up to the next generated
-        /// hub. Walking up to its doors (down its stairs to their layer) the player passes its HubRoomChecks: at the first
+        /// Grosso, caged in Dungeon 2, joins the player and follows him (SecondOption, FirstOption), into the hub's hideout
+        /// with him and out again, and up to the next generated hub. Walking up to its doors (down its stairs to their layer) the player passes its HubRoomChecks: at the first
         /// Grosso offers to go in first, in the words of his mood (it rises with each new floor; declined: FirstOption), at the
         /// second he asks for the gold in the player's sack, and the player throws him coins from it (ThirdOption).
         /// </summary>
@@ -123,6 +123,12 @@ namespace LuckyTower.Tests
             RunUntil(() => grosso.Stats.Following && !m_player.Components.DialogueManager.InDialogue, 900, "he follows");
 
             EnterRoomBehind(GameManager.Instance.CurrentRoom.EntranceDoor);
+            // In the hub's hideout he hides with the player (out of sight), and comes out with him.
+            WalkTo(GameManager.Instance.CurrentRoom.GetComponentInChildren<HideOut>().transform.position.x);
+            Type("Up");
+            RunUntil(() => grosso.Stats.HiddenInHideout && !grosso.gameObject.activeSelf, 60, "he hides with the player");
+            Type("Up");
+            Assert.True(grosso.gameObject.activeSelf && !grosso.Stats.HiddenInHideout && !m_player.Stats.HiddenInHideout);
             // Up to the next generated hub (a segment's first hub has none of the HubRoomChecks at its doors).
             do
             {
