@@ -3,6 +3,7 @@
 // "HammerGuyBreaksOut" lets the hammer guy out (TrapHammerGuy). He runs through the room, his front trigger
 // (DetectPlayer) grabs the player he reaches, and his "hit" clip's events "KillPlayer" and "AnimationEnd" smash him.
 // Running into a wall (Wall layer) he dies; the hit wakes the Damagable that restarts him. Exit rooms keep plain walls.
+// Before his wall stands a hideout, where the hidden player is safe from him.
 using System.Collections.Generic;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Utilities;
@@ -26,7 +27,8 @@ namespace LuckyTower.Play
 
         /// <summary>
         /// The plain wall (Prefabs.Tower) with the HammerGuyWall on its root: its animator (idle, "break" on the trigger,
-        /// whose clip lets the hammer guy out at its end, then "FinalWall"), the cracks it hides once woken, its rumble.
+        /// whose clip lets the hammer guy out at its end, then "FinalWall"), the cracks it hides once woken, its rumble, and
+        /// a hideout in the room before it.
         /// </summary>
         static LevelElement HammerGuyWallElement()
         {
@@ -52,6 +54,8 @@ namespace LuckyTower.Play
             Kit.Set(wall, "m_audioSource", rumble);
             // He comes out 1.5 before the wall (on the room's side: the wall's x scale turns it), on the floor.
             Kit.Set(wall, "newHammerGuyOffset", new Vector3(-1.5f, 0.05f - 5.63f, 0f));
+            // A hideout on the room's floor 4 before the wall, which the hammer guy runs past (not damaged by him).
+            HideOutObject(root.transform, new Vector3(-4f, -5.63f, 0f));   // Prefabs.HideOut.cs
             return element;
         }
 

@@ -1,7 +1,7 @@
 // The hammer guy of Dungeon 3 and 4 (Prefabs.HammerGuy): the player climbs the tower to the first hub with a door into a
 // room that RoomGenerator closed with the hammer guy's wall, stands before the wall and waits. The wall breaks (its
 // clip's event "HammerGuyBreaksOut" lets him out), he runs at the player, grabs him and smashes him ("KillPlayer": no
-// health left, his body hidden).
+// health left, his body hidden). Hidden in the hideout before his wall, the player is safe from him.
 // The powder keg of Dungeon 4 (Prefabs.PowderKeg): seen, its fuse burns down and the tower explodes (the exploding
 // tower's film, then the hero is destroyed), unless the hero walks into it first, which puts the fuse out.
 using System.Linq;
@@ -57,6 +57,28 @@ namespace LuckyTower.Tests
             Assert.Equal(0, m_player.Stats.Health);
             Assert.Same(guy, m_player.Stats.LastDamageSource);
             Assert.False(m_player.Components.Animator.gameObject.activeSelf);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheHammerGuyRunsPastTheHeroHiddenInTheHideoutBeforeHisWall()
+        {
+            HammerGuyWall wall = EnterTheFirstRoomWith<HammerGuyWall>(out Room room);
+            HideOut hideOut = wall.GetComponentInChildren<HideOut>();
+            m_player.transform.position = hideOut.transform.position + new Vector3(0f, 0.1f, 0f);
+            RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player stands before the hideout");
+            Type("Up");
+            Assert.True(m_player.Stats.HiddenInHideout);
+
+            // The hideout is not damaged by the hammer guy (HideoutDamageTypes.Hammerguy): he runs past it.
+            RunUntil(() => room.GetComponentInChildren<TrapHammerGuy>() != null, 60 * 6, "the hammer guy breaks out of the wall");
+            TrapHammerGuy guy = room.GetComponentInChildren<TrapHammerGuy>();
+            float beyond = Mathf.Abs(hideOut.transform.position.x - wall.transform.position.x) + 2f;
+            RunUntil(() => guy == null || Mathf.Abs(guy.transform.position.x - wall.transform.position.x) > beyond, 60 * 4, "he runs past the hideout");
+            Assert.False(m_player.Stats.CarriedByHammerguy);
+            Assert.Equal(m_player.Stats.MaximumHealth, m_player.Stats.Health);
+            Type("Up");
+            Assert.False(m_player.Stats.HiddenInHideout);
             AssertNoExceptions();
         }
 
