@@ -31,6 +31,7 @@ namespace LuckyTower.Play
             FinalEvelius final = evelius.AddComponent<FinalEvelius>();
             Kit.Set(final, "m_exitDoor", exit);
             Kit.Set(final, "m_dialogueOptions", new DialoguePriorityOptions());
+            Kit.Set(final, "m_audioComponents", Prefabs.NpcVoice(evelius.transform));   // her voice, the lines' text box
 
             GameObject fade = Kit.Object("Fade");
             Kit.Set(fade.AddComponent<SceneFadeManager>(), "m_image", fade.AddComponent<Image>());

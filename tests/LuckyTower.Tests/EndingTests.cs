@@ -1,0 +1,65 @@
+// The endings as play builds them: the final Evelius in FinalTower (her last lines, then the exit door destroys the
+// tower, saves the final cut scene and backs the village up), the golden ending in the village after it, the funeral
+// after the player dies before her, the monster cave's end screen and the ruin's Evelius who restores the backup.
+using LuckyTower.CharacterSystem;
+using LuckyTower.Play;
+using LuckyTower.RoomGeneration;
+using LuckyTower.Village;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace LuckyTower.Tests
+{
+    public class EndingTests : SceneTest
+    {
+        public EndingTests() : base(freshProfile: true)
+        {
+        }
+
+        /// <summary>FinalTower loaded on the profile (as the heart's pickup loads it), the player standing at its spawn.</summary>
+        Player EnterFinalTower()
+        {
+            BootToMainMenu();
+            PlayerPrefs.SetInt("deletedata", 1);   // not the first launch: the saves below stay
+            DataManager.Instance.GameData.Save();
+            DataManager.Instance.VillageData.Save();   // FinalEvelius reads the profile's village file
+            SceneManager.LoadScene("FinalTower");
+            RunUntil(() => GameManager.Instance != null && GameManager.Instance.Initialized && Player.CurrentPlayer != null
+                && Player.CurrentPlayer.Stats.InputAllowed, 240, "the player stands in the final room");
+            return Player.CurrentPlayer;
+        }
+
+        /// <summary>The player walks up to the final Evelius, who speaks her last lines and vanishes.</summary>
+        void HearTheFinalEvelius(Player player)
+        {
+            DialogueManager dialogue = player.Components.DialogueManager;
+            Type("hold MoveRight 100");
+            RunUntil(() => dialogue.CurrentlyTalking != null, 60, "Evelius speaks");
+            RunUntil(() => dialogue.CurrentlyTalking == null && player.Stats.InputAllowed, 600, "her lines end and the player may move");
+        }
+
+        /// <summary>Up at the final room's exit door.</summary>
+        void EnterTheExitDoor(Player player)
+        {
+            Door exit = GameObject.Find("ExitDoor").GetComponent<Door>();
+            player.transform.position = exit.transform.position + Vector3.up * 0.1f;
+            EngineLoop.Run(20);
+            Type("Up");
+        }
+
+        [Fact]
+        public void TheFinalEveliusSpeaksHerLastLinesAndHerExitDoorDestroysTheTowerAndBacksUpTheVillage()
+        {
+            Player player = EnterFinalTower();
+            HearTheFinalEvelius(player);
+            Assert.False(Object.FindObjectOfType<FinalEvelius>().GetComponentInChildren<SpriteRenderer>().enabled);
+
+            EnterTheExitDoor(player);
+            RunUntil(() => FileReadWrite.ReadBinaryFile<GameData>(FilePaths.GameData).DestroyedTower, 120, "the door saves the destroyed tower");
+            Assert.True(FileReadWrite.ReadBinaryFile<VillageData>(FilePaths.VillageDataBackup).FinalCutScene);
+            AssertNoExceptions();
+            RunUntil(() => SceneManager.GetActiveScene().name == "VillageScene", 600, "the door leads into the village");
+        }
+    }
+}
