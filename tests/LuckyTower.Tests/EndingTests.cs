@@ -61,5 +61,23 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
             RunUntil(() => SceneManager.GetActiveScene().name == "VillageScene", 600, "the door leads into the village");
         }
+
+        /// <summary>The end screen shows its main menu button.</summary>
+        static bool EndScreenShown() => ((GameObject)Kit.Get(UIManager.Instance, "m_quitButton")).activeInHierarchy;
+
+        [Fact]
+        public void BackInTheVillageFromTheFinalRoomTheCompanionsCheerAndTheGoldenEndingEndsInTheThroneRoom()
+        {
+            Player player = EnterFinalTower();
+            HearTheFinalEvelius(player);
+            EnterTheExitDoor(player);
+            RunUntil(() => VillageManager.Instance != null && GameManager.Instance.Initialized, 600, "the village loads");
+            Assert.False(player.Stats.InputAllowed);   // the final cut scene: the player listens
+
+            RunUntil(() => GameManager.Instance.CurrentRoom == VillageManager.Instance.SpawnThroneRoom, 6000, "the cut scene moves the player into the throne room");
+            Assert.Equal(VillageManager.EndScreenType.GoldenEnding, FileReadWrite.ReadBinaryFile<VillageData>(FilePaths.VillageData).EndScreen);
+            RunUntil(EndScreenShown, 6000, "the throne room's end screen");
+            AssertNoExceptions();
+        }
     }
 }

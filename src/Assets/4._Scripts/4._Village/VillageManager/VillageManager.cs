@@ -668,6 +668,7 @@ namespace LuckyTower.Village
             yield return new WaitForSeconds(2f);
 
             GameManager.Instance.CurrentRoom.ExitRoom();
+            GameManager.Instance.CurrentRoom = m_throneRoom;
             m_throneRoom.EnterRoom();
             CameraManager.Instance.ForcePosition(m_throneRoom.EntranceDoor.transform.position);
             CameraManager.Instance.SetConfinerCollider(m_throneRoom.CompositeCollider);

@@ -1,0 +1,45 @@
+// The village's endings: the companions that VillageManager's golden cut scene and the funeral bring in (Alva, Sobu and
+// Hubert, the companion prefabs) with the street's points they walk from and talk at, and the throne room's end screen
+// helper (FuneralEndscreen, the game's one end screen that stays once the tower is destroyed: its companions' farewell,
+// then the end screen with the main menu) where the golden cut scene ends.
+using LuckyTower.RoomGeneration;
+using LuckyTower.Village;
+using UnityEngine;
+
+namespace LuckyTower.Play
+{
+    public static partial class Prefabs
+    {
+        /// <summary>The endings' companions and points on the village manager, and the throne room's end screen.</summary>
+        public static void EndingsIn(VillageManager village, Room overworld, Room throne)
+        {
+            Kit.Set(village, "m_alvaPrefab", AlvaPrefab(LuckyTower.GameManager.Instance.ItemLibrary).gameObject);
+            Kit.Set(village, "m_sobuPrefab", CompanionVariant("Sobu", LocaDatabase.Characters.Sobu).gameObject);
+            Kit.Set(village, "m_hubertPrefab", CompanionPrefab().gameObject);
+            Transform street = (Transform)Kit.Get(overworld, "m_levelElementParent");
+            CutscenePoints(village, street, -29f);
+            EndScreenIn(throne);
+        }
+
+        /// <summary>The end screen helper in a room: the companions come in from its sides and talk before the player.</summary>
+        static FuneralEndscreen EndScreenIn(Room room)
+        {
+            Transform inside = (Transform)Kit.Get(room, "m_levelElementParent");
+            FuneralEndscreen endScreen = KitArt.Child("EndScreen", inside).gameObject.AddComponent<FuneralEndscreen>();
+            Kit.Set(endScreen, "m_room", room);
+            CutscenePoints(endScreen, inside, -7f);
+            return endScreen;
+        }
+
+        /// <summary>Where the companions come from and go to (left, right) and where each stands to talk (right of the
+        /// player, who stands at x).</summary>
+        static void CutscenePoints(Object target, Transform parent, float x)
+        {
+            Kit.Set(target, "m_leftSpawnPoint", KitArt.Child("LeftSpawnPoint", parent, new Vector3(x - 1f, 0f, 0f)));
+            Kit.Set(target, "m_rightSpawnPoint", KitArt.Child("RightSpawnPoint", parent, new Vector3(x + 14f, 0f, 0f)));
+            Kit.Set(target, "m_alvaTalkPoint", KitArt.Child("AlvaTalkPoint", parent, new Vector3(x + 2f, 0f, 0f)));
+            Kit.Set(target, "m_sobuTalkPoint", KitArt.Child("SobuTalkPoint", parent, new Vector3(x + 2.5f, 0f, 0f)));
+            Kit.Set(target, "m_hubertTalkPoint", KitArt.Child("HubertTalkPoint", parent, new Vector3(x + 3f, 0f, 0f)));
+        }
+    }
+}
