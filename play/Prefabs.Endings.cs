@@ -1,7 +1,10 @@
 // The village's endings: the companions that VillageManager's golden cut scene and the funeral bring in (Alva, Sobu and
 // Hubert, the companion prefabs) with the street's points they walk from and talk at, and the throne room's end screen
 // helper (FuneralEndscreen, the game's one end screen that stays once the tower is destroyed: its companions' farewell,
-// then the end screen with the main menu) where the golden cut scene ends.
+// then the end screen with the main menu) where the golden cut scene ends. The monster cave's end screen: the cave's
+// monster (play's monster prefab, with the sitting clips of the cave's spots), where the player sits by the fire and
+// where the saved monsters sit around it.
+using LuckyTower.CharacterSystem;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Village;
 using UnityEngine;
@@ -19,6 +22,29 @@ namespace LuckyTower.Play
             Transform street = (Transform)Kit.Get(overworld, "m_levelElementParent");
             CutscenePoints(village, street, -29f);
             EndScreenIn(throne);
+        }
+
+        /// <summary>What the monster cave's end screen sets up: the saved monsters (play's monster) on their spots around the
+        /// fire, the player's seat, and the fire that is lit.</summary>
+        public static void MonsterCaveEndScreen(MonsterCave cave, Transform caveInside)
+        {
+            Kit.Set(cave, "m_monsterPrefab", (Enemy)MonsterPrefab());
+            var spots = new MonsterCaveSpot[3];
+            var sitting = new RuntimeAnimatorController { name = "MonsterCaveController" };
+            for (int i = 0; i < spots.Length; i++)
+            {
+                spots[i] = KitArt.Child("MonsterSpot" + (i + 1), caveInside, new Vector3(-2f + 2f * i, 0f, 0f)).gameObject.AddComponent<MonsterCaveSpot>();
+                Kit.Set(spots[i], "m_anim", MonsterCaveSpot.AnimationState.Monster_01 + i);
+                sitting.AddClip(new AnimationClip { name = spots[i].Anim.ToString(), isLooping = true });
+            }
+            sitting.AddParameter("Blend", AnimatorControllerParameterType.Float);
+            Kit.Set(cave, "m_monsterAnimator", sitting);
+            Kit.Set(cave, "m_monsterPositions", spots);
+            Kit.Set(cave, "m_playerPosition", KitArt.Child("PlayerSeat", caveInside, new Vector3(-4f, 0f, 0f)));
+            Kit.Set(cave, "m_fireOff", KitArt.Child("FireOff", caveInside, new Vector3(0f, 0f, 0f)).gameObject);
+            GameObject fireOn = KitArt.Child("FireOn", caveInside, new Vector3(0f, 0f, 0f)).gameObject;
+            fireOn.SetActive(false);
+            Kit.Set(cave, "m_fireOn", fireOn);
         }
 
         /// <summary>The end screen helper in a room: the companions come in from its sides and talk before the player.</summary>

@@ -118,6 +118,7 @@ namespace LuckyTower.Play
             MonsterCave cave = caveObject.AddComponent<MonsterCave>();
             Kit.Set(cave, "m_room", rooms["Cave"]);
             Kit.Set(cave, "m_dialogueOptions", new DialoguePriorityOptions());
+            Prefabs.MonsterCaveEndScreen(cave, caveInside);   // Prefabs.Endings.cs
 
             // The banker and the mayor (the bank's and the city hall's save helpers), each with the coin pile they keep
             // behind them (coins dropped in front of the pile fly onto it).

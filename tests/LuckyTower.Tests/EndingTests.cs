@@ -79,5 +79,33 @@ namespace LuckyTower.Tests
             RunUntil(EndScreenShown, 6000, "the throne room's end screen");
             AssertNoExceptions();
         }
+
+        [Fact]
+        public void TheMonsterWhoCameHomeSitsDownByTheCavesFireOnTheCaveEndScreen()
+        {
+            // The last run ended with the player a monster for good: the village spawns him in the cave.
+            BootToMainMenu();
+            PlayerPrefs.SetInt("deletedata", 1);
+            DataManager.Instance.VillageData.SpawnMonster = true;
+            DataManager.Instance.VillageData.Save();
+            DataManager.Instance.GameData.Save();
+            SceneManager.LoadScene("VillageScene");
+            RunUntil(() => GameManager.Instance != null && GameManager.Instance.Initialized && Player.CurrentPlayer != null
+                && Player.CurrentPlayer.Stats.InputAllowed && Player.CurrentPlayer.Utilities.IsGrounded(), 240, "the monster stands in the cave");
+            Player monster = Player.CurrentPlayer;
+            Assert.Equal(LocaDatabase.Characters.Monster, monster.CharacterName);
+            Assert.Equal(VillageManager.Instance.SpawnCaveRoom, GameManager.Instance.CurrentRoom);
+
+            MonsterCave cave = Object.FindObjectOfType<MonsterCave>();
+            monster.transform.position = cave.transform.position + Vector3.up * 0.1f;
+            InteractionWindow window = monster.Components.InteractionWindow;
+            RunUntil(() => window.IsVisible && window.State == TalkState.MonsterEndscreen, 300, "the cave asks the monster to stay");
+            Type("hold SecondOption 3");
+            RunUntil(EndScreenShown, 600, "the cave's end screen");
+            Assert.Equal(VillageManager.EndScreenType.Cave, FileReadWrite.ReadBinaryFile<VillageData>(FilePaths.VillageData).EndScreen);
+            Assert.True(GameObject.Find("FireOn").activeInHierarchy);
+            AssertNoExceptions();
+
+        }
     }
 }
