@@ -1,7 +1,7 @@
 // The village's endings: the companions that VillageManager's golden cut scene and the funeral bring in (Alva, Sobu and
 // Hubert, the companion prefabs) with the street's points they walk from and talk at, and the throne room's end screen
 // helper (FuneralEndscreen, the game's one end screen that stays once the tower is destroyed: its companions' farewell,
-// then the end screen with the main menu) where the golden cut scene ends. The monster cave's end screen: the cave's
+// then the end screen with the main menu) where the golden cut scene ends; the funeral room with the same helper. The monster cave's end screen: the cave's
 // monster (play's monster prefab, with the sitting clips of the cave's spots), where the player sits by the fire and
 // where the saved monsters sit around it.
 using LuckyTower.CharacterSystem;
@@ -22,6 +22,10 @@ namespace LuckyTower.Play
             Transform street = (Transform)Kit.Get(overworld, "m_levelElementParent");
             CutscenePoints(village, street, -29f);
             EndScreenIn(throne);
+            // The funeral room (where the village starts after the player died before the final Evelius), beside the throne room.
+            Room funeral = VillageRoom("FuneralRoom", throne.transform.position + new Vector3(60f, 0f, 0f), 20f);
+            Kit.Set(village, "m_funeralRoom", funeral);
+            EndScreenIn(funeral);
         }
 
         /// <summary>What the monster cave's end screen sets up: the saved monsters (play's monster) on their spots around the

@@ -32,6 +32,8 @@ namespace LuckyTower.Play
                 };
                 items.AddRange(HaircutItems());   // Prefabs.HeadRooms.cs
                 items.AddRange(SpecialItemPrefabs());   // Prefabs.SpecialItems.cs
+                // The death potion (drunk, it kills): last, so that the other items keep their IDs.
+                items.Add(PotionPrefab<DeathPotion>("DeathPotion", Status.Kill));
                 for (int i = 0; i < items.Count; i++) items[i].ItemID = i + 1;   // each prefab its own ID (0 is "no item" to the saves), as the prefabs hold it
                 ItemLibrary library = Kit.Asset<ItemLibrary>("ItemLibrary");
                 Kit.Set(library, "m_items", items);

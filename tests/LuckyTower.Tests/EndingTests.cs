@@ -2,6 +2,7 @@
 // tower, saves the final cut scene and backs the village up), the golden ending in the village after it, the funeral
 // after the player dies before her, the monster cave's end screen and the ruin's Evelius who restores the backup.
 using LuckyTower.CharacterSystem;
+using LuckyTower.Items;
 using LuckyTower.Play;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Village;
@@ -106,6 +107,31 @@ namespace LuckyTower.Tests
             Assert.True(GameObject.Find("FireOn").activeInHierarchy);
             AssertNoExceptions();
 
+        }
+
+        [Fact]
+        public void DeadBeforeTheFinalEveliusThePlayerIsMournedByHisCompanionsAtTheFuneral()
+        {
+            Player player = EnterFinalTower();
+            // He drinks the death potion.
+            PickupItem death = Object.Instantiate(GameManager.Instance.ItemLibrary.GetItem("DeathPotion"), player.transform.position + Vector3.up * 0.1f, Quaternion.identity, GameManager.Instance.CurrentRoom.transform);
+            EngineLoop.Run(10);
+            Type("PickUp");
+            RunUntil(() => player.Stats.CurrentWeapon == death.ItemWeapon, 60, "the player holds the death potion");
+            EngineLoop.Run(20);
+            Type("Use");
+            RunUntil(() => player.Stats.Dead, 300, "the player drinks it and dies");
+
+            RunUntil(() => VillageManager.Instance != null && GameManager.Instance.Initialized, 900, "the village loads");
+            Assert.Equal(VillageManager.Instance.SpawnFuneralRoom, GameManager.Instance.CurrentRoom);
+            RunUntil(EndScreenShown, 6000, "the funeral's end screen");
+            VillageData village = FileReadWrite.ReadBinaryFile<VillageData>(FilePaths.VillageData);
+            Assert.Equal(VillageManager.EndScreenType.Funeral, village.EndScreen);
+            Assert.True(village.FuneralCutScene);
+            // What the game's code throws on the way: the dead player's OnDestroy handler (GameManager.Initialize) reads
+            // GameManager.Instance after the final tower's GameManager went with its scene.
+            Assert.Single(m_exceptions);
+            Assert.Contains("Player.OnDestroy", m_exceptions[0]);
         }
     }
 }
