@@ -3,7 +3,7 @@
 // helper (FuneralEndscreen, the game's one end screen that stays once the tower is destroyed: its companions' farewell,
 // then the end screen with the main menu) where the golden cut scene ends; the funeral room with the same helper. The monster cave's end screen: the cave's
 // monster (play's monster prefab, with the sitting clips of the cave's spots), where the player sits by the fire and
-// where the saved monsters sit around it.
+// where the saved monsters sit around it. Evelius in the tower's ruin, who resets the game for her potion.
 using LuckyTower.CharacterSystem;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Village;
@@ -14,7 +14,7 @@ namespace LuckyTower.Play
     public static partial class Prefabs
     {
         /// <summary>The endings' companions and points on the village manager, and the throne room's end screen.</summary>
-        public static void EndingsIn(VillageManager village, Room overworld, Room throne)
+        public static void EndingsIn(VillageManager village, Room overworld, Room throne, Room towerRuin)
         {
             Kit.Set(village, "m_alvaPrefab", AlvaPrefab(LuckyTower.GameManager.Instance.ItemLibrary).gameObject);
             Kit.Set(village, "m_sobuPrefab", CompanionVariant("Sobu", LocaDatabase.Characters.Sobu).gameObject);
@@ -26,6 +26,36 @@ namespace LuckyTower.Play
             Room funeral = VillageRoom("FuneralRoom", throne.transform.position + new Vector3(60f, 0f, 0f), 20f);
             Kit.Set(village, "m_funeralRoom", funeral);
             EndScreenIn(funeral);
+            RuinEveliusIn(towerRuin);
+        }
+
+        /// <summary>Evelius in the tower's ruin (open once the tower is destroyed): she speaks to the player who walks up to
+        /// her, asks again when talked to, and Evelius's potion thrown at her (her body's Damagable, on the damagables
+        /// layer that thrown items strike) makes her restore the village's backup and start the game anew.</summary>
+        static RuinEvelius RuinEveliusIn(Room towerRuin)
+        {
+            Transform inside = (Transform)Kit.Get(towerRuin, "m_levelElementParent");
+            GameObject evelius = KitArt.Child("RuinEvelius", inside, new Vector3(4f, 0f, 0f)).gameObject;
+            evelius.layer = CharacterLayers.NPCs;
+            var talkArea = evelius.AddComponent<BoxCollider2D>();
+            talkArea.isTrigger = true;
+            talkArea.size = new Vector2(4f, 3f);
+            talkArea.offset = new Vector2(0f, 1.5f);
+            Transform body = KitArt.Child("Body", evelius.transform);
+            body.gameObject.layer = DamagablesLayer;   // Prefabs.Traps.cs
+            var bodyBox = body.gameObject.AddComponent<BoxCollider2D>();
+            bodyBox.isTrigger = true;
+            bodyBox.size = new Vector2(1f, 2.5f);
+            bodyBox.offset = new Vector2(0f, 1.25f);
+            Damagable damagable = body.gameObject.AddComponent<Damagable>();
+            damagable.DamageEvent = new UnityEngine.Events.UnityEvent();
+            damagable.DeadEvent = new UnityEngine.Events.UnityEvent();
+            Kit.Set(damagable, "_health", 100);
+            RuinEvelius ruin = evelius.AddComponent<RuinEvelius>();
+            Kit.Set(ruin, "m_room", towerRuin);
+            Kit.Set(ruin, "m_dialogueOptions", new DialoguePriorityOptions());
+            Kit.Set(ruin, "m_audioComponents", NpcVoice(evelius.transform));
+            return ruin;
         }
 
         /// <summary>What the monster cave's end screen sets up: the saved monsters (play's monster) on their spots around the

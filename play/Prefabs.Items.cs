@@ -32,8 +32,12 @@ namespace LuckyTower.Play
                 };
                 items.AddRange(HaircutItems());   // Prefabs.HeadRooms.cs
                 items.AddRange(SpecialItemPrefabs());   // Prefabs.SpecialItems.cs
-                // The death potion (drunk, it kills): last, so that the other items keep their IDs.
+                // The death potion (drunk, it kills) and Evelius's potion (thrown, it strikes what the fist strikes: the ruin's
+                // Evelius, who resets the game for it): last, so that the other items keep their IDs.
                 items.Add(PotionPrefab<DeathPotion>("DeathPotion", Status.Kill));
+                PickupItem eveliusPotion = PotionPrefab<EveliusPotion>("EveliusPotion", Status.Evelius);
+                eveliusPotion.GetComponent<Weapon>().TargetLayerMask = (1 << CharacterLayers.Enemy) | (1 << DamagablesLayer);
+                items.Add(eveliusPotion);
                 for (int i = 0; i < items.Count; i++) items[i].ItemID = i + 1;   // each prefab its own ID (0 is "no item" to the saves), as the prefabs hold it
                 ItemLibrary library = Kit.Asset<ItemLibrary>("ItemLibrary");
                 Kit.Set(library, "m_items", items);

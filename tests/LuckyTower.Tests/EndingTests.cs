@@ -133,5 +133,47 @@ namespace LuckyTower.Tests
             Assert.Single(m_exceptions);
             Assert.Contains("Player.OnDestroy", m_exceptions[0]);
         }
+
+        [Fact]
+        public void EveliusPotionThrownAtTheRuinsEveliusRestoresTheVillagesBackupAndStartsTheTowerAgain()
+        {
+            // The profile after the destroyed tower: the village backed up as it was then (7 monsters killed), changed since.
+            BootToMainMenu();
+            PlayerPrefs.SetInt("deletedata", 1);
+            DataManager.Instance.GameData.DestroyedTower = true;
+            DataManager.Instance.GameData.Save();
+            FileReadWrite.WriteBinaryFile(new VillageData { MonstersKilled = 7 }, FilePaths.VillageDataBackup);
+            DataManager.Instance.VillageData.Save();
+            SceneManager.LoadScene("VillageScene");
+            RunUntil(() => GameManager.Instance != null && GameManager.Instance.Initialized && Player.CurrentPlayer != null
+                && Player.CurrentPlayer.Stats.InputAllowed && Player.CurrentPlayer.Utilities.IsGrounded(), 240, "the player stands in the village");
+            Player player = Player.CurrentPlayer;
+
+            // Into the tower's ruin with Evelius's potion in his hand.
+            player.transform.position = GameObject.Find("TowerRuinDoor").transform.position + Vector3.up * 0.5f;
+            EngineLoop.Run(20);
+            Type("Up");
+            RunUntil(() => GameManager.Instance.CurrentRoom.name == "TowerRuinRoom" && player.Stats.InputAllowed && !GameManager.Instance.InEnterDoor, 700, "into the ruin");
+            PickupItem potion = Object.Instantiate(GameManager.Instance.ItemLibrary.GetItem("EveliusPotion"), player.transform.position + Vector3.up * 0.1f, Quaternion.identity, GameManager.Instance.CurrentRoom.transform);
+            EngineLoop.Run(10);
+            Type("PickUp");
+            RunUntil(() => player.Stats.CurrentWeapon == potion.ItemWeapon, 60, "the player holds Evelius's potion");
+
+            // She speaks to him as he walks up; then he throws her potion at her.
+            DialogueManager dialogue = player.Components.DialogueManager;
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            input.Hold(RewiredConsts.InputActions.MoveRight);
+            RunUntil(() => dialogue.CurrentlyTalking != null, 300, "Evelius speaks");
+            input.Release(RewiredConsts.InputActions.MoveRight);
+            RunUntil(() => dialogue.CurrentlyTalking == null, 900, "her lines end");
+            Type("Throw");
+            RunUntil(() => SceneManager.GetActiveScene().name == "MasterScene", 1200, "she resets the game: the tower again");
+
+            Assert.False(FileReadWrite.ReadBinaryFile<GameData>(FilePaths.GameData).DestroyedTower);
+            VillageData village = FileReadWrite.ReadBinaryFile<VillageData>(FilePaths.VillageData);
+            Assert.Equal(7, village.MonstersKilled);
+            Assert.Equal(VillageManager.EndScreenType.None, village.EndScreen);
+            AssertNoExceptions();
+        }
     }
 }
