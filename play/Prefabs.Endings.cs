@@ -62,7 +62,17 @@ namespace LuckyTower.Play
         /// fire, the player's seat, and the fire that is lit.</summary>
         public static void MonsterCaveEndScreen(MonsterCave cave, Transform caveInside)
         {
-            Kit.Set(cave, "m_monsterPrefab", (Enemy)MonsterPrefab());
+            using (EngineLoop.BuildingAssets())
+            {
+                var caveMonster = (Enemy)Object.Instantiate(MonsterPrefab());   // the tower's monster with a face to save
+                caveMonster.name = "CaveMonster";
+                MonsterFace(caveMonster);
+                // At home in the cave it fights no one (its claws strike nothing, not the monster who comes home); its colour
+                // (RandomizeMaterial picks the walk variant): one blank material.
+                Kit.Set(caveMonster.Stats, "m_standardWeapon", WeaponPrefab("Claws", 0));
+                Kit.Set(caveMonster.Components.ColorReplacer, "materialVariants", new[] { new Material(Shader.Find("Sprites/Default")) { name = "MonsterSkin" } });
+                Kit.Set(cave, "m_monsterPrefab", caveMonster);
+            }
             var spots = new MonsterCaveSpot[3];
             var sitting = new RuntimeAnimatorController { name = "MonsterCaveController" };
             for (int i = 0; i < spots.Length; i++)
@@ -79,6 +89,22 @@ namespace LuckyTower.Play
             GameObject fireOn = KitArt.Child("FireOn", caveInside, new Vector3(0f, 0f, 0f)).gameObject;
             fireOn.SetActive(false);
             Kit.Set(cave, "m_fireOn", fireOn);
+        }
+
+        /// <summary>A monster's face (nose, chin and mouth, each a sprite of two blank options) and the MonsterRandomizer that
+        /// draws it and keeps what the monster wears, holds and suffers for the cave's saved monsters.</summary>
+        public static MonsterRandomizer MonsterFace(Character monster)
+        {
+            MonsterRandomizer face = monster.gameObject.AddComponent<MonsterRandomizer>();
+            foreach (string part in new[] { "nose", "chin", "mouth" })
+            {
+                SpriteRenderer art = KitArt.SpriteChild("Monster_" + part, monster.transform, new Vector2(0.3f, 0.3f), new Vector3(0f, 1.5f, 0f));
+                SpriteRandomizer sprites = art.gameObject.AddComponent<SpriteRandomizer>();
+                sprites.SpriteOptions = new[] { KitArt.Blank, KitArt.Blank };
+                sprites.SkipSprite = true;   // the randomizer sets the number
+                Kit.Set(face, "m_" + part + "Rand", sprites);
+            }
+            return face;
         }
 
         /// <summary>The end screen helper in a room: the companions come in from its sides and talk before the player.</summary>

@@ -20,6 +20,7 @@ namespace LuckyTower.Play
             {
                 Player wanst = PlayerBody("VonWanst", LocaDatabase.Characters.Wanst);
                 Player monster = PlayerBody("MonsterPlayer", LocaDatabase.Characters.Monster);
+                MonsterFace(monster);   // Prefabs.Endings.cs: what the monster cave saves of him
                 Player evelius = PlayerBody("EveliusPlayer", LocaDatabase.Characters.Evelius);
                 Kit.Set(wanst.Components, "m_MonsterTransformTarget", monster);
                 Kit.Set(wanst.Components, "m_eveliusTransformTarget", evelius);

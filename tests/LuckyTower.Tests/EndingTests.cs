@@ -81,32 +81,46 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
-        [Fact]
-        public void TheMonsterWhoCameHomeSitsDownByTheCavesFireOnTheCaveEndScreen()
+        /// <summary>The village loaded for a player who stays a monster (as the last run left him): he stands in the cave.</summary>
+        Player ComeHomeAsAMonster()
         {
-            // The last run ended with the player a monster for good: the village spawns him in the cave.
-            BootToMainMenu();
-            PlayerPrefs.SetInt("deletedata", 1);
-            DataManager.Instance.VillageData.SpawnMonster = true;
-            DataManager.Instance.VillageData.Save();
-            DataManager.Instance.GameData.Save();
             SceneManager.LoadScene("VillageScene");
             RunUntil(() => GameManager.Instance != null && GameManager.Instance.Initialized && Player.CurrentPlayer != null
                 && Player.CurrentPlayer.Stats.InputAllowed && Player.CurrentPlayer.Utilities.IsGrounded(), 240, "the monster stands in the cave");
-            Player monster = Player.CurrentPlayer;
-            Assert.Equal(LocaDatabase.Characters.Monster, monster.CharacterName);
+            Assert.Equal(LocaDatabase.Characters.Monster, Player.CurrentPlayer.CharacterName);
             Assert.Equal(VillageManager.Instance.SpawnCaveRoom, GameManager.Instance.CurrentRoom);
+            return Player.CurrentPlayer;
+        }
 
-            MonsterCave cave = Object.FindObjectOfType<MonsterCave>();
-            monster.transform.position = cave.transform.position + Vector3.up * 0.1f;
+        /// <summary>The monster walks up to the cave's fire, is asked to stay and stays: the cave's end screen.</summary>
+        void StayInTheCave(Player monster)
+        {
+            monster.transform.position = Object.FindObjectOfType<MonsterCave>().transform.position + Vector3.up * 0.1f;
             InteractionWindow window = monster.Components.InteractionWindow;
             RunUntil(() => window.IsVisible && window.State == TalkState.MonsterEndscreen, 300, "the cave asks the monster to stay");
             Type("hold SecondOption 3");
             RunUntil(EndScreenShown, 600, "the cave's end screen");
+        }
+
+        [Fact]
+        public void TheMonsterWhoCameHomeSitsDownByTheCavesFireAndTheNextMonsterSitsThereWithHim()
+        {
+            BootToMainMenu();
+            PlayerPrefs.SetInt("deletedata", 1);
+            DataManager.Instance.VillageData.SpawnMonster = true;   // the last run ended with the player a monster for good
+            DataManager.Instance.VillageData.Save();
+            DataManager.Instance.GameData.Save();
+            StayInTheCave(ComeHomeAsAMonster());
             Assert.Equal(VillageManager.EndScreenType.Cave, FileReadWrite.ReadBinaryFile<VillageData>(FilePaths.VillageData).EndScreen);
             Assert.True(GameObject.Find("FireOn").activeInHierarchy);
-            AssertNoExceptions();
 
+            // A new run: the monster is saved in the cave, and sits by the fire when the next monster comes home.
+            ((UnityEngine.UI.Button)Kit.Get(UIManager.Instance, "m_newRunButton")).onClick.Invoke();
+            RunUntil(() => SceneManager.GetActiveScene().name == "TutorialEnd", 300, "a new run");
+            Assert.Single(FileReadWrite.ReadBinaryFile<VillageData>(FilePaths.VillageData).MonsterData);
+            StayInTheCave(ComeHomeAsAMonster());
+            Assert.NotNull(GameObject.Find("MonsterSpot1").GetComponentInChildren<Animator>());
+            AssertNoExceptions();
         }
 
         [Fact]
