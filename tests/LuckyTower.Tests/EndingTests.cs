@@ -120,6 +120,7 @@ namespace LuckyTower.Tests
             Assert.Single(FileReadWrite.ReadBinaryFile<VillageData>(FilePaths.VillageData).MonsterData);
             StayInTheCave(ComeHomeAsAMonster());
             Assert.NotNull(GameObject.Find("MonsterSpot1").GetComponentInChildren<Animator>());
+            Assert.Equal("The monster sleeps in its cave beside an old friend.", ((TMPro.TMP_Text)Kit.Get(UIManager.Instance, "m_endframeText")).text);
             AssertNoExceptions();
         }
 
