@@ -21,6 +21,8 @@ namespace LuckyTower.Play
                 Player wanst = PlayerBody("VonWanst", LocaDatabase.Characters.Wanst);
                 Player monster = PlayerBody("MonsterPlayer", LocaDatabase.Characters.Monster);
                 MonsterFace(monster);   // Prefabs.Endings.cs: what the monster cave saves of him
+                // As a monster among monsters he notices no enemies (none draws him into a fight: the cave's saved monsters).
+                Kit.Set(monster.GetComponentInChildren<LuckyTower.Combat.EnemyDetectionRange>(true), "m_detectionLayer", (LayerMask)0);
                 Player evelius = PlayerBody("EveliusPlayer", LocaDatabase.Characters.Evelius);
                 Kit.Set(wanst.Components, "m_MonsterTransformTarget", monster);
                 Kit.Set(wanst.Components, "m_eveliusTransformTarget", evelius);

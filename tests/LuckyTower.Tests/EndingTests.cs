@@ -89,15 +89,19 @@ namespace LuckyTower.Tests
                 && Player.CurrentPlayer.Stats.InputAllowed && Player.CurrentPlayer.Utilities.IsGrounded(), 240, "the monster stands in the cave");
             Assert.Equal(LocaDatabase.Characters.Monster, Player.CurrentPlayer.CharacterName);
             Assert.Equal(VillageManager.Instance.SpawnCaveRoom, GameManager.Instance.CurrentRoom);
+            Assert.True(VillageManager.Instance.SpawnCaveRoom.RoomCollider.OverlapPoint(Player.CurrentPlayer.transform.position + Vector3.up));
             return Player.CurrentPlayer;
         }
 
-        /// <summary>The monster walks up to the cave's fire, is asked to stay and stays: the cave's end screen.</summary>
+        /// <summary>The monster walks from the cave's door up to its fire, is asked to stay and stays: the cave's end screen.</summary>
         void StayInTheCave(Player monster)
         {
-            monster.transform.position = Object.FindObjectOfType<MonsterCave>().transform.position + Vector3.up * 0.1f;
             InteractionWindow window = monster.Components.InteractionWindow;
-            RunUntil(() => window.IsVisible && window.State == TalkState.MonsterEndscreen, 300, "the cave asks the monster to stay");
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            input.Hold(RewiredConsts.InputActions.MoveRight);
+            RunUntil(() => window.IsOpen, 300, "walking up to the fire opens the cave's prompt");
+            input.Release(RewiredConsts.InputActions.MoveRight);
+            RunUntil(() => window.IsVisible && window.State == TalkState.MonsterEndscreen, 60, "the cave asks the monster to stay");
             Type("hold SecondOption 3");
             RunUntil(EndScreenShown, 600, "the cave's end screen");
         }

@@ -658,7 +658,7 @@ namespace LuckyTower
                     if (DataManager.Instance.VillageData.EndScreen == VillageManager.EndScreenType.None)
                     {
                         CurrentRoom = VillageManager.Instance.SpawnMonster() ? VillageManager.Instance.SpawnCaveRoom : DataManager.Instance.VillageData.HouseLevel == 0 ? VillageManager.Instance.Overworld : VillageManager.Instance.SpawnHutRoom;
-                        Player.transform.position = DataManager.Instance.VillageData.HouseLevel == 0 ? VillageManager.Instance.ForrestSpawnPoint.position : CurrentRoom.EntranceDoor.transform.position;
+                        Player.transform.position = CurrentRoom == VillageManager.Instance.Overworld ? VillageManager.Instance.ForrestSpawnPoint.position : CurrentRoom.EntranceDoor.transform.position;
 
                         if (CurrentRoom == VillageManager.Instance.SpawnHutRoom)
                         {
