@@ -1,9 +1,9 @@
 // The village's endings: the companions that VillageManager's golden cut scene and the funeral bring in (Alva, Sobu and
-// Hubert, the companion prefabs) with the street's points they walk from and talk at, and the throne room's end screen
-// helper (FuneralEndscreen, the game's one end screen that stays once the tower is destroyed: its companions' farewell,
-// then the end screen with the main menu) where the golden cut scene ends; the funeral room with the same helper. The monster cave's end screen: the cave's
-// monster (play's monster prefab, with the sitting clips of the cave's spots), where the player sits by the fire and
-// where the saved monsters sit around it. Evelius in the tower's ruin, who resets the game for her potion.
+// Hubert, the companion prefabs) with the street's points they walk from and talk at; the throne room's end screen
+// helper where the golden cut scene ends (FuneralEndscreen, the game's one end screen that stays once the tower is
+// destroyed: its companions' farewell, then the end screen with the main menu) and the funeral room with the same
+// helper; the monster cave's end screen (the cave's monster with a face to save, the sitting clips of the spots around
+// the fire, the player's seat, the fire); and Evelius in the tower's ruin, who resets the game for her potion.
 using LuckyTower.CharacterSystem;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Village;
@@ -13,7 +13,8 @@ namespace LuckyTower.Play
 {
     public static partial class Prefabs
     {
-        /// <summary>The endings' companions and points on the village manager, and the throne room's end screen.</summary>
+        /// <summary>The endings' companions and points on the village manager, the throne room's and the funeral room's end
+        /// screens, and the ruin's Evelius.</summary>
         public static void EndingsIn(VillageManager village, Room overworld, Room throne, Room towerRuin)
         {
             Kit.Set(village, "m_alvaPrefab", AlvaPrefab(LuckyTower.GameManager.Instance.ItemLibrary).gameObject);
