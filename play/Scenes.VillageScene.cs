@@ -121,6 +121,7 @@ namespace LuckyTower.Play
             MonsterCave cave = caveObject.AddComponent<MonsterCave>();
             Kit.Set(cave, "m_room", rooms["Cave"]);
             Kit.Set(cave, "m_dialogueOptions", new DialoguePriorityOptions());
+            Prefabs.MonsterCaveEndScreen(cave, caveInside);   // Prefabs.Endings.cs
 
             // The banker and the mayor (the bank's and the city hall's save helpers), each with the coin pile they keep
             // behind them (coins dropped in front of the pile fly onto it).
@@ -310,6 +311,7 @@ namespace LuckyTower.Play
             Kit.Set(village, "m_leftDropSpot", KitArt.Child("LeftDropSpot", street, new Vector3(-20f, 1f, 0f)));
             Kit.Set(village, "m_rightDropSpot", KitArt.Child("RightDropSpot", street, new Vector3(20f, 1f, 0f)));
             Kit.Set(village, "m_npcCount", new Vector2Int(0, 1));
+            Prefabs.EndingsIn(village, overworld, throne, rooms["TowerRuin"]);   // Prefabs.Endings.cs: the endings' rooms and people
             root.SetActive(true);
 
         }
