@@ -83,7 +83,8 @@ namespace LuckyTower.Play
                 Kit.Set(manager, "m_combatSettings", Kit.Set(Kit.Asset<CombatSettings>("CombatSettings"), "m_throwStrength", new Vector2(8f, 4f)));
                 Kit.Set(manager, "m_potionSettings", Kit.Asset<PotionSettings>("PotionSettings"));
             }
-            // Rewired's input manager with the game's user data store (ReInput.userDataStore finds it).
+            // Rewired's input manager with its default maps (Prefabs.Controls.cs) and the game's user data store (ReInput.userDataStore finds it).
+            RewiredDefaultMaps();
             KitArt.Child("Rewired Input Manager", root.transform).gameObject.AddComponent<TestStoreInput>();
             root.SetActive(true);
             return manager;
@@ -180,6 +181,7 @@ namespace LuckyTower.Play
             Kit.Set(input, "m_closeMenuWarning", closeWarning);
             Kit.Set(input, "m_backButton", KitArt.Child("BackButton", control.transform).gameObject);
             Kit.Set(ui, "m_inputHandler", input);
+            ControlsPanel(ui, input);   // Prefabs.Controls.cs
             // The end screen (tavern, cave, throne, funeral): its text and the menu / new run buttons, hidden until shown.
             GameObject endText = KitArt.Child("EndScreenText", root.transform).gameObject;
             Kit.Set(ui, "m_endframeText", endText.AddComponent<TMPro.TextMeshProUGUI>());

@@ -275,5 +275,66 @@ namespace LuckyTower.Tests
             Assert.True(player.Stats.InputAllowed);
             AssertNoExceptions();
         }
-    }
+    
+        [Fact]
+        public void ARebindInTheControlsPanelMovesJumpToAnotherKeyKeepsItAndResetRestoresIt()
+        {
+            void StartTheTower()
+            {
+                if (File.Exists(FilePaths.IngameClues)) File.Delete(FilePaths.IngameClues);   // the move hint's key glyphs load the input settings
+                LoadTheTower();
+            }
+            bool Jumps(string key)
+            {
+                RunUntil(PlayerLanded, 120, "the player stands");
+                float y = GameManager.Instance.Player.transform.position.y;
+                Type("key " + key);
+                EngineLoop.Run(8);
+                bool jumped = GameManager.Instance.Player.transform.position.y > y + 0.3f;
+                EngineLoop.Run(60);
+                return jumped;
+            }
+            void OpenTheControls()
+            {
+                Type("OpenMenu");
+                Type("Down");
+                Type("Down");     // Settings
+                Type("Submit");
+                Type("Submit");   // Controls: MoveLeft selected
+            }
+            void CloseTheMenu()
+            {
+                Type("Cancel");   // back to the settings
+                Type("Cancel");   // back to the buttons
+                Type("Cancel");
+                Assert.False(UIManager.Instance.MenuOpen);
+            }
+            StartTheTower();
+            Assert.True(Jumps("Space"));
+
+            OpenTheControls();
+            Type("Down");         // Jump
+            Type("Submit");       // listens for its new key
+            EngineLoop.Run(10);
+            Type("key L");
+            CloseTheMenu();
+            Assert.True(Jumps("L"));
+            Assert.False(Jumps("Space"));
+
+            AssertNoExceptions();
+            EngineLoop.Reset();   // quit; the game starts again and reads the saved maps
+            Rewired.ReInput.Reset();
+            m_exceptions.Clear();   // the teardown's: the player's OnDestroy asks for the GameManager already gone (GameManager.cs:618)
+            StartTheTower();
+            Assert.True(Jumps("L"));
+
+            OpenTheControls();
+            Type("Up");           // Reset
+            Type("Submit");
+            CloseTheMenu();
+            Assert.True(Jumps("Space"));
+            Assert.False(Jumps("L"));
+            AssertNoExceptions();
+        }
+}
 }

@@ -200,7 +200,7 @@ public class TestStoreInput : UserDataStore, IControllerMapStore
     {
         string GetControllerMapXml(ControllerIdentifier controllerIdentifier2, int categoryId2, int layoutId2)
         {
-            string path = string.Format("{0}_{1}_{2}_{3}.json", FilePaths.InputMap, controllerIdentifier2.hardwareTypeGuid, categoryId2, layoutId2);
+            string path = string.Format("{0}_{1}_{2}_{3}_{4}.json", FilePaths.InputMap, controllerIdentifier2.controllerType, controllerIdentifier2.hardwareTypeGuid, categoryId2, layoutId2);
             if (!System.IO.File.Exists(path)) return null;
             return System.IO.File.ReadAllText(path);
         }
@@ -209,7 +209,7 @@ public class TestStoreInput : UserDataStore, IControllerMapStore
         {
             List<int> ids = new List<int>();
 
-            string path = string.Format("{0}_{1}_{2}_{3}.json", FilePaths.ActionMap, controllerIdentifier2.hardwareTypeGuid, categoryId2, layoutId2);
+            string path = string.Format("{0}_{1}_{2}_{3}_{4}.json", FilePaths.ActionMap, controllerIdentifier2.controllerType, controllerIdentifier2.hardwareTypeGuid, categoryId2, layoutId2);
             if (!System.IO.File.Exists(path)) return ids;
             string data = System.IO.File.ReadAllText(path);
             if (string.IsNullOrEmpty(data)) return ids;
@@ -362,12 +362,12 @@ public class TestStoreInput : UserDataStore, IControllerMapStore
     private void SaveControllerMap(ControllerMap controllerMap)
     {
         System.IO.File.WriteAllText(
-            string.Format("{0}_{1}_{2}_{3}.json", FilePaths.InputMap, controllerMap.controller.hardwareTypeGuid, controllerMap.categoryId, controllerMap.layoutId),
+            string.Format("{0}_{1}_{2}_{3}_{4}.json", FilePaths.InputMap, controllerMap.controllerType, controllerMap.controller.hardwareTypeGuid, controllerMap.categoryId, controllerMap.layoutId),
             controllerMap.ToJsonString()
             );
 
         System.IO.File.WriteAllText(
-        string.Format("{0}_{1}_{2}_{3}.json", FilePaths.ActionMap, controllerMap.controller.hardwareTypeGuid, controllerMap.categoryId, controllerMap.layoutId),
+        string.Format("{0}_{1}_{2}_{3}_{4}.json", FilePaths.ActionMap, controllerMap.controllerType, controllerMap.controller.hardwareTypeGuid, controllerMap.categoryId, controllerMap.layoutId),
         AllActionIdsString
         );
 

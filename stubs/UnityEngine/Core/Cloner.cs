@@ -210,7 +210,8 @@ namespace UnityEngine
             }
             if (t.IsValueType)
             {
-                if (IsStubType(t) || t.Assembly == typeof(object).Assembly) return true; // Vector3, Color, ... : plain values
+                // Vector3, Color, ... : plain values; a stand-in struct with Object references (a Selectable's Navigation) is remapped.
+                if ((IsStubType(t) && !HoldsObjects(t)) || t.Assembly == typeof(object).Assembly) return true;
                 object box = Create(t);
                 CopyPlain(v, box, map, stubField);
                 copy = box;
@@ -223,6 +224,14 @@ namespace UnityEngine
             CopyPlain(v, nc, map, stubField || IsStubType(t));
             copy = nc;
             return true;
+        }
+
+        static readonly Dictionary<Type, bool> s_holdsObjects = new Dictionary<Type, bool>();
+        static bool HoldsObjects(Type t)
+        {
+            if (!s_holdsObjects.TryGetValue(t, out bool holds))
+                s_holdsObjects[t] = holds = Array.Exists(t.GetFields(c_fields), f => !f.IsStatic && typeof(Object).IsAssignableFrom(f.FieldType));
+            return holds;
         }
 
         /// <summary>Deep copy of a [Serializable] class/struct or a stand-in helper class (AnimationCurve, UnityEvent, ...).</summary>

@@ -1,6 +1,6 @@
 // Stands in for UnityEngine.Events.UnityEvent and UnityEvent<T0>: runtime listeners that really get invoked, and the
-// persistent calls a scene or prefab wires in the inspector (a target object, its method's name and the int argument
-// the inspector may hold), which are serialized: Instantiate copies them with the target remapped into the clone, and
+// persistent calls a scene or prefab wires in the inspector (a target object, its method's name and the int or bool
+// argument the inspector may hold, or the event's own argument), which are serialized: Instantiate copies them with the target remapped into the clone, and
 // Invoke calls them first. Also the editor's UnityEditor.Events.UnityEventTools.AddPersistentListener and
 // AddIntPersistentListener, with which play wires them as the inspector does.
 using System;
@@ -36,14 +36,15 @@ namespace UnityEngine.Events
         }
 
         /// <summary>The persistent calls, in the order wired (a destroyed target is skipped, as Unity does).</summary>
-        internal void InvokePersistent()
+        internal void InvokePersistent(Type eventArgumentType = null, object eventArgument = null)
         {
             if (m_persistentCalls == null) return;
             foreach (PersistentCall call in m_persistentCalls.ToArray())
             {
                 if (!call.m_target) continue;
-                Type[] parameters = call.m_hasInt ? new[] { typeof(int) } : Type.EmptyTypes;
-                call.m_target.GetType().GetMethod(call.m_methodName, BindingFlags.Instance | BindingFlags.Public, null, parameters, null).Invoke(call.m_target, call.m_hasInt ? new object[] { call.m_intArgument } : null);
+                Type[] parameters = call.m_hasInt ? new[] { typeof(int) } : call.m_hasBool ? new[] { typeof(bool) } : call.m_dynamic ? new[] { eventArgumentType } : Type.EmptyTypes;
+                object[] arguments = call.m_hasInt ? new object[] { call.m_intArgument } : call.m_hasBool ? new object[] { call.m_boolArgument } : call.m_dynamic ? new[] { eventArgument } : null;
+                call.m_target.GetType().GetMethod(call.m_methodName, BindingFlags.Instance | BindingFlags.Public, null, parameters, null).Invoke(call.m_target, arguments);
             }
         }
 
@@ -65,7 +66,8 @@ namespace UnityEngine.Events
         }
     }
 
-    /// <summary>A call wired in the inspector: the target object and the name of its public method, without arguments or with the int the inspector holds.</summary>
+    /// <summary>A call wired in the inspector: the target object and the name of its public method, without arguments, with the
+    /// int or bool the inspector holds, or (dynamic) with the argument the event is invoked with.</summary>
     [Serializable]
     internal class PersistentCall
     {
@@ -73,6 +75,9 @@ namespace UnityEngine.Events
         public string m_methodName;
         public bool m_hasInt;
         public int m_intArgument;
+        public bool m_hasBool;
+        public bool m_boolArgument;
+        public bool m_dynamic;
     }
 
     [Serializable]
@@ -81,7 +86,11 @@ namespace UnityEngine.Events
         public UnityEvent() { }
         public void AddListener(UnityAction<T0> call) { Add(call); }
         public void RemoveListener(UnityAction<T0> call) { Remove(call); }
-        public void Invoke(T0 arg0) { foreach (Delegate d in Snapshot()) ((UnityAction<T0>)d)(arg0); }
+        public void Invoke(T0 arg0)
+        {
+            InvokePersistent(typeof(T0), arg0);
+            foreach (Delegate d in Snapshot()) ((UnityAction<T0>)d)(arg0);
+        }
     }
 }
 
@@ -102,6 +111,18 @@ namespace UnityEditor.Events
         public static void AddIntPersistentListener(UnityEventBase unityEvent, UnityAction<int> call, int argument)
         {
             unityEvent.AddPersistent((UnityEngine.Object)call.Target, call.Method.Name, new PersistentCall { m_hasInt = true, m_intArgument = argument });
+        }
+
+        /// <summary>A persistent call of a public method with one bool, given the bool that the inspector holds (GameObject.SetActive).</summary>
+        public static void AddBoolPersistentListener(UnityEventBase unityEvent, UnityAction<bool> call, bool argument)
+        {
+            unityEvent.AddPersistent((UnityEngine.Object)call.Target, call.Method.Name, new PersistentCall { m_hasBool = true, m_boolArgument = argument });
+        }
+
+        /// <summary>A dynamic persistent call: the public method gets the argument the event is invoked with.</summary>
+        public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call)
+        {
+            unityEvent.AddPersistent((UnityEngine.Object)call.Target, call.Method.Name, new PersistentCall { m_dynamic = true });
         }
     }
 }
