@@ -33,6 +33,8 @@ namespace LuckyTower.Play
             string line = "[frame " + Time.frameCount + "] scene " + scene + " | player " + position + " | health " + health
                 + " | holds " + holds + " | room " + room;
             GameObject selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
+            CanvasGroup panel = selected != null ? selected.GetComponentInParent<CanvasGroup>() : null;
+            if (panel != null && panel.alpha == 0f) selected = null;   // the pause menu while hidden (its resume button selected)
             return selected != null ? line + " | menu " + selected.transform.parent.name + "/" + selected.name : line;
         }
 
