@@ -1,5 +1,5 @@
 // Start-up gates and the menus as play joins them: the build-date expiry, the first-launch save wipe, the frame text
-// switches, the run bookkeeping of a tower start, and the main menu's options.
+// switches, the run bookkeeping of a tower start, the main menu's options and the pause menu's key rebinding.
 using System.IO;
 using System.Linq;
 using LuckyTower.CharacterSystem;
@@ -275,7 +275,7 @@ namespace LuckyTower.Tests
             Assert.True(player.Stats.InputAllowed);
             AssertNoExceptions();
         }
-    
+
         [Fact]
         public void ARebindInTheControlsPanelMovesJumpToAnotherKeyKeepsItAndResetRestoresIt()
         {
@@ -336,5 +336,5 @@ namespace LuckyTower.Tests
             Assert.False(Jumps("L"));
             AssertNoExceptions();
         }
-}
+    }
 }
