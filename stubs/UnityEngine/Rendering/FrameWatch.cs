@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    /// <summary>Calls tick at the start of every frame for each live, non-asset component registered; tick answers false to stop watching it.</summary>
+    /// <summary>Calls tick at the start of every frame for each live component registered (a prefab asset's is dropped); tick answers false to stop watching it.</summary>
     internal static class FrameWatch<T> where T : Component
     {
         static readonly List<WeakReference<T>> s_all = new List<WeakReference<T>>();
@@ -19,7 +19,8 @@ namespace UnityEngine
             for (int i = s_all.Count - 1; i >= 0; i--)
             {
                 if (!s_all[i].TryGetTarget(out var c) || c.m_destroyed) { s_all.RemoveAt(i); continue; }
-                if (c.gameObject == null || Engine.IsAssetGO(c.gameObject)) continue;
+                if (c.gameObject == null) continue;
+                if (Engine.IsAssetGO(c.gameObject)) { s_all.RemoveAt(i); continue; }   // a prefab asset's part never enters the scene
                 if (!s_tick(c)) s_all.RemoveAt(i);
             }
         }
