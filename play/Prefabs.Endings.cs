@@ -36,12 +36,7 @@ namespace LuckyTower.Play
         static RuinEvelius RuinEveliusIn(Room towerRuin)
         {
             Transform inside = (Transform)Kit.Get(towerRuin, "m_levelElementParent");
-            GameObject evelius = KitArt.Child("RuinEvelius", inside, new Vector3(4f, 0f, 0f)).gameObject;
-            evelius.layer = CharacterLayers.NPCs;
-            var talkArea = evelius.AddComponent<BoxCollider2D>();
-            talkArea.isTrigger = true;
-            talkArea.size = new Vector2(4f, 3f);
-            talkArea.offset = new Vector2(0f, 1.5f);
+            GameObject evelius = VillagerObject("RuinEvelius", inside, new Vector3(4f, 0f, 0f));
             Transform body = KitArt.Child("Body", evelius.transform);
             body.gameObject.layer = DamagablesLayer;   // Prefabs.Traps.cs
             var bodyBox = body.gameObject.AddComponent<BoxCollider2D>();

@@ -16,12 +16,7 @@ namespace LuckyTower.Play
         /// <summary>A guard of the type standing at a local position under inside, his blocker's wall at the offset from him.</summary>
         public static VillageGuards GuardIn(Transform inside, string name, VillageGuards.GuardTypes type, Vector3 localPosition, Vector3 blockerOffset)
         {
-            GameObject guardObject = KitArt.Child(name, inside, localPosition).gameObject;
-            guardObject.layer = CharacterLayers.NPCs;
-            var talkArea = guardObject.AddComponent<BoxCollider2D>();
-            talkArea.isTrigger = true;
-            talkArea.size = new Vector2(4f, 3f);
-            talkArea.offset = new Vector2(0f, 1.5f);
+            GameObject guardObject = VillagerObject(name, inside, localPosition);
             VillageGuards guard = guardObject.AddComponent<VillageGuards>();
             Kit.Set(guard, "m_guardType", type);
             Kit.Set(guard, "m_dialogueOptions", new DialoguePriorityOptions());

@@ -15,12 +15,7 @@ namespace LuckyTower.Play
         public static SobuVillage SobuIn(Room throneRoom)
         {
             Transform inside = (Transform)Kit.Get(throneRoom, "m_levelElementParent");
-            GameObject sobuObject = KitArt.Child("SobuVillage", inside, new Vector3(2f, 0f, 0f)).gameObject;
-            sobuObject.layer = CharacterLayers.NPCs;
-            var talkArea = sobuObject.AddComponent<BoxCollider2D>();
-            talkArea.isTrigger = true;
-            talkArea.size = new Vector2(4f, 3f);
-            talkArea.offset = new Vector2(0f, 1.5f);
+            GameObject sobuObject = VillagerObject("SobuVillage", inside, new Vector3(2f, 0f, 0f));
             SobuVillage sobu = sobuObject.AddComponent<SobuVillage>();
             Kit.Set(sobu, "m_dialogueOptions", new DialoguePriorityOptions());
             Kit.Set(sobu, "m_audioComponents", NpcVoice(sobuObject.transform));

@@ -20,12 +20,7 @@ namespace LuckyTower.Play
         public static HubertsMom HubertsMomIn(Room hut)
         {
             Transform inside = (Transform)Kit.Get(hut, "m_levelElementParent");
-            GameObject momObject = KitArt.Child("HubertsMom", inside, new Vector3(3f, 0f, 0f)).gameObject;
-            momObject.layer = CharacterLayers.NPCs;
-            var talkArea = momObject.AddComponent<BoxCollider2D>();
-            talkArea.isTrigger = true;
-            talkArea.size = new Vector2(4f, 3f);
-            talkArea.offset = new Vector2(0f, 1.5f);
+            GameObject momObject = VillagerObject("HubertsMom", inside, new Vector3(3f, 0f, 0f));
             var clips = new RuntimeAnimatorController { name = "HubertsFamilyController", defaultState = "sick" };
             clips.AddClip(new AnimationClip { name = "sick", isLooping = true });
             clips.AddParameter("Heal", AnimatorControllerParameterType.Int);
@@ -51,12 +46,7 @@ namespace LuckyTower.Play
         public static AlvaVillage AlvaIn(Room hut, ItemLibrary library)
         {
             Transform inside = (Transform)Kit.Get(hut, "m_levelElementParent");
-            GameObject alvaObject = KitArt.Child("AlvaVillage", inside, new Vector3(3f, 0f, 0f)).gameObject;
-            alvaObject.layer = CharacterLayers.NPCs;
-            var talkArea = alvaObject.AddComponent<BoxCollider2D>();
-            talkArea.isTrigger = true;
-            talkArea.size = new Vector2(4f, 3f);
-            talkArea.offset = new Vector2(0f, 1.5f);
+            GameObject alvaObject = VillagerObject("AlvaVillage", inside, new Vector3(3f, 0f, 0f));
             var clips = new RuntimeAnimatorController { name = "AlvaController", defaultState = "idle" };
             clips.AddClip(new AnimationClip { name = "idle", isLooping = true });
             var explode = new AnimationClip { name = "alva_explode", length = 1f };

@@ -376,6 +376,19 @@ namespace LuckyTower.Play
             return drop;
         }
 
+        /// <summary>A villager standing at a local position under inside: on the NPC layer, where TalkCommand looks, with
+        /// its talk area (a trigger 4 wide and 3 high over its feet).</summary>
+        public static GameObject VillagerObject(string name, Transform inside, Vector3 localPosition)
+        {
+            GameObject villager = KitArt.Child(name, inside, localPosition).gameObject;
+            villager.layer = CharacterLayers.NPCs;
+            var talkArea = villager.AddComponent<BoxCollider2D>();
+            talkArea.isTrigger = true;
+            talkArea.size = new Vector2(4f, 3f);
+            talkArea.offset = new Vector2(0f, 1.5f);
+            return villager;
+        }
+
         /// <summary>What a villager's lines play on: its voice (an audio source) and its figure on screen.</summary>
         public static CharacterAudioComponents NpcVoice(Transform npc)
         {
