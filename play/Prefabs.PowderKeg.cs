@@ -3,7 +3,9 @@
 // after the player has left). The fuse clip's last event ("PlayFinalFuse") has Wanst say his last words, then the
 // tower explodes: the main video player plays VideoLibrary.ExplodingTower and the player dies. Walking into the keg
 // (or carrying its PickupItem off) puts the fuse out. Also the camera's parts that this needs: its video players and
-// the trigger collider of the view. Blank art, silent clips.
+// the trigger collider of the view. The keg item, used, is worn as the keg armour. Blank art, silent clips.
+using LuckyTower.CharacterSystem;
+using LuckyTower.Items;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Traps;
 using LuckyTower.Utilities;
@@ -81,7 +83,7 @@ namespace LuckyTower.Play
             keg.powderKeg_Smoke = KitArt.SpriteChild("DefuseSmoke", Kit.Prefab("DefuseSmoke").transform, new Vector2(0.5f, 0.5f)).transform.parent.gameObject;
             Kit.Set(keg, "BurntEnd", KitArt.Child("BurntEnd", t, new Vector3(0f, 1.3f, 0f)).gameObject);
             Kit.Set(keg, "m_randomObjects", new GameObject[0]);
-            PickupItem item = ItemPrefab("PowderKeg", (int)PickupItem.WeightSteps.Heavy, SoundMaterials.WOOD_SOLID_BIG);   // Prefabs.Items.cs
+            PickupItem item = PowderKegItemPrefab();
             item.transform.SetParent(t, false);
             Transform activation = KitArt.Child("KegActivation", t, new Vector3(0f, 0.5f, 0f));
             activation.gameObject.layer = c_ignoreRaycastLayer;
@@ -91,6 +93,18 @@ namespace LuckyTower.Play
             activationTrigger.size = new Vector2(0.5f, 0.5f);
             activation.gameObject.AddComponent<KegActivation>();
             return element;
+        }
+
+        /// <summary>
+        /// The keg item (SpecialItemPowderKeg): hit, it puts its trap's fuse out; used, the user wears it (m_kegArmor, the keg
+        /// armour); swung into a monster, it blows the tower up. Also in the item library.
+        /// </summary>
+        static PickupItem PowderKegItemPrefab()
+        {
+            PickupItem item = ItemPrefab("PowderKeg", (int)PickupItem.WeightSteps.Heavy, SoundMaterials.WOOD_SOLID_BIG);   // Prefabs.Items.cs
+            SpecialItemPowderKeg keg = Special<SpecialItemPowderKeg>(item);
+            Kit.Set(keg, "m_kegArmor", ArmourPrefab("PowderKegArmor", 1).GetComponent<Armor>());
+            return item;
         }
     }
 }

@@ -26,6 +26,7 @@ namespace LuckyTower.Play
             return new List<PickupItem>
             {
                 ExplosivePlantPrefab(), HonkHornPrefab(), MouseTrapPrefab(), RakePrefab(), BananaPeelPrefab(), ToothItemPrefab(),
+                HivePrefab(), StickyItemPrefab(), PowderKegItemPrefab(),   // Prefabs.Hive.cs, Prefabs.PowderKeg.cs
             };
         }
 
@@ -37,6 +38,7 @@ namespace LuckyTower.Play
             Kit.Set(config, "m_trapItems", trapItems.Select(i => new WeightedElement<GameObject>(i.gameObject)).ToList());
             Kit.Set(evelius, "m_usefulItems", items.ItemList.Where(i => i.name == "Shield" || i.name == "Tooth").Select(i => new WeightedElement<PickupItem>(i)).ToList());
             Kit.Set(evelius, "m_sillyItems", trapItems.Select(i => new WeightedElement<PickupItem>(i)).ToList());
+            AddHiveAndSticky(config, items);   // Prefabs.Hive.cs
         }
 
         /// <summary>A tooth (Tooth: a normal one of one hit): used in Wanst's hand, it goes into his mouth (ToothSpecialItem).</summary>

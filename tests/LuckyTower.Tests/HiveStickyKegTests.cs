@@ -1,0 +1,74 @@
+// The special items that lie in Dungeon 3's and 4's rooms (Prefabs.Hive): the hive, taken and swung, shoots one of its
+// bees; the sticky item, thrown at a monster, sticks to its head. Dungeon 4's powder keg (Prefabs.PowderKeg): its fuse
+// put out, the keg taken and used is worn as armour.
+using System.Linq;
+using LuckyTower.Items;
+using LuckyTower.RoomGeneration;
+using LuckyTower.Traps;
+using UnityEngine;
+using Xunit;
+
+namespace LuckyTower.Tests
+{
+    public class HiveStickyKegTests : SceneTest
+    {
+        public HiveStickyKegTests()
+        {
+            LoadMasterScene();
+            WalkIntoDungeonTwosSecondHub();
+        }
+
+        /// <summary>Into the first room up the tower where a T lies, the player beside the nearest to the entrance, holding it.</summary>
+        T TakeTheFirst<T>(out Room room) where T : SpecialItem
+        {
+            room = EnterRoomWith<T>();
+            float entrance = room.LevelElements[0].transform.position.x;
+            T item = room.GetComponentsInChildren<T>().OrderBy(t => Mathf.Abs(t.transform.position.x - entrance)).First();
+            StandBefore(room, item.transform.position.x, 0.2f);
+            Type("PickUp");
+            RunUntil(() => m_player.Stats.CurrentWeapon != null && m_player.Stats.CurrentWeapon.gameObject == item.ParentItem.gameObject, 60, "the player takes the " + typeof(T).Name);
+            EngineLoop.Run(30);
+            return item;
+        }
+
+        /// <summary>Put on, the hive's bees sting Von Wanst, the sooner the more bees it holds: each sting costs a tooth's hit.</summary>
+        [Fact]
+        public void TheHiveWornStingsItsWearer()
+        {
+            HiveSpecialItem hive = TakeTheFirst<HiveSpecialItem>(out Room room);
+            Assert.InRange(hive.BeeCount, 3, 5);
+            Type("Use");
+            RunUntil(() => m_player.Stats.HasHelmet && m_player.Stats.HelmetItem.GetComponentInChildren<HiveSpecialItem>(true) == hive, 60, "the player puts the hive on");
+            int teeth = m_player.Stats.TeethInventory.Sum(t => t.CurrentHits);
+            RunUntil(() => m_player.Stats.TeethInventory.Sum(t => t.CurrentHits) < teeth, 60 * 3, "its bees sting him");
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheStickyItemThrownAtAMonsterSticksToItsHead()
+        {
+            StickySpecialItem sticky = TakeTheFirst<StickySpecialItem>(out Room room);
+            var monster = Monster(m_player.Stats.ViewDirection.x > 0 ? 2.5f : -2.5f);
+            Type("Throw");
+            Transform head = monster.Components.Animator.HatSpriteResolver.transform;
+            RunUntil(() => sticky.ParentItem.transform.parent == head, 120, "the sticky item sticks to the monster's head");
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void ThePowderKegTakenAndUsedIsWornAsArmour()
+        {
+            Room room = EnterRoomWith<TrapPowderKeg>();
+            TrapPowderKeg keg = Object.FindObjectsOfType<TrapPowderKeg>().OrderBy(k => Mathf.Abs(k.transform.position.x - m_player.transform.position.x)).First();
+            Type("hold " + StandBefore(room, keg.transform.position.x, 6f) + " 120");
+            RunUntil(() => keg == null, 60, "walking into the keg puts its fuse out");
+            Type("PickUp");
+            RunUntil(() => m_player.Stats.CurrentWeapon != null && m_player.Stats.CurrentWeapon.GetComponentInChildren<SpecialItemPowderKeg>() != null, 60, "the player takes the keg");
+            EngineLoop.Run(30);
+            Type("Use");
+            RunUntil(() => m_player.Stats.HasArmor, 60, "the player wears the keg");
+            Assert.StartsWith("PowderKegArmor", m_player.Stats.CurrentArmorInstance.name);
+            AssertNoExceptions();
+        }
+    }
+}
