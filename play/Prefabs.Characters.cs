@@ -110,6 +110,14 @@ namespace LuckyTower.Play
                 Kit.Set(monster, "m_character", LocaDatabase.Characters.Monster);
                 monster.gameObject.AddComponent<AttractModeDisable>();   // a room's enemy is not shown in attract mode
                 CharacterRagdoll(monster);
+                // The hat on its head: its resolver shows a helmet worn; without one, InitializeEquipment gives it a head from
+                // the HeadRandomizer on the same sprite (no options here: it keeps the blank). What sticks to a head sticks to it.
+                SpriteRenderer hat = KitArt.SpriteChild("Hat", monster.Components.Animator.transform, Vector2.zero, new Vector3(0f, 1.6f, 0f));
+                Kit.Set(monster.Components.Animator, "m_hatSpriteResolver", hat.gameObject.AddComponent<UnityEngine.U2D.Animation.SpriteResolver>());
+                SpriteRandomizer head = hat.gameObject.AddComponent<SpriteRandomizer>();
+                head.SpriteOptions = new Sprite[0];
+                head.SkipSprite = true;
+                Kit.Set(monster.Components, "m_headRandomizer", head);
                 // What it carries (CharacterComponents.loot): a bone and a respawn bottle, shaken out of its corpse one
                 // at a time by looting (LootCommand).
                 DropItem loot = monster.gameObject.AddComponent<DropItem>();

@@ -34,6 +34,7 @@ namespace LuckyTower.Play
         static PickupItem HivePrefab()
         {
             PickupItem item = ItemPrefab("Hive", 1, SoundMaterials.WOOD_SOLID_SMALL);
+            item.GetComponent<Weapon>().TargetLayerMask = (1 << CharacterLayers.Enemy) | (1 << DamagablesLayer);   // the monsters, and the bees it catches
             Helmet helmet = item.gameObject.AddComponent<Helmet>();
             helmet.HelmetItem = Kit.Asset<HelmetItem>("HiveItem");
             helmet.HelmetItem.armorValue = 1;
@@ -131,6 +132,7 @@ namespace LuckyTower.Play
         static PickupItem StickyItemPrefab()
         {
             PickupItem item = ItemPrefab("Sticky", 1, SoundMaterials.VEG_SOLID);
+            item.GetComponent<Weapon>().TargetLayerMask = (1 << CharacterLayers.Enemy) | (1 << DamagablesLayer);   // what the fist strikes
             Special<StickySpecialItem>(item);
             return item;
         }
