@@ -3,7 +3,8 @@
 // "HammerGuyBreaksOut" lets the hammer guy out (TrapHammerGuy). He runs through the room, his front trigger
 // (DetectPlayer) grabs the player he reaches, and his "hit" clip's events "KillPlayer" and "AnimationEnd" smash him.
 // Running into a wall (Wall layer) he dies; the hit wakes the Damagable that restarts him. Exit rooms keep plain walls.
-// Before his wall stands a hideout, where the hidden player is safe from him.
+// Before his wall stands a hideout, where the hidden player is safe from him. Where he ends (off the room, or down a
+// gap) he leaves his hammer, an item that repairs armour, helmets and shields.
 using System.Collections.Generic;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Utilities;
@@ -15,6 +16,19 @@ namespace LuckyTower.Play
 {
     public static partial class Prefabs
     {
+        /// <summary>
+        /// The hammer (HammerSpecialItem): swung at an armour, a helmet or a shield that has lost hits, it gives one back (its
+        /// repair sparks). It strikes what the fist strikes, and the items. Also in the item library.
+        /// </summary>
+        static PickupItem HammerItemPrefab()
+        {
+            PickupItem item = ItemPrefab("Hammer", 2, SoundMaterials.METAL_SOLID_BIG);   // Prefabs.Items.cs
+            item.GetComponent<Weapon>().TargetLayerMask = (1 << CharacterLayers.Enemy) | (1 << DamagablesLayer) | (1 << Layers.Items);
+            HammerSpecialItem special = Special<HammerSpecialItem>(item);
+            Kit.Set(special, "m_repairEffectParticles", Kit.Prefab("RepairSparks").AddComponent<ParticleSystem>());
+            return item;
+        }
+
         /// <summary>Dungeon 3 and 4's trap walls: the hammer guy's wall, in a fifth of the regular rooms' walls.</summary>
         static void AddHammerGuyWalls(SegmentManager.TowerSegment segment, SegmentConfiguration config)
         {
@@ -82,6 +96,8 @@ namespace LuckyTower.Play
             controller.AddTransition("Slip", "Slip");
             controller.AddExitTransition("Slip", "hammerguy_run");
             controller.AddExitTransition("turn", "hammerguy_run");
+            // Dead (against a wall) or smashed, his body ends as the corpse on the floor and his hammer drops (DestroyHammerguy).
+            foreach (AnimationClip end in new[] { controller.animationClips[4], controller.animationClips[5] }) end.AddEvent(new AnimationEvent { time = end.length, functionName = "DestroyHammerguy" });
             AnimationClip hit = controller.animationClips[1];
             hit.length = 0.75f;
             hit.AddEvent(new AnimationEvent { time = 0.3f, functionName = "KillPlayer" });
@@ -116,8 +132,9 @@ namespace LuckyTower.Play
             damagable.DamageEvent = new UnityEvent();
             damagable.PushedEvent = new UnityEvent();
             damagable.DeadEvent = new UnityEvent();
-            SpriteRenderer hammer = KitArt.SpriteChild("Hammer", root.transform, new Vector2(0.3f, 1f), new Vector3(-0.4f, 1.5f, 0f));
-            hammer.gameObject.AddComponent<Rigidbody2D>();
+            PickupItem hammer = HammerItemPrefab();   // his hammer, that he leaves where he ends
+            hammer.transform.SetParent(root.transform, false);
+            hammer.transform.localPosition = new Vector3(-0.4f, 1.5f, 0f);
             hammer.gameObject.SetActive(false);
             SpriteRenderer corpse = KitArt.SpriteChild("Corpse", root.transform, new Vector2(2f, 0.5f), new Vector3(0f, 0.25f, 0f));
             RuntimeAnimatorController corpseController = Controller("HammerGuyCorpse", "fall", "ground");

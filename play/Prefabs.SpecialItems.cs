@@ -26,7 +26,7 @@ namespace LuckyTower.Play
             return new List<PickupItem>
             {
                 ExplosivePlantPrefab(), HonkHornPrefab(), MouseTrapPrefab(), RakePrefab(), BananaPeelPrefab(), ToothItemPrefab(),
-                HivePrefab(), StickyItemPrefab(), PowderKegItemPrefab(),   // Prefabs.Hive.cs, Prefabs.PowderKeg.cs
+                HivePrefab(), StickyItemPrefab(), PowderKegItemPrefab(), HammerItemPrefab(),   // Prefabs.Hive.cs, Prefabs.PowderKeg.cs, Prefabs.HammerGuy.cs
             };
         }
 

@@ -70,5 +70,26 @@ namespace LuckyTower.Tests
             Assert.StartsWith("PowderKegArmor", m_player.Stats.CurrentArmorInstance.name);
             AssertNoExceptions();
         }
+
+        /// <summary>The hammer guy, run past the hero hidden in the hideout before his wall, ends at the far wall or down a
+        /// gap and leaves his hammer, which the hero takes.</summary>
+        [Fact]
+        public void TheHammerGuyLeavesHisHammer()
+        {
+            Room room = EnterRoomWith<HammerGuyWall>();
+            HideOut hideOut = room.GetComponentInChildren<HammerGuyWall>().GetComponentInChildren<HideOut>();
+            m_player.transform.position = hideOut.transform.position + new Vector3(0f, 0.1f, 0f);
+            RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player stands before the hideout");
+            Type("Up");
+            RunUntil(() => room.GetComponentInChildren<HammerSpecialItem>() != null, 60 * 12, "the hammer guy breaks out, runs past and leaves his hammer");
+            Type("Up");
+            PickupItem hammer = room.GetComponentInChildren<HammerSpecialItem>().ParentItem;
+            EngineLoop.Run(120);   // it lands
+            m_player.transform.position = hammer.transform.position + new Vector3(0f, 0.2f, 0f);
+            RunUntil(() => m_player.Stats.ItemToPickUp == hammer, 30, "the player stands at the hammer");
+            Type("PickUp");
+            RunUntil(() => m_player.Stats.CurrentWeapon != null && m_player.Stats.CurrentWeapon.gameObject == hammer.gameObject, 60, "the player takes the hammer");
+            AssertNoExceptions();
+        }
     }
 }
