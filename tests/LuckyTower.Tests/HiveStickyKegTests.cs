@@ -1,6 +1,7 @@
-// The special items that lie in Dungeon 3's and 4's rooms (Prefabs.Hive): the hive, taken and swung, shoots one of its
-// bees; the sticky item, thrown at a monster, sticks to its head. Dungeon 4's powder keg (Prefabs.PowderKeg): its fuse
-// put out, the keg taken and used is worn as armour.
+// The special items that lie in Dungeon 3's and 4's rooms (Prefabs.Hive): the hive, taken and put on, stings its wearer
+// with its bees; the sticky item, thrown at a monster, sticks to its head. Dungeon 4's powder keg (Prefabs.PowderKeg):
+// its fuse put out, the keg taken and used is worn as armour. The hammer guy (Prefabs.HammerGuy), run past the hidden
+// hero, ends and leaves his hammer, which the hero takes.
 using System.Linq;
 using LuckyTower.Items;
 using LuckyTower.RoomGeneration;
