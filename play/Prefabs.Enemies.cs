@@ -149,7 +149,7 @@ namespace LuckyTower.Play
                 Kit.Set(stats, "m_resetTime", 5f);
                 Kit.Set(stats, "m_startThrowItemOffset", new Vector2(0.4f, 0.9f));
                 Kit.Set(stats, "m_standardWeapon", WeaponPrefab("WizardStaff", (1 << Layers.Player) | (1 << CharacterLayers.NPCs)));
-                Kit.Set(stats, "m_spellItemList", new List<WeightedElement<PickupItem>> { new WeightedElement<PickupItem>(ThrownPotion("FireSpell")) });
+                Kit.Set(stats, "m_spellItemList", new List<WeightedElement<PickupItem>> { new WeightedElement<PickupItem>(SpellPrefab("FireSpell", new Color(1f, 0.4f, 0f, 1f))) });   // Prefabs.Magic.cs
                 wizard.gameObject.AddComponent<AttractModeDisable>();
                 CharacterRagdoll(wizard);
 

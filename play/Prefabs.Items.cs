@@ -38,6 +38,9 @@ namespace LuckyTower.Play
                 PickupItem eveliusPotion = PotionPrefab<EveliusPotion>("EveliusPotion", Status.Evelius);
                 eveliusPotion.GetComponent<Weapon>().TargetLayerMask = (1 << CharacterLayers.Enemy) | (1 << DamagablesLayer);
                 items.Add(eveliusPotion);
+                // The magic lamp with its Djinn (who grants the bottle, the fish or an item) and the magic wand (Prefabs.Magic.cs).
+                PickupItem fish = PlainItem("Fish", 1, SoundMaterials.VEG_SOLID);
+                items.AddRange(new[] { MagicLampPrefab(items.Find(i => i.name == "RespawnBottle"), fish), fish, MagicWandPrefab() });
                 for (int i = 0; i < items.Count; i++) items[i].ItemID = i + 1;   // each prefab its own ID (0 is "no item" to the saves), as the prefabs hold it
                 ItemLibrary library = Kit.Asset<ItemLibrary>("ItemLibrary");
                 Kit.Set(library, "m_items", items);

@@ -161,6 +161,19 @@ namespace LuckyTower.Play
                     foreach (AnimationEvent e in clip.events)
                         if (e.functionName == "ResetBool") e.time = 0.05f;
             HurtState(controller);   // Prefabs.Characters
+            // The magic wand (MagicWandSpecialItem.RangedAttack), after the attack's swing ("MeleeAttack" off): "RangedAttackStart"
+            // holds it up, "RangedAttackWait" (set as he starts the spell's line) takes over from it and casts the spell (CastSpell).
+            controller.AddClip(new AnimationClip { name = "RangedAttackStart", isLooping = true });
+            controller.AddParameter("RangedAttackStart", AnimatorControllerParameterType.Bool);
+            controller.AddParameter("RangedAttackWait", AnimatorControllerParameterType.Bool);
+            controller.AddTransition("RangedAttackStart", true, "MeleeAttack", false, "RangedAttackStart", c_armsLayer);
+            controller.AddTransition("RangedAttackWait", true, "MeleeAttack", false, "RangedAttackWait", c_armsLayer);
+            var cast = new AnimationClip { name = "RangedAttackWait", length = 0.6f };
+            cast.AddEvent(new AnimationEvent { time = 0f, functionName = "ResetBool", stringParameter = "RangedAttackStart" });
+            cast.AddEvent(new AnimationEvent { time = 0.2f, functionName = "CastSpell" });
+            cast.AddEvent(new AnimationEvent { time = 0.48f, functionName = "ResetBool", stringParameter = "RangedAttackWait" });
+            controller.AddClip(cast);
+            controller.AddExitTransition("RangedAttackWait", "Nothing");
             // Death (base layer): "Alive" goes off (CharacterAnimator.SetParametersToDeath); at the end of the clip a player with
             // a respawn bottle comes back (Respawn relays CharacterAction.RespawnAction).
             var death = new AnimationClip { name = "death", length = 1f };

@@ -1,8 +1,8 @@
 // The riddle master and his room: Dungeon 2's unique room (RoomGenerator places it behind a door of the second floor's
-// hub), entered through its entrance element, with a cup lying on its floor and the riddle master at its far end. He is
-// an Enemy of the type RiddleMaster (Character.Init gives him RiddleMasterAction and RiddleMasterUtilities) that stands
-// still until hurt; his RiddleMaster dialogue asks a riddle from the RiddleDatabase, and an item thrown into his drop
-// area answers it. Blank placeholder art.
+// hub), entered through its entrance element, with a cup, the magic lamp and the magic wand lying on its floor and the
+// riddle master at its far end. He is an Enemy of the type RiddleMaster (Character.Init gives him RiddleMasterAction
+// and RiddleMasterUtilities) that stands still until hurt; his RiddleMaster dialogue asks a riddle from the
+// RiddleDatabase, and an item thrown into his drop area answers it. Blank placeholder art.
 using System.Collections.Generic;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Evelius;
@@ -39,6 +39,9 @@ namespace LuckyTower.Play
                 Kit.Set(room, "m_overrideElements", new List<LevelElement> { entrance });
 
                 Object.Instantiate(items.GetItem("Cup"), new Vector3(-3f, 0.1f, 0f), Quaternion.identity, elements);
+                // The magic lamp and the magic wand lie on its floor too (Prefabs.Magic.cs).
+                Object.Instantiate(items.GetItem("MagicLamp"), new Vector3(-1f, 0.1f, 0f), Quaternion.identity, elements);
+                Object.Instantiate(items.GetItem("MagicWand"), new Vector3(1f, 0.1f, 0f), Quaternion.identity, elements);
                 Character riddleMaster = Object.Instantiate(RiddleMasterPrefab(RiddleDatabaseAsset(items)), elements);
                 riddleMaster.transform.localPosition = new Vector3(7f, 0.05f, 0f);
                 return room;

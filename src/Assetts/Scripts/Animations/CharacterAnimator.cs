@@ -336,18 +336,22 @@ namespace LuckyTower
         }
 
         /// <summary>
-        /// The cast of the ranged attack ("RangedAttack", WizardUtilities.HandleAIAttack): the spell the caster chose
-        /// (Stats.SpellItem) leaves his hand as a throw at the spot he aimed at (Stats.RangeTargetPosition).
+        /// The cast of a ranged attack, the wizard's ("RangedAttack", WizardUtilities.HandleAIAttack) and the magic wand's
+        /// ("RangedAttackWait", MagicWandSpecialItem.RangedAttack): the spell the caster chose (Stats.SpellItem) leaves his
+        /// hand as a throw, at the spot he aimed at (Stats.RangeTargetPosition) or, with none, straight ahead. A monster's
+        /// spell hits the players; the wand's keeps its own targets, and the wand stays in the hand that cast it.
         /// </summary>
         public void CastSpell()
         {
+            Weapon wand = m_character.Stats.HasWeapon ? m_character.Stats.CurrentWeapon : null;
             PickupItem spell = Instantiate(m_character.Stats.SpellItem);
             spell.IsSpellItem = true;
             spell.ItemCharacter = m_character;
             m_character.Actions.EquipWeapon(spell.ItemWeapon, false, false);
-            spell.ItemWeapon.SetTargetLayer(m_character.Components.PlayerLayer);
+            if (m_character.Stats.CharacterType != CharacterTypes.Player) spell.ItemWeapon.SetTargetLayer(m_character.Components.PlayerLayer);
             m_character.Actions.ThrowItem = true;
             m_character.Actions.EquipWeapon(null, false, false);
+            if (wand != null) m_character.Actions.EquipWeapon(wand, false, false);
         }
 
         /// <summary>The end of a one-shot animation switches its bool off (e.g. "Grab", "Drop", "Swapping", "Throw").</summary>
