@@ -108,8 +108,9 @@ namespace LuckyTower.Play
                 PickupItem item = Object.Instantiate(library.GetItem(itemNames[i]), items);
                 item.name = itemNames[i];
                 item.transform.localPosition = new Vector3(-5.5f + 1.2f * i, 0f, 0f);
-                // The head rooms lie in the village, whose slopes (layer 15) the items stand on from the start.
-                Kit.Set(item, "m_groundMask", (LayerMask)((LayerMask)Kit.Get(item, "m_groundMask") | (1 << 15)));
+                // The head rooms lie in the village, whose slopes (layer 15) the items stand on from the start; the Djinn's
+                // vault is entered from the tower, whose items stand on its floors.
+                if (type != HeadroomType.ItemVault) Kit.Set(item, "m_groundMask", (LayerMask)((LayerMask)Kit.Get(item, "m_groundMask") | (1 << 15)));
             }
             Kit.Set(vault, "m_itemParent", items);
             Kit.Set(vault, "m_garbageSpot", KitArt.Child("GarbageSpot", elements, new Vector3(0f, 8f, 0f)));

@@ -79,7 +79,11 @@ namespace LuckyTower.Play
             talkArea.size = new Vector2(4f, 4f);
             talkArea.offset = new Vector2(0f, -0.5f);
             Djinn djinn = root.AddComponent<Djinn>();
-            Kit.Set(djinn, "m_dialogueOptions", new DialoguePriorityOptions());
+            // He talks the moment he is out (no cooldown): his first line makes him the player's current dialogue, whose end
+            // frees him to be talked to.
+            var options = new DialoguePriorityOptions { CooldownTime = 0f };
+            Kit.Set(options, "m_type", DialoguePriorityOptions.TriggerTypes.Djinn);
+            Kit.Set(djinn, "m_dialogueOptions", options);
             Kit.Set(djinn, "m_audioComponents", NpcVoice(root.transform));
             Kit.Set(djinn, "m_magicLamp", lamp);
             Kit.Set(djinn, "m_respawnBottle", bottle);

@@ -34,6 +34,9 @@ namespace LuckyTower.Tests
             Type("Use");
             RunUntil(() => Object.FindObjectOfType<Djinn>() != null, 300, "the Djinn comes out where the lamp lands");
             InteractionWindow window = m_player.Components.InteractionWindow;
+            Djinn djinn = Object.FindObjectOfType<Djinn>();
+            EngineLoop.Run(5);
+            Type("hold " + (djinn.transform.position.x < m_player.transform.position.x ? "MoveLeft" : "MoveRight") + " 3");   // he turns to the Djinn
             RunUntil(() => window.State == TalkState.TalkPrompt, 1200, "he offers to talk");
             Type("hold SecondOption 3");
             RunUntil(() => window.State == TalkState.Djinn, 900, "he offers his wishes");
