@@ -293,6 +293,10 @@ namespace LuckyTower.Play
         {
             parts = new CharacterParts { Root = root };
             T character = root.AddComponent<T>();
+            // What a potion around it does to it: every effect (CharacterStatusEffects' PotionEffectBools).
+            character.StatusEffects.PotionEffects = new PotionEffectBools { CanBeDrunk = true, CanBeFast = true, CanBeInLove = true, CanBeKilled = true,
+                CanBePoisoned = true, CanBeSilenced = true, CanBeStrengthened = true, CanBeTransformed = true, CanBeWeirdened = true,
+                CanBeCleansed = true, CanBeWatered = true, CanBeGoldened = true, CanBeDamaged = true };
             parts.Character = character;
             parts.Body = root.AddComponent<Rigidbody2D>();
             parts.Body.freezeRotation = true;

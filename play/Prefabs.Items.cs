@@ -38,6 +38,15 @@ namespace LuckyTower.Play
                 PickupItem eveliusPotion = PotionPrefab<EveliusPotion>("EveliusPotion", Status.Evelius);
                 eveliusPotion.GetComponent<Weapon>().TargetLayerMask = (1 << CharacterLayers.Enemy) | (1 << DamagablesLayer);
                 items.Add(eveliusPotion);
+                // The damage potion (it hurts around where it breaks), the goo potion (broken, it splashes goo) and Lockengold's
+                // (drunk, it takes hair and helmet off), as the cauldron brews them (Prefabs.Cauldron.cs).
+                items.Add(PotionPrefab<DamagePotion>("DamagePotion", Status.Damage));
+                PickupItem goo = PotionPrefab<GooPotion>("GooPotion", Status.None);
+                Kit.Set(goo.GetComponent<GooPotion>(), "m_gooPrefab", GooSplashPrefab());
+                items.Add(goo);
+                PickupItem lockengold = PotionPrefab<LockengoldPotion>("LockengoldPotion", Status.None);
+                Kit.Set(lockengold.GetComponent<LockengoldPotion>(), "m_hairFX", KitArt.Child("HairFx", lockengold.transform).gameObject.AddComponent<ParticleSystem>());
+                items.Add(lockengold);
                 for (int i = 0; i < items.Count; i++) items[i].ItemID = i + 1;   // each prefab its own ID (0 is "no item" to the saves), as the prefabs hold it
                 ItemLibrary library = Kit.Asset<ItemLibrary>("ItemLibrary");
                 Kit.Set(library, "m_items", items);
@@ -188,16 +197,44 @@ namespace LuckyTower.Play
         static PickupItem PotionPrefab<T>(string name, Status status) where T : PuzzlePotion
         {
             PickupItem bottle = ItemPrefab("EmptyBottle", 1, SoundMaterials.METAL_HOLLOW_SMALL);
-            bottle.gameObject.AddComponent<BreakFromFall>();
+            Breakable(bottle);
 
             PickupItem item = ItemPrefab(name, 1, SoundMaterials.METAL_HOLLOW_SMALL);
-            item.gameObject.AddComponent<BreakFromFall>();
+            Breakable(item);
             PuzzlePotion potion = item.gameObject.AddComponent<T>();
             potion.PotionStatusEffect = status;
             Kit.Set(potion, "m_effectTime", 10f);
             Kit.Set(potion, "m_liquidInBottle", KitArt.SpriteChild("Liquid", item.transform, new Vector2(0.3f, 0.3f), new Vector3(0f, 0.2f, 0f)));
             Kit.Set(potion, "m_emptyBottle", bottle.gameObject);
             return item;
+        }
+
+        /// <summary>
+        /// A bottle that breaks where a throw ends: on the ground, a wall or a platform (BreakFromFall's destroy layer). Its
+        /// Animator's "Break" clip ends it: DestroyPotionEvent (its OnDestroy, the bottle frozen), then DestroyPotion.
+        /// </summary>
+        static void Breakable(PickupItem item)
+        {
+            item.gameObject.AddComponent<BreakFromFall>().DestoryLayer = (1 << Layers.Ground) | (1 << Layers.Wall) | (1 << Layers.OneWayPlatforms);
+            var controller = new RuntimeAnimatorController { name = item.name };
+            var clip = new AnimationClip { name = "Break", length = 0.5f };
+            clip.AddEvent(new AnimationEvent { time = 0.3f, functionName = "DestroyPotionEvent" });
+            clip.AddEvent(new AnimationEvent { time = 0.5f, functionName = "DestroyPotion" });
+            controller.AddClip(clip);
+            controller.AddParameter("Break", AnimatorControllerParameterType.Trigger);
+            controller.AddTransition("Break", "Break");
+            item.GetComponent<Animator>().runtimeAnimatorController = controller;
+        }
+
+        /// <summary>The goo a broken goo potion splashes (GooPotion.SpawnGoo pushes its body away from the throw): a blob that falls onto the floor.</summary>
+        static GameObject GooSplashPrefab()
+        {
+            GameObject goo = Kit.Prefab("GooSplash");
+            goo.layer = Layers.Items;
+            goo.AddComponent<Rigidbody2D>().freezeRotation = true;
+            goo.AddComponent<BoxCollider2D>().size = new Vector2(0.4f, 0.2f);
+            KitArt.SpriteChild("Sprite", goo.transform, new Vector2(0.4f, 0.2f));
+            return goo;
         }
 
         /// <summary>The respawn bottle: while it stands in the tower (or is held), a dead player comes back at it.</summary>

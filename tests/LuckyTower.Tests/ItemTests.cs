@@ -173,5 +173,23 @@ namespace LuckyTower.Tests
             Assert.Equal(WeaponType.None, m_player.Stats.CurrentWeaponType);
             AssertNoExceptions();
         }
+
+        /// <summary>A potion thrown at a monster bounces off it and breaks on the floor: its status reaches every character
+        /// within its radius (the monster, and the player beside it), not one further off.</summary>
+        [Fact]
+        public void AThrownPotionBreaksOnTheFloorAndItsStatusReachesEveryCharacterAround()
+        {
+            PickupItem potion = PickUp("FastPotion");
+            Type("Jump");   // past the drink hint, which holds the game
+            EngineLoop.Run(60);
+            float forward = Mathf.Sign(m_player.transform.localScale.x);
+            Enemy near = Monster(2.5f * forward), far = Monster(-8f * forward);
+            Type("Throw");
+            RunUntil(() => potion == null, 120, "the potion breaks and is gone");
+            Assert.Contains(Status.Fast, near.StatusEffects.CurrentStatus);
+            Assert.Contains(Status.Fast, m_player.StatusEffects.CurrentStatus);
+            Assert.DoesNotContain(Status.Fast, far.StatusEffects.CurrentStatus);
+            AssertNoExceptions();
+        }
     }
 }
