@@ -158,6 +158,15 @@ namespace LuckyTower.Play
                 GameObject orderFeedback = KitArt.Child("OrderFeedback", companion.transform, new Vector3(0f, 2.4f, 0f)).gameObject;
                 orderFeedback.SetActive(false);
                 Kit.Set(companion.Components, "m_orderFeedback", orderFeedback);
+                // What falls near it (PickupCheck): a better armour or helmet it puts on, a better weapon it takes up with its
+                // arms' "Grab" state (its clip's PickUp event).
+                GameObject pickupObject = KitArt.Child("PickupCheck", companion.transform).gameObject;
+                var pickupArea = pickupObject.AddComponent<BoxCollider2D>();
+                pickupArea.isTrigger = true;
+                pickupArea.size = new Vector2(2f, 2f);
+                pickupArea.offset = new Vector2(0f, 1f);
+                Kit.Set(pickupObject.AddComponent<PickupCheck>(), "m_character", companion);
+                ArmsState(companion.transform.Find("Animator").GetComponent<Animator>().runtimeAnimatorController, "Grab", "Grab", 0.3f, "PickUp");   // Prefabs.Player.cs
                 s_companion = companion;
                 return companion;
             }

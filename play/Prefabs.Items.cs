@@ -148,6 +148,7 @@ namespace LuckyTower.Play
         static PickupItem ArmourPrefab(string name, int armorValue)
         {
             PickupItem item = ItemPrefab(name, 2, SoundMaterials.CLOTH);
+            item.ItemType = PickupItem.ItemTypes.Armor;
             Armor armor = item.gameObject.AddComponent<Armor>();
             armor.ArmorItem = Kit.Asset<ArmorItem>(name + "Item");
             armor.ArmorItem.armorValue = armorValue;
@@ -159,6 +160,7 @@ namespace LuckyTower.Play
         static PickupItem HelmetPrefab(string name, int armorValue)
         {
             PickupItem item = ItemPrefab(name, 1, SoundMaterials.CLOTH);
+            item.ItemType = PickupItem.ItemTypes.Helmet;
             Helmet helmet = item.gameObject.AddComponent<Helmet>();
             helmet.HelmetItem = Kit.Asset<HelmetItem>(name + "Item");
             helmet.HelmetItem.armorValue = armorValue;
@@ -200,6 +202,7 @@ namespace LuckyTower.Play
             Breakable(bottle);
 
             PickupItem item = ItemPrefab(name, 1, SoundMaterials.METAL_HOLLOW_SMALL);
+            item.ItemType = PickupItem.ItemTypes.Potion;
             Breakable(item);
             PuzzlePotion potion = item.gameObject.AddComponent<T>();
             potion.PotionStatusEffect = status;

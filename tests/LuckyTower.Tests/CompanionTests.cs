@@ -1,7 +1,8 @@
 // Companions of the further dungeons as play's tower holds them (CompanionSettings, Prefabs.Companions): a companion
 // that the generator cages in a companion room talks to the player through its CompanionDialogueTrigger, joins him once
 // he has freed it and answered, uses its ability when he asks for it (Alva's potions), and in a hub asks for gold
-// (Grosso, through the hub's HubRoomChecks). The player brings five coins in his sack from the village (the saved game).
+// (Grosso, through the hub's HubRoomChecks), and puts on better armour that falls near it (PickupCheck). The player brings
+// five coins in his sack from the village (the saved game).
 using System.Linq;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Combat;
@@ -159,6 +160,20 @@ namespace LuckyTower.Tests
             Answer("ThirdOption", TalkState.YesNoShrug, "he asks for gold");
             RunUntil(() => m_player.Stats.CurrentGoldSack.CurrentGold < gold, 600, "the player throws him coins from his sack");
             Assert.True(grosso.Stats.TakeGold);   // he catches what comes flying
+            AssertNoExceptions();
+        }
+
+        /// <summary>Armour that falls near a companion who wears none (the library's peasant armour, over Dungeon 1's caged
+        /// companion) comes into its PickupCheck, and it puts the armour on.</summary>
+        [Fact]
+        public void ACompanionPutsOnBetterArmourThatFallsNearIt()
+        {
+            Room room = EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors.First(d => d.TargetRoom.RoomType.HasFlag(RoomType.Companion)));
+            NPC companion = room.GetComponentInChildren<NPC>();
+            Assert.False(companion.Stats.HasArmor);
+            PickupItem armour = Object.Instantiate(GameManager.Instance.ItemLibrary.GetItem("PeasantArmor"), companion.transform.position + Vector3.up * 1.5f, Quaternion.identity, room.transform);
+            RunUntil(() => companion.Stats.CurrentArmorInstance == armour.GetComponent<Armor>(), 120, "the companion puts the armour on");
+            Assert.Same(companion.Components.ArmorInventory, armour.transform.parent);
             AssertNoExceptions();
         }
     }
