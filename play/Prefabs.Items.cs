@@ -198,18 +198,35 @@ namespace LuckyTower.Play
         /// <summary>A potion whose kind (T) gives its effect its own way.</summary>
         static PickupItem PotionPrefab<T>(string name, Status status) where T : PuzzlePotion
         {
-            PickupItem bottle = ItemPrefab("EmptyBottle", 1, SoundMaterials.METAL_HOLLOW_SMALL);
-            Breakable(bottle);
-
             PickupItem item = ItemPrefab(name, 1, SoundMaterials.METAL_HOLLOW_SMALL);
             item.ItemType = PickupItem.ItemTypes.Potion;
             Breakable(item);
+            // A cauldron's drain fills it (PuzzleCauldron.MakePotion): its "BottleFills" clip hands it over when full.
+            RuntimeAnimatorController controller = item.GetComponent<Animator>().runtimeAnimatorController;
+            var fills = new AnimationClip { name = "BottleFills", length = 1f };
+            fills.AddEvent(new AnimationEvent { time = 0.9f, functionName = "TellCauldronDoneFilling" });
+            controller.AddClip(fills);
+            controller.AddParameter("BottleFills", AnimatorControllerParameterType.Trigger);
+            controller.AddTransition("BottleFills", "BottleFills");
             PuzzlePotion potion = item.gameObject.AddComponent<T>();
             potion.PotionStatusEffect = status;
             Kit.Set(potion, "m_effectTime", 10f);
+            Kit.Set(potion, "m_potionRadius", 2f);   // how far its splash reaches when it breaks
             Kit.Set(potion, "m_liquidInBottle", KitArt.SpriteChild("Liquid", item.transform, new Vector2(0.3f, 0.3f), new Vector3(0f, 0.2f, 0f)));
-            Kit.Set(potion, "m_emptyBottle", bottle.gameObject);
+            Kit.Set(potion, "m_emptyBottle", EmptyBottlePrefab().gameObject);
             return item;
+        }
+
+        /// <summary>The bottle a drunk potion leaves: a potion of no status (it is not drunk), tagged "EmptyBottle" (what a cauldron's drain fills).</summary>
+        static PickupItem EmptyBottlePrefab()
+        {
+            PickupItem bottle = ItemPrefab("EmptyBottle", 1, SoundMaterials.METAL_HOLLOW_SMALL);
+            bottle.gameObject.tag = "EmptyBottle";
+            bottle.ItemType = PickupItem.ItemTypes.Potion;
+            Breakable(bottle);
+            PuzzlePotion empty = bottle.gameObject.AddComponent<PuzzlePotion>();
+            Kit.Set(empty, "m_liquidInBottle", KitArt.SpriteChild("Liquid", bottle.transform, new Vector2(0.3f, 0.3f), new Vector3(0f, 0.2f, 0f)));
+            return bottle;
         }
 
         /// <summary>

@@ -36,6 +36,7 @@ namespace LuckyTower.Play
             {
                 SegmentConfiguration config = FurtherDungeonConfiguration(segment, hub, evelius);
                 AddSpecialItems(config, evelius, items);   // Prefabs.SpecialItems.cs
+                AddPotionPuzzles(segment, config, items);   // Prefabs.Cauldron.cs
                 if (segment == SegmentManager.TowerSegment.DungeonTwo)
                 {
                     Kit.Set(config, "m_uniqueRooms", Weighted(riddleRoom));

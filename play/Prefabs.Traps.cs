@@ -140,7 +140,10 @@ namespace LuckyTower.Play
         }
 
         /// <summary>A lever: hit (its Damagable dies) it toggles its events.</summary>
-        static Lever LeverObject(Transform parent, Vector3 localPosition)
+        static Lever LeverObject(Transform parent, Vector3 localPosition) => LeverObject<Lever>(parent, localPosition);
+
+        /// <summary>A lever of the kind T.</summary>
+        static T LeverObject<T>(Transform parent, Vector3 localPosition) where T : Lever
         {
             Transform t = KitArt.Child("Lever", parent, localPosition);
             t.gameObject.tag = "Lever";   // what HitLeverHint looks for among the weapon's targets
@@ -149,7 +152,7 @@ namespace LuckyTower.Play
             box.isTrigger = true;
             box.size = new Vector2(0.6f, 1.2f);
             box.offset = new Vector2(0f, 0.6f);
-            Lever lever = t.gameObject.AddComponent<Lever>();   // and its Animator and Damagable
+            T lever = t.gameObject.AddComponent<T>();   // and its Animator and Damagable
             Kit.Set(t.GetComponent<Damagable>(), "_health", 1);
             Kit.Set(t.GetComponent<Damagable>(), "m_camShake", false);
             t.GetComponent<Animator>().runtimeAnimatorController = Controller("Lever", "leverDown", "leverUp");

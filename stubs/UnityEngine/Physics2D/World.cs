@@ -545,8 +545,9 @@ namespace UnityEngine
                 enter.Add(kv.Value);
             }
             foreach (var kv in previous) if (!current.ContainsKey(kv.Key)) exit.Add(kv.Value);
-            foreach (ContactPair p in enter) Dispatch(p, "Enter");
-            foreach (ContactPair p in stay) Dispatch(p, "Stay");
+            // A collider that an earlier callback of the step disabled or deactivated gets no more Enter or Stay, as in Unity.
+            foreach (ContactPair p in enter) if (IsLive(p.a) && IsLive(p.b)) Dispatch(p, "Enter");
+            foreach (ContactPair p in stay) if (IsLive(p.a) && IsLive(p.b)) Dispatch(p, "Stay");
             foreach (ContactPair p in exit) { p.points.Clear(); DispatchExit(p); }
         }
 

@@ -1,0 +1,82 @@
+// The potions' puzzles of Dungeon 3 (Prefabs.Cauldron): the cauldron room, where the ingredients of a recipe, thrown into
+// the cauldron, brew its potion under the drain once the lever pumps; and the potential monster, which a transformation
+// potion breaking beside it turns into a monster.
+using System.Linq;
+using LuckyTower.CharacterSystem;
+using LuckyTower.Potions;
+using LuckyTower.RoomGeneration;
+using UnityEngine;
+using Xunit;
+
+namespace LuckyTower.Tests
+{
+    public class PotionTests : SceneTest
+    {
+        public PotionTests()
+        {
+            LoadMasterScene("the player lands");
+        }
+
+        /// <summary>The player stands at x on the floor at y, facing right (MoveRight).</summary>
+        void StandAt(float x, float y)
+        {
+            m_player.transform.position = new Vector3(x, y + 0.1f, 0f);
+            RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player stands at " + x);
+            Type("MoveRight");
+            EngineLoop.Run(10);
+        }
+
+        /// <summary>
+        /// The cauldron room: the mushroom and the pumpkin of its ingredient slots, each taken up and thrown into the cauldron,
+        /// are the transformation potion's recipe; the lever's pump drains the brew into the empty bottle under the drain,
+        /// which fills with the transformation potion, and TrackBrew keeps its name.
+        /// </summary>
+        [Fact]
+        public void TheRecipesIngredientsThrownIntoTheCauldronBrewItsPotionUnderTheDrain()
+        {
+            Room room = EnterRoomWith<PuzzleCauldron>();
+            Transform pot = room.GetComponentInChildren<PuzzleCauldron>().transform;
+            foreach (string name in new[] { "Mushroom", "Pumpkin" })
+            {
+                PickupItem item = room.GetComponentsInChildren<PickupItem>().First(i => i.ItemName == name);
+                StandAt(item.transform.position.x - 0.3f, pot.position.y);
+                Type("PickUp");
+                RunUntil(() => m_player.Stats.CurrentWeapon == item.ItemWeapon, 60, "the player takes the " + name);
+                StandAt(pot.position.x - 5.5f, pot.position.y);   // far enough that it comes down into the cauldron
+                Type("Throw");
+                RunUntil(() => !item.gameObject.activeSelf, 120, "the " + name + " goes into the cauldron");
+            }
+            PickupItem bottle = room.GetComponentsInChildren<PickupItem>().First(i => i.ItemName == "EmptyBottle");
+            StandAt(room.GetComponentInChildren<CauldronPullLever>().transform.position.x - 0.8f, pot.position.y);
+            Type("Attack");
+            RunUntil(() => bottle == null, 120, "the pump drains the brew into the bottle");
+            PickupItem potion = room.GetComponentInChildren<PuzzlePotion>().GetComponent<PickupItem>();
+            Assert.Equal("TransformationPotion", potion.ItemName);
+            RunUntil(() => potion.EnablePickup, 120, "the potion is full");
+            Assert.Contains("TransformationPotion", AchievementData.Load().BrewedPotionNames);
+            AssertNoExceptions();
+        }
+
+        /// <summary>A potential monster of Dungeon 3: a transformation potion thrown at it bounces off and breaks at its feet,
+        /// and the monster comes out where it stood.</summary>
+        [Fact]
+        public void ATransformationPotionBreakingBesideAPotentialMonsterTurnsItIntoAMonster()
+        {
+            Room room = EnterRoomWith<PotentialMonster>();
+            PotentialMonster lump = room.GetComponentInChildren<PotentialMonster>();
+            Vector3 at = lump.transform.position;
+            StandAt(at.x - 2.5f, at.y);
+            PickupItem potion = Object.Instantiate(GameManager.Instance.ItemLibrary.GetItem("TransformationPotion"), m_player.transform.position + new Vector3(0.3f, 0f, 0f), Quaternion.identity, room.transform);
+            EngineLoop.Run(10);
+            Type("PickUp");
+            RunUntil(() => m_player.Stats.CurrentWeapon == potion.ItemWeapon, 60, "the player holds the transformation potion");
+            Type("Jump");   // past the drink hint, which holds the game
+            EngineLoop.Run(60);
+            Type("MoveRight");
+            Type("Throw");
+            RunUntil(() => lump == null, 120, "the potential monster turns");
+            Assert.Contains(room.GetComponentsInChildren<Enemy>(), e => Vector3.Distance(e.transform.position, at) < 1f);
+            AssertNoExceptions();
+        }
+    }
+}
