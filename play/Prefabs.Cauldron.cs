@@ -1,11 +1,11 @@
-// The potions' puzzles of Dungeon 3. The cauldron room, a third unique room of Dungeon 3 (RoomGenerator never sets its
-// m_cauldronIndex, so the cauldron comes in a unique room): its ingredient slots lay out a mushroom and a pumpkin
-// (IngredientSlot) and an empty bottle under the drain; thrown into the cauldron (PuzzleCauldron), the two are the
-// recipe of the transformation potion (the library's potion names its ingredients); the lever (CauldronPullLever) starts
-// the pump, whose "pump" clip's events (DisableBottlePickup, StartMakingPotion) drain the brew into the bottle
-// (PuzzleMakePotion): the potion fills (its "BottleFills" clip's TellCauldronDoneFilling) and TrackBrew counts it. And
-// the potential monster, a trap element of Dungeon 3: a transformation potion breaking beside it (its Damagable takes
-// the potion) turns it into the monster. Blank placeholder art.
+// The potions' puzzles in Dungeon 3's hidden room (a unique room, Prefabs.Unique.cs: RoomGenerator never sets its
+// m_cauldronIndex, so the cauldron comes in a unique room). Its ingredient slots lay out a mushroom and a pumpkin
+// (IngredientSlot) and an empty bottle under the cauldron's drain; thrown into the cauldron (PuzzleCauldron), the two are
+// the recipe of the transformation potion (the library's potion names its ingredients); the cauldron's lever
+// (CauldronPullLever) starts the pump, whose "pump" clip's events (DisableBottlePickup, StartMakingPotion) drain the brew
+// into the bottle (PuzzleMakePotion): the potion fills (its "BottleFills" clip's TellCauldronDoneFilling) and TrackBrew
+// counts it. By the entrance stands the potential monster, a trap: a transformation potion breaking beside it (its
+// Damagable takes the potion) turns it into the monster. Blank placeholder art.
 using System.Collections.Generic;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Potions;
@@ -17,28 +17,31 @@ namespace LuckyTower.Play
 {
     public static partial class Prefabs
     {
-        /// <summary>Dungeon 3's cauldron room (with the other two unique rooms: three of them in each run) and its potential monsters
-        /// (Dungeon 4's trap elements stay as they are: tests climb there for the powder keg).</summary>
+        /// <summary>The cauldron and the potential monster in Dungeon 3's hidden room (Prefabs.Unique.cs: its unique rooms stay two, so
+        /// that the dungeon's rooms are drawn as before).</summary>
         static void AddPotionPuzzles(SegmentManager.TowerSegment segment, SegmentConfiguration config, ItemLibrary items)
         {
             if (segment != SegmentManager.TowerSegment.DungeonThree) return;
-            config.TrapElements.Add(new WeightedElement<LevelElement>(PotentialMonsterElement(), 5f));
-            config.UniqueRooms.Add(new WeightedElement<Room>(CauldronRoom(items)));
-            Kit.Set(config, "m_uniqueRoomRange", new Vector2Int(3, 3));
+            Room room = config.UniqueRooms.Find(r => r.Element.name == "HiddenRoomButton").Element;
+            Cauldron((Transform)Kit.Get(room, "m_levelElementParent"), items);
+            // By the entrance (whose element the monster comes out into), the potential monster.
+            PotentialMonsterObject(((LevelElement)Kit.Get(room, "m_entrance")).transform, new Vector3(-2.2f, 0f, 0f));
         }
 
-        #region Cauldron room
-        /// <summary>The cauldron room: the ingredients on the left, the cauldron, its drain with the empty bottle and its lever on the right.</summary>
-        static Room CauldronRoom(ItemLibrary items)
+        #region Cauldron
+        /// <summary>
+        /// The cauldron left of the hidden room's button (its lever 1.5 before the button), with its drain and the empty bottle
+        /// under it; the ingredients lie between the button and the hidden door.
+        /// </summary>
+        static void Cauldron(Transform elements, ItemLibrary items)
         {
-            Room room = UniqueRoom("CauldronRoom", UniqueRoomTypes.None, -7f, true, out Transform elements);
             PickupItem potion = items.GetItem("TransformationPotion");
             Kit.Set(potion.GetComponent<PuzzlePotion>(), "m_ingredientNeededOne", PickupItem.Ingredient.Mushroom);
             Kit.Set(potion.GetComponent<PuzzlePotion>(), "m_ingredientNeededTwo", PickupItem.Ingredient.Pumpkin);
-            IngredientSlot(elements, new Vector3(-4f, 0f, 0f), Ingredient("Mushroom", PickupItem.Ingredient.Mushroom, new Color(0.8f, 0.6f, 0.4f)));
-            IngredientSlot(elements, new Vector3(-2.5f, 0f, 0f), Ingredient("Pumpkin", PickupItem.Ingredient.Pumpkin, new Color(1f, 0.5f, 0f)));
+            IngredientSlot(elements, new Vector3(3.5f, 0f, 0f), Ingredient("Mushroom", PickupItem.Ingredient.Mushroom, new Color(0.8f, 0.6f, 0.4f)));
+            IngredientSlot(elements, new Vector3(4.7f, 0f, 0f), Ingredient("Pumpkin", PickupItem.Ingredient.Pumpkin, new Color(1f, 0.5f, 0f)));
 
-            Transform cauldron = KitArt.Child("Cauldron", elements, new Vector3(3f, 0f, 0f));
+            Transform cauldron = KitArt.Child("Cauldron", elements, new Vector3(-2.5f, 0f, 0f));
             // The pot: what falls into its opening goes in.
             Transform pot = KitArt.Child("Pot", cauldron);
             var opening = pot.gameObject.AddComponent<BoxCollider2D>();
@@ -64,7 +67,7 @@ namespace LuckyTower.Play
             under.offset = new Vector2(0f, -1.1f);
             PuzzleMakePotion makePotion = spot.gameObject.AddComponent<PuzzleMakePotion>();
             KitArt.Child("Flow", spot).gameObject.AddComponent<Animator>();
-            IngredientSlot(elements, new Vector3(4.6f, 0f, 0f), EmptyBottlePrefab());
+            IngredientSlot(elements, new Vector3(-0.9f, 0f, 0f), EmptyBottlePrefab());
 
             // The pump: the lever's "pump" plays its clip, whose events hold the bottle and drain the brew.
             Transform pump = KitArt.SpriteChild("Pump", cauldron, new Vector2(0.4f, 0.8f), new Vector3(0.9f, 1.6f, 0f)).transform;
@@ -78,7 +81,6 @@ namespace LuckyTower.Play
             pump.gameObject.AddComponent<Animator>().runtimeAnimatorController = controller;
             Kit.Set(pump.gameObject.AddComponent<CauldronPump>(), "m_potionDrainSpotWhatever", makePotion);
             LeverObject<CauldronPullLever>(cauldron, new Vector3(3f, 0f, 0f));   // Prefabs.Traps.cs
-            return room;
         }
 
         /// <summary>A slot that lays out the item when the room comes in (IngredientSlot: held in place, kinematic).</summary>
@@ -101,13 +103,12 @@ namespace LuckyTower.Play
 
         #region Potential monster
         /// <summary>
-        /// The potential monster: on a floor, a lump on the damagables' layer whose Damagable takes only the transformation
-        /// (PotionEffectBools): a transformation potion breaking beside it turns it into the segment's monster (PotentialMonster).
+        /// The potential monster: a lump on the damagables' layer whose Damagable takes only the transformation (PotionEffectBools):
+        /// a transformation potion breaking beside it turns it into the segment's monster, in its level element (PotentialMonster).
         /// </summary>
-        static LevelElement PotentialMonsterElement()
+        static void PotentialMonsterObject(Transform element, Vector3 localPosition)
         {
-            LevelElement element = TrapElement("PotentialMonsterTrap");
-            Transform t = KitArt.Child("PotentialMonster", element.transform, new Vector3(0f, 0f, 0f));
+            Transform t = KitArt.Child("PotentialMonster", element, localPosition);
             t.gameObject.layer = DamagablesLayer;
             var body = t.gameObject.AddComponent<BoxCollider2D>();
             body.size = new Vector2(0.8f, 0.8f);
@@ -115,7 +116,6 @@ namespace LuckyTower.Play
             Kit.Set(t.gameObject.AddComponent<Damagable>(), "m_potionEffects", new PotionEffectBools { CanBeTransformed = true });
             Kit.Set(t.gameObject.AddComponent<PotentialMonster>(), "monsterPrefab", MonsterPrefab().gameObject);   // Prefabs.Characters.cs
             KitArt.SpriteChild("Lump", t, new Vector2(0.8f, 0.8f), new Vector3(0f, 0.4f, 0f));
-            return element;
         }
         #endregion
     }

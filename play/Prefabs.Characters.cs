@@ -224,6 +224,7 @@ namespace LuckyTower.Play
             Kit.Set(item, "m_renderer", parts.BodyRenderer);
             Kit.Set(item, "m_sortingGroup", parts.SortingGroup);
             item.SoundMaterial = SoundMaterials.BODIES;
+            item.AllowRandoPickup = false;   // a companion takes up no character by itself (PickupCheck)
             Weapon carried = root.AddComponent<Weapon>();   // carried, the character is a living weapon
             carried.IsAlive = true;
 

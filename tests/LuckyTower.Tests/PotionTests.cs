@@ -1,5 +1,5 @@
-// The potions' puzzles of Dungeon 3 (Prefabs.Cauldron): the cauldron room, where the ingredients of a recipe, thrown into
-// the cauldron, brew its potion under the drain once the lever pumps; and the potential monster, which a transformation
+// The potions' puzzles in Dungeon 3's hidden room (Prefabs.Cauldron): the cauldron, where the ingredients of a recipe,
+// thrown in, brew its potion under the drain once the lever pumps; and the potential monster, which a transformation
 // potion breaking beside it turns into a monster.
 using System.Linq;
 using LuckyTower.CharacterSystem;
@@ -17,17 +17,17 @@ namespace LuckyTower.Tests
             LoadMasterScene("the player lands");
         }
 
-        /// <summary>The player stands at x on the floor at y, facing right (MoveRight).</summary>
-        void StandAt(float x, float y)
+        /// <summary>The player stands at x on the floor at y, facing right (MoveRight) or left (MoveLeft).</summary>
+        void StandAt(float x, float y, string facing = "MoveRight")
         {
             m_player.transform.position = new Vector3(x, y + 0.1f, 0f);
             RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player stands at " + x);
-            Type("MoveRight");
+            Type(facing);
             EngineLoop.Run(10);
         }
 
         /// <summary>
-        /// The cauldron room: the mushroom and the pumpkin of its ingredient slots, each taken up and thrown into the cauldron,
+        /// The hidden room's cauldron: the mushroom and the pumpkin of its ingredient slots, each taken up and thrown into the cauldron,
         /// are the transformation potion's recipe; the lever's pump drains the brew into the empty bottle under the drain,
         /// which fills with the transformation potion, and TrackBrew keeps its name.
         /// </summary>
@@ -57,22 +57,22 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
-        /// <summary>A potential monster of Dungeon 3: a transformation potion thrown at it bounces off and breaks at its feet,
-        /// and the monster comes out where it stood.</summary>
+        /// <summary>The hidden room's potential monster: a transformation potion thrown at it bounces off and breaks at its
+        /// feet, and the monster comes out where it stood.</summary>
         [Fact]
         public void ATransformationPotionBreakingBesideAPotentialMonsterTurnsItIntoAMonster()
         {
             Room room = EnterRoomWith<PotentialMonster>();
             PotentialMonster lump = room.GetComponentInChildren<PotentialMonster>();
             Vector3 at = lump.transform.position;
-            StandAt(at.x - 2.5f, at.y);
-            PickupItem potion = Object.Instantiate(GameManager.Instance.ItemLibrary.GetItem("TransformationPotion"), m_player.transform.position + new Vector3(0.3f, 0f, 0f), Quaternion.identity, room.transform);
+            StandAt(at.x + 2.5f, at.y, "MoveLeft");
+            PickupItem potion = Object.Instantiate(GameManager.Instance.ItemLibrary.GetItem("TransformationPotion"), m_player.transform.position + new Vector3(-0.3f, 0f, 0f), Quaternion.identity, room.transform);
             EngineLoop.Run(10);
             Type("PickUp");
             RunUntil(() => m_player.Stats.CurrentWeapon == potion.ItemWeapon, 60, "the player holds the transformation potion");
             Type("Jump");   // past the drink hint, which holds the game
             EngineLoop.Run(60);
-            Type("MoveRight");
+            Type("MoveLeft");
             Type("Throw");
             RunUntil(() => lump == null, 120, "the potential monster turns");
             Assert.Contains(room.GetComponentsInChildren<Enemy>(), e => Vector3.Distance(e.transform.position, at) < 1f);
