@@ -166,6 +166,15 @@ namespace LuckyTower.Play
                 GameObject orderFeedback = KitArt.Child("OrderFeedback", companion.transform, new Vector3(0f, 2.4f, 0f)).gameObject;
                 orderFeedback.SetActive(false);
                 Kit.Set(companion.Components, "m_orderFeedback", orderFeedback);
+                // What falls near it (PickupCheck): a better armour or helmet it puts on, a better weapon it takes up with its
+                // arms' "Grab" state (its clip's PickUp event).
+                GameObject pickupObject = KitArt.Child("PickupCheck", companion.transform).gameObject;
+                var pickupArea = pickupObject.AddComponent<BoxCollider2D>();
+                pickupArea.isTrigger = true;
+                pickupArea.size = new Vector2(2f, 2f);
+                pickupArea.offset = new Vector2(0f, 1f);
+                Kit.Set(pickupObject.AddComponent<PickupCheck>(), "m_character", companion);
+                ArmsState(companion.transform.Find("Animator").GetComponent<Animator>().runtimeAnimatorController, "Grab", "Grab", 0.3f, "PickUp");   // Prefabs.Player.cs
                 s_companion = companion;
                 return companion;
             }
@@ -223,6 +232,7 @@ namespace LuckyTower.Play
             Kit.Set(item, "m_renderer", parts.BodyRenderer);
             Kit.Set(item, "m_sortingGroup", parts.SortingGroup);
             item.SoundMaterial = SoundMaterials.BODIES;
+            item.AllowRandoPickup = false;   // a companion takes up no character by itself (PickupCheck)
             Weapon carried = root.AddComponent<Weapon>();   // carried, the character is a living weapon
             carried.IsAlive = true;
 
@@ -301,6 +311,10 @@ namespace LuckyTower.Play
         {
             parts = new CharacterParts { Root = root };
             T character = root.AddComponent<T>();
+            // What a potion around it does to it: every effect (CharacterStatusEffects' PotionEffectBools).
+            character.StatusEffects.PotionEffects = new PotionEffectBools { CanBeDrunk = true, CanBeFast = true, CanBeInLove = true, CanBeKilled = true,
+                CanBePoisoned = true, CanBeSilenced = true, CanBeStrengthened = true, CanBeTransformed = true, CanBeWeirdened = true,
+                CanBeCleansed = true, CanBeWatered = true, CanBeGoldened = true, CanBeDamaged = true };
             parts.Character = character;
             parts.Body = root.AddComponent<Rigidbody2D>();
             parts.Body.freezeRotation = true;

@@ -41,6 +41,15 @@ namespace LuckyTower.Play
                 // The magic lamp with its Djinn (who grants the bottle, the fish or an item) and the magic wand (Prefabs.Magic.cs).
                 PickupItem fish = PlainItem("Fish", 1, SoundMaterials.VEG_SOLID);
                 items.AddRange(new[] { MagicLampPrefab(items.Find(i => i.name == "RespawnBottle"), fish), fish, MagicWandPrefab() });
+                // The damage potion (it hurts around where it breaks), the goo potion (broken, it splashes goo) and Lockengold's
+                // (drunk, it takes hair and helmet off), as the cauldron brews them (Prefabs.Cauldron.cs).
+                items.Add(PotionPrefab<DamagePotion>("DamagePotion", Status.Damage));
+                PickupItem goo = PotionPrefab<GooPotion>("GooPotion", Status.None);
+                Kit.Set(goo.GetComponent<GooPotion>(), "m_gooPrefab", GooSplashPrefab());
+                items.Add(goo);
+                PickupItem lockengold = PotionPrefab<LockengoldPotion>("LockengoldPotion", Status.None);
+                Kit.Set(lockengold.GetComponent<LockengoldPotion>(), "m_hairFX", KitArt.Child("HairFx", lockengold.transform).gameObject.AddComponent<ParticleSystem>());
+                items.Add(lockengold);
                 for (int i = 0; i < items.Count; i++) items[i].ItemID = i + 1;   // each prefab its own ID (0 is "no item" to the saves), as the prefabs hold it
                 ItemLibrary library = Kit.Asset<ItemLibrary>("ItemLibrary");
                 Kit.Set(library, "m_items", items);
@@ -142,6 +151,7 @@ namespace LuckyTower.Play
         static PickupItem ArmourPrefab(string name, int armorValue)
         {
             PickupItem item = ItemPrefab(name, 2, SoundMaterials.CLOTH);
+            item.ItemType = PickupItem.ItemTypes.Armor;
             Armor armor = item.gameObject.AddComponent<Armor>();
             armor.ArmorItem = Kit.Asset<ArmorItem>(name + "Item");
             armor.ArmorItem.armorValue = armorValue;
@@ -153,6 +163,7 @@ namespace LuckyTower.Play
         static PickupItem HelmetPrefab(string name, int armorValue)
         {
             PickupItem item = ItemPrefab(name, 1, SoundMaterials.CLOTH);
+            item.ItemType = PickupItem.ItemTypes.Helmet;
             Helmet helmet = item.gameObject.AddComponent<Helmet>();
             helmet.HelmetItem = Kit.Asset<HelmetItem>(name + "Item");
             helmet.HelmetItem.armorValue = armorValue;
@@ -190,17 +201,63 @@ namespace LuckyTower.Play
         /// <summary>A potion whose kind (T) gives its effect its own way.</summary>
         static PickupItem PotionPrefab<T>(string name, Status status) where T : PuzzlePotion
         {
-            PickupItem bottle = ItemPrefab("EmptyBottle", 1, SoundMaterials.METAL_HOLLOW_SMALL);
-            bottle.gameObject.AddComponent<BreakFromFall>();
-
             PickupItem item = ItemPrefab(name, 1, SoundMaterials.METAL_HOLLOW_SMALL);
-            item.gameObject.AddComponent<BreakFromFall>();
+            item.ItemType = PickupItem.ItemTypes.Potion;
+            Breakable(item);
+            // A cauldron's drain fills it (PuzzleCauldron.MakePotion): its "BottleFills" clip hands it over when full.
+            RuntimeAnimatorController controller = item.GetComponent<Animator>().runtimeAnimatorController;
+            var fills = new AnimationClip { name = "BottleFills", length = 1f };
+            fills.AddEvent(new AnimationEvent { time = 0.9f, functionName = "TellCauldronDoneFilling" });
+            controller.AddClip(fills);
+            controller.AddParameter("BottleFills", AnimatorControllerParameterType.Trigger);
+            controller.AddTransition("BottleFills", "BottleFills");
             PuzzlePotion potion = item.gameObject.AddComponent<T>();
             potion.PotionStatusEffect = status;
             Kit.Set(potion, "m_effectTime", 10f);
+            Kit.Set(potion, "m_potionRadius", 2f);   // how far its splash reaches when it breaks
             Kit.Set(potion, "m_liquidInBottle", KitArt.SpriteChild("Liquid", item.transform, new Vector2(0.3f, 0.3f), new Vector3(0f, 0.2f, 0f)));
-            Kit.Set(potion, "m_emptyBottle", bottle.gameObject);
+            Kit.Set(potion, "m_emptyBottle", EmptyBottlePrefab().gameObject);
             return item;
+        }
+
+        /// <summary>The bottle a drunk potion leaves: a potion of no status (it is not drunk), tagged "EmptyBottle" (what a cauldron's drain fills).</summary>
+        static PickupItem EmptyBottlePrefab()
+        {
+            PickupItem bottle = ItemPrefab("EmptyBottle", 1, SoundMaterials.METAL_HOLLOW_SMALL);
+            bottle.gameObject.tag = "EmptyBottle";
+            bottle.ItemType = PickupItem.ItemTypes.Potion;
+            Breakable(bottle);
+            PuzzlePotion empty = bottle.gameObject.AddComponent<PuzzlePotion>();
+            Kit.Set(empty, "m_liquidInBottle", KitArt.SpriteChild("Liquid", bottle.transform, new Vector2(0.3f, 0.3f), new Vector3(0f, 0.2f, 0f)));
+            return bottle;
+        }
+
+        /// <summary>
+        /// A bottle that breaks where a throw ends: on the ground, a wall or a platform (BreakFromFall's destroy layer). Its
+        /// Animator's "Break" clip ends it: DestroyPotionEvent (its OnDestroy, the bottle frozen), then DestroyPotion.
+        /// </summary>
+        static void Breakable(PickupItem item)
+        {
+            item.gameObject.AddComponent<BreakFromFall>().DestoryLayer = (1 << Layers.Ground) | (1 << Layers.Wall) | (1 << Layers.OneWayPlatforms);
+            var controller = new RuntimeAnimatorController { name = item.name };
+            var clip = new AnimationClip { name = "Break", length = 0.5f };
+            clip.AddEvent(new AnimationEvent { time = 0.3f, functionName = "DestroyPotionEvent" });
+            clip.AddEvent(new AnimationEvent { time = 0.5f, functionName = "DestroyPotion" });
+            controller.AddClip(clip);
+            controller.AddParameter("Break", AnimatorControllerParameterType.Trigger);
+            controller.AddTransition("Break", "Break");
+            item.GetComponent<Animator>().runtimeAnimatorController = controller;
+        }
+
+        /// <summary>The goo a broken goo potion splashes (GooPotion.SpawnGoo pushes its body away from the throw): a blob that falls onto the floor.</summary>
+        static GameObject GooSplashPrefab()
+        {
+            GameObject goo = Kit.Prefab("GooSplash");
+            goo.layer = Layers.Items;
+            goo.AddComponent<Rigidbody2D>().freezeRotation = true;
+            goo.AddComponent<BoxCollider2D>().size = new Vector2(0.4f, 0.2f);
+            KitArt.SpriteChild("Sprite", goo.transform, new Vector2(0.4f, 0.2f));
+            return goo;
         }
 
         /// <summary>The respawn bottle: while it stands in the tower (or is held), a dead player comes back at it.</summary>
