@@ -31,6 +31,7 @@ namespace LuckyTower.Play
             Kit.Set(hub, "m_overrideCamsize", SegmentHubCamSize);
             Kit.Set(hub, "m_roomMusic", SegmentHubMusic);
             Room riddleRoom = RiddleRoom(items);   // Prefabs.Riddle.cs
+            Room gamblerRoom = GamblerRoom(items);   // Prefabs.Gambler.cs
             var lists = new List<ConfigList>();
             for (var segment = SegmentManager.TowerSegment.DungeonTwo; segment <= (demo ? SegmentManager.TowerSegment.DungeonTwo : SegmentManager.TowerSegment.DungeonFour); segment++)
             {
@@ -44,6 +45,8 @@ namespace LuckyTower.Play
                 // A unique room comes once a run, and RoomGenerator counts the ones already used against each dungeon's
                 // list: Dungeon 3's holds the riddle master's room too.
                 if (segment == SegmentManager.TowerSegment.DungeonThree) config.UniqueRooms.Insert(0, new WeightedElement<Room>(riddleRoom));
+                // Dungeon 3 holds the gambler's room as its third unique room.
+                if (segment == SegmentManager.TowerSegment.DungeonThree) { config.UniqueRooms.Add(new WeightedElement<Room>(gamblerRoom)); Kit.Set(config, "m_uniqueRoomRange", new Vector2Int(3, 3)); }
                 ConfigList list = Kit.Asset<ConfigList>(segment + "Configs");
                 Kit.Set(list, "m_configs", Weighted(config));
                 lists.Add(list);

@@ -1,5 +1,5 @@
 // Stand-in for Unity's Animator, its controller and clips, and the legacy Animation component: parameters and the played state are real;
-// the controller's few declared transitions (on a trigger or a bool, with exit time) are taken and clip events are sent, no blending.
+// the controller's few declared transitions (on a trigger, a bool or an int, with exit time) are taken and clip events are sent, no blending.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -76,7 +76,7 @@ namespace UnityEngine
         public void AddClip(AnimationClip clip) { m_clips.Add(clip); }
         /// <summary>Stand-in: declares a parameter (a bool with its default value).</summary>
         public void AddParameter(string name, AnimatorControllerParameterType type, bool defaultBool = false) { m_parameters.Add(new AnimatorControllerParameter { name = name, type = type, defaultBool = defaultBool }); }
-        internal sealed class Transition { public int parameter; public string toState; public int layer; public bool value = true; public Transition and; }
+        internal sealed class Transition { public int parameter; public string toState; public int layer; public bool value = true; public Transition and; public int? equals; public int from; }
         internal readonly List<Transition> m_transitions = new List<Transition>();
         /// <summary>Stand-in: a transition from any state to toState, taken by the animator's next update once the trigger is set; it consumes the trigger.</summary>
         public void AddTransition(string trigger, string toState) { AddTransition(trigger, toState, 0); }
@@ -87,6 +87,13 @@ namespace UnityEngine
         public void AddTransition(string parameter, bool value, string toState, int layer) { m_transitions.Add(new Transition { parameter = Animator.StringToHash(parameter), toState = toState, layer = layer, value = value }); }
         /// <summary>Stand-in: as above, with a second bool condition that must hold too (Unity takes a transition when all its conditions hold).</summary>
         public void AddTransition(string parameter, bool value, string parameter2, bool value2, string toState, int layer) { m_transitions.Add(new Transition { parameter = Animator.StringToHash(parameter), toState = toState, layer = layer, value = value, and = new Transition { parameter = Animator.StringToHash(parameter2), value = value2 } }); }
+        /// <summary>Stand-in: a transition from fromState only (not from any state) to toState, taken while the parameter holds value (a bool, or an int it equals), and the bool parameter2 value2 if given.</summary>
+        public void AddStateTransition(string fromState, string parameter, object value, string toState, int layer, string parameter2 = null, bool value2 = true)
+        {
+            var t = new Transition { parameter = Animator.StringToHash(parameter), toState = toState, layer = layer, from = Animator.StringToHash(fromState), value = !(value is bool b) || b, equals = value is int i ? i : (int?)null };
+            if (parameter2 != null) t.and = new Transition { parameter = Animator.StringToHash(parameter2), value = value2 };
+            m_transitions.Add(t);
+        }
         internal readonly Dictionary<int, string> m_exitTransitions = new Dictionary<int, string>();
         /// <summary>Stand-in: a transition with exit time, from fromState (on any layer) to toState once fromState's clip has played once.</summary>
         public void AddExitTransition(string fromState, string toState) { m_exitTransitions[Animator.StringToHash(fromState)] = toState; }
@@ -235,6 +242,8 @@ namespace UnityEngine
         {
             foreach (var t in m_controller.m_transitions)
             {
+                if (t.from != 0 && Layer(t.layer).hash != t.from) continue;
+                if (t.equals.HasValue) { if (Declared().TryGetValue(t.parameter, out var n) && n.i == t.equals.Value && Layer(t.layer).hash != StringToHash(t.toState)) Transit(StringToHash(t.toState), t.layer); continue; }
                 if (!Declared().TryGetValue(t.parameter, out var p) || p.b != t.value) continue;
                 if (t.and != null && (!Declared().TryGetValue(t.and.parameter, out var q) || q.b != t.and.value)) continue;
                 if (p.type == AnimatorControllerParameterType.Trigger && p.setFrame < Time.frameCount) { p.b = false; Transit(StringToHash(t.toState), t.layer); }
