@@ -67,5 +67,20 @@ namespace LuckyTower.Tests
             Assert.Empty(Object.FindObjectsOfType<CharacterSystem.Gambler>());   // he did not turn on the player
             AssertNoExceptions();
         }
+
+        [Fact]
+        public void TheStrongmansPadStruckWithTheFistPaysTheLightPrize()
+        {
+            BootToMainMenu();
+            LoadMasterScene();
+            Room room = EnterRoomWith<StrongmanGame>();
+            Transform pad = room.GetComponentInChildren<StrongmanGame>().GetComponentInChildren<Damagable>().transform;
+            StandBefore(room, pad.position.x, 0.7f);
+            EngineLoop.Run(60);   // the pad's summoning invincibility
+            Type("Attack");
+            RunUntil(() => room.GetComponentsInChildren<PickupItem>().Any(i => i.ItemName == "Cup"), 120, "the blow pays the light prize");
+            Assert.Null(room.GetComponentInChildren<StrongmanGame>());   // one blow only
+            AssertNoExceptions();
+        }
     }
 }
