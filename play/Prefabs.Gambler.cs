@@ -1,4 +1,4 @@
-// The gambler and his room: one of Dungeon 3's unique rooms (UniqueRoomTypes.Gambler; RoomGenerator puts it behind a door
+// The gambler and his room: Dungeon 2's second unique room (UniqueRoomTypes.Gambler; RoomGenerator puts it behind a door
 // of a hub). His gamble zone (PuzzleMonsterGamble on the object of his Animator, which sends it the clip events) holds
 // the weighted step where the wager goes (GamblerWeightedStep: the heavier the wager, the better the prize he puts on
 // the table), the chair before his table, the three cups with the tooth under one of them, his three prizes on their
