@@ -6,8 +6,7 @@
 // dialogue (GamblerDialogue: talked to with a wager on the step, he plays the cups; the player points at a cup with the
 // three options). His Animator shuffles the cups (SwitchCups), shows the cup picked (CountTallyMarks) and ends the game
 // (GamblerLooseFinal: TrackCupWin, the prize on the table is the player's; GamblerWinFinal: the wager is gone). Taking a
-// prize or his bone unasked makes him angry: he becomes a Gambler enemy (PotentialMonster) and fights. By the door stands
-// the strongman's test of strength (Prefabs.Strongman). Blank art.
+// prize or his bone unasked makes him angry: he becomes a Gambler enemy (PotentialMonster) and fights. Blank art.
 using System.Collections.Generic;
 using LuckyTower.CharacterSystem;
 using LuckyTower.RoomGeneration;
@@ -20,14 +19,13 @@ namespace LuckyTower.Play
     {
         const float c_gamblerTableX = 2f;
 
-        /// <summary>The gambler's room: the unique room's floor with its entrance on the left, a stick to wager by the door, the strongman's test of strength and the gamble zone.</summary>
+        /// <summary>The gambler's room: the unique room's floor with its entrance on the left, a stick to wager by the door and the gamble zone.</summary>
         static Room GamblerRoom(ItemLibrary items)
         {
             using (EngineLoop.BuildingAssets())
             {
                 Room room = UniqueRoom("GamblerRoom", UniqueRoomTypes.Gambler, -7f, true, out Transform elements);
-                Object.Instantiate(items.GetItem("Stick"), new Vector3(-6f, 0.1f, 0f), Quaternion.identity, elements);
-                Strongman(elements, new Vector3(-4f, 0f, 0f), items);   // Prefabs.Strongman.cs
+                Object.Instantiate(items.GetItem("Stick"), new Vector3(-5f, 0.1f, 0f), Quaternion.identity, elements);
                 GambleZone(elements, items);
                 return room;
             }

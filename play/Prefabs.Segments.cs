@@ -45,8 +45,10 @@ namespace LuckyTower.Play
                 // A unique room comes once a run, and RoomGenerator counts the ones already used against each dungeon's
                 // list: Dungeon 3's holds the riddle master's room too.
                 if (segment == SegmentManager.TowerSegment.DungeonThree) config.UniqueRooms.Insert(0, new WeightedElement<Room>(riddleRoom));
-                // The gambler's room is Dungeon 2's second unique room; Dungeon 3's list holds it too, as it holds the riddle master's.
+                // The gambler's room is Dungeon 2's second unique room (Dungeon 3's list holds it too, as it holds the riddle
+                // master's); Dungeon 2's rooms hold the strongman's test of strength.
                 if (segment == SegmentManager.TowerSegment.DungeonTwo) { config.UniqueRooms.Add(new WeightedElement<Room>(gamblerRoom)); Kit.Set(config, "m_uniqueRoomRange", new Vector2Int(2, 2)); }
+                if (segment == SegmentManager.TowerSegment.DungeonTwo) config.TrapElements.Add(new WeightedElement<LevelElement>(StrongmanElement(items), 0.3f));   // Prefabs.Strongman.cs
                 if (segment == SegmentManager.TowerSegment.DungeonThree) config.UniqueRooms.Insert(1, new WeightedElement<Room>(gamblerRoom));
                 ConfigList list = Kit.Asset<ConfigList>(segment + "Configs");
                 Kit.Set(list, "m_configs", Weighted(config));

@@ -1,7 +1,8 @@
-// The strongman's test of strength, standing by the door of the gambler's room (Prefabs.Gambler): StrongmanGame on its
-// post, with the pad to strike below it (a Damagable where the fist strikes, on the damagables layer). The first blow
+// The strongman's test of strength, a trap element of Dungeon 2's rooms (Prefabs.Segments): StrongmanGame on its
+// post, with the pad to strike at its foot (a Damagable where the fist strikes, on the damagables layer). The first blow
 // pays the prize by its damage (light 1, medium 2, heavy 3, super heavy 5, anything else the ultra mega crazy prize),
 // thrown out at the prize spot, and the pad is gone. Blank placeholder art.
+using LuckyTower.RoomGeneration;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -9,6 +10,14 @@ namespace LuckyTower.Play
 {
     public static partial class Prefabs
     {
+        /// <summary>A trap element of Dungeon 2: the strongman's test of strength on its floor.</summary>
+        static LevelElement StrongmanElement(ItemLibrary items)
+        {
+            LevelElement element = TrapElement("StrongmanGame");   // Prefabs.Traps.cs
+            Strongman(element.transform, new Vector3(1f, 0f, 0f), items);
+            return element;
+        }
+
         /// <summary>The test of strength at localPosition under parent: its post (the prize spot at its top) and the pad to strike.</summary>
         static StrongmanGame Strongman(Transform parent, Vector3 localPosition, ItemLibrary items)
         {

@@ -1,7 +1,7 @@
 // The tower's minigames, as RoomGenerator places them from play's configuration: the gambler's room (a unique room of
 // Dungeon 2, Prefabs.Gambler) behind a hub's door. The player climbs there, wagers on the gambler's step, talks to him
-// and plays his cups, pointing (with the three options) at the cup the tooth went under, until he has won; by the
-// room's door he strikes the strongman's pad (Prefabs.Strongman) for its prize.
+// and plays his cups, pointing (with the three options) at the cup the tooth went under, until he has won. In a room of
+// Dungeon 2 he strikes the strongman's pad (Prefabs.Strongman) for its prize.
 using System.Collections.Generic;
 using System.Linq;
 using LuckyTower.Play;
