@@ -79,12 +79,12 @@ namespace LuckyTower.Play
             Kit.Set(gambler, "prizeConfiguration", config);
             for (int i = 0; i < 3; i++)
             {
-                Vector3 podium = new Vector3(c_gamblerTableX + 3f + 1.5f * i, 1.5f, 0f);
+                Vector3 podium = new Vector3(c_gamblerTableX + 3f + 1.5f * i, 1f, 0f);
                 Transform marker = KitArt.Child("PrizeMarker" + i, root.transform, podium);
                 Transform prize = KitArt.Child("Prize" + i, root.transform, podium);
                 gambler.prizes[i] = prize.gameObject.AddComponent<GamblePrize>();
                 Kit.Set(gambler.prizes[i], "positionMarkerObject", marker.gameObject);
-                Ground("Podium" + i, root.transform, new Vector2(1f, 0.2f), podium - new Vector3(0f, 0.1f, 0f));
+                KitArt.SpriteChild("Podium" + i, root.transform, new Vector2(1f, 0.2f), podium - new Vector3(0f, 0.1f, -0.1f));
                 gambler.closes[i] = Inactive(KitArt.SpriteChild("Blind" + i, root.transform, new Vector2(1.2f, 1.2f), podium + new Vector3(0f, 0.5f, -0.1f)));
             }
 
@@ -149,7 +149,7 @@ namespace LuckyTower.Play
             controller.AddClip(Clip("gambler_angry", 0.5f, ("GamblerAttack", 0.4f)));
             for (int i = 0; i < 3; i++)
             {
-                Vector3 podium = new Vector3(c_gamblerTableX + 3f + 1.5f * i, 1.5f, 0f), onTable = new Vector3(c_gamblerTableX, 0.8f, 0f);
+                Vector3 podium = new Vector3(c_gamblerTableX + 3f + 1.5f * i, 1f, 0f), onTable = new Vector3(c_gamblerTableX, 0.8f, 0f);
                 controller.AddClip(PrizeClip("gambler_putPrize" + i, i, podium, onTable, "DonePutting"));
                 controller.AddClip(PrizeClip("gambler_removePrize" + i, i, onTable, podium, "DoneRemoving"));
                 controller.AddStateTransition("gambler_idle", "RemovingItemNumber", i, "gambler_removePrize" + i, 0);

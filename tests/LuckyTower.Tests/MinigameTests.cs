@@ -70,6 +70,28 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
+        public void APrizeTakenOffHisPodiumMakesTheGamblerAngryAndHeFightsThePlayer()
+        {
+            BootToMainMenu();
+            LoadMasterScene();
+            Room room = EnterRoomWith<GamblerDialogue>();
+            GamblerBehavior gambler = room.GetComponentInChildren<GamblerBehavior>();
+            RunUntil(() => gambler.PrizeInstances.Count == 3, 60, "his prizes stand on their podiums");
+            PickupItem prize = gambler.PrizeInstances[0];
+            m_player.transform.position = new Vector3(prize.transform.position.x - 0.3f, room.LevelElements[0].transform.position.y + 0.1f, 0f);
+            Renderer figure = room.GetComponentInChildren<GamblerDialogue>().AudioComponents.TalkingToRenderer;
+            RunUntil(() => m_player.Utilities.IsGrounded() && figure.isVisible, 300, "the player stands at the podium, the gambler in view");
+            Type("PickUp");
+            RunUntil(() => m_player.Stats.WeaponItem == prize, 120, "the player takes the prize");
+            RunUntil(() => Object.FindObjectsOfType<CharacterSystem.Gambler>().Length == 1, 900, "the gambler, angry, becomes a fighter");
+            Assert.IsType<CharacterSystem.GamblerAction>(Object.FindObjectOfType<CharacterSystem.Gambler>().Actions);
+            Assert.Null(room.GetComponentInChildren<GamblerDialogue>());
+            int health = m_player.Stats.Health;
+            RunUntil(() => m_player.Stats.Health < health, 900, "he attacks the player");
+            AssertNoExceptions();
+        }
+
+        [Fact]
         public void TheStrongmansPadStruckWithTheFistPaysTheLightPrize()
         {
             BootToMainMenu();
