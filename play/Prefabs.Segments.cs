@@ -24,7 +24,7 @@ namespace LuckyTower.Play
         public const AudioManager.MusicTypes SegmentHubMusic = AudioManager.MusicTypes.DungeonMusic;
 
         /// <summary>The config lists of Dungeon 2 to 4 (Evelius's settings shared with Dungeon 1); the demo's tower ends with Dungeon 2.
-        /// Dungeon 2 has a unique room, the riddle master's; Dungeon 3 two more (Prefabs.Unique).</summary>
+        /// Dungeon 2 has two unique rooms, the riddle master's and the gambler's; Dungeon 3 two more (Prefabs.Unique).</summary>
         static List<ConfigList> FurtherDungeonConfigLists(EveliusSettings evelius, bool demo, ItemLibrary items)
         {
             Room hub = HubRoom("SegmentHub");
