@@ -184,6 +184,8 @@ namespace LuckyTower.Tests
             Collider2D railing = stairsElement.GetComponentInChildren<ObjectLayerSet>().GetComponent<Collider2D>();
             Assert.Equal(0, LevelLayers.LayerManager.CurrentPlayerLayer);
             Assert.True(railing.enabled);
+            ThePlayer.transform.position = new Vector3(switches.Upper.transform.position.x - Mathf.Sign(switches.Lower.transform.position.x - switches.Upper.transform.position.x), room.LevelElements[0].transform.position.y + 0.1f, ThePlayer.transform.position.z);   // beside the stairs: the way there is what the seed draws
+            EngineLoop.Run(30);
 
             // Down the stairs past the lower switch: the player is on the layer below, the railing of the layer above lets go.
             WalkTo(switches.Lower.transform.position.x + (switches.Lower.transform.position.x - switches.Upper.transform.position.x) * 0.5f);
