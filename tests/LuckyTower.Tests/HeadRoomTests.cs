@@ -32,6 +32,7 @@ namespace LuckyTower.Tests
             // Her debug settings leave her only small talk: no gift, no task, no whim of any mood.
             foreach (string behaviour in new[] { "m_giveItem", "m_uniqueTask", "m_dynamicTask", "m_anyMood" })
                 Kit.Set(SegmentManager.Instance.DungeonConfigurations[0].EveliusSettings.DebugSettings, behaviour, false);
+            Kit.Set(SegmentManager.Instance.DungeonConfigurations[0].EveliusSettings, "m_smalltalkDynamicChance", 1f);   // and her small talk the head room's, whatever the seed draws
             WalkIntoDungeonTwosSecondHub();
             LetThePlayerLand(120);
             EveliusController evelius = GameManager.Instance.CurrentRoom.GetComponentInChildren<EveliusController>();
