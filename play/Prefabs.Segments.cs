@@ -24,13 +24,14 @@ namespace LuckyTower.Play
         public const AudioManager.MusicTypes SegmentHubMusic = AudioManager.MusicTypes.DungeonMusic;
 
         /// <summary>The config lists of Dungeon 2 to 4 (Evelius's settings shared with Dungeon 1); the demo's tower ends with Dungeon 2.
-        /// Dungeon 2 has a unique room, the riddle master's; Dungeon 3 two more (Prefabs.Unique).</summary>
+        /// Dungeon 2 has two unique rooms, the riddle master's and the gambler's; Dungeon 3 two more (Prefabs.Unique).</summary>
         static List<ConfigList> FurtherDungeonConfigLists(EveliusSettings evelius, bool demo, ItemLibrary items)
         {
             Room hub = HubRoom("SegmentHub");
             Kit.Set(hub, "m_overrideCamsize", SegmentHubCamSize);
             Kit.Set(hub, "m_roomMusic", SegmentHubMusic);
             Room riddleRoom = RiddleRoom(items);   // Prefabs.Riddle.cs
+            Room gamblerRoom = GamblerRoom(items);   // Prefabs.Gambler.cs
             var lists = new List<ConfigList>();
             for (var segment = SegmentManager.TowerSegment.DungeonTwo; segment <= (demo ? SegmentManager.TowerSegment.DungeonTwo : SegmentManager.TowerSegment.DungeonFour); segment++)
             {
@@ -45,6 +46,11 @@ namespace LuckyTower.Play
                 // A unique room comes once a run, and RoomGenerator counts the ones already used against each dungeon's
                 // list: Dungeon 3's holds the riddle master's room too.
                 if (segment == SegmentManager.TowerSegment.DungeonThree) config.UniqueRooms.Insert(0, new WeightedElement<Room>(riddleRoom));
+                // The gambler's room is Dungeon 2's second unique room (Dungeon 3's list holds it too, as it holds the riddle
+                // master's); Dungeon 2's rooms hold the strongman's test of strength.
+                if (segment == SegmentManager.TowerSegment.DungeonTwo) { config.UniqueRooms.Add(new WeightedElement<Room>(gamblerRoom)); Kit.Set(config, "m_uniqueRoomRange", new Vector2Int(2, 2)); }
+                if (segment == SegmentManager.TowerSegment.DungeonTwo) config.TrapElements.Add(new WeightedElement<LevelElement>(StrongmanElement(items), 0.3f));   // Prefabs.Strongman.cs
+                if (segment == SegmentManager.TowerSegment.DungeonThree) config.UniqueRooms.Insert(1, new WeightedElement<Room>(gamblerRoom));
                 ConfigList list = Kit.Asset<ConfigList>(segment + "Configs");
                 Kit.Set(list, "m_configs", Weighted(config));
                 lists.Add(list);
