@@ -1,12 +1,14 @@
-// The nuisances of Dungeon 3 and 4 (Dungeon 2 keeps its rooms as they are: tests walk them):
+// The nuisances of Dungeon 4 (its trap elements weigh heavy there: the one floor has three rooms; Dungeon 2 and 3 keep
+// their rooms as they are, tests walk them):
 // - the trash window (a trap element): a window high on the wall whose idle clip rolls, by its event DecideIfTrash, whether
 //   someone throws trash out; its throw clip's events take a piece of trash from the window (InstantiateTrash, the int
 //   saying to which side) and throw it (ThrowTrash), and the trash's DamageOnTouch hits who it falls on;
 // - the conveyor belt (a trap element): the element itself carries the ConveyorBeltManager, the ConveyorBeltMovement on
 //   its kinematic body, and a ConveyorBeltDetection over its floor, which makes the hero walk faster along the belt and
 //   slower against it;
-// - the goo on the ledges: GooOnFloorActiveProbability, which RoomGenerator rolls with the segment's m_gooChance, leaves
-//   its slow (sticky) or its fast (slippery) goo, each a GooOnFloorTrigger that sets the hero's speed and jump on it;
+// - the goo on the floors of the ledges and gaps: GooOnFloorActiveProbability, which RoomGenerator rolls with the
+//   segment's m_gooChance, leaves its slow (sticky) or its fast (slippery) goo, each a GooOnFloorTrigger that sets the
+//   hero's speed and jump on it;
 // - the monster in the gap (a trap element): a gap whose sleeping monster's back bridges it; stepped on, its
 //   MonsterInGapTrigger (an event wired to MonsterInGap.WakeUpMonster, as the scene wires it) wakes it, it screams (a
 //   honk to what hears it), and its clips take it down into the pit (and who stands on it) and up again. Blank art.
@@ -22,15 +24,17 @@ namespace LuckyTower.Play
     public static partial class Prefabs
     {
         #region Configuration
+        const float c_nuisanceWeight = 10f, c_gooChance = 0.8f;
+
         static void AddNuisances(SegmentConfiguration config)
         {
-            if (config.Segment == SegmentManager.TowerSegment.DungeonTwo) return;
-            config.TrapElements.Add(new WeightedElement<LevelElement>(TrashWindowElement(), 2f));
-            config.TrapElements.Add(new WeightedElement<LevelElement>(ConveyorBeltElement(), 2f));
-            config.TrapElements.Add(new WeightedElement<LevelElement>(MonsterInGapElement(), 2f));
-            Kit.Set(config, "m_gooChance", 0.5f);
+            if (config.Segment != SegmentManager.TowerSegment.DungeonFour) return;
+            config.TrapElements.Add(new WeightedElement<LevelElement>(TrashWindowElement(), c_nuisanceWeight));
+            config.TrapElements.Add(new WeightedElement<LevelElement>(ConveyorBeltElement(), c_nuisanceWeight));
+            config.TrapElements.Add(new WeightedElement<LevelElement>(MonsterInGapElement(), c_nuisanceWeight));
+            Kit.Set(config, "m_gooChance", c_gooChance);
             foreach (WeightedElement<LevelElement> regular in config.RegularElements)
-                if (regular.Element.name == "Ledge") GooOnFloor(regular.Element.transform);
+                if (regular.Element.name == "Ledge" || regular.Element.name == "Gap") GooOnFloor(regular.Element.transform);
         }
         #endregion
 
@@ -56,6 +60,7 @@ namespace LuckyTower.Play
             TrapTrashWindow window = t.gameObject.AddComponent<TrapTrashWindow>();
             Kit.Set(window, "m_trashSpawnPos", KitArt.Child("TrashSpawn", t, new Vector3(0f, -0.5f, 0f)));
             Kit.Set(window, "m_trashprefabs", new[] { TrashPrefab() });
+            Kit.Set(window, "m_spawnTrashProbability", new Vector2(0.4f, 0.6f));
             return element;
         }
 
@@ -161,6 +166,7 @@ namespace LuckyTower.Play
             animator.runtimeAnimatorController = controller;
             MonsterInGap monster = t.gameObject.AddComponent<MonsterInGap>();
             Kit.Set(monster, "m_monsterInGapAnim", animator);
+            Kit.Set(monster, "m_waitTillMonsterMoveDown", 0.5f);
 
             // Its back: ground the hero walks onto, which wakes it.
             Transform back = KitArt.Child("Back", t);

@@ -1,8 +1,7 @@
-// The nuisances of Dungeon 3 and 4, as RoomGenerator places them from play's configuration (Prefabs.Nuisances): the player
+// The nuisances of Dungeon 4, as RoomGenerator places them from play's configuration (Prefabs.Nuisances): the player
 // climbs the tower until a hub's door leads to a room that holds one, goes in and meets it — trash thrown from the window
-// hits him, the conveyor belt speeds him up or holds him back, the goo on a ledge slows or speeds him, the monster in the
+// hits him, the conveyor belt speeds him up or holds him back, the goo on a floor slows or speeds him, the monster in the
 // gap wakes under his feet and takes him down into the pit.
-using System.Linq;
 using LuckyTower.CharacterSystem;
 using LuckyTower.RoomGeneration;
 using UnityEngine;
@@ -49,21 +48,14 @@ namespace LuckyTower.Tests
         [Fact]
         public void TheMonsterInTheGapWakesUnderTheHeroAndTakesHimDown()
         {
-            Room room = EnterRoomWith<MonsterInGap>(Calm);
-            MonsterInGap monster = room.GetComponentsInChildren<MonsterInGap>().First(Calm);
+            Room room = EnterRoomWith<MonsterInGap>();
+            MonsterInGap monster = room.GetComponentInChildren<MonsterInGap>();
             Animator animator = monster.GetComponent<Animator>();
             DamageOnTouch pit = monster.transform.parent.Find("Gap").GetComponent<DamageOnTouch>();
             StandBefore(room, monster.transform.position.x, 0f);
             RunUntil(() => animator.GetCurrentAnimatorStateInfo(0).IsName("monsterInGap_wakeup"), 30, "the monster wakes up");
             RunUntil(() => pit.LastCharacterHit == m_player, 300, "the monster goes down and the hero falls into the pit");
             AssertNoExceptions();
-        }
-
-        /// <summary>A nuisance with no enemy of its room near enough to come at the hero while he meets it.</summary>
-        static bool Calm(Component nuisance)
-        {
-            Room room = nuisance.GetComponentInParent<Room>(true);
-            return room.GetComponentsInChildren<Enemy>(true).All(e => Mathf.Abs(e.transform.position.x - nuisance.transform.position.x) > 10f);
         }
     }
 }
