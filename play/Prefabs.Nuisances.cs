@@ -1,14 +1,14 @@
-// The nuisances of Dungeon 4 (its trap elements weigh heavy there: the one floor has three rooms; Dungeon 2 and 3 keep
-// their rooms as they are, tests walk them):
+// The nuisances of Dungeon 4 (its trap chance and their weights are high: the one floor has three rooms; Dungeon 2 and 3
+// keep their rooms as they are, tests walk them):
 // - the trash window (a trap element): a window high on the wall whose idle clip rolls, by its event DecideIfTrash, whether
 //   someone throws trash out; its throw clip's events take a piece of trash from the window (InstantiateTrash, the int
-//   saying to which side) and throw it (ThrowTrash), and the trash's DamageOnTouch hits who it falls on;
+//   saying to which side) and throw it (ThrowTrash), and the trash's DamageOnTouch hits who it falls on; goo on its floor;
 // - the conveyor belt (a trap element): the element itself carries the ConveyorBeltManager, the ConveyorBeltMovement on
 //   its kinematic body, and a ConveyorBeltDetection over its floor, which makes the hero walk faster along the belt and
 //   slower against it;
-// - the goo on the floors of the ledges and gaps: GooOnFloorActiveProbability, which RoomGenerator rolls with the
-//   segment's m_gooChance, leaves its slow (sticky) or its fast (slippery) goo, each a GooOnFloorTrigger that sets the
-//   hero's speed and jump on it;
+// - the goo on the floors of the ledges, gaps and trash windows: GooOnFloorActiveProbability, which RoomGenerator
+//   rolls with the segment's m_gooChance, leaves its slow (sticky) or its fast (slippery) goo, each a GooOnFloorTrigger
+//   that sets the hero's speed and jump on it;
 // - the monster in the gap (a trap element): a gap whose sleeping monster's back bridges it; stepped on, its
 //   MonsterInGapTrigger (an event wired to MonsterInGap.WakeUpMonster, as the scene wires it) wakes it, it screams (a
 //   honk to what hears it), and its clips take it down into the pit (and who stands on it) and up again. Blank art.
@@ -24,7 +24,11 @@ namespace LuckyTower.Play
     public static partial class Prefabs
     {
         #region Configuration
-        const float c_nuisanceWeight = 10f, c_gooChance = 0.8f;
+        /// <summary>Dungeon 4's one floor has three rooms: its trap elements come at 70 in 100 of their elements, each of these
+        /// weighing 5 against the stompers' 3 and the powder keg's 2; its goo is left at 80 in 100.</summary>
+        const float c_nuisanceWeight = 5f;
+        const float c_gooChance = 0.8f;
+        const int c_trapProbability = 70;
 
         static void AddNuisances(SegmentConfiguration config)
         {
@@ -33,6 +37,7 @@ namespace LuckyTower.Play
             config.TrapElements.Add(new WeightedElement<LevelElement>(ConveyorBeltElement(), c_nuisanceWeight));
             config.TrapElements.Add(new WeightedElement<LevelElement>(MonsterInGapElement(), c_nuisanceWeight));
             Kit.Set(config, "m_gooChance", c_gooChance);
+            Kit.Set(config, "m_trapProbability", c_trapProbability);
             foreach (WeightedElement<LevelElement> regular in config.RegularElements)
                 if (regular.Element.name == "Ledge" || regular.Element.name == "Gap") GooOnFloor(regular.Element.transform);
         }
@@ -43,6 +48,7 @@ namespace LuckyTower.Play
         static LevelElement TrashWindowElement()
         {
             LevelElement element = TrapElement("TrashWindowTrap");
+            GooOnFloor(element.transform);
             Transform t = KitArt.Child("TrashWindow", element.transform, new Vector3(0f, 2.8f, 0.5f));
             KitArt.SpriteChild("WindowArt", t, new Vector2(1.2f, 1.2f));
             var idle = new AnimationClip { name = "trashwindow_idle", length = 0.5f, isLooping = true, wrapMode = WrapMode.Loop };
