@@ -121,7 +121,7 @@ namespace LuckyTower.Play
         #endregion
 
         #region Goo
-        /// <summary>The goo on a ledge's floor: RoomGenerator rolls it, and it leaves one of its two kinds or none.</summary>
+        /// <summary>The goo on an element's floor: RoomGenerator rolls it, and it leaves one of its two kinds or none.</summary>
         static void GooOnFloor(Transform parent)
         {
             Transform t = KitArt.Child("Goo", parent);
