@@ -62,7 +62,7 @@ namespace LuckyTower.Tests
         [Fact]
         public void ATransformationPotionBreakingBesideAPotentialMonsterTurnsItIntoAMonster()
         {
-            Room room = EnterRoomWith<PotentialMonster>();
+            Room room = EnterRoomWith<PuzzleCauldron>();   // the hidden room (the gambler's room holds one too, for him)
             PotentialMonster lump = room.GetComponentInChildren<PotentialMonster>();
             Vector3 at = lump.transform.position;
             StandAt(at.x + 2.5f, at.y, "MoveLeft");
