@@ -120,7 +120,6 @@ namespace LuckyTower.Play
             Camera camera = cameraObject.AddComponent<Camera>();
             camera.orthographic = true;
             cameraObject.AddComponent<CinemachineBrain>();
-            cameraObject.AddComponent<ParallaxCamera_NoCorgi>();   // the parallax elements follow its moves (Prefabs.Backdrop)
             KitArt.SpriteChild("Background", cameraObject.transform, Vector2.one);
             KitArt.SpriteChild("Vignette", cameraObject.transform, Vector2.one);
             CameraVideoAndView(cameraObject);   // Prefabs.PowderKeg.cs

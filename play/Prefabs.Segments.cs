@@ -120,8 +120,6 @@ namespace LuckyTower.Play
             AddHazards(config);   // Prefabs.Hazards.cs
             AddStompers(config);   // Prefabs.Stompers.cs
             AddParkourGap(config);   // Prefabs.Parkour.cs
-            AddNuisances(config);   // Prefabs.Nuisances.cs
-            AddBackdrop(config);   // Prefabs.Backdrop.cs
             if (segment == SegmentManager.TowerSegment.DungeonThree) AddUniqueRooms(config);   // Prefabs.Unique.cs
             if (segment != SegmentManager.TowerSegment.DungeonTwo) AddDecorations(config);   // Prefabs.Decorations.cs
             if (segment != SegmentManager.TowerSegment.DungeonTwo) AddEnemies(config);   // Prefabs.Enemies.cs
