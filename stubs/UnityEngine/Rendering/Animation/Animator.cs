@@ -243,11 +243,10 @@ namespace UnityEngine
             foreach (var t in m_controller.m_transitions)
             {
                 if (t.from != 0 && Layer(t.layer).hash != t.from) continue;
-                if (t.equals.HasValue) { if (Declared().TryGetValue(t.parameter, out var n) && n.i == t.equals.Value && Layer(t.layer).hash != StringToHash(t.toState)) Transit(StringToHash(t.toState), t.layer); continue; }
-                if (!Declared().TryGetValue(t.parameter, out var p) || p.b != t.value) continue;
+                if (!Declared().TryGetValue(t.parameter, out var p) || (t.equals.HasValue ? p.i != t.equals.Value : p.b != t.value)) continue;
                 if (t.and != null && (!Declared().TryGetValue(t.and.parameter, out var q) || q.b != t.and.value)) continue;
                 if (p.type == AnimatorControllerParameterType.Trigger && p.setFrame < Time.frameCount) { p.b = false; Transit(StringToHash(t.toState), t.layer); }
-                else if (p.type == AnimatorControllerParameterType.Bool && Layer(t.layer).hash != StringToHash(t.toState)) Transit(StringToHash(t.toState), t.layer);
+                else if ((p.type == AnimatorControllerParameterType.Bool || t.equals.HasValue) && Layer(t.layer).hash != StringToHash(t.toState)) Transit(StringToHash(t.toState), t.layer);
             }
         }
         // A transition has no blend time here: the state it enters counts as in transition for the frame that takes it.
