@@ -310,7 +310,7 @@ namespace LuckyTower.Play
             Kit.Set(village, "m_caveSpawnPoint", KitArt.Child("CaveSpawn", street, outsideDoors["Cave"].transform.localPosition));
             Kit.Set(village, "m_leftDropSpot", KitArt.Child("LeftDropSpot", street, new Vector3(-20f, 1f, 0f)));
             Kit.Set(village, "m_rightDropSpot", KitArt.Child("RightDropSpot", street, new Vector3(20f, 1f, 0f)));
-            Kit.Set(village, "m_npcCount", new Vector2Int(0, 1));
+            Prefabs.TownsfolkIn(village, street);   // Prefabs.Townsfolk.cs: the random townsfolk on the street
             Prefabs.EndingsIn(village, overworld, throne, rooms["TowerRuin"]);   // Prefabs.Endings.cs: the endings' rooms and people
             root.SetActive(true);
 

@@ -195,7 +195,7 @@ namespace UnityEngine
                 foreach (Component c in list)
                 {
                     c.m_startQueued = false;
-                    if (c.m_destroyed || !c.m_enabledState || c.m_started) continue;
+                    if (c.m_destroyed || !c.m_enabledState || c.m_started || DestroyedThisFrame(c)) continue;
                     c.m_started = true;
                     object r = Send(c, MessagesOf(c.GetType()).Start);
                     if (r is IEnumerator e && c is MonoBehaviour mb && !mb.m_destroyed) mb.StartCoroutine(e);
@@ -257,6 +257,15 @@ namespace UnityEngine
         internal static void ScheduleDestroy(Object obj, float delay)
         {
             s_pendingDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + Math.Max(0f, delay)));
+        }
+
+        /// <summary>Destroyed (without delay) before its Start: as in Unity, its Start is never called.</summary>
+        static bool DestroyedThisFrame(Component c)
+        {
+            float now = Time.time;
+            foreach (var p in s_pendingDestroy)
+                if (p.Value <= now + 1e-6f && (ReferenceEquals(p.Key, c) || ReferenceEquals(p.Key, c.m_gameObject))) return true;
+            return false;
         }
 
         /// <summary>End of frame: destroys what is due, then drops dead entries from the registries.</summary>
