@@ -26,6 +26,7 @@ namespace LuckyTower.Play
             Cauldron((Transform)Kit.Get(room, "m_levelElementParent"), items);
             // By the entrance (whose element the monster comes out into), the potential monster.
             PotentialMonsterObject(((LevelElement)Kit.Get(room, "m_entrance")).transform, new Vector3(-2.2f, 0f, 0f));
+            RecipeBoard((Transform)Kit.Get(room, "m_levelElementParent"));   // Prefabs.Recipes.cs: the cauldron's recipe on the wall
         }
 
         #region Cauldron

@@ -1,6 +1,6 @@
 // The potions' puzzles in Dungeon 3's hidden room (Prefabs.Cauldron): the cauldron, where the ingredients of a recipe,
 // thrown in, brew its potion under the drain once the lever pumps; and the potential monster, which a transformation
-// potion breaking beside it turns into a monster.
+// potion breaking beside it turns into a monster; and the recipe on the wall, which Von Wanst reads out.
 using System.Linq;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Potions;
@@ -76,6 +76,23 @@ namespace LuckyTower.Tests
             Type("Throw");
             RunUntil(() => lump == null, 120, "the potential monster turns");
             Assert.Contains(room.GetComponentsInChildren<Enemy>(), e => Vector3.Distance(e.transform.position, at) < 1f);
+            AssertNoExceptions();
+        }
+
+        /// <summary>The recipe on the hidden room's wall: walked up to and talked to, Von Wanst reads out the cauldron's recipe.</summary>
+        [Fact]
+        public void TheRecipeOnTheHiddenRoomsWallIsReadOutWhenTalkedTo()
+        {
+            Room room = EnterRoomWith<RecipeTalk>();
+            Transform recipe = room.GetComponentInChildren<RecipeTalk>().transform;
+            InteractionWindow window = m_player.Components.InteractionWindow;
+            StandAt(recipe.position.x - 1.5f, recipe.position.y);
+            Type("hold MoveRight 20");
+            RunUntil(() => window.IsVisible && window.SecondAction != null, 300, "the talk prompt opens");
+            Type("hold SecondOption 3");
+            TMPro.TMP_Text line = m_player.Components.AudioComponents.TextBox;
+            RunUntil(() => line.gameObject.activeSelf, 300, "Von Wanst reads it out");
+            Assert.Equal("A recipe: one mushroom, one pumpkin, stir well. Turns anyone into a monster.", line.text);
             AssertNoExceptions();
         }
     }
