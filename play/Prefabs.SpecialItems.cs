@@ -38,6 +38,7 @@ namespace LuckyTower.Play
             Kit.Set(config, "m_trapItems", trapItems.Select(i => new WeightedElement<GameObject>(i.gameObject)).ToList());
             Kit.Set(evelius, "m_usefulItems", items.ItemList.Where(i => i.name == "Shield" || i.name == "Tooth").Select(i => new WeightedElement<PickupItem>(i)).ToList());
             Kit.Set(evelius, "m_sillyItems", trapItems.Select(i => new WeightedElement<PickupItem>(i)).ToList());
+            Kit.Set(evelius, "m_honkHorn", trapItems.First(i => i.name == "HonkHorn"));   // asleep, Evelius lies among honk horns (EvAnyMood.AnySleep)
             AddHiveAndSticky(config, items);   // Prefabs.Hive.cs
         }
 
