@@ -120,6 +120,7 @@ namespace LuckyTower.Play
             Camera camera = cameraObject.AddComponent<Camera>();
             camera.orthographic = true;
             cameraObject.AddComponent<CinemachineBrain>();
+            cameraObject.AddComponent<ParallaxCamera_NoCorgi>();   // the pillars behind the floor signs follow its moves (Prefabs.FloorSign.cs)
             KitArt.SpriteChild("Background", cameraObject.transform, Vector2.one);
             KitArt.SpriteChild("Vignette", cameraObject.transform, Vector2.one);
             CameraVideoAndView(cameraObject);   // Prefabs.PowderKeg.cs
