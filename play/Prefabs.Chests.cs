@@ -27,6 +27,15 @@ namespace LuckyTower.Play
             Kit.Set(config, "m_automatenRoomEnd", Weighted(AutomatenElement()));   // where a hub ends in them
         }
 
+        /// <summary>Evelius's whim of two chests (EvAnyMood.AnyChest): a plain chest beside the one she hides in.</summary>
+        static void EveliusChests(Evelius.EveliusSettings evelius)
+        {
+            evelius.RegularChest = TreasureChestPrefab(false);
+            evelius.EvelliusChest = TreasureChestPrefab(false);
+            evelius.EvelliusChest.name = "EveliusChest";
+            Kit.Set(evelius.EvelliusChest.GetComponentInChildren<Damagable>(), "_health", 2);   // a blow lets her out (its DamageEvent), not the one that opens it
+        }
+
         #region Chest
 
         /// <summary>

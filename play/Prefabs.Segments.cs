@@ -32,6 +32,7 @@ namespace LuckyTower.Play
             Kit.Set(hub, "m_roomMusic", SegmentHubMusic);
             Room riddleRoom = RiddleRoom(items);   // Prefabs.Riddle.cs
             Room gamblerRoom = GamblerRoom(items);   // Prefabs.Gambler.cs
+            EveliusChests(evelius);   // Prefabs.Chests.cs
             var lists = new List<ConfigList>();
             for (var segment = SegmentManager.TowerSegment.DungeonTwo; segment <= (demo ? SegmentManager.TowerSegment.DungeonTwo : SegmentManager.TowerSegment.DungeonFour); segment++)
             {

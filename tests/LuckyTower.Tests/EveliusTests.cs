@@ -3,8 +3,10 @@
 // and appears when the player walks into her trigger; the monster she turns the player into; the hunter she turns into;
 // Evelius in the tutorial scene.
 using System.Collections.Generic;
+using System.Linq;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Evelius;
+using LuckyTower.Items;
 using LuckyTower.Play;
 using LuckyTower.RoomGeneration;
 using UnityEngine;
@@ -158,6 +160,50 @@ namespace LuckyTower.Tests
             string name = DataManager.Instance.GlobalSettings.UILocaDictionary["evelius_name"].GetText();
             for (int i = 0; i < Scenes.TutorialLines.Length; i++)
                 Assert.Equal(name + ": " + GameManager.Instance.LocaDatabase.KeyValuePairs[Scenes.TutorialLines[i]].Text, spoken[i]);
+            AssertNoExceptions();
+        }
+    }
+
+    /// <summary>Evelius in a good mood, whose settings asset gives no gift and leaves, of her whims of any mood, the two chests.</summary>
+    public class EveliusChestTests : SceneTest
+    {
+        readonly Vector2Int m_moodRange = Prefabs.EveliusMoodRange;
+
+        public EveliusChestTests()
+        {
+            Prefabs.EveliusMoodRange = new Vector2Int(10, 10);
+        }
+
+        public override void Dispose()
+        {
+            Prefabs.EveliusMoodRange = m_moodRange;
+            base.Dispose();
+        }
+
+        [Fact]
+        public void EveliusHidesInOneOfTwoChestsStruckSheComesOutSpeaksAndThePlainOneGoes()
+        {
+            LoadMasterScene();
+            EveliusSettings settings = SegmentManager.Instance.DungeonConfigurations[0].EveliusSettings;
+            foreach (string behaviour in new[] { "m_giveItem", "m_anySleep" }) Kit.Set(settings.DebugSettings, behaviour, false);
+            settings.AnyMoodChance = 1f;
+            WalkIntoDungeonTwosSecondHub();
+            LetThePlayerLand(120);
+            Room room = GameManager.Instance.CurrentRoom;
+            RunUntil(() => room.GetComponentsInChildren<TreasureChest>().Length == 2, 600, "Evelius puts out her two chests");
+            TreasureChest hers = room.GetComponentsInChildren<TreasureChest>().First(c => c.name.StartsWith("EveliusChest"));
+            TreasureChest plain = room.GetComponentsInChildren<TreasureChest>().First(c => c != hers);
+
+            float side = Mathf.Sign(m_player.transform.position.x - hers.transform.position.x);
+            m_player.transform.position = hers.transform.position + new Vector3(side * 1f, 0.1f, 0f);
+            RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player stands beside her chest");
+            Type("hold " + (side > 0 ? "MoveLeft" : "MoveRight") + " 3");
+            EngineLoop.Run(10);
+            Type("Attack");
+            RunUntil(() => plain == null, 300, "struck, her chest lets her out and the plain one goes");
+            EveliusController evelius = room.GetComponentInChildren<EveliusController>();
+            TMPro.TMP_Text line = ((CharacterAudioComponents)Kit.Get(evelius, "m_audioComponents")).TextBox;
+            RunUntil(() => line.gameObject.activeSelf && line.text == "Surprise! You picked the right one, little hero.", 300, "she comes out and speaks her chest line");
             AssertNoExceptions();
         }
     }
