@@ -15,15 +15,14 @@ using Xunit;
 
 namespace LuckyTower.Tests
 {
-    public class EveliusTests : SceneTest
+    /// <summary>A test whose Evelius settings asset lets the run draw only moods of the given range.</summary>
+    public abstract class EveliusMoodTest : SceneTest
     {
         readonly Vector2Int m_moodRange = Prefabs.EveliusMoodRange;
-        Room m_room;
 
-        /// <summary>Her settings asset lets the run draw only the worst mood.</summary>
-        public EveliusTests()
+        protected EveliusMoodTest(Vector2Int moodRange)
         {
-            Prefabs.EveliusMoodRange = Vector2Int.zero;
+            Prefabs.EveliusMoodRange = moodRange;
         }
 
         public override void Dispose()
@@ -31,6 +30,14 @@ namespace LuckyTower.Tests
             Prefabs.EveliusMoodRange = m_moodRange;
             base.Dispose();
         }
+    }
+
+    /// <summary>Her settings asset lets the run draw only the worst mood.</summary>
+    public class EveliusTests : EveliusMoodTest
+    {
+        Room m_room;
+
+        public EveliusTests() : base(Vector2Int.zero) { }
 
         static EveliusSettings Settings => SegmentManager.Instance.DungeonConfigurations[0].EveliusSettings;
 
@@ -165,20 +172,9 @@ namespace LuckyTower.Tests
     }
 
     /// <summary>Evelius in a good mood, whose settings asset gives no gift and leaves, of her whims of any mood, the two chests.</summary>
-    public class EveliusChestTests : SceneTest
+    public class EveliusChestTests : EveliusMoodTest
     {
-        readonly Vector2Int m_moodRange = Prefabs.EveliusMoodRange;
-
-        public EveliusChestTests()
-        {
-            Prefabs.EveliusMoodRange = new Vector2Int(10, 10);
-        }
-
-        public override void Dispose()
-        {
-            Prefabs.EveliusMoodRange = m_moodRange;
-            base.Dispose();
-        }
+        public EveliusChestTests() : base(new Vector2Int(10, 10)) { }
 
         [Fact]
         public void EveliusHidesInOneOfTwoChestsStruckSheComesOutSpeaksAndThePlainOneGoes()

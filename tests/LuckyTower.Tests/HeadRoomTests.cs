@@ -10,20 +10,9 @@ using Xunit;
 
 namespace LuckyTower.Tests
 {
-    public class HeadRoomTests : SceneTest
+    public class HeadRoomTests : EveliusMoodTest
     {
-        readonly Vector2Int m_moodRange = Prefabs.EveliusMoodRange;
-
-        public HeadRoomTests()
-        {
-            Prefabs.EveliusMoodRange = new Vector2Int(10, 10);
-        }
-
-        public override void Dispose()
-        {
-            Prefabs.EveliusMoodRange = m_moodRange;
-            base.Dispose();
-        }
+        public HeadRoomTests() : base(new Vector2Int(10, 10)) { }
 
         [Fact]
         public void EveliusSmallTalkSendsThePlayerOnThePillarWalkAndTheFarthestPillarIsTheBestMonkey()
