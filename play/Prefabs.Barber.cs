@@ -14,11 +14,7 @@ namespace LuckyTower.Play
         {
             Transform inside = (Transform)Kit.Get(room, "m_levelElementParent");
             GameObject barberObject = KitArt.Child("Barber", inside, new Vector3(4f, 0f, 0f)).gameObject;
-            barberObject.layer = CharacterLayers.NPCs;
-            var talkArea = barberObject.AddComponent<BoxCollider2D>();
-            talkArea.isTrigger = true;
-            talkArea.size = new Vector2(3f, 3f);
-            talkArea.offset = new Vector2(-1f, 1.5f);
+            TalkArea(barberObject, new Vector2(3f, 3f), new Vector2(-1f, 1.5f));
             Barber barber = barberObject.AddComponent<Barber>();
             Kit.Set(barber, "m_room", room);
             Kit.Set(barber, "m_dialogueOptions", new DialoguePriorityOptions());

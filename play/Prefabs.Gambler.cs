@@ -102,11 +102,7 @@ namespace LuckyTower.Play
 
             // His dialogue: a talk area around the table, his voice, the chair and where companions wait.
             GameObject talkObject = KitArt.Child("GamblerDialogue", root.transform, new Vector3(c_gamblerTableX, 0f, 0f)).gameObject;
-            talkObject.layer = CharacterLayers.NPCs;
-            var talkArea = talkObject.AddComponent<BoxCollider2D>();
-            talkArea.isTrigger = true;
-            talkArea.size = new Vector2(4f, 3f);
-            talkArea.offset = new Vector2(0f, 1.5f);
+            TalkArea(talkObject, new Vector2(4f, 3f), new Vector2(0f, 1.5f));
             GamblerDialogue dialogue = talkObject.AddComponent<GamblerDialogue>();
             Kit.Set(dialogue, "m_dialogueOptions", Kit.Set(new DialoguePriorityOptions(), "m_type", DialoguePriorityOptions.TriggerTypes.Gambler));
             Kit.Set(dialogue, "m_audioComponents", NpcVoice(gamblerObject));

@@ -176,11 +176,7 @@ namespace LuckyTower.Play
         public static MirrorTalk MirrorIn(Transform parent, Vector3 localPosition)
         {
             GameObject mirrorObject = KitArt.Child("Mirror", parent, localPosition).gameObject;
-            mirrorObject.layer = CharacterLayers.NPCs;
-            var talkArea = mirrorObject.AddComponent<BoxCollider2D>();
-            talkArea.isTrigger = true;
-            talkArea.size = new Vector2(2f, 3f);
-            talkArea.offset = new Vector2(-0.5f, 1.5f);
+            TalkArea(mirrorObject, new Vector2(2f, 3f), new Vector2(-0.5f, 1.5f));
             MirrorTalk mirror = mirrorObject.AddComponent<MirrorTalk>();
             Kit.Set(mirror, "m_dialogueOptions", new DialoguePriorityOptions());
             Kit.Set(mirror, "m_audioComponents", NpcVoice(mirrorObject.transform));

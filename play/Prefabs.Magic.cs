@@ -73,11 +73,7 @@ namespace LuckyTower.Play
         static Djinn DjinnPrefab(PickupItem lamp, PickupItem bottle, PickupItem fish)
         {
             GameObject root = Kit.Prefab("Djinn");
-            root.layer = CharacterLayers.NPCs;
-            var talkArea = root.AddComponent<BoxCollider2D>();
-            talkArea.isTrigger = true;
-            talkArea.size = new Vector2(4f, 4f);
-            talkArea.offset = new Vector2(0f, -0.5f);
+            TalkArea(root, new Vector2(4f, 4f), new Vector2(0f, -0.5f));
             Djinn djinn = root.AddComponent<Djinn>();
             // He talks the moment he is out (no cooldown): his first line makes him the player's current dialogue, whose end
             // frees him to be talked to.

@@ -12,11 +12,7 @@ namespace LuckyTower.Play
         static void RecipeBoard(Transform elements)
         {
             GameObject board = KitArt.Child("Recipe", elements, new Vector3(8.5f, 0f, 0f)).gameObject;
-            board.layer = CharacterLayers.NPCs;
-            var talkArea = board.AddComponent<BoxCollider2D>();
-            talkArea.isTrigger = true;
-            talkArea.size = new Vector2(1.5f, 3f);
-            talkArea.offset = new Vector2(0f, 1.5f);
+            TalkArea(board, new Vector2(1.5f, 3f), new Vector2(0f, 1.5f));   // Scenes.VillageScene.cs
             KitArt.SpriteChild("RecipeArt", board.transform, new Vector2(0.8f, 1f), new Vector3(0f, 2f, 0.1f));
             RecipeTalk recipe = board.AddComponent<RecipeTalk>();
             Kit.Set(recipe, "m_recipeType", RecipeTalk.RecipeTypes.transformation);

@@ -25,11 +25,7 @@ namespace LuckyTower.Play
             using (EngineLoop.BuildingAssets())
             {
                 GameObject root = Kit.Prefab("Townsfolk");
-                root.layer = CharacterLayers.NPCs;   // where TalkCommand looks
-                var talkArea = root.AddComponent<BoxCollider2D>();
-                talkArea.isTrigger = true;
-                talkArea.size = new Vector2(4f, 3f);
-                talkArea.offset = new Vector2(0f, 1.5f);
+                TalkArea(root, new Vector2(4f, 3f), new Vector2(0f, 1.5f));   // a villager's (Scenes.VillageScene.cs)
                 villager = root.AddComponent<GenericVillageNPC>();
                 Kit.Set(villager, "m_name", "villager");
                 Kit.Set(villager, "m_randoPrefab", RandoPrefab());

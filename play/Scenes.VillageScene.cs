@@ -376,16 +376,22 @@ namespace LuckyTower.Play
             return drop;
         }
 
-        /// <summary>A villager standing at a local position under inside: on the NPC layer, where TalkCommand looks, with
-        /// its talk area (a trigger 4 wide and 3 high over its feet).</summary>
+        /// <summary>What the player talks to: the object on the NPC layer, where TalkCommand looks, with its talk area (a
+        /// trigger of the size, at the offset).</summary>
+        public static void TalkArea(GameObject talker, Vector2 size, Vector2 offset)
+        {
+            talker.layer = CharacterLayers.NPCs;
+            var talkArea = talker.AddComponent<BoxCollider2D>();
+            talkArea.isTrigger = true;
+            talkArea.size = size;
+            talkArea.offset = offset;
+        }
+
+        /// <summary>A villager standing at a local position under inside, with his talk area (4 wide and 3 high over his feet).</summary>
         public static GameObject VillagerObject(string name, Transform inside, Vector3 localPosition)
         {
             GameObject villager = KitArt.Child(name, inside, localPosition).gameObject;
-            villager.layer = CharacterLayers.NPCs;
-            var talkArea = villager.AddComponent<BoxCollider2D>();
-            talkArea.isTrigger = true;
-            talkArea.size = new Vector2(4f, 3f);
-            talkArea.offset = new Vector2(0f, 1.5f);
+            TalkArea(villager, new Vector2(4f, 3f), new Vector2(0f, 1.5f));
             return villager;
         }
 
