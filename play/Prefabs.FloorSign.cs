@@ -18,7 +18,6 @@ namespace LuckyTower.Play
 
         static void AddFloorSign(SegmentConfiguration config)
         {
-            if (config.Segment != SegmentManager.TowerSegment.DungeonThree) return;
             foreach (WeightedElement<LevelElement> gate in config.HubGateElements)
             {
                 Transform sign = gate.Element.GetComponentInChildren<Decoration>().transform;
