@@ -1,6 +1,7 @@
 // The cheat console as play joins it: Return+C (Unity's legacy Input, read by Player.Update) opens UIManager's
 // CheatConsoleBehaviour with its input field focused; a typed line, submitted, runs the console's cheat asset.
 using System.Linq;
+using LuckyTower.Play;
 using LuckyTower.RoomGeneration;
 using UnityEngine;
 using Xunit;
@@ -37,6 +38,22 @@ namespace LuckyTower.Tests
             Assert.Equal(seed, SegmentManager.Instance.UsedSeed);
             Assert.Equal(rooms, Rooms());
             Assert.Equal(1f, Time.timeScale);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheCheatConsoleRestartsTheRunWithAGivenSeed()
+        {
+            LoadMasterScene();
+            GameManager run = GameManager.Instance;
+            Type("hold MoveRight 20");
+
+            Type("key Return C");
+            Type("type restart " + (Scenes.MasterSeed + 1));
+            Type("Submit");
+            RunUntil(() => InTower() && GameManager.Instance != run, 300, "the run restarts");
+            Assert.Equal(Scenes.MasterSeed + 1, SegmentManager.Instance.UsedSeed);
+            Assert.Equal(Scenes.MasterSeed + 1, GameManager.Instance.Seed);   // the seed the generator built the tower from
             AssertNoExceptions();
         }
     }

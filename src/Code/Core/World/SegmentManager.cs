@@ -163,6 +163,7 @@ namespace LuckyTower
 
         private List<Transform> m_roomParents = new List<Transform>();
         private static SegmentManager m_instance = null;
+        private static int? m_seedOfNextRun = null;
 
         private Dictionary<int, GameObject> m_floorDict = new Dictionary<int, GameObject>();
 
@@ -379,6 +380,12 @@ namespace LuckyTower
 
         public void ResetSeed()
         {
+            if (m_seedOfNextRun.HasValue)
+            {
+                m_useSeed = true;
+                m_seed = m_seedOfNextRun.Value;
+                m_seedOfNextRun = null;
+            }
             m_usedSeed = m_useSeed ? m_seed : (int)System.DateTime.Now.Ticks;
             Random.InitState(m_usedSeed);
         }
@@ -422,6 +429,7 @@ namespace LuckyTower
         {
             m_useSeed = true;
             m_seed = seed;
+            m_seedOfNextRun = seed;
         }
 
         public void CreateNextSegment(TowerSegment segment, System.Action afterCreateAction = null)
