@@ -2,7 +2,8 @@
 // keyboard layouts KeyMouse and KeyOnly and the joystick's Default layout), and the pause menu's way to the controls
 // panel (the settings button opens the settings panel, its controls button the controls panel, as the inspector wires
 // them) with one rebind button per action (ButtonHandler with its InputMapperButtonSettings: the action, its key's name
-// and sprite; its click calls RewiredInputHandler.SetInputFor) and the reset button (ResetController).
+// and sprite; its click calls RewiredInputHandler.SetInputFor) and the reset button (ResetController); the settings
+// panel's controls button and options in a column (Up/Down).
 using LuckyTower.UI;
 using Rewired;
 using RewiredConsts;
@@ -88,16 +89,25 @@ namespace LuckyTower.Play
                 Kit.Set(handler, "m_settings", mapper);
                 rebinds.Add(button);
             }
-            // A column: the reset button, then the actions.
-            for (int i = 0; i < rebinds.Count; i++)
-            {
-                Scenes.Navigate(rebinds[i], up: i > 0 ? rebinds[i - 1] : null, down: i + 1 < rebinds.Count ? rebinds[i + 1] : null);
-            }
+            Column(rebinds);   // the reset button, then the actions
             Selectable first = rebinds[1];
 
             Button controls = Scenes.MenuButton("ControlsButton", settings.transform, false);
             OpensPanel(controls, settings, control, first);
             OpensPanel((Button)Kit.Get(ui, "m_settingsButton"), buttons, settings, controls);
+            // The settings panel: the controls button, then the options below it (Up/Down).
+            var options = new System.Collections.Generic.List<Selectable> { controls };
+            options.AddRange(System.Array.FindAll(settings.GetComponentsInChildren<Selectable>(true), s => s != controls));
+            Column(options);
+        }
+
+        /// <summary>Up/Down navigation down a column of selectables, in their order.</summary>
+        static void Column(System.Collections.Generic.List<Selectable> column)
+        {
+            for (int i = 0; i < column.Count; i++)
+            {
+                Scenes.Navigate(column[i], up: i > 0 ? column[i - 1] : null, down: i + 1 < column.Count ? column[i + 1] : null);
+            }
         }
 
         /// <summary>A button (with its ButtonHandler) that hides its panel, shows the next and selects the element there.</summary>

@@ -375,9 +375,8 @@ namespace LuckyTower.Play
         /// The pause menu of the game scenes' UIManager prefab (UIManager.Update opens it on OpenMenu; Cancel closes
         /// it): the menu panel (a CanvasGroup, shaken by MenuShaker) with the button panel (resume, play, settings,
         /// quit), the settings panel with its sub panels and MainMenuHandler's options (zoom, shake, volumes), the
-        /// closed cheat console and the canvas raycaster. Plain selectables (no ButtonHandler: no click/toggle sounds,
-        /// which would draw on the run's seeded Random when MainMenuHandler sets its toggles). Called inside
-        /// GameManager's asset scope.
+        /// closed cheat console and the canvas raycaster. No click/toggle sounds, which would draw on the run's seeded
+        /// Random when MainMenuHandler sets its toggles. Called inside GameManager's asset scope.
         /// </summary>
         public static void PauseMenu(UIManager ui)
         {
@@ -398,6 +397,13 @@ namespace LuckyTower.Play
             settings.gameObject.SetActive(false);
             var menu = root.AddComponent<MainMenuHandler>();
             Scenes.OptionsControls(menu, settings, root, false);
+            // Each option with its ButtonHandler, which tells UIManager what is selected (else a direction press selects
+            // again the last element UIManager knew); without click sounds, which would draw on the seeded Random.
+            foreach (Selectable option in settings.GetComponentsInChildren<Selectable>(true))
+            {
+                Kit.Set(option.gameObject.AddComponent<ButtonHandler>(), "m_settings", new InputMapperButtonSettings());
+                Kit.Set(option.GetComponent<ButtonHandler>(), "m_playClickSound", false);
+            }
             Kit.Set(menu, "m_ingameQuitButton", quit);
 
             MenuShaker shaker = menuPanel.gameObject.AddComponent<MenuShaker>();

@@ -1,5 +1,5 @@
 // Start-up gates and the menus as play joins them: the build-date expiry, the first-launch save wipe, the frame text
-// switches, the run bookkeeping of a tower start, the main menu's options and the pause menu's key rebinding.
+// switches, the run bookkeeping of a tower start, the main menu's options and the pause menu's options and key rebinding.
 using System.IO;
 using System.Linq;
 using LuckyTower.CharacterSystem;
@@ -240,6 +240,24 @@ namespace LuckyTower.Tests
             CameraSettings saved = FileReadWrite.ReadBinaryFile<CameraSettings>(FilePaths.CameraSettings);
             Assert.Equal(0.8f, saved.ZoomLevel);
             Assert.Equal(1f, saved.ScreenShakeIntensity);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void DownGoesThroughThePauseMenusOptionsAndRightMovesTheZoom()
+        {
+            LoadTheTower();
+            float zoom = CameraManager.Instance.GetZoomValue();
+            Type("OpenMenu");
+            Type("Down");
+            Type("Down");     // Settings
+            Type("Submit");   // its controls button
+            for (int i = 0; i < 10; i++) Type("Down");   // underpants, windowed, subtitles, mute, frame, four volumes, zoom
+            Assert.Equal("LensSize", UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.name);
+
+            Type("Right");
+            Assert.NotEqual(zoom, CameraManager.Instance.GetZoomValue());
+            Assert.Equal(CameraManager.Instance.GetZoomValue(), FileReadWrite.ReadBinaryFile<CameraSettings>(FilePaths.CameraSettings).ZoomLevel);
             AssertNoExceptions();
         }
 
