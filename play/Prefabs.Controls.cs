@@ -67,6 +67,7 @@ namespace LuckyTower.Play
             // The pause menu opens with its resume button selected.
             Kit.Set((UnityEngine.EventSystems.EventSystem)Kit.Get(ui, "m_eventSystem"), "m_FirstSelected", Kit.Get(ui, "m_resumeButton"));
 
+            GlyphLibrary(control);   // Prefabs.Glyphs.cs
             Button reset = Scenes.MenuButton("ResetButton", control.transform, false);
             UnityEventTools.AddPersistentListener(reset.onClick, input.ResetController);
             var rebinds = new System.Collections.Generic.List<Selectable> { reset };

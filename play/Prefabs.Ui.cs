@@ -164,6 +164,7 @@ namespace LuckyTower.Play
             glyph.ButtonType = action;
             glyph.ButtonSprite = key.gameObject.AddComponent<UnityEngine.U2D.Animation.SpriteResolver>();
             glyph.ButtonText = KitArt.Child("Text", key.transform).gameObject.AddComponent<TMPro.TextMeshPro>();
+            GlyphLibrary(key.gameObject);   // Prefabs.Glyphs.cs
         }
 
         /// <summary>

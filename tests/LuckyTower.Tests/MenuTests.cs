@@ -348,11 +348,14 @@ namespace LuckyTower.Tests
             StartTheTower();
             Assert.True(Jumps("Space"));
 
+            string JumpGlyph() => UIManager.Instance.GetComponentsInChildren<UISetter>(true).First(key => key.transform.parent.name == "JumpButton").Image.sprite.name;
             OpenTheControls();
+            Assert.Equal("Keyboard/Space", JumpGlyph());   // the key's sprite from the glyphs' library
             Type("Down");         // Jump
             Type("Submit");       // listens for its new key
             EngineLoop.Run(10);
             Type("key L");
+            Assert.Equal("Keyboard/Normal", JumpGlyph());
             CloseTheMenu();
             Assert.True(Jumps("L"));
             Assert.False(Jumps("Space"));

@@ -13,6 +13,13 @@ namespace UnityEngine.U2D.Animation
         {
             return category != null && label != null && m_categories.TryGetValue(category, out var labels) && labels.TryGetValue(label, out Sprite s) ? s : null;
         }
+
+        /// <summary>Adds the sprite under the category and label (replacing one there); a new category is made.</summary>
+        public void AddCategoryLabel(Sprite sprite, string category, string label)
+        {
+            if (!m_categories.TryGetValue(category, out var labels)) m_categories[category] = labels = new Dictionary<string, Sprite>();
+            labels[label] = sprite;
+        }
     }
 
     /// <summary>The library the resolvers below it take their sprites from.</summary>
