@@ -1,6 +1,7 @@
-// The vending machines as play joins them in MasterScene, up the tower in the first hub that has them (the generator
-// puts them into the generated hubs): coins in the worn sack pay the machine when its lever is hit, and the buy clip's
-// event gives out the item. (The locked chest: the tower of play's seed leaves it no room, see README.)
+// The vending machines and the locked chest as play joins them in MasterScene, up the tower in the first hub that has
+// them (the generator puts the machines into the generated hubs, the chest and its key into two rooms off one hub):
+// coins in the worn sack pay the machine when its lever is hit, and the buy clip's event gives out the item; the key
+// struck at the chest's lock opens it, and its open clip's event drops its loot.
 using System.Linq;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Items;
@@ -61,6 +62,33 @@ namespace LuckyTower.Tests
             RunUntil(() => sack.CurrentGold == gold - price, 60, "the machine takes the price");
             RunUntil(() => !Object.FindObjectsOfType<PickupItem>().Any(i => i.CompareTag("Coin")), 120, "the paid coins fly into the slot");
             RunUntil(() => Object.FindObjectsOfType<PickupItem>().Any(i => i.ItemName == automat.Item.ItemName && i.transform.parent == GameManager.Instance.CurrentRoom.transform), 180, "the machine gives out the item");
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheKeyStruckAtTheLockOpensTheLockedChestAndItsLootFallsOut()
+        {
+            // The chest's spawner puts it into its room when the room first starts.
+            static bool Locked(Room room) => room.GetComponentInChildren<ChestSpawner>(true) != null || room.GetComponentsInChildren<TreasureChest>(true).Any(c => c.HasLock);
+            ClimbUntil(() => GameManager.Instance.CurrentRoom.ExitDoors.Any(d => Locked(d.TargetRoom)), "a door to the locked chest's room");
+            Door chestDoor = GameManager.Instance.CurrentRoom.ExitDoors.First(d => Locked(d.TargetRoom));
+            Door keyDoor = GameManager.Instance.CurrentRoom.ExitDoors.First(d => d.TargetRoom.GetComponentInChildren<TreasureKey>(true) != null);
+
+            Room keyRoom = EnterRoomBehind(keyDoor);
+            TreasureKey key = keyRoom.GetComponentInChildren<TreasureKey>();
+            StandFacing(keyRoom, key.transform.position.x, 0.2f);
+            Type("PickUp");
+            RunUntil(() => m_player.Stats.WeaponItem != null && m_player.Stats.WeaponItem.GetComponent<TreasureKey>() == key, 60, "the player holds the key");
+            EnterRoomBehind(keyRoom.EntranceDoor);
+
+            Room chestRoom = EnterRoomBehind(chestDoor);
+            TreasureChest chest = chestRoom.GetComponentsInChildren<TreasureChest>().First(c => c.HasLock);
+            int items = chestRoom.GetComponentsInChildren<PickupItem>().Length;
+            StandFacing(chestRoom, chest.transform.position.x, 0.7f);
+            Type("Attack");
+            RunUntil(() => key == null, 60, "the key opens the lock and is used up");
+            RunUntil(() => chestRoom.GetComponentsInChildren<PickupItem>().Any(i => i.ItemName == "PeasantArmor"), 120, "the chest's loot falls out");
+            Assert.False(((GameObject)Kit.Get(chest, "m_lock")).activeSelf);
             AssertNoExceptions();
         }
     }
