@@ -1,5 +1,6 @@
 // The village and the endings as play builds them (VillageScene, YouDidIt): the village set-up from the profile's
-// VillageData, the banker, the tavern, the hut's item save; the demo's end through the last dungeon's exit door.
+// VillageData, the banker, the pawnshop, the mayor (citizenship, bounty), the tavern, the hut's item save; the demo's
+// end through the last dungeon's exit door.
 using System.Collections.Generic;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Items;
@@ -235,6 +236,22 @@ namespace LuckyTower.Tests
             Assert.Equal(100, pile.CurrentValue);
             Assert.Equal(0, sack.CurrentGold);
             Assert.True(FileReadWrite.ReadBinaryFile<VillageData>(FilePaths.VillageData).Citizen);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheMayorPaysTheCitizenTheBountyForTheMonstersKilledInTheCaveInASack()
+        {
+            Player player = EnterVillage(data => { data.FirstMayor = true; data.Citizen = true; data.MonstersKilled = 2; });
+            Room hall = EnterHouse(player, "CityHall");
+            WalkUpTo(player);
+            Assert.Equal(TalkState.MayorMonster, player.Components.InteractionWindow.State);
+            Type("hold SecondOption 3");   // the bounty
+            GoldSack reward = null;
+            RunUntil(() => (reward = hall.GetComponentInChildren<GoldSack>()) != null, 900, "he puts the bounty down in a sack");
+            EngineLoop.Run(5);
+            Assert.Equal(40, reward.CurrentGold);   // 20 gold a head
+            Assert.Equal(0, FileReadWrite.ReadBinaryFile<VillageData>(FilePaths.VillageData).MonstersKilled);
             AssertNoExceptions();
         }
 
