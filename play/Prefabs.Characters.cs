@@ -118,16 +118,21 @@ namespace LuckyTower.Play
                 head.SpriteOptions = new Sprite[0];
                 head.SkipSprite = true;
                 Kit.Set(monster.Components, "m_headRandomizer", head);
-                // What it carries (CharacterComponents.loot): a bone and a respawn bottle, shaken out of its corpse one
-                // at a time by looting (LootCommand).
-                DropItem loot = monster.gameObject.AddComponent<DropItem>();
-                loot.LootObjects = new List<WeightedElement<PickupItem>> { new WeightedElement<PickupItem>(PlainItem("Bone", 2, SoundMaterials.WOOD_SOLID_SMALL)), new WeightedElement<PickupItem>(RespawnBottlePrefab()) };
-                loot.NumberOfItemsDropped = 2;
-                loot.Lootable = true;
-                Kit.Set(monster.Components, "loot", loot);
+                EnemyLoot(monster);
                 s_monster = monster;
                 return monster;
             }
+        }
+
+        /// <summary>What an enemy carries (CharacterComponents.loot; its corpse taken up is looted, LootHint): a bone and a respawn
+        /// bottle, shaken out of its corpse one at a time by looting (LootCommand).</summary>
+        static void EnemyLoot(Character enemy)
+        {
+            DropItem loot = enemy.gameObject.AddComponent<DropItem>();
+            loot.LootObjects = new List<WeightedElement<PickupItem>> { new WeightedElement<PickupItem>(PlainItem("Bone", 2, SoundMaterials.WOOD_SOLID_SMALL)), new WeightedElement<PickupItem>(RespawnBottlePrefab()) };
+            loot.NumberOfItemsDropped = 2;
+            loot.Lootable = true;
+            Kit.Set(enemy.Components, "loot", loot);
         }
 
         /// <summary>A companion: an NPC that waits until the player takes it along, then follows and fights beside him.</summary>

@@ -98,6 +98,7 @@ namespace LuckyTower.Play
                 Kit.Set(stats, "m_itemsToThrow", new List<WeightedElement<PickupItem>> { new WeightedElement<PickupItem>(ThrownPotion("WitchPotion")) });
                 witch.gameObject.AddComponent<AttractModeDisable>();
                 CharacterRagdoll(witch);
+                EnemyLoot(witch);   // Prefabs.Characters.cs
 
                 CharacterComponents components = witch.Components;
                 Kit.Set(components, "m_weaponLayer", (LayerMask)((1 << Layers.Player) | (1 << CharacterLayers.NPCs)));
@@ -152,6 +153,7 @@ namespace LuckyTower.Play
                 Kit.Set(stats, "m_spellItemList", new List<WeightedElement<PickupItem>> { new WeightedElement<PickupItem>(SpellPrefab("FireSpell", new Color(1f, 0.4f, 0f, 1f))) });   // Prefabs.Magic.cs
                 wizard.gameObject.AddComponent<AttractModeDisable>();
                 CharacterRagdoll(wizard);
+                EnemyLoot(wizard);   // Prefabs.Characters.cs
 
                 RuntimeAnimatorController controller = wizard.Components.Animator.GetComponent<Animator>().runtimeAnimatorController;
                 var cast = new AnimationClip { name = "rangedAttack", length = 0.8f };

@@ -96,6 +96,33 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
+        /// <summary>The witch or the wizard struck until dead and the corpse taken up (PickUp): it carries its loot (what the loot
+        /// hint reads of the enemy held, and what Attack shakes out of it once no enemy fights the player).</summary>
+        [Theory]
+        [InlineData(CharacterStats.EnemyTypes.Witch)]
+        [InlineData(CharacterStats.EnemyTypes.Wizard)]
+        public void TheWitchAndTheWizardKilledAndTakenUpCarryTheirLoot(CharacterStats.EnemyTypes type)
+        {
+            Enemy enemy = EnterRoomWith(type);
+            StandBefore(enemy, 1.5f);
+            System.Func<string> towards = () => enemy.transform.position.x > m_player.transform.position.x ? "MoveRight" : "MoveLeft";
+            for (int i = 0; i < 12 && !enemy.Stats.Dead; i++)
+            {
+                Type("hold " + towards() + (Mathf.Abs(enemy.transform.position.x - m_player.transform.position.x) > 1.2f ? " 10" : " 1"));
+                Type("Attack");
+                Type("wait 30");
+            }
+            RunUntil(() => enemy.Stats.Dead, 1, "the " + type + " dies");
+            EngineLoop.Run(60);   // the corpse comes to rest
+            m_player.transform.position = enemy.transform.position + new Vector3(0.3f, 0.2f, 0f);
+            RunUntil(() => m_player.Stats.ItemToPickUp != null && m_player.Stats.ItemToPickUp.gameObject == enemy.gameObject, 60, "the player stands at the corpse");
+            Type("PickUp");
+            RunUntil(() => m_player.Stats.CurrentWeaponType == WeaponType.Enemy && m_player.Stats.CurrentWeapon.gameObject == enemy.gameObject, 60, "the player takes up the corpse");
+            Assert.Equal(2, enemy.Components.Loot.NumberOfItemsDropped);
+            Assert.True(m_player.Stats.CommandPattern.CanLoot);
+            AssertNoExceptions();
+        }
+
         [Fact]
         public void TheSnailCrawlsAndLeavesItsSlimeTrail()
         {

@@ -3,6 +3,7 @@
 // its fuse put out, the keg taken and used is worn as armour. The hammer guy (Prefabs.HammerGuy), run past the hidden
 // hero, ends and leaves his hammer, which the hero takes.
 using System.Linq;
+using LuckyTower.CharacterSystem;
 using LuckyTower.Items;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Traps;
@@ -73,11 +74,11 @@ namespace LuckyTower.Tests
         }
 
         /// <summary>The hammer guy, run past the hero hidden in the hideout before his wall, ends at the far wall or down a
-        /// gap and leaves his hammer, which the hero takes.</summary>
+        /// gap and leaves his hammer, which the hero takes (in a room without enemies, who could stand at the hammer).</summary>
         [Fact]
         public void TheHammerGuyLeavesHisHammer()
         {
-            Room room = EnterRoomWith<HammerGuyWall>();
+            Room room = EnterRoomWith<HammerGuyWall>(w => w.GetComponentInParent<Room>(true).GetComponentInChildren<Enemy>(true) == null);
             HideOut hideOut = room.GetComponentInChildren<HammerGuyWall>().GetComponentInChildren<HideOut>();
             m_player.transform.position = hideOut.transform.position + new Vector3(0f, 0.1f, 0f);
             RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player stands before the hideout");
