@@ -2,11 +2,13 @@
 // the Evelius stairs level element that RoomGenerator puts at the end of a generated floor hub (its EveliusController
 // picks a behaviour by the mood on GameManager in Start and appears when the player walks into its trigger), and
 // the hunter boss (EveliusHunter with HunterActions and HunterMovement) that EveliusController.SpawnHunter and
-// GameManager.StartEveliusRoutine instantiate. Placeholder art throughout.
+// GameManager.StartEveliusRoutine instantiate; the hourglass she hands over for her task (EvTasks.TaskHourglass).
+// Placeholder art throughout.
 using System.Collections.Generic;
 using Cinemachine;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Evelius;
+using LuckyTower.Items;
 using LuckyTower.RoomGeneration;
 using UnityEngine;
 
@@ -26,6 +28,25 @@ namespace LuckyTower.Play
             Kit.Set(settings, "m_debugSettings", Kit.Asset<EveliusDebugSettings>("EveliusDebugSettings"));
             Kit.Set(settings, "m_hunterPrefab", EveliusHunterPrefab());
             Kit.Set(config, "m_eveliusStairs", EveliusStairs(settings));
+        }
+
+        /// <summary>
+        /// Evelius's hourglass (HourglassSpecialitem), in the item library for its ID: her task drops it (EvTasks.TaskHourglass),
+        /// and at the next meeting she asks whether the player still holds it (EvReturn). Its animator holds the sand's clip
+        /// whose length it reads ("Hourglass depletes") and the states it plays ("Sand", "Destroy").
+        /// </summary>
+        static PickupItem HourglassItemPrefab()
+        {
+            PickupItem item = ItemPrefab("Hourglass", 1, SoundMaterials.METAL_HOLLOW_SMALL);   // Prefabs.Items.cs
+            item.GetComponent<Animator>().runtimeAnimatorController = Controller("Hourglass", "Hourglass depletes", "Sand", "Destroy");   // Prefabs.Traps.cs
+            Special<HourglassSpecialitem>(item);
+            return item;
+        }
+
+        /// <summary>Her settings' hourglass: the library's.</summary>
+        static void EveliusHourglass(EveliusSettings evelius, ItemLibrary items)
+        {
+            evelius.Hourglass = items.GetItem("Hourglass");
         }
 
         /// <summary>

@@ -51,6 +51,7 @@ namespace LuckyTower.Play
                 Kit.Set(lockengold.GetComponent<LockengoldPotion>(), "m_hairFX", KitArt.Child("HairFx", lockengold.transform).gameObject.AddComponent<ParticleSystem>());
                 items.Add(lockengold);
                 items.AddRange(TownsfolkClothes());   // Prefabs.Townsfolk.cs: what the townsfolk wear
+                items.Add(HourglassItemPrefab());   // Prefabs.Evelius.cs: Evelius's hourglass, last, so that the other items keep their IDs
                 for (int i = 0; i < items.Count; i++) items[i].ItemID = i + 1;   // each prefab its own ID (0 is "no item" to the saves), as the prefabs hold it
                 ItemLibrary library = Kit.Asset<ItemLibrary>("ItemLibrary");
                 Kit.Set(library, "m_items", items);

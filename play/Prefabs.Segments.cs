@@ -33,6 +33,7 @@ namespace LuckyTower.Play
             Room riddleRoom = RiddleRoom(items);   // Prefabs.Riddle.cs
             Room gamblerRoom = GamblerRoom(items);   // Prefabs.Gambler.cs
             EveliusChests(evelius);   // Prefabs.Chests.cs
+            EveliusHourglass(evelius, items);   // Prefabs.Evelius.cs
             var lists = new List<ConfigList>();
             for (var segment = SegmentManager.TowerSegment.DungeonTwo; segment <= (demo ? SegmentManager.TowerSegment.DungeonTwo : SegmentManager.TowerSegment.DungeonFour); segment++)
             {

@@ -176,17 +176,19 @@ namespace LuckyTower.Tests
     {
         public EveliusChestTests() : base(new Vector2Int(10, 10)) { }
 
-        [Fact]
-        public void EveliusHidesInOneOfTwoChestsStruckSheComesOutSpeaksAndThePlainOneGoes()
+        static EveliusSettings Settings => SegmentManager.Instance.DungeonConfigurations[0].EveliusSettings;
+
+        /// <summary>Into Dungeon 2's second hub, where Evelius puts out her two chests (her debug settings also switch the
+        /// behaviours named off); the player strikes hers, she comes out and the plain one goes. Her speech line.</summary>
+        TMPro.TMP_Text StrikeHerChest(out Room room, params string[] switchedOff)
         {
             LoadMasterScene();
-            EveliusSettings settings = SegmentManager.Instance.DungeonConfigurations[0].EveliusSettings;
-            foreach (string behaviour in new[] { "m_giveItem", "m_anySleep" }) Kit.Set(settings.DebugSettings, behaviour, false);
-            settings.AnyMoodChance = 1f;
+            foreach (string behaviour in new[] { "m_giveItem", "m_anySleep" }.Concat(switchedOff)) Kit.Set(Settings.DebugSettings, behaviour, false);
+            Settings.AnyMoodChance = 1f;
             WalkIntoDungeonTwosSecondHub();
             LetThePlayerLand(120);
-            Room room = GameManager.Instance.CurrentRoom;
-            RunUntil(() => room.GetComponentsInChildren<TreasureChest>().Length == 2, 600, "Evelius puts out her two chests");
+            Room hub = room = GameManager.Instance.CurrentRoom;
+            RunUntil(() => hub.GetComponentsInChildren<TreasureChest>().Length == 2, 600, "Evelius puts out her two chests");
             TreasureChest hers = room.GetComponentsInChildren<TreasureChest>().First(c => c.name.StartsWith("EveliusChest"));
             TreasureChest plain = room.GetComponentsInChildren<TreasureChest>().First(c => c != hers);
 
@@ -197,9 +199,57 @@ namespace LuckyTower.Tests
             EngineLoop.Run(10);
             Type("Attack");
             RunUntil(() => plain == null, 300, "struck, her chest lets her out and the plain one goes");
-            EveliusController evelius = room.GetComponentInChildren<EveliusController>();
-            TMPro.TMP_Text line = ((CharacterAudioComponents)Kit.Get(evelius, "m_audioComponents")).TextBox;
-            RunUntil(() => line.gameObject.activeSelf && line.text == "Surprise! You picked the right one, little hero.", 300, "she comes out and speaks her chest line");
+            return Line(room.GetComponentInChildren<EveliusController>());
+        }
+
+        static TMPro.TMP_Text Line(EveliusController evelius) => ((CharacterAudioComponents)Kit.Get(evelius, "m_audioComponents")).TextBox;
+
+        void Says(TMPro.TMP_Text line, string text)
+        {
+            RunUntil(() => line.gameObject.activeSelf && line.text == text, 600, "she says: " + text);
+        }
+
+        [Fact]
+        public void EveliusHidesInOneOfTwoChestsStruckSheComesOutSpeaksAndThePlainOneGoes()
+        {
+            Says(StrikeHerChest(out _), "Surprise! You picked the right one, little hero.");
+            AssertNoExceptions();
+        }
+
+        /// <summary>
+        /// Out of her chest, her task (of the tasks a second one may be, only the hourglass left on): she hands over her
+        /// hourglass; at her next stairs (the next floor's hub) she rewards the player who brings it, and punishes the one
+        /// who left it behind.
+        /// </summary>
+        [Theory]
+        [InlineData(true, "My hourglass, safe and sound. You may be good for something after all.", "Well done. I am almost proud of you.")]
+        [InlineData(false, "Where is my hourglass? You had one job, Von Wanst.", "And I thought we were friends.")]
+        public void OutOfHerChestSheHandsOverHerHourglassAndAsksForItAtHerNextStairs(bool takesIt, string asked, string then)
+        {
+            TMPro.TMP_Text line = StrikeHerChest(out Room room, "m_taskDemandItem", "m_taskDemandFood", "m_taskDemandHiddenItem", "m_taskKillEnemies");
+            Says(line, "Surprise! You picked the right one, little hero.");
+            Says(line, "Hold on to my hourglass, little hero. Bring it back to me, and don't you dare lose it.");
+            Assert.Equal(EveliusSettings.ReturnTypes.Hourglass, Settings.ReturnType);
+            HourglassSpecialitem hourglass = room.GetComponentInChildren<HourglassSpecialitem>();
+            RunUntil(() => !m_player.Components.DialogueManager.InDialogue, 600, "her talk ends");
+            if (takesIt)
+            {
+                m_player.transform.position = hourglass.ParentItem.transform.position + new Vector3(0f, 0.1f, 0f);
+                RunUntil(() => m_player.Stats.ItemToPickUp == hourglass.ParentItem, 120, "the player stands at the hourglass");
+                Type("PickUp");
+                RunUntil(() => m_player.Stats.HasItem(Settings.Hourglass.ItemID), 60, "the player takes the hourglass");
+            }
+
+            EnterRoomBehind(EnterTheFloorsExitRoom().ExitDoors[0]);   // the next floor's hub, with her stairs
+            EveliusController evelius = GameManager.Instance.CurrentRoom.GetComponentInChildren<EveliusController>();
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            int towards = evelius.transform.position.x > m_player.transform.position.x ? RewiredConsts.InputActions.MoveRight : RewiredConsts.InputActions.MoveLeft;
+            input.Hold(towards);
+            RunUntil(() => m_player.Components.DialogueManager.CurrentDialogue == DialogueManager.DialogueTypes.Evelius, 900, "the player walks up to Evelius");
+            input.Release(towards);
+            Says(Line(evelius), asked);
+            Says(Line(evelius), then);
+            Assert.Equal(EveliusSettings.ReturnTypes.None, Settings.ReturnType);
             AssertNoExceptions();
         }
     }
