@@ -1,9 +1,9 @@
 // Evelius in the tower: the segment's EveliusSettings (mood range, chances, debug switches, the hunter prefab) and
 // the Evelius stairs level element that RoomGenerator puts at the end of a generated floor hub (its EveliusController
 // picks a behaviour by the mood on GameManager in Start and appears when the player walks into its trigger), and
-// the hunter boss (EveliusHunter with HunterActions and HunterMovement) that EveliusController.SpawnHunter and
-// GameManager.StartEveliusRoutine instantiate; the hourglass she hands over for her task (EvTasks.TaskHourglass).
-// Placeholder art throughout.
+// the hunter boss (EveliusHunter with HunterActions and HunterMovement, his bats in Prefabs.HunterBats) that
+// EveliusController.SpawnHunter and GameManager.StartEveliusRoutine instantiate; the hourglass she hands over for her
+// task (EvTasks.TaskHourglass). Placeholder art throughout.
 using System.Collections.Generic;
 using Cinemachine;
 using LuckyTower.CharacterSystem;
@@ -306,13 +306,14 @@ namespace LuckyTower.Play
             Kit.Set(hunter, "m_burpFX", burp);
             Kit.Set(hunter, "m_jitterFX", Inactive("JitterFX", root.transform));
             Kit.Set(hunter, "m_shellFX", KitArt.Child("ShellFX", root.transform).gameObject.AddComponent<ParticleSystem>());
+            Kit.Set(hunter, "m_batPrefab", HunterBatPrefab());   // Prefabs.HunterBats.cs
             return hunter;
         }
 
         /// <summary>
         /// The hunter's animator: its states by the names HunterMovement plays (EveliusAnimations) and the stage
-        /// parameter; each clip calls HunterAnimationEvents the way the hunter's animation events do (the bat attack
-        /// ends without spawning bats: the segment has no bat prefab).
+        /// parameter; each clip calls HunterAnimationEvents the way the hunter's animation events do (the bat attack's
+        /// clip three times SpawnBatAttack, then EndBats).
         /// </summary>
         static RuntimeAnimatorController HunterAnimatorController()
         {
@@ -326,7 +327,7 @@ namespace LuckyTower.Play
                 { EveliusAnimations.ev_flying_attack_bite_armor, new[] { null, "BiteArmorEnd" } },
                 { EveliusAnimations.ev_flying_attack_scratch, new[] { "StartScratch", "EndScratch" } },
                 { EveliusAnimations.ev_flying_attack_puke, new[] { "PukeAttack", "EndPuke" } },
-                { EveliusAnimations.ev_flying_attack_bats, new[] { null, "EndBats" } },
+                { EveliusAnimations.ev_flying_attack_bats, new[] { "SpawnBatAttack", "SpawnBatAttack", "SpawnBatAttack", "EndBats" } },
                 { EveliusAnimations.ev_flying_stunned_getup, new[] { "StartGetUp", "GetUpEnd" } },
                 { EveliusAnimations.ev_flying_dead, new[] { null, "DeathEnd" } },
             };
@@ -335,8 +336,9 @@ namespace LuckyTower.Play
                 var clip = new AnimationClip { name = state.ToString(), length = 0.5f, isLooping = state == EveliusAnimations.ev_flying_idle };
                 if (events.TryGetValue(state, out string[] calls))
                 {
-                    if (calls[0] != null) clip.AddEvent(new AnimationEvent { time = 0.25f, functionName = calls[0] });
-                    clip.AddEvent(new AnimationEvent { time = 0.5f, functionName = calls[1] });
+                    for (int i = 0; i < calls.Length - 1; i++)   // midway, spread over the clip
+                        if (calls[i] != null) clip.AddEvent(new AnimationEvent { time = 0.5f * (i + 1) / calls.Length, functionName = calls[i] });
+                    clip.AddEvent(new AnimationEvent { time = 0.5f, functionName = calls[calls.Length - 1] });
                 }
                 controller.AddClip(clip);
             }

@@ -116,26 +116,32 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
-        [Fact]
-        public void ShruggedOffEveliusAttacksAndTheHunterComesAfterThePlayerThroughTheNextDoorAndFollows()
+        /// <summary>
+        /// The player does not answer her offer: she takes the shrug as a no and attacks; he flees back through the hub's
+        /// entrance, and Evelius turns into the hunter behind it. The player in the room behind the door, the hunter.
+        /// </summary>
+        EveliusHunter FleeFromTheHunter()
         {
             EveliusController evelius = EnterEveliusHub();
             WalkIntoEvelius(evelius);
-            // The player does not answer her offer: she takes the shrug as a no and attacks.
             RunUntil(() => evelius.Animator.GetCurrentAnimatorStateInfo(0).IsName("ev_transformhunter"), 3000, "Evelius turns into the hunter");
             Assert.True(EveliusHunter.Instance == null);
 
-            // The player flees back through the hub's entrance: Evelius turns into the hunter behind it.
             Door door = m_room.EntranceDoor;
             WalkTowards(door.transform.position.x, () => Mathf.Abs(m_player.transform.position.x - door.transform.position.x) < 0.2f, "the player runs to the door");
             EngineLoop.Run(20);
             Type("Up");
             RunUntil(() => EveliusHunter.Instance != null, 600, "the hunter is spawned when the player goes through the door");
-            EveliusHunter hunter = EveliusHunter.Instance;
+            RunUntil(() => GameManager.Instance.CurrentRoom == door.TargetRoom && !GameManager.Instance.InEnterDoor, 900, "the player is in the next room");
+            return EveliusHunter.Instance;
+        }
+
+        [Fact]
+        public void ShruggedOffEveliusAttacksAndTheHunterComesAfterThePlayerThroughTheNextDoorAndFollows()
+        {
+            EveliusHunter hunter = FleeFromTheHunter();
             Assert.True(EveliusHunter.OnTheHunt);
             Assert.True(Settings.HuntPlayer);
-
-            RunUntil(() => GameManager.Instance.CurrentRoom == door.TargetRoom && !GameManager.Instance.InEnterDoor, 900, "the player is in the next room");
 
             // It flies after the player ...
             float start = Vector2.Distance(hunter.transform.position, m_player.transform.position);
@@ -147,6 +153,20 @@ namespace LuckyTower.Tests
             Type("Up");
             RunUntil(() => GameManager.Instance.CurrentRoom == m_room && !GameManager.Instance.InEnterDoor, 900, "the player goes back into the hub");
             RunUntil(() => Vector2.Distance(hunter.transform.position, m_player.transform.position) < 3f, 300, "the hunter comes through the door after the player");
+            AssertNoExceptions();
+        }
+
+        /// <summary>The hunter's bat attack (its clip's SpawnBatAttack) lets a bat out of a cloud beside him, which follows the
+        /// player for good and dashes at him.</summary>
+        [Fact]
+        public void TheHuntersBatAttackLetsOutABatThatFollowsThePlayerAndDashesAtHim()
+        {
+            FleeFromTheHunter();
+            BatBehaviour bat = null;
+            RunUntil(() => (bat = Object.FindObjectOfType<BatBehaviour>()) != null, 60 * 90, "the hunter lets a bat out");
+            Assert.True(bat.FollowForever && bat.FollowPlayer);
+            Assert.Same(GameManager.Instance.CurrentRoom.transform, bat.transform.parent);
+            RunUntil(() => bat.State == FlyingBehaviour.FlyingState.Dash, 60 * 10, "the bat dashes at the player");
             AssertNoExceptions();
         }
 

@@ -1,0 +1,80 @@
+// The hunter's bats (EveliusHunter.m_batPrefab): the hunter's bat attack clip calls HunterAnimationEvents.SpawnBatAttack,
+// which now and then (surely by its third call with none out yet) lets a bat out of a cloud beside him; the bat follows
+// the player for good (FollowForever) and dashes at him.
+// - the bat: BatBehaviour (a FlyingBehaviour) on an item (taken up once dead) with a kinematic body, its hitbox Damagable
+//   (three hits), its bite (a DamageOnTouch on a trigger, on while it dashes) and its dash FX. Its Animator's clips end in
+//   SetState: "wakeUp", "turn" and "hit" hand it back to Follow, "attack" starts its Dash.
+// Blank placeholder art, silent clips.
+using LuckyTower.CharacterSystem;
+using UnityEngine;
+
+namespace LuckyTower.Play
+{
+    public static partial class Prefabs
+    {
+        /// <summary>
+        /// The hunter's bat: an item (picked up once dead) with a kinematic body that BatBehaviour flies, its hitbox Damagable,
+        /// its bite (DamageOnTouch on a trigger, on while it dashes), its dash FX and its Animator (HunterBatController).
+        /// </summary>
+        static BatBehaviour HunterBatPrefab()
+        {
+            PickupItem item = ItemPrefab("Bat", 1, SoundMaterials.VEG_SOLID);   // Prefabs.Items.cs
+            GameObject root = item.gameObject;
+            root.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            root.GetComponent<Animator>().runtimeAnimatorController = HunterBatController();
+            Damagable damagable = root.AddComponent<Damagable>();
+            damagable.DeadEvent = new UnityEngine.Events.UnityEvent();
+            damagable.DamageEvent = new UnityEngine.Events.UnityEvent();
+            Kit.Set(damagable, "m_damagableType", Damagable.DamagableTypes.Bat);
+            Kit.Set(damagable, "m_camShake", false);
+
+            Transform bite = KitArt.Child("Bite", root.transform);
+            var biteTrigger = bite.gameObject.AddComponent<BoxCollider2D>();
+            biteTrigger.isTrigger = true;
+            biteTrigger.size = new Vector2(0.5f, 0.5f);
+            biteTrigger.enabled = false;
+            bite.gameObject.AddComponent<DamageOnTouch>().DamageCaused = 1;
+            GameObject dashFX = KitArt.Child("DashFX", root.transform).gameObject;
+            dashFX.SetActive(false);
+
+            BatBehaviour bat = root.AddComponent<BatBehaviour>();
+            bat.OnDismantle = new UnityEngine.Events.UnityEvent();
+            Kit.Set(bat, "m_damageCollider", biteTrigger);
+            Kit.Set(bat, "m_targetLayer", (LayerMask)(1 << Layers.Player));
+            Kit.Set(bat, "m_attackDistance", 2.5f);
+            Kit.Set(bat, "m_followSpeed", 3f);
+            Kit.Set(bat, "m_attackSpeed", 8f);
+            Kit.Set(bat, "m_magnitudeY", 0.3f);
+            Kit.Set(bat, "m_accCurve", AnimationCurve.Linear(0f, 0.2f, 1f, 1f));
+            Kit.Set(bat, "m_knockCurve", AnimationCurve.Linear(0f, 1f, 1f, 0f));
+            Kit.Set(bat, "m_dashCurve", AnimationCurve.Linear(0f, 1f, 1f, 1f));
+            Kit.Set(bat, "m_destroyOnDeath", new[] { bite.gameObject });
+            Kit.Set(bat, "m_dashFX", dashFX);
+            return bat;
+        }
+
+        /// <summary>
+        /// The bat's states: "fly" ("Idle", "ForceIdle"; "Hanging" and "Reset" lead to "hanging"), "wakeUp" ("WakeUp"), "turn"
+        /// ("Turn"), "attack" ("Attack", into "dash"), "hit" ("Hit"), "dead" ("Dead"). The clips of waking, turning and being
+        /// hit end in SetState(Follow), the attack's in SetState(Dash).
+        /// </summary>
+        static RuntimeAnimatorController HunterBatController()
+        {
+            var controller = new RuntimeAnimatorController { name = "BatController", defaultState = "fly" };
+            foreach (string loop in new[] { "hanging", "fly", "dash", "dead" }) controller.AddClip(new AnimationClip { name = loop, isLooping = true });
+            foreach (var (state, next) in new[] { ("wakeUp", FlyingBehaviour.FlyingState.Follow), ("turn", FlyingBehaviour.FlyingState.Follow), ("hit", FlyingBehaviour.FlyingState.Follow), ("attack", FlyingBehaviour.FlyingState.Dash) })
+            {
+                var clip = new AnimationClip { name = state, length = 0.3f };
+                clip.AddEvent(new AnimationEvent { time = clip.length, functionName = "SetState", intParameter = (int)next });
+                controller.AddClip(clip);
+                controller.AddExitTransition(state, state == "attack" ? "dash" : "fly");
+            }
+            foreach (var (trigger, state) in new[] { ("Hanging", "hanging"), ("Reset", "hanging"), ("WakeUp", "wakeUp"), ("Idle", "fly"), ("ForceIdle", "fly"), ("Turn", "turn"), ("Attack", "attack"), ("Hit", "hit"), ("Dead", "dead") })
+            {
+                controller.AddParameter(trigger, AnimatorControllerParameterType.Trigger);
+                controller.AddTransition(trigger, state);
+            }
+            return controller;
+        }
+    }
+}
