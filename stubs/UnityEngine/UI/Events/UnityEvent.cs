@@ -1,8 +1,8 @@
 // Stands in for UnityEngine.Events.UnityEvent and UnityEvent<T0>: runtime listeners that really get invoked, and the
 // persistent calls a scene or prefab wires in the inspector (a target object, its method's name and the int or bool
 // argument the inspector may hold, or the event's own argument), which are serialized: Instantiate copies them with the target remapped into the clone, and
-// Invoke calls them first. Also the editor's UnityEditor.Events.UnityEventTools.AddPersistentListener and
-// AddIntPersistentListener, with which play wires them as the inspector does.
+// Invoke calls them first. Also the editor's UnityEditor.Events.UnityEventTools.AddPersistentListener,
+// AddIntPersistentListener and AddVoidPersistentListener, with which play wires them as the inspector does.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -103,6 +103,12 @@ namespace UnityEditor.Events
     {
         /// <summary>The call's target must be an Object (a component), its method public and without arguments.</summary>
         public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call)
+        {
+            unityEvent.AddPersistent((UnityEngine.Object)call.Target, call.Method.Name);
+        }
+
+        /// <summary>A persistent call of a public method without arguments on any event (one with an argument too, which the call ignores).</summary>
+        public static void AddVoidPersistentListener(UnityEventBase unityEvent, UnityAction call)
         {
             unityEvent.AddPersistent((UnityEngine.Object)call.Target, call.Method.Name);
         }
