@@ -22,7 +22,7 @@ namespace LuckyTower.Play
         /// <summary>Dungeon 3's and 4's contraptions among their trap elements: the anvil, the punch wall, the suction pipe and the wind vent.</summary>
         static void AddContraptions(SegmentConfiguration config, ItemLibrary items)
         {
-            if (config.Segment == SegmentManager.TowerSegment.DungeonTwo) return;
+            if (config.Segment != SegmentManager.TowerSegment.DungeonThree) return;
             config.TrapElements.Add(new WeightedElement<LevelElement>(AnvilElement(items), 3f));
             config.TrapElements.Add(new WeightedElement<LevelElement>(PunchWallElement(items), 3f));
             config.TrapElements.Add(new WeightedElement<LevelElement>(SuctionPipeElement(), 3f));
@@ -57,7 +57,7 @@ namespace LuckyTower.Play
         /// </summary>
         static LevelElement AnvilElement(ItemLibrary items)
         {
-            LevelElement element = TrapElement("AnvilTrap");
+            LevelElement element = TrapElement("AnvilTrap", SpecialElement.NoDecoration | SpecialElement.UniqueInSegment);
             Transform hanger = KitArt.Child("Anvil", element.transform, new Vector3(0f, c_anvilHeight, 0f));
             RuntimeAnimatorController controller = Controller("Anvil", "Anvil hanging", "Anvil rip");
             controller.defaultState = "Anvil hanging";
@@ -144,7 +144,7 @@ namespace LuckyTower.Play
         /// </summary>
         static LevelElement PunchWallElement(ItemLibrary items)
         {
-            LevelElement element = TrapElement("PunchWallTrap");
+            LevelElement element = TrapElement("PunchWallTrap", SpecialElement.NoDecoration | SpecialElement.UniqueInSegment);
             Transform root = KitArt.Child("PunchWall", element.transform, new Vector3(2.6f, 0f, 0f));
             var wallBody = root.gameObject.AddComponent<BoxCollider2D>();
             wallBody.size = new Vector2(0.8f, 3f);
@@ -233,7 +233,7 @@ namespace LuckyTower.Play
         /// </summary>
         static LevelElement SuctionPipeElement()
         {
-            LevelElement element = TrapElement("SuctionPipeTrap");
+            LevelElement element = TrapElement("SuctionPipeTrap", SpecialElement.NoDecoration | SpecialElement.UniqueInSegment);
             Transform root = KitArt.Child("SuctionPipe", element.transform);
             var suctionArea = root.gameObject.AddComponent<BoxCollider2D>();
             suctionArea.isTrigger = true;
@@ -294,7 +294,7 @@ namespace LuckyTower.Play
         /// </summary>
         static LevelElement WindVentElement()
         {
-            LevelElement element = TrapElement("WindVentTrap");
+            LevelElement element = TrapElement("WindVentTrap", SpecialElement.NoDecoration | SpecialElement.UniqueInSegment);
             // The monster first, so that he is awake when the vent puts him on its spot.
             Character monster = Object.Instantiate(MonsterPrefab(), element.transform);   // Prefabs.Characters.cs
             monster.name = "Monster";

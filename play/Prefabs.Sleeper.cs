@@ -18,7 +18,7 @@ namespace LuckyTower.Play
         /// <summary>Dungeon 3's and 4's sleeper among their trap elements.</summary>
         static void AddSleeper(SegmentConfiguration config, ItemLibrary items)
         {
-            if (config.Segment == SegmentManager.TowerSegment.DungeonTwo) return;
+            if (config.Segment != SegmentManager.TowerSegment.DungeonThree) return;
             config.TrapElements.Add(new WeightedElement<LevelElement>(SleeperElement(items), 3f));
         }
 
@@ -31,7 +31,7 @@ namespace LuckyTower.Play
         /// </summary>
         static LevelElement SleeperElement(ItemLibrary items)
         {
-            LevelElement element = TrapElement("SleeperTrap");
+            LevelElement element = TrapElement("SleeperTrap", SpecialElement.NoDecoration | SpecialElement.UniqueInSegment);
             Transform body = KitArt.Child("SleeperBody", element.transform);
             Transform stool = KitArt.SpriteChild("Stool", body, new Vector2(0.8f, 0.5f), new Vector3(0f, 0.25f, 0f)).transform;
             stool.gameObject.SetActive(false);
