@@ -2,7 +2,8 @@
 // floor (a trigger's TriggerTagEvents tells it, by its persistent call SetPlayerPast, that the player came by; from then
 // on it may rip each second, sinks, and its "Anvil rip" clip's event AnvilRip drops it with its DamageOnTouch on; on the
 // floor it leaves the anvil item), the punch wall (its PunchWallTrigger's persistent call PlayWarnAnim: after the warning
-// the fist comes out of the wall, its DamageOnTouch knocking who stands before it), the suction pipe (a lever under it,
+// the fist comes out of the wall, its DamageOnTouch knocking who stands before it; landed on, its arm's PunchWallDestroy
+// breaks it), the suction pipe (a lever under it,
 // its event's persistent call TriggerSuction: after the rattle it pulls what stands below up into the pipe) and the wind
 // vent (TrapWindArea, manned by a monster on its UseTrapSpot; a TriggerTagEvents sets its PlayerInArea by persistent
 // calls, and while it blows the player gets its AreaTrapVelocity). Blank art.
@@ -157,7 +158,9 @@ namespace LuckyTower.Play
             controller.defaultState = "punchWallTrap_idleFist";
             // The warning opens the hole; the retreat draws the fist's damage in.
             controller.animationClips[2].AddEvent(new AnimationEvent { time = 0.25f, functionName = "SetHoleInWall" });
+            controller.animationClips[4].AddEvent(new AnimationEvent { time = 0f, functionName = "ToggleArmCollider", intParameter = 1 });
             controller.animationClips[5].AddEvent(new AnimationEvent { time = 0.25f, functionName = "ToggleDamageCollider", intParameter = 0 });
+            controller.animationClips[5].AddEvent(new AnimationEvent { time = 0.25f, functionName = "ToggleArmCollider", intParameter = 0 });
             controller.AddExitTransition("punchWallTrap_retreatFist", "punchWallTrap_alreadyPunched");
             root.gameObject.AddComponent<Animator>().runtimeAnimatorController = controller;
 
@@ -165,9 +168,16 @@ namespace LuckyTower.Play
             RuntimeAnimatorController armController = Controller("PunchWallArm", "punchWallTrapArm_idle", "punchWallTrapArm_hit");
             armController.defaultState = "punchWallTrapArm_idle";
             arm.gameObject.AddComponent<Animator>().runtimeAnimatorController = armController;
+            arm.gameObject.layer = Layers.Ground;   // the arm out of the wall can be stood on
             var armCollider = arm.gameObject.AddComponent<BoxCollider2D>();
             armCollider.size = new Vector2(2f, 0.5f);
             armCollider.enabled = false;
+            // Landed on from above, the arm breaks: the wall plays its hit and lets the weapon go.
+            PunchWallDestroy destroy = arm.gameObject.AddComponent<PunchWallDestroy>();
+            var destroyEvent = new UnityEvent();
+            Kit.Set(destroy, "m_collisionMask", (LayerMask)(1 << Layers.Player));
+            Kit.Set(destroy, "m_destroyPunchWall", destroyEvent);
+            Kit.Set(destroy, "m_damageableArmColliderPlayer", armCollider);
             var damageable = KitArt.Child("ArmDamageable", arm).gameObject.AddComponent<BoxCollider2D>();
             damageable.isTrigger = true;
             damageable.size = new Vector2(2f, 0.5f);
@@ -197,6 +207,8 @@ namespace LuckyTower.Play
             PunchWall trap = root.gameObject.AddComponent<PunchWall>();
             trap.OnDismantle = new UnityEvent();
             UnityEventTools.AddPersistentListener(triggerEvent, trap.PlayWarnAnim);
+            UnityEventTools.AddPersistentListener(destroyEvent, trap.PlayDestroyAnim);
+            UnityEventTools.AddPersistentListener(destroyEvent, trap.DropAttachedWeapon);
             var weapons = new List<WeightedElement<GameObject>>();
             foreach (string name in new[] { "Stick", "Bone" }) weapons.Add(new WeightedElement<GameObject>(items.GetItem(name).gameObject));
             Kit.Set(trap, "m_randomWeapon", weapons);
