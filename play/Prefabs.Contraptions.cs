@@ -1,12 +1,12 @@
-// The contraptions among Dungeon 3's and 4's trap elements (SegmentConfiguration.m_trapElements): the anvil hanging over a
-// floor (a trigger's TriggerTagEvents tells it, by its persistent call SetPlayerPast, that the player came by; from then
-// on it may rip each second, sinks, and its "Anvil rip" clip's event AnvilRip drops it with its DamageOnTouch on; on the
-// floor it leaves the anvil item), the punch wall (its PunchWallTrigger's persistent call PlayWarnAnim: after the warning
-// the fist comes out of the wall, its DamageOnTouch knocking who stands before it; landed on, its arm's PunchWallDestroy
-// breaks it), the suction pipe (a lever under it,
-// its event's persistent call TriggerSuction: after the rattle it pulls what stands below up into the pipe) and the wind
-// vent (TrapWindArea, manned by a monster on its UseTrapSpot; a TriggerTagEvents sets its PlayerInArea by persistent
-// calls, and while it blows the player gets its AreaTrapVelocity). Blank art.
+// The contraptions among Dungeon 3's trap elements (SegmentConfiguration.m_trapElements; each once a dungeon, with no
+// decoration over it): the anvil hanging over a floor (a trigger's TriggerTagEvents tells it, by its persistent call
+// SetPlayerPast, that the player came by; from then on it may rip each second, sinks, and its "Anvil rip" clip's event
+// AnvilRip drops it with its DamageOnTouch on; on the floor it leaves the anvil item), the punch wall (its
+// PunchWallTrigger's persistent call PlayWarnAnim: after the warning the fist comes out of the wall, its DamageOnTouch
+// knocking who stands before it; landed on, its arm's PunchWallDestroy breaks it), the suction pipe (a lever under it,
+// its event's persistent call TriggerSuction: after the rattle it pulls what stands below up into the pipe) and the
+// wind vent (TrapWindArea, manned by a monster on its UseTrapSpot; a TriggerTagEvents sets its PlayerInArea by
+// persistent calls, and while it blows the player gets its AreaTrapVelocity). Blank art.
 using System.Collections.Generic;
 using LuckyTower.CharacterSystem;
 using LuckyTower.RoomGeneration;
@@ -20,7 +20,7 @@ namespace LuckyTower.Play
 {
     public static partial class Prefabs
     {
-        /// <summary>Dungeon 3's and 4's contraptions among their trap elements: the anvil, the punch wall, the suction pipe and the wind vent.</summary>
+        /// <summary>Dungeon 3's contraptions among its trap elements: the anvil, the punch wall, the suction pipe and the wind vent (Dungeon 4, one floor of three rooms, keeps its draws).</summary>
         static void AddContraptions(SegmentConfiguration config, ItemLibrary items)
         {
             if (config.Segment != SegmentManager.TowerSegment.DungeonThree) return;

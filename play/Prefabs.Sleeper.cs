@@ -1,4 +1,4 @@
-// The sleeper of Dungeon 3 and 4 (a trap element of their SegmentConfiguration.m_trapElements): a big sleeper on its
+// The sleeper of Dungeon 3 (a trap element of its SegmentConfiguration.m_trapElements, once a dungeon): a big sleeper on its
 // stool in the middle of a trap floor (LuckyTower.Traps.Sleeper), who at the start lays honk horns (and now and then a
 // snail) from the item library around him. A honk near him (a horn stepped on), a push or a blow wakes him; awake, he
 // attacks who comes into his reach: his "attack" clip's event PullNearbyCharacters pulls them in, and at its end
@@ -15,7 +15,7 @@ namespace LuckyTower.Play
 {
     public static partial class Prefabs
     {
-        /// <summary>Dungeon 3's and 4's sleeper among their trap elements.</summary>
+        /// <summary>Dungeon 3's sleeper among its trap elements.</summary>
         static void AddSleeper(SegmentConfiguration config, ItemLibrary items)
         {
             if (config.Segment != SegmentManager.TowerSegment.DungeonThree) return;
