@@ -50,6 +50,7 @@ namespace LuckyTower.Play
                 PickupItem lockengold = PotionPrefab<LockengoldPotion>("LockengoldPotion", Status.None);
                 Kit.Set(lockengold.GetComponent<LockengoldPotion>(), "m_hairFX", KitArt.Child("HairFx", lockengold.transform).gameObject.AddComponent<ParticleSystem>());
                 items.Add(lockengold);
+                items.Add(SnailPrefab());   // Prefabs.Enemies.cs: the snail that the sleeper lays beside his horns (Prefabs.Sleeper.cs)
                 for (int i = 0; i < items.Count; i++) items[i].ItemID = i + 1;   // each prefab its own ID (0 is "no item" to the saves), as the prefabs hold it
                 ItemLibrary library = Kit.Asset<ItemLibrary>("ItemLibrary");
                 Kit.Set(library, "m_items", items);

@@ -38,6 +38,8 @@ namespace LuckyTower.Play
                 SegmentConfiguration config = FurtherDungeonConfiguration(segment, hub, evelius);
                 AddSpecialItems(config, evelius, items);   // Prefabs.SpecialItems.cs
                 AddPotionPuzzles(segment, config, items);   // Prefabs.Cauldron.cs
+                AddContraptions(config, items);   // Prefabs.Contraptions.cs
+                AddSleeper(config, items);   // Prefabs.Sleeper.cs
                 if (segment == SegmentManager.TowerSegment.DungeonTwo)
                 {
                     Kit.Set(config, "m_uniqueRooms", Weighted(riddleRoom));
