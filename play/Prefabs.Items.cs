@@ -53,6 +53,7 @@ namespace LuckyTower.Play
                 for (int i = 0; i < items.Count; i++) items[i].ItemID = i + 1;   // each prefab its own ID (0 is "no item" to the saves), as the prefabs hold it
                 ItemLibrary library = Kit.Asset<ItemLibrary>("ItemLibrary");
                 Kit.Set(library, "m_items", items);
+                Kit.Set(library, "m_characters", BlobPrefabs());   // Prefabs.Critters.cs
                 // The clips AudioManager loads for the items' materials, by the names the shipped SoundMaterialCombinations lists: blank.
                 foreach (string clip in FileReadWrite.ReadBinaryFile<SoundShit>(FilePaths.SoundMaterialLibrary).FileNames)
                     UnityEngine.AddressableAssets.Addressables.Register(clip, AudioClip.Create(clip, 4410, 1, 44100, false));

@@ -24,6 +24,7 @@ namespace UnityEngine
         internal object ParameterFor(Type type)
         {
             if (type == typeof(int)) return intParameter;
+            if (type.IsEnum) return Enum.ToObject(type, intParameter);
             if (type == typeof(float)) return floatParameter;
             if (type == typeof(string)) return stringParameter;
             if (type == typeof(AnimationEvent)) return this;
