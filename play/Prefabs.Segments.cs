@@ -123,6 +123,7 @@ namespace LuckyTower.Play
             if (segment == SegmentManager.TowerSegment.DungeonThree) AddUniqueRooms(config);   // Prefabs.Unique.cs
             if (segment != SegmentManager.TowerSegment.DungeonTwo) AddDecorations(config);   // Prefabs.Decorations.cs
             if (segment != SegmentManager.TowerSegment.DungeonTwo) AddEnemies(config);   // Prefabs.Enemies.cs
+            AddCritters(config);   // Prefabs.Critters.cs
             return config;
         }
 
