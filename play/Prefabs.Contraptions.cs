@@ -24,10 +24,10 @@ namespace LuckyTower.Play
         static void AddContraptions(SegmentConfiguration config, ItemLibrary items)
         {
             if (config.Segment != SegmentManager.TowerSegment.DungeonThree) return;
-            config.TrapElements.Add(new WeightedElement<LevelElement>(AnvilElement(items), 2f));
-            config.TrapElements.Add(new WeightedElement<LevelElement>(PunchWallElement(items), 2f));
-            config.TrapElements.Add(new WeightedElement<LevelElement>(SuctionPipeElement(), 2f));
-            config.TrapElements.Add(new WeightedElement<LevelElement>(WindVentElement(), 2f));
+            config.TrapElements.Add(new WeightedElement<LevelElement>(AnvilElement(items), 6f));
+            config.TrapElements.Add(new WeightedElement<LevelElement>(PunchWallElement(items), 4.5f));
+            config.TrapElements.Add(new WeightedElement<LevelElement>(SuctionPipeElement(), 6f));
+            config.TrapElements.Add(new WeightedElement<LevelElement>(WindVentElement(), 4.5f));
         }
 
         /// <summary>A PlayAnimationSound with the given number of clip collections, each one silent clip.</summary>

@@ -19,7 +19,7 @@ namespace LuckyTower.Play
         static void AddSleeper(SegmentConfiguration config, ItemLibrary items)
         {
             if (config.Segment != SegmentManager.TowerSegment.DungeonThree) return;
-            config.TrapElements.Add(new WeightedElement<LevelElement>(SleeperElement(items), 2f));
+            config.TrapElements.Add(new WeightedElement<LevelElement>(SleeperElement(items), 4.5f));
         }
 
         /// <summary>How far to either side of his middle the sleeper reaches (his trigger), wider than where his horns lie.</summary>

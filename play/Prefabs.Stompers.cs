@@ -183,8 +183,9 @@ namespace LuckyTower.Play
             return element;
         }
 
-        /// <summary>From the pivot to the middle of the blade; a swing's clip is 2 s long, from 60 degrees to -60 and back.</summary>
-        const float c_pendulumLength = 3.6f;
+        /// <summary>From the pivot to the middle of the blade; a swing's clip is 2 s long, from 60 degrees to -60 and back. At the
+        /// top of its swing the blade (sin 60° of this, and its radius) stays over its own element, within half its width.</summary>
+        const float c_pendulumLength = 2.7f;
         static GameObject s_pendulum;
 
         /// <summary>

@@ -3,6 +3,7 @@
 // goes in and meets it — the anvil he stands under rips and falls on him; the punch wall's fist knocks him; the lever
 // under the suction pipe sets it off and it pulls him up; the manned wind vent blows him back; the sleeper, woken by his
 // blow, pulls him in and eats him.
+using System.Linq;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Items;
 using LuckyTower.RoomGeneration;
@@ -17,7 +18,7 @@ namespace LuckyTower.Tests
         [Fact]
         public void TheAnvilRipsAndFallsOnTheHeroUnderIt()
         {
-            Room room = EnterRoomWith<Anvil>();
+            Room room = EnterRoomWith<Anvil>(Alone);
             Anvil anvil = room.GetComponentInChildren<Anvil>();
             DamageOnTouch damage = anvil.GetComponentInChildren<DamageOnTouch>(true);
             WalkUpTo(room, anvil.transform.position.x, 0.3f);
@@ -30,7 +31,7 @@ namespace LuckyTower.Tests
         [Fact]
         public void ThePunchWallsFistKnocksTheHeroBeforeIt()
         {
-            Room room = EnterRoomWith<PunchWall>();
+            Room room = EnterRoomWith<PunchWall>(Alone);
             PunchWall wall = room.GetComponentInChildren<PunchWall>();
             DamageOnTouch fist = wall.GetComponentInChildren<DamageOnTouch>(true);
             WalkUpTo(room, wall.transform.position.x, 1.6f);
@@ -41,7 +42,7 @@ namespace LuckyTower.Tests
         [Fact]
         public void TheLeverUnderTheSuctionPipeSetsItOffAndItPullsTheHeroUp()
         {
-            Room room = EnterRoomWith<SuctionPipe>();
+            Room room = EnterRoomWith<SuctionPipe>(Alone);
             SuctionPipe pipe = room.GetComponentInChildren<SuctionPipe>();
             float floor = room.LevelElements[0].transform.position.y;
             Strike(room, pipe.GetComponentInChildren<Lever>());
@@ -81,7 +82,11 @@ namespace LuckyTower.Tests
             Room room = EnterRoomWith<Sleeper>();
             Sleeper sleeper = room.GetComponentInChildren<Sleeper>();
             Assert.NotEmpty(room.GetComponentsInChildren<TrapItemHonk>());   // the horns he laid around him
-            WalkUpTo(room, sleeper.transform.position.x, 1f);
+            // A horn he laid, stepped on, would wake him: the hero comes up from the entrance's side and stops short of the horns there.
+            float x = sleeper.transform.position.x;
+            float side = Mathf.Sign(room.LevelElements[0].transform.position.x - x);
+            float horns = room.GetComponentsInChildren<TrapItemHonk>().Select(h => side * (h.transform.position.x - x)).Where(d => d > 0f).DefaultIfEmpty(0f).Max();
+            WalkUpTo(room, x, Mathf.Max(1f, horns + 0.9f));
             EngineLoop.Run(30);
             Assert.True(m_player.Stats.Health > 0, "asleep, he lets the hero come near");
             Type("Attack");

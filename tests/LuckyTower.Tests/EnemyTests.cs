@@ -72,7 +72,7 @@ namespace LuckyTower.Tests
         {
             Enemy witch = EnterRoomWith(CharacterStats.EnemyTypes.Witch);
             Assert.True(witch.Stats.RangedWitch);
-            StandBefore(witch, 5f);
+            StandBefore(witch, 6.5f);   // within her throw (7), far enough that her throw's cooldown ends before she walks up to kick
             PickupItem potion = Thrown(p => p.name.StartsWith("WitchPotion"), "the witch throws a potion");
             witch = (Enemy)potion.ItemCharacter;   // she or a sister of hers in the room
             Assert.Equal(CharacterStats.EnemyTypes.Witch, witch.Stats.EnemyType);

@@ -19,17 +19,26 @@ namespace LuckyTower.Tests
             WalkIntoDungeonTwosSecondHub();
         }
 
-        /// <summary>Into the first room up the tower where a T lies, the player beside the nearest to the entrance, holding it.</summary>
-        T TakeTheFirst<T>(out Room room) where T : SpecialItem
+        /// <summary>Into the first room up the tower where a T (one that passes which, if given) lies, the player beside the nearest to the entrance, holding it.</summary>
+        T TakeTheFirst<T>(out Room room, System.Func<T, bool> which = null) where T : SpecialItem
         {
-            room = EnterRoomWith<T>();
+            which ??= t => true;
+            room = EnterRoomWith(which);
             float entrance = room.LevelElements[0].transform.position.x;
-            T item = room.GetComponentsInChildren<T>().OrderBy(t => Mathf.Abs(t.transform.position.x - entrance)).First();
+            T item = room.GetComponentsInChildren<T>().Where(which).OrderBy(t => Mathf.Abs(t.transform.position.x - entrance)).First();
             StandBefore(room, item.transform.position.x, 0.2f);
             Type("PickUp");
             RunUntil(() => m_player.Stats.CurrentWeapon != null && m_player.Stats.CurrentWeapon.gameObject == item.ParentItem.gameObject, 60, "the player takes the " + typeof(T).Name);
             EngineLoop.Run(30);
             return item;
+        }
+
+        /// <summary>An item lying alone (SceneTest.Alone) on the room's floor, away from stairs: the monster that appears beside the
+        /// hero stands on his depth layer, where what he throws hits it.</summary>
+        static bool OnTheFloorAlone(SpecialItem item)
+        {
+            Room room = item.GetComponentInParent<Room>(true);
+            return Alone(item) && !room.LevelElements.Any(e => e.ElementType.HasFlag(LevelElementType.BigStairs) && Mathf.Abs(e.transform.position.x - item.transform.position.x) < 5.5f);
         }
 
         /// <summary>Put on, the hive's bees sting Von Wanst, the sooner the more bees it holds: each sting costs a tooth's hit.</summary>
@@ -48,8 +57,8 @@ namespace LuckyTower.Tests
         [Fact]
         public void TheStickyItemThrownAtAMonsterSticksToItsHead()
         {
-            StickySpecialItem sticky = TakeTheFirst<StickySpecialItem>(out Room room);
-            var monster = Monster(m_player.Stats.ViewDirection.x > 0 ? 2.5f : -2.5f);
+            StickySpecialItem sticky = TakeTheFirst<StickySpecialItem>(out Room room, OnTheFloorAlone);
+            var monster = Monster(m_player.Stats.FacingRight() ? 2.5f : -2.5f);   // where he faces (put down beside the item, he has no view direction)
             Type("Throw");
             Transform head = monster.Components.Animator.HatSpriteResolver.transform;
             RunUntil(() => sticky.ParentItem.transform.parent == head, 120, "the sticky item sticks to the monster's head");

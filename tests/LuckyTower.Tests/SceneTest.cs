@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using LuckyTower.CharacterSystem;
+using LuckyTower.Items;
 using LuckyTower.Play;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Traps;
@@ -262,6 +263,25 @@ namespace LuckyTower.Tests
             Type("Up");
             RunUntil(() => SceneManager.GetActiveScene().name == "VillageScene" && Player.CurrentPlayer != null, 600, "the village loads");
             EngineLoop.Run(10);
+        }
+
+        /// <summary>
+        /// Whether the hero, put before the thing, meets it alone: no monster within 8 of it (a wizard's spell and a witch's
+        /// potion reach that far), no bat or bee within 7 (a bat wakes at 5 from its roost), no other trap within 4 (a
+        /// pendulum's blade reaches nearly half an element to each side) and no snapping, striking, exploding or slippery trap
+        /// item lying right at it (within 0.5).
+        /// </summary>
+        protected static bool Alone(Component thing)
+        {
+            Room room = thing.GetComponentInParent<Room>(true);
+            float x = thing.transform.position.x;
+            System.Func<Transform, Transform, bool> under = (child, parent) => { for (Transform t = child; t != null; t = t.parent) if (t == parent) return true; return false; };
+            System.Func<Component, bool> other = c => !under(c.transform, thing.transform) && !under(thing.transform, c.transform);
+            System.Func<Component, float> from = c => Mathf.Abs(c.transform.position.x - x);
+            return !room.GetComponentsInChildren<Enemy>(true).Any(e => other(e) && from(e) < 8f)
+                && !room.GetComponentsInChildren<FlyingBehaviour>(true).Any(f => other(f) && from(f) < 7f)
+                && !room.GetComponentsInChildren<Trap>(true).Any(t => other(t) && !(t is FlyingBehaviour) && t.GetComponentInParent<PickupItem>(true) == null && from(t) < 4f)
+                && !room.GetComponentsInChildren<SpecialItem>(true).Any(i => other(i) && (i is TrapItemMouseTrap || i is TrapItemRake || i is TrapItemExplosivePlant || i is TrapItemBananaPeel) && from(i) < 0.5f);
         }
 
         /// <summary>Puts the player on the floor a few units before x (on the room entrance's side) and returns the move action towards x.</summary>

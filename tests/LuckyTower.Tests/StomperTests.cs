@@ -98,8 +98,8 @@ namespace LuckyTower.Tests
         [Fact]
         public void TheParkourGapsPlatformsShakeAndDropByTheirClipAndTheHeroOnOneFallsIntoThePit()
         {
-            Room room = EnterRoomWith<ParkourGapInFloorTrap>();
-            ShakeObject platform = room.GetComponentInChildren<ParkourGapInFloorTrap>().GetComponentsInChildren<ShakeObject>()[1];
+            Room room = EnterRoomWith<ParkourGapInFloorTrap>(Alone);
+            ShakeObject platform = room.GetComponentsInChildren<ParkourGapInFloorTrap>().First(Alone).GetComponentsInChildren<ShakeObject>()[1];
             RunUntil(() => platform.JumpSave && platform.Safe && !platform.Active, 300, "the platform stands");
             float rest = platform.transform.localPosition.y;
             RunUntil(() => platform.Active && !platform.JumpSave, 300, "the platform shakes and is no more to be jumped on");
@@ -123,13 +123,6 @@ namespace LuckyTower.Tests
             StandBefore(room, traps[0].transform.position.x, 0f);
             RunUntil(() => m_player.Stats.Dead || HitBy(elements), 900, "the inlet's trap meets the hero below it");
             AssertNoExceptions();
-        }
-
-        /// <summary>A trap in a room that holds no trap inlets and no monster, so the hero meets that trap alone.</summary>
-        static bool Alone(Component trap)
-        {
-            Room room = trap.GetComponentInParent<Room>(true);
-            return room.GetComponentInChildren<TrapsInletProbaility>(true) == null && room.GetComponentInChildren<Enemy>(true) == null;
         }
 
         /// <summary>A stomper on its own, that no rhythm, aiming or triple trap of its element sets off.</summary>

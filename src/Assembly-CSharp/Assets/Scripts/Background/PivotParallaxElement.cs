@@ -75,6 +75,7 @@ public class PivotParallaxElement : MonoBehaviour
             m_parallaxCamera = mainCamera.GetComponent<ParallaxCamera_NoCorgi>();
             m_cameraTransform = mainCamera.transform;
             m_previousCameraPosition = m_cameraTransform.position;
+            m_previousMoveParallax = m_parallaxCamera != null && m_parallaxCamera.MoveParallax;
         }
         
         CalculateSpeedAndDirection();
