@@ -40,6 +40,8 @@ namespace LuckyTower.Play
                 SegmentConfiguration config = FurtherDungeonConfiguration(segment, hub, evelius);
                 AddSpecialItems(config, evelius, items);   // Prefabs.SpecialItems.cs
                 AddPotionPuzzles(segment, config, items);   // Prefabs.Cauldron.cs
+                AddContraptions(config, items);   // Prefabs.Contraptions.cs
+                AddSleeper(config, items);   // Prefabs.Sleeper.cs
                 if (segment == SegmentManager.TowerSegment.DungeonTwo)
                 {
                     Kit.Set(config, "m_uniqueRooms", Weighted(riddleRoom));
@@ -126,6 +128,7 @@ namespace LuckyTower.Play
             if (segment == SegmentManager.TowerSegment.DungeonThree) AddUniqueRooms(config);   // Prefabs.Unique.cs
             if (segment != SegmentManager.TowerSegment.DungeonTwo) AddDecorations(config);   // Prefabs.Decorations.cs
             if (segment != SegmentManager.TowerSegment.DungeonTwo) AddEnemies(config);   // Prefabs.Enemies.cs
+            AddCritters(config);   // Prefabs.Critters.cs
             return config;
         }
 
