@@ -120,6 +120,7 @@ namespace LuckyTower.Play
             AddHazards(config);   // Prefabs.Hazards.cs
             AddStompers(config);   // Prefabs.Stompers.cs
             AddParkourGap(config);   // Prefabs.Parkour.cs
+            AddGoo(config);   // Prefabs.Goo.cs
             AddFloorSign(config);   // Prefabs.FloorSign.cs
             if (segment == SegmentManager.TowerSegment.DungeonThree) AddUniqueRooms(config);   // Prefabs.Unique.cs
             if (segment != SegmentManager.TowerSegment.DungeonTwo) AddDecorations(config);   // Prefabs.Decorations.cs
