@@ -252,10 +252,10 @@ namespace LuckyTower.Play
             CharacterComponents components = SetCharacterComponents(parts);
             Kit.Set(components, "m_weaponRangeStart", KitArt.Child("WeaponRangeStart", root.transform, new Vector3(0.3f, 0.8f, 0f)));
             Kit.Set(components, "m_armorInventory", KitArt.Child("ArmorInventory", root.transform, new Vector3(0f, 0.8f, 0f)));
-            // Where hands grab the character (and companions look for who stands behind whom).
-            GameObject grabObject = KitArt.Child("PickupCollider", root.transform).gameObject;
-            grabObject.layer = Layers.Items;
-            var grab = grabObject.AddComponent<BoxCollider2D>();
+            // Where hands grab the character (and companions look for who stands behind whom): a second collider of the
+            // root, on the character's layer with its tag (PatrolingEnemyUtilities' dead-body cast over the enemy layer
+            // tells its own PickupCollider from another enemy by tag and component); the Items layer is for PickupItems.
+            var grab = root.AddComponent<BoxCollider2D>();
             grab.isTrigger = true;
             grab.size = new Vector2(0.6f, 1.6f);
             grab.offset = new Vector2(0f, 0.8f);

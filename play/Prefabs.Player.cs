@@ -84,6 +84,8 @@ namespace LuckyTower.Play
 
                 CharacterComponents components = SetCharacterComponents(parts);
                 Kit.Set(components, "m_detectionRange", detection);
+                // His hands take up items and characters: a character's grab collider lies on its own layer (Prefabs.Characters).
+                Kit.Set(components, "pickUpLayer", (LayerMask)((1 << Layers.Items) | (1 << CharacterLayers.Enemy) | (1 << CharacterLayers.NPCs)));
                 Kit.Set(components, "m_hideoutLayer", (LayerMask)(1 << HideOutLayer));   // Prefabs.HideOut.cs
                 Kit.Set(components, "m_talkRange", talkRange);
                 Kit.Set(components, "m_interactionWindow", window);
