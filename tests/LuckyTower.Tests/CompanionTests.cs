@@ -52,7 +52,8 @@ namespace LuckyTower.Tests
         }
 
         /// <summary>
-        /// The companion caged in a companion room: the player goes up the tower to the hub of its room and into it; beside
+        /// The companion caged in a companion room without a monster (which would come at the player while they talk; where the
+        /// tower holds none, a tower of the next seeds): the player goes up the tower to the hub of its room and into it; beside
         /// the cage it calls him and he promises to free it (FirstOption); he strikes the cage's lever (Attack) and, back
         /// beside it, takes it along (ThirdOption).
         /// </summary>
@@ -61,8 +62,14 @@ namespace LuckyTower.Tests
             NPC companion = null;
             while (companion == null)
             {
-                ClimbIntoTheNextSegment();
-                companion = Object.FindObjectsOfType<NPC>(true).FirstOrDefault(n => n.CharacterName == name);
+                if (InDungeonFoursHub())
+                {
+                    RestartWithTheNextSeed("no room up to Dungeon 4 holds " + name + " caged without a monster");
+                    CombatManager.ClearEnemies();
+                    CombatManager.RemoveAllCompanions();
+                }
+                else ClimbIntoTheNextSegment();
+                companion = Object.FindObjectsOfType<NPC>(true).FirstOrDefault(n => n.CharacterName == name && n.GetComponentInParent<Room>(true).GetComponentInChildren<Enemy>(true) == null);
             }
             Assert.True(companion.Stats.Captive);
             Room room = RoomGenerator.Instance.m_rooms.First(r => r.LevelElements.Any(e => e.GetComponentsInChildren<NPC>(true).Contains(companion)));

@@ -21,7 +21,8 @@ namespace LuckyTower.Tests
 
         /// <summary>
         /// From the player's hub up through the tower (each floor's exit room, each segment's gap) to the first hub with a
-        /// door into a room where an enemy of the type stands far from enemies of other types, and through that door: the enemy.
+        /// door into a room where an enemy of the type stands far from enemies of other types, and through that door: the enemy
+        /// (where no hub up to Dungeon 4 leads to one, the same in the towers of the next seeds).
         /// </summary>
         Enemy EnterRoomWith(CharacterStats.EnemyTypes type)
         {
@@ -30,19 +31,23 @@ namespace LuckyTower.Tests
                 Enemy[] enemies = room.GetComponentsInChildren<Enemy>(true);
                 return enemies.FirstOrDefault(e => e.Stats.EnemyType == type && enemies.All(o => o.Stats.EnemyType == type || Mathf.Abs(o.transform.position.x - e.transform.position.x) > 6f));
             };
-            for (int floors = 0; floors < 8; floors++)
+            while (true)
             {
                 Door door = GameManager.Instance.CurrentRoom.ExitDoors.FirstOrDefault(d => d.TargetRoom != null && !d.TargetRoom.RoomType.HasFlag(RoomType.SegmentEnd) && enemyIn(d.TargetRoom) != null);
                 if (door != null) return enemyIn(EnterRoomBehind(door));
-                if (GameManager.Instance.CurrentRoom.ExitDoors.Any(d => d.TargetRoom != null && d.TargetRoom.RoomType.HasFlag(RoomType.SegmentEnd))) ClimbIntoTheNextSegment();
+                if (InDungeonFoursHub())
+                {
+                    RestartWithTheNextSeed("no room of the tower holds a " + type);
+                    CombatManager.ClearEnemies();
+                    CombatManager.RemoveAllCompanions();
+                }
+                else if (GameManager.Instance.CurrentRoom.ExitDoors.Any(d => d.TargetRoom != null && d.TargetRoom.RoomType.HasFlag(RoomType.SegmentEnd))) ClimbIntoTheNextSegment();
                 else
                 {
                     EnterTheFloorsExitRoom();
                     EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors[0]);
                 }
             }
-            Assert.Fail("no room of the tower holds a " + type);
-            return null;
         }
 
         /// <summary>The player put on the floor the distance before the enemy, on the side farther from the room's traps (a trap
@@ -72,7 +77,7 @@ namespace LuckyTower.Tests
         {
             Enemy witch = EnterRoomWith(CharacterStats.EnemyTypes.Witch);
             Assert.True(witch.Stats.RangedWitch);
-            StandBefore(witch, 5f);
+            StandBefore(witch, 6.9f);   // at the reach of her throw: she walks at him while it is not ready yet
             PickupItem potion = Thrown(p => p.name.StartsWith("WitchPotion"), "the witch throws a potion");
             witch = (Enemy)potion.ItemCharacter;   // she or a sister of hers in the room
             Assert.Equal(CharacterStats.EnemyTypes.Witch, witch.Stats.EnemyType);

@@ -21,21 +21,27 @@ namespace LuckyTower.Tests
         }
 
         /// <summary>Up the tower from Dungeon 2's second hub to the first hub with a door into a room that holds a T, and
-        /// into that room (room); the T as it was found there (the keg leaves the room once the camera meets it).</summary>
-        T EnterTheFirstRoomWith<T>(out Room room) where T : Component
+        /// into that room (room); the T (one that passes which, if given) as it was found there (the keg leaves the room once the camera meets it). Where no
+        /// room up to Dungeon 4 holds one, the same in the towers of the next seeds.</summary>
+        T EnterTheFirstRoomWith<T>(out Room room, System.Func<T, bool> which = null) where T : Component
         {
+            which ??= t => true;
             WalkIntoDungeonTwosSecondHub();
-            for (int floor = 0; ; floor++)
+            while (true)
             {
-                Door door = GameManager.Instance.CurrentRoom.ExitDoors.FirstOrDefault(d => d.TargetRoom.GetComponentInChildren<T>(true) != null);
+                Door door = GameManager.Instance.CurrentRoom.ExitDoors.FirstOrDefault(d => d.TargetRoom.GetComponentsInChildren<T>(true).Any(which));
                 if (door != null)
                 {
-                    T found = door.TargetRoom.GetComponentInChildren<T>(true);
+                    T found = door.TargetRoom.GetComponentsInChildren<T>(true).First(which);
                     room = EnterRoomBehind(door);
                     return found;
                 }
-                Assert.True(floor < 5, "no room with a " + typeof(T).Name + " up to Dungeon 4");
-                if (GameManager.Instance.CurrentRoom.ExitDoors.Any(d => d.TargetRoom.RoomType.HasFlag(RoomType.SegmentEnd))) ClimbIntoTheNextSegment();
+                if (InDungeonFoursHub())
+                {
+                    RestartWithTheNextSeed("no room with a " + typeof(T).Name + " up to Dungeon 4");
+                    WalkIntoDungeonTwosSecondHub();
+                }
+                else if (GameManager.Instance.CurrentRoom.ExitDoors.Any(d => d.TargetRoom.RoomType.HasFlag(RoomType.SegmentEnd))) ClimbIntoTheNextSegment();
                 else EnterRoomBehind(EnterTheFloorsExitRoom().ExitDoors[0]);
             }
         }
@@ -82,10 +88,19 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
+        /// <summary>A keg with floor 6 before it on its room's entrance side, where the hero stands in view of it, in a room that
+        /// holds no other character (in the companion room where play's seed puts a keg, the hero's body stays after the film).</summary>
+        static bool FloorInViewOfIt(TrapPowderKeg keg)
+        {
+            Room room = keg.GetComponentInParent<Room>(true);
+            float x = keg.transform.position.x;
+            return room.GetComponentInChildren<Character>(true) == null && FloorUnder(room, x + 6f * Mathf.Sign(room.LevelElements[0].transform.position.x - x));
+        }
+
         [Fact]
         public void ThePowderKegsFuseEndsInTheTowersExplosion()
         {
-            TrapPowderKeg keg = EnterTheFirstRoomWith<TrapPowderKeg>(out Room room);
+            TrapPowderKeg keg = EnterTheFirstRoomWith<TrapPowderKeg>(out Room room, FloorInViewOfIt);
             StandBefore(room, keg.transform.position.x, 6f);   // in view of the keg, out of its reach
 
             // Seen, the keg's fuse burns down; its clip's last event has Wanst say his last words and the tower explodes.
@@ -99,7 +114,7 @@ namespace LuckyTower.Tests
         [Fact]
         public void WalkingIntoThePowderKegPutsItsFuseOut()
         {
-            TrapPowderKeg keg = EnterTheFirstRoomWith<TrapPowderKeg>(out Room room);
+            TrapPowderKeg keg = EnterTheFirstRoomWith<TrapPowderKeg>(out Room room, FloorInViewOfIt);
             Animator fuse = keg.GetComponent<Animator>();
             Type("hold " + StandBefore(room, keg.transform.position.x, 6f) + " 120");
 

@@ -72,12 +72,12 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
-        /// <summary>The hammer guy, run past the hero hidden in the hideout before his wall, ends at the far wall or down a
-        /// gap and leaves his hammer, which the hero takes.</summary>
+        /// <summary>The hammer guy, run past the hero hidden in the hideout before his wall, ends at the far wall (in a room
+        /// without a gap, down which his hammer would fall) and leaves his hammer, which the hero takes.</summary>
         [Fact]
         public void TheHammerGuyLeavesHisHammer()
         {
-            Room room = EnterRoomWith<HammerGuyWall>();
+            Room room = EnterRoomWith<HammerGuyWall>(NoGapInItsRoom);
             HideOut hideOut = room.GetComponentInChildren<HammerGuyWall>().GetComponentInChildren<HideOut>();
             m_player.transform.position = hideOut.transform.position + new Vector3(0f, 0.1f, 0f);
             RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player stands before the hideout");

@@ -230,19 +230,46 @@ namespace LuckyTower.Tests
             return segments[next].StartRoom;
         }
 
-        /// <summary>Up the tower from hub to hub until the hub holds a T (one that passes which, if given) or a hub's door leads to a room that does, and through that door.</summary>
+        /// <summary>Up the tower from hub to hub until the hub holds a T (one that passes which, if given) or a hub's door leads to a room that does, and through that door;
+        /// where no hub up to Dungeon 4 does, the same in the towers of the next seeds.</summary>
         protected Room EnterRoomWith<T>(System.Func<T, bool> which = null) where T : Component
         {
             which ??= t => true;
-            for (int floors = 0; ; floors++)
+            while (true)
             {
                 if (GameManager.Instance.CurrentRoom.GetComponentsInChildren<T>().Any(which)) return GameManager.Instance.CurrentRoom;
                 Door door = GameManager.Instance.CurrentRoom.ExitDoors.FirstOrDefault(d => d.TargetRoom.GetComponentsInChildren<T>(true).Any(which));
                 if (door != null) return EnterRoomBehind(door);
-                Assert.True(floors < 7, "no hub up to Dungeon 4 leads to a room with a " + typeof(T).Name);
-                if (GameManager.Instance.CurrentRoom.ExitDoors.Any(d => d.TargetRoom.RoomType.HasFlag(RoomType.SegmentEnd))) ClimbIntoTheNextSegment();
+                if (InDungeonFoursHub()) RestartWithTheNextSeed("no hub up to Dungeon 4 leads to a room with a " + typeof(T).Name);
+                else if (GameManager.Instance.CurrentRoom.ExitDoors.Any(d => d.TargetRoom.RoomType.HasFlag(RoomType.SegmentEnd))) ClimbIntoTheNextSegment();
                 else EnterRoomBehind(EnterTheFloorsExitRoom().ExitDoors[0]);
             }
+        }
+
+        /// <summary>The player's hub is Dungeon 4's: the room that ends its floor ends in the door to the tower's exit, not in a gap into a next dungeon.</summary>
+        protected static bool InDungeonFoursHub()
+        {
+            return GameManager.Instance.CurrentRoom.ExitDoors.Any(d => d.TargetRoom.RoomType.HasFlag(RoomType.SegmentEnd) && d.TargetRoom.EndElement.GetComponentInChildren<StartNewSegmentTrigger>(true) == null);
+        }
+        /// <summary>How many towers the search for what a test meets goes through: play's seed's and the next ones'.</summary>
+        const int c_towersSearched = 8;
+
+        /// <summary>
+        /// Where play's seed builds no room that holds what the test meets (what the generator draws moves with every element
+        /// added to the tower), the run restarted through the cheat console with the next seed (`restart N`), the player
+        /// landed in the new tower's start hub: m_player. Fails (what) once the towers searched are through.
+        /// </summary>
+        protected void RestartWithTheNextSeed(string what)
+        {
+            int seed = SegmentManager.Instance.UsedSeed + 1;
+            Assert.True(seed < Scenes.MasterSeed + c_towersSearched, what + " in the towers of seeds " + Scenes.MasterSeed + " to " + (seed - 1));
+            GameManager run = GameManager.Instance;
+            Type("key Return C");
+            Type("type restart " + seed);
+            Type("Submit");
+            RunUntil(() => InTower() && GameManager.Instance != run, 300, "the run restarts with seed " + seed);
+            LetThePlayerLand(300);
+            m_player = Player.CurrentPlayer;
         }
 
         /// <summary>From Dungeon 4's hub into its exit room, which builds the tower's exit, and through its last door into the tower's exit room.</summary>
@@ -262,6 +289,43 @@ namespace LuckyTower.Tests
             Type("Up");
             RunUntil(() => SceneManager.GetActiveScene().name == "VillageScene" && Player.CurrentPlayer != null, 600, "the village loads");
             EngineLoop.Run(10);
+        }
+
+        /// <summary>
+        /// The hero meets the component alone where StandBefore puts him: no monster is in its room, and a floor of the level of
+        /// the room's entrance runs under it (not a gap, not the stairs to the next floor up, not a floor up them).
+        /// </summary>
+        protected static bool OnTheEntranceFloorAlone(Component c)
+        {
+            Room room = c.GetComponentInParent<Room>(true);
+            LevelElement element = room.LevelElements.First(e => e.GetComponentsInChildren<Transform>(true).Contains(c.transform));
+            return element.Layer == room.LevelElements[0].Layer && element.ElementType != LevelElementType.BigStairs
+                && room.GetComponentInChildren<Enemy>(true) == null && FloorUnder(room, c.transform.position.x);
+        }
+
+        /// <summary>A floor of the level of the room's entrance runs under x (the hero put there stands, not over a gap).</summary>
+        protected static bool FloorUnder(Room room, float x)
+        {
+            float y = room.LevelElements[0].transform.position.y;
+            return room.GetComponentsInChildren<Collider2D>(true).Any(f => f.gameObject.layer == Prefabs.Layers.Ground && !f.isTrigger
+                && f.bounds.min.x < x - 0.5f && f.bounds.max.x > x + 0.5f && Mathf.Abs(f.bounds.max.y - y) < 0.1f);
+        }
+
+        /// <summary>The component's room has a floor from end to end without a gap (a character running through it ends at its far
+        /// wall, not down a pit).</summary>
+        protected static bool NoGapInItsRoom(Component c)
+        {
+            Room room = c.GetComponentInParent<Room>(true);
+            float y = room.LevelElements[0].transform.position.y;
+            Bounds[] floors = room.GetComponentsInChildren<Collider2D>(true).Where(f => f.gameObject.layer == Prefabs.Layers.Ground && !f.isTrigger && Mathf.Abs(f.bounds.max.y - y) < 0.1f)
+                .Select(f => f.bounds).OrderBy(b => b.min.x).ToArray();
+            float reach = floors[0].max.x;
+            foreach (Bounds floor in floors)
+            {
+                if (floor.min.x > reach + 0.05f) return false;
+                reach = Mathf.Max(reach, floor.max.x);
+            }
+            return true;
         }
 
         /// <summary>Puts the player on the floor a few units before x (on the room entrance's side) and returns the move action towards x.</summary>

@@ -23,8 +23,8 @@ namespace LuckyTower.Tests
         [Fact]
         public void TheStomperRisesAndComesDownOnTheHeroStandingBelowIt()
         {
-            Room room = EnterRoomWith<Stomper>(Plain);
-            Stomper stomper = room.GetComponentsInChildren<Stomper>().First(Plain);
+            Room room = EnterRoomWith<Stomper>(s => Plain(s) && OnTheEntranceFloorAlone(s));
+            Stomper stomper = room.GetComponentsInChildren<Stomper>().First(s => Plain(s) && OnTheEntranceFloorAlone(s));
             DamageOnTouch damage = stomper.GetComponentInChildren<DamageOnTouch>(true);
             Animator dust = stomper.transform.Find("Dust").GetComponent<Animator>();
             float floor = stomper.ForcedStartPos.position.y;   // its start place, on the floor
@@ -84,8 +84,8 @@ namespace LuckyTower.Tests
         [Fact]
         public void TheMovingTripleStompersRoamAndComeDownOnTheHero()
         {
-            Room room = EnterRoomWith<MovingTripleTrapsBehaviour>();
-            Transform element = room.GetComponentInChildren<MovingTripleTrapsBehaviour>().transform.parent;
+            Room room = EnterRoomWith<MovingTripleTrapsBehaviour>(OnTheEntranceFloorAlone);
+            Transform element = room.GetComponentsInChildren<MovingTripleTrapsBehaviour>().First(OnTheEntranceFloorAlone).transform.parent;
             Stomper[] stompers = element.GetComponentsInChildren<Stomper>();
             float start = stompers[0].transform.position.x;
             RunUntil(() => Mathf.Abs(stompers[0].transform.position.x - start) > 0.5f, 300, "the stompers roam");
@@ -98,8 +98,8 @@ namespace LuckyTower.Tests
         [Fact]
         public void TheParkourGapsPlatformsShakeAndDropByTheirClipAndTheHeroOnOneFallsIntoThePit()
         {
-            Room room = EnterRoomWith<ParkourGapInFloorTrap>();
-            ShakeObject platform = room.GetComponentInChildren<ParkourGapInFloorTrap>().GetComponentsInChildren<ShakeObject>()[1];
+            Room room = EnterRoomWith<ParkourGapInFloorTrap>(Alone);
+            ShakeObject platform = room.GetComponentsInChildren<ParkourGapInFloorTrap>().First(Alone).GetComponentsInChildren<ShakeObject>()[1];
             RunUntil(() => platform.JumpSave && platform.Safe && !platform.Active, 300, "the platform stands");
             float rest = platform.transform.localPosition.y;
             RunUntil(() => platform.Active && !platform.JumpSave, 300, "the platform shakes and is no more to be jumped on");
