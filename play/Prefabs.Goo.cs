@@ -70,7 +70,6 @@ namespace LuckyTower.Play
         static GameObject TrashPrefab()
         {
             GameObject root = Kit.Prefab("Trash");
-            root.layer = Layers.Items;
             root.AddComponent<Rigidbody2D>();
             root.AddComponent<BoxCollider2D>().size = new Vector2(0.4f, 0.4f);
             AddForceOnEnable force = root.AddComponent<AddForceOnEnable>();

@@ -2,6 +2,7 @@
 // the player climbs the tower until a hub's door leads to a room that holds one, goes in and meets it — trash thrown from
 // the window hits him, the conveyor belt speeds him up or holds him back, the goo on a floor slows or speeds him, the
 // monster in the gap wakes under his feet and takes him down into the pit.
+using System.Linq;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Play;
 using LuckyTower.RoomGeneration;
@@ -12,6 +13,8 @@ namespace LuckyTower.Tests
 {
     public class GooTests : TowerClimbTest
     {
+        const float c_elementWidth = 6f;   // a level element's width (the belt's floor)
+
         [Fact]
         public void TrashThrownFromTheWindowHitsTheHeroBelowIt()
         {
@@ -28,16 +31,30 @@ namespace LuckyTower.Tests
         [Fact]
         public void TheConveyorBeltSpeedsTheHeroUpOrHoldsHimBack()
         {
-            Room room = EnterRoomWith<ConveyorBeltManager>();
-            ConveyorBeltMovement belt = room.GetComponentInChildren<ConveyorBeltMovement>();
+            Room room = EnterRoomWith<ConveyorBeltManager>(Clear);
+            ConveyorBeltMovement belt = room.GetComponentsInChildren<ConveyorBeltManager>().First(Clear).GetComponent<ConveyorBeltMovement>();
             float before = m_player.Stats.MovementSpeedMultiplier;
-            string move = StandBefore(room, belt.transform.position.x, 4f);
+            float x = belt.transform.position.x;
+            string move = StandBefore(room, x, 4f);
             bool along = (move == "MoveRight") == (belt.Speed > 0f);
-            Type("hold " + move + " 60");
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            int action = move == "MoveRight" ? RewiredConsts.InputActions.MoveRight : RewiredConsts.InputActions.MoveLeft;
+            input.Hold(action);
+            RunUntil(() => Mathf.Abs(m_player.transform.position.x - x) < 1f, 120, "the hero walks onto the belt");
             Assert.Equal(before * (along ? belt.CharacterDragAlong : belt.CharacterDragAgainst), m_player.Stats.MovementSpeedMultiplier, 3);
-            Type("hold " + move + " 120");
+            RunUntil(() => Mathf.Abs(m_player.transform.position.x - x) > c_elementWidth / 2f + 0.5f, 120, "the hero walks off the belt");
+            input.Release(action);
             Assert.Equal(before, m_player.Stats.MovementSpeedMultiplier, 3);
             AssertNoExceptions();
+        }
+
+        /// <summary>A belt on the floor of the room's entrance (not up its stairs) with no item lying on it (the hero walking along it
+        /// would step on a trap item that the room holds).</summary>
+        static bool Clear(ConveyorBeltManager belt)
+        {
+            if (belt.GetComponent<LevelElement>().Layer != 0) return false;
+            Bounds floor = belt.GetComponentInChildren<ConveyorBeltDetection>(true).GetComponent<Collider2D>().bounds;
+            return !belt.GetComponentInParent<Room>(true).GetComponentsInChildren<PickupItem>(true).Any(i => Mathf.Abs(i.transform.position.x - floor.center.x) < floor.extents.x + 1f);
         }
 
         /// <summary>On the goo the hero takes its speed and jump, and his own back when he leaves it.</summary>
