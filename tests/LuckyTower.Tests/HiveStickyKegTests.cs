@@ -82,12 +82,13 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
-        /// <summary>The hammer guy, run past the hero hidden in the hideout before his wall, ends at the far wall or down a
-        /// gap and leaves his hammer, which the hero takes (in a room without enemies, who could stand at the hammer).</summary>
+        /// <summary>The hammer guy, run past the hero hidden in the hideout before his wall, ends at the far wall (in a room
+        /// without a gap, down which his hammer would fall, and without enemies, who could stand at the hammer) and leaves
+        /// his hammer, which the hero takes.</summary>
         [Fact]
         public void TheHammerGuyLeavesHisHammer()
         {
-            Room room = EnterRoomWith<HammerGuyWall>(w => w.GetComponentInParent<Room>(true).GetComponentInChildren<Enemy>(true) == null);
+            Room room = EnterRoomWith<HammerGuyWall>(w => NoGapInItsRoom(w) && w.GetComponentInParent<Room>(true).GetComponentInChildren<Enemy>(true) == null);
             HideOut hideOut = room.GetComponentInChildren<HammerGuyWall>().GetComponentInChildren<HideOut>();
             m_player.transform.position = hideOut.transform.position + new Vector3(0f, 0.1f, 0f);
             RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player stands before the hideout");
