@@ -21,15 +21,16 @@ namespace LuckyTower.Tests
 
         /// <summary>
         /// From the player's hub up through the tower (each floor's exit room, each segment's gap) to the first hub with a
-        /// door into a room where an enemy of the type stands far from enemies of other types, and through that door: the enemy
+        /// door into a room where an enemy of the type (one that passes which, if given) stands far from enemies of other types,
+        /// and through that door: the enemy
         /// (where no hub up to Dungeon 4 leads to one, the same in the towers of the next seeds).
         /// </summary>
-        Enemy EnterRoomWith(CharacterStats.EnemyTypes type)
+        Enemy EnterRoomWith(CharacterStats.EnemyTypes type, System.Func<Enemy, bool> which = null)
         {
             System.Func<Room, Enemy> enemyIn = room =>
             {
                 Enemy[] enemies = room.GetComponentsInChildren<Enemy>(true);
-                return enemies.FirstOrDefault(e => e.Stats.EnemyType == type && enemies.All(o => o.Stats.EnemyType == type || Mathf.Abs(o.transform.position.x - e.transform.position.x) > 6f));
+                return enemies.FirstOrDefault(e => e.Stats.EnemyType == type && enemies.All(o => o.Stats.EnemyType == type || Mathf.Abs(o.transform.position.x - e.transform.position.x) > 6f) && (which == null || which(e)));
             };
             while (true)
             {
@@ -108,7 +109,7 @@ namespace LuckyTower.Tests
         [InlineData(CharacterStats.EnemyTypes.Wizard)]
         public void TheWitchAndTheWizardKilledAndTakenUpCarryTheirLoot(CharacterStats.EnemyTypes type)
         {
-            Enemy enemy = EnterRoomWith(type);
+            Enemy enemy = EnterRoomWith(type, Alone);   // no other enemy joins the fight, no trap hits the player on the way
             StandBefore(enemy, 1.5f);
             System.Func<string> towards = () => enemy.transform.position.x > m_player.transform.position.x ? "MoveRight" : "MoveLeft";
             for (int i = 0; i < 12 && !enemy.Stats.Dead; i++)
