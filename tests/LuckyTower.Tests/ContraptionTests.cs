@@ -79,7 +79,7 @@ namespace LuckyTower.Tests
         [Fact]
         public void ABlowWakesTheSleeperWhoPullsTheHeroInAndEatsHim()
         {
-            Room room = EnterRoomWith<Sleeper>();
+            Room room = EnterRoomWith<Sleeper>(NoOtherTrapReachesWhereTheHeroWaits);
             Sleeper sleeper = room.GetComponentInChildren<Sleeper>();
             Assert.NotEmpty(room.GetComponentsInChildren<TrapItemHonk>());   // the horns he laid around him
             // A horn he laid, stepped on, would wake him: the hero comes up from the entrance's side and stops short of the horns there.
@@ -94,6 +94,19 @@ namespace LuckyTower.Tests
             Assert.Same(sleeper, m_player.Stats.LastDamageSource);
             RunUntil(() => sleeper.Cleared, 120, "the sleeper, fed, sleeps for good");
             AssertNoExceptions();
+        }
+
+        /// <summary>
+        /// The sleeper is alone, and no other trap is within 4 (Alone's reach of a trap) of where the hero waits before him,
+        /// 1.5 from him on the entrance's side (a trap inlet's pendulum on the next element swings its blade over that spot).
+        /// </summary>
+        static bool NoOtherTrapReachesWhereTheHeroWaits(Sleeper sleeper)
+        {
+            Room room = sleeper.GetComponentInParent<Room>(true);
+            float x = sleeper.transform.position.x;
+            float spot = x + Mathf.Sign(room.LevelElements[0].transform.position.x - x) * 1.5f;
+            return Alone(sleeper) && !room.GetComponentsInChildren<Trap>(true).Any(t => t != sleeper && !(t is FlyingBehaviour)
+                && t.GetComponentInParent<PickupItem>(true) == null && Mathf.Abs(t.transform.position.x - spot) < 4f);
         }
     }
 }

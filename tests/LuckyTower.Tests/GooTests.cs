@@ -4,8 +4,10 @@
 // monster in the gap wakes under his feet and takes him down into the pit.
 using System.Linq;
 using LuckyTower.CharacterSystem;
+using LuckyTower.Items;
 using LuckyTower.Play;
 using LuckyTower.RoomGeneration;
+using LuckyTower.Traps;
 using UnityEngine;
 using Xunit;
 
@@ -31,8 +33,8 @@ namespace LuckyTower.Tests
         [Fact]
         public void TheConveyorBeltSpeedsTheHeroUpOrHoldsHimBack()
         {
-            Room room = EnterRoomWith<ConveyorBeltManager>(Clear);
-            ConveyorBeltMovement belt = room.GetComponentsInChildren<ConveyorBeltManager>().First(Clear).GetComponent<ConveyorBeltMovement>();
+            Room room = EnterRoomWith<ConveyorBeltManager>(ClearAndAlone);
+            ConveyorBeltMovement belt = room.GetComponentsInChildren<ConveyorBeltManager>().First(ClearAndAlone).GetComponent<ConveyorBeltMovement>();
             float before = m_player.Stats.MovementSpeedMultiplier;
             float x = belt.transform.position.x;
             string move = StandBefore(room, x, 4f);
@@ -55,6 +57,25 @@ namespace LuckyTower.Tests
             if (belt.GetComponent<LevelElement>().Layer != 0) return false;
             Bounds floor = belt.GetComponentInChildren<ConveyorBeltDetection>(true).GetComponent<Collider2D>().bounds;
             return !belt.GetComponentInParent<Room>(true).GetComponentsInChildren<PickupItem>(true).Any(i => Mathf.Abs(i.transform.position.x - floor.center.x) < floor.extents.x + 1f);
+        }
+
+        /// <summary>
+        /// A clear belt (Clear) that the hero meets alone on his way from 4 before its middle to past its far end: no monster in
+        /// the wall watches that way (the wall monster decoration a belt's element may hold hits him there and he never walks
+        /// off), no other trap within 6 of the belt's middle (the trap inlets' stompers, pendulums and hooks over the belt and
+        /// its neighbours strike the walk's 4.5 to either side), no monster within 8 and no bat or bee within 7 (as Alone).
+        /// </summary>
+        static bool ClearAndAlone(ConveyorBeltManager belt)
+        {
+            if (!Clear(belt)) return false;
+            Room room = belt.GetComponentInParent<Room>(true);
+            float x = belt.transform.position.x;
+            System.Func<Component, float> from = c => Mathf.Abs(c.transform.position.x - x);
+            return !room.GetComponentsInChildren<MonsterInWallTrigger>(true)
+                    .Any(m => Mathf.Abs(m.GetComponent<Collider2D>().bounds.center.x - x) < 4f + m.GetComponent<Collider2D>().bounds.extents.x + 0.5f)
+                && !room.GetComponentsInChildren<Trap>(true).Any(t => !(t is FlyingBehaviour) && t.GetComponentInParent<PickupItem>(true) == null && from(t) < 6f)
+                && !room.GetComponentsInChildren<Enemy>(true).Any(e => from(e) < 8f)
+                && !room.GetComponentsInChildren<FlyingBehaviour>(true).Any(f => from(f) < 7f);
         }
 
         /// <summary>On the goo the hero takes its speed and jump, and his own back when he leaves it.</summary>
