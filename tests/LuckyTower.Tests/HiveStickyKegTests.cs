@@ -35,11 +35,20 @@ namespace LuckyTower.Tests
         }
 
         /// <summary>An item lying alone (SceneTest.Alone) on the room's floor, away from stairs: the monster that appears beside the
-        /// hero stands on his depth layer, where what he throws hits it.</summary>
+        /// hero stands on his depth layer, where what he throws hits it; and away from a suction pipe (not a Trap, so Alone does
+        /// not see it), whose suction lifts the hero and the monster off the floor into its bite.</summary>
         static bool OnTheFloorAlone(SpecialItem item)
         {
             Room room = item.GetComponentInParent<Room>(true);
-            return Alone(item) && !room.LevelElements.Any(e => e.ElementType.HasFlag(LevelElementType.BigStairs) && Mathf.Abs(e.transform.position.x - item.transform.position.x) < 5.5f);
+            return Alone(item) && !room.LevelElements.Any(e => e.ElementType.HasFlag(LevelElementType.BigStairs) && Mathf.Abs(e.transform.position.x - item.transform.position.x) < 5.5f)
+                && AwayFromASuctionPipe(item);
+        }
+
+        /// <summary>No suction pipe within 4 of the item (its lever, which the thrown item or the monster sets off, stands beside it).</summary>
+        static bool AwayFromASuctionPipe(Component item)
+        {
+            Room room = item.GetComponentInParent<Room>(true);
+            return !room.GetComponentsInChildren<SuctionPipe>(true).Any(p => Mathf.Abs(p.transform.position.x - item.transform.position.x) < 4f);
         }
 
         /// <summary>Put on, the hive's bees sting Von Wanst, the sooner the more bees it holds: each sting costs a tooth's hit.</summary>
@@ -59,7 +68,9 @@ namespace LuckyTower.Tests
         public void TheStickyItemThrownAtAMonsterSticksToItsHead()
         {
             StickySpecialItem sticky = TakeTheFirst<StickySpecialItem>(out Room room, OnTheFloorAlone);
-            var monster = Monster(m_player.Stats.FacingRight() ? 2.5f : -2.5f);   // where he faces (put down beside the item, he has no view direction)
+            // where he faces and throws: his body's flip (put down beside the item, he has no view direction; in a room that runs
+            // to the left his body faces left while his stats' facing direction still says right)
+            var monster = Monster(m_player.transform.localScale.x > 0f ? 2.5f : -2.5f);
             Type("Throw");
             Transform head = monster.Components.Animator.HatSpriteResolver.transform;
             RunUntil(() => sticky.ParentItem.transform.parent == head, 120, "the sticky item sticks to the monster's head");

@@ -6,6 +6,7 @@
 // trap inlets of Dungeon 3's and 4's rooms (Prefabs.Decorations) place stompers, hooks and pendulums.
 using System.Linq;
 using LuckyTower.CharacterSystem;
+using LuckyTower.Items;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Traps;
 using UnityEngine;
@@ -84,8 +85,8 @@ namespace LuckyTower.Tests
         [Fact]
         public void TheMovingTripleStompersRoamAndComeDownOnTheHero()
         {
-            Room room = EnterRoomWith<MovingTripleTrapsBehaviour>(OnTheEntranceFloorAlone);
-            Transform element = room.GetComponentsInChildren<MovingTripleTrapsBehaviour>().First(OnTheEntranceFloorAlone).transform.parent;
+            Room room = EnterRoomWith<MovingTripleTrapsBehaviour>(t => OnTheEntranceFloorAlone(t) && NoTrapItemLyingInIt(t));
+            Transform element = room.GetComponentsInChildren<MovingTripleTrapsBehaviour>().First(t => OnTheEntranceFloorAlone(t) && NoTrapItemLyingInIt(t)).transform.parent;
             Stomper[] stompers = element.GetComponentsInChildren<Stomper>();
             float start = stompers[0].transform.position.x;
             RunUntil(() => Mathf.Abs(stompers[0].transform.position.x - start) > 0.5f, 300, "the stompers roam");
@@ -130,6 +131,15 @@ namespace LuckyTower.Tests
         {
             return stomper.transform.parent.GetComponentInChildren<RythmTrap>(true) == null && stomper.transform.parent.GetComponentInChildren<AimingTrapBehaviour>(true) == null
                 && stomper.transform.parent.GetComponentInChildren<MovingTripleTrapsBehaviour>(true) == null;
+        }
+
+        /// <summary>No slippery, snapping, striking or exploding trap item lies within the triple's element (3 to each side of it):
+        /// its roaming stompers knock what lies there about, and a banana peel knocked under the hero slides him out from under them.</summary>
+        static bool NoTrapItemLyingInIt(Component triple)
+        {
+            Room room = triple.GetComponentInParent<Room>(true);
+            return !room.GetComponentsInChildren<SpecialItem>(true).Any(i => (i is TrapItemMouseTrap || i is TrapItemRake || i is TrapItemExplosivePlant || i is TrapItemBananaPeel)
+                && Mathf.Abs(i.transform.position.x - triple.transform.position.x) < 3f);
         }
 
         /// <summary>Whether one of the element's damage triggers hit the hero.</summary>
