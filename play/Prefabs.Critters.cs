@@ -68,13 +68,17 @@ namespace LuckyTower.Play
         /// (three hits), its bite (DamageOnTouch on a trigger, on while it dashes), its detection trigger, its dash FX and
         /// its Animator (BatController).
         /// </summary>
-        static BatBehaviour BatPrefab()
+        static BatBehaviour BatPrefab() => BatBody(BatController(), true);
+
+        /// <summary>A bat's body with the given Animator controller; one that detects (a roost's) has its detection trigger,
+        /// which wakes it, the hunter's (Prefabs.HunterBats.cs) follows the player for good and has none.</summary>
+        static BatBehaviour BatBody(RuntimeAnimatorController controller, bool detects)
         {
             PickupItem item = ItemPrefab("Bat", 1, SoundMaterials.VEG_SOLID);
             GameObject root = item.gameObject;
             Rigidbody2D body = root.GetComponent<Rigidbody2D>();
             body.bodyType = RigidbodyType2D.Kinematic;
-            root.GetComponent<Animator>().runtimeAnimatorController = BatController();
+            root.GetComponent<Animator>().runtimeAnimatorController = controller;
             Damagable damagable = root.AddComponent<Damagable>();
             damagable.DeadEvent = new UnityEngine.Events.UnityEvent();
             damagable.DamageEvent = new UnityEngine.Events.UnityEvent();
@@ -87,19 +91,27 @@ namespace LuckyTower.Play
             biteTrigger.size = new Vector2(0.5f, 0.5f);
             biteTrigger.enabled = false;
             bite.gameObject.AddComponent<DamageOnTouch>().DamageCaused = 1;
-            Transform detection = KitArt.Child("Detection", root.transform);
-            detection.gameObject.layer = c_ignoreRaycastLayer;   // Prefabs.PowderKeg.cs
-            var detectionTrigger = detection.gameObject.AddComponent<CircleCollider2D>();
-            detectionTrigger.isTrigger = true;
-            detectionTrigger.radius = 5f;
+            Transform detection = null;
+            CircleCollider2D detectionTrigger = null;
+            if (detects)
+            {
+                detection = KitArt.Child("Detection", root.transform);
+                detection.gameObject.layer = c_ignoreRaycastLayer;   // Prefabs.PowderKeg.cs
+                detectionTrigger = detection.gameObject.AddComponent<CircleCollider2D>();
+                detectionTrigger.isTrigger = true;
+                detectionTrigger.radius = 5f;
+            }
             GameObject dashFX = KitArt.Child("DashFX", root.transform).gameObject;
             dashFX.SetActive(false);
 
             BatBehaviour bat = root.AddComponent<BatBehaviour>();
             bat.OnDismantle = new UnityEngine.Events.UnityEvent();
-            DetectPlayer(detection.gameObject, bat.TriggerEnterExit);
+            if (detects)
+            {
+                DetectPlayer(detection.gameObject, bat.TriggerEnterExit);
+                Kit.Set(bat, "m_detectionCollider", detectionTrigger);
+            }
             Kit.Set(bat, "m_damageCollider", biteTrigger);
-            Kit.Set(bat, "m_detectionCollider", detectionTrigger);
             Kit.Set(bat, "m_targetLayer", (LayerMask)(1 << Layers.Player));
             Kit.Set(bat, "m_attackDistance", 2.5f);
             Kit.Set(bat, "m_followSpeed", 3f);
@@ -108,7 +120,7 @@ namespace LuckyTower.Play
             Kit.Set(bat, "m_accCurve", AnimationCurve.Linear(0f, 0.2f, 1f, 1f));
             Kit.Set(bat, "m_knockCurve", AnimationCurve.Linear(0f, 1f, 1f, 0f));
             Kit.Set(bat, "m_dashCurve", AnimationCurve.Linear(0f, 1f, 1f, 1f));
-            Kit.Set(bat, "m_destroyOnDeath", new[] { bite.gameObject, detection.gameObject });
+            Kit.Set(bat, "m_destroyOnDeath", detects ? new[] { bite.gameObject, detection.gameObject } : new[] { bite.gameObject });
             Kit.Set(bat, "m_dashFX", dashFX);
             return bat;
         }

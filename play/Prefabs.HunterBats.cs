@@ -13,45 +13,10 @@ namespace LuckyTower.Play
     public static partial class Prefabs
     {
         /// <summary>
-        /// The hunter's bat: an item (picked up once dead) with a kinematic body that BatBehaviour flies, its hitbox Damagable,
-        /// its bite (DamageOnTouch on a trigger, on while it dashes), its dash FX and its Animator (HunterBatController).
+        /// The hunter's bat: the bat's body (Prefabs.Critters.BatBody) without a detection trigger, with its Animator
+        /// (HunterBatController).
         /// </summary>
-        static BatBehaviour HunterBatPrefab()
-        {
-            PickupItem item = ItemPrefab("Bat", 1, SoundMaterials.VEG_SOLID);   // Prefabs.Items.cs
-            GameObject root = item.gameObject;
-            root.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-            root.GetComponent<Animator>().runtimeAnimatorController = HunterBatController();
-            Damagable damagable = root.AddComponent<Damagable>();
-            damagable.DeadEvent = new UnityEngine.Events.UnityEvent();
-            damagable.DamageEvent = new UnityEngine.Events.UnityEvent();
-            Kit.Set(damagable, "m_damagableType", Damagable.DamagableTypes.Bat);
-            Kit.Set(damagable, "m_camShake", false);
-
-            Transform bite = KitArt.Child("Bite", root.transform);
-            var biteTrigger = bite.gameObject.AddComponent<BoxCollider2D>();
-            biteTrigger.isTrigger = true;
-            biteTrigger.size = new Vector2(0.5f, 0.5f);
-            biteTrigger.enabled = false;
-            bite.gameObject.AddComponent<DamageOnTouch>().DamageCaused = 1;
-            GameObject dashFX = KitArt.Child("DashFX", root.transform).gameObject;
-            dashFX.SetActive(false);
-
-            BatBehaviour bat = root.AddComponent<BatBehaviour>();
-            bat.OnDismantle = new UnityEngine.Events.UnityEvent();
-            Kit.Set(bat, "m_damageCollider", biteTrigger);
-            Kit.Set(bat, "m_targetLayer", (LayerMask)(1 << Layers.Player));
-            Kit.Set(bat, "m_attackDistance", 2.5f);
-            Kit.Set(bat, "m_followSpeed", 3f);
-            Kit.Set(bat, "m_attackSpeed", 8f);
-            Kit.Set(bat, "m_magnitudeY", 0.3f);
-            Kit.Set(bat, "m_accCurve", AnimationCurve.Linear(0f, 0.2f, 1f, 1f));
-            Kit.Set(bat, "m_knockCurve", AnimationCurve.Linear(0f, 1f, 1f, 0f));
-            Kit.Set(bat, "m_dashCurve", AnimationCurve.Linear(0f, 1f, 1f, 1f));
-            Kit.Set(bat, "m_destroyOnDeath", new[] { bite.gameObject });
-            Kit.Set(bat, "m_dashFX", dashFX);
-            return bat;
-        }
+        static BatBehaviour HunterBatPrefab() => BatBody(HunterBatController(), false);
 
         /// <summary>
         /// The bat's states: "fly" ("Idle", "ForceIdle"; "Hanging" and "Reset" lead to "hanging"), "wakeUp" ("WakeUp"), "turn"
