@@ -278,20 +278,27 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
-        [Fact]
-        public void TheBarkeepersDrinkEndsTheRunOnTheTavernEndScreenAndNewRunStartsTheIntro()
+        /// <summary>In the tavern, yes to the barkeeper's drink; the cut scene runs to the end screen, whose new-run button is returned.</summary>
+        UnityEngine.UI.Button DrinkWithTheBarkeeper(Player player)
         {
-            Player player = EnterVillage();
-            Assert.NotNull(GameObject.Find("PawnshopDoor"));   // a new profile: the tower stands, the pawnshop is open
             EnterHouse(player, "Tavern");
             WalkUpTo(player);
             Type("hold SecondOption 3");   // talk: his offer
             InteractionWindow window = player.Components.InteractionWindow;
             RunUntil(() => window.State == TalkState.YesNo && window.IsVisible, 600, "the barkeeper asks yes or no");
             Type("hold ThirdOption 3");    // yes: the drink
-            var ui = UIManager.Instance;
-            var newRun = (UnityEngine.UI.Button)Kit.Get(ui, "m_newRunButton");
+            var newRun = (UnityEngine.UI.Button)Kit.Get(UIManager.Instance, "m_newRunButton");
             RunUntil(() => newRun.gameObject.activeInHierarchy, 1200, "the cut scene ends on the tavern end screen");
+            return newRun;
+        }
+
+        [Fact]
+        public void TheBarkeepersDrinkEndsTheRunOnTheTavernEndScreenAndNewRunStartsTheIntro()
+        {
+            Player player = EnterVillage();
+            Assert.NotNull(GameObject.Find("PawnshopDoor"));   // a new profile: the tower stands, the pawnshop is open
+            var newRun = DrinkWithTheBarkeeper(player);
+            var ui = UIManager.Instance;
 
             Assert.Equal("TavernEndscreenRoom", GameManager.Instance.CurrentRoom.name);
             Assert.Equal(VillageManager.EndScreenType.Tavern, FileReadWrite.ReadBinaryFile<VillageData>(FilePaths.VillageData).EndScreen);
@@ -300,6 +307,19 @@ namespace LuckyTower.Tests
             newRun.onClick.Invoke();
             RunUntil(() => SceneManager.GetActiveScene().name == "TavernIntro", 300, "new run plays the tavern intro");
             Assert.Equal(VillageManager.EndScreenType.None, FileReadWrite.ReadBinaryFile<VillageData>(FilePaths.VillageData).EndScreen);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheTavernEndScreenTellsOfTheCompanionsWhoDrinkAlong()
+        {
+            // Hubert's family healed and Sobu brought home loyal: both sit in the tavern; no stranger was freed.
+            Player player = EnterVillage(data => { data.HubertsHealed = true; data.HubertMood = CharacterStats.LoyalityLevel.Great; data.SobuTavern = true; });
+            DrinkWithTheBarkeeper(player);
+            var text = (TMPro.TMP_Text)Kit.Get(UIManager.Instance, "m_endframeText");
+            string nl = System.Environment.NewLine;   // one line a key
+            Assert.Equal("Back in the tavern, Von Wanst drinks to the day. " + nl + "Hubert, his family healed, raises his mug to Von Wanst. " + nl
+                + "Sobu reads the stars in the foam of his beer. " + nl + "No stranger from the tower joins them. " + nl + "Tomorrow, the tower again." + nl, text.text);
             AssertNoExceptions();
         }
 

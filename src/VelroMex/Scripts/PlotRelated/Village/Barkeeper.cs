@@ -354,6 +354,7 @@ namespace LuckyTower.Village
                     text += LocalizeString("tavern_alva");
                 }
 
+                friendDegree = string.Empty;
                 if (DataManager.Instance.VillageData.RandoData.Count == 1)
                 {
                     friendDegree = 1.ToString();
