@@ -1,7 +1,7 @@
 // Sobu in the village (SobuVillage): he sits on the throne in the throne room; the first visit he speaks up by himself
 // (FirstThrone), later his talk prompt gives hints (Alva, her potion). The teleporter beside the throne (a door that
-// loads MasterScene for a start in Evelius' lair; play's tower does not build that start yet), and Hubert's family
-// (shown once the tower has fallen and Hubert is healed). Blank art.
+// loads MasterScene for a run that starts in Evelius' lair), and Hubert's family (shown once the tower has fallen and
+// Hubert is healed). Blank art.
 using LuckyTower.CharacterSystem;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Village;

@@ -376,6 +376,11 @@ namespace LuckyTower
 
             var range = m_dungeonConfigurations[0].EveliusMoodRange;
             GameManager.Instance.EveliusMood = Random.Range(range.x, range.y + 1);
+
+            if (GameManager.Instance.Player.Stats.TeleportLair)
+            {
+                CreateNextSegment(TowerSegment.Balcony);
+            }
         }
 
         public void ResetSeed()
