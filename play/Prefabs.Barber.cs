@@ -40,13 +40,14 @@ namespace LuckyTower.Play
             animator.runtimeAnimatorController = clips;
             Kit.Set(barber, "m_animator", animator);
 
-            // The bowl on his counter: the coins paid fly into it and go.
+            // The bowl on his counter: the coins paid (or the mayor's coupon) fly into it and go.
             GameObject bowl = KitArt.Child("CoinBowl", inside, new Vector3(6f, 1f, 0f)).gameObject;
             var bowlBox = bowl.AddComponent<BoxCollider2D>();
             bowlBox.isTrigger = true;
             bowlBox.size = new Vector2(1f, 1f);
             TriggerTagEvents coins = bowl.AddComponent<TriggerTagEvents>();
             coins.Tags.Add("Coin");
+            coins.Tags.Add("Coupon");
             Kit.Set(barber, "m_destroyCoins", coins);
 
             // A step inside the door: the barber greets the player who comes in.

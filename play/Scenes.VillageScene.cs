@@ -148,7 +148,7 @@ namespace LuckyTower.Play
             Kit.Set(mayor, "m_citizenText", KitArt.Child("CitizenText", mayorObject.transform).gameObject.AddComponent<TMPro.TextMeshPro>());
             Kit.Set(mayor, "m_dialogueOptions", new DialoguePriorityOptions());
             Kit.Set(mayor, "m_audioComponents", Prefabs.NpcVoice(mayorObject.transform));
-            Prefabs.MayorBountyIn(mayor, hallInside, GameManager.Instance.ItemLibrary);   // Prefabs.Mayor.cs: his animator and the bounty's sack
+            Prefabs.MayorBountyIn(mayor, hallInside, GameManager.Instance.ItemLibrary);   // Prefabs.Mayor.cs: his animator, the bounty's sack and the voucher
 
             Prefabs.ThroneGuardIn(rooms["Castle"], new Vector3(-4f, 0f, 0f));   // Prefabs.Prophecy.cs: the prophecy checked
             // Prefabs.Guards.cs: the castle guard inside the castle's door (the hall shut but for a citizen) and the village

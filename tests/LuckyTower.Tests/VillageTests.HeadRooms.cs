@@ -1,6 +1,6 @@
 // The rooms inside Von Wanst's head as the village reaches them: the barber's haircut chosen in his item vault (the
 // haircut put on the pedestal before the hourglass runs out), the vault left empty-handed when the time runs out, the
-// hair chosen through the hut's mirror.
+// hair chosen through the hut's mirror, the mayor's voucher taken for a haircut.
 using LuckyTower.CharacterSystem;
 using LuckyTower.Items;
 using LuckyTower.Play;
@@ -84,6 +84,25 @@ namespace LuckyTower.Tests
             RunUntil(() => window.State == TalkState.YesNo && window.IsVisible, 1200, "the barber asks to cut");
             Type("hold ThirdOption 3");
             RunUntil(() => !barber.DialogueOptions.Talking && player.Stats.AllowMovement && sack.CurrentGold == 15, 1800, "paid, cut and sent off");
+            var hair = (UnityEngine.U2D.Animation.SpriteResolver)Kit.Get(player.Components.Animator, "m_hairSpriteResolver");
+            Assert.Equal("4", hair.GetLabel());
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheMayorsVoucherPaysTheBarberForAHaircutWithoutGold()
+        {
+            PickupItem voucher = TakeFromTheHut(out Player player, new ItemData { Name = "Coupon" }, data => { });
+            Assert.Equal(0, player.Stats.CurrentGoldCount());
+            Player monkey = IntoTheBarbersHead(player, out Barber barber);
+            PutOnThePedestal(monkey, "Haircut4");
+            RunUntil(() => !VonWanstHeadManager.Instance.InHead && Player.CurrentPlayer == player, 600, "the haircut chosen, back in the shop");
+
+            // Yes to his price: the voucher flies into his bowl instead of coins, and he cuts.
+            InteractionWindow window = player.Components.InteractionWindow;
+            RunUntil(() => window.State == TalkState.YesNo && window.IsVisible, 1200, "the barber asks to cut");
+            Type("hold ThirdOption 3");
+            RunUntil(() => !barber.DialogueOptions.Talking && player.Stats.AllowMovement && voucher == null, 1800, "paid with the voucher, cut and sent off");
             var hair = (UnityEngine.U2D.Animation.SpriteResolver)Kit.Get(player.Components.Animator, "m_hairSpriteResolver");
             Assert.Equal("4", hair.GetLabel());
             AssertNoExceptions();

@@ -207,7 +207,7 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
-        public void TheLastCoinsOfTheHundredOnTheMayorsPileMakeThePlayerACitizen()
+        public void TheLastCoinsOfTheHundredOnTheMayorsPileMakeThePlayerACitizenWhoGetsTheVoucher()
         {
             // 80 gold paid on earlier visits; a full sack kept in the hut.
             GoldSack sack = TakeFromTheHut(out Player player, new ItemData { Name = "GoldSack01", Value = 20 },
@@ -236,6 +236,10 @@ namespace LuckyTower.Tests
             Assert.Equal(100, pile.CurrentValue);
             Assert.Equal(0, sack.CurrentGold);
             Assert.True(FileReadWrite.ReadBinaryFile<VillageData>(FilePaths.VillageData).Citizen);
+
+            // His welcome to the new citizen ends with the voucher put down before him.
+            Room hall = GameManager.Instance.CurrentRoom;
+            RunUntil(() => System.Array.Exists(hall.GetComponentsInChildren<PickupItem>(), i => i.ItemName == "Coupon"), 900, "the mayor puts the voucher down");
             AssertNoExceptions();
         }
 
