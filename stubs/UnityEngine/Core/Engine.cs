@@ -254,6 +254,10 @@ namespace UnityEngine
         #endregion
 
         #region Destroy
+        // While a scene unloads (DestroyAll) its objects go together: the contacts among them send no exit as they go, as before
+        // (the next step finds both sides gone).
+        static bool s_unloading;
+
         internal static void ScheduleDestroy(Object obj, float delay)
         {
             s_pendingDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + Math.Max(0f, delay)));
@@ -313,6 +317,7 @@ namespace UnityEngine
         {
             if (c.m_destroying) return;
             c.m_destroying = true;
+            if (c is Collider2D collider && !s_unloading) PhysicsWorld2D.ExitOfDestroyed(o => ReferenceEquals(o, collider));
             Messages m = MessagesOf(c.GetType());
             if (c.m_enabledState) { c.m_enabledState = false; Send(c, m.OnDisable); }
             if (c.m_awoken) Send(c, m.OnDestroy);
@@ -338,6 +343,8 @@ namespace UnityEngine
             var all = new List<GameObject>();
             Subtree(go, all);
             foreach (GameObject g in all) g.m_destroying = true;
+            var objects = new HashSet<GameObject>(all);
+            if (!s_unloading) PhysicsWorld2D.ExitOfDestroyed(c => objects.Contains(c.m_gameObject));
             foreach (GameObject g in all)
                 foreach (Component c in g.m_components.ToArray())
                     if (c.m_enabledState && !c.m_destroyed) { c.m_enabledState = false; Send(c, MessagesOf(c.GetType()).OnDisable); }
@@ -365,8 +372,13 @@ namespace UnityEngine
         /// <summary>Destroys every live object without delay (scene unload and EngineLoop.Reset).</summary>
         internal static void DestroyAll(Func<GameObject, bool> which)
         {
-            foreach (GameObject go in s_gameObjects.ToArray())
-                if (!go.m_destroyed && go.m_transform.m_parent == null && !go.m_isAsset && which(go)) DestroyNow(go);
+            s_unloading = true;
+            try
+            {
+                foreach (GameObject go in s_gameObjects.ToArray())
+                    if (!go.m_destroyed && go.m_transform.m_parent == null && !go.m_isAsset && which(go)) DestroyNow(go);
+            }
+            finally { s_unloading = false; }
             Compact();
         }
 

@@ -551,6 +551,25 @@ namespace UnityEngine
             foreach (ContactPair p in exit) { p.points.Clear(); DispatchExit(p); }
         }
 
+        /// <summary>
+        /// A collider destroyed while it touches another: Unity disables it on its way out, and that disabling sends the exit
+        /// (Physics2D.callbacksOnDisable) while its object still holds its components. Sent here, before the destruction; the
+        /// next step does not send it again.
+        /// </summary>
+        internal static void ExitOfDestroyed(Func<Collider2D, bool> destroyed)
+        {
+            var gone = new List<ColliderPair>();
+            foreach (var kv in s_contacts)
+                if (destroyed(kv.Key.a) || destroyed(kv.Key.b)) gone.Add(kv.Key);
+            foreach (ColliderPair key in gone)
+            {
+                if (!s_contacts.TryGetValue(key, out ContactPair p)) continue;
+                s_contacts.Remove(key);
+                p.points.Clear();
+                Dispatch(p, "Exit");
+            }
+        }
+
         /// <summary>Unity sends the exit of a collider disabled, deactivated or destroyed as it goes, still attached to its body: it reports that body.</summary>
         static void DispatchExit(ContactPair p)
         {
