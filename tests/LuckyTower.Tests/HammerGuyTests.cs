@@ -89,7 +89,10 @@ namespace LuckyTower.Tests
         }
 
         /// <summary>A keg with floor 6 before it on its room's entrance side, where the hero stands in view of it, in a room that
-        /// holds no other character (in the companion room where play's seed puts a keg, the hero's body stays after the film).</summary>
+        /// holds no other character. This passes by the companion room where play's seed puts a keg: there a trap inlet's
+        /// stomper kills the hero standing still during the film; his death stops the fuse (TrapPowderKeg's DeadEvent
+        /// listener), and StopFuse destroys the keg's component and with it the routine that kills him after the film, so his
+        /// body stays.</summary>
         static bool FloorInViewOfIt(TrapPowderKeg keg)
         {
             Room room = keg.GetComponentInParent<Room>(true);
