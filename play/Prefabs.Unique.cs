@@ -1,8 +1,9 @@
-// The special rooms of Dungeon 3 (SegmentConfiguration.m_uniqueRooms, two of them: RoomGenerator puts them behind the
+// The special rooms of Dungeon 3 (SegmentConfiguration.m_uniqueRooms, two of them a run: RoomGenerator puts them behind the
 // doors of the dungeon's second hub): the Indiana Jones room (IndianaJonesRoomGenerator snaps platforms from its entrance
 // to the pedestals of the prize and of a gold sack; taking the prize brings its ceiling spikes down, PuzzleCeilingSpikes with
-// DamageOnTouch) and the hidden room (a button, a Lever whose event calls HiddenRoom.EnableHiddenDoor as the scene wires
-// it: the hidden door opens onto the treasure room, whose SpawnTreasure lays out coins, a gold item and a chest).
+// DamageOnTouch), the hidden room (a button, a Lever whose event calls HiddenRoom.EnableHiddenDoor as the scene wires
+// it: the hidden door opens onto the treasure room, whose SpawnTreasure lays out coins, a gold item and a chest) and the
+// door to doom (Prefabs.DoorToDoom.cs).
 // Also Dungeon 3's fake doors (SegmentConfiguration.m_threeDoorVariants: RoomGenerator puts one now and then in place of
 // a door of the second hub's three): a broom closet, a cardboard door, an iron maiden and a toilet, each a TrapFakeDoor
 // that plays its trick when the player tries to go through it. Blank placeholder art.
@@ -18,7 +19,7 @@ namespace LuckyTower.Play
 {
     public static partial class Prefabs
     {
-        /// <summary>Dungeon 3's unique rooms (both of them in each run) and its fake doors.</summary>
+        /// <summary>Dungeon 3's unique rooms (two of them in each run) and its fake doors.</summary>
         static void AddUniqueRooms(SegmentConfiguration config)
         {
             Kit.Set(config, "m_threeDoorSpecialProbability", 30);
@@ -31,6 +32,7 @@ namespace LuckyTower.Play
                 new WeightedElement<Room>(IndianaJonesRoom()),
                 new WeightedElement<Room>(HiddenButtonRoom()),
             });
+            config.UniqueRooms.Add(new WeightedElement<Room>(DoorToDoomRoom()));   // Prefabs.DoorToDoom.cs
         }
 
         /// <summary>A unique room: the room template (with a floor 20 units wide and walls, if asked) with its entrance element (a door) on the left, at x entranceX.</summary>

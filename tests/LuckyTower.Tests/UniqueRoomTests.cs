@@ -1,7 +1,8 @@
 // Dungeon 3's special rooms, as RoomGenerator places them from play's configuration (Prefabs.Unique) behind the doors of
 // its hubs: the player climbs the tower through the segments' exit rooms, goes through the hub door into the room and
 // does what the room asks — takes the Indiana Jones room's prize (its ceiling spikes come down),
-// strikes the hidden room's button (the hidden door opens) and goes through that door (the treasure is laid out).
+// strikes the hidden room's button (the hidden door opens) and goes through that door (the treasure is laid out), walks
+// into the door to doom's trigger (he is doomed, he says) and back out of it (he beat it).
 // Dungeon 3's rooms are decorated (Prefabs.Decorations): trap inlets, and wall monsters that hit and hurt the hero passing while they watch out.
 using System.Collections.Generic;
 using System.Linq;
@@ -78,6 +79,38 @@ namespace LuckyTower.Tests
             DamageOnTouch damage = monster.GetComponentInChildren<DamageOnTouch>(true);
             RunUntil(() => damage.LastCharacterHit == m_player, 30, "its blow hurts the hero (the hit clip's events switch its damage collider on)");
             AssertNoExceptions();
+        }
+
+        /// <summary>Walked into, the door to doom's trigger turns itself off and Wanst says he is doomed, with no death line left
+        /// to say; going back out through its door, he says he beat it (each line when his oneliner chance lets him).</summary>
+        [Fact]
+        public void TheDoorToDoomHasTheHeroSayHeIsDoomedAndLeavingItThatHeBeatIt()
+        {
+            Room room = EnterRoomWith<TimerColliderTurnOff>();
+            Assert.Equal(UniqueRoomTypes.DoorToDoom, room.UniqueRoomType);
+            GameManager.Instance.TalkFrequency = 4f;   // both lines are oneliners rolled at Wanst's chance (30 of 100): he says every one
+            TMPro.TMP_Text line = m_player.Components.AudioComponents.TextBox;
+            LetHimFallSilent(line);
+            Collider2D trigger = room.GetComponentInChildren<TimerColliderTurnOff>().GetComponent<Collider2D>();
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            int action = trigger.bounds.center.x > m_player.transform.position.x ? RewiredConsts.InputActions.MoveRight : RewiredConsts.InputActions.MoveLeft;
+            input.Hold(action);
+            RunUntil(() => line.gameObject.activeInHierarchy && line.text == "Wrong door. Very wrong door.", 120, "walking into the trigger, he says he is doomed");
+            input.Release(action);
+            Assert.False(trigger.enabled);
+            Assert.False(m_player.Utilities.AllowDeathLine);
+            LetHimFallSilent(line);
+
+            EnterRoomBehind(room.EntranceDoor);
+            RunUntil(() => line.gameObject.activeInHierarchy && line.text == "Out of that door alive. Doom can wait.", 120, "out of the room, he says he beat it");
+            AssertNoExceptions();
+        }
+
+        /// <summary>Wanst's line ends, and the 5 seconds pass within which he says no other oneliner (DialogueManager's audio delay).</summary>
+        void LetHimFallSilent(TMPro.TMP_Text line)
+        {
+            RunUntil(() => !m_player.Components.DialogueManager.InDialogue && !line.gameObject.activeInHierarchy, 600, "his line ends");
+            EngineLoop.Run(60 * 5 + 10);
         }
 
         /// <summary>The player goes into the hidden room's unique room and strikes its button: its door shows, leading into the treasure room.</summary>
