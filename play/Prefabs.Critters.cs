@@ -1,6 +1,6 @@
 // The critters for Dungeon 3's enemy and trap elements (SegmentConfiguration.m_enemyElements, m_trapElements; Dungeon 4's
 // one floor keeps its three rooms for the hive and the powder keg), each an element that holds its critter as a prefab
-// nests another; the blob is not yet among them (its sizes are in the ItemLibrary, for a blob that splits or grows from goo):
+// nests another (the blob's sizes are in the ItemLibrary too, for a blob that splits or grows from goo):
 // - the bat's roost: a bat (BatBehaviour, a FlyingBehaviour) hangs under its roost (its return target); its detection
 //   trigger (TriggerTagEvents, the player's tag) wakes it (TriggerEnterExit). Its Animator's clips end in SetState:
 //   "wakeUp" and "turn" and "hit" hand it back to Follow, "attack" starts its Dash (its bite, a DamageOnTouch, on while it
@@ -12,12 +12,14 @@
 //   before it); the rat (Rat, RatMovement, its RatCheckForFood mouth) comes out ("RatComesOutOfWall", whose clip's end
 //   RatDoneExittingWall lets it go), runs about (BaseAnimalMovement: "Jump" runs, "Sit" rests, each clip's end chooses
 //   again by StartNewMovement), and goes back into its hole ("RatGoesIntoWall", whose clip's end DestroyGameObject).
-// - the blob on its enemy platform (EnemyTypes.Blob: Character.Init gives it BlobAction and BlobUtilities and reads its
-//   size from its name's last digit): killed, it splits (BlobAction.Multiply) into two of the next size, which
-//   ItemLibrary.GetCharacter hands out by name ("Blob0" to "Blob2", ItemLibrary.m_characters); the smallest, killed, leaves
-//   its goo with eyes (GooWithEyes), out of which a smallest blob grows again; small blobs that meet merge (Reassemble).
+// - the blob on its enemy platform, the snail's floor (EnemyTypes.Blob: Character.Init gives it BlobAction and BlobUtilities
+//   and reads its size from its name's last digit): it bites the player; killed, it splits (BlobAction.Multiply) into two
+//   of the next size, which ItemLibrary.GetCharacter hands out by name ("Blob0" to "Blob2", ItemLibrary.m_characters); the
+//   smallest, killed, leaves its goo with eyes (GooWithEyes), out of which a smallest blob grows again; blobs of a size
+//   that meet, unhit for a while, merge into one of the next bigger size (BlobUtilities, BlobAction.Reassemble).
 // Blank placeholder art, silent clips.
 using System.Collections.Generic;
+using System.Linq;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Items;
 using LuckyTower.RoomGeneration;
@@ -36,6 +38,7 @@ namespace LuckyTower.Play
             config.EnemyElements.Add(new WeightedElement<LevelElement>(BatRoostElement(), 1f));
             config.TrapElements.Add(new WeightedElement<LevelElement>(BeeNestElement(), 2f));
             config.EnemyElements.Add(new WeightedElement<LevelElement>(RatHoleElement(), 1f));
+            BlobPlatform(config.EnemyElements.Find(e => e.Element.name == "SnailPlatform").Element);
         }
 
         /// <summary>A detection trigger's TriggerTagEvents, on the player's tag, wired to the critter's TriggerEnterExit (true in, false out).</summary>
@@ -281,7 +284,8 @@ namespace LuckyTower.Play
         /// <summary>
         /// The blobs of every size, "Blob0" (the biggest) to "Blob2" (ItemLibrary.m_characters holds them): an enemy that one hit
         /// kills, with its bite (a melee weapon), where carried items sit (ItemParent, its item renderer), its goo with eyes,
-        /// and the states BlobAction and BlobUtilities play: "Jump" (a split's copies jump off), "walk", "assemble",
+        /// and the states BlobAction and BlobUtilities play: "Jump" (a split's copies jump off), "turn" (CharacterAction.Move turns
+        /// it; the clip's end SetFlipDirectionAfterTurn lets it face its new way and move on), "walk", "assemble",
         /// "reassemble_fromGoo", "AddItem" (layer 1) and the "Jumping" flag.
         /// </summary>
         static List<Character> BlobPrefabs()
@@ -306,6 +310,7 @@ namespace LuckyTower.Play
                     Kit.Set(stats, "m_numberOfScales", 2);
                     Kit.Set(stats, "m_numberOfCopies", 2);
                     Kit.Set(stats, "m_assembleDistane", 6f);
+                    Kit.Set(stats, "m_assembleLastHitTime", 2f);   // the halves of a split merge once neither was hit for this long
                     Kit.Set(stats, "m_afterCombatIdle", 3f);
                     Kit.Set(stats, "m_maxCarriedItems", 1);
                     Kit.Set(stats, "m_minScale", 0.5f);
@@ -322,6 +327,8 @@ namespace LuckyTower.Play
                     Kit.Set(components, "m_emptySprite", itemRenderer.sprite);
                     Kit.Set(components, "m_gooPrefab", goo);
                     Kit.Set(components, "m_killClips", new LuckyTower.Sound.AdjustableAudioClip[0]);
+                    Kit.Set(components, "m_fx", BlobFX(blob.transform));
+                    Kit.Set(blob.GetComponentInChildren<TwoDShadow>(true), "m_fogTargetCorpse", blob.transform);   // no ragdoll: a struck blob's shadow stays under its body
 
                     RuntimeAnimatorController controller = components.Animator.GetComponent<Animator>().runtimeAnimatorController;
                     foreach (string state in new[] { "Jump", "assemble", "reassemble_fromGoo" })
@@ -329,12 +336,47 @@ namespace LuckyTower.Play
                         controller.AddClip(new AnimationClip { name = state, length = 0.5f });
                         controller.AddExitTransition(state, "idle");
                     }
+                    var turn = new AnimationClip { name = "turn", length = 0.3f };
+                    turn.AddEvent(new AnimationEvent { time = 0.25f, functionName = "SetFlipDirectionAfterTurn" });
+                    controller.AddClip(turn);
+                    controller.AddExitTransition("turn", "idle");
+                    // A bite cuts a turn short (its bool takes the attack state from any state): the bite's end faces it its new way too.
+                    controller.animationClips.First(c => c.name == "attack").AddEvent(new AnimationEvent { time = 0.35f, functionName = "SetFlipDirectionAfterTurn" });
                     controller.AddClip(new AnimationClip { name = "walk", length = 0.5f, isLooping = true });
                     controller.AddClip(new AnimationClip { name = "AddItem", length = 0.3f });
                     controller.AddParameter("Jumping", AnimatorControllerParameterType.Bool);
                     s_blobs.Add(blob);
                 }
                 return s_blobs;
+            }
+        }
+
+        /// <summary>A split's splash (blobFX.PlaySmallFX, on the first copy): its small blobs (a particle system) and the pop
+        /// debris it leaves at its FX spot, each a copy of the inactive pop that goes after a moment.</summary>
+        static blobFX BlobFX(Transform blob)
+        {
+            blobFX fx = blob.gameObject.AddComponent<blobFX>();
+            Kit.Set(fx, "m_smallBlobs", KitArt.Child("SmallBlobs", blob).gameObject.AddComponent<ParticleSystem>());
+            Transform fxPos = KitArt.Child("FxPos", blob, new Vector3(0f, 0.4f, 0f));
+            SpriteRenderer pop = KitArt.SpriteChild("Pop", fxPos, new Vector2(0.3f, 0.3f));
+            Kit.Set(pop.gameObject.AddComponent<DestroyAfterTime>(), "m_timeUntilDestroyed", 0.5f);
+            pop.gameObject.SetActive(false);
+            Kit.Set(fx, "m_fxPos", fxPos.gameObject);
+            Kit.Set(fx, "m_popFX", pop.gameObject);
+            Kit.Set(fx, "m_popSprites", new[] { KitArt.Blank });
+            return fx;
+        }
+
+        /// <summary>Dungeon 3's snail floor is the biggest blob's enemy platform too (EnemyPlatform finds it among its children), so
+        /// that the dungeon's rooms are drawn as before: the blob squats beside the snail.</summary>
+        static void BlobPlatform(LevelElement element)
+        {
+            using (EngineLoop.BuildingAssets())
+            {
+                element.gameObject.AddComponent<EnemyPlatform>();
+                Character blob = Object.Instantiate(BlobPrefabs()[0], element.transform);
+                blob.name = "Blob0";
+                blob.transform.localPosition = new Vector3(-2.5f, 0.05f, 0f);
             }
         }
 

@@ -21,7 +21,17 @@ namespace LuckyTower.Tests
             Room room = EnterRoomWith<Anvil>(Alone);
             Anvil anvil = room.GetComponentInChildren<Anvil>();
             DamageOnTouch damage = anvil.GetComponentInChildren<DamageOnTouch>(true);
-            WalkUpTo(room, anvil.transform.position.x, 0.3f);
+            // the hero comes from the side farther from the room's other traps (a trap inlet's pendulum beyond Alone's reach
+            // swings its blade far over one side of the anvil)
+            float x = anvil.transform.position.x;
+            float side = room.GetComponentsInChildren<Trap>(true).Where(t => t != anvil).Select(t => t.transform.position.x - x).OrderBy(Mathf.Abs).Select(Mathf.Sign).DefaultIfEmpty(1f).First() * -1f;
+            m_player.transform.position = new Vector3(x + side * 1.5f, room.LevelElements[0].transform.position.y + 0.1f, m_player.transform.position.z);
+            RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the hero lands beside the anvil");
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            int toward = side > 0 ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight;
+            input.Hold(toward);
+            RunUntil(() => Mathf.Abs(x - m_player.transform.position.x) < 0.3f, 120, "the hero walks up to it");
+            input.Release(toward);
             RunUntil(() => damage.LastCharacterHit == m_player, 60 * 15, "the anvil falls on the hero");
             RunUntil(() => anvil.Cleared, 60, "the anvil lies on the floor");
             Assert.NotNull(anvil.GetComponentInChildren<PickupItem>());

@@ -129,6 +129,31 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
+        /// <summary>The blob struck splits into smaller blobs that jump off it (BlobAction.Multiply); the halves chase the hero and,
+        /// unhit for a while, two that meet merge into a bigger blob again (BlobUtilities, BlobAction.Reassemble).</summary>
+        [Fact]
+        public void TheBlobSplitsWhenHitAndItsHalvesMerge()
+        {
+            Enemy blob = EnterRoomWith(CharacterStats.EnemyTypes.Blob, b => Alone(b) && NoGapInItsRoom(b));   // no gap, at whose waypoints the halves would stop
+            Room room = GameManager.Instance.CurrentRoom;
+            StandBefore(blob, 1.5f);
+            Vector3 at = blob.transform.position;
+            for (int i = 0; i < 6 && blob != null; i++)
+            {
+                Type("hold " + (blob.transform.position.x > m_player.transform.position.x ? "MoveRight" : "MoveLeft") + (Mathf.Abs(blob.transform.position.x - m_player.transform.position.x) > 1.2f ? " 10" : " 1"));
+                Type("Attack");
+                Type("wait 10");
+            }
+            Assert.True(blob == null, "the blob is struck");
+            System.Func<Enemy[]> blobs = () => room.GetComponentsInChildren<Enemy>().Where(e => e.Stats.EnemyType == CharacterStats.EnemyTypes.Blob && Mathf.Abs(e.transform.position.x - at.x) < 8f).ToArray();
+            Enemy[] halves = blobs();
+            Assert.True(halves.Length >= 2 && halves.All(h => h.Stats.Iteration > 0), "it splits into smaller blobs");
+            int smallest = halves.Max(h => h.Stats.Iteration);
+            RunUntil(() => blobs().Any(b => !halves.Contains(b) && b.Stats.Iteration < smallest), 60 * 15, "two halves merge into a bigger blob");
+            Assert.True(halves.Count(h => h == null) >= 2, "the two that merged are gone");
+            AssertNoExceptions();
+        }
+
         [Fact]
         public void TheSnailCrawlsAndLeavesItsSlimeTrail()
         {

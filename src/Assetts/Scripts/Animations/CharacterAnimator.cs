@@ -315,6 +315,17 @@ namespace LuckyTower
         public void Respawn() => m_character?.Actions.RespawnAction?.Invoke();
 
         /// <summary>
+        /// The end of a blob's turn animation ("turn", which CharacterAction.Move plays keeping the old facing while it turns):
+        /// it faces its new way and moves again.
+        /// </summary>
+        public void SetFlipDirectionAfterTurn()
+        {
+            if (m_character == null) return;
+            m_character.Stats.Turning = false;
+            m_character.Actions.SetFlipDirectionAfterTurn();
+        }
+
+        /// <summary>
         /// The witch's reach for a new potion ("GetPotion", CharacterAction.RangeAttack) once the last one has flown: one of
         /// her items to throw comes into her potion hand.
         /// </summary>

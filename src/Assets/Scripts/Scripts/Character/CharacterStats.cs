@@ -1075,11 +1075,11 @@ namespace LuckyTower.CharacterSystem
         [SerializeField] private int m_numberOfCopies;
         [SerializeField] private bool m_dropGooOnSplit;
         [SerializeField] private float m_assembleDistane;
+        [SerializeField] private float m_assembleLastHitTime;
 
         private int m_iteration;
         private bool m_assembling;
         private float m_timeSinceLastHit;
-        private float m_assembleLastHitTime;
 
         public int Iteration { get => m_iteration; set => m_iteration = value; }
         public int NumberOfScales { get => m_numberOfScales; set => m_numberOfScales = value; }
