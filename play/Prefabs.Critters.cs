@@ -239,7 +239,7 @@ namespace LuckyTower.Play
         /// <summary>
         /// The rat's states: "idle" (where it starts), "comeOut" (while "RatComesOutOfWall"; its end RatDoneExittingWall),
         /// "run" ("Jump") and "sit" ("Sit", from idle or running: not while it comes out), each ending in StartNewMovement;
-        /// "goIn" ("RatGoesIntoWall", its end DestroyGameObject), "bite" ("Bite"), "dead" ("Dead").
+        /// "goIn" ("RatGoesIntoWall" from idle, running, sitting or biting; its end DestroyGameObject), "bite" ("Bite"), "dead" ("Dead").
         /// </summary>
         static RuntimeAnimatorController RatController()
         {
@@ -269,7 +269,8 @@ namespace LuckyTower.Play
             controller.AddTransition("RatComesOutOfWall", true, "comeOut", 0);
             controller.AddTransition("Jump", "run");
             foreach (string from in new[] { "idle", "run", "sit" }) controller.AddStateTransition(from, "Sit", true, "sit", 0);
-            controller.AddTransition("RatGoesIntoWall", "goIn");
+            // Into the wall from what it does out of it: its hole, touching it every frame, keeps asking, and goIn plays to its end.
+            foreach (string from in new[] { "idle", "run", "sit", "bite" }) controller.AddStateTransition(from, "RatGoesIntoWall", true, "goIn", 0);
             controller.AddTransition("Bite", "bite");
             controller.AddTransition("Dead", "dead");
             return controller;

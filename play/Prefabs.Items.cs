@@ -188,10 +188,11 @@ namespace LuckyTower.Play
             return item;
         }
 
-        /// <summary>Food: eaten with Use; nutritious food heals poison and may give a status.</summary>
+        /// <summary>Food: eaten with Use; nutritious food heals poison and may give a status; rats carry it into their holes.</summary>
         static PickupItem FoodPrefab(string name, NutritiousSpecialItem.NutritiousItemStatus kind, Status statusOnEat)
         {
             PickupItem item = ItemPrefab(name, 1, SoundMaterials.VEG_SOLID);
+            item.IngredientType = PickupItem.Ingredient.Edible;   // what rats (RatCheckForFood) and their holes (HoleCheckForFood) take for food
             NutritiousSpecialItem food = Special<NutritiousSpecialItem>(item);
             Kit.Set(food, "m_statusOnItem", kind);
             Kit.Set(food, "m_statusOnEat", statusOnEat);

@@ -3,6 +3,7 @@
 using System.Linq;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Combat;
+using LuckyTower.Play;
 using LuckyTower.RoomGeneration;
 using UnityEngine;
 using Xunit;
@@ -58,6 +59,27 @@ namespace LuckyTower.Tests
             Rat rat = null;
             RunUntil(() => (rat = Object.FindObjectsOfType<Rat>().FirstOrDefault(r => r.HomeHole == hole)) != null, 60 * 25, "a rat comes out of the hole");
             RunUntil(() => Mathf.Abs(rat.transform.position.x - hole.transform.position.x) > 1f, 60 * 20, "the rat runs about");
+            AssertNoExceptions();
+        }
+
+        /// <summary>An apple the player drops before a rats' hole: a rat comes for it, takes it in its mouth and carries it into its hole.</summary>
+        [Fact]
+        public void ARatCarriesFoodDroppedBeforeItsHoleIntoIt()
+        {
+            Room room = EnterRoomWith<HoleInWall>();
+            StandBeforeTheFirst<HoleInWall>(room, 0.3f);
+            PickupItem apple = Object.Instantiate(GameManager.Instance.ItemLibrary.GetItem("Apple"), m_player.transform.position + new Vector3(0f, 0.1f, 0f), Quaternion.identity, room.transform);
+            Type("PickUp");
+            RunUntil(() => m_player.Stats.CurrentWeapon == apple.ItemWeapon, 60, "the player holds the apple");
+            EngineLoop.Run(20);
+            Rewired.Player input = Rewired.ReInput.players.GetPlayer(0);
+            input.Hold(RewiredConsts.InputActions.Down);
+            Commands.Run("PickUp");
+            input.Release(RewiredConsts.InputActions.Down);
+            RunUntil(() => m_player.Stats.CurrentWeaponType == WeaponType.None, 60, "the player drops the apple");
+            Rat rat = null;
+            RunUntil(() => (rat = apple.GetComponentInParent<Rat>()) != null && rat.HasFood, 60 * 25, "a rat takes the apple");
+            RunUntil(() => rat == null && apple == null, 60 * 20, "the rat carries the apple into its hole");
             AssertNoExceptions();
         }
     }
