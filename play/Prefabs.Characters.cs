@@ -377,6 +377,7 @@ namespace LuckyTower.Play
             // The renderers of what the hands hold, which SetMaterialForItems gives the held item's material.
             Kit.Set(parts.ColorReplacer, "leftItem", KitArt.SpriteChild("LeftItem", parts.AnimatorObject.transform, Vector2.zero));
             Kit.Set(parts.ColorReplacer, "rightItem", KitArt.SpriteChild("RightItem", parts.AnimatorObject.transform, Vector2.zero));
+            parts.ColorReplacer.Mouth = KitArt.Child("Mouth", parts.AnimatorObject.transform, new Vector3(0.2f, 1.2f, 0f)).gameObject;   // where a drunk goo potion's blob comes out
             return parts.ColorReplacer;
         }
 

@@ -354,6 +354,17 @@ namespace LuckyTower.Play
 
         /// <summary>A split's splash (blobFX.PlaySmallFX, on the first copy): its small blobs (a particle system) and the pop
         /// debris it leaves at its FX spot, each a copy of the inactive pop that goes after a moment.</summary>
+        /// <summary>What a drunk goo potion leaves in the drinker's mouth (GooPotion.DrinkPotion): its BlobPukingManager, which
+        /// after its delay spits the smallest blob out of the mouth, with its puking effect.</summary>
+        static GameObject BlobPukingPrefab()
+        {
+            GameObject puking = Kit.Prefab("BlobPukingManager");
+            BlobPukingManager manager = puking.AddComponent<BlobPukingManager>();
+            Kit.Set(manager, "m_smallBlobPrefab", BlobPrefabs()[BlobPrefabs().Count - 1].gameObject);
+            Kit.Set(manager, "m_pukingEffects", KitArt.Child("PukingEffects", puking.transform).gameObject.AddComponent<ParticleSystem>());
+            return puking;
+        }
+
         static blobFX BlobFX(Transform blob)
         {
             blobFX fx = blob.gameObject.AddComponent<blobFX>();

@@ -46,6 +46,7 @@ namespace LuckyTower.Play
                 items.Add(PotionPrefab<DamagePotion>("DamagePotion", Status.Damage));
                 PickupItem goo = PotionPrefab<GooPotion>("GooPotion", Status.None);
                 Kit.Set(goo.GetComponent<GooPotion>(), "m_gooPrefab", GooSplashPrefab());
+                Kit.Set(goo.GetComponent<GooPotion>(), "m_blobPukingManagerPrefab", BlobPukingPrefab());   // Prefabs.Critters.cs: drunk, a small blob comes out of the mouth
                 items.Add(goo);
                 PickupItem lockengold = PotionPrefab<LockengoldPotion>("LockengoldPotion", Status.None);
                 Kit.Set(lockengold.GetComponent<LockengoldPotion>(), "m_hairFX", KitArt.Child("HairFx", lockengold.transform).gameObject.AddComponent<ParticleSystem>());

@@ -2,6 +2,7 @@
 // ItemLibrary lies at his feet, and the typed commands (PickUp, Throw, Swap, Use, Down + PickUp) run the game's
 // commands (PickUpCommand, ThrowCommand, SwapHandCommand, EquipCommand, DropCommand), whose animations
 // send the events at which CharacterAction picks up, drops, swaps, eats and drinks.
+using System.Linq;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Items;
 using LuckyTower.Play;
@@ -145,6 +146,15 @@ namespace LuckyTower.Tests
             RunUntil(() => potion == null, 60, "the potion is drunk");
             EngineLoop.Run(30);
             Assert.Contains(Status.Fast, m_player.StatusEffects.CurrentStatus);
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void DrinkingTheGooPotionInTheTowerSpitsASmallBlobOutOfTheMouth()
+        {
+            PickUp("GooPotion");
+            Type("Use");
+            RunUntil(() => Object.FindObjectsOfType<Character>().Any(c => c.name.StartsWith("Blob2") && c.transform.parent == GameManager.Instance.CurrentRoom.transform), 120, "a small blob comes out of his mouth into the room");
             AssertNoExceptions();
         }
 
