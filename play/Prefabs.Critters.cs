@@ -129,13 +129,14 @@ namespace LuckyTower.Play
         }
 
         /// <summary>
-        /// The bat's states: "hanging" (where it starts; "Hanging" and "Reset" lead there), "wakeUp" ("WakeUp"), "fly"
-        /// ("Idle", "ForceIdle"), "turn" ("Turn"), "attack" ("Attack", into "dash"), "hit" ("Hit"), "dead" ("Dead"). The
-        /// clips of waking, turning and being hit end in SetState(Follow), the attack's in SetState(Dash).
+        /// The bat's states: "hanging" ("Hanging" and "Reset" lead there), "wakeUp" ("WakeUp"), "fly" ("Idle", "ForceIdle"),
+        /// "turn" ("Turn"), "attack" ("Attack", into "dash"), "hit" ("Hit"), "dead" ("Dead"); it starts in startState (a
+        /// roost's bat hangs, the hunter's flies). The clips of waking, turning and being hit end in SetState(Follow), the
+        /// attack's in SetState(Dash).
         /// </summary>
-        static RuntimeAnimatorController BatController()
+        static RuntimeAnimatorController BatController(string startState = "hanging")
         {
-            var controller = new RuntimeAnimatorController { name = "BatController", defaultState = "hanging" };
+            var controller = new RuntimeAnimatorController { name = "BatController", defaultState = startState };
             controller.AddClip(new AnimationClip { name = "hanging", isLooping = true });
             controller.AddClip(new AnimationClip { name = "fly", isLooping = true });
             controller.AddClip(new AnimationClip { name = "dash", isLooping = true });
@@ -360,7 +361,7 @@ namespace LuckyTower.Play
         {
             GameObject puking = Kit.Prefab("BlobPukingManager");
             BlobPukingManager manager = puking.AddComponent<BlobPukingManager>();
-            Kit.Set(manager, "m_smallBlobPrefab", BlobPrefabs()[BlobPrefabs().Count - 1].gameObject);
+            Kit.Set(manager, "m_smallBlobPrefab", BlobPrefabs().Last().gameObject);   // the smallest
             Kit.Set(manager, "m_pukingEffects", KitArt.Child("PukingEffects", puking.transform).gameObject.AddComponent<ParticleSystem>());
             return puking;
         }
@@ -395,11 +396,7 @@ namespace LuckyTower.Play
         /// <summary>The goo a smallest blob leaves: a body that falls to the floor, whose GooWithEyes grows a smallest blob out of it after a while.</summary>
         static GameObject GooWithEyesPrefab()
         {
-            GameObject goo = Kit.Prefab("GooWithEyes");
-            goo.layer = Layers.Items;
-            goo.AddComponent<Rigidbody2D>().freezeRotation = true;
-            goo.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.2f);
-            KitArt.SpriteChild("Sprite", goo.transform, new Vector2(0.5f, 0.2f));
+            GameObject goo = GooBody("GooWithEyes", 0.5f);   // Prefabs.Items.cs
             goo.AddComponent<GooWithEyes>();
             return goo;
         }

@@ -257,13 +257,16 @@ namespace LuckyTower.Play
         }
 
         /// <summary>The goo a broken goo potion splashes (GooPotion.SpawnGoo pushes its body away from the throw): a blob that falls onto the floor.</summary>
-        static GameObject GooSplashPrefab()
+        static GameObject GooSplashPrefab() => GooBody("GooSplash", 0.4f);
+
+        /// <summary>A lump of goo on the Items layer, width wide: a body that falls onto the floor.</summary>
+        static GameObject GooBody(string name, float width)
         {
-            GameObject goo = Kit.Prefab("GooSplash");
+            GameObject goo = Kit.Prefab(name);
             goo.layer = Layers.Items;
             goo.AddComponent<Rigidbody2D>().freezeRotation = true;
-            goo.AddComponent<BoxCollider2D>().size = new Vector2(0.4f, 0.2f);
-            KitArt.SpriteChild("Sprite", goo.transform, new Vector2(0.4f, 0.2f));
+            goo.AddComponent<BoxCollider2D>().size = new Vector2(width, 0.2f);
+            KitArt.SpriteChild("Sprite", goo.transform, new Vector2(width, 0.2f));
             return goo;
         }
 
