@@ -72,6 +72,25 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
+        /// <summary>A swung weapon hits the player through his body, not through the trigger ranges he senses with: his talk
+        /// range (a unit around him, on his layer) lies within the monster's blow before his body does.</summary>
+        [Fact]
+        public void AnEnemysBlowHitsThePlayersBodyNotHisTalkRange()
+        {
+            int teeth = m_player.Stats.TeethCount;
+            Enemy monster = Monster(-1.9f);
+            Weapon blow = monster.Stats.CurrentWeapon;
+            blow.StartDamage(false, false);
+            blow.StopDamage();
+            Assert.Equal(teeth, m_player.Stats.TeethCount);
+
+            monster.transform.position = m_player.transform.position + Vector3.left * 1.2f;
+            blow.StartDamage(false, false);
+            blow.StopDamage();
+            Assert.True(m_player.Stats.TeethCount < teeth || m_player.Stats.Dead);
+            AssertNoExceptions();
+        }
+
         /// <summary>Holds MoveRight or MoveLeft until the player stands within 0.3 of x.</summary>
         void WalkTo(float x)
         {

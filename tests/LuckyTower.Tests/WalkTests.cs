@@ -71,9 +71,9 @@ namespace LuckyTower.Tests
             RunUntil(() => m_player.Stats.InputAllowed, 30, "the hurt animation ends and gives the player his input back");
             Assert.False(m_player.Components.Animator.GetAnimationBool("Damaged"));
 
-            // He walks back the way he came.
+            // He walks back the way he came (for a second: the room's other monster may be coming at him from there).
             float x = m_player.transform.position.x;
-            Type("hold " + (beyond > 0 ? "MoveRight" : "MoveLeft") + " 30");
+            Type("hold " + (beyond > 0 ? "MoveRight" : "MoveLeft") + " 60");
             Assert.True(beyond * (m_player.transform.position.x - x) > 1f, "the player walks again (from " + x + " to " + m_player.transform.position.x + ")");
             AssertNoExceptions();
         }

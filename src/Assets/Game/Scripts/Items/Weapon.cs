@@ -542,6 +542,9 @@ public class Weapon : MonoBehaviour, IDamageSource, IAffectedByPotion
         Character character = other.GetComponentInParent<Character>();
         if (character != null)
         {
+            // A character is hit through its body, not through the trigger ranges it senses with (talk, pickup, detection)
+            if (other.isTrigger && other.gameObject != character.gameObject)
+                return;
             if (character == m_owner || character.gameObject == gameObject || m_hitObjects.Contains(character.gameObject))
                 return;
             m_hitObjects.Add(character.gameObject);
