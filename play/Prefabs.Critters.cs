@@ -353,8 +353,6 @@ namespace LuckyTower.Play
             }
         }
 
-        /// <summary>A split's splash (blobFX.PlaySmallFX, on the first copy): its small blobs (a particle system) and the pop
-        /// debris it leaves at its FX spot, each a copy of the inactive pop that goes after a moment.</summary>
         /// <summary>What a drunk goo potion leaves in the drinker's mouth (GooPotion.DrinkPotion): its BlobPukingManager, which
         /// after its delay spits the smallest blob out of the mouth, with its puking effect.</summary>
         static GameObject BlobPukingPrefab()
@@ -366,6 +364,8 @@ namespace LuckyTower.Play
             return puking;
         }
 
+        /// <summary>A split's splash (blobFX.PlaySmallFX, on the first copy): its small blobs (a particle system) and the pop
+        /// debris it leaves at its FX spot, each a copy of the inactive pop that goes after a moment.</summary>
         static blobFX BlobFX(Transform blob)
         {
             blobFX fx = blob.gameObject.AddComponent<blobFX>();

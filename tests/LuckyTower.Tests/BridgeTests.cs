@@ -19,10 +19,10 @@ namespace LuckyTower.Tests
             LoadMasterScene("the player lands");
         }
 
-        /// <summary>The player, put down 1.5 before x on the room's entrance side, walks up to it (within the distance).</summary>
-        protected void WalkUpTo(Room room, float x, float within)
+        /// <summary>The player, put down 1.5 before x on the room's entrance side (or on the side given), walks up to it (within the distance).</summary>
+        protected void WalkUpTo(Room room, float x, float within, float side = 0f)
         {
-            string move = StandBefore(room, x, 1.5f);
+            string move = StandBefore(room, x, 1.5f, side);
             int action = move == "MoveLeft" ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight;
             var input = Rewired.ReInput.players.GetPlayer(0);
             input.Hold(action);

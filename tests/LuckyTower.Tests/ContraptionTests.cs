@@ -25,13 +25,7 @@ namespace LuckyTower.Tests
             // swings its blade far over one side of the anvil)
             float x = anvil.transform.position.x;
             float side = room.GetComponentsInChildren<Trap>(true).Where(t => t != anvil).Select(t => t.transform.position.x - x).OrderBy(Mathf.Abs).Select(Mathf.Sign).DefaultIfEmpty(1f).First() * -1f;
-            m_player.transform.position = new Vector3(x + side * 1.5f, room.LevelElements[0].transform.position.y + 0.1f, m_player.transform.position.z);
-            RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the hero lands beside the anvil");
-            var input = Rewired.ReInput.players.GetPlayer(0);
-            int toward = side > 0 ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight;
-            input.Hold(toward);
-            RunUntil(() => Mathf.Abs(x - m_player.transform.position.x) < 0.3f, 120, "the hero walks up to it");
-            input.Release(toward);
+            WalkUpTo(room, x, 0.3f, side);
             RunUntil(() => damage.LastCharacterHit == m_player, 60 * 15, "the anvil falls on the hero");
             RunUntil(() => anvil.Cleared, 60, "the anvil lies on the floor");
             Assert.NotNull(anvil.GetComponentInChildren<PickupItem>());

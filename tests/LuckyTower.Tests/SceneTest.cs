@@ -348,10 +348,11 @@ namespace LuckyTower.Tests
             return true;
         }
 
-        /// <summary>Puts the player on the floor a few units before x (on the room entrance's side) and returns the move action towards x.</summary>
-        protected string StandBefore(Room room, float x, float distance)
+        /// <summary>Puts the player on the floor a few units before x (on the room entrance's side, or on the side given: +1 right
+        /// of x, -1 left of it) and returns the move action towards x.</summary>
+        protected string StandBefore(Room room, float x, float distance, float side = 0f)
         {
-            float side = Mathf.Sign(room.LevelElements[0].transform.position.x - x);
+            if (side == 0f) side = Mathf.Sign(room.LevelElements[0].transform.position.x - x);
             m_player.transform.position = new Vector3(x + side * distance, room.LevelElements[0].transform.position.y + 0.1f, m_player.transform.position.z);
             RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player lands before the trap");
             return side > 0 ? "MoveLeft" : "MoveRight";
