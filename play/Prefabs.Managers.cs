@@ -5,6 +5,7 @@ using LuckyTower.Combat;
 using LuckyTower.Items;
 using LuckyTower.Potions;
 using LuckyTower.UI;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.Audio;
 
@@ -171,10 +172,12 @@ namespace LuckyTower.Play
             GameObject gameOver = KitArt.Child("GameOverScreen", root.transform).gameObject;
             gameOver.SetActive(false);
             GameObject restart = KitArt.Child("RestartButton", gameOver.transform).gameObject;
-            restart.AddComponent<UnityEngine.UI.Button>();
+            var restartButton = restart.AddComponent<UnityEngine.UI.Button>();
             Kit.Set(ui, "m_GameOverScreen", gameOver);
             Kit.Set(ui, "m_restartButton", restart);
             PauseMenu(ui);   // Scenes.MainMenu.cs
+            // Restart starts a new run: the menu handler's LoadNewGame (the game over screen has the menu open).
+            UnityEventTools.AddPersistentListener(restartButton.onClick, ((MainMenuHandler)Kit.Get(ui, "m_mainMenuHandler")).LoadNewGame);
             // The controls panel holds the key rebinding (RewiredInputHandler) with its controller layout, close warning and back buttons.
             GameObject control = (GameObject)Kit.Get(ui, "m_control");
             RewiredInputHandler input = control.AddComponent<RewiredInputHandler>();

@@ -83,6 +83,11 @@ namespace LuckyTower.Play
                 Kit.Set(parts.Animator, "m_hairSpriteResolver", KitArt.Child("Hair", animatorObject.transform, new Vector3(0f, 1.7f, 0f)).gameObject.AddComponent<UnityEngine.U2D.Animation.SpriteResolver>());
 
                 CharacterComponents components = SetCharacterComponents(parts);
+                // The ragdoll he falls as when he dies (Prefabs.Characters.cs); Die turns his own collider off, so his limp
+                // body's collider (on his rigidbody, on his layer) is what keeps the corpse on the floor.
+                GameObject limpBody = CharacterRagdoll(player).objetsToTurnOn[0];
+                limpBody.layer = Layers.Player;
+                limpBody.AddComponent<BoxCollider2D>();
                 Kit.Set(components, "m_detectionRange", detection);
                 // His hands take up items and characters: a character's grab collider lies on its own layer (Prefabs.Characters).
                 Kit.Set(components, "pickUpLayer", (LayerMask)((1 << Layers.Items) | (1 << CharacterLayers.Enemy) | (1 << CharacterLayers.NPCs)));

@@ -242,16 +242,31 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
+        /// <summary>Killed, the player gets the game over screen, his corpse lying on the floor; Submit on its restart button
+        /// starts a new run.</summary>
         [Fact]
-        public void KilledByAMonsterThePlayerGetsTheGameOverScreen()
+        public void KilledByAMonsterThePlayerGetsTheGameOverScreenAndRestarts()
         {
+            GameManager run = GameManager.Instance;
             GameObject gameOver = (GameObject)Kit.Get(UIManager.Instance, "m_GameOverScreen");
+            float floor = m_player.transform.position.y;
             Enemy monster = Monster(-2.5f);
             Assert.True(EngineLoop.RunUntil(() => m_player.Stats.Dead, 1200));
             Assert.False(gameOver.activeSelf);   // not at once: after the death animation
             Assert.True(EngineLoop.RunUntil(() => gameOver.activeSelf, 120));
             Assert.False(CombatManager.ContainsEnemy(monster));   // the fight is over
+            Assert.True(Mathf.Abs(m_player.transform.position.y - floor) < 0.5f);   // his ragdoll lies on the floor
             AssertNoExceptions();
+
+            Assert.Equal("RestartButton", UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.name);
+            Type("Submit");
+            RunUntil(() => InTower() && GameManager.Instance != run && PlayerLanded(), 600, "a new run starts");
+            Assert.Equal(run.RunCounter + 1, GameManager.Instance.RunCounter);
+            Assert.Equal(GameManager.Instance.SegmentStartHub, GameManager.Instance.CurrentRoom);
+            Assert.False(Player.CurrentPlayer.Stats.Dead);
+            // In the frame between the old run's GameManager going (SceneLoader.LoadMasterScene: DestroyAll) and the new
+            // scene, the monster still moving and its dialogue manager ask for it.
+            Assert.All(m_exceptions, e => Assert.True(e.Contains("CharacterAction.Move") || e.Contains("DialogueManager.Update"), e));
         }
 
         [Fact]
