@@ -150,9 +150,7 @@ namespace LuckyTower.Play
                 Kit.Set(stats, "m_standardWeapon", WeaponPrefab("CompanionFist", 1 << CharacterLayers.Enemy));
                 Kit.Set(companion, "m_character", LocaDatabase.Characters.Hubert);
                 // What it wears without armour (NPC puts it on; its ragdoll reads it), and the ragdoll it falls as.
-                ArmorItem nude = Kit.Asset<ArmorItem>("NudeArmor");
-                Kit.Set(nude, "m_armorType", ArmorItem.ArmorTypes.Nude);
-                Kit.Set(stats, "m_nudeArmorItem", nude);
+                NudeItems(stats);
                 Ragdoll ragdoll = CharacterRagdoll(companion);
                 ragdoll.legsNude = ragdoll.legsClothed = ragdoll.underpants = new GameObject[0];   // the leg parts it switches by the armour: none in blank art
                 // What the player talks to: a trigger around the companion (CompanionDialogueTrigger sizes it once it is freed).
@@ -183,6 +181,15 @@ namespace LuckyTower.Play
                 s_companion = companion;
                 return companion;
             }
+        }
+
+        /// <summary>What a character wears without armour and helmet: the slots fall back to these when what it wore comes off.</summary>
+        static void NudeItems(CharacterStats stats)
+        {
+            ArmorItem nude = Kit.Asset<ArmorItem>("NudeArmor");
+            Kit.Set(nude, "m_armorType", ArmorItem.ArmorTypes.Nude);
+            Kit.Set(stats, "m_nudeArmorItem", nude);
+            Kit.Set(stats, "m_nudeHelmetItem", Kit.Asset<HelmetItem>("NudeHelmet"));
         }
 
         /// <summary>

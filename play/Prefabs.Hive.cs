@@ -38,6 +38,7 @@ namespace LuckyTower.Play
             Helmet helmet = item.gameObject.AddComponent<Helmet>();
             helmet.HelmetItem = Kit.Asset<HelmetItem>("HiveItem");
             helmet.HelmetItem.armorValue = 1;
+            helmet.HelmetItem.HelmetObject = item.gameObject;
             HiveSpecialItem hive = Special<HiveSpecialItem>(item);
             Transform art = KitArt.SpriteChild("HiveArt", item.transform, new Vector2(0.5f, 0.6f), new Vector3(0f, 0.3f, 0f)).transform;
             art.gameObject.AddComponent<Animator>();

@@ -161,6 +161,7 @@ namespace LuckyTower.Play
             Armor armor = item.gameObject.AddComponent<Armor>();
             armor.ArmorItem = Kit.Asset<ArmorItem>(name + "Item");
             armor.ArmorItem.armorValue = armorValue;
+            armor.ArmorItem.ArmorObject = item.gameObject;   // what is dropped when it is taken off
             Special<ArmorSpecialItem>(item);
             return item;
         }
@@ -173,6 +174,7 @@ namespace LuckyTower.Play
             Helmet helmet = item.gameObject.AddComponent<Helmet>();
             helmet.HelmetItem = Kit.Asset<HelmetItem>(name + "Item");
             helmet.HelmetItem.armorValue = armorValue;
+            helmet.HelmetItem.HelmetObject = item.gameObject;   // what is dropped when it is taken off
             Special<HelmetSpecialItem>(item);
             return item;
         }

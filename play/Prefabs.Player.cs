@@ -122,6 +122,7 @@ namespace LuckyTower.Play
                 Kit.Set(stats, "m_health", 3);
                 Kit.Set(stats, "m_movementSpeed", 2.5f);
                 Kit.Set(stats, "m_standardWeapon", FistPrefab());
+                NudeItems(stats);   // Prefabs.Characters.cs
                 Kit.Set(player, "m_character", character);
                 return player;
             }

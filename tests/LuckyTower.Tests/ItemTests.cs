@@ -111,6 +111,31 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
+        public void HeldPickUpTakesOffTheHelmetDownWithItTheArmourAndUsePutsThemOnAgain()
+        {
+            Lay("PeasantArmor");
+            Type("Use");
+            RunUntil(() => m_player.Stats.HasArmor, 60, "the player wears the armour");
+            Lay("PeasantCap");
+            Type("Use");
+            RunUntil(() => m_player.Stats.HasHelmet, 60, "the player wears the cap");
+            EngineLoop.Run(20);
+
+            Type("hold PickUp 90");
+            RunUntil(() => !m_player.Stats.HasHelmet, 60, "the cap comes off");
+            Rewired.Player input = Rewired.ReInput.players.GetPlayer(0);
+            input.Hold(RewiredConsts.InputActions.Down);
+            Type("hold PickUp 90");
+            input.Release(RewiredConsts.InputActions.Down);
+            RunUntil(() => !m_player.Stats.HasArmor, 60, "the armour comes off");
+            EngineLoop.Run(60);
+
+            Type("Use");
+            RunUntil(() => m_player.Stats.HasArmor || m_player.Stats.HasHelmet, 60, "the player puts one on again");
+            AssertNoExceptions();
+        }
+
+        [Fact]
         public void UseNextToACoinPutsItIntoTheSackOnTheBack()
         {
             GoldSack sack = Lay("GoldSack01").GetComponent<GoldSack>();
