@@ -50,6 +50,21 @@ namespace LuckyTower.Play
         }
 
         /// <summary>
+        /// What her tasks and talks hand out, from the item library: the potion to drink (EvTasks.TaskDrink), the eyeball she
+        /// throws to be fetched and the bone she gives for it (TaskFetch), the gold sack she fills (TaskDemandGold), the armour
+        /// for the cold (EvSmalltalk's weather) and the anti potion for the poisoned (EvReturn).
+        /// </summary>
+        static void EveliusItems(EveliusSettings evelius, ItemLibrary items)
+        {
+            Kit.Set(evelius, "m_potions", Weighted(items.GetItem("FastPotion")));
+            Kit.Set(evelius, "m_eyeball", items.GetItem("Eyeball"));
+            Kit.Set(evelius, "m_bone", items.GetItem("Bone"));
+            Kit.Set(evelius, "m_goldSack", items.GetItem("GoldSack01").GetComponent<GoldSack>());
+            Kit.Set(evelius, "m_armors", Weighted(items.GetItem("PeasantArmor")));
+            Kit.Set(evelius, "m_antiPotion", items.GetItem("AntiPotion"));
+        }
+
+        /// <summary>
         /// The Evelius stairs element (6 units wide, like the others): Evelius standing on its right half, facing left,
         /// with her appear trigger in front of her and the interruption trigger behind her (walking past her).
         /// </summary>

@@ -55,6 +55,7 @@ namespace LuckyTower.Play
                 items.Add(HourglassItemPrefab());   // Prefabs.Evelius.cs: Evelius's hourglass, last, so that the other items keep their IDs
                 items.Add(SnailPrefab());   // Prefabs.Enemies.cs: the snail that the sleeper lays beside his horns (Prefabs.Sleeper.cs)
                 items.Add(CouponPrefab());   // Prefabs.Mayor.cs: the mayor's voucher for a haircut, last, so that the other items keep their IDs
+                items.Add(PlainItem("Eyeball", 1, SoundMaterials.VEG_SOLID));   // Evelius's, that she throws to be fetched (Prefabs.Evelius.cs), last, so that the other items keep their IDs
                 for (int i = 0; i < items.Count; i++) items[i].ItemID = i + 1;   // each prefab its own ID (0 is "no item" to the saves), as the prefabs hold it
                 ItemLibrary library = Kit.Asset<ItemLibrary>("ItemLibrary");
                 Kit.Set(library, "m_items", items);
@@ -226,6 +227,7 @@ namespace LuckyTower.Play
             Kit.Set(potion, "m_potionRadius", 2f);   // how far its splash reaches when it breaks
             Kit.Set(potion, "m_liquidInBottle", KitArt.SpriteChild("Liquid", item.transform, new Vector2(0.3f, 0.3f), new Vector3(0f, 0.2f, 0f)));
             Kit.Set(potion, "m_emptyBottle", EmptyBottlePrefab().gameObject);
+            KitArt.Child("AudioTrigger", item.transform).gameObject.AddComponent<AudioTrigger>();   // its key the potion's name (Evelius's drink task reads it)
             return item;
         }
 

@@ -34,6 +34,7 @@ namespace LuckyTower.Play
             Room gamblerRoom = GamblerRoom(items);   // Prefabs.Gambler.cs
             EveliusChests(evelius);   // Prefabs.Chests.cs
             EveliusHourglass(evelius, items);   // Prefabs.Evelius.cs
+            EveliusItems(evelius, items);
             var lists = new List<ConfigList>();
             for (var segment = SegmentManager.TowerSegment.DungeonTwo; segment <= (demo ? SegmentManager.TowerSegment.DungeonTwo : SegmentManager.TowerSegment.DungeonFour); segment++)
             {

@@ -224,6 +224,47 @@ namespace LuckyTower.Tests
 
         static TMPro.TMP_Text Line(EveliusController evelius) => ((CharacterAudioComponents)Kit.Get(evelius, "m_audioComponents")).TextBox;
 
+        /// <summary>
+        /// At her stairs in Dungeon 2's second hub she gives the player a task (no gift first), in the first tower from play's
+        /// seed on whose Evelius draws it her drink task: her line, and she hands down a potion; he takes it up and drinks it,
+        /// and she cheers.
+        /// </summary>
+        [Fact]
+        public void HerDrinkTaskHandsDownAPotionAndSheCheersWhenThePlayerDrinksIt()
+        {
+            const string drink = "Drink this, little hero. Trust me.";
+            LoadMasterScene();
+            EveliusController evelius;
+            while (true)
+            {
+                Kit.Set(Settings.DebugSettings, "m_giveItem", false);
+                WalkIntoDungeonTwosSecondHub();
+                LetThePlayerLand(120);
+                evelius = GameManager.Instance.CurrentRoom.GetComponentInChildren<EveliusController>();
+                if (evelius != null)
+                {
+                    int towards = evelius.transform.position.x > m_player.transform.position.x ? RewiredConsts.InputActions.MoveRight : RewiredConsts.InputActions.MoveLeft;
+                    var input = Rewired.ReInput.players.GetPlayer(0);
+                    input.Hold(towards);
+                    TMPro.TMP_Text first = Line(evelius);
+                    for (int frame = 0; frame < 900 && !(first.gameObject.activeSelf && first.text != ""); frame++) EngineLoop.Run(1);   // asleep or in a chest, she says nothing
+                    input.Release(towards);
+                    if (first.gameObject.activeSelf && first.text == drink) break;
+                }
+                RestartWithTheNextSeed("Evelius's drink task");
+            }
+            PickupItem potion = null;
+            RunUntil(() => (potion = Object.FindObjectsOfType<PickupItem>().FirstOrDefault(i => i.ItemName == "FastPotion")) != null && potion.EnablePickup, 600, "she hands down the potion");
+            m_player.transform.position = potion.transform.position + new Vector3(0f, 0.1f, 0f);
+            RunUntil(() => m_player.Stats.ItemToPickUp == potion, 120, "the player stands at the potion");
+            Type("PickUp");
+            RunUntil(() => m_player.Stats.WeaponItem == potion, 60, "the player takes the potion");
+            EngineLoop.Run(20);
+            Type("Use");
+            Says(Line(evelius), "Cheers! Bottoms up.");
+            AssertNoExceptions();
+        }
+
         void Says(TMPro.TMP_Text line, string text)
         {
             RunUntil(() => line.gameObject.activeSelf && line.text == text, 600, "she says: " + text);
