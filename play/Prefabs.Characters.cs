@@ -215,10 +215,10 @@ namespace LuckyTower.Play
 
         /// <summary>
         /// A character built as the player prefab is (Prefabs.PlayerPrefab), from the same parts (CharacterParts): body,
-        /// animator, shadow, speech, reach, detection range and sounds, with the stats of a character of the type on the
-        /// layer.
+        /// animator (a CharacterAnimator, or the animatorType given), shadow, speech, reach, detection range and sounds, with
+        /// the stats of a character of the type on the layer.
         /// </summary>
-        static T CharacterPrefab<T>(string name, CharacterTypes type, int layer) where T : Character
+        static T CharacterPrefab<T>(string name, CharacterTypes type, int layer, System.Type animatorType = null) where T : Character
         {
             GameObject root = Kit.Prefab(name);
             root.layer = layer;
@@ -226,7 +226,7 @@ namespace LuckyTower.Play
             {
                 Kit.Set(dressed.Animator, "m_enemyAnimator", new EnemyAnimator());
                 dressed.BodyRenderer.sharedMaterial = new Material(Shader.Find("Sprites/Default"));   // placeholder: no damage texture
-            }, out CharacterParts parts);
+            }, out CharacterParts parts, animatorType);
 
             // Characters other than the player can be picked up and carried, alive or dead (NPC.Initialize listens to
             // the PickupItem, TwoDShadow follows it, CharacterAction.Die marks it as loot).
@@ -309,10 +309,10 @@ namespace LuckyTower.Play
 
         /// <summary>
         /// The character's components on the root, the animator object with the body (dressBody, if any, finishes it
-        /// before anything else is made), the shadow, dialogue, camera focus, weapon attachment, fog target and pickup range.
+        /// before anything else is made; its CharacterAnimator of the animatorType, if given), the shadow, dialogue, camera focus, weapon attachment, fog target and pickup range.
         /// </summary>
         static T CharacterBody<T>(GameObject root, System.Func<RuntimeAnimatorController> animatorController,
-            System.Action<CharacterParts> dressBody, out CharacterParts parts) where T : Character
+            System.Action<CharacterParts> dressBody, out CharacterParts parts, System.Type animatorType = null) where T : Character
         {
             parts = new CharacterParts { Root = root };
             T character = root.AddComponent<T>();
@@ -332,7 +332,7 @@ namespace LuckyTower.Play
 
             parts.AnimatorObject = KitArt.Child("Animator", root.transform).gameObject;
             parts.AnimatorObject.AddComponent<Animator>().runtimeAnimatorController = animatorController();
-            parts.Animator = parts.AnimatorObject.AddComponent<CharacterAnimator>();
+            parts.Animator = (CharacterAnimator)parts.AnimatorObject.AddComponent(animatorType ?? typeof(CharacterAnimator));
             parts.BodyRenderer = KitArt.SpriteChild("Body", parts.AnimatorObject.transform, new Vector2(0.6f, 1.6f), new Vector3(0f, 0.8f, 0f));
             dressBody?.Invoke(parts);
 

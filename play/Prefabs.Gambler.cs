@@ -187,11 +187,28 @@ namespace LuckyTower.Play
             return clip;
         }
 
-        /// <summary>The gambler who attacks: an Enemy of the type Gambler (Gambler: GamblerAction pushes back, GamblerUtilities attacks) with his push-back area.</summary>
+        /// <summary>
+        /// The gambler who attacks: an Enemy of the type Gambler (Gambler: GamblerAction pushes back, GamblerUtilities attacks)
+        /// with his push-back area. His GamblerAnimator adds the attack's length to his cooldown; his attack clip starts it
+        /// (StartAttack), and hit, he jumps back ("PushCycle") in the shield state, whose clip pushes (StartPushBack).
+        /// </summary>
         static Character GamblerEnemyPrefab()
         {
-            Gambler gambler = CharacterPrefab<Gambler>("Gambler", CharacterTypes.Enemy, CharacterLayers.Enemy);
+            Gambler gambler = CharacterPrefab<Gambler>("Gambler", CharacterTypes.Enemy, CharacterLayers.Enemy, typeof(GamblerAnimator));
+            Kit.Set(gambler.Components.Animator, "m_attackAnimationName", "attack");
+            RuntimeAnimatorController controller = gambler.Components.Animator.GetComponent<Animator>().runtimeAnimatorController;
+            foreach (AnimationClip clip in controller.animationClips)
+                if (clip.name == "attack") clip.AddEvent(new AnimationEvent { time = 0f, functionName = "StartAttack" });
+            controller.AddClip(Clip("shield", 0.5f, ("StartPushBack", 0.1f)));
+            controller.AddParameter("PushCycle", AnimatorControllerParameterType.Trigger);
+            controller.AddParameter("Push", AnimatorControllerParameterType.Bool);
+            controller.AddTransition("PushCycle", "shield", 0);
+            controller.AddExitTransition("shield", "idle");
             CharacterStats stats = gambler.Stats;
+            Kit.Set(stats, "m_pushCamShake", CameraShake("GamblerPush"));
+            Kit.Set(stats, "m_jumpBackAngle", 60f);
+            Kit.Set(stats, "m_standardPushback", new Vector2(6f, 3f));
+            Kit.Set(stats, "m_blockedPushback", new Vector2(3f, 2f));
             Kit.Set(stats, "m_enemyType", CharacterStats.EnemyTypes.Gambler);
             Kit.Set(stats, "m_health", 3);
             Kit.Set(stats, "m_danger", 2);

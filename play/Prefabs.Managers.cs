@@ -48,10 +48,12 @@ namespace LuckyTower.Play
                 Kit.Set(manager, "m_uiManager", UIManagerPrefab());
                 Kit.Set(manager, "m_lootLog", LootLogPrefab());
                 Kit.Set(manager, "m_hintManager", HintManagerPrefab());
-                // The FX manager with its item impact FX (eating, hits; no particle art here) and three short puffs for
-                // items landing on a floor (an item plays its drop sound when one of them is free).
+                // The FX manager with its item impact FX (eating, hits; no particle art here), its item hit FX (the angry
+                // gambler's push) and three short puffs for items landing on a floor (an item plays its drop sound when one
+                // of them is free).
                 GameObject fx = Kit.Prefab("FXManager");
                 fx.AddComponent<ItemImpactFX>();
+                Kit.Set(fx.AddComponent<ItemHitFX>(), "m_itemHitFX", new[] { KitArt.Child("ItemHitFX", fx.transform).gameObject.AddComponent<ParticleSystem>() });
                 var drops = new ParticleSystem[3];
                 for (int i = 0; i < drops.Length; i++)
                 {
@@ -241,14 +243,20 @@ namespace LuckyTower.Play
             foreach (System.Reflection.FieldInfo field in typeof(CamShakeLibrary).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
             {
                 if (field.FieldType != typeof(CameraShakeProfile)) continue;
-                CameraShakeProfile shake = Kit.Asset<CameraShakeProfile>(field.Name.Substring(2));
-                Kit.Set(shake, "intensityProgression", AnimationCurve.Linear(0f, 1f, 1f, 0f));
-                Kit.Set(shake, "amplitude", 1f);
-                Kit.Set(shake, "frequency", 10f);
-                Kit.Set(shake, "duration", 0.2f);
-                field.SetValue(library, shake);
+                field.SetValue(library, CameraShake(field.Name.Substring(2)));
             }
             return library;
+        }
+
+        /// <summary>A camera shake: a short shake that fades out (placeholder values).</summary>
+        static CameraShakeProfile CameraShake(string name)
+        {
+            CameraShakeProfile shake = Kit.Asset<CameraShakeProfile>(name);
+            Kit.Set(shake, "intensityProgression", AnimationCurve.Linear(0f, 1f, 1f, 0f));
+            Kit.Set(shake, "amplitude", 1f);
+            Kit.Set(shake, "frequency", 10f);
+            Kit.Set(shake, "duration", 0.2f);
+            return shake;
         }
 
         /// <summary>

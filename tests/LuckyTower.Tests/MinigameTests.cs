@@ -1,7 +1,8 @@
 // The tower's minigames, as RoomGenerator places them from play's configuration: the gambler's room (a unique room of
 // Dungeon 2, Prefabs.Gambler) behind a hub's door. The player climbs there, wagers on the gambler's step, talks to him
-// and plays his cups, pointing (with the three options) at the cup the tooth went under, until he has won. In a room of
-// Dungeon 2 he strikes the strongman's pad (Prefabs.Strongman) for its prize.
+// and plays his cups, pointing (with the three options) at the cup the tooth went under, until he has won; or he takes a
+// prize unasked and fights the angry gambler to his end. In a room of Dungeon 2 he strikes the strongman's pad
+// (Prefabs.Strongman) for its prize.
 using System.Collections.Generic;
 using System.Linq;
 using LuckyTower.Play;
@@ -69,12 +70,12 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
-        [Fact]
-        public void APrizeTakenOffHisPodiumMakesTheGamblerAngryAndHeFightsThePlayer()
+        /// <summary>The player takes the easy prize off its podium, the gambler in view: angry, he becomes a fighter.</summary>
+        CharacterSystem.Gambler AngerTheGambler(out Room room)
         {
             BootToMainMenu();
             LoadMasterScene();
-            Room room = EnterRoomWith<GamblerDialogue>();
+            room = EnterRoomWith<GamblerDialogue>();
             GamblerBehavior gambler = room.GetComponentInChildren<GamblerBehavior>();
             RunUntil(() => gambler.PrizeInstances.Count == 3, 60, "his prizes stand on their podiums");
             PickupItem prize = gambler.PrizeInstances[0];
@@ -84,10 +85,32 @@ namespace LuckyTower.Tests
             Type("PickUp");
             RunUntil(() => m_player.Stats.WeaponItem == prize, 120, "the player takes the prize");
             RunUntil(() => Object.FindObjectsOfType<CharacterSystem.Gambler>().Length == 1, 900, "the gambler, angry, becomes a fighter");
-            Assert.IsType<CharacterSystem.GamblerAction>(Object.FindObjectOfType<CharacterSystem.Gambler>().Actions);
+            return Object.FindObjectOfType<CharacterSystem.Gambler>();
+        }
+
+        [Fact]
+        public void APrizeTakenOffHisPodiumMakesTheGamblerAngryAndHeFightsThePlayer()
+        {
+            CharacterSystem.Gambler enemy = AngerTheGambler(out Room room);
+            Assert.IsType<CharacterSystem.GamblerAction>(enemy.Actions);
             Assert.Null(room.GetComponentInChildren<GamblerDialogue>());
             int health = m_player.Stats.Health;
             RunUntil(() => m_player.Stats.Health < health, 900, "he attacks the player");
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void TheAngryGamblerFoughtToHisEndFallsUnderThePlayersBlows()
+        {
+            CharacterSystem.Gambler enemy = AngerTheGambler(out Room room);
+            Type("Throw");   // the prize thrown at him, the player fights with his fists
+            for (int blow = 0; blow < 40 && !enemy.Stats.Dead; blow++)
+            {
+                Type(enemy.transform.position.x > m_player.transform.position.x ? "hold MoveRight 3" : "hold MoveLeft 3");
+                Type("Attack");
+                Type("wait 10");
+            }
+            Assert.True(enemy.Stats.Dead);
             AssertNoExceptions();
         }
 
