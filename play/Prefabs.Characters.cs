@@ -381,10 +381,12 @@ namespace LuckyTower.Play
             return parts.ColorReplacer;
         }
 
-        /// <summary>The speech bubble: what the character says (DialogueManager talks through these audio components).</summary>
+        /// <summary>The speech bubble: what the character says (DialogueManager talks through these audio components); its
+        /// holder leaves the character while it is carried, so that the text stays upright above it (ReparentTextbox).</summary>
         static void CharacterSpeech(CharacterParts parts)
         {
             parts.SpeechObject = KitArt.Child("Speech", parts.Root.transform, new Vector3(0f, 2.2f, 0f)).gameObject;
+            parts.SpeechObject.AddComponent<ReparentTextbox>();
             parts.SpeechText = KitArt.Child("Text", parts.SpeechObject.transform).gameObject.AddComponent<TMPro.TextMeshPro>();
             parts.SpeechText.gameObject.SetActive(false);
             parts.Speech = parts.SpeechObject.AddComponent<CharacterAudioComponents>();

@@ -1,7 +1,7 @@
 // Combat as play joins it in MasterScene: the monsters that RoomGenerator places on enemy platforms, the player's
 // attack (Attack action → AttackCommand → CharacterAction.Attack), an enemy's death, an enemy noticing and hitting the
-// player (EnemyDetectionRange → CombatManager → HandleAI), companions paired with enemies, a companion following the
-// player through a door, the player's death and respawn.
+// player (EnemyDetectionRange → CombatManager → HandleAI), companions paired with enemies, a freed companion carried and
+// let go, a companion following the player through a door, the player's death and respawn.
 using System.Collections.Generic;
 using System.Linq;
 using LuckyTower.CharacterSystem;
@@ -190,6 +190,39 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
+        /// <summary>The player picks up what lies before him; the loot hint, if it comes up, stops the game until he shakes it
+        /// (three quick swings).</summary>
+        void PickUpAndShakeUnderTheLootHint()
+        {
+            Type("PickUp");
+            EngineLoop.Run(5);
+            if (HintManager.Instance.CurrentHint is LootHint)
+            {
+                Type("Attack");
+                Type("Attack");
+                Type("Attack");
+            }
+        }
+
+        [Fact]
+        public void AFreedCompanionCarriedAndLetGoSpeaksAboveHimselfAgain()
+        {
+            Character companion = RecruitCompanion();
+            Transform speech = companion.Components.TextBox.transform.parent;
+            WalkTo(companion.transform.position.x - 0.5f);
+            PickUpAndShakeUnderTheLootHint();
+            RunUntil(() => m_player.Stats.WeaponItem == companion.GetComponent<PickupItem>(), 120, "the player takes up the companion");
+            EngineLoop.Run(60);
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            input.Hold(RewiredConsts.InputActions.Down);
+            Type("PickUp");
+            input.Release(RewiredConsts.InputActions.Down);
+            RunUntil(() => m_player.Stats.CurrentWeaponType == WeaponType.None, 120, "the player lets him go");
+            Assert.Same(companion.transform, speech.parent);   // his words above him again
+            Assert.True(companion.Stats.InputAllowed);
+            AssertNoExceptions();
+        }
+
         [Fact]
         public void AFollowingCompanionGoesThroughTheDoorWithThePlayer()
         {
@@ -220,15 +253,7 @@ namespace LuckyTower.Tests
             Enemy[] corpses = room.GetComponentsInChildren<Enemy>().OrderBy(e => Mathf.Abs(e.transform.position.x - door.transform.position.x)).ToArray();
             PickupItem atDoor = corpses[0].GetComponent<PickupItem>();
             JumpFrom(Near(corpses[1].Components.Collider.bounds), () => m_player.Stats.ItemToPickUp == atDoor && m_player.Components.Rigidbody.velocity.y == 0f, "the player jumps onto the corpse at the door");
-            Type("PickUp");
-            EngineLoop.Run(5);
-            if (HintManager.Instance.CurrentHint is LootHint)
-            {
-                // The loot hint stops the game until he shakes the corpse (three quick swings).
-                Type("Attack");
-                Type("Attack");
-                Type("Attack");
-            }
+            PickUpAndShakeUnderTheLootHint();
             RunUntil(() => m_player.Stats.CurrentWeapon.GetComponent<PickupItem>() == atDoor && m_player.Utilities.IsGrounded(), 300, "the player picks up the corpse and comes down at the door");
             Assert.True(Mathf.Abs(companion.transform.position.x - m_player.transform.position.x) < 3f);   // it followed him to the door
 
