@@ -54,6 +54,11 @@ namespace LuckyTower.Play
             Kit.Set(generator, "m_verticalLeft", Weighted(connection));
             Kit.Set(generator, "m_verticalRight", Weighted(connection));
             Kit.Set(generator, "m_horizontal", Weighted(connection));
+            // The hatch in the roof above the exit door (out of the way), its lid (BoxCollider2D) shut: no code of the game opens
+            // it, so a companion that comes onto the balcony waits for it to open (CompanionDialogueTrigger).
+            GameObject hatch = Ground("Hatch", room.transform, new Vector2(1.5f, 0.3f), new Vector3(-20f, 24f, 0f)).gameObject;
+            hatch.AddComponent<Animator>().runtimeAnimatorController = Controller("Hatch", "hatch_closed", "hatch_open");
+            Kit.Set(generator, "m_hatch", hatch.AddComponent<BalconyHatch>());
             // No decorations and no bonus glasshouses: their chances stay 0.
             Kit.Set(generator, "m_decorationProbability", 0f);
             Kit.Set(generator, "m_bonusChance", 0);
