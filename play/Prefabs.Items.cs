@@ -131,6 +131,16 @@ namespace LuckyTower.Play
             // It falls as the game's throws to a spot expect (CheckVelocityToPosition aims with 1.75 times the speed for
             // Physics' gravity of 9.81, which lands on the spot under 1.75² of that).
             coin.GetComponent<Rigidbody2D>().gravityScale = 1.75f * 1.75f;
+            // Its solid collider lies on an untagged child of its own, so that what asks a collider for the tag "Coin" (a
+            // sack's mouth, FillGoldSack) meets the coin once, by its trigger.
+            var gravity = (BoxCollider2D)coin.GravityCollider;
+            Transform solid = KitArt.Child("Gravity", coin.transform);
+            solid.gameObject.layer = Layers.Items;
+            var solidCollider = solid.gameObject.AddComponent<BoxCollider2D>();
+            solidCollider.size = gravity.size;
+            solidCollider.offset = gravity.offset;
+            Object.DestroyImmediate(gravity, true);
+            coin.GravityCollider = solidCollider;
             // The special's own sprite is the single coin; its children the pile that a coin worth more shows (and animates).
             CoinSpecialItem special = Special<CoinSpecialItem>(coin);
             special.gameObject.AddComponent<SpriteRenderer>().sprite = KitArt.Blank;
@@ -148,8 +158,14 @@ namespace LuckyTower.Play
             Kit.Set(sack, "m_pickupItem", sackItem);
             Kit.Set(sack, "m_goldCoin", coin);
             GoldSackSpecialItem special = Special<GoldSackSpecialItem>(sackItem);
-            // The area where dropped coins land, shown while the sack lies on the ground.
-            Kit.Set(special, "m_dropToPosition", KitArt.Child("DropToPosition", sackItem.transform).gameObject);
+            // The area where dropped coins land, shown while the sack lies on the ground: a coin falling into its mouth goes in (FillGoldSack).
+            Transform mouth = KitArt.Child("DropToPosition", sackItem.transform);
+            var fill = mouth.gameObject.AddComponent<BoxCollider2D>();
+            fill.isTrigger = true;
+            fill.size = new Vector2(0.6f, 0.3f);
+            fill.offset = new Vector2(0f, 0.6f);
+            Kit.Set(mouth.gameObject.AddComponent<FillGoldSack>(), "m_goldSack", sack);
+            Kit.Set(special, "m_dropToPosition", mouth.gameObject);
             return sackItem;
         }
 

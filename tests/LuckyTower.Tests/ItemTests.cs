@@ -128,6 +128,19 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
+        public void ACoinDroppedOntoASackLyingOnTheFloorGoesIn()
+        {
+            PickupItem coin = PickUp("GoldCoin");
+            GoldSack sack = Lay("GoldSack01", 2f).GetComponent<GoldSack>();   // where the thrown coin comes down
+            int gold = sack.CurrentGold;
+            Type("Throw");
+            RunUntil(() => sack.CurrentGold == gold + 1, 60, "the coin falls into the sack");
+            EngineLoop.Run(5);
+            Assert.True(coin == null);
+            AssertNoExceptions();
+        }
+
+        [Fact]
         public void UsingFoodInHandEatsItAndGivesItsStatus()
         {
             PickupItem apple = PickUp("Apple");
