@@ -301,13 +301,34 @@ namespace LuckyTower.Play
             hunter.m_bodyRenderers = new[] { bodyRenderer };
             Kit.Set(hunter, "m_appearCloud", HunterCloudPrefab());
             Kit.Set(hunter, "m_mouthPosition", KitArt.Child("Mouth", root.transform, new Vector3(-0.3f, 0f, 0f)));
-            GameObject burp = Kit.Prefab("HunterBurpFX");
-            burp.AddComponent<ParticleSystem>();
-            Kit.Set(hunter, "m_burpFX", burp);
+            Kit.Set(hunter, "m_burpFX", HunterBurpPrefab());
             Kit.Set(hunter, "m_jitterFX", Inactive("JitterFX", root.transform));
             Kit.Set(hunter, "m_shellFX", KitArt.Child("ShellFX", root.transform).gameObject.AddComponent<ParticleSystem>());
             Kit.Set(hunter, "m_batPrefab", HunterBatPrefab());   // Prefabs.HunterBats.cs
             return hunter;
+        }
+
+        /// <summary>
+        /// The hunter's puke (PukeAttack puts it at his mouth, turned the way he faces): a poisonous cloud (BurpFX) whose
+        /// particles blow out ahead of him for a second; the first that meets the player while young poisons him (BurpFX
+        /// adds his collider to the trigger and is told of the particles that enter it).
+        /// </summary>
+        static GameObject HunterBurpPrefab()
+        {
+            GameObject burp = Kit.Prefab("HunterBurpFX");
+            Transform blow = KitArt.Child("Cloud", burp.transform);
+            blow.localRotation = Quaternion.Euler(0f, 0f, 90f);   // up, the particles' way, turned ahead (to -x, the hunter's front)
+            ParticleSystem cloud = blow.gameObject.AddComponent<ParticleSystem>();
+            ParticleSystem.MainModule main = cloud.main;
+            main.loop = false;
+            main.duration = 1f;
+            main.startLifetime = 3f;
+            main.startSpeed = 3f;
+            main.scalingMode = ParticleSystemScalingMode.Hierarchy;
+            ParticleSystem.TriggerModule trigger = cloud.trigger;
+            trigger.enter = ParticleSystemOverlapAction.Callback;
+            Kit.Set(blow.gameObject.AddComponent<BurpFX>(), "m_poison", true);
+            return burp;
         }
 
         /// <summary>

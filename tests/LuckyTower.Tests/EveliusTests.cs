@@ -170,6 +170,18 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
+        /// <summary>The hunter's puke attack (its clip's PukeAttack) blows a cloud out of his mouth that poisons the player it meets.</summary>
+        [Fact]
+        public void TheHuntersPukeCloudPoisonsThePlayerItMeets()
+        {
+            FleeFromTheHunter();
+            // He pukes at a player who keeps running (one who stands beside him he scratches).
+            for (int i = 0; i < 60 && Object.FindObjectOfType<BurpFX>() == null; i++) Type(i % 2 == 0 ? "hold MoveRight 60" : "hold MoveLeft 60");
+            Assert.NotNull(Object.FindObjectOfType<BurpFX>());
+            RunUntil(() => m_player.StatusEffects.CurrentStatus.Contains(Status.Poisoned), 120, "the cloud poisons the player");
+            AssertNoExceptions();
+        }
+
         [Fact]
         public void InTheTutorialEveliusAppearsAndSpeaksTheTutorialLinesInOrder()
         {

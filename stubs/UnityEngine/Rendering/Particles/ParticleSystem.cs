@@ -99,7 +99,7 @@ public MinMaxCurve size = 1f;
         void EmitNow(int count, float ageMin = 0f, float ageMax = 0f)
         {
             if (m_rng == null) m_rng = new System.Random(m_s.useAutoRandomSeed ? Environment.TickCount : (int)m_s.randomSeed);
-            Vector3 up = transform.rotation * new Vector3(0, 1, 0);
+            Vector3 up = new Vector3(0, 1, 0);   // local: WorldPos turns the particles with the system
             for (int i = 0; i < count && m_particles.Count < m_s.maxParticles; i++)
             {
                 float life = m_s.startLifetime.Sample(m_rng) * m_s.startLifetimeMultiplier;
@@ -116,7 +116,8 @@ public MinMaxCurve size = 1f;
         }
 
         // Playing.
-        public bool isPlaying { get { Advance(); return m_playing && !m_paused; } }
+        // A system that plays on awake plays from the moment it is active (not only from its first frame).
+        public bool isPlaying { get { if (!m_autoPlayed && m_s.playOnAwake && gameObject.activeInHierarchy) { PlayOne(); } Advance(); return m_playing && !m_paused; } }
         public uint randomSeed { get => m_s.randomSeed; set { m_s.randomSeed = value; m_rng = null; } }
         public bool playOnAwake { get => m_s.playOnAwake; set => m_s.playOnAwake = value; }
         [Obsolete] public bool enableEmission { get => m_s.emissionEnabled; set => m_s.emissionEnabled = value; }
@@ -166,7 +167,8 @@ public MinMaxCurve size = 1f;
             else { Advance(); foreach (var p in m_particles) if (m_inside.Contains(p.randomSeed) == (type == ParticleSystemTriggerEventType.Inside)) list.Add(p); }
             return list.Count;
         }
-        Vector3 WorldPos(Particle p) { return transform.position + transform.rotation * p.position; }
+        // Hierarchy scaling takes the parents' scale too (a mirrored parent mirrors the particles).
+        Vector3 WorldPos(Particle p) { return m_s.scalingMode == ParticleSystemScalingMode.Hierarchy ? transform.TransformPoint(p.position) : transform.position + transform.rotation * p.position; }
         void FrameUpdate()
         {
             if (!m_autoPlayed && m_s.playOnAwake && gameObject.activeInHierarchy) PlayOne();
@@ -205,6 +207,8 @@ public MinMaxCurve size = 1f;
             public float duration { get => S.duration; set => S.duration = value; }
             public bool loop { get => S.loop; set => S.loop = value; }
             public MinMaxCurve startLifetime { get => S.startLifetime; set => S.startLifetime = value; }
+            public MinMaxCurve startSpeed { get => S.startSpeed; set => S.startSpeed = value; }
+            public ParticleSystemScalingMode scalingMode { get => S.scalingMode; set => S.scalingMode = value; }
             public float startLifetimeMultiplier { get => S.startLifetimeMultiplier; set => S.startLifetimeMultiplier = value; }
             public MinMaxGradient startColor { get => S.startColor; set => S.startColor = value; }
             public float simulationSpeed { get => S.simulationSpeed; set { m_ps.Advance(); S.simulationSpeed = value; } }
@@ -241,6 +245,7 @@ public MinMaxCurve size = 1f;
             readonly ParticleSystem m_ps; internal TriggerModule(ParticleSystem ps) { m_ps = ps; }
             Settings S => m_ps.m_s;
             public void AddCollider(Component collider) { S.colliders.Add(collider); }
+            public ParticleSystemOverlapAction enter { get => S.enter; set => S.enter = value; }
             public void RemoveCollider(int index) { S.colliders.RemoveAt(index); }
         }
 
