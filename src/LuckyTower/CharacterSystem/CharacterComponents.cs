@@ -641,7 +641,6 @@ namespace LuckyTower.CharacterSystem
                 case PickupItem.ArmTypes.Normal:
                     m_normalBackArm.SetActive(true);
                     m_bulkBackArm.SetActive(false);
-                    if (m_potionBackArm != null) m_potionBackArm.SetActive(false);
 
                     if (Character.CharacterName == LocaDatabase.Characters.Wanst)
                     {
@@ -684,7 +683,6 @@ namespace LuckyTower.CharacterSystem
                 case PickupItem.ArmTypes.Bulk:
                     m_normalBackArm.SetActive(false);
                     m_bulkBackArm.SetActive(true);
-                    if (m_potionBackArm != null) m_potionBackArm.SetActive(false);
                     if (Character.CharacterName == LocaDatabase.Characters.Wanst)
                     {
                         m_bulkBackHand.GetComponentInParent<SpriteResolver>(true).SetCategoryAndLabel(c_backHandCategory, item?.BackHandSpriteWanst ?? "Nothing");

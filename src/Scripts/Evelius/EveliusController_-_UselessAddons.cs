@@ -15,7 +15,7 @@ namespace LuckyTower.Evelius{
                 pickRandom.Add(() => AnySleep(ev));
             if (pickRandom.Count > 0) {
                 foreach (int removed in ev.EveliusSettings.AnyMoodRemoved.OrderByDescending(r => r))
-                    if (removed >= 0 && removed < pickRandom.Count) pickRandom.RemoveAt(removed);
+                    pickRandom.RemoveAt(removed);
             }
             int picked = ev.RandomMethod(pickRandom);
             foreach (int removed in ev.EveliusSettings.AnyMoodRemoved.OrderBy(r => r))

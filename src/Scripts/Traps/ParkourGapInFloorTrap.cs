@@ -41,7 +41,7 @@ namespace LuckyTower.Traps
             WalkNow = false;
             var timings = new List<Timing>(m_timings);
             int numberObjects = m_platformObjects.Length;
-            if (numberObjects > m_timings.Length) { Debug.LogError("Not enough timings in ParkourGapInFloor parkour!!!!!!!!!"); numberObjects = m_timings.Length; }
+            if (numberObjects > m_timings.Length) { Debug.LogError("Not enough timings in ParkourGapInFloor parkour!!!!!!!!!"); }
 
             float min = -.5f;
             float max = .5f;

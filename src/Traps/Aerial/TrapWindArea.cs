@@ -164,7 +164,7 @@ namespace LuckyTower.Traps
 			if (m_dismantled)
             {
 				Deactivate();
-				if (m_enemy != null) m_enemy.Actions.Die();
+				m_enemy.Actions.Die();
             }
 		}
 

@@ -443,7 +443,7 @@ namespace LuckyTower.CharacterSystem
                 {
                     ThrowItem = false;
 
-                    if (weaponItem != null && weaponItem.AddForceOnDrop)
+                    if (weaponItem.AddForceOnDrop)
                     {
                         AddRandomDropVector = true;
                     }

@@ -117,7 +117,7 @@ namespace LuckyTower.Traps
                 m_safetyTime = 0.05f;
             }
 
-            if (m_stayUpConstantly && m_damageAreas != null)
+            if (m_stayUpConstantly)
             {
                 foreach (var damageArea in m_damageAreas)
                 {

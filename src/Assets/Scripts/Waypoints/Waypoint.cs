@@ -217,7 +217,7 @@ public class Waypoint : MonoBehaviour
             
             if (playerCharacter.Stats.CurrentWeaponType != WeaponType.None && playerCharacter.Stats.CurrentWeapon.IsAlive && ai.Stats.TrapEnterWaypoint != null)
             {
-                if (ai.Stats.TrapEnterWaypoint == this || ai.Stats.TrapEnterWaypoint.ActivateAfter.Length > 0 && ai.Stats.TrapEnterWaypoint.ActivateAfter[0] == this )
+                if (ai.Stats.TrapEnterWaypoint == this || ai.Stats.TrapEnterWaypoint.ActivateAfter[0] == this )
                 {
                     ai.Stats.ClearWaypoints();
                 }

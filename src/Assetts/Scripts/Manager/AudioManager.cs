@@ -177,7 +177,7 @@ namespace LuckyTower
 
                 if (!File.Exists(FilePaths.SoundMaterialLibrary))
                 {
-                    FileReadWrite.WriteBinaryFile<SoundShit>(new SoundShit { FileNames = new List<string>() }, FilePaths.SoundMaterialLibrary);
+                    FileReadWrite.WriteBinaryFile<SoundShit>(new SoundShit(), FilePaths.SoundMaterialLibrary);
                 }
 
                 var soundShit = FileReadWrite.ReadBinaryFile<SoundShit>(FilePaths.SoundMaterialLibrary);

@@ -60,7 +60,7 @@ namespace LuckyTower.Traps
         {
             if (m_dismantled)
             {
-                TriggerElements?.Invoke(true);
+                TriggerElements(true);
             }
         }
 

@@ -38,11 +38,6 @@ namespace LuckyTower.CharacterSystem
             if (UtilityFunctions.LayerInMask(m_character.Components.PickUpLayer, collision.gameObject.layer) && collision.attachedRigidbody.TryGetComponent(out PickupItem itemInTrigger) | UtilityFunctions.TryGetComponentInChildren<ISpecialEquip>(collision.attachedRigidbody.gameObject, out specialEquip))
             {
                 if (m_ignoreItems.Contains(itemInTrigger)) return;
-                if (itemInTrigger == null)
-                {
-                    if (m_character.Stats.CharacterType == CharacterTypes.Companion && !LookAtPickupCheck) specialEquip.Equip(m_character);
-                    return;
-                }
                 if (!itemInTrigger.EnablePickup) return;
                 if (itemInTrigger.OnTriggerPlate) return;
                 if (itemInTrigger.ItemWeapon.WeaponWasThrown) return;

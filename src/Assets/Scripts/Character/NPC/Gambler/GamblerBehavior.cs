@@ -267,7 +267,7 @@ public class GamblerBehavior : MonoBehaviour, ILootLocation
         {
             prize.Active = false;
         }
-        if (m_indexOfCurrentPrize >= 0) prizes[m_indexOfCurrentPrize] = null;
+        prizes[m_indexOfCurrentPrize] = null;
         m_doneGambling = true;
         BlindsOpen(false);
         m_playerWon = true;
