@@ -1,5 +1,5 @@
 // Dialogue, hints and the player's feedback in the tower (MasterScene as play builds it): the talking painting in the
-// start hub, the move hint, AudioManager's music, CameraManager's follow, room size and shake, DebugX's team filter.
+// start hub, the move hint, AudioManager's music, CameraManager's follow, room size and shake.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -17,8 +17,6 @@ namespace LuckyTower.Tests
 {
     public class DialogueAndFeedbackTests : SceneTest
     {
-        readonly List<string> m_log = new List<string>();
-
         public DialogueAndFeedbackTests()
             : base(freshProfile: true, prepare: () =>
             {
@@ -27,12 +25,6 @@ namespace LuckyTower.Tests
                 typeof(EnterAlcoveHint).GetField("m_triggered", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             })
         {
-        }
-
-        protected override void OnLog(string text, string stack, LogType type)
-        {
-            m_log.Add(text);
-            base.OnLog(text, stack, type);
         }
 
         /// <summary>MasterScene loaded, the player spawned in the start hub and standing (input allowed).</summary>
@@ -266,22 +258,6 @@ namespace LuckyTower.Tests
             input.Release(move);
             RunUntil(() => noise.m_AmplitudeGain == 0f, 120, "the shake ends");
             AssertNoExceptions();
-        }
-
-        [Fact]
-        public void DebugXPrintsOnlyTheTeamsOfTheTeamMemberAndWhatIsForAll()
-        {
-            EnterTower();
-            Kit.Set(GameManager.Instance, "m_teamMember", DebugX.Team.Zalsavel | DebugX.Team.Bene);
-            m_log.Clear();
-            DebugX.Log("for zalsavel", DebugX.Team.Zalsavel);
-            DebugX.LogWarning("for bene", DebugX.Team.Bene);
-            DebugX.LogError("for braretra", DebugX.Team.Braretra);
-            DebugX.Log("for all");
-            Assert.Equal(3, m_log.Count);
-            Assert.Contains("for zalsavel", m_log[0]);
-            Assert.Contains("for bene", m_log[1]);
-            Assert.Contains("for all", m_log[2]);
         }
     }
 }

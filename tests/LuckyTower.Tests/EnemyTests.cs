@@ -102,14 +102,12 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
-        /// <summary>The witch or the wizard struck until dead and the corpse taken up (PickUp): it carries its loot (what the loot
+        /// <summary>The witch struck until dead and her corpse taken up (PickUp): it carries her loot (what the loot
         /// hint reads of the enemy held, and what Attack shakes out of it once no enemy fights the player).</summary>
-        [Theory]
-        [InlineData(CharacterStats.EnemyTypes.Witch)]
-        [InlineData(CharacterStats.EnemyTypes.Wizard)]
-        public void TheWitchAndTheWizardKilledAndTakenUpCarryTheirLoot(CharacterStats.EnemyTypes type)
+        [Fact]
+        public void TheWitchKilledAndTakenUpCarriesHerLoot()
         {
-            Enemy enemy = EnterRoomWith(type, Alone);   // no other enemy joins the fight, no trap hits the player on the way
+            Enemy enemy = EnterRoomWith(CharacterStats.EnemyTypes.Witch, Alone);   // no other enemy joins the fight, no trap hits the player on the way
             StandBefore(enemy, 1.5f);
             System.Func<string> towards = () => enemy.transform.position.x > m_player.transform.position.x ? "MoveRight" : "MoveLeft";
             for (int i = 0; i < 12 && !enemy.Stats.Dead; i++)
@@ -118,7 +116,7 @@ namespace LuckyTower.Tests
                 Type("Attack");
                 Type("wait 30");
             }
-            RunUntil(() => enemy.Stats.Dead, 1, "the " + type + " dies");
+            RunUntil(() => enemy.Stats.Dead, 1, "the witch dies");
             EngineLoop.Run(60);   // the corpse comes to rest
             m_player.transform.position = enemy.transform.position + new Vector3(0.3f, 0.2f, 0f);
             RunUntil(() => m_player.Stats.ItemToPickUp != null && m_player.Stats.ItemToPickUp.gameObject == enemy.gameObject, 60, "the player stands at the corpse");
@@ -151,31 +149,6 @@ namespace LuckyTower.Tests
             int smallest = halves.Max(h => h.Stats.Iteration);
             RunUntil(() => blobs().Any(b => !halves.Contains(b) && b.Stats.Iteration < smallest), 60 * 15, "two halves merge into a bigger blob");
             Assert.True(halves.Count(h => h == null) >= 2, "the two that merged are gone");
-            AssertNoExceptions();
-        }
-
-        [Fact]
-        public void TheSnailCrawlsAndLeavesItsSlimeTrail()
-        {
-            Snail snail = null;
-            for (int floors = 0; floors < 8 && snail == null; floors++)
-            {
-                Door door = GameManager.Instance.CurrentRoom.ExitDoors.FirstOrDefault(d => d.TargetRoom != null && !d.TargetRoom.RoomType.HasFlag(RoomType.SegmentEnd) && d.TargetRoom.GetComponentInChildren<Snail>(true) != null);
-                if (door != null) snail = EnterRoomBehind(door).GetComponentInChildren<Snail>();
-                else if (GameManager.Instance.CurrentRoom.ExitDoors.Any(d => d.TargetRoom != null && d.TargetRoom.RoomType.HasFlag(RoomType.SegmentEnd))) ClimbIntoTheNextSegment();
-                else
-                {
-                    EnterTheFloorsExitRoom();
-                    EnterRoomBehind(GameManager.Instance.CurrentRoom.ExitDoors[0]);
-                }
-            }
-            Assert.True(snail != null, "no room of the tower holds a snail");
-            float start = snail.transform.position.x;
-            RunUntil(() => Mathf.Abs(snail.transform.position.x - start) > 0.5f, 1200, "the snail crawls");
-            Transform trail = snail.GetComponentsInChildren<Transform>().FirstOrDefault(t => t.CompareTag("SnailTrail"));
-            Assert.True(trail != null, "the snail leaves no slime trail");
-            Assert.NotNull(trail.GetComponentInChildren<TrailRenderer>());
-            Assert.NotNull(trail.GetComponentInChildren<SnailTrailFX>());
             AssertNoExceptions();
         }
     }

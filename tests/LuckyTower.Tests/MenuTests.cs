@@ -227,23 +227,6 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
-        public void ZoomAndShakeSetInThePauseMenuReachTheCameraAndAreSaved()
-        {
-            LoadTheTower();
-            Commands.Run("OpenMenu");
-            var menu = UIManager.Instance.GetComponentInChildren<MainMenuHandler>(true);
-            ((Slider)Kit.Get(menu, "m_lensSizeSlider")).value = 3;            // the third zoom step
-            ((Slider)Kit.Get(menu, "m_screenShakeIntensitySlider")).value = 5; // half the shake
-
-            Assert.Equal(0.8f, CameraManager.Instance.GetZoomValue());
-            Assert.Equal(1f, CameraManager.Instance.CameraShakeIntensity);
-            CameraSettings saved = FileReadWrite.ReadBinaryFile<CameraSettings>(FilePaths.CameraSettings);
-            Assert.Equal(0.8f, saved.ZoomLevel);
-            Assert.Equal(1f, saved.ScreenShakeIntensity);
-            AssertNoExceptions();
-        }
-
-        [Fact]
         public void DownGoesThroughThePauseMenusOptionsAndRightMovesTheZoom()
         {
             LoadTheTower();

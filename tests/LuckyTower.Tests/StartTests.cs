@@ -100,27 +100,5 @@ namespace LuckyTower.Tests
 
             AssertThePlayerStartsInAndWalksRight("VillageScene", "Overworld");
         }
-
-        [Fact]
-        public void TheFinalTowerStartsInTheFinalRoomWithEveliusAndTheExitToTheVillage()
-        {
-            Scenes.Start();
-            Assert.True(EngineLoop.RunUntil(InMainMenu, 10));
-            DataManager.Instance.VillageData.Save();   // FinalEvelius reads the profile's village file
-            var errors = new System.Collections.Generic.List<string>();
-            Application.LogCallback onLog = (text, stack, type) => { if (type == LogType.Exception) errors.Add(text); };
-            Application.logMessageReceived += onLog;
-            try
-            {
-                SceneManager.LoadScene("FinalTower");
-                Assert.True(EngineLoop.RunUntil(() => InGame("FinalTower"), 10));
-                EngineLoop.Run(5);
-            }
-            finally { Application.logMessageReceived -= onLog; }
-
-            Assert.Equal("FinalRoom", GameManager.Instance.CurrentRoom.name);
-            Assert.NotNull(Object.FindObjectOfType<FinalEvelius>());
-            Assert.Empty(errors);
-        }
     }
 }

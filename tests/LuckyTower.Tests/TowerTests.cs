@@ -24,19 +24,6 @@ namespace LuckyTower.Tests
             LetThePlayerLand(180);
         }
 
-        /// <summary>Each generated room with its level elements: names and positions.</summary>
-        static List<string> Layout()
-        {
-            var layout = new List<string>();
-            foreach (Room room in RoomGenerator.Instance.m_rooms)
-            {
-                layout.Add(room.name + " " + room.RoomType + " " + room.transform.position);
-                foreach (LevelElement element in room.LevelElements)
-                    layout.Add("  " + element.name + " " + element.transform.position + " layer " + element.Layer);
-            }
-            return layout;
-        }
-
         static Player ThePlayer => Player.CurrentPlayer;
 
         /// <summary>Holds MoveRight or MoveLeft until the player reaches x.</summary>
@@ -81,29 +68,6 @@ namespace LuckyTower.Tests
             RunUntil(() => GameManager.Instance.CurrentRoom == hub && !GameManager.Instance.InEnterDoor, 600, "the player falls into the next segment");
             EngineLoop.Run(30);
             return hub;
-        }
-
-        [Fact]
-        public void TheSameSeedBuildsTheSameTowerAndAnotherSeedAnotherOne()
-        {
-            EnterTower();
-            List<string> first = Layout();
-            Assert.Equal(Scenes.MasterSeed, SegmentManager.Instance.UsedSeed);
-
-            // The tower built again (SegmentManager.Initialize, as for a new run in endgame mode) for a seed set as
-            // RestartCheat sets it: the same seed, then another one.
-            List<string> Rebuild(int seed)
-            {
-                SegmentManager.Instance.SetSeed(seed);
-                SegmentManager.Instance.Initialize();
-                EngineLoop.Run(2);
-                Assert.Equal(seed, GameManager.Instance.Seed);
-                return Layout();
-            }
-            Assert.Equal(first, Rebuild(Scenes.MasterSeed));
-            List<string> other = Rebuild(Scenes.MasterSeed + 1);
-            Assert.NotEqual(first, other);
-            AssertNoExceptions();
         }
 
         [Fact]

@@ -43,19 +43,11 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
-        public void StrikingTheHiddenRoomsButtonOpensTheHiddenDoor()
-        {
-            Door hiddenDoor = OpenTheHiddenDoor();
-            Assert.Equal(UniqueRoomTypes.HiddenTreasure, hiddenDoor.TargetRoom.UniqueRoomType);
-            AssertNoExceptions();
-        }
-
-        [Fact]
         public void TheTreasureRoomBehindTheHiddenDoorLaysOutItsTreasure()
         {
             Room room = EnterRoomBehind(OpenTheHiddenDoor());
+            Assert.Equal(UniqueRoomTypes.HiddenTreasure, room.UniqueRoomType);
             List<string> items = room.GetComponentsInChildren<PickupItem>().Select(i => i.ItemName).ToList();
-            AssertNoExceptions();
             Assert.InRange(items.Count(n => n == "GoldCoin"), 4, 6);
             Assert.Single(items, n => n == "GoldenCup" || n == "GoldenCrown");
             Assert.Single(items, n => n == "GoldChest");
