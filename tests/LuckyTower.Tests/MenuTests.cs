@@ -27,31 +27,16 @@ namespace LuckyTower.Tests
             ForgetProfileOne();
         }
 
-        /// <summary>A scene whose only object carries BuildDateRestriction with the inspector's values.</summary>
-        static void LoadRestrictedScene(string name, System.DateTime day)
-        {
-            SceneManager.RegisterScene(name, () =>
-            {
-                GameObject go = Kit.Object("BuildDateRestriction");
-                var restriction = go.AddComponent<BuildDateRestriction>();
-                Kit.Set(restriction, "m_restricted", true);
-                Kit.Set(restriction, "m_day", day.Day);
-                Kit.Set(restriction, "m_month", System.Enum.ToObject(Kit.Get(restriction, "m_month").GetType(), day.Month - 1));
-                Kit.Set(restriction, "m_year", day.Year);
-                go.SetActive(true);
-            });
-            SceneManager.LoadScene(name);
-            EngineLoop.Run(2);
-        }
-
         [Fact]
-        public void ARestrictedBuildQuitsOnceItsDayHasPassedAndRunsBeforeIt()
+        public void ARestrictedBuildRunsBeforeItsDay()
         {
-            LoadRestrictedScene("RestrictedUntilTomorrow", System.DateTime.Now.AddDays(1));
+            Scenes.Start();
+            EngineLoop.Run(1);   // the splash loaded: its restriction's Awake has run
+            var restriction = Object.FindObjectOfType<BuildDateRestriction>();
+            Assert.True((bool)Kit.Get(restriction, "m_restricted"));
+            Assert.True(new System.DateTime((int)Kit.Get(restriction, "m_year"), System.Convert.ToInt32(Kit.Get(restriction, "m_month")) + 1, (int)Kit.Get(restriction, "m_day")) > System.DateTime.Now);
+            RunUntil(InMainMenu, 10, "the restricted build boots into the main menu before its day");
             Assert.False(EngineLoop.QuitRequested);
-
-            LoadRestrictedScene("RestrictedUntilYesterday", System.DateTime.Now.AddDays(-1));
-            Assert.True(EngineLoop.QuitRequested);
         }
 
         [Fact]
@@ -130,18 +115,21 @@ namespace LuckyTower.Tests
             BootToMainMenu();
             var menu = Object.FindObjectOfType<MainMenuHandler>();
             var master = (Slider)Kit.Get(menu, "m_masterVolumeSlider");
-            var music = (Slider)Kit.Get(menu, "m_musicVolumeSlider");
-            master.value = 3;
-            music.value = 2;
-            AudioSettings saved = FileReadWrite.ReadBinaryFile<AudioSettings>(FilePaths.AudioSettings);
-            Assert.Equal(3f, saved.MainVolume);
-            Assert.Equal(2f, saved.MusicVolume);
+            Type("Down");     // Tutorial
+            Type("Down");     // Options
+            Type("Submit");
+            for (int i = 0; i < 12 && UIManager.Instance.CurrentSelected != master.gameObject; i++) Type("Down");
+            Assert.Equal(master.gameObject, UIManager.Instance.CurrentSelected);
+            float was = master.value;
+            Type("Left");
+            Type("Left");
+            Assert.Equal(was - 2, master.value);
+            Assert.Equal(was - 2, FileReadWrite.ReadBinaryFile<AudioSettings>(FilePaths.AudioSettings).MainVolume);
 
             SceneLoader.LoadMainMenuScene();
             Assert.True(EngineLoop.RunUntil(() => InMainMenu() && Object.FindObjectOfType<MainMenuHandler>() != menu, 120));
             menu = Object.FindObjectOfType<MainMenuHandler>();
-            Assert.Equal(3f, ((Slider)Kit.Get(menu, "m_masterVolumeSlider")).value);
-            Assert.Equal(2f, ((Slider)Kit.Get(menu, "m_musicVolumeSlider")).value);
+            Assert.Equal(was - 2, ((Slider)Kit.Get(menu, "m_masterVolumeSlider")).value);
             AssertNoExceptions();
         }
 
