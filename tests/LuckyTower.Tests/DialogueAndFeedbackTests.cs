@@ -20,18 +20,19 @@ namespace LuckyTower.Tests
         public DialogueAndFeedbackTests()
             : base(freshProfile: true, prepare: () =>
             {
-                // No hint done yet, as at the game's start (the alcove hint keeps its trigger for the whole process).
+                // No hint done yet and no camera settings, as at the game's first start (the alcove hint keeps its trigger for the whole process).
                 if (File.Exists(FilePaths.IngameClues)) File.Delete(FilePaths.IngameClues);
+                if (File.Exists(FilePaths.CameraSettings)) File.Delete(FilePaths.CameraSettings);
                 typeof(EnterAlcoveHint).GetField("m_triggered", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             })
         {
         }
 
-        /// <summary>MasterScene loaded, the player spawned in the start hub and standing (input allowed).</summary>
+        /// <summary>Booted through the main menu (on a first start it sets the camera settings: zoom 1), MasterScene loaded, the
+        /// player spawned in the start hub and standing (input allowed).</summary>
         Player EnterTower()
         {
-            // The camera settings as the main menu leaves them on a first start (zoom 1).
-            DataManager.Instance.CameraSettings.SetValues(1f, 1f, false, ResolutionSelector.AspectRatios.Sixteen_Nine, 1920, 1080);
+            BootToMainMenu();
             SceneManager.LoadScene("MasterScene");
             RunUntil(() => GameManager.Instance != null && GameManager.Instance.Initialized && Player.CurrentPlayer != null
                 && Player.CurrentPlayer.Stats.InputAllowed && Player.CurrentPlayer.Utilities.IsGrounded(), 240, "the player stands in the tower");
