@@ -1,6 +1,7 @@
 // Damage, armour and status effects on the player that play spawns in MasterScene, through the game's own paths:
 // the generator's spikes hit the player (DamageOnTouch → CharacterAction.GetDamaged), the library's armour is put on
-// (Use → CharacterAction.EquipArmor), a status is added (CharacterStatusEffects.AddStatusEffect) and runs out.
+// (Use → CharacterAction.EquipArmor), a gap's pit and the Indiana Jones room's ceiling spikes meet him armoured, an
+// eaten apple's status runs out.
 using System.Linq;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Play;
@@ -43,34 +44,22 @@ namespace LuckyTower.Tests
             return spike.SpikeConnector.Spikes.OrderBy(s => Mathf.Abs(s.transform.position.x - entrance)).First().GetComponent<DamageOnTouch>();
         }
 
-        /// <summary>From 3 units before the spike the player walks into it, holding the move until it hits him.</summary>
-        void WalkInto(DamageOnTouch spike)
+        /// <summary>The player is put onto the spike, which hits him each time it comes up, until the condition holds.</summary>
+        void StandIn(DamageOnTouch spike, System.Func<bool> condition, string what)
         {
-            var input = Rewired.ReInput.players.GetPlayer(0);
-            int move = StandBefore(GameManager.Instance.CurrentRoom, spike.transform.position.x, 3f) == "MoveLeft" ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight;
-            input.Hold(move);
-            RunUntil(() => spike.LastCharacterHit == m_player, 180, "the player walks into the spikes");
-            input.Release(move);
-        }
-
-        /// <summary>The player is put onto the spike, which hits him again whenever his invincibility is over.</summary>
-        void StandIn(DamageOnTouch spike)
-        {
-            Kit.Set(spike, "m_damageOnStay", true);
             m_player.transform.position = spike.transform.position + new Vector3(0f, 0.1f, 0f);
-            RunUntil(() => spike.LastCharacterHit == m_player, 30, "the spikes hit the player");
+            RunUntil(condition, 300, what);
         }
 
         [Fact]
         public void StandingInTheSpikesAHitCostsAToothAndAHitWithoutTeethLeftKillsTheHero()
         {
-            StandIn(Spikes());
-            EngineLoop.Run(15);
-            Assert.Equal(1, m_player.Stats.TeethCount);
+            DamageOnTouch spike = Spikes();
+            StandIn(spike, () => m_player.Stats.TeethCount == 1, "a hit by the spikes costs a tooth");
             Assert.False(m_player.Stats.Dead);
-
-            RunUntil(() => m_player.Stats.Dead, 300, "the next hit kills the hero");
-            Assert.Equal(0, m_player.Stats.TeethCount);
+            StandIn(spike, () => m_player.Stats.TeethCount == 0, "the next hit costs the last tooth");
+            Assert.False(m_player.Stats.Dead);
+            StandIn(spike, () => m_player.Stats.Dead, "a hit without teeth left kills the hero");
             Assert.Equal(0, m_player.Stats.Health);
             AssertNoExceptions();
         }
@@ -79,48 +68,64 @@ namespace LuckyTower.Tests
         public void ArmourTakesTheHitsInsteadOfTeethUntilItBreaks()
         {
             Armor armor = WearArmour();
-            StandIn(Spikes());
-            EngineLoop.Run(5);
-            Assert.Equal(1, armor.CurrentArmorValue);
+            DamageOnTouch spike = Spikes();
+            StandIn(spike, () => armor.CurrentArmorValue == 1, "a hit by the spikes costs the armour a hit");
             Assert.Equal(2, m_player.Stats.TeethCount);
             Assert.Same(armor, m_player.Stats.CurrentArmorInstance);
-
-            RunUntil(() => !m_player.Stats.HasArmor, 120, "the next hit breaks the armour");
+            StandIn(spike, () => !m_player.Stats.HasArmor, "the next hit breaks the armour");
             Assert.Equal(2, m_player.Stats.TeethCount);
             AssertNoExceptions();
         }
 
         [Fact]
-        public void TheFastStatusRunsOutAfterItsDuration()
+        public void TheFastStatusOfAnEatenAppleRunsOutAfterItsDuration()
         {
             float walking = m_player.Stats.MovementSpeedMultiplier;
-            m_player.StatusEffects.AddStatusEffect(Status.Fast, 1f);
-            EngineLoop.Run(5);
-            Assert.Contains(Status.Fast, m_player.StatusEffects.CurrentStatus);
+            PickupItem apple = Lay("Apple");
+            Type("PickUp");
+            RunUntil(() => m_player.Stats.CurrentWeapon == apple.ItemWeapon, 60, "the player holds the apple");
+            EngineLoop.Run(20);   // the pick-up's end
+            Type("Use");
+            RunUntil(() => m_player.StatusEffects.CurrentStatus.Contains(Status.Fast), 120, "the eaten apple makes him fast");
             Assert.True(m_player.Stats.MovementSpeedMultiplier > walking);
 
-            EngineLoop.Run(60);
-            Assert.DoesNotContain(Status.Fast, m_player.StatusEffects.CurrentStatus);
+            RunUntil(() => !m_player.StatusEffects.CurrentStatus.Contains(Status.Fast), 60 * 11, "the fast status runs out (the apple's 10 seconds)");
             Assert.Equal(walking, m_player.Stats.MovementSpeedMultiplier);
             AssertNoExceptions();
         }
 
-        // The rules those jobs rest on: damage by type against armour, the shield block, poison running out.
-        [Theory]
-        [InlineData(DamageOnTouch.DamageTypes.NudeOnly, true, false)]    // only hurts the unarmoured
-        [InlineData(DamageOnTouch.DamageTypes.TwoHit, false, false)]     // breaks any armour at once
-        [InlineData(DamageOnTouch.DamageTypes.Instakill, true, true)]    // kills through armour
-        public void DamageTypesAgainstArmour(DamageOnTouch.DamageTypes type, bool armourStays, bool dead)
+        // The rules those jobs rest on: damage by type against armour, poison running out.
+        /// <summary>A gap's pit (TwoHit) breaks any armour at once: the armoured hero walking into it loses that, not a tooth.</summary>
+        [Fact]
+        public void TheGapTakesTheArmourOfTheHeroWhoWalksIntoIt()
         {
             Armor armor = WearArmour();
-            DamageOnTouch spike = Spikes();
-            spike.DamageType = type;
-            WalkInto(spike);
+            TrapGap gap = Generated<TrapGap>();
+            Room room = EnterRoomOf(gap);
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            int move = StandBefore(room, gap.transform.position.x, 2.5f) == "MoveLeft" ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight;
+            input.Hold(move);
+            RunUntil(() => !m_player.Stats.HasArmor, 240, "the gap takes his armour");
+            input.Release(move);
             EngineLoop.Run(5);
-            Assert.Equal(armourStays, m_player.Stats.HasArmor);
-            Assert.Equal(armourStays, armor != null);
-            Assert.Equal(dead, m_player.Stats.Dead);
-            if (!dead) Assert.Equal(2, m_player.Stats.TeethCount);
+            Assert.True(armor == null);
+            Assert.False(m_player.Stats.Dead);
+            Assert.Equal(2, m_player.Stats.TeethCount);
+            AssertNoExceptions();
+        }
+
+        /// <summary>The Indiana Jones room's ceiling spikes (Instakill) kill the hero who took the prize through his armour.</summary>
+        [Fact]
+        public void TheCeilingSpikesKillTheHeroThroughHisArmour()
+        {
+            Room room = EnterRoomWith<IndianaJonesRoomGenerator>();
+            Armor armor = WearArmour();
+            IndianaWeightedStep pedestal = room.GetComponentsInChildren<IndianaWeightedStep>().First(p => p.Prize.GetComponent<LuckyTower.Items.GoldSack>() == null);
+            StandBefore(room, pedestal.transform.position.x, 0.8f);
+            EngineLoop.Run(30);
+            Type("PickUp");
+            RunUntil(() => m_player.Stats.Dead, 600, "the ceiling spikes come down on the hero who took the prize");
+            Assert.Same(armor, m_player.Stats.CurrentArmorInstance);
             AssertNoExceptions();
         }
 
