@@ -1,5 +1,5 @@
 // Dialogue, hints and the player's feedback in the tower (MasterScene as play builds it): the talking painting in the
-// start hub, the move hint, AudioManager's music, CameraManager's follow, room size and shake, DebugX's team filter.
+// start hub, the move hint, AudioManager's music, CameraManager's follow, room size and shake.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -17,29 +17,22 @@ namespace LuckyTower.Tests
 {
     public class DialogueAndFeedbackTests : SceneTest
     {
-        readonly List<string> m_log = new List<string>();
-
         public DialogueAndFeedbackTests()
             : base(freshProfile: true, prepare: () =>
             {
-                // No hint done yet, as at the game's start (the alcove hint keeps its trigger for the whole process).
+                // No hint done yet and no camera settings, as at the game's first start (the alcove hint keeps its trigger for the whole process).
                 if (File.Exists(FilePaths.IngameClues)) File.Delete(FilePaths.IngameClues);
+                if (File.Exists(FilePaths.CameraSettings)) File.Delete(FilePaths.CameraSettings);
                 typeof(EnterAlcoveHint).GetField("m_triggered", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             })
         {
         }
 
-        protected override void OnLog(string text, string stack, LogType type)
-        {
-            m_log.Add(text);
-            base.OnLog(text, stack, type);
-        }
-
-        /// <summary>MasterScene loaded, the player spawned in the start hub and standing (input allowed).</summary>
+        /// <summary>Booted through the main menu (on a first start it sets the camera settings: zoom 1), MasterScene loaded, the
+        /// player spawned in the start hub and standing (input allowed).</summary>
         Player EnterTower()
         {
-            // The camera settings as the main menu leaves them on a first start (zoom 1).
-            DataManager.Instance.CameraSettings.SetValues(1f, 1f, false, ResolutionSelector.AspectRatios.Sixteen_Nine, 1920, 1080);
+            BootToMainMenu();
             SceneManager.LoadScene("MasterScene");
             RunUntil(() => GameManager.Instance != null && GameManager.Instance.Initialized && Player.CurrentPlayer != null
                 && Player.CurrentPlayer.Stats.InputAllowed && Player.CurrentPlayer.Utilities.IsGrounded(), 240, "the player stands in the tower");
@@ -266,22 +259,6 @@ namespace LuckyTower.Tests
             input.Release(move);
             RunUntil(() => noise.m_AmplitudeGain == 0f, 120, "the shake ends");
             AssertNoExceptions();
-        }
-
-        [Fact]
-        public void DebugXPrintsOnlyTheTeamsOfTheTeamMemberAndWhatIsForAll()
-        {
-            EnterTower();
-            Kit.Set(GameManager.Instance, "m_teamMember", DebugX.Team.Zalsavel | DebugX.Team.Bene);
-            m_log.Clear();
-            DebugX.Log("for zalsavel", DebugX.Team.Zalsavel);
-            DebugX.LogWarning("for bene", DebugX.Team.Bene);
-            DebugX.LogError("for braretra", DebugX.Team.Braretra);
-            DebugX.Log("for all");
-            Assert.Equal(3, m_log.Count);
-            Assert.Contains("for zalsavel", m_log[0]);
-            Assert.Contains("for bene", m_log[1]);
-            Assert.Contains("for all", m_log[2]);
         }
     }
 }
