@@ -192,15 +192,20 @@ namespace LuckyTower.Play
             GameObject endText = KitArt.Child("EndScreenText", root.transform).gameObject;
             Kit.Set(ui, "m_endframeText", endText.AddComponent<TMPro.TextMeshProUGUI>());
             Kit.Set(ui, "m_textObject", endText);
-            GameObject endMenu = KitArt.Child("EndScreenMenu", root.transform).gameObject;
-            GameObject endNewRun = KitArt.Child("EndScreenNewRun", root.transform).gameObject;
-            Kit.Set(ui, "m_menuButton", endMenu.AddComponent<UnityEngine.UI.Button>());
-            Kit.Set(ui, "m_newRunButton", endNewRun.AddComponent<UnityEngine.UI.Button>());
-            Kit.Set(ui, "m_quitButton", endMenu);
-            Kit.Set(ui, "m_startButton", endNewRun);
+            // Each button with its ButtonHandler: the menu button, shown on every end screen, is selected as it appears; the
+            // new run button (tavern and cave) lies below it.
+            UnityEngine.UI.Button endMenu = Scenes.MenuButton("EndScreenMenu", root.transform);
+            UnityEngine.UI.Button endNewRun = Scenes.MenuButton("EndScreenNewRun", root.transform);
+            Kit.Set(endMenu.GetComponent<ButtonHandler>(), "m_selectedOnEnable", true);
+            Scenes.Navigate(endMenu, down: endNewRun);
+            Scenes.Navigate(endNewRun, up: endMenu);
+            Kit.Set(ui, "m_menuButton", endMenu);
+            Kit.Set(ui, "m_newRunButton", endNewRun);
+            Kit.Set(ui, "m_quitButton", endMenu.gameObject);
+            Kit.Set(ui, "m_startButton", endNewRun.gameObject);
             endText.SetActive(false);
-            endMenu.SetActive(false);
-            endNewRun.SetActive(false);
+            endMenu.gameObject.SetActive(false);
+            endNewRun.gameObject.SetActive(false);
             return ui;
         }
 

@@ -119,7 +119,7 @@ namespace LuckyTower.Tests
             Assert.True(GameObject.Find("FireOn").activeInHierarchy);
 
             // A new run: the monster is saved in the cave, and sits by the fire when the next monster comes home.
-            ((UnityEngine.UI.Button)Kit.Get(UIManager.Instance, "m_newRunButton")).onClick.Invoke();
+            OnTheEndScreen("Down", "Submit");   // new run
             RunUntil(() => SceneManager.GetActiveScene().name == "TutorialEnd", 300, "a new run");
             Assert.Single(FileReadWrite.ReadBinaryFile<VillageData>(FilePaths.VillageData).MonsterData);
             StayInTheCave(ComeHomeAsAMonster());
@@ -151,6 +151,10 @@ namespace LuckyTower.Tests
             // GameManager.Instance after the final tower's GameManager went with its scene.
             Assert.Single(m_exceptions);
             Assert.Contains("Player.OnDestroy", m_exceptions[0]);
+
+            OnTheEndScreen("Submit");   // the main menu
+            RunUntil(InMainMenu, 300, "the funeral's end screen leads to the main menu");
+            Assert.Single(m_exceptions);
         }
 
         [Fact]

@@ -81,6 +81,15 @@ namespace LuckyTower.Tests
             return SceneManager.GetActiveScene().name == "MasterScene" && GameManager.Instance != null && GameManager.Instance.Initialized;
         }
 
+        /// <summary>Runs until the end screen (tavern, cave, throne, funeral) shows with its menu button selected, then types the
+        /// commands (Down: to the new run button below it; Submit).</summary>
+        protected void OnTheEndScreen(params string[] commands)
+        {
+            var menu = (GameObject)Kit.Get(UIManager.Instance, "m_quitButton");
+            RunUntil(() => UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject == menu, 10, "the end screen's menu button is selected");
+            foreach (string command in commands) Type(command);
+        }
+
         /// <summary>The splash scene boots into the main menu, which then settles for 10 frames.</summary>
         protected void BootToMainMenu()
         {

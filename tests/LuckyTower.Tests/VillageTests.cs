@@ -282,8 +282,8 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
-        /// <summary>In the tavern, yes to the barkeeper's drink; the cut scene runs to the end screen, whose new-run button is returned.</summary>
-        UnityEngine.UI.Button DrinkWithTheBarkeeper(Player player)
+        /// <summary>In the tavern, yes to the barkeeper's drink; the cut scene runs to the end screen.</summary>
+        void DrinkWithTheBarkeeper(Player player)
         {
             EnterHouse(player, "Tavern");
             WalkUpTo(player);
@@ -293,7 +293,6 @@ namespace LuckyTower.Tests
             Type("hold ThirdOption 3");    // yes: the drink
             var newRun = (UnityEngine.UI.Button)Kit.Get(UIManager.Instance, "m_newRunButton");
             RunUntil(() => newRun.gameObject.activeInHierarchy, 1200, "the cut scene ends on the tavern end screen");
-            return newRun;
         }
 
         [Fact]
@@ -301,14 +300,14 @@ namespace LuckyTower.Tests
         {
             Player player = EnterVillage();
             Assert.NotNull(GameObject.Find("PawnshopDoor"));   // a new profile: the tower stands, the pawnshop is open
-            var newRun = DrinkWithTheBarkeeper(player);
+            DrinkWithTheBarkeeper(player);
             var ui = UIManager.Instance;
 
             Assert.Equal("TavernEndscreenRoom", GameManager.Instance.CurrentRoom.name);
             Assert.Equal(VillageManager.EndScreenType.Tavern, FileReadWrite.ReadBinaryFile<VillageData>(FilePaths.VillageData).EndScreen);
             Assert.True(((GameObject)Kit.Get(ui, "m_quitButton")).activeInHierarchy);
 
-            newRun.onClick.Invoke();
+            OnTheEndScreen("Down", "Submit");   // new run
             RunUntil(() => SceneManager.GetActiveScene().name == "TavernIntro", 300, "new run plays the tavern intro");
             Assert.Equal(VillageManager.EndScreenType.None, FileReadWrite.ReadBinaryFile<VillageData>(FilePaths.VillageData).EndScreen);
             AssertNoExceptions();
