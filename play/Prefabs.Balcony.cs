@@ -1,8 +1,9 @@
 // The balcony and the lair (SegmentManager.m_balconyPrefab, m_labTransitionRooms): the balcony room with its
 // BalconyGenerator and the pieces it lays out (the entrance balcony, the sword window, the lair tower, windows and their
 // connections, balconies and glasshouses with a door each, the exit balconies whose door stands in a
-// BalconyDepthSwitch), the lair's rooms behind the tower door (a death-trap room, Evelius's lair, limbo) and the
-// transition room between the balcony, Evelius's lair and the top of the dungeon two higher. Blank placeholder art.
+// BalconyDepthSwitch), the lair's rooms behind the tower door (a death-trap room, Evelius's lair, limbo with Evelius's
+// heart: Prefabs.Endgame) and the transition room between the balcony, Evelius's lair and the top of the dungeon two
+// higher. Blank placeholder art.
 using System.Collections.Generic;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Utilities;
@@ -13,7 +14,7 @@ namespace LuckyTower.Play
     public static partial class Prefabs
     {
         /// <summary>The balcony prefab: a room of the Balcony type with its generator and the fixed exit door (ExitDoors[0] until the exit balcony's door takes its place).</summary>
-        static BalconyGenerator BalconyPrefab()
+        static BalconyGenerator BalconyPrefab(ItemLibrary items)
         {
             Room room = RoomTemplate("Balcony", false);
             Kit.Set(room, "m_roomType", RoomType.Balcony);
@@ -31,7 +32,7 @@ namespace LuckyTower.Play
             Kit.Set(generator, "m_lairTower", BalconyPiece("LairTower", true).gameObject);
             Kit.Set(generator, "m_deathTrapRooms", Weighted(LairRoom("DeathTrapRoom", 1)));
             Kit.Set(generator, "m_eveliusLairs", Weighted(LairRoom("EveliusLair", 2)));
-            Kit.Set(generator, "m_limboPrefab", LairRoom("Limbo", 1));
+            Kit.Set(generator, "m_limboPrefab", LimboRoom(items));   // Prefabs.Endgame.cs: with Evelius's heart
 
             GameObject window = BalconyPiece("Window", false).gameObject;
             Kit.Set(generator, "m_windowsTop", Weighted(window));

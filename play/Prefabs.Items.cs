@@ -55,6 +55,7 @@ namespace LuckyTower.Play
                 items.Add(HourglassItemPrefab());   // Prefabs.Evelius.cs: Evelius's hourglass, last, so that the other items keep their IDs
                 items.Add(SnailPrefab());   // Prefabs.Enemies.cs: the snail that the sleeper lays beside his horns (Prefabs.Sleeper.cs)
                 items.Add(CouponPrefab());   // Prefabs.Mayor.cs: the mayor's voucher for a haircut, last, so that the other items keep their IDs
+                items.Add(EveliusHeartPrefab());   // Prefabs.Endgame.cs: Evelius's heart, last, so that the other items keep their IDs
                 for (int i = 0; i < items.Count; i++) items[i].ItemID = i + 1;   // each prefab its own ID (0 is "no item" to the saves), as the prefabs hold it
                 ItemLibrary library = Kit.Asset<ItemLibrary>("ItemLibrary");
                 Kit.Set(library, "m_items", items);

@@ -82,6 +82,9 @@ namespace LuckyTower.Play
                 // A thrown item leaves the hand at 8 units a second forward and 4 up.
                 Kit.Set(manager, "m_combatSettings", Kit.Set(Kit.Asset<CombatSettings>("CombatSettings"), "m_throwStrength", new Vector2(8f, 4f)));
                 Kit.Set(manager, "m_potionSettings", Kit.Asset<PotionSettings>("PotionSettings"));
+                // The endgame (Prefabs.Endgame.cs): the hunters that come for Evelius's heart (Prefabs.Evelius.cs) and the player holder.
+                Kit.Set(manager, "m_hunterPrefab", EveliusHunterPrefab());
+                PlayerHolder(manager);
             }
             // Rewired's input manager with its default maps (Prefabs.Controls.cs) and the game's user data store (ReInput.userDataStore finds it).
             RewiredDefaultMaps();
@@ -110,7 +113,7 @@ namespace LuckyTower.Play
             }
         }
 
-        /// <summary>The scene's main camera (Camera.main), with its background and vignette children.</summary>
+        /// <summary>The scene's main camera (Camera.main), with its background and vignette children and the sky behind.</summary>
         static Camera EnsureMainCamera()
         {
             if (Camera.main != null) return Camera.main;
@@ -124,6 +127,7 @@ namespace LuckyTower.Play
             KitArt.SpriteChild("Background", cameraObject.transform, Vector2.one);
             KitArt.SpriteChild("Vignette", cameraObject.transform, Vector2.one);
             CameraVideoAndView(cameraObject);   // Prefabs.PowderKeg.cs
+            KitArt.SpriteChild("SkyGradient", cameraObject.transform, Vector2.one, new Vector3(0f, 0f, 50f)).gameObject.AddComponent<SkyGradient>();
             cameraObject.SetActive(true);
             return camera;
         }
@@ -277,6 +281,7 @@ namespace LuckyTower.Play
             Kit.Set(library, "m_spawnFX", Kit.Prefab("SpawnFX").AddComponent<ParticleSystem>());
             Kit.Set(library, "m_priceTag", PriceTagPrefab());
             Kit.Set(library, "m_wobbleFXMask", WobbleMaskPrefab());   // Prefabs.HeadRooms.cs
+            Kit.Set(library, "m_bubble", BubblePrefab());   // Prefabs.Endgame.cs
             KitSound.FillClipLists(library);
             return library;
         }

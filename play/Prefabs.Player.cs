@@ -185,12 +185,9 @@ namespace LuckyTower.Play
             controller.AddTransition("Alive", false, "death", 0);
             // Sliding (a banana peel or goo sets "Sliding"; jumping, doors and picking up wait until it is off): the slide
             // clip switches it off at its end.
-            var slide = new AnimationClip { name = "slide", length = 0.5f };
-            slide.AddEvent(new AnimationEvent { time = 0.45f, functionName = "ResetBool", stringParameter = "Sliding" });
-            controller.AddClip(slide);
-            controller.AddParameter("Sliding", AnimatorControllerParameterType.Bool);
-            controller.AddTransition("Sliding", true, "slide", 0);
-            controller.AddExitTransition("slide", "idle");
+            BaseBoolState(controller, "slide", "Sliding");
+            // Into a bubble (the endgame's doors: EnterDoorCommand waits until "EnterBubble" is off): its clip switches it off at its end.
+            BaseBoolState(controller, "enterBubble", "EnterBubble");
             // Transforming (CharacterAction.Transform sets "Transform"): layer 6 plays "Transform", whose clip swaps the player
             // for his transform target (TransformAction); the new player comes in with "TransformBack" as well and plays
             // "transformBack" on the base layer, which switches both off at its end.
@@ -212,6 +209,18 @@ namespace LuckyTower.Play
         }
 
         const int c_transformLayer = 6;
+
+        /// <summary>A one-shot state of the base layer, entered while the bool is set; its clip (half a second) switches the
+        /// bool off at its end, then back to idle.</summary>
+        static void BaseBoolState(RuntimeAnimatorController controller, string state, string parameter)
+        {
+            var clip = new AnimationClip { name = state, length = 0.5f };
+            clip.AddEvent(new AnimationEvent { time = 0.45f, functionName = "ResetBool", stringParameter = parameter });
+            controller.AddClip(clip);
+            controller.AddParameter(parameter, AnimatorControllerParameterType.Bool);
+            controller.AddTransition(parameter, true, state, 0);
+            controller.AddExitTransition(state, "idle");
+        }
 
         const int c_armsLayer = 2;
 

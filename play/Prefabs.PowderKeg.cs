@@ -27,11 +27,12 @@ namespace LuckyTower.Play
             config.TrapElements.Add(new WeightedElement<LevelElement>(PowderKegElement(), 2f));
         }
 
-        /// <summary>The video library: the exploding tower (3 s of blank film).</summary>
+        /// <summary>The video library: the exploding tower (3 s of blank film) and the towerverse film.</summary>
         static VideoLibrary VideoLibraryAsset()
         {
             VideoLibrary library = Kit.Asset<VideoLibrary>("VideoLibrary");
             Kit.Set(library, "m_explodingTower", new VideoClip { name = "ExplodingTower", length = 3.0 });
+            Kit.Set(library, "m_bubbleTransition", new VideoClip { name = "BubbleTransition", length = Scenes.FilmSeconds });   // the towerverse (Prefabs.Endgame.cs)
             return library;
         }
 

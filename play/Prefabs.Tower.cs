@@ -48,6 +48,7 @@ namespace LuckyTower.Play
                 Kit.Set(generator, "m_companionSettings", CompanionSettingsAsset(items));
                 Kit.Set(generator, "m_segFourCeiling", CeilingPiece("SegFourCeiling", new Vector2(8f, 1f)));
                 Kit.Set(generator, "m_segFourLine", CeilingPiece("SegFourLine", new Vector2(1f, 0.1f)));
+                Kit.Set(generator, "m_endgameSpawn", EndgameSpawnElements());   // Prefabs.Endgame.cs
 
                 GameObject managerObject = Kit.Prefab("SegmentManager");
                 SegmentManager manager = managerObject.AddComponent<SegmentManager>();
@@ -58,7 +59,7 @@ namespace LuckyTower.Play
                 Kit.Set(manager, "m_topOfTowerConfig", config);
                 Kit.Set(manager, "m_caveConfiguration", CaveConfigurationAsset());   // Prefabs.Cave.cs
                 Kit.Set(manager, "m_exitRooms", Weighted(TowerExitRoom()));
-                Kit.Set(manager, "m_balconyPrefab", BalconyPrefab());   // Prefabs.Balcony.cs
+                Kit.Set(manager, "m_balconyPrefab", BalconyPrefab(items));   // Prefabs.Balcony.cs
                 Kit.Set(manager, "m_labTransitionRooms", Weighted(LairTransitionRoom()));
                 Kit.Set(manager, "m_totalFloorCount", demo ? 4 : 8);   // Dungeon 1 one floor, Dungeon 2 and 3 three, Dungeon 4 one
                 Kit.Set(manager, "m_useSeed", true);

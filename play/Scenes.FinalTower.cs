@@ -6,7 +6,6 @@ using LuckyTower.RoomGeneration;
 using LuckyTower.Village;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.UI;
 
 namespace LuckyTower.Play
 {
@@ -33,9 +32,7 @@ namespace LuckyTower.Play
             Kit.Set(final, "m_dialogueOptions", new DialoguePriorityOptions());
             Kit.Set(final, "m_audioComponents", Prefabs.NpcVoice(evelius.transform));   // her voice, the lines' text box
 
-            GameObject fade = Kit.Object("Fade");
-            Kit.Set(fade.AddComponent<SceneFadeManager>(), "m_image", fade.AddComponent<Image>());
-            fade.SetActive(true);
+            SceneFade();   // Scenes.cs
 
             Transform spawnPoint = KitArt.Child("SpawnPoint", elements, new Vector3(-7f, 0f, 0f));
             Prefabs.RunServices();

@@ -17,6 +17,7 @@ namespace LuckyTower.Play
             spawnPoint.position = new Vector3(2f, 0f, 0f);
             spawnPoint.gameObject.SetActive(true);
 
+            SceneFade();   // Scenes.cs: Evelius's heart fades out before it loads FinalTower
             Prefabs.RunServices();
             ItemLibrary items = Prefabs.ItemLibraryAsset();   // the riddle master's room holds one of its items
             Prefabs.GameManager(new Prefabs.GameManagerSetup

@@ -258,9 +258,7 @@ namespace LuckyTower.Play
             }
 
             // The scene fade (the end screens fade out before they load the next scene).
-            GameObject fade = Kit.Object("Fade");
-            Kit.Set(fade.AddComponent<SceneFadeManager>(), "m_image", fade.AddComponent<UnityEngine.UI.Image>());
-            fade.SetActive(true);
+            SceneFade();   // Scenes.cs
 
             // Made after the rooms, so that it is also the last to go when the scene unloads (the hut's save calls it then).
             GameObject root = Kit.Object("VillageManager");

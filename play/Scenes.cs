@@ -46,6 +46,14 @@ namespace LuckyTower.Play
             }
         }
 
+        /// <summary>The scene's fade (SceneFadeManager and its image): the scene fades in, and fades out before the code loads the next.</summary>
+        static void SceneFade()
+        {
+            UnityEngine.GameObject fade = Kit.Object("Fade");
+            Kit.Set(fade.AddComponent<SceneFadeManager>(), "m_image", fade.AddComponent<UnityEngine.UI.Image>());
+            fade.SetActive(true);
+        }
+
         static partial void BuildSplash();
         static partial void BuildMainMenu();
         static partial void BuildMasterScene();

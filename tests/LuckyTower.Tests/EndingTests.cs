@@ -1,7 +1,10 @@
-// The endings as play builds them: the final Evelius in FinalTower (her last lines, then the exit door destroys the
-// tower, saves the final cut scene and backs the village up), the golden ending in the village after it, the funeral
-// after the player dies before her, the monster cave's end screen and the ruin's Evelius who restores the backup.
+// The endings as play builds them: the way into FinalTower (Evelius's heart in the limbo behind her lair, the towerverse),
+// the final Evelius there (her last lines, then the exit door destroys the tower, saves the final cut scene and backs the
+// village up), the golden ending in the village after it, the funeral after the player dies before her, the monster
+// cave's end screen and the ruin's Evelius who restores the backup.
+using System.Linq;
 using LuckyTower.CharacterSystem;
+using LuckyTower.Evelius;
 using LuckyTower.Items;
 using LuckyTower.Play;
 using LuckyTower.RoomGeneration;
@@ -193,6 +196,60 @@ namespace LuckyTower.Tests
             Assert.Equal(7, village.MonstersKilled);
             Assert.Equal(VillageManager.EndScreenType.None, village.EndScreen);
             AssertNoExceptions();
+        }
+
+        /// <summary>Out of the bubble in a room of the endgame tower other than the one he left (the tower built anew), free to move.</summary>
+        bool OutOfTheBubble(Room left)
+        {
+            return GameManager.Instance.CurrentRoom != left && m_player.transform.parent == null && m_player.Stats.InputAllowed && !GameManager.Instance.InEnterDoor;
+        }
+
+        [Fact]
+        public void EveliusHeartFromTheLimboLeadsThroughTheTowerverseAndCrumblesAfterItsMinuteIntoFinalTower()
+        {
+            // Up the tower to the balcony, through the lair tower's door and Evelius's lair's second door into the limbo.
+            LoadMasterScene();
+            Room entrance = EnterRoomWith<Room>(r => r.RoomType.HasFlag(RoomType.BalconyEntrance));
+            Room balcony = EnterRoomBehind(entrance.EndElement.GetComponentInChildren<Door>());
+            Room deathTrap = EnterRoomBehind(balcony.GetComponentsInChildren<Door>().First(d => d.TargetDoor != null && d.TargetRoom.SegmentType == SegmentManager.SegmentType.Lair));
+            Room limbo = EnterRoomBehind(EnterRoomBehind(deathTrap.ExitDoors[0]).ExitDoors[1]);
+
+            // The heart lies there: taken up, it starts the endgame, and the hunters come.
+            PickupItem heart = limbo.GetComponentInChildren<EveliusHeartSpecialItem>().ParentItem;
+            m_player.transform.position = heart.transform.position + new Vector3(-0.8f, 0.1f, 0f);
+            EngineLoop.Run(10);
+            Type("PickUp");
+            RunUntil(() => m_player.Stats.CurrentWeapon == heart.ItemWeapon, 60, "the player takes up Evelius's heart");
+            int taken = Time.frameCount;
+            Assert.True(m_player.Stats.EndgameMode);
+            RunUntil(() => EveliusHunter.Instance != null, 10, "a hunter comes");
+
+            // The limbo's door: into a bubble, through the towerverse into the tower built anew, out at its EndGameSpawn element.
+            m_player.transform.position = limbo.ExitDoors[0].transform.position + Vector3.up * 0.1f;
+            EngineLoop.Run(10);
+            Type("Up");
+            RunUntil(() => OutOfTheBubble(limbo), 900, "the player comes out of the bubble in the endgame tower");
+            Assert.True(GameManager.Instance.CurrentRoom.RoomType.HasFlag(RoomType.EndGameSpawn));
+
+            // Used, the heart opens a bubble door before him into another part of the tower, built anew (the hunters, who would
+            // catch him within a few rooms' time, stay behind). He goes on so for 50 of its 60 seconds, then waits in the room
+            // until it crumbles and loads FinalTower, with him (kept: DontDestroyOnLoad, which the towerverse's holder would stop).
+            Player player = m_player;
+            while (Time.frameCount < taken + 50 * 60)
+            {
+                Room left = GameManager.Instance.CurrentRoom;
+                Type("Use");
+                Type("hold MoveRight 28");
+                Type("Up");
+                RunUntil(() => OutOfTheBubble(left), 600, "through the bubble door into the tower built anew");
+            }
+            RunUntil(() => SceneManager.GetActiveScene().name == "FinalTower" && GameManager.Instance.Initialized && player.Stats.InputAllowed, 900, "the heart crumbles and loads FinalTower");
+            Assert.Same(player, Player.CurrentPlayer);
+            Assert.True(heart == null);   // crumbled
+            // What the game's code throws on the way: the hunters left in the tower go with its scene, and the first one's
+            // OnDestroy (OnTheHunt = false) asks AudioManager.Instance for the music after the tower's GameManager took it along.
+            Assert.Single(m_exceptions);
+            Assert.Contains("EveliusHunter.OnDestroy", m_exceptions[0]);
         }
     }
 }
