@@ -256,8 +256,22 @@ namespace LuckyTower.Play
             item.GetComponent<Animator>().runtimeAnimatorController = controller;
         }
 
-        /// <summary>The goo a broken goo potion splashes (GooPotion.SpawnGoo pushes its body away from the throw): a blob that falls onto the floor.</summary>
-        static GameObject GooSplashPrefab() => GooBody("GooSplash", 0.4f);
+        /// <summary>
+        /// The goo a broken goo potion splashes (GooPotion.SpawnGoo pushes its body away from the throw): a blob that falls
+        /// onto the floor and there, or after two seconds, becomes a sticky patch (GooMidAir; play's stairs are plain floor,
+        /// no stair layer).
+        /// </summary>
+        static GameObject GooSplashPrefab()
+        {
+            GameObject goo = GooBody("GooSplash", 0.4f);
+            GooMidAir midAir = goo.AddComponent<GooMidAir>();
+            Kit.Set(midAir, "m_groundLayer", (LayerMask)(1 << Layers.Ground));
+            Kit.Set(midAir, "m_stairLayer", (LayerMask)0);
+            GameObject patch = Kit.Prefab("GooPatch");
+            GooTrigger("StickyGoo", patch.transform, GooOnFloor.GooType.Slow, RoomGeneration.FloorTypes.StickyGoo, 1.5f, 5.5f);   // Prefabs.Goo.cs
+            Kit.Set(midAir, "m_gooOnFloorPrefab", patch);
+            return goo;
+        }
 
         /// <summary>A lump of goo on the Items layer, width wide: a body that falls onto the floor.</summary>
         static GameObject GooBody(string name, float width)

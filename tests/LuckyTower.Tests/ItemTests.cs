@@ -159,6 +159,15 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
+        public void AThrownGooPotionBreaksAndItsGooBecomesAStickyPatchOnTheFloor()
+        {
+            PickUp("GooPotion");
+            Type("Throw");
+            RunUntil(() => GameManager.Instance.CurrentRoom.GetComponentsInChildren<GooOnFloor>().Any(g => g.transform.parent.name.StartsWith("GooPatch")), 600, "its goo lies on the floor as a sticky patch");
+            AssertNoExceptions();
+        }
+
+        [Fact]
         public void AShieldInHandTakesTheHitsFromTheFrontUntilItBreaks()
         {
             PickupItem shield = PickUp("Shield");
