@@ -5,7 +5,8 @@
 // NPC layer, the rando prefab he dresses in a merchant's or a peasant's clothes (the items MerchantsShirt/MerchantsHat
 // 1-4 and PeasantArmor/PeasantCap 1-11, the first of each without a number), and the walking shadow put under him.
 // The rando (Excito): the companion prefab with its CompanionRandomizer on the animator object, which draws his look
-// (voice, hair and its colour, eyes with their pupils, mouth, face, nose, skin) when he is made. Blank art.
+// (voice, hair and its colour, eyes with their pupils, mouth, face, nose, skin) when he is made; freed in the tower, he
+// sits with the player in the tavern's end screen. Blank art.
 using System.Collections.Generic;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Utilities;
@@ -59,6 +60,33 @@ namespace LuckyTower.Play
             clips.AddTransition("Walking", false, "idle", 0);
             sprite.gameObject.AddComponent<Animator>().runtimeAnimatorController = clips;
             return shadow;
+        }
+
+        /// <summary>
+        /// The seats of the strangers freed in the tower (VillageData.RandoData) in the tavern's end screen room: one to sit,
+        /// one drunk, one standing (RandoTavernSpot); Barkeeper.SpawnRandos puts a rando on each, as many as were freed, and
+        /// plays the seat's state of the strangers' animator. The rando there only sits: he has no PickupCheck, which would
+        /// look for the character that the barkeeper takes away.
+        /// </summary>
+        public static void TavernRandos(Barkeeper barkeeper, Transform room)
+        {
+            var seats = new RandoTavernSpot[3];
+            for (int i = 0; i < seats.Length; i++)
+            {
+                seats[i] = KitArt.Child("RandoSeat" + i, room, new Vector3(1.5f + 1.5f * i, 0.5f, 0f)).gameObject.AddComponent<RandoTavernSpot>();
+                Kit.Set(seats[i], "m_anim", (RandoTavernSpot.AnimationState)(i + 1));
+            }
+            Kit.Set(barkeeper, "m_randoPositions", seats);
+            using (EngineLoop.BuildingAssets())
+            {
+                Character sitter = Object.Instantiate(RandoPrefab());
+                sitter.name = "TavernRando";
+                Object.DestroyImmediate(sitter.GetComponentInChildren<PickupCheck>().gameObject, true);
+                Kit.Set(barkeeper, "m_randoPrefab", sitter);
+            }
+            RuntimeAnimatorController clips = Controller("RandoTavern", "rC_sitDown", "rC_drunk", "rC_standing");
+            clips.AddParameter("Blend", AnimatorControllerParameterType.Float);
+            Kit.Set(barkeeper, "m_randoAnimator", clips);
         }
 
         /// <summary>

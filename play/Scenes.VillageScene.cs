@@ -99,7 +99,7 @@ namespace LuckyTower.Play
             Kit.Set(barkeeper, "m_dialogueOptions", new DialoguePriorityOptions());
             Kit.Set(barkeeper, "m_audioComponents", Prefabs.NpcVoice(keeper.transform));
             // The bar behind the keeper (opened for the cut scene), the stool the player walks to, and the tavern end
-            // screen room where the player sits with the friends of the run (none placed here: no rando seats).
+            // screen room where the player sits with the friends of the run.
             GameObject bar = KitArt.Child("Blocker", tavernInside, new Vector3(6f, 1f, 0f)).gameObject;
             bar.layer = Prefabs.Layers.Wall;
             bar.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 2f);
@@ -108,7 +108,7 @@ namespace LuckyTower.Play
             Room tavernEnd = Prefabs.VillageRoom("TavernEndscreenRoom", new Vector3(0f, 20f * (houses.Length + 2), 0f), 20f);
             Transform tavernEndInside = (Transform)Kit.Get(tavernEnd, "m_levelElementParent");
             Kit.Set(barkeeper, "m_playerPosition", KitArt.Child("Seat", tavernEndInside, new Vector3(0f, 0.5f, 0f)));
-            Kit.Set(barkeeper, "m_randoPositions", new RandoTavernSpot[0]);
+            Prefabs.TavernRandos(barkeeper, tavernEndInside);   // Prefabs.Townsfolk.cs: the freed strangers' seats
             foreach (string friend in new[] { "alva", "hubert", "sobu" })
             {
                 GameObject placeholder = KitArt.Child("Tavern_" + friend, tavernEndInside).gameObject;

@@ -315,6 +315,16 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
+        public void AStrangerFreedInTheTowerSitsWithThePlayerInTheTavern()
+        {
+            Player player = EnterVillage(data => data.RandoData.Add(new CompanionRandomizer.RandoData()));
+            DrinkWithTheBarkeeper(player);
+            RandoTavernSpot seat = Assert.Single(GameManager.Instance.CurrentRoom.GetComponentsInChildren<RandoTavernSpot>(), s => s.GetComponentInChildren<CompanionRandomizer>() != null);
+            Assert.Equal("rC_sitDown", seat.GetComponentInChildren<Animator>().GetCurrentAnimatorClipInfo(0)[0].clip.name);
+            AssertNoExceptions();
+        }
+
+        [Fact]
         public void TheTavernEndScreenTellsOfTheCompanionsWhoDrinkAlong()
         {
             // Hubert's family healed and Sobu brought home loyal: both sit in the tavern; no stranger was freed.
