@@ -23,7 +23,8 @@ namespace LuckyTower.Play
     {
         #region Spells and the wand
         /// <summary>A spell: a thrown damage potion that strikes what the fist strikes; its graphics (the first child) hold
-        /// its glow and its flame of the spell's colour.</summary>
+        /// its glow and its flame of the spell's colour, and its SpellHelper, which turns it along its flight, leaves its
+        /// trail behind where it ends and keeps it out of what an offering place (EveliusDropArea) takes.</summary>
         static PickupItem SpellPrefab(string name, Color color)
         {
             PickupItem spell = ThrownPotion(name);
@@ -31,6 +32,9 @@ namespace LuckyTower.Play
             Transform graphics = spell.transform.GetChild(0);
             KitArt.SpriteChild("Glow", graphics, new Vector2(0.4f, 0.4f));
             KitArt.SpriteChild("Flame", graphics, new Vector2(0.3f, 0.3f)).color = color;
+            SpellHelper helper = graphics.gameObject.AddComponent<SpellHelper>();
+            helper.Type = SpellHelper.SpellType.Potion;
+            Kit.Set(helper, "m_trail", KitArt.Child("Trail", graphics).gameObject.AddComponent<TrailRenderer>());
             return spell;
         }
 

@@ -73,6 +73,9 @@ namespace LuckyTower.Tests
             RunUntil(() => (spell = Object.FindObjectsOfType<PickupItem>().FirstOrDefault(i => i.IsSpellItem && i.ItemCharacter == m_player)) != null, 600, "he says the spell and casts it");
             Assert.Equal("FireSpell", spell.ItemName);
             Assert.Equal(Mathf.Sign(m_player.transform.localScale.x), Mathf.Sign(spell.Rigidbody.velocity.x));   // ahead of him
+            EngineLoop.Run(2);
+            Vector2 flight = spell.Rigidbody.velocity;
+            Assert.Equal(Mathf.Atan2(flight.y, flight.x) * Mathf.Rad2Deg, Mathf.DeltaAngle(0f, spell.Rigidbody.rotation), 0);   // it flies head first
             Assert.Equal(wand, m_player.Stats.WeaponItem);
             AssertNoExceptions();
         }
