@@ -24,7 +24,7 @@ namespace LuckyTower.Play
                     FoodPrefab("Apple", NutritiousSpecialItem.NutritiousItemStatus.Nutritious, Status.Fast),
                     PotionPrefab("FastPotion", Status.Fast), ShieldPrefab("Shield", 2),
                     PlainItem("Cup", (int)PickupItem.WeightSteps.Light, SoundMaterials.METAL_HOLLOW_SMALL),
-                    PlainItem("Anvil", (int)PickupItem.WeightSteps.Heavy, SoundMaterials.METAL_SOLID_BIG),
+                    TwoHanded(PlainItem("Anvil", (int)PickupItem.WeightSteps.Heavy, SoundMaterials.METAL_SOLID_BIG)),
                     RespawnBottlePrefab(),
                     // The transformation potion (Prefabs.Player: the monster he turns into, back when its time runs out) and the
                     // anti potion that ends every status, a transformation too.
@@ -112,6 +112,17 @@ namespace LuckyTower.Play
         }
 
         static PickupItem PlainItem(string name, int weight, SoundMaterials material) { return ItemPrefab(name, weight, material); }
+
+        /// <summary>An item held in both hands: its animation sheet (no clips of its own here) says so; held, it is never
+        /// swapped to the back hand.</summary>
+        static PickupItem TwoHanded(PickupItem item)
+        {
+            ItemAnimationSheet sheet = Kit.Asset<ItemAnimationSheet>(item.name + "AnimationSheet");
+            sheet.AnimationType = ItemAnimationSheet.AnimationSheetType.TwoHanded;
+            sheet.IsTwoHanded = true;
+            item.AnimationSheet = sheet;
+            return item;
+        }
 
         /// <summary>The key: swung (or thrown) at a locked chest's lock it opens the chest (TreasureKey); it strikes what the fist strikes.</summary>
         static PickupItem KeyPrefab()

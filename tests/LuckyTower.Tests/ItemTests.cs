@@ -100,6 +100,18 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
+        public void TheTwoHandedAnvilStaysInFrontWhenThePlayerSwaps()
+        {
+            PickupItem anvil = PickUp("Anvil");
+            Assert.True(anvil.TwoHanded);
+            Type("Swap");
+            EngineLoop.Run(30);
+            Assert.True(Holds(anvil));
+            Assert.Null(m_player.Stats.ItemInSecondHand);
+            AssertNoExceptions();
+        }
+
+        [Fact]
         public void UseNextToArmourPutsItOn()
         {
             PickupItem armour = Lay("PeasantArmor");
