@@ -24,7 +24,7 @@ namespace LuckyTower.Play
                     FoodPrefab("Apple", NutritiousSpecialItem.NutritiousItemStatus.Nutritious, Status.Fast),
                     PotionPrefab("FastPotion", Status.Fast), ShieldPrefab("Shield", 2),
                     PlainItem("Cup", (int)PickupItem.WeightSteps.Light, SoundMaterials.METAL_HOLLOW_SMALL),
-                    PlainItem("Anvil", (int)PickupItem.WeightSteps.Heavy, SoundMaterials.METAL_SOLID_BIG),
+                    TwoHanded(PlainItem("Anvil", (int)PickupItem.WeightSteps.Heavy, SoundMaterials.METAL_SOLID_BIG)),
                     RespawnBottlePrefab(),
                     // The transformation potion (Prefabs.Player: the monster he turns into, back when its time runs out) and the
                     // anti potion that ends every status, a transformation too.
@@ -114,6 +114,17 @@ namespace LuckyTower.Play
         }
 
         static PickupItem PlainItem(string name, int weight, SoundMaterials material) { return ItemPrefab(name, weight, material); }
+
+        /// <summary>An item held in both hands: its animation sheet (no clips of its own here) says so; held, it is never
+        /// swapped to the back hand.</summary>
+        static PickupItem TwoHanded(PickupItem item)
+        {
+            ItemAnimationSheet sheet = Kit.Asset<ItemAnimationSheet>(item.name + "AnimationSheet");
+            sheet.AnimationType = ItemAnimationSheet.AnimationSheetType.TwoHanded;
+            sheet.IsTwoHanded = true;
+            item.AnimationSheet = sheet;
+            return item;
+        }
 
         /// <summary>The key: swung (or thrown) at a locked chest's lock it opens the chest (TreasureKey); it strikes what the fist strikes.</summary>
         static PickupItem KeyPrefab()
@@ -277,8 +288,22 @@ namespace LuckyTower.Play
             item.GetComponent<Animator>().runtimeAnimatorController = controller;
         }
 
-        /// <summary>The goo a broken goo potion splashes (GooPotion.SpawnGoo pushes its body away from the throw): a blob that falls onto the floor.</summary>
-        static GameObject GooSplashPrefab() => GooBody("GooSplash", 0.4f);
+        /// <summary>
+        /// The goo a broken goo potion splashes (GooPotion.SpawnGoo pushes its body away from the throw): a blob that falls
+        /// onto the floor and there, or after two seconds, becomes a sticky patch (GooMidAir; play's stairs are plain floor,
+        /// no stair layer).
+        /// </summary>
+        static GameObject GooSplashPrefab()
+        {
+            GameObject goo = GooBody("GooSplash", 0.4f);
+            GooMidAir midAir = goo.AddComponent<GooMidAir>();
+            Kit.Set(midAir, "m_groundLayer", (LayerMask)(1 << Layers.Ground));
+            Kit.Set(midAir, "m_stairLayer", (LayerMask)0);
+            GameObject patch = Kit.Prefab("GooPatch");
+            GooTrigger("StickyGoo", patch.transform, GooOnFloor.GooType.Slow, RoomGeneration.FloorTypes.StickyGoo, 1.5f, 5.5f);   // Prefabs.Goo.cs
+            Kit.Set(midAir, "m_gooOnFloorPrefab", patch);
+            return goo;
+        }
 
         /// <summary>A lump of goo on the Items layer, width wide: a body that falls onto the floor.</summary>
         static GameObject GooBody(string name, float width)

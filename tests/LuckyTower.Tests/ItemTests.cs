@@ -100,6 +100,18 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
+        public void TheTwoHandedAnvilStaysInFrontWhenThePlayerSwaps()
+        {
+            PickupItem anvil = PickUp("Anvil");
+            Assert.True(anvil.TwoHanded);
+            Type("Swap");
+            EngineLoop.Run(30);
+            Assert.True(Holds(anvil));
+            Assert.Null(m_player.Stats.ItemInSecondHand);
+            AssertNoExceptions();
+        }
+
+        [Fact]
         public void UseNextToArmourPutsItOn()
         {
             PickupItem armour = Lay("PeasantArmor");
@@ -193,6 +205,15 @@ namespace LuckyTower.Tests
             PickUp("GooPotion");
             Type("Use");
             RunUntil(() => Object.FindObjectsOfType<Character>().Any(c => c.name.StartsWith("Blob2") && c.transform.parent == GameManager.Instance.CurrentRoom.transform), 120, "a small blob comes out of his mouth into the room");
+            AssertNoExceptions();
+        }
+
+        [Fact]
+        public void AThrownGooPotionBreaksAndItsGooBecomesAStickyPatchOnTheFloor()
+        {
+            PickUp("GooPotion");
+            Type("Throw");
+            RunUntil(() => GameManager.Instance.CurrentRoom.GetComponentsInChildren<GooOnFloor>().Any(g => g.transform.parent.name.StartsWith("GooPatch")), 600, "its goo lies on the floor as a sticky patch");
             AssertNoExceptions();
         }
 
