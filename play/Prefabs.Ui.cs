@@ -31,8 +31,8 @@ namespace LuckyTower.Play
         /// lower one. EnterDoor and EnterAlcove are the rooms' own (not spawned; the hideouts hold EnterAlcove, Prefabs.HideOut.cs,
         /// no room holds EnterDoor yet), and no
         /// waypoint raises ThrowAtLever yet. The hints whose code disallows other input while they show freeze the game
-        /// under CameraManager's vignette until done (Jump skips them: their skip text). The headroom hint waits for the
-        /// head rooms (its events are VonWanstHeadManager's, which MasterScene does not hold yet).
+        /// under CameraManager's vignette until done (Jump skips them: their skip text). The headroom hint shows on the pillar
+        /// walk in Von Wanst's head (VonWanstHeadManager's events) for as long as the head room lasts.
         /// </summary>
         static void AddHints(HintCollection collection)
         {
@@ -69,6 +69,8 @@ namespace LuckyTower.Play
             EnterDoorHint enterDoor = HintPrefab<EnterDoorHint>("EnterDoorHint", new Vector2(0f, 3f), 2);
             Kit.Set(enterDoor, "m_dontInitialize", true);
             EnterAlcoveHint enterAlcove = EnterAlcoveHintPrefab(null);
+            HeadroomHint headroom = HintPrefab<HeadroomHint>("HeadroomHint", new Vector2(0f, 2f), 6);
+            Kit.Set(headroom, "m_moveWithPlayer", true);   // over the monkey (the player left outside is inactive while he is in his head)
 
             Kit.Set(move, "m_triggerBefore", new List<HintObject> { jump });
             Kit.Set(grab, "m_triggerBefore", new List<HintObject> { fullHand });
@@ -86,7 +88,7 @@ namespace LuckyTower.Play
             }
             foreach (HintObject h in new HintObject[] { jump, attack, grab, fullHand, drop, swap, throwHint, throwAtLever, hitLever, drinkPotion, throwPotion,
                 loot, lootCoin, openChest, stair, talk, unequip, equipArmor, equipArmorFloor, equipGoldSack, equipGoldSackFloor, equipCoinFloor,
-                equipTooth, equipToothFloor, enterDoor, enterAlcove })
+                equipTooth, equipToothFloor, enterDoor, enterAlcove, headroom })
             {
                 object entry = new Hint();
                 Kit.Set(entry, "m_hint", h);

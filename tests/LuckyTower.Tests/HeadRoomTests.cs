@@ -5,6 +5,7 @@ using LuckyTower.CharacterSystem;
 using LuckyTower.Evelius;
 using LuckyTower.Play;
 using LuckyTower.RoomGeneration;
+using LuckyTower.UI;
 using UnityEngine;
 using Xunit;
 
@@ -33,6 +34,9 @@ namespace LuckyTower.Tests
             RunUntil(() => VonWanstHeadManager.Instance.InHead, 1200, "her small talk sends the player into his head");
             HeadRoom walk = VonWanstHeadManager.Instance.InstantiatedRoom;
             Assert.Equal(HeadroomType.PillarWalk, walk.HeadroomType);
+            // The headroom hint shows on the pillar walk, for as long as the head room lasts.
+            RunUntil(() => HintManager.Instance.CurrentHint is HeadroomHint, 60, "the headroom hint shows");
+            Assert.Equal(walk.TimeInRoom, HintManager.Instance.HintDisappearTime);
 
             // From the ledge the monkey jumps out as far as the last pillar.
             Player monkey = Player.CurrentPlayer;
