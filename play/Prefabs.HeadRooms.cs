@@ -86,12 +86,26 @@ namespace LuckyTower.Play
             elements = (Transform)Kit.Get(room, "m_levelElementParent");
             Ground("WallLeft", room.transform, new Vector2(1f, c_roomHeight), new Vector3(-10.5f, c_roomHeight / 2f, 0f)).gameObject.layer = Layers.Wall;
             Ground("WallRight", room.transform, new Vector2(1f, c_roomHeight), new Vector3(10.5f, c_roomHeight / 2f, 0f)).gameObject.layer = Layers.Wall;
+            // Before each wall an edge: the monkey or an item that goes into it comes out before the other wall (HeadroomEdgeTeleporter).
+            HeadroomEdge("EdgeLeft", room.transform, -9.9f, KitArt.Child("OutRight", room.transform, new Vector3(9f, 0f, 0f)));
+            HeadroomEdge("EdgeRight", room.transform, 9.9f, KitArt.Child("OutLeft", room.transform, new Vector3(-9f, 0f, 0f)));
             Kit.Set(room, "m_headroomType", type);
             room.SpawnPosition = KitArt.Child("SpawnPosition", room.transform, new Vector3(-7f, 0.1f, 0f));
             var text = KitArt.Child("HeadText", room.transform, new Vector3(0f, 6f, 0f)).gameObject.AddComponent<TMPro.TextMeshPro>();
             text.gameObject.SetActive(false);
             room.Text = text;
             return room;
+        }
+
+        /// <summary>A head room's edge at x: a trigger as high as the room that moves what enters it across to target's x.</summary>
+        static void HeadroomEdge(string name, Transform room, float x, Transform target)
+        {
+            Transform edge = KitArt.Child(name, room, new Vector3(x, 0f, 0f));
+            var trigger = edge.gameObject.AddComponent<BoxCollider2D>();
+            trigger.isTrigger = true;
+            trigger.size = new Vector2(0.2f, c_roomHeight);
+            trigger.offset = new Vector2(0f, c_roomHeight / 2f);
+            Kit.Set(edge.gameObject.AddComponent<HeadroomEdgeTeleporter>(), "m_target", target);
         }
 
         /// <summary>An item vault: the items (from the library) lying on its floor, the pedestal at its right that takes the

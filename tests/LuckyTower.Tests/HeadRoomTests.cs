@@ -15,8 +15,8 @@ namespace LuckyTower.Tests
     {
         public HeadRoomTests() : base(new Vector2Int(10, 10)) { }
 
-        [Fact]
-        public void EveliusSmallTalkSendsThePlayerOnThePillarWalkAndTheFarthestPillarIsTheBestMonkey()
+        /// <summary>Evelius's small talk in Dungeon 2's second hub sends the player on the pillar walk; Evelius, the head room.</summary>
+        HeadRoom EnterThePillarWalk(out EveliusController evelius)
         {
             LoadMasterScene();
             // Her debug settings leave her only small talk: no gift, no task, no whim of any mood.
@@ -25,7 +25,7 @@ namespace LuckyTower.Tests
             Kit.Set(SegmentManager.Instance.DungeonConfigurations[0].EveliusSettings, "m_smalltalkDynamicChance", 1f);   // and her small talk the head room's, whatever the seed draws
             WalkIntoDungeonTwosSecondHub();
             LetThePlayerLand(120);
-            EveliusController evelius = GameManager.Instance.CurrentRoom.GetComponentInChildren<EveliusController>();
+            evelius = GameManager.Instance.CurrentRoom.GetComponentInChildren<EveliusController>();
             var input = Rewired.ReInput.players.GetPlayer(0);
             int towards = evelius.transform.position.x < m_player.transform.position.x ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight;
             input.Hold(towards);
@@ -34,6 +34,13 @@ namespace LuckyTower.Tests
             RunUntil(() => VonWanstHeadManager.Instance.InHead, 1200, "her small talk sends the player into his head");
             HeadRoom walk = VonWanstHeadManager.Instance.InstantiatedRoom;
             Assert.Equal(HeadroomType.PillarWalk, walk.HeadroomType);
+            return walk;
+        }
+
+        [Fact]
+        public void EveliusSmallTalkSendsThePlayerOnThePillarWalkAndTheFarthestPillarIsTheBestMonkey()
+        {
+            HeadRoom walk = EnterThePillarWalk(out EveliusController evelius);
             // The headroom hint shows on the pillar walk, for as long as the head room lasts.
             RunUntil(() => HintManager.Instance.CurrentHint is HeadroomHint, 60, "the headroom hint shows");
             Assert.Equal(walk.TimeInRoom, HintManager.Instance.HintDisappearTime);
@@ -46,6 +53,17 @@ namespace LuckyTower.Tests
             Assert.True(evelius.EveliusSettings.HeadroomSmalltalkKeys.Count == 2);   // the small talk is spent for the run
             TMPro.TMP_Text line = ((CharacterAudioComponents)Kit.Get(evelius, "m_audioComponents")).TextBox;
             RunUntil(() => line.gameObject.activeSelf && line.text == "The best monkey I ever saw. I'm impressed.", 300, "Evelius hears the great answer");
+            AssertNoExceptions();
+        }
+
+        /// <summary>The monkey who walks off the ledge into the room's left edge comes out at its right edge.</summary>
+        [Fact]
+        public void TheMonkeyWhoWalksIntoTheHeadRoomsEdgeComesOutAtTheOtherEdge()
+        {
+            HeadRoom walk = EnterThePillarWalk(out _);
+            Player monkey = Player.CurrentPlayer;
+            Type("hold MoveLeft 30");
+            Assert.True(monkey.transform.position.x > walk.transform.position.x + 8f, "the monkey is at the right edge: " + monkey.transform.position);
             AssertNoExceptions();
         }
     }
