@@ -55,6 +55,7 @@ namespace LuckyTower.Play
                 items.Add(HourglassItemPrefab());   // Prefabs.Evelius.cs: Evelius's hourglass, last, so that the other items keep their IDs
                 items.Add(SnailPrefab());   // Prefabs.Enemies.cs: the snail that the sleeper lays beside his horns (Prefabs.Sleeper.cs)
                 items.Add(CouponPrefab());   // Prefabs.Mayor.cs: the mayor's voucher for a haircut, last, so that the other items keep their IDs
+                items.AddRange(new[] { ProphecyScrollPrefab(), HardFoodPrefab("HardBread") });   // last, so that the other items keep their IDs
                 for (int i = 0; i < items.Count; i++) items[i].ItemID = i + 1;   // each prefab its own ID (0 is "no item" to the saves), as the prefabs hold it
                 ItemLibrary library = Kit.Asset<ItemLibrary>("ItemLibrary");
                 Kit.Set(library, "m_items", items);
@@ -216,6 +217,28 @@ namespace LuckyTower.Play
             Kit.Set(food, "m_statusChance", 100);
             Kit.Set(food, "m_eatStatusDuration", 10f);
             return item;
+        }
+
+        /// <summary>Hard food: eaten with Use like food, but biting it costs the eater a tooth (HardFoodSpecialItem).</summary>
+        static PickupItem HardFoodPrefab(string name)
+        {
+            PickupItem item = ItemPrefab(name, 1, SoundMaterials.WOOD_SOLID_SMALL);
+            item.IngredientType = PickupItem.Ingredient.Edible;
+            // Its special, the first (which Use calls), bites it; the food beside it, which Eat reads, is hard: it stays whole.
+            HardFoodSpecialItem hard = Special<HardFoodSpecialItem>(item);
+            Kit.Set(hard.gameObject.AddComponent<NutritiousSpecialItem>(), "m_statusOnItem", NutritiousSpecialItem.NutritiousItemStatus.Hard);
+            return item;
+        }
+
+        /// <summary>The prophecy scroll: as one comes into being it draws the village's prophecy anew (ProphecyScrollSpecialItem);
+        /// Use reads it out (ReadableSpecialItem, a prophecy: the start line, a line for each item of it, the end line).</summary>
+        static PickupItem ProphecyScrollPrefab()
+        {
+            PickupItem scroll = ItemPrefab("ProphecyScroll", 1, SoundMaterials.CLOTH);
+            ReadableSpecialItem readable = Special<ReadableSpecialItem>(scroll);
+            Kit.Set(readable, "m_prophecy", true);
+            readable.gameObject.AddComponent<ProphecyScrollSpecialItem>();
+            return scroll;
         }
 
         /// <summary>A potion: drunk with Use (its status on the drinker), broken when thrown (its status around).</summary>

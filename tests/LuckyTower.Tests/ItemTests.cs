@@ -141,6 +141,16 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
+        public void EatingHardFoodCostsATooth()
+        {
+            PickUp("HardBread");
+            int teeth = m_player.Stats.TeethCount;
+            Type("Use");
+            RunUntil(() => m_player.Stats.TeethCount == teeth - 1, 120, "biting the hard bread costs a tooth");
+            AssertNoExceptions();
+        }
+
+        [Fact]
         public void UsingFoodInHandEatsItAndGivesItsStatus()
         {
             PickupItem apple = PickUp("Apple");

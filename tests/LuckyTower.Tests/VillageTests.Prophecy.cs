@@ -22,19 +22,9 @@ namespace LuckyTower.Tests
             Assert.Equal(4, prophecy.Count);   // helmet, armour and two one-handed weapons
 
             // The prophecy's items kept in the hut, one beside the other from its door.
-            PlayerPrefs.SetInt("deletedata", 1);
-            VillageData village = DataManager.Instance.VillageData;
-            village.HouseLevel = 1;
-            for (int i = 0; i < prophecy.Count; i++)
-            {
-                village.PlayerItems.Add(new ItemData { Name = ItemName(prophecy[i]), Position = new Vector3(-6.5f + 2f * i, 160.5f, 0f), Rotation = Quaternion.identity, Scale = Vector3.one });
-            }
-            village.Save();
-            DataManager.Instance.GameData.Save();
-            SceneManager.LoadScene("VillageScene");
-            RunUntil(() => GameManager.Instance != null && GameManager.Instance.Initialized && Player.CurrentPlayer != null
-                && Player.CurrentPlayer.Stats.InputAllowed && Player.CurrentPlayer.Utilities.IsGrounded(), 240, "the player stands in the hut");
-            Player player = Player.CurrentPlayer;
+            var names = new List<string>();
+            foreach (int id in prophecy) names.Add(ItemName(id));
+            Player player = EnterTheHutKeeping(names);
 
             // He puts on the helmet and the armour and takes both weapons.
             foreach (PickupItem item in VillageManager.Instance.SpawnHutRoom.GetComponentsInChildren<PickupItem>())
@@ -61,6 +51,59 @@ namespace LuckyTower.Tests
             Assert.True(DataManager.Instance.VillageData.King);
             Assert.Contains(said, line => line.Contains("NEW ACHIEVEMENT: The chosen one was achieved!"));   // TrackProphecy
             AssertNoExceptions();
+        }
+
+        /// <summary>The prophecy scroll kept in the hut draws the prophecy anew as it comes into being; taken up, Use reads it
+        /// out line by line: the start, a line for each of its items, the end.</summary>
+        [Fact]
+        public void TheProphecyScrollDrawsTheProphecyAnewAndUseReadsItOut()
+        {
+            BootToMainMenu();
+            DataManager.Instance.VillageData.Prophecy.Clear();
+            Player player = EnterTheHutKeeping(new List<string> { "ProphecyScroll" });
+            EngineLoop.Run(5);
+            List<int> prophecy = DataManager.Instance.VillageData.Prophecy;
+            Assert.Equal(4, prophecy.Count);   // drawn anew by the scroll
+
+            PickupItem scroll = VillageManager.Instance.SpawnHutRoom.GetComponentInChildren<ReadableSpecialItem>().ParentItem;
+            player.transform.position = scroll.transform.position + new Vector3(-0.2f, 0.1f, 0f);
+            EngineLoop.Run(10);
+            Type("PickUp");
+            RunUntil(() => player.Stats.WeaponItem == scroll, 60, "the player takes the scroll");
+            EngineLoop.Run(20);
+            TMPro.TMP_Text line = player.Components.AudioComponents.TextBox;
+            var spoken = new List<string>();
+            Type("Use");
+            RunUntil(() =>
+            {
+                if (line.gameObject.activeInHierarchy && (spoken.Count == 0 || spoken[spoken.Count - 1] != line.text)) spoken.Add(line.text);
+                return spoken.Count == prophecy.Count + 2 && !player.Components.DialogueManager.InDialogue;
+            }, 60 * 60, "he reads out the prophecy");
+            string Text(string key) => GameManager.Instance.LocaDatabase.KeyValuePairs[key + "_1_1"].Text;
+            Assert.Equal(Text("wanst_prophecy_start"), spoken[0]);
+            for (int i = 0; i < prophecy.Count; i++)
+                Assert.Equal(Text("wanst_headroom_" + ItemName(prophecy[i]).ToLower()), spoken[i + 1]);
+            Assert.Equal(Text("wanst_prophecy_end"), spoken[prophecy.Count + 1]);
+            AssertNoExceptions();
+        }
+
+        /// <summary>The village loaded (from the main menu) with the named items kept in the hut, one beside the other from its
+        /// door; the player stands in the hut.</summary>
+        Player EnterTheHutKeeping(List<string> items)
+        {
+            PlayerPrefs.SetInt("deletedata", 1);
+            VillageData village = DataManager.Instance.VillageData;
+            village.HouseLevel = 1;
+            for (int i = 0; i < items.Count; i++)
+            {
+                village.PlayerItems.Add(new ItemData { Name = items[i], Position = new Vector3(-6.5f + 2f * i, 160.5f, 0f), Rotation = Quaternion.identity, Scale = Vector3.one });
+            }
+            village.Save();
+            DataManager.Instance.GameData.Save();
+            SceneManager.LoadScene("VillageScene");
+            RunUntil(() => GameManager.Instance != null && GameManager.Instance.Initialized && Player.CurrentPlayer != null
+                && Player.CurrentPlayer.Stats.InputAllowed && Player.CurrentPlayer.Utilities.IsGrounded(), 240, "the player stands in the hut");
+            return Player.CurrentPlayer;
         }
 
         /// <summary>The name of the prophecy library's item with the ID.</summary>
