@@ -221,6 +221,10 @@ namespace LuckyTower.Play
             Door door = t.gameObject.AddComponent<Door>();
             door.DoorCenter = KitArt.Child("DoorCenter", t, new Vector3(0f, 1.5f, 0f));
             KitArt.SpriteChild("DoorArt", t, new Vector2(1.5f, 2.5f), new Vector3(0f, 1.25f, 0.1f));
+            // Its light, which comes on while the room's lights are out (DoorLightEvents, one of the room's ILightsOutHandlers).
+            Transform light = KitArt.Child("DoorLight", t, new Vector3(0f, 1.5f, 0f));
+            light.gameObject.AddComponent<UnityEngine.Rendering.Universal.Light2D>();
+            t.gameObject.AddComponent<DoorLightEvents>().DoorLightObject = light.gameObject;
             return door;
         }
 

@@ -124,6 +124,9 @@ namespace LuckyTower.Tests
             RunUntil(() => torches.All(t => t.intensity == 0f), 600, "the torches go out");
             RunUntil(() => trap.lightsOutPlane.activeSelf, 600, "the dark plane comes");
             Assert.Same(CameraManager.Instance.MainCamera.transform, trap.lightsOutPlane.transform.parent);
+            DoorLightEvents[] doors = room.GetComponentsInChildren<DoorLightEvents>();   // and the doors' lights come on
+            Assert.NotEmpty(doors);
+            Assert.All(doors, door => Assert.True(door.DoorLightObject.activeSelf));
 
             // In the dark the eyes come, and in the end they hunt the hero down and eat him.
             RunUntil(() => trap.EyesSpawned, 60 * 40, "the eyes come");
