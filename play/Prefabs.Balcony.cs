@@ -24,6 +24,11 @@ namespace LuckyTower.Play
             Door exitDoor = DoorObject("ExitDoor", room.transform, new Vector3(-20f, 20f, 0f));
             Kit.Set(room, "m_exitDoors", new List<Door> { exitDoor });
 
+            // Its edges left and right of the pieces, as high as the room: an item that falls over one is kept for the
+            // village, which lays it at its drop spot on that side (BalconyDropTrigger).
+            BalconyEdge("DropLeft", room.transform, -5.75f, 6.5f, "Left");
+            BalconyEdge("DropRight", room.transform, 40f, 2f, "Right");
+
             BalconyGenerator generator = room.gameObject.AddComponent<BalconyGenerator>();
             Kit.Set(generator, "m_exitDoor", exitDoor);
             Kit.Set(generator, "m_entranceBalcony", BalconyPiece("EntranceBalcony", true).gameObject);
@@ -58,6 +63,18 @@ namespace LuckyTower.Play
             Kit.Set(generator, "m_decorationProbability", 0f);
             Kit.Set(generator, "m_bonusChance", 0);
             return generator;
+        }
+
+        /// <summary>An edge of the balcony: a trigger width wide at x, as high as the room, whose BalconyDropTrigger keeps
+        /// what falls into it for the village's drop spot on its side (Left or Right).</summary>
+        static void BalconyEdge(string name, Transform room, float x, float width, string side)
+        {
+            Transform edge = KitArt.Child(name, room, new Vector3(x, -42f, 0f));
+            var trigger = edge.gameObject.AddComponent<BoxCollider2D>();
+            trigger.isTrigger = true;
+            trigger.size = new Vector2(width, 110f);
+            Kit.Set(edge.gameObject.AddComponent<BalconyDropTrigger>(), "m_position",
+                System.Enum.Parse(typeof(BalconyDropTrigger).GetNestedType("Position", System.Reflection.BindingFlags.NonPublic), side));
         }
 
         /// <summary>A piece of the balcony: a floor 4 units wide with its art, and a door on it if asked.</summary>

@@ -255,6 +255,30 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
+        /// <summary>An item thrown over the balcony's left edge is kept for the village's drop spot on the left.</summary>
+        [Fact]
+        public void AnItemThrownOverTheBalconysEdgeIsKeptForTheVillage()
+        {
+            LoadMasterScene();
+            DataManager.Instance.VillageData.Save();   // a profile whose village is saved (the edge adds to its data)
+            Room entranceRoom = EnterRoomWith<Room>(r => r.RoomType.HasFlag(RoomType.BalconyEntrance));
+            Room balcony = EnterRoomBehind(entranceRoom.EndElement.GetComponentInChildren<Door>());
+            // The player on the leftmost piece's floor, facing left, a stick in his hand.
+            Bounds floor = balcony.GetComponentsInChildren<BoxCollider2D>().Where(c => c.name == "Floor").OrderBy(c => c.bounds.min.x).First().bounds;
+            m_player.transform.position = new Vector3(floor.min.x + 0.6f, floor.max.y + 0.1f, 0f);
+            Type("hold MoveLeft 2");
+            EngineLoop.Run(30);
+            PickupItem stick = Object.Instantiate(GameManager.Instance.ItemLibrary.GetItem("Stick"), m_player.transform.position + new Vector3(0f, 0.1f, 0f), Quaternion.identity, balcony.transform);
+            EngineLoop.Run(10);
+            Type("PickUp");
+            RunUntil(() => m_player.Stats.WeaponItem == stick, 60, "the player holds the stick");
+            EngineLoop.Run(20);
+            Type("Throw");
+            RunUntil(() => stick == null, 300, "the stick falls over the edge");
+            Assert.Contains(DataManager.Instance.VillageData.DropAreaLeft, item => item.Name == "Stick");
+            AssertNoExceptions();
+        }
+
         [Fact]
         public void TheCavesLastExitLoadsTheVillageCave()
         {
