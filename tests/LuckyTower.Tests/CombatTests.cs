@@ -72,22 +72,27 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
-        /// <summary>A swung weapon hits the player through his body, not through the trigger ranges he senses with: his talk
-        /// range (a unit around him, on his layer) lies within the monster's blow before his body does.</summary>
+        /// <summary>A swung weapon hits the player through his body, not through the trigger ranges he senses with: the hero
+        /// stepping away from a monster's swing (its attack clip's events turn the blow's damage on and off) has his talk
+        /// range (a unit around him, on his layer) within its reach as the blow lands, not his body, and is not hurt.</summary>
         [Fact]
         public void AnEnemysBlowHitsThePlayersBodyNotHisTalkRange()
         {
             int teeth = m_player.Stats.TeethCount;
-            Enemy monster = Monster(-1.9f);
+            Enemy monster = Monster(-2.5f);   // behind the player, looking at him: it comes at him and swings
             Weapon blow = monster.Stats.CurrentWeapon;
-            blow.StartDamage(false, false);
-            blow.StopDamage();
+            Collider2D talkRange = m_player.GetComponentsInChildren<Collider2D>().First(c => c.name == "TalkRange");
+            RunUntil(() => blow.WeaponState == Weapon.WeaponStates.WeaponStart, 300, "the monster swings at the player");
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            input.Hold(RewiredConsts.InputActions.MoveRight);
+            RunUntil(() => blow.WeaponState == Weapon.WeaponStates.WeaponUse, 60, "the blow lands");
+            float reach = monster.Components.WeaponRangeStart.position.x + blow.WeaponLength;
+            Assert.True(talkRange.bounds.min.x < reach && m_player.GetComponent<Collider2D>().bounds.min.x > reach, "the blow reaches his talk range, not his body");
+            RunUntil(() => blow.WeaponState != Weapon.WeaponStates.WeaponUse, 60, "the blow ends");
+            input.Release(RewiredConsts.InputActions.MoveRight);
             Assert.Equal(teeth, m_player.Stats.TeethCount);
 
-            monster.transform.position = m_player.transform.position + Vector3.left * 1.2f;
-            blow.StartDamage(false, false);
-            blow.StopDamage();
-            Assert.True(m_player.Stats.TeethCount < teeth || m_player.Stats.Dead);
+            RunUntil(() => m_player.Stats.TeethCount < teeth, 600, "standing, the monster's next blow hits his body");
             AssertNoExceptions();
         }
 
