@@ -231,9 +231,9 @@ namespace LuckyTower.Tests
             RunUntil(() => OutOfTheBubble(limbo), 900, "the player comes out of the bubble in the endgame tower");
             Assert.True(GameManager.Instance.CurrentRoom.RoomType.HasFlag(RoomType.EndGameSpawn));
 
-            // Used, the heart opens a bubble door before him into another part of the tower, built anew (the hunters, who would
-            // catch him within a few rooms' time, stay behind). He goes on so for 50 of its 60 seconds, then waits in the room
-            // until it crumbles and loads FinalTower, with him (kept: DontDestroyOnLoad, which the towerverse's holder would stop).
+            // Used, the heart opens a bubble door before him into another part of the tower, built anew; the hunters stay behind
+            // (in one room they catch him within some ten seconds). He goes on so for 50 of its 60 seconds, then waits in the
+            // room until it crumbles and loads FinalTower with him (DontDestroyOnLoad keeps no one hanging in the towerverse's holder).
             Player player = m_player;
             while (Time.frameCount < taken + 50 * 60)
             {
