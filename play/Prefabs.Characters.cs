@@ -85,6 +85,10 @@ namespace LuckyTower.Play
                     new CompanionSettings.SegmentCompanions { Segment = SegmentManager.TowerSegment.DungeonOne, Candidates = new List<LocaDatabase.Characters> { LocaDatabase.Characters.Hubert } },
                 };
                 Kit.Set(settings, "m_characters", new List<Character> { CompanionPrefab() });
+                // The companion's purse takes the library's coin: what is thrown to it, and what it lets fall.
+                PickupItem coin = items.GetItem("GoldCoin");
+                Kit.Set(CompanionPrefab().Components, "m_goldCoin", coin.gameObject);
+                Kit.Set(CompanionPrefab().Components.GiveGoldArea, "m_onlyUseWithTheseItems", new List<PickupItem> { coin });
                 AddFurtherCompanions(settings, items);   // Prefabs.Companions.cs
                 return settings;
             }
@@ -178,6 +182,17 @@ namespace LuckyTower.Play
                 pickupArea.offset = new Vector2(0f, 1f);
                 Kit.Set(pickupObject.AddComponent<PickupCheck>(), "m_character", companion);
                 ArmsState(companion.transform.Find("Animator").GetComponent<Animator>().runtimeAnimatorController, "Grab", "Grab", 0.3f, "PickUp");   // Prefabs.Player.cs
+                // Its purse: the area where the player's coins are thrown to it (off once the purse is full), the coin it lets
+                // fall (gold it refuses, its gold when it dies), the sparkle of what it receives, and its outline.
+                GameObject giveGold = KitArt.Child("GiveGoldArea", companion.transform, new Vector3(0f, 1f, 0f)).gameObject;
+                var giveGoldBox = giveGold.AddComponent<BoxCollider2D>();
+                giveGoldBox.isTrigger = true;
+                giveGoldBox.size = new Vector2(4f, 2f);
+                Kit.Set(companion.Components, "m_giveGoldArea", giveGold.AddComponent<DropToPosition>());   // for the library's coin (CompanionSettingsAsset)
+                Kit.Set(companion.Components, "m_receiveGoldParticles", Kit.Prefab("ReceiveGoldParticles").AddComponent<ParticleSystem>());
+                SpriteRenderer outline = KitArt.SpriteChild("Outline", companion.transform, new Vector2(0.6f, 1.6f), new Vector3(0f, 0.8f, 0f));
+                outline.sharedMaterial = new Material(Shader.Find("Sprites/Default")) { name = "Outline" };
+                Kit.Set(companion.Components, "m_outlineSprite", outline);
                 s_companion = companion;
                 return companion;
             }

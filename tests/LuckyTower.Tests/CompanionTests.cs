@@ -170,6 +170,35 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
+        /// <summary>
+        /// Grosso, joined, takes the coins that the player throws him facing him (a library coin at the player's feet, taken
+        /// up and thrown): his purse fills, and at the tenth coin the area where coins are thrown to him goes off.
+        /// </summary>
+        [Fact]
+        public void GrossoTakesTheCoinsThrownAtHimUntilHisPurseHoldsTen()
+        {
+            NPC grosso = Recruit(LocaDatabase.Characters.Grosso);
+            Assert.Equal(10, grosso.Stats.MaxGold);
+            float side = Mathf.Sign(grosso.transform.position.x - m_player.transform.position.x);   // where the player stands, the cage's floor
+            while (grosso.Stats.StartGold < grosso.Stats.MaxGold)
+            {
+                int gold = grosso.Stats.StartGold;
+                m_player.transform.position = grosso.transform.position + new Vector3(-side * 2f, 0.1f, 0f);
+                RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player stands before Grosso");
+                PickupItem coin = Object.Instantiate(GameManager.Instance.ItemLibrary.GetItem("GoldCoin"), m_player.transform.position + new Vector3(0f, 0.1f, 0f), Quaternion.identity, GameManager.Instance.CurrentRoom.transform);
+                RunUntil(() => m_player.Stats.ItemToPickUp == coin || m_player.Stats.CoinToPickup == coin, 60, "the player stands at the coin");
+                Type("PickUp");
+                RunUntil(() => m_player.Stats.WeaponItem == coin, 60, "the player takes the coin");
+                Type(side > 0 ? "hold MoveRight 2" : "hold MoveLeft 2");
+                EngineLoop.Run(20);
+                Type("Throw");
+                RunUntil(() => grosso.Stats.StartGold == gold + 1, 120, "Grosso takes coin " + (gold + 1));
+                RunUntil(() => !m_player.Components.DialogueManager.InDialogue, 600, "his word on it ends");
+            }
+            Assert.False(grosso.Components.GiveGoldArea.gameObject.activeSelf);
+            AssertNoExceptions();
+        }
+
         /// <summary>Armour that falls near a companion who wears none (the library's peasant armour, over Dungeon 1's caged
         /// companion) comes into its PickupCheck, and it puts the armour on.</summary>
         [Fact]
