@@ -400,6 +400,7 @@ namespace LuckyTower.Play
             Kit.Set(parts.ColorReplacer, "leftItem", KitArt.SpriteChild("LeftItem", parts.AnimatorObject.transform, Vector2.zero));
             Kit.Set(parts.ColorReplacer, "rightItem", KitArt.SpriteChild("RightItem", parts.AnimatorObject.transform, Vector2.zero));
             parts.ColorReplacer.Mouth = KitArt.Child("Mouth", parts.AnimatorObject.transform, new Vector3(0.2f, 1.2f, 0f)).gameObject;   // where a drunk goo potion's blob comes out
+            Kit.Set(parts.ColorReplacer, "weirdMaterials", new[] { new Material(Shader.Find("Sprites/Default")) { name = "Weird" } });   // the colours the wild potion paints the body in
             return parts.ColorReplacer;
         }
 

@@ -290,6 +290,7 @@ namespace LuckyTower.Play
             Kit.Set(actions, "m_bodyRenderers", new[] { bodyRenderer });
             Kit.Set(actions, "m_damageTextures", new SpriteRenderer[0]);
             Kit.Set(actions, "m_damageTextureSprites", new Sprite[0]);
+            Kit.Set(actions, "m_transformStool", PlainItem("Stool", 2, SoundMaterials.WOOD_SOLID_SMALL));   // what a transformation potion turns him into for a while
             Kit.Set(actions, "m_biteArmorPosition", KitArt.Child("BiteArmor", root.transform));
             Kit.Set(actions, "m_objectsToDisableOnHiding", new List<GameObject>());
             Kit.Set(actions, "m_renderersLowShield", new List<SpriteRenderer> { bodyRenderer });

@@ -30,11 +30,11 @@ namespace LuckyTower.Play
         }
 
         /// <summary>Dungeon 3 and 4's trap walls: the hammer guy's wall, in a fifth of the regular rooms' walls.</summary>
-        static void AddHammerGuyWalls(SegmentManager.TowerSegment segment, SegmentConfiguration config)
+        static void AddHammerGuyWalls(SegmentManager.TowerSegment segment, SegmentConfiguration config, ItemLibrary items)
         {
             if (segment == SegmentManager.TowerSegment.DungeonTwo) return;
             Kit.Set(config, "m_trapWallProbability", 20);
-            Kit.Set(config, "m_trapWalls", Weighted(HammerGuyWallElement()));
+            Kit.Set(config, "m_trapWalls", Weighted(HammerGuyWallElement(items)));
             foreach (WeightedElement<LevelElement> exit in config.Exits) exit.Element.TrapWallAllowed = false;
             foreach (WeightedElement<LevelElement> end in config.SegmentEnds) end.Element.TrapWallAllowed = false;
         }
@@ -44,7 +44,7 @@ namespace LuckyTower.Play
         /// whose clip lets the hammer guy out at its end, then "FinalWall"), the cracks it hides once woken, its rumble, and
         /// a hideout in the room before it.
         /// </summary>
-        static LevelElement HammerGuyWallElement()
+        static LevelElement HammerGuyWallElement(ItemLibrary items)
         {
             LevelElement element = WallElement();
             element.name = "HammerGuyWall";
@@ -63,7 +63,7 @@ namespace LuckyTower.Play
             HammerGuyWall wall = root.AddComponent<HammerGuyWall>();
             wall.OnDismantle = new UnityEvent();
             Kit.Set(wall, "parentElement", element);
-            Kit.Set(wall, "hammerGuyPrefab", HammerGuyPrefab().gameObject);
+            Kit.Set(wall, "hammerGuyPrefab", HammerGuyPrefab(items).gameObject);
             Kit.Set(wall, "m_renderer", KitArt.SpriteChild("Cracks", root.transform, new Vector2(0.2f, 2f), new Vector3(-0.6f, 1f - 5.63f, 0f)));
             Kit.Set(wall, "m_audioSource", rumble);
             // He comes out 1.5 before the wall (on the room's side: the wall's x scale turns it), on the floor.
@@ -79,7 +79,7 @@ namespace LuckyTower.Play
         /// catches the player and meets walls, the trigger over his head that pushes off who lands on it, the one that
         /// tells him squashed against a wall, his Damagable (woken after a hit), hammer, corpse, fall and pool of blood.
         /// </summary>
-        static TrapHammerGuy HammerGuyPrefab()
+        static TrapHammerGuy HammerGuyPrefab(ItemLibrary items)
         {
             GameObject root = Kit.Prefab("HammerGuy");
             var body = root.AddComponent<BoxCollider2D>();
@@ -107,6 +107,7 @@ namespace LuckyTower.Play
             TrapHammerGuy guy = root.AddComponent<TrapHammerGuy>();
             guy.OnDismantle = new UnityEvent();
             Kit.Set(guy, "speed", 7f);
+            Kit.Set(guy, "m_transformToObject", items.GetItem("Bone"));   // what a transformation potion turns him into (as the sleeper)
             Kit.Set(guy, "groundLayer", (LayerMask)(1 << Layers.Ground));
             Kit.Set(guy, "stairMask", (LayerMask)0);
             Kit.Set(guy, "slopeLayer", -1f);

@@ -38,7 +38,7 @@ namespace LuckyTower.Play
             var lists = new List<ConfigList>();
             for (var segment = SegmentManager.TowerSegment.DungeonTwo; segment <= (demo ? SegmentManager.TowerSegment.DungeonTwo : SegmentManager.TowerSegment.DungeonFour); segment++)
             {
-                SegmentConfiguration config = FurtherDungeonConfiguration(segment, hub, evelius);
+                SegmentConfiguration config = FurtherDungeonConfiguration(segment, hub, evelius, items);
                 AddSpecialItems(config, evelius, items);   // Prefabs.SpecialItems.cs
                 AddPotionPuzzles(segment, config, items);   // Prefabs.Cauldron.cs
                 AddContraptions(config, items);   // Prefabs.Contraptions.cs
@@ -69,7 +69,7 @@ namespace LuckyTower.Play
         /// them, Evelius's stairs, the vending machines (Prefabs.Chests) and the gate; the locked chest and its key.
         /// Dungeon 3's and 4's rooms are decorated with trap inlets and wall monsters (Prefabs.Decorations).
         /// </summary>
-        static SegmentConfiguration FurtherDungeonConfiguration(SegmentManager.TowerSegment segment, Room hub, EveliusSettings evelius)
+        static SegmentConfiguration FurtherDungeonConfiguration(SegmentManager.TowerSegment segment, Room hub, EveliusSettings evelius, ItemLibrary items)
         {
             SegmentConfiguration config = Kit.Asset<SegmentConfiguration>(segment.ToString());
             Kit.Set(config, "m_segment", segment);
@@ -119,7 +119,7 @@ namespace LuckyTower.Play
             });
             Kit.Set(config, "m_bigStairs", stairs);
             AddLightsOutTrap(config);   // Prefabs.LightsOut.cs
-            AddHammerGuyWalls(segment, config);   // Prefabs.HammerGuy.cs
+            AddHammerGuyWalls(segment, config, items);   // Prefabs.HammerGuy.cs
             AddPowderKeg(segment, config);   // Prefabs.PowderKeg.cs
             AddBridges(config);   // Prefabs.Bridges.cs
             AddHazards(config);   // Prefabs.Hazards.cs

@@ -57,6 +57,44 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
+        /// <summary>
+        /// The cauldron's wild potion: the mushroom and a stick (no recipe's pair) thrown in, the pump fills the bottle with it;
+        /// taken up and drunk, it paints Von Wanst in its weird colours (StatusWeird).
+        /// </summary>
+        [Fact]
+        public void TwoThingsOfNoRecipeBrewTheWildPotionWhichDrunkPaintsThePlayer()
+        {
+            Room room = EnterRoomWith<PuzzleCauldron>();
+            Transform pot = room.GetComponentInChildren<PuzzleCauldron>().transform;
+            PickupItem mushroom = room.GetComponentsInChildren<PickupItem>().First(i => i.ItemName == "Mushroom");
+            StandAt(mushroom.transform.position.x - 0.3f, pot.position.y);
+            PickupItem stick = Object.Instantiate(GameManager.Instance.ItemLibrary.GetItem("Stick"), m_player.transform.position, Quaternion.identity, room.transform);
+            foreach (PickupItem item in new[] { mushroom, stick })
+            {
+                StandAt(item.transform.position.x - 0.3f, pot.position.y);
+                Type("PickUp");
+                RunUntil(() => m_player.Stats.CurrentWeapon == item.ItemWeapon, 60, "the player takes the " + item.ItemName);
+                StandAt(pot.position.x - 5.5f, pot.position.y);
+                Type("Throw");
+                RunUntil(() => !item.gameObject.activeSelf, 120, "the " + item.ItemName + " goes into the cauldron");
+            }
+            PickupItem bottle = room.GetComponentsInChildren<PickupItem>().First(i => i.ItemName == "EmptyBottle");
+            StandAt(room.GetComponentInChildren<CauldronPullLever>().transform.position.x - 0.8f, pot.position.y);
+            Type("Attack");
+            RunUntil(() => bottle == null, 120, "the pump drains the brew into the bottle");
+            PickupItem potion = room.GetComponentInChildren<PuzzlePotion>().GetComponent<PickupItem>();
+            Assert.Equal("WeirdPotion", potion.ItemName);
+            RunUntil(() => potion.EnablePickup, 120, "the potion is full");
+            StandAt(potion.transform.position.x - 0.3f, potion.transform.position.y);
+            Type("PickUp");
+            RunUntil(() => m_player.Stats.CurrentWeapon == potion.ItemWeapon, 60, "the player holds the wild potion");
+            Type("Jump");   // past the drink hint, which holds the game
+            EngineLoop.Run(60);
+            Type("Use");
+            RunUntil(() => m_player.StatusEffects.CurrentStatus.Contains(Status.Weird), 120, "he drinks it and turns weird");
+            AssertNoExceptions();
+        }
+
         /// <summary>The hidden room's potential monster: a transformation potion thrown at it bounces off and breaks at its
         /// feet, and the monster comes out where it stood.</summary>
         [Fact]
