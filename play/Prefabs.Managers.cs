@@ -67,6 +67,7 @@ namespace LuckyTower.Play
 
                 Kit.Set(manager, "m_itemLibrary", setup.ItemLibrary ?? ItemLibraryAsset());   // Prefabs.Items.cs
                 Kit.Set(manager, "m_headManager", HeadManagerPrefab((ItemLibrary)Kit.Get(manager, "m_itemLibrary")));   // Prefabs.HeadRooms.cs
+                ProphecyItems(manager, (ItemLibrary)Kit.Get(manager, "m_itemLibrary"));   // Prefabs.Prophecy.cs
                 Kit.Set(manager, "m_videoLibrary", VideoLibraryAsset());   // Prefabs.PowderKeg.cs
                 Kit.Set(manager, "m_renderLayerLibrary", Kit.Asset<RenderLayerLibrary>("RenderLayerLibrary"));
                 LocaDatabase loca = Kit.Asset<LocaDatabase>("LocaDatabase");

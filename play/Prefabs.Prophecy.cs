@@ -26,6 +26,16 @@ namespace LuckyTower.Play
             return library;
         }
 
+        /// <summary>What the demo's end (GameManager, at the YouDidIt door) checks the player's hands and armour against: the
+        /// prophecy's helmet, armour and two weapons, from the item library.</summary>
+        static void ProphecyItems(GameManager manager, ItemLibrary items)
+        {
+            Kit.Set(manager, "m_prophecyHelmet", items.GetItem("PeasantCap"));
+            Kit.Set(manager, "m_prophecyArmor", items.GetItem("PeasantArmor"));
+            Kit.Set(manager, "m_prophecyItem1", items.GetItem("Stick"));
+            Kit.Set(manager, "m_prophecyItem2", items.GetItem("Bone"));
+        }
+
         /// <summary>The throne guard standing in the castle room, right of the throne room's door (Prefabs.Guards.cs).</summary>
         public static VillageGuards ThroneGuardIn(Room castle, Vector3 localPosition)
         {

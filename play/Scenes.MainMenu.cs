@@ -194,6 +194,7 @@ namespace LuckyTower.Play
                 Kit.Set(menu, "m_profile" + numbers[i] + "Button", profileButtons[i]);
                 Kit.Set(menu, "m_deleteProfile" + numbers[i], deleteButtons[i]);
             }
+            Kit.Set(menu, "m_confirmDeleteProfile", Prefabs.ConfirmResolutionPanelPrefab());   // the same panel asks before a profile is deleted
             Kit.Set(menu, "m_quickstartAvailable", quickstartAvailable);
             Kit.Set(menu, "TutorialCheck", tutorialCheck.gameObject);
             Kit.Set(menu, "m_regularGraphics", regularGraphics);
