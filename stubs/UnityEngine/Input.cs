@@ -51,9 +51,8 @@ namespace UnityEngine
 
     /// <summary>
     /// Legacy input. Nothing is read from a real keyboard: `play` and tests press keys through the stand-in methods
-    /// (PressKey = held for exactly the next frame, HoldKey/ReleaseKey); no axis or mouse moves. Presses take effect at the start of the next frame
-    /// (EngineLoop.s_frameStartHooks); GetKeyDown is true only in the first frame a key is held, GetKeyUp only in the
-    /// first frame after it is released.
+    /// (PressKey = held for exactly the next frame); no axis or mouse moves. Presses take effect at the start of the next frame
+    /// (EngineLoop.s_frameStartHooks); GetKeyDown is true only in the first frame a key is held.
     /// </summary>
     public static partial class Input
     {
@@ -64,10 +63,6 @@ namespace UnityEngine
         // ---- stand-in controls (for play and tests) ----
         /// <summary>Stand-in: the key is held for exactly the next frame.</summary>
         public static void PressKey(KeyCode key) { InputFrame.Ensure(); s_keys.Tap(key); }
-        /// <summary>Stand-in: the key is held from the next frame until ReleaseKey (at least one frame).</summary>
-        public static void HoldKey(KeyCode key) { InputFrame.Ensure(); s_keys.Hold(key); }
-        /// <summary>Stand-in: releases a held key; GetKeyUp answers true in the next frame.</summary>
-        public static void ReleaseKey(KeyCode key) { InputFrame.Ensure(); s_keys.Release(key); }
 
         // ---- Unity's API ----
         public static bool GetKey(KeyCode key) { InputFrame.Ensure(); return s_keys.IsHeld(key); }

@@ -21,13 +21,13 @@ namespace Rewired
         public int categoryId { get; }
     }
 
-    /// <summary>A map category; whether the user may remap it is set by its creator, as Rewired's editor data does.</summary>
+    /// <summary>A map category; the user may remap it when the editor data holds default maps of it (what play registers).</summary>
     public sealed class InputMapCategory
     {
-        internal InputMapCategory(int id, string name, bool userAssignable) { this.id = id; this.name = name; this.userAssignable = userAssignable; }
+        internal InputMapCategory(int id, string name) { this.id = id; this.name = name; }
         public int id { get; }
         public string name { get; }
-        public bool userAssignable { get; }
+        public bool userAssignable => ReInput.mapping.m_defaultMaps.Exists(m => m.categoryId == id);
     }
 
     public sealed class InputLayout

@@ -109,7 +109,7 @@ namespace Rewired
         public sealed partial class MappingHelper
         {
             internal MappingHelper() { }
-            readonly List<ControllerMap> m_defaultMaps = new List<ControllerMap>();
+            internal readonly List<ControllerMap> m_defaultMaps = new List<ControllerMap>();
 
             public IList<InputAction> Actions => RewiredCatalog.Actions;
             public IList<InputMapCategory> MapCategories => RewiredCatalog.Categories;
@@ -422,8 +422,8 @@ namespace Rewired
             {
                 if (s_categories != null) return s_categories;
                 Type t = Find("RewiredConsts.InputCategories");
-                List<InputMapCategory> list = Consts(t).Select(f => new InputMapCategory((int)f.GetRawConstantValue(), f.Name, true)).ToList();
-                if (t == null) return new List<InputMapCategory> { new InputMapCategory(0, "Default", true) };
+                List<InputMapCategory> list = Consts(t).Select(f => new InputMapCategory((int)f.GetRawConstantValue(), f.Name)).ToList();
+                if (t == null) return new List<InputMapCategory> { new InputMapCategory(0, "Default") };
                 return s_categories = list;
             }
         }

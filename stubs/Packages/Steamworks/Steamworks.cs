@@ -1,5 +1,5 @@
 // Stand-in for Steamworks.NET (namespace Steamworks). Steam is a sign-in/platform service that is not running here: the
-// app is not owned (BIsSubscribedApp false), the overlay only logs, and stats and achievements are kept in memory.
+// app is not owned (BIsSubscribedApp false), the overlay only logs, and stats and achievements are neither set nor stored.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -19,20 +19,16 @@ namespace Steamworks
 
     public enum EOverlayToStoreFlag { k_EOverlayToStoreFlag_None = 0, k_EOverlayToStoreFlag_AddToCart = 1, k_EOverlayToStoreFlag_AddToCartAndShow = 2 }
 
-    /// <summary>Stats and achievements, kept in memory for this run.</summary>
+    /// <summary>Stats and achievements as Steam answers them while it is not initialized (it never is here): every call
+    /// fails (false) and nothing is set, got or stored.</summary>
     public static class SteamUserStats
     {
-        static readonly Dictionary<string, int> s_intStats = new Dictionary<string, int>();
-        static readonly HashSet<string> s_achieved = new HashSet<string>();
-
-        public static bool SetAchievement(string pchName) { if (string.IsNullOrEmpty(pchName)) return false; s_achieved.Add(pchName); return true; }
-        public static bool ClearAchievement(string pchName) { if (string.IsNullOrEmpty(pchName)) return false; s_achieved.Remove(pchName); return true; }
-        public static bool GetAchievement(string pchName, out bool pbAchieved) { pbAchieved = pchName != null && s_achieved.Contains(pchName); return !string.IsNullOrEmpty(pchName); }
-        /// <summary>False (and 0) for a stat that was never set: the stat definitions live on Steam's servers.</summary>
-        public static bool GetStat(string pchName, out int pData) { pData = 0; return pchName != null && s_intStats.TryGetValue(pchName, out pData); }
-        public static bool SetStat(string pchName, int nData) { if (string.IsNullOrEmpty(pchName)) return false; s_intStats[pchName] = nData; return true; }
-        /// <summary>Nothing to upload to: the values stay in memory.</summary>
-        public static bool StoreStats() { return true; }
+        public static bool SetAchievement(string pchName) { return false; }
+        public static bool ClearAchievement(string pchName) { return false; }
+        public static bool GetAchievement(string pchName, out bool pbAchieved) { pbAchieved = false; return false; }
+        public static bool GetStat(string pchName, out int pData) { pData = 0; return false; }
+        public static bool SetStat(string pchName, int nData) { return false; }
+        public static bool StoreStats() { return false; }
         /// <summary>False (0, 0): the progress limits live on Steam's servers.</summary>
         public static bool GetAchievementProgressLimits(string pchName, out int pnMinProgress, out int pnMaxProgress)
         {

@@ -16,7 +16,6 @@ namespace UnityEngine
         [SerializeField] float m_RotationalOffset;
         [SerializeField] bool m_UseOneWay = true;
         [SerializeField] float m_SurfaceArc = 180f;
-        [SerializeField] float m_SideArc = 1f;
         public float rotationalOffset { get => m_RotationalOffset; set => m_RotationalOffset = value; }
         public bool useOneWay { get => m_UseOneWay; set => m_UseOneWay = value; }
         public float surfaceArc { get => m_SurfaceArc; set => m_SurfaceArc = value; }
@@ -25,15 +24,12 @@ namespace UnityEngine
     public partial class Joint2D : Behaviour
     {
         [SerializeField] Rigidbody2D m_ConnectedRigidBody;
-        [SerializeField] float m_BreakForce = float.PositiveInfinity;
-        [SerializeField] float m_BreakTorque = float.PositiveInfinity;
         public Rigidbody2D attachedRigidbody => GetComponent<Rigidbody2D>();
         public Rigidbody2D connectedBody { get => m_ConnectedRigidBody; set => m_ConnectedRigidBody = value; }
     }
 
     public partial class AnchoredJoint2D : Joint2D
     {
-        [SerializeField] bool m_AutoConfigureConnectedAnchor = true;
     }
 
     public partial class HingeJoint2D : AnchoredJoint2D
@@ -42,16 +38,10 @@ namespace UnityEngine
 
     public partial class DistanceJoint2D : AnchoredJoint2D
     {
-        [SerializeField] float m_Distance = 1f;
-        [SerializeField] bool m_AutoConfigureDistance = true;
     }
 
     public partial class RelativeJoint2D : Joint2D
     {
-        [SerializeField] float m_MaxForce = 10000f;
-        [SerializeField] float m_MaxTorque = 10000f;
-        [SerializeField] float m_CorrectionScale = 0.3f;
-        [SerializeField] bool m_AutoConfigureOffset = true;
         [SerializeField] Vector2 m_LinearOffset;
         [SerializeField] float m_AngularOffset;
         public float angularOffset { get => m_AngularOffset; set => m_AngularOffset = value; }

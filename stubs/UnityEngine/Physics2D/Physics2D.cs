@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = -1;
 
         public static Vector2 gravity = new Vector2(0f, -9.81f);
         public static int velocityIterations { get; set; } = 8;
@@ -28,7 +27,6 @@ namespace UnityEngine
             var key = new ColliderPair(collider1, collider2);
             if (ignore) PhysicsWorld2D.s_ignored.Add(key); else PhysicsWorld2D.s_ignored.Remove(key);
         }
-        public static int GetLayerCollisionMask(int layer) { return PhysicsWorld2D.s_layerMasks[layer & 31]; }
         #endregion
 
         #region Shape filtering

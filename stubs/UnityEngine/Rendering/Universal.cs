@@ -24,22 +24,6 @@ namespace UnityEngine.Rendering
     }
 
     [Serializable] public partial class FloatParameter : VolumeParameter<float> { public FloatParameter(float value, bool overrideState = false) : base(value, overrideState) { } }
-    [Serializable] public partial class MinFloatParameter : FloatParameter
-    {
-        public float min;
-        public MinFloatParameter(float value, float min, bool overrideState = false) : base(value, overrideState) { this.min = min; }
-        public override float value { get => m_Value; set => m_Value = Math.Max(value, min); }
-    }
-    [Serializable] public partial class ClampedFloatParameter : FloatParameter
-    {
-        public float min, max;
-        public ClampedFloatParameter(float value, float min, float max, bool overrideState = false) : base(value, overrideState) { this.min = min; this.max = max; }
-        public override float value { get => m_Value; set => m_Value = Math.Clamp(value, min, max); }
-    }
-    [Serializable] public partial class ColorParameter : VolumeParameter<Color>
-    {
-        public ColorParameter(Color value, bool hdr, bool showAlpha, bool showEyeDropper, bool overrideState = false) : base(value, overrideState) { }
-    }
     [Serializable] public partial class Vector4Parameter : VolumeParameter<Vector4> { public Vector4Parameter(Vector4 value, bool overrideState = false) : base(value, overrideState) { } }
 
     /// <summary>A set of parameters; its public VolumeParameter fields are its parameters.</summary>
@@ -85,7 +69,6 @@ namespace UnityEngine.Rendering
 
     public partial class Volume : MonoBehaviour
     {
-        public bool isGlobal = true;
         public float weight = 1f;
     }
 }
@@ -95,24 +78,13 @@ namespace UnityEngine.Rendering.Universal
     public sealed partial class ColorAdjustments : VolumeComponent
     {
         public FloatParameter postExposure = new FloatParameter(0f);
-        public ClampedFloatParameter contrast = new ClampedFloatParameter(0f, -100f, 100f);
-        public ColorParameter colorFilter = new ColorParameter(Color.white, true, false, true);
-        public ClampedFloatParameter hueShift = new ClampedFloatParameter(0f, -180f, 180f);
-        public ClampedFloatParameter saturation = new ClampedFloatParameter(0f, -100f, 100f);
     }
     public sealed partial class ShadowsMidtonesHighlights : VolumeComponent
     {
         public Vector4Parameter shadows = new Vector4Parameter(new Vector4(1f, 1f, 1f, 0f));
-        public Vector4Parameter midtones = new Vector4Parameter(new Vector4(1f, 1f, 1f, 0f));
-        public Vector4Parameter highlights = new Vector4Parameter(new Vector4(1f, 1f, 1f, 0f));
-        public MinFloatParameter shadowsStart = new MinFloatParameter(0f, 0f);
-        public MinFloatParameter shadowsEnd = new MinFloatParameter(0.3f, 0f);
-        public MinFloatParameter highlightsStart = new MinFloatParameter(0.55f, 0f);
-        public MinFloatParameter highlightsEnd = new MinFloatParameter(1f, 0f);
     }
     public sealed partial class Light2D : Behaviour
     {
-        public enum LightType { Parametric = 0, Freeform = 1, Sprite = 2, Point = 3, Global = 4 }
         public float intensity { get; set; } = 1f;
         public float pointLightInnerRadius { get; set; }
         public float pointLightOuterRadius { get; set; } = 1f;

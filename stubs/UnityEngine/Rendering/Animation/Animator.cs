@@ -1,4 +1,4 @@
-// Stand-in for Unity's Animator, its controller and clips, and the legacy Animation component: parameters and the played state are real;
+// Stand-in for Unity's Animator, its controller and clips, and the legacy Animation component's type: parameters and the played state are real;
 // the controller's few declared transitions (on a trigger, a bool or an int, with exit time) are taken and clip events are sent, no blending.
 using System;
 using System.Collections;
@@ -10,7 +10,6 @@ namespace UnityEngine
     public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
     public enum AnimatorRecorderMode { Offline = 0, Playback = 1, Record = 2 }
     public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
-    public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
 
     public partial class AnimationEvent
     {
@@ -73,8 +72,9 @@ namespace UnityEngine
         /// <summary>Stand-in: the state an Animator with this controller starts in.</summary>
         public string defaultState { get; set; }
         public virtual AnimationClip[] animationClips => m_clips.ToArray();
-        /// <summary>Stand-in: declares a clip (its state has the clip's name).</summary>
-        public void AddClip(AnimationClip clip) { m_clips.Add(clip); }
+        internal readonly Dictionary<int, string> m_tags = new Dictionary<int, string>();
+        /// <summary>Stand-in: declares a clip (its state has the clip's name) and the state's tag ("" untagged, as Unity's default).</summary>
+        public void AddClip(AnimationClip clip, string tag = "") { m_clips.Add(clip); m_tags[Animator.StringToHash(clip.name)] = tag; }
         /// <summary>Stand-in: declares a parameter (a bool with its default value).</summary>
         public void AddParameter(string name, AnimatorControllerParameterType type, bool defaultBool = false) { m_parameters.Add(new AnimatorControllerParameter { name = name, type = type, defaultBool = defaultBool }); }
         internal sealed class Transition { public int parameter; public string toState; public int layer; public bool value = true; public Transition and; public int? equals; public int from; }
@@ -287,8 +287,34 @@ namespace UnityEngine
             foreach (var b in clip.m_bindings)
             {
                 Transform target = b.path.Length == 0 ? transform : transform.Find(b.path);
-                if (target != null) Write(target, b, b.curve.Evaluate(time));
+                if (target == null) continue;
+                if (!m_defaults.ContainsKey((target, b.type, b.property))) m_defaults[(target, b.type, b.property)] = (b, Read(target, b));
+                Write(target, b, b.curve.Evaluate(time));
             }
+        }
+        // The value each animated property had before the animator first wrote it (Unity's default values).
+        readonly Dictionary<(Transform, Type, string), (AnimationClip.Binding, float)> m_defaults = new Dictionary<(Transform, Type, string), (AnimationClip.Binding, float)>();
+        static float Read(Transform target, AnimationClip.Binding b)
+        {
+            int dot = b.property.LastIndexOf('.');
+            string name = dot < 0 ? b.property : b.property.Substring(0, dot);
+            int axis = dot < 0 ? -1 : "xyzw".IndexOf(b.property[dot + 1]);
+            if (b.type == typeof(GameObject)) return target.gameObject.activeSelf ? 1f : 0f;
+            if (b.type == typeof(Transform))
+            {
+                Vector3 v = name == "m_LocalPosition" ? target.localPosition : name == "m_LocalScale" ? target.localScale : target.localEulerAngles;
+                return axis == 0 ? v.x : axis == 1 ? v.y : v.z;
+            }
+            Component c = target.GetComponent(b.type);
+            if (c == null) return 0f;
+            if (name == "m_Enabled") return (c is Behaviour be ? be.enabled : c is Collider2D co ? co.enabled : !(c is Renderer r) || r.enabled) ? 1f : 0f;
+            const System.Reflection.BindingFlags any = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+            for (Type t = c.GetType(); t != null; t = t.BaseType)
+            {
+                object v = t.GetField(name, any)?.GetValue(c) ?? t.GetProperty(name, any)?.GetValue(c);
+                if (v != null) return v is bool on ? (on ? 1f : 0f) : System.Convert.ToSingle(v);
+            }
+            return 0f;
         }
         static void Write(Transform target, AnimationClip.Binding b, float value)
         {
@@ -359,6 +385,7 @@ namespace UnityEngine
             return new AnimatorStateInfo
             {
                 m_Name = l.hash, m_Path = l.hash, m_FullPath = n != null ? StringToHash(c_layer + "." + n) : l.hash,
+                m_Tag = StringToHash(m_controller != null && m_controller.m_tags.TryGetValue(l.hash, out var tag) ? tag : ""),
                 m_NormalizedTime = Normalized(l), m_Length = ClipLength(l.hash), m_Speed = m_speed, m_Loop = clip != null && (clip.isLooping || clip.wrapMode == WrapMode.Loop)
             };
         }
@@ -377,23 +404,12 @@ namespace UnityEngine
         public void StartPlayback() { Rebase(); playbackMode = true; recorderMode = AnimatorRecorderMode.Playback; }
         public void StopPlayback() { playbackMode = false; recorderMode = AnimatorRecorderMode.Offline; foreach (var l in m_layers.Values) l.startTime = Now; }
 
-        /// <summary>Parameters back to the controller's defaults and states back to the start.</summary>
-        public void WriteDefaultValues() { }
+        /// <summary>Writes the default values back: each animated property gets the value it had before the animator first wrote it.</summary>
+        public void WriteDefaultValues() { foreach (var d in m_defaults) if (d.Key.Item1 != null) Write(d.Key.Item1, d.Value.Item1, d.Value.Item2); }
         /// <summary>Advances the played states by deltaTime (in addition to the clock).</summary>
         public void Update(float deltaTime) { foreach (var l in m_layers.Values) l.startNorm += deltaTime * m_speed / ClipLength(l.hash); }
     }
 
-    /// <summary>The legacy Animation component: plays one clip at a time for its length.</summary>
-    public partial class Animation : Behaviour, IEnumerable
-    {
-        readonly Dictionary<string, AnimationClip> m_clips = new Dictionary<string, AnimationClip>();
-        [NonSerialized] AnimationClip m_playing; [NonSerialized] float m_start;
-        public AnimationClip clip { get; set; }
-        public bool Play() { return Play(clip); }
-        public bool Play(PlayMode mode) { return Play(); }
-        public bool Play(string animation) { m_clips.TryGetValue(animation, out var c); if (c == null && clip != null && clip.name == animation) c = clip; return Play(c); }
-        public bool Play(string animation, PlayMode mode) { return Play(animation); }
-        bool Play(AnimationClip c) { if (c == null) return false; m_playing = c; m_start = Time.time; return true; }
-        public IEnumerator GetEnumerator() { return m_clips.Values.GetEnumerator(); }
-    }
+    /// <summary>The legacy Animation component: only a field's type here (MonsterInWall), nothing plays it.</summary>
+    public partial class Animation : Behaviour { }
 }

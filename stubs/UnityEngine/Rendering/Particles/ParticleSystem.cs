@@ -4,13 +4,11 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    public enum ParticleSystemOverlapAction { Ignore = 0, Kill = 1, Callback = 2 }
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
     public enum ParticleSystemTriggerEventType { Inside = 0, Outside = 1, Enter = 2, Exit = 3 }
-    public enum ParticleSystemOverlapAction { Ignore = 0, Kill = 1, Callback = 2 }
-    public enum ParticleSystemScalingMode { Hierarchy = 0, Local = 1, Shape = 2 }
     public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
     public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2, TwoGradients = 3, RandomColor = 4 }
-    public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5, Circle = 10, Edge = 12, Rectangle = 18 }
 
     public partial class ParticleSystemRenderer : Renderer
     {
@@ -38,18 +36,12 @@ namespace UnityEngine
             public float duration = 5f, simulationSpeed = 1f, startLifetimeMultiplier = 1f, startSpeedMultiplier = 1f, startSizeMultiplier = 1f;
             public bool loop = true, playOnAwake = true;
             public int maxParticles = 1000;
-            public MinMaxCurve startLifetime = 5f, startSpeed = 5f, startSize = 1f, startRotation = 0f, gravityModifier = 0f;
+            public MinMaxCurve startLifetime = 5f, startSpeed = 5f, startSize = 1f;
             public MinMaxGradient startColor = new MinMaxGradient(Color.white);
-            public ParticleSystemScalingMode scalingMode = ParticleSystemScalingMode.Local;
             public bool emissionEnabled = true; public MinMaxCurve rateOverTime = 10f, rateOverDistance = 0f;
-            public bool shapeEnabled = true; public ParticleSystemShapeType shapeType = ParticleSystemShapeType.Cone; public float radius = 1f, angle = 25f, arc = 360f; public Vector3 shapeScale = new Vector3(1, 1, 1);
-public MinMaxCurve rotX = 0f, rotY = 0f, rotZ = 0f;
-public MinMaxCurve dampen = 0f, bounce = 1f, lifetimeLoss = 0f; public MinMaxCurve widthOverTrail = 1f, trailLifetime = 1f; public float ratio = 1f;
-            public List<Component> colliders = new List<Component>(); public ParticleSystemOverlapAction enter, exit, inside; public float radiusScale = 1f;
-public MinMaxCurve velX = 0f, velY = 0f, velZ = 0f, speedModifier = 1f; public MinMaxGradient colorOverLifetime = new MinMaxGradient(Color.white);
-public MinMaxCurve noiseStrength = 1f; public float noiseFrequency = 0.5f;
-public int numTilesX = 1, numTilesY = 1; public MinMaxCurve frameOverTime = 0f;
-public MinMaxCurve size = 1f;
+            public MinMaxCurve rotZ = 0f;
+            public MinMaxCurve dampen = 0f, bounce = 1f; public MinMaxCurve widthOverTrail = 1f;
+            public List<Component> colliders = new List<Component>(); public ParticleSystemOverlapAction enter, exit, inside;
             public uint randomSeed; public bool useAutoRandomSeed = true;
         }
 

@@ -138,13 +138,8 @@ namespace Cinemachine
         public bool m_LookaheadIgnoreY;
         public float m_XDamping = 1f;
         public float m_YDamping = 1f;
-        public float m_ZDamping = 1f;
-        public float m_ScreenX = 0.5f;
-        public float m_ScreenY = 0.5f;
         public float m_CameraDistance = 10f;
         public float m_DeadZoneWidth;
-        public float m_SoftZoneWidth = 0.8f;
-        public float m_SoftZoneHeight = 0.8f;
     }
 
     /// <summary>Camera-shake settings (held; the stand-in does not shake the camera).</summary>
@@ -184,7 +179,6 @@ namespace Cinemachine
     /// <summary>Full-screen image over the camera (fades): holds alpha and image.</summary>
     public partial class CinemachineStoryboard : CinemachineExtension
     {
-        public bool m_ShowImage = true;
         public Texture m_Image;
         public float m_Alpha = 1f;
     }

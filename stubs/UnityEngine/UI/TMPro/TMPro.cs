@@ -1,4 +1,4 @@
-// Stands in for TextMeshPro (TMPro): TMP_Text and its UGUI/world variants keep their text; TMP_InputField; font and sprite assets.
+// Stands in for TextMeshPro (TMPro): TMP_Text and its UGUI/world variants keep their text; TMP_InputField.
 using System;
 using System.Globalization;
 using System.Text;
@@ -8,55 +8,20 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_Asset : ScriptableObject { }
-
-    /// <summary>What the text turned into when its "mesh" was built: here, the count of visible characters.</summary>
-    public partial class TMP_TextInfo
-    {
-        public int characterCount;
-        public int wordCount;
-        public int lineCount;
-    }
-
-    /// <summary>Keeps its string; textInfo.characterCount counts the characters outside rich-text tags.</summary>
+    /// <summary>Keeps its string.</summary>
     public abstract partial class TMP_Text : MaskableGraphic
     {
         [SerializeField] protected string m_text = string.Empty;
-        [SerializeField] protected float m_fontSize = 36f;
-        [SerializeField] protected int m_maxVisibleCharacters = 99999;
-        private TMP_TextInfo m_textInfo;
 
         public virtual string text
         {
             get { return m_text; }
-            set { if (m_text == value) return; m_text = value ?? string.Empty; ForceMeshUpdate(); }
+            set { m_text = value ?? string.Empty; }
         }
         public float alpha
         {
             get { return color.a; }
             set { Color c = color; c.a = value; color = c; }
-        }
-
-        /// <summary>Rebuilds textInfo from the current text.</summary>
-        public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false)
-        {
-            if (m_textInfo == null) m_textInfo = new TMP_TextInfo();
-            string s = m_text ?? string.Empty;
-            int chars = 0, words = 0, lines = s.Length > 0 ? 1 : 0;
-            bool inWord = false;
-            for (int i = 0; i < s.Length; i++)
-            {
-                char c = s[i];
-                if (c == '<') { int close = s.IndexOf('>', i + 1); if (close > i) { i = close; continue; } }
-                chars++;
-                if (c == '\n') lines++;
-                bool letter = !char.IsWhiteSpace(c);
-                if (letter && !inWord) words++;
-                inWord = letter;
-            }
-            m_textInfo.characterCount = chars;
-            m_textInfo.wordCount = words;
-            m_textInfo.lineCount = lines;
         }
     }
 

@@ -24,12 +24,11 @@ namespace UnityEngine
 
 namespace UnityEngine.UI
 {
-    /// <summary>Base of everything drawn on a canvas: keeps color and raycast target. Its object gets a RectTransform, as in Unity.</summary>
+    /// <summary>Base of everything drawn on a canvas: keeps its color. Its object gets a RectTransform, as in Unity.</summary>
     [RequireComponent(typeof(RectTransform))]
     public abstract partial class Graphic : UIBehaviour
     {
         [SerializeField] private Color m_Color = new Color(1f, 1f, 1f, 1f);
-        [SerializeField] private bool m_RaycastTarget = true;
 
         public virtual Color color { get { return m_Color; } set { m_Color = value; } }
         /// <summary>The object's RectTransform (null when the object was made with a plain Transform).</summary>
@@ -42,10 +41,7 @@ namespace UnityEngine.UI
 
     public partial class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-
         [SerializeField] private Sprite m_Sprite;
-        [SerializeField] private float m_FillAmount = 1f;
 
         public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
     }

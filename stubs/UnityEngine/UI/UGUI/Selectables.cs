@@ -32,7 +32,7 @@ namespace UnityEngine.UI
     }
 
     /// <summary>A control that can be selected through the EventSystem and navigated to with move events.</summary>
-    public partial class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+    public partial class Selectable : UIBehaviour, IMoveHandler, ISelectHandler, IDeselectHandler
     {
         private static readonly List<Selectable> s_active = new List<Selectable>();
 
@@ -47,7 +47,6 @@ namespace UnityEngine.UI
         public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
         /// <summary>True while this control is the EventSystem's selection.</summary>
         protected bool hasSelection { get; private set; }
-        protected bool isPointerInside { get; private set; }
 
         public bool interactable
         {
@@ -82,7 +81,7 @@ namespace UnityEngine.UI
         /// <summary>As a scene made in the editor: the graphic on the same object is the target.</summary>
         protected override void Awake() { if (m_TargetGraphic == null) m_TargetGraphic = GetComponent<Graphic>(); }
         protected override void OnEnable() { if (!s_active.Contains(this)) s_active.Add(this); }
-        protected override void OnDisable() { s_active.Remove(this); isPointerInside = false; }
+        protected override void OnDisable() { s_active.Remove(this); }
 
         /// <summary>Makes this the EventSystem's selected object.</summary>
         public virtual void Select()
@@ -94,14 +93,6 @@ namespace UnityEngine.UI
 
         public virtual void OnSelect(BaseEventData eventData) { hasSelection = true; }
         public virtual void OnDeselect(BaseEventData eventData) { hasSelection = false; }
-        public virtual void OnPointerEnter(PointerEventData eventData) { isPointerInside = true; }
-        public virtual void OnPointerExit(PointerEventData eventData) { isPointerInside = false; }
-        public virtual void OnPointerDown(PointerEventData eventData)
-        {
-            if (IsInteractable() && navigation.mode != Navigation.Mode.None && EventSystem.current != null)
-                EventSystem.current.SetSelectedGameObject(gameObject, eventData);
-        }
-        public virtual void OnPointerUp(PointerEventData eventData) { }
 
         public virtual void OnMove(AxisEventData eventData)
         {
@@ -153,8 +144,8 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>onClick runs on submit or pointer click while active and interactable.</summary>
-    public partial class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    /// <summary>onClick runs on submit while active and interactable.</summary>
+    public partial class Button : Selectable, ISubmitHandler
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
 
@@ -167,17 +158,11 @@ namespace UnityEngine.UI
             onClick.Invoke();
         }
 
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            Press();
-        }
-
         public virtual void OnSubmit(BaseEventData eventData) { Press(); }
     }
 
     /// <summary>An on/off control; setting isOn to a new value fires onValueChanged; a group keeps one on.</summary>
-    public partial class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    public partial class Toggle : Selectable, ISubmitHandler
     {
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
 
@@ -220,12 +205,6 @@ namespace UnityEngine.UI
         {
             if (!IsActive() || !IsInteractable()) return;
             isOn = !isOn;
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            InternalToggle();
         }
 
         public virtual void OnSubmit(BaseEventData eventData) { InternalToggle(); }
