@@ -272,9 +272,7 @@ public class TestStoreInput : UserDataStore, IControllerMapStore
     {
         string GetInputBehaviorXml(int behaviourId)
         {
-            string path = string.Format("{0}_{1}.json", FilePaths.InputBehaviour, behaviourId);
-            if (!System.IO.File.Exists(path)) return null;
-            return System.IO.File.ReadAllText(path);
+            return string.Format("{0}_{1}.json", FilePaths.InputBehaviour, behaviourId);
         }
 
 

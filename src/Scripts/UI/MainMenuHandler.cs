@@ -906,15 +906,13 @@ namespace LuckyTower.UI
 
         public void ToggleUnderpants(bool isOn)
         {
-            DataManager.Instance.GlobalSettings.Underpants = isOn;
-            SetButtOnText(isOn, DataManager.Instance.GlobalSettings.TextLanguage);
             if (SceneManager.GetActiveScene().buildIndex != 1)
             {
                 if (GameManager.Instance.Player.Components.Underpants != null)
                 {
                     if (GameManager.Instance.Player.Stats.ArmorItem == GameManager.Instance.Player.Stats.NudeArmorItem)
                     {
-                        GameManager.Instance.Player.Components.Underpants.SetActive(isOn);
+                        GameManager.Instance.Player.Components.Underpants.SetActive(true);
                     }
                 }
             }

@@ -569,7 +569,7 @@ namespace LuckyTower.CharacterSystem
                 if (!GameManager.Instance.RespawnSettings.Respawn)
                 {
                     CameraManager.Instance.VirtualCamera.Follow = null;
-                    GameManager.Instance.ShowDeathUI(1f, GameManager.Instance.SceneName == GameData.SceneName.Master || DataManager.Instance.VillageData.EndScreen != VillageManager.EndScreenType.Funeral);
+                    GameManager.Instance.ShowDeathUI(1f, GameManager.Instance.SceneName == GameData.SceneName.Master || FileReadWrite.ReadBinaryFile<VillageData>(FilePaths.VillageData).EndScreen != VillageManager.EndScreenType.Funeral);
                     AudioManager.Instance.StopMusic();
                 }
             }

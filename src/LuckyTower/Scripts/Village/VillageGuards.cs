@@ -33,9 +33,8 @@ namespace LuckyTower.Village
         private readonly int m_unblock = Animator.StringToHash("Unblock");
         private readonly int m_monster = Animator.StringToHash("Monster");
 
-        public override void Start()
+        private void Start()
         {
-            base.Start();
             SetColliders();
         }
 

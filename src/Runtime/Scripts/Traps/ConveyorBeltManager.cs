@@ -3,7 +3,7 @@ using LuckyTower.CharacterSystem;
 using LuckyTower.RoomGeneration;
 using UnityEngine;
 
-public class ConveyorProfile
+public class ConveyorProfile : MonoBehaviour
 {
     public Character Character;
     public float SavedMultiplier;
@@ -153,6 +153,7 @@ public class ConveyorBeltManager : MonoBehaviour
             character.Character.StatusEffects.OnAddStatus -= character.FastStatusChange;
             character.Character.StatusEffects.OnRemoveStatus -= character.FastStatusChange;
             m_storedCharacters.Remove(characterID);
+            Destroy(character);
         }
     }
 }

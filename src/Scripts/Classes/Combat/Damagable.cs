@@ -114,7 +114,7 @@ public class Damagable : MonoBehaviour, IAffectedByPotion
 				if(m_requiredToKill != null)
 				{
 					// Not the correct pick up. Jumps back to 1 health.
-					if(!LastDamageSource.GameObject.TryGetComponent(out PickupItem pItem) || pItem.ItemID != m_requiredToKill.ItemID)
+					if(LastDamageSource.GameObject.TryGetComponent(out PickupItem pItem) && pItem.ItemID != m_requiredToKill.ItemID)
 					{
 						_health = 1;
 						return;

@@ -148,7 +148,7 @@ namespace LuckyTower.Potions
             }
 
             Character character = null;
-            if (affected is Player || affected is NPC || affected is Enemy)
+            if (affected.GetType() == typeof(Player) || affected.GetType() == typeof(NPC) || affected.GetType() == typeof(Enemy))
             {
                 character = (Character)affected;
             }

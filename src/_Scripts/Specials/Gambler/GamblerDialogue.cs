@@ -310,7 +310,6 @@ public class GamblerDialogue : DialogueTrigger, ITransformReaction
         {
             case GameState.PlayerPoint:
             case GameState.PlayerMatch:
-            case GameState.Tie:
                 m_gambler.PlayerPicked();
                 yield return StartCoroutine(DialogueManager.PlayDialogueRoutine(null, m_audioComponents, r));
                 break;

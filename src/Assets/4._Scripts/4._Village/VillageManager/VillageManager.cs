@@ -215,7 +215,7 @@ namespace LuckyTower.Village
 
             m_saveList.Add(m_tavernRoom.GetComponentInChildren<ISaveHelper>());
             m_saveList.Add(m_caveRoom.GetComponentInChildren<ISaveHelper>());
-            m_saveList.Add(m_spawnHutRoom.GetComponentInChildren<ISaveHelper>(true));
+            m_saveList.Add(m_spawnHutRoom.GetComponentInChildren<ISaveHelper>());
             m_saveList.Add(m_bankRoom.GetComponentInChildren<ISaveHelper>());
             m_saveList.Add(m_cityHallRoom.GetComponentInChildren<ISaveHelper>());
             m_saveList.Add(VonWanstHeadManager.Instance.GetComponentInChildren<ISaveHelper>());
