@@ -1,7 +1,8 @@
-// Evelius in the tower, as play builds it: the generator puts the segment's Evelius stairs into the hub it builds for
-// Dungeon 2's second floor; her EveliusController picks a behaviour by the mood that SegmentManager drew for the run
-// and appears when the player walks into her trigger; the monster she turns the player into; the hunter she turns into;
-// Evelius in the tutorial scene.
+// Evelius in the tower, as play builds it: the generator puts the segment's Evelius stairs into the hubs it builds from
+// Dungeon 2's second floor; at her first stairs she gives her gift, at the next her EveliusController picks a behaviour by
+// the mood that SegmentManager drew for the run (the towers of the seeds that draw each mood are restarted through the
+// cheat console) and appears when the player walks into her trigger; the monster she turns the player into; the hunter
+// she turns into; her chests and her hourglass; Evelius in the tutorial scene.
 using System.Collections.Generic;
 using System.Linq;
 using LuckyTower.CharacterSystem;
@@ -32,39 +33,32 @@ namespace LuckyTower.Tests
         }
     }
 
-    /// <summary>Her settings asset lets the run draw only the worst mood.</summary>
-    public class EveliusTests : EveliusMoodTest
+    public class EveliusTests : SceneTest
     {
-        Room m_room;
+        /// <summary>The seed whose run draws Evelius's worst mood (0).</summary>
+        const int c_worstMoodSeed = 81;
 
-        public EveliusTests() : base(Vector2Int.zero) { }
+        Room m_room;
 
         static EveliusSettings Settings => SegmentManager.Instance.DungeonConfigurations[0].EveliusSettings;
 
         /// <summary>
-        /// MasterScene; the player goes through Dungeon 1's exit room, down its gap into Dungeon 2 and through the exit
-        /// room of its first floor into the hub of the second (m_room), where the generator put Evelius. Her debug
-        /// settings give no gift at the first meeting.
+        /// MasterScene, the run restarted with the seed of her worst mood; the player goes through Dungeon 1's exit room, down
+        /// its gap into Dungeon 2, into the hub of its second floor, where the generator put her first stairs (her first
+        /// meeting is her gift), and through the exit room of that floor into the next hub (m_room), where she meets him in
+        /// her mood.
         /// </summary>
         EveliusController EnterEveliusHub()
         {
             LoadMasterScene();
-            Kit.Set(Settings.DebugSettings, "m_giveItem", false);
+            Type("hold MoveRight 20");   // the move hint is done
+            RestartWithSeed(c_worstMoodSeed);
             WalkIntoDungeonTwosSecondHub();
             LetThePlayerLand(120);
+            EnterRoomBehind(EnterTheFloorsExitRoom().ExitDoors[0]);
             m_room = GameManager.Instance.CurrentRoom;
-            Assert.Equal(RoomType.HUB, m_room.RoomType);
+            Assert.True(m_room.RoomType.HasFlag(RoomType.HUB), m_room.name + " " + m_room.RoomType);
             return m_room.GetComponentInChildren<EveliusController>();
-        }
-
-        /// <summary>Holds MoveLeft or MoveRight towards x until the condition holds.</summary>
-        void WalkTowards(float x, System.Func<bool> condition, string what)
-        {
-            var input = Rewired.ReInput.players.GetPlayer(0);
-            int action = x < m_player.transform.position.x ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight;
-            input.Hold(action);
-            RunUntil(condition, 600, what);
-            input.Release(action);
         }
 
         /// <summary>The player walks towards Evelius until she has appeared (her appear trigger takes the player).</summary>
@@ -156,20 +150,6 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
-        /// <summary>The hunter's bat attack (its clip's SpawnBatAttack) lets a bat out of a cloud beside him, which follows the
-        /// player for good and dashes at him.</summary>
-        [Fact]
-        public void TheHuntersBatAttackLetsOutABatThatFollowsThePlayerAndDashesAtHim()
-        {
-            FleeFromTheHunter();
-            BatBehaviour bat = null;
-            RunUntil(() => (bat = Object.FindObjectOfType<BatBehaviour>()) != null, 60 * 90, "the hunter lets a bat out");
-            Assert.True(bat.FollowForever && bat.FollowPlayer);
-            Assert.Same(GameManager.Instance.CurrentRoom.transform, bat.transform.parent);
-            RunUntil(() => bat.State == FlyingBehaviour.FlyingState.Dash, 60 * 10, "the bat dashes at the player");
-            AssertNoExceptions();
-        }
-
         [Fact]
         public void InTheTutorialEveliusAppearsAndSpeaksTheTutorialLinesInOrder()
         {
@@ -191,24 +171,32 @@ namespace LuckyTower.Tests
         }
     }
 
-    /// <summary>Evelius in a good mood, whose settings asset gives no gift and leaves, of her whims of any mood, the two chests.</summary>
-    public class EveliusChestTests : EveliusMoodTest
+    /// <summary>Evelius in a good mood, in the towers of the seeds that draw it, at her second stairs (the hub after Dungeon 2's
+    /// second, where her first meeting is her gift): she hides in one of two chests, or hands over her hourglass.</summary>
+    public class EveliusChestTests : SceneTest
     {
-        public EveliusChestTests() : base(new Vector2Int(10, 10)) { }
+        /// <summary>The seeds whose runs have her put out her two chests, and give her hourglass task, at her second stairs.</summary>
+        const int c_twoChestsSeed = 149, c_hourglassSeed = 84;
 
         static EveliusSettings Settings => SegmentManager.Instance.DungeonConfigurations[0].EveliusSettings;
 
-        /// <summary>Into Dungeon 2's second hub, where Evelius puts out her two chests (her debug settings also switch the
-        /// behaviours named off); the player strikes hers, she comes out and the plain one goes. Her speech line.</summary>
-        TMPro.TMP_Text StrikeHerChest(out Room room, params string[] switchedOff)
+        /// <summary>MasterScene, the run restarted with the seed, and up through Dungeon 2's second hub into the next hub, with her second stairs.</summary>
+        Room EnterHerSecondStairs(int seed)
         {
             LoadMasterScene();
-            foreach (string behaviour in new[] { "m_giveItem", "m_anySleep" }.Concat(switchedOff)) Kit.Set(Settings.DebugSettings, behaviour, false);
-            Settings.AnyMoodChance = 1f;
+            Type("hold MoveRight 20");   // the move hint is done
+            RestartWithSeed(seed);
             WalkIntoDungeonTwosSecondHub();
             LetThePlayerLand(120);
-            Room hub = room = GameManager.Instance.CurrentRoom;
-            RunUntil(() => hub.GetComponentsInChildren<TreasureChest>().Length == 2, 600, "Evelius puts out her two chests");
+            return EnterRoomBehind(EnterTheFloorsExitRoom().ExitDoors[0]);
+        }
+
+        /// <summary>Into the hub where Evelius puts out her two chests; the player strikes hers, she comes out and the plain one
+        /// goes. Her speech line.</summary>
+        TMPro.TMP_Text StrikeHerChest()
+        {
+            Room room = EnterHerSecondStairs(c_twoChestsSeed);
+            RunUntil(() => room.GetComponentsInChildren<TreasureChest>().Length == 2, 600, "Evelius puts out her two chests");
             TreasureChest hers = room.GetComponentsInChildren<TreasureChest>().First(c => c.name.StartsWith("EveliusChest"));
             TreasureChest plain = room.GetComponentsInChildren<TreasureChest>().First(c => c != hers);
 
@@ -216,7 +204,7 @@ namespace LuckyTower.Tests
             m_player.transform.position = hers.transform.position + new Vector3(side * 1f, 0.1f, 0f);
             RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player stands beside her chest");
             Type("hold " + (side > 0 ? "MoveLeft" : "MoveRight") + " 3");
-            EngineLoop.Run(10);
+            EngineLoop.Run(40);
             Type("Attack");
             RunUntil(() => plain == null, 300, "struck, her chest lets her out and the plain one goes");
             return Line(room.GetComponentInChildren<EveliusController>());
@@ -232,22 +220,23 @@ namespace LuckyTower.Tests
         [Fact]
         public void EveliusHidesInOneOfTwoChestsStruckSheComesOutSpeaksAndThePlainOneGoes()
         {
-            Says(StrikeHerChest(out _), "Surprise! You picked the right one, little hero.");
+            Says(StrikeHerChest(), "Surprise! You picked the right one, little hero.");
             AssertNoExceptions();
         }
 
         /// <summary>
-        /// Out of her chest, her task (of the tasks a second one may be, only the hourglass left on): she hands over her
-        /// hourglass; at her next stairs (the next floor's hub) she rewards the player who brings it, and punishes the one
+        /// Her task: she hands over her hourglass; at her next stairs she rewards the player who brings it, and punishes the one
         /// who left it behind.
         /// </summary>
         [Theory]
         [InlineData(true, "My hourglass, safe and sound. You may be good for something after all.", "Well done. I am almost proud of you.")]
         [InlineData(false, "Where is my hourglass? You had one job, Von Wanst.", "And I thought we were friends.")]
-        public void OutOfHerChestSheHandsOverHerHourglassAndAsksForItAtHerNextStairs(bool takesIt, string asked, string then)
+        public void SheHandsOverHerHourglassAndAsksForItAtHerNextStairs(bool takesIt, string asked, string then)
         {
-            TMPro.TMP_Text line = StrikeHerChest(out Room room, "m_taskDemandItem", "m_taskDemandFood", "m_taskDemandHiddenItem", "m_taskKillEnemies");
-            Says(line, "Surprise! You picked the right one, little hero.");
+            Room room = EnterHerSecondStairs(c_hourglassSeed);
+            EveliusController evelius = room.GetComponentInChildren<EveliusController>();
+            TMPro.TMP_Text line = Line(evelius);
+            WalkTowards(evelius.transform.position.x, () => m_player.Components.DialogueManager.CurrentDialogue == DialogueManager.DialogueTypes.Evelius, "the player walks up to Evelius");
             Says(line, "Hold on to my hourglass, little hero. Bring it back to me, and don't you dare lose it.");
             Assert.Equal(EveliusSettings.ReturnTypes.Hourglass, Settings.ReturnType);
             HourglassSpecialitem hourglass = room.GetComponentInChildren<HourglassSpecialitem>();
@@ -260,16 +249,48 @@ namespace LuckyTower.Tests
                 RunUntil(() => m_player.Stats.HasItem(Settings.Hourglass.ItemID), 60, "the player takes the hourglass");
             }
 
-            EnterRoomBehind(EnterTheFloorsExitRoom().ExitDoors[0]);   // the next floor's hub, with her stairs
-            EveliusController evelius = GameManager.Instance.CurrentRoom.GetComponentInChildren<EveliusController>();
-            var input = Rewired.ReInput.players.GetPlayer(0);
-            int towards = evelius.transform.position.x > m_player.transform.position.x ? RewiredConsts.InputActions.MoveRight : RewiredConsts.InputActions.MoveLeft;
-            input.Hold(towards);
-            RunUntil(() => m_player.Components.DialogueManager.CurrentDialogue == DialogueManager.DialogueTypes.Evelius, 900, "the player walks up to Evelius");
-            input.Release(towards);
+            EnterRoomWith<EveliusController>(e => e != evelius);   // the hub of her next stairs
+            evelius = GameManager.Instance.CurrentRoom.GetComponentInChildren<EveliusController>();
+            WalkTowards(evelius.transform.position.x, () => m_player.Components.DialogueManager.CurrentDialogue == DialogueManager.DialogueTypes.Evelius, "the player walks up to Evelius");
             Says(Line(evelius), asked);
             Says(Line(evelius), then);
             Assert.Equal(EveliusSettings.ReturnTypes.None, Settings.ReturnType);
+            AssertNoExceptions();
+        }
+    }
+    /// <summary>
+    /// The hunter's bat attack, met as before the seeds of her moods were found: her settings asset lets the run draw only the
+    /// worst mood and her debug settings give no gift at her first stairs, in Dungeon 2's second hub (in the seeds' towers the
+    /// hunter kills the hero before his bats come).
+    /// </summary>
+    public class EveliusHunterTests : EveliusMoodTest
+    {
+        public EveliusHunterTests() : base(Vector2Int.zero) { }
+
+        /// <summary>The hunter's bat attack (its clip's SpawnBatAttack) lets a bat out of a cloud beside him, which follows the
+        /// player for good and dashes at him.</summary>
+        [Fact]
+        public void TheHuntersBatAttackLetsOutABatThatFollowsThePlayerAndDashesAtHim()
+        {
+            LoadMasterScene();
+            Kit.Set(SegmentManager.Instance.DungeonConfigurations[0].EveliusSettings.DebugSettings, "m_giveItem", false);
+            WalkIntoDungeonTwosSecondHub();
+            LetThePlayerLand(120);
+            Room room = GameManager.Instance.CurrentRoom;
+            EveliusController evelius = room.GetComponentInChildren<EveliusController>();
+            WalkTowards(evelius.transform.position.x, () => m_player.Components.DialogueManager.CurrentDialogue == DialogueManager.DialogueTypes.Evelius, "Evelius appears");
+            RunUntil(() => evelius.Animator.GetCurrentAnimatorStateInfo(0).IsName("ev_transformhunter"), 3000, "shrugged off, Evelius turns into the hunter");
+            Door door = room.EntranceDoor;
+            WalkTowards(door.transform.position.x, () => Mathf.Abs(m_player.transform.position.x - door.transform.position.x) < 0.2f, "the player runs to the door");
+            EngineLoop.Run(20);
+            Type("Up");
+            RunUntil(() => EveliusHunter.Instance != null && GameManager.Instance.CurrentRoom == door.TargetRoom && !GameManager.Instance.InEnterDoor, 900, "the hunter comes after the player into the next room");
+
+            BatBehaviour bat = null;
+            RunUntil(() => (bat = Object.FindObjectOfType<BatBehaviour>()) != null, 60 * 90, "the hunter lets a bat out");
+            Assert.True(bat.FollowForever && bat.FollowPlayer);
+            Assert.Same(GameManager.Instance.CurrentRoom.transform, bat.transform.parent);
+            RunUntil(() => bat.State == FlyingBehaviour.FlyingState.Dash, 60 * 10, "the bat dashes at the player");
             AssertNoExceptions();
         }
     }

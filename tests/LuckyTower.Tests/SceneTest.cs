@@ -264,6 +264,12 @@ namespace LuckyTower.Tests
         {
             int seed = SegmentManager.Instance.UsedSeed + 1;
             Assert.True(seed < Scenes.MasterSeed + c_towersSearched, what + " in the towers of seeds " + Scenes.MasterSeed + " to " + (seed - 1));
+            RestartWithSeed(seed);
+        }
+
+        /// <summary>The run restarted through the cheat console with the seed (`restart N`), the player landed in the new tower's start hub: m_player.</summary>
+        protected void RestartWithSeed(int seed)
+        {
             GameManager run = GameManager.Instance;
             Type("key Return C");
             Type("type restart " + seed);
@@ -346,6 +352,16 @@ namespace LuckyTower.Tests
                 reach = Mathf.Max(reach, floor.max.x);
             }
             return true;
+        }
+
+        /// <summary>Holds MoveLeft or MoveRight towards x until the condition holds.</summary>
+        protected void WalkTowards(float x, System.Func<bool> condition, string what)
+        {
+            var input = Rewired.ReInput.players.GetPlayer(0);
+            int action = x < m_player.transform.position.x ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight;
+            input.Hold(action);
+            RunUntil(condition, 600, what);
+            input.Release(action);
         }
 
         /// <summary>Puts the player on the floor a few units before x (on the room entrance's side, or on the side given: +1 right
