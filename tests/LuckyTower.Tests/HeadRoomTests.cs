@@ -1,6 +1,7 @@
-// The pillar walk inside Von Wanst's head, as the tower reaches it: Evelius in a good mood (her settings asset lets the
-// run draw only the best mood) makes small talk about his head and sends him in; where the monkey lands below the
-// ledge is the answer she hears back (the farthest pillar: the best monkey).
+// The pillar walk inside Von Wanst's head, as the tower reaches it: Evelius in a good mood (in the tower of the seed whose
+// run has her make small talk about his head at her second stairs) sends him in; the monkey runs off the ledge and jumps,
+// and the pillar he lands on is the answer she hears back (the farther, the better the monkey).
+using System.Linq;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Evelius;
 using LuckyTower.Play;
@@ -10,38 +11,49 @@ using Xunit;
 
 namespace LuckyTower.Tests
 {
-    public class HeadRoomTests : EveliusMoodTest
+    public class HeadRoomTests : SceneTest
     {
-        public HeadRoomTests() : base(new Vector2Int(10, 10)) { }
+        /// <summary>The seed whose run has Evelius, in a good mood, make her small talk about his head at her second stairs.</summary>
+        const int c_headSmalltalkSeed = 102;
 
         [Fact]
-        public void EveliusSmallTalkSendsThePlayerOnThePillarWalkAndTheFarthestPillarIsTheBestMonkey()
+        public void EveliusSmallTalkSendsThePlayerOnThePillarWalkAndWhereTheMonkeyLandsIsHerAnswer()
         {
             LoadMasterScene();
-            // Her debug settings leave her only small talk: no gift, no task, no whim of any mood.
-            foreach (string behaviour in new[] { "m_giveItem", "m_uniqueTask", "m_dynamicTask", "m_anyMood" })
-                Kit.Set(SegmentManager.Instance.DungeonConfigurations[0].EveliusSettings.DebugSettings, behaviour, false);
-            Kit.Set(SegmentManager.Instance.DungeonConfigurations[0].EveliusSettings, "m_smalltalkDynamicChance", 1f);   // and her small talk the head room's, whatever the seed draws
+            Type("hold MoveRight 20");   // the move hint is done
+            RestartWithSeed(c_headSmalltalkSeed);
             WalkIntoDungeonTwosSecondHub();
             LetThePlayerLand(120);
-            EveliusController evelius = GameManager.Instance.CurrentRoom.GetComponentInChildren<EveliusController>();
+            Room hub = EnterRoomBehind(EnterTheFloorsExitRoom().ExitDoors[0]);   // her second stairs (at her first she gives her gift)
+            EveliusController evelius = hub.GetComponentInChildren<EveliusController>();
+            // On the way to her stairs a gap (the jump hint shows at its edge): he jumps it.
             var input = Rewired.ReInput.players.GetPlayer(0);
-            int towards = evelius.transform.position.x < m_player.transform.position.x ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight;
-            input.Hold(towards);
-            RunUntil(() => m_player.Components.DialogueManager.CurrentDialogue == DialogueManager.DialogueTypes.Evelius, 600, "Evelius appears");
-            input.Release(towards);
+            input.Hold(RewiredConsts.InputActions.MoveRight);
+            for (int i = 0; i < 10 && m_player.Components.DialogueManager.CurrentDialogue != DialogueManager.DialogueTypes.Evelius; i++)
+            {
+                EngineLoop.RunUntil(() => m_player.Components.DialogueManager.CurrentDialogue == DialogueManager.DialogueTypes.Evelius, 60);
+                Type("Jump");
+            }
+            input.Release(RewiredConsts.InputActions.MoveRight);
+            Assert.True(m_player.Components.DialogueManager.CurrentDialogue == DialogueManager.DialogueTypes.Evelius, "Evelius appears");
             RunUntil(() => VonWanstHeadManager.Instance.InHead, 1200, "her small talk sends the player into his head");
             HeadRoom walk = VonWanstHeadManager.Instance.InstantiatedRoom;
             Assert.Equal(HeadroomType.PillarWalk, walk.HeadroomType);
 
-            // From the ledge the monkey jumps out as far as the last pillar.
+            // The monkey runs off the ledge and jumps at its edge; the pillar he lands on is the answer she hears back.
             Player monkey = Player.CurrentPlayer;
-            Transform last = walk.transform.Find("LevelElements/Pillar3");
-            monkey.transform.position = last.position + new Vector3(0f, 3f, 0f);
-            RunUntil(() => !VonWanstHeadManager.Instance.InHead && Player.CurrentPlayer == m_player, 300, "landed on the last pillar, back with Evelius");
+            Transform ledge = walk.transform.Find("LevelElements/Ledge");
+            input.Hold(RewiredConsts.InputActions.MoveRight);
+            RunUntil(() => monkey.transform.position.x >= ledge.GetComponent<Collider2D>().bounds.max.x - 0.3f, 300, "the monkey runs to the ledge's edge");
+            Type("Jump");
+            float landed = monkey.transform.position.x;   // where the monkey is last seen in the head
+            RunUntil(() => { if (monkey != null) landed = monkey.transform.position.x; return !VonWanstHeadManager.Instance.InHead && Player.CurrentPlayer == m_player; }, 600, "landed, back with Evelius");
+            input.Release(RewiredConsts.InputActions.MoveRight);
+            int pillar = Enumerable.Range(0, 4).Single(i => Mathf.Abs(walk.transform.Find("LevelElements/Pillar" + i).position.x - landed) <= 2f);
+            string[] answers = { "Not far at all. As I thought: empty.", "Well, it's a start.", "Oh! There is something in there after all.", "The best monkey I ever saw. I'm impressed." };
             Assert.True(evelius.EveliusSettings.HeadroomSmalltalkKeys.Count == 2);   // the small talk is spent for the run
             TMPro.TMP_Text line = ((CharacterAudioComponents)Kit.Get(evelius, "m_audioComponents")).TextBox;
-            RunUntil(() => line.gameObject.activeSelf && line.text == "The best monkey I ever saw. I'm impressed.", 300, "Evelius hears the great answer");
+            RunUntil(() => line.gameObject.activeSelf && line.text == answers[pillar], 300, "Evelius hears the answer of pillar " + pillar);
             AssertNoExceptions();
         }
     }
