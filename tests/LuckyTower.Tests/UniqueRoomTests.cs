@@ -78,9 +78,10 @@ namespace LuckyTower.Tests
         [Fact]
         public void TheDoorToDoomHasTheHeroSayHeIsDoomedAndLeavingItThatHeBeatIt()
         {
+            Type("hold MoveRight 20");   // the move hint is done
+            RestartWithSeed(94);   // both lines are oneliners rolled at Wanst's chance (30 of 100): in this run's tower he says both
             Room room = EnterRoomWith<TimerColliderTurnOff>();
             Assert.Equal(UniqueRoomTypes.DoorToDoom, room.UniqueRoomType);
-            GameManager.Instance.TalkFrequency = 4f;   // both lines are oneliners rolled at Wanst's chance (30 of 100): he says every one
             TMPro.TMP_Text line = m_player.Components.AudioComponents.TextBox;
             LetHimFallSilent(line);
             Collider2D trigger = room.GetComponentInChildren<TimerColliderTurnOff>().GetComponent<Collider2D>();
