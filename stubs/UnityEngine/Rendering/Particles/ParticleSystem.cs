@@ -5,6 +5,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum ParticleSystemOverlapAction { Ignore = 0, Kill = 1, Callback = 2 }
+    public enum ParticleSystemScalingMode { Hierarchy = 0, Local = 1, Shape = 2 }
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
     public enum ParticleSystemTriggerEventType { Inside = 0, Outside = 1, Enter = 2, Exit = 3 }
     public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
@@ -38,6 +39,7 @@ namespace UnityEngine
             public int maxParticles = 1000;
             public MinMaxCurve startLifetime = 5f, startSpeed = 5f, startSize = 1f;
             public MinMaxGradient startColor = new MinMaxGradient(Color.white);
+            public ParticleSystemScalingMode scalingMode = ParticleSystemScalingMode.Local;
             public bool emissionEnabled = true; public MinMaxCurve rateOverTime = 10f, rateOverDistance = 0f;
             public MinMaxCurve rotZ = 0f;
             public MinMaxCurve dampen = 0f, bounce = 1f; public MinMaxCurve widthOverTrail = 1f;
