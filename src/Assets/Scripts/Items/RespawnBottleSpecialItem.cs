@@ -9,7 +9,6 @@ namespace LuckyTower.Items
         protected override void Start()
         {
             base.Start();
-            m_parentItem.FirstTimeGrounded = true;
 
             GameManager.Instance.RespawnSettings = new RespawnSettings(true, false, GameManager.Instance.Player.Stats.SegmentID, m_parentItem.gameObject, m_parentItem.transform.position, GameManager.Instance.CurrentRoom);
 
