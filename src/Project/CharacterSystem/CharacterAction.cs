@@ -611,13 +611,6 @@ namespace LuckyTower.CharacterSystem
                         {
                             ApplyDamageTexture();
                         }
-
-                        // A hit that takes the last health kills, as for the player above
-                        if (m_character.Stats.Health <= 0 && m_character.Stats.CharacterType != CharacterTypes.Player)
-                        {
-                            Die();
-                            return true;
-                        }
                     }
 
                     // Count hits towards a push unless the player dealt them

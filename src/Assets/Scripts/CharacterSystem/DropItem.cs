@@ -159,7 +159,10 @@ namespace LuckyTower.CharacterSystem
                 
                 RollForLoot();
             }
-            NumberOfItemsDropped = objectsToLoot.Count;
+            if (objectsToLoot.Count > NumberOfItemsDropped)
+            {
+                NumberOfItemsDropped = objectsToLoot.Count;
+            }
 
             if (LootAttachedTo != null)
             {

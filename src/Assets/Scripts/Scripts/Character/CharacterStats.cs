@@ -260,7 +260,20 @@ namespace LuckyTower.CharacterSystem
         private UnityEvent<bool> m_onPlayerProtectedChanged = new UnityEvent<bool>();
         private List<Character> m_currentFightEnemies = new List<Character>();
 
-        public int Health { get => m_health; set => m_health = value; }
+        /// <summary>
+        /// The health left. A character other than the player whose health runs out dies (CharacterAction.Die), as
+        /// Evelius does when his runs out (HunterActions.Health); the player's damage routine lets him die itself.
+        /// </summary>
+        public int Health
+        {
+            get => m_health;
+            set
+            {
+                bool runsOut = m_health > 0 && value <= 0 && m_characterType != CharacterTypes.Player && m_character != null;
+                m_health = value;
+                if (runsOut) m_character.Actions.Die();
+            }
+        }
         public int MaximumHealth { get => m_maximumHealth; set => m_maximumHealth = value; }
         public int CurrentDamage { get => m_currentDamage; set => m_currentDamage = value; }
         public int DamageToActivate { get => m_damageToActivate; set => m_damageToActivate = value; }
