@@ -294,9 +294,9 @@ namespace LuckyTower.Tests
             Assert.Equal(run.RunCounter + 1, GameManager.Instance.RunCounter);
             Assert.Equal(GameManager.Instance.SegmentStartHub, GameManager.Instance.CurrentRoom);
             Assert.False(Player.CurrentPlayer.Stats.Dead);
-            // In the frame between the old run's GameManager going (SceneLoader.LoadMasterScene: DestroyAll) and the new
-            // scene, the monster still moving and its dialogue manager ask for it.
-            Assert.All(m_exceptions, e => Assert.True(e.Contains("CharacterAction.Move") || e.Contains("DialogueManager.Update"), e));
+            // In the frames between the old run's managers going (SceneLoader.LoadMasterScene: DestroyAll) and the new
+            // scene, the monster still moving, its dialogue manager and the scene's fade-out ending ask for them.
+            Assert.All(m_exceptions, e => Assert.True(e.Contains("CharacterAction.Move") || e.Contains("DialogueManager.Update") || e.Contains("SceneFadeManager.Fade"), e));
         }
 
         [Fact]
