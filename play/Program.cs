@@ -23,12 +23,12 @@ namespace LuckyTower.Play
                 while ((line = Console.In.ReadLine()) != null) commands.Add(line);
                 commands.Add("quit");
             }) { IsBackground = true };
+            reader.Start();   // early, so that piped commands are read by the time the loop takes its first (in its second frame)
 
             ShippedData.Seed();
             Scenes.Demo = Array.IndexOf(args, "--demo") >= 0;
             Scenes.RegisterAll();
             Scenes.Start();
-            reader.Start();
 
             var clock = Stopwatch.StartNew();
             long frame = 0;
@@ -37,7 +37,7 @@ namespace LuckyTower.Play
             while (!EngineLoop.QuitRequested)
             {
                 if (busyFrames == 1) Commands.ReleaseHeld();
-                if (busyFrames == 0)
+                if (busyFrames == 0 && frame > 0)
                 {
                     if (pendingCommand != null) { Console.WriteLine(State.Line()); pendingCommand = null; }
                     if (commands.TryTake(out string line))
