@@ -126,7 +126,7 @@ public class EquipCommand : Command
                             {
                                 //Do everything at once
                                 character.Actions.PickupGoldCoin(activeSack, filteredResults.Last().gameObject, false);
-                                activeSack.GetComponentInChildren<GoldSackSpecialItem>().Lootable = false;
+                                activeSack.GetComponentInChildren<GoldSackSpecialItem>(true).Lootable = false;
                             }
                             else
                             //Player has goldsack in hand and picks multiple coins up
