@@ -379,7 +379,9 @@ namespace LuckyTower.Play
                 }
                 controller.AddClip(clip);
             }
-            controller.AddClip(new AnimationClip { name = "ev_flying_enter room door", length = 0.5f });
+            var enter = new AnimationClip { name = "ev_flying_enter room door", length = 0.5f };   // out of the cloud, after the player
+            enter.AddEvent(new AnimationEvent { time = 0.5f, functionName = "SetState", intParameter = (int)FlyingBehaviour.FlyingState.Follow });
+            controller.AddClip(enter);
             controller.AddParameter("StagePercent", AnimatorControllerParameterType.Float);
             return controller;
         }

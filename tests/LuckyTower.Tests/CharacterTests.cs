@@ -94,7 +94,7 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
-        // The rules those jobs rest on: damage by type against armour, poison running out.
+        // The rules those jobs rest on: damage by type against armour.
         /// <summary>A gap's pit (TwoHit) breaks any armour at once: the armoured hero walking into it loses that, not a tooth.</summary>
         [Fact]
         public void TheGapTakesTheArmourOfTheHeroWhoWalksIntoIt()
@@ -126,17 +126,6 @@ namespace LuckyTower.Tests
             Type("PickUp");
             RunUntil(() => m_player.Stats.Dead, 600, "the ceiling spikes come down on the hero who took the prize");
             Assert.Same(armor, m_player.Stats.CurrentArmorInstance);
-            AssertNoExceptions();
-        }
-
-        [Fact]
-        public void PoisonThatRunsOutKillsInsteadOfWearingOff()
-        {
-            m_player.StatusEffects.AddStatusEffect(Status.Poisoned, 1f);
-            m_player.StatusEffects.PoisonStatus.remainingTime = 0.5f;   // the player's poison lasts 120 s
-            EngineLoop.Run(5);
-            Assert.False(m_player.Stats.Dead);
-            Assert.True(EngineLoop.RunUntil(() => m_player.Stats.Dead, 120));
             AssertNoExceptions();
         }
     }

@@ -150,15 +150,30 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
-        /// <summary>The hunter's puke attack (its clip's PukeAttack) blows a cloud out of his mouth that poisons the player it meets.</summary>
+        /// <summary>
+        /// The hunter's puke attack (its clip's PukeAttack) blows a cloud out of his mouth that poisons the player it meets; the
+        /// poison (the player's lasts 120 s) does not wear off: run out, it kills him. Meanwhile he keeps going through the hub's
+        /// entrance and back, ahead of the hunter.
+        /// </summary>
         [Fact]
-        public void TheHuntersPukeCloudPoisonsThePlayerItMeets()
+        public void TheHuntersPukeCloudPoisonsThePlayerItMeetsAndThePoisonKillsHimWhenItRunsOut()
         {
             FleeFromTheHunter();
+            Type("Up");   // back into the hub, where the hunter comes out of a cloud beside him
+            RunUntil(() => GameManager.Instance.CurrentRoom == m_room && !GameManager.Instance.InEnterDoor, 900, "the player goes back into the hub");
             // He pukes at a player who keeps running (one who stands beside him he scratches).
             for (int i = 0; i < 60 && Object.FindObjectOfType<BurpFX>() == null; i++) Type(i % 2 == 0 ? "hold MoveRight 60" : "hold MoveLeft 60");
             Assert.NotNull(Object.FindObjectOfType<BurpFX>());
             RunUntil(() => m_player.StatusEffects.CurrentStatus.Contains(Status.Poisoned), 120, "the cloud poisons the player");
+
+            Door door = m_room.EntranceDoor;
+            while (m_player.StatusEffects.PoisonStatus.remainingTime > 3f)
+            {
+                EnterRoomBehind(door);
+                EnterRoomBehind(door.TargetDoor);
+                Assert.False(m_player.Stats.Dead);
+            }
+            RunUntil(() => m_player.Stats.Dead, 240, "the poison runs out and kills him");
             AssertNoExceptions();
         }
 
