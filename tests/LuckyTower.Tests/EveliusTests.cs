@@ -16,23 +16,6 @@ using Xunit;
 
 namespace LuckyTower.Tests
 {
-    /// <summary>A test whose Evelius settings asset lets the run draw only moods of the given range.</summary>
-    public abstract class EveliusMoodTest : SceneTest
-    {
-        readonly Vector2Int m_moodRange = Prefabs.EveliusMoodRange;
-
-        protected EveliusMoodTest(Vector2Int moodRange)
-        {
-            Prefabs.EveliusMoodRange = moodRange;
-        }
-
-        public override void Dispose()
-        {
-            Prefabs.EveliusMoodRange = m_moodRange;
-            base.Dispose();
-        }
-    }
-
     public class EveliusTests : SceneTest
     {
         /// <summary>The seed whose run draws Evelius's worst mood (0).</summary>
@@ -150,6 +133,18 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
+        /// <summary>Back into the hub, where the hunter comes out of a cloud beside him, the player keeps running (one who stands
+        /// beside the hunter he scratches) until an attack of the hunter's lets out a T.</summary>
+        T RunFromTheHunterInTheHubUntil<T>() where T : Component
+        {
+            Type("Up");
+            RunUntil(() => GameManager.Instance.CurrentRoom == m_room && !GameManager.Instance.InEnterDoor, 900, "the player goes back into the hub");
+            T found = null;
+            for (int i = 0; i < 60 && (found = Object.FindObjectOfType<T>()) == null; i++) Type(i % 2 == 0 ? "hold MoveRight 60" : "hold MoveLeft 60");
+            Assert.True(found != null, "the hunter lets out a " + typeof(T).Name);
+            return found;
+        }
+
         /// <summary>
         /// The hunter's puke attack (its clip's PukeAttack) blows a cloud out of his mouth that poisons the player it meets; the
         /// poison (the player's lasts 120 s) does not wear off: run out, it kills him. Meanwhile he keeps going through the hub's
@@ -159,11 +154,7 @@ namespace LuckyTower.Tests
         public void TheHuntersPukeCloudPoisonsThePlayerItMeetsAndThePoisonKillsHimWhenItRunsOut()
         {
             FleeFromTheHunter();
-            Type("Up");   // back into the hub, where the hunter comes out of a cloud beside him
-            RunUntil(() => GameManager.Instance.CurrentRoom == m_room && !GameManager.Instance.InEnterDoor, 900, "the player goes back into the hub");
-            // He pukes at a player who keeps running (one who stands beside him he scratches).
-            for (int i = 0; i < 60 && Object.FindObjectOfType<BurpFX>() == null; i++) Type(i % 2 == 0 ? "hold MoveRight 60" : "hold MoveLeft 60");
-            Assert.NotNull(Object.FindObjectOfType<BurpFX>());
+            RunFromTheHunterInTheHubUntil<BurpFX>();
             RunUntil(() => m_player.StatusEffects.CurrentStatus.Contains(Status.Poisoned), 120, "the cloud poisons the player");
 
             Door door = m_room.EntranceDoor;
@@ -174,6 +165,19 @@ namespace LuckyTower.Tests
                 Assert.False(m_player.Stats.Dead);
             }
             RunUntil(() => m_player.Stats.Dead, 240, "the poison runs out and kills him");
+            AssertNoExceptions();
+        }
+
+        /// <summary>The hunter's bat attack (its clip's SpawnBatAttack) lets a bat out of a cloud beside him, which follows the
+        /// player for good and dashes at him.</summary>
+        [Fact]
+        public void TheHuntersBatAttackLetsOutABatThatFollowsThePlayerAndDashesAtHim()
+        {
+            FleeFromTheHunter();
+            BatBehaviour bat = RunFromTheHunterInTheHubUntil<BatBehaviour>();
+            Assert.True(bat.FollowForever && bat.FollowPlayer);
+            Assert.Same(m_room.transform, bat.transform.parent);
+            RunUntil(() => bat.State == FlyingBehaviour.FlyingState.Dash, 60 * 10, "the bat dashes at the player");
             AssertNoExceptions();
         }
 
@@ -323,42 +327,6 @@ namespace LuckyTower.Tests
             Says(Line(evelius), asked);
             Says(Line(evelius), then);
             Assert.Equal(EveliusSettings.ReturnTypes.None, Settings.ReturnType);
-            AssertNoExceptions();
-        }
-    }
-    /// <summary>
-    /// The hunter's bat attack, met as before the seeds of her moods were found: her settings asset lets the run draw only the
-    /// worst mood and her debug settings give no gift at her first stairs, in Dungeon 2's second hub (in the seeds' towers the
-    /// hunter kills the hero before his bats come).
-    /// </summary>
-    public class EveliusHunterTests : EveliusMoodTest
-    {
-        public EveliusHunterTests() : base(Vector2Int.zero) { }
-
-        /// <summary>The hunter's bat attack (its clip's SpawnBatAttack) lets a bat out of a cloud beside him, which follows the
-        /// player for good and dashes at him.</summary>
-        [Fact]
-        public void TheHuntersBatAttackLetsOutABatThatFollowsThePlayerAndDashesAtHim()
-        {
-            LoadMasterScene();
-            Kit.Set(SegmentManager.Instance.DungeonConfigurations[0].EveliusSettings.DebugSettings, "m_giveItem", false);
-            WalkIntoDungeonTwosSecondHub();
-            LetThePlayerLand(120);
-            Room room = GameManager.Instance.CurrentRoom;
-            EveliusController evelius = room.GetComponentInChildren<EveliusController>();
-            WalkTowards(evelius.transform.position.x, () => m_player.Components.DialogueManager.CurrentDialogue == DialogueManager.DialogueTypes.Evelius, "Evelius appears");
-            RunUntil(() => evelius.Animator.GetCurrentAnimatorStateInfo(0).IsName("ev_transformhunter"), 3000, "shrugged off, Evelius turns into the hunter");
-            Door door = room.EntranceDoor;
-            WalkTowards(door.transform.position.x, () => Mathf.Abs(m_player.transform.position.x - door.transform.position.x) < 0.2f, "the player runs to the door");
-            EngineLoop.Run(20);
-            Type("Up");
-            RunUntil(() => EveliusHunter.Instance != null && GameManager.Instance.CurrentRoom == door.TargetRoom && !GameManager.Instance.InEnterDoor, 900, "the hunter comes after the player into the next room");
-
-            BatBehaviour bat = null;
-            RunUntil(() => (bat = Object.FindObjectOfType<BatBehaviour>()) != null, 60 * 90, "the hunter lets a bat out");
-            Assert.True(bat.FollowForever && bat.FollowPlayer);
-            Assert.Same(GameManager.Instance.CurrentRoom.transform, bat.transform.parent);
-            RunUntil(() => bat.State == FlyingBehaviour.FlyingState.Dash, 60 * 10, "the bat dashes at the player");
             AssertNoExceptions();
         }
     }
