@@ -203,11 +203,11 @@ namespace LuckyTower.Tests
     }
 
     /// <summary>Evelius in a good mood, in the towers of the seeds that draw it, at her second stairs (the hub after Dungeon 2's
-    /// second, where her first meeting is her gift): she hides in one of two chests, or hands over her hourglass.</summary>
+    /// second, where her first meeting is her gift): she hides in one of two chests, hands over her hourglass, or hands down a potion to drink.</summary>
     public class EveliusChestTests : SceneTest
     {
-        /// <summary>The seeds whose runs have her put out her two chests, and give her hourglass task, at her second stairs.</summary>
-        const int c_twoChestsSeed = 149, c_hourglassSeed = 84;
+        /// <summary>The seeds whose runs have her put out her two chests, give her hourglass task, and her drink task, at her second stairs.</summary>
+        const int c_twoChestsSeed = 149, c_hourglassSeed = 84, c_drinkSeed = 281;
 
         static EveliusSettings Settings => SegmentManager.Instance.DungeonConfigurations[0].EveliusSettings;
 
@@ -243,35 +243,14 @@ namespace LuckyTower.Tests
 
         static TMPro.TMP_Text Line(EveliusController evelius) => ((CharacterAudioComponents)Kit.Get(evelius, "m_audioComponents")).TextBox;
 
-        /// <summary>
-        /// At her stairs in Dungeon 2's second hub she gives the player a task (no gift first), in the first tower from play's
-        /// seed on whose Evelius draws it her drink task: her line, and she hands down a potion; he takes it up and drinks it,
-        /// and she cheers.
-        /// </summary>
+        /// <summary>Her drink task: her line, and she hands down a potion; he takes it up and drinks it, and she cheers.</summary>
         [Fact]
         public void HerDrinkTaskHandsDownAPotionAndSheCheersWhenThePlayerDrinksIt()
         {
-            const string drink = "Drink this, little hero. Trust me.";
-            LoadMasterScene();
-            EveliusController evelius;
-            while (true)
-            {
-                Kit.Set(Settings.DebugSettings, "m_giveItem", false);
-                WalkIntoDungeonTwosSecondHub();
-                LetThePlayerLand(120);
-                evelius = GameManager.Instance.CurrentRoom.GetComponentInChildren<EveliusController>();
-                if (evelius != null)
-                {
-                    int towards = evelius.transform.position.x > m_player.transform.position.x ? RewiredConsts.InputActions.MoveRight : RewiredConsts.InputActions.MoveLeft;
-                    var input = Rewired.ReInput.players.GetPlayer(0);
-                    input.Hold(towards);
-                    TMPro.TMP_Text first = Line(evelius);
-                    for (int frame = 0; frame < 900 && !(first.gameObject.activeSelf && first.text != ""); frame++) EngineLoop.Run(1);   // asleep or in a chest, she says nothing
-                    input.Release(towards);
-                    if (first.gameObject.activeSelf && first.text == drink) break;
-                }
-                RestartWithTheNextSeed("Evelius's drink task");
-            }
+            Room room = EnterHerSecondStairs(c_drinkSeed);
+            EveliusController evelius = room.GetComponentInChildren<EveliusController>();
+            WalkTowards(evelius.transform.position.x, () => m_player.Components.DialogueManager.CurrentDialogue == DialogueManager.DialogueTypes.Evelius, "the player walks up to Evelius");
+            Says(Line(evelius), "Drink this, little hero. Trust me.");
             PickupItem potion = null;
             RunUntil(() => (potion = Object.FindObjectsOfType<PickupItem>().FirstOrDefault(i => i.ItemName == "FastPotion")) != null && potion.EnablePickup, 600, "she hands down the potion");
             m_player.transform.position = potion.transform.position + new Vector3(0f, 0.1f, 0f);
