@@ -17,7 +17,7 @@ namespace LuckyTower.Play
     public static partial class Prefabs
     {
         /// <summary>The moods Evelius can start a run with (her settings asset): every one of them (0-1 bad, 2-5 medium, 6-10 good), drawn by the seed.</summary>
-        public static Vector2Int EveliusMoodRange = new Vector2Int(0, 10);
+        public static readonly Vector2Int EveliusMoodRange = new Vector2Int(0, 10);
 
         static partial void AddEvelius(SegmentConfiguration config, EveliusSettings settings);
 
@@ -379,7 +379,9 @@ namespace LuckyTower.Play
                 }
                 controller.AddClip(clip);
             }
-            controller.AddClip(new AnimationClip { name = "ev_flying_enter room door", length = 0.5f });
+            var enter = new AnimationClip { name = "ev_flying_enter room door", length = 0.5f };   // out of the cloud, after the player
+            enter.AddEvent(new AnimationEvent { time = 0.5f, functionName = "SetState", intParameter = (int)FlyingBehaviour.FlyingState.Follow });
+            controller.AddClip(enter);
             controller.AddParameter("StagePercent", AnimatorControllerParameterType.Float);
             return controller;
         }

@@ -16,23 +16,6 @@ using Xunit;
 
 namespace LuckyTower.Tests
 {
-    /// <summary>A test whose Evelius settings asset lets the run draw only moods of the given range.</summary>
-    public abstract class EveliusMoodTest : SceneTest
-    {
-        readonly Vector2Int m_moodRange = Prefabs.EveliusMoodRange;
-
-        protected EveliusMoodTest(Vector2Int moodRange)
-        {
-            Prefabs.EveliusMoodRange = moodRange;
-        }
-
-        public override void Dispose()
-        {
-            Prefabs.EveliusMoodRange = m_moodRange;
-            base.Dispose();
-        }
-    }
-
     public class EveliusTests : SceneTest
     {
         /// <summary>The seed whose run draws Evelius's worst mood (0).</summary>
@@ -150,15 +133,51 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
-        /// <summary>The hunter's puke attack (its clip's PukeAttack) blows a cloud out of his mouth that poisons the player it meets.</summary>
+        /// <summary>Back into the hub, where the hunter comes out of a cloud beside him, the player keeps running (one who stands
+        /// beside the hunter he scratches) until an attack of the hunter's lets out a T.</summary>
+        T RunFromTheHunterInTheHubUntil<T>() where T : Component
+        {
+            Type("Up");
+            RunUntil(() => GameManager.Instance.CurrentRoom == m_room && !GameManager.Instance.InEnterDoor, 900, "the player goes back into the hub");
+            T found = null;
+            for (int i = 0; i < 60 && (found = Object.FindObjectOfType<T>()) == null; i++) Type(i % 2 == 0 ? "hold MoveRight 60" : "hold MoveLeft 60");
+            Assert.True(found != null, "the hunter lets out a " + typeof(T).Name);
+            return found;
+        }
+
+        /// <summary>
+        /// The hunter's puke attack (its clip's PukeAttack) blows a cloud out of his mouth that poisons the player it meets; the
+        /// poison (the player's lasts 120 s) does not wear off: run out, it kills him. Meanwhile he keeps going through the hub's
+        /// entrance and back, ahead of the hunter.
+        /// </summary>
         [Fact]
-        public void TheHuntersPukeCloudPoisonsThePlayerItMeets()
+        public void TheHuntersPukeCloudPoisonsThePlayerItMeetsAndThePoisonKillsHimWhenItRunsOut()
         {
             FleeFromTheHunter();
-            // He pukes at a player who keeps running (one who stands beside him he scratches).
-            for (int i = 0; i < 60 && Object.FindObjectOfType<BurpFX>() == null; i++) Type(i % 2 == 0 ? "hold MoveRight 60" : "hold MoveLeft 60");
-            Assert.NotNull(Object.FindObjectOfType<BurpFX>());
+            RunFromTheHunterInTheHubUntil<BurpFX>();
             RunUntil(() => m_player.StatusEffects.CurrentStatus.Contains(Status.Poisoned), 120, "the cloud poisons the player");
+
+            Door door = m_room.EntranceDoor;
+            while (m_player.StatusEffects.PoisonStatus.remainingTime > 3f)
+            {
+                EnterRoomBehind(door);
+                EnterRoomBehind(door.TargetDoor);
+                Assert.False(m_player.Stats.Dead);
+            }
+            RunUntil(() => m_player.Stats.Dead, 240, "the poison runs out and kills him");
+            AssertNoExceptions();
+        }
+
+        /// <summary>The hunter's bat attack (its clip's SpawnBatAttack) lets a bat out of a cloud beside him, which follows the
+        /// player for good and dashes at him.</summary>
+        [Fact]
+        public void TheHuntersBatAttackLetsOutABatThatFollowsThePlayerAndDashesAtHim()
+        {
+            FleeFromTheHunter();
+            BatBehaviour bat = RunFromTheHunterInTheHubUntil<BatBehaviour>();
+            Assert.True(bat.FollowForever && bat.FollowPlayer);
+            Assert.Same(m_room.transform, bat.transform.parent);
+            RunUntil(() => bat.State == FlyingBehaviour.FlyingState.Dash, 60 * 10, "the bat dashes at the player");
             AssertNoExceptions();
         }
 
@@ -184,14 +203,11 @@ namespace LuckyTower.Tests
     }
 
     /// <summary>Evelius in a good mood, in the towers of the seeds that draw it, at her second stairs (the hub after Dungeon 2's
-    /// second, where her first meeting is her gift): she hides in one of two chests, hands down a potion to drink, or hands over
-    /// her hourglass.</summary>
+    /// second, where her first meeting is her gift): she hides in one of two chests, hands over her hourglass, or hands down a potion to drink.</summary>
     public class EveliusChestTests : SceneTest
     {
-        /// <summary>The seeds whose runs have her put out her two chests, and give her hourglass task, at her second stairs.</summary>
-        const int c_twoChestsSeed = 149, c_hourglassSeed = 84;
-        /// <summary>The seed whose run has her give her drink task at her second stairs.</summary>
-        const int c_drinkTaskSeed = 281;
+        /// <summary>The seeds whose runs have her put out her two chests, give her hourglass task, and her drink task, at her second stairs.</summary>
+        const int c_twoChestsSeed = 149, c_hourglassSeed = 84, c_drinkSeed = 281;
 
         static EveliusSettings Settings => SegmentManager.Instance.DungeonConfigurations[0].EveliusSettings;
 
@@ -227,12 +243,11 @@ namespace LuckyTower.Tests
 
         static TMPro.TMP_Text Line(EveliusController evelius) => ((CharacterAudioComponents)Kit.Get(evelius, "m_audioComponents")).TextBox;
 
-        /// <summary>Her drink task, at her second stairs in the tower of its seed: her line, and she hands down a potion; he takes
-        /// it up and drinks it, and she cheers.</summary>
+        /// <summary>Her drink task: her line, and she hands down a potion; he takes it up and drinks it, and she cheers.</summary>
         [Fact]
         public void HerDrinkTaskHandsDownAPotionAndSheCheersWhenThePlayerDrinksIt()
         {
-            Room room = EnterHerSecondStairs(c_drinkTaskSeed);
+            Room room = EnterHerSecondStairs(c_drinkSeed);
             EveliusController evelius = room.GetComponentInChildren<EveliusController>();
             WalkTowards(evelius.transform.position.x, () => m_player.Components.DialogueManager.CurrentDialogue == DialogueManager.DialogueTypes.Evelius, "the player walks up to Evelius");
             Says(Line(evelius), "Drink this, little hero. Trust me.");
@@ -291,42 +306,6 @@ namespace LuckyTower.Tests
             Says(Line(evelius), asked);
             Says(Line(evelius), then);
             Assert.Equal(EveliusSettings.ReturnTypes.None, Settings.ReturnType);
-            AssertNoExceptions();
-        }
-    }
-    /// <summary>
-    /// The hunter's bat attack, met as before the seeds of her moods were found: her settings asset lets the run draw only the
-    /// worst mood and her debug settings give no gift at her first stairs, in Dungeon 2's second hub (in the seeds' towers the
-    /// hunter kills the hero before his bats come).
-    /// </summary>
-    public class EveliusHunterTests : EveliusMoodTest
-    {
-        public EveliusHunterTests() : base(Vector2Int.zero) { }
-
-        /// <summary>The hunter's bat attack (its clip's SpawnBatAttack) lets a bat out of a cloud beside him, which follows the
-        /// player for good and dashes at him.</summary>
-        [Fact]
-        public void TheHuntersBatAttackLetsOutABatThatFollowsThePlayerAndDashesAtHim()
-        {
-            LoadMasterScene();
-            Kit.Set(SegmentManager.Instance.DungeonConfigurations[0].EveliusSettings.DebugSettings, "m_giveItem", false);
-            WalkIntoDungeonTwosSecondHub();
-            LetThePlayerLand(120);
-            Room room = GameManager.Instance.CurrentRoom;
-            EveliusController evelius = room.GetComponentInChildren<EveliusController>();
-            WalkTowards(evelius.transform.position.x, () => m_player.Components.DialogueManager.CurrentDialogue == DialogueManager.DialogueTypes.Evelius, "Evelius appears");
-            RunUntil(() => evelius.Animator.GetCurrentAnimatorStateInfo(0).IsName("ev_transformhunter"), 3000, "shrugged off, Evelius turns into the hunter");
-            Door door = room.EntranceDoor;
-            WalkTowards(door.transform.position.x, () => Mathf.Abs(m_player.transform.position.x - door.transform.position.x) < 0.2f, "the player runs to the door");
-            EngineLoop.Run(20);
-            Type("Up");
-            RunUntil(() => EveliusHunter.Instance != null && GameManager.Instance.CurrentRoom == door.TargetRoom && !GameManager.Instance.InEnterDoor, 900, "the hunter comes after the player into the next room");
-
-            BatBehaviour bat = null;
-            RunUntil(() => (bat = Object.FindObjectOfType<BatBehaviour>()) != null, 60 * 90, "the hunter lets a bat out");
-            Assert.True(bat.FollowForever && bat.FollowPlayer);
-            Assert.Same(GameManager.Instance.CurrentRoom.transform, bat.transform.parent);
-            RunUntil(() => bat.State == FlyingBehaviour.FlyingState.Dash, 60 * 10, "the bat dashes at the player");
             AssertNoExceptions();
         }
     }
