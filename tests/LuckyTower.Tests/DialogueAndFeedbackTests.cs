@@ -1,9 +1,9 @@
 // Dialogue, hints and the player's feedback in the tower (MasterScene as play builds it): the talking painting in the
 // start hub, the move hint, AudioManager's music, CameraManager's follow, room size and shake.
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Play;
 using LuckyTower.RoomGeneration;
@@ -20,10 +20,9 @@ namespace LuckyTower.Tests
         public DialogueAndFeedbackTests()
             : base(freshProfile: true, prepare: () =>
             {
-                // No hint done yet and no camera settings, as at the game's first start (the alcove hint keeps its trigger for the whole process).
+                // No hint done yet and no camera settings, as at the game's first start.
                 if (File.Exists(FilePaths.IngameClues)) File.Delete(FilePaths.IngameClues);
                 if (File.Exists(FilePaths.CameraSettings)) File.Delete(FilePaths.CameraSettings);
-                typeof(EnterAlcoveHint).GetField("m_triggered", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             })
         {
         }
@@ -108,24 +107,36 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
+        /// <summary>
+        /// Once the player has hidden under the alcove hint, its trigger stays spent for the rest of the game's process
+        /// (EnterAlcoveHint's static m_triggered), which any test that hides may have done: its first showing is met in play
+        /// itself, started anew on fresh data. The player walks from the move hint to the start hub's hideout and waits for
+        /// the hint (still to do), hides (Up) and stays hidden: the hint is done.
+        /// </summary>
         [Fact]
         public void TheAlcoveHintInTheHubsHideoutShowsAsThePlayerWalksUpToItAndIsDoneOnceHeHides()
         {
-            Player player = EnterTower();
-            Type("hold MoveRight 10");
-            EnterAlcoveHint alcove = GameManager.Instance.SegmentStartHub.GetComponentInChildren<EnterAlcoveHint>();
-            var input = Rewired.ReInput.players.GetPlayer(0);
-            input.Hold(RewiredConsts.InputActions.MoveRight);
-            RunUntil(() => HintManager.Instance.CurrentHint == alcove, 300, "walking up to the hideout brings up the alcove hint");
-            RunUntil(() => player.transform.position.x >= alcove.transform.position.x - 0.1f, 300, "the player walks to the hideout");
-            input.Release(RewiredConsts.InputActions.MoveRight);
-            RunUntil(() => Appears(alcove), 180, "the alcove hint fades in");
-
-            Type("Up");
-            Assert.True(player.Stats.HiddenInHideout);
-            Assert.NotSame(alcove, HintManager.Instance.CurrentHint);
-            Assert.DoesNotContain("EnterAlcoveHint", File.ReadAllText(FilePaths.IngameClues));
-            AssertNoExceptions();
+            string data = Directory.CreateTempSubdirectory("luckytower-alcove-").FullName;
+            var start = new ProcessStartInfo("dotnet", "\"" + typeof(Scenes).Assembly.Location + "\"") { RedirectStandardInput = true, RedirectStandardOutput = true };
+            start.Environment["LUCKYTOWER_DATA"] = data;
+            using Process play = Process.Start(start);
+            string clues = Path.Combine(data, Path.GetRelativePath(DataFolder, FilePaths.IngameClues));
+            System.Func<string, string> type = commands =>
+            {
+                play.StandardInput.Write(commands);
+                play.StandardInput.Flush();
+                string line = null;
+                for (int n = commands.Split('\n').Length - 1; n > 0; ) if ((line = play.StandardOutput.ReadLine()).StartsWith("[frame")) n--;
+                return line.Split('|')[1];   // the player's position
+            };
+            type("wait 60\nSubmit\nSubmit\nSubmit\nwait 300\nhold MoveRight 10\nhold MoveRight 75\nwait 200\n");
+            Assert.Contains("EnterAlcoveHint", File.ReadAllText(clues));
+            string hidden = type("Up\nwait 30\n");
+            Assert.Equal(hidden, type("hold MoveLeft 20\n"));
+            type("quit\n");
+            play.WaitForExit();
+            Assert.DoesNotContain("EnterAlcoveHint", File.ReadAllText(clues));
+            Directory.Delete(data, true);
         }
 
         /// <summary>The player at the door, Up, until he stands in the room behind it.</summary>
