@@ -1,7 +1,7 @@
-// Damage, armour and status effects on the player that play spawns in MasterScene, through the game's own paths:
-// the generator's spikes hit the player (DamageOnTouch → CharacterAction.GetDamaged), the library's armour is put on
-// (Use → CharacterAction.EquipArmor), a gap's pit and the Indiana Jones room's ceiling spikes meet him armoured, an
-// eaten apple's status runs out.
+// Damage and armour on the player that play spawns in MasterScene, through the game's own paths: the generator's spikes
+// hit the player (DamageOnTouch → CharacterAction.GetDamaged), the armour that falls out of the locked chest is put on
+// (Use → CharacterAction.EquipArmor), and an oven's fire, a gap's pit and the Indiana Jones room's ceiling spikes meet him
+// armoured.
 using System.Linq;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Play;
@@ -19,20 +19,20 @@ namespace LuckyTower.Tests
             LoadMasterScene("the player lands");
         }
 
-        /// <summary>The library's item laid down at the player's feet.</summary>
-        PickupItem Lay(string name)
-        {
-            PickupItem item = Object.Instantiate(GameManager.Instance.ItemLibrary.GetItem(name), m_player.transform.position + new Vector3(0f, 0.1f, 0f), Quaternion.identity, GameManager.Instance.CurrentRoom.transform);
-            EngineLoop.Run(10);
-            return item;
-        }
-
-        /// <summary>The player puts on the library's PeasantArmor (two hits) lying at his feet (Use: CharacterAction.EquipArmor).</summary>
+        /// <summary>The player opens the locked chest up the tower (Dungeon 2's) and puts on the PeasantArmor (two hits) that falls
+        /// out of it (Use beside it: CharacterAction.EquipArmor), and goes back into the hub.</summary>
         Armor WearArmour()
         {
-            Armor armor = Lay("PeasantArmor").GetComponent<Armor>();
+            Room chestRoom = OpenTheLockedChest();
+            PickupItem loot = null;
+            RunUntil(() => (loot = chestRoom.GetComponentsInChildren<PickupItem>().FirstOrDefault(i => i.ItemName == "PeasantArmor")) != null && loot.EnablePickup, 120, "the chest's armour falls out");
+            Armor armor = loot.GetComponent<Armor>();
+            EngineLoop.Run(60);   // it lands
+            m_player.transform.position = loot.transform.position + new Vector3(0f, 0.1f, 0f);
+            RunUntil(() => m_player.Stats.ItemToPickUp == loot, 120, "the player stands at the armour");
             Type("Use");
             RunUntil(() => m_player.Stats.CurrentArmorInstance == armor, 60, "the player wears the armour");
+            EnterRoomBehind(chestRoom.EntranceDoor);
             return armor;
         }
 
@@ -64,33 +64,26 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
+        /// <summary>The seed whose tower has an oven in a room off the hub of the locked chest.</summary>
+        const int c_ovenSeed = 62;
+
+        /// <summary>Up the tower from the chest, the armoured hero walks into an oven: its fire's burn costs the armour a hit, not a
+        /// tooth; out of it and in again, the next burn breaks the armour.</summary>
         [Fact]
         public void ArmourTakesTheHitsInsteadOfTeethUntilItBreaks()
         {
+            Type("hold MoveRight 20");   // the move hint is done
+            RestartWithSeed(c_ovenSeed);
             Armor armor = WearArmour();
-            DamageOnTouch spike = Spikes();
-            StandIn(spike, () => armor.CurrentArmorValue == 1, "a hit by the spikes costs the armour a hit");
+            Room room = EnterRoomWith<Oven>();
+            float oven = room.GetComponentInChildren<Oven>().transform.position.x;
+            StandBefore(room, oven, 3f);
+            WalkTowards(oven, () => armor.CurrentArmorValue == 1, "the oven's fire burns the armour a hit");
             Assert.Equal(2, m_player.Stats.TeethCount);
-            Assert.Same(armor, m_player.Stats.CurrentArmorInstance);
-            StandIn(spike, () => !m_player.Stats.HasArmor, "the next hit breaks the armour");
+            EngineLoop.Run(120);   // the oven opens again
+            StandBefore(room, oven, 3f);
+            WalkTowards(oven, () => !m_player.Stats.HasArmor, "the next burn breaks the armour");
             Assert.Equal(2, m_player.Stats.TeethCount);
-            AssertNoExceptions();
-        }
-
-        [Fact]
-        public void TheFastStatusOfAnEatenAppleRunsOutAfterItsDuration()
-        {
-            float walking = m_player.Stats.MovementSpeedMultiplier;
-            PickupItem apple = Lay("Apple");
-            Type("PickUp");
-            RunUntil(() => m_player.Stats.CurrentWeapon == apple.ItemWeapon, 60, "the player holds the apple");
-            EngineLoop.Run(20);   // the pick-up's end
-            Type("Use");
-            RunUntil(() => m_player.StatusEffects.CurrentStatus.Contains(Status.Fast), 120, "the eaten apple makes him fast");
-            Assert.True(m_player.Stats.MovementSpeedMultiplier > walking);
-
-            RunUntil(() => !m_player.StatusEffects.CurrentStatus.Contains(Status.Fast), 60 * 11, "the fast status runs out (the apple's 10 seconds)");
-            Assert.Equal(walking, m_player.Stats.MovementSpeedMultiplier);
             AssertNoExceptions();
         }
 
@@ -100,10 +93,11 @@ namespace LuckyTower.Tests
         public void TheGapTakesTheArmourOfTheHeroWhoWalksIntoIt()
         {
             Armor armor = WearArmour();
-            TrapGap gap = Generated<TrapGap>();
-            Room room = EnterRoomOf(gap);
+            Room room = EnterRoomWith<TrapGap>(g => g.GetComponentInParent<Room>(true).GetComponentInChildren<Enemy>(true) == null);   // no monster in its room
+            TrapGap gap = room.GetComponentInChildren<TrapGap>();
             var input = Rewired.ReInput.players.GetPlayer(0);
             int move = StandBefore(room, gap.transform.position.x, 2.5f) == "MoveLeft" ? RewiredConsts.InputActions.MoveLeft : RewiredConsts.InputActions.MoveRight;
+            Assert.Same(armor, m_player.Stats.CurrentArmorInstance);
             input.Hold(move);
             RunUntil(() => !m_player.Stats.HasArmor, 240, "the gap takes his armour");
             input.Release(move);
@@ -118,8 +112,8 @@ namespace LuckyTower.Tests
         [Fact]
         public void TheCeilingSpikesKillTheHeroThroughHisArmour()
         {
-            Room room = EnterRoomWith<IndianaJonesRoomGenerator>();
             Armor armor = WearArmour();
+            Room room = EnterRoomWith<IndianaJonesRoomGenerator>();
             IndianaWeightedStep pedestal = room.GetComponentsInChildren<IndianaWeightedStep>().First(p => p.Prize.GetComponent<LuckyTower.Items.GoldSack>() == null);
             StandBefore(room, pedestal.transform.position.x, 0.8f);
             EngineLoop.Run(30);

@@ -38,14 +38,6 @@ namespace LuckyTower.Tests
             return item;
         }
 
-        /// <summary>Stands the player a little before x in the room, facing it.</summary>
-        void StandFacing(Room room, float x, float distance)
-        {
-            string move = StandBefore(room, x, distance + 0.1f);
-            Type("hold " + move + " 3");
-            EngineLoop.Run(10);
-        }
-
         [Fact]
         public void CoinsInTheSackBuyFromTheVendingMachine()
         {
@@ -68,25 +60,8 @@ namespace LuckyTower.Tests
         [Fact]
         public void TheKeyStruckAtTheLockOpensTheLockedChestAndItsLootFallsOut()
         {
-            // The chest's spawner puts it into its room when the room first starts.
-            static bool Locked(Room room) => room.GetComponentInChildren<ChestSpawner>(true) != null || room.GetComponentsInChildren<TreasureChest>(true).Any(c => c.HasLock);
-            ClimbUntil(() => GameManager.Instance.CurrentRoom.ExitDoors.Any(d => Locked(d.TargetRoom)), "a door to the locked chest's room");
-            Door chestDoor = GameManager.Instance.CurrentRoom.ExitDoors.First(d => Locked(d.TargetRoom));
-            Door keyDoor = GameManager.Instance.CurrentRoom.ExitDoors.First(d => d.TargetRoom.GetComponentInChildren<TreasureKey>(true) != null);
-
-            Room keyRoom = EnterRoomBehind(keyDoor);
-            TreasureKey key = keyRoom.GetComponentInChildren<TreasureKey>();
-            StandFacing(keyRoom, key.transform.position.x, 0.2f);
-            Type("PickUp");
-            RunUntil(() => m_player.Stats.WeaponItem != null && m_player.Stats.WeaponItem.GetComponent<TreasureKey>() == key, 60, "the player holds the key");
-            EnterRoomBehind(keyRoom.EntranceDoor);
-
-            Room chestRoom = EnterRoomBehind(chestDoor);
-            TreasureChest chest = chestRoom.GetComponentsInChildren<TreasureChest>().First(c => c.HasLock);
-            int items = chestRoom.GetComponentsInChildren<PickupItem>().Length;
-            StandFacing(chestRoom, chest.transform.position.x, 0.7f);
-            Type("Attack");
-            RunUntil(() => key == null, 60, "the key opens the lock and is used up");
+            Room chestRoom = OpenTheLockedChest();
+            TreasureChest chest = chestRoom.GetComponentInChildren<TreasureChest>();
             RunUntil(() => chestRoom.GetComponentsInChildren<PickupItem>().Any(i => i.ItemName == "PeasantArmor"), 120, "the chest's loot falls out");
             Assert.False(((GameObject)Kit.Get(chest, "m_lock")).activeSelf);
             AssertNoExceptions();

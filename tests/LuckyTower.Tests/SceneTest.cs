@@ -288,6 +288,33 @@ namespace LuckyTower.Tests
             m_player = Player.CurrentPlayer;
         }
 
+        /// <summary>Stands the player a little before x in the room, facing it.</summary>
+        protected void StandFacing(Room room, float x, float distance)
+        {
+            string move = StandBefore(room, x, distance + 0.1f);
+            Type("hold " + move + " 3");
+            EngineLoop.Run(10);
+        }
+
+        /// <summary>Up the tower into the room off a hub where the generator put the locked chest's key; the player takes it, goes
+        /// into the chest's room off the same hub (its spawner puts the chest there when the room first starts) and strikes the
+        /// lock with the key, which opens the chest. The chest's room.</summary>
+        protected Room OpenTheLockedChest()
+        {
+            Room keyRoom = EnterRoomWith<TreasureKey>();
+            TreasureKey key = keyRoom.GetComponentInChildren<TreasureKey>();
+            StandFacing(keyRoom, key.transform.position.x, 0.2f);
+            Type("PickUp");
+            RunUntil(() => m_player.Stats.WeaponItem != null && m_player.Stats.WeaponItem.GetComponent<TreasureKey>() == key, 60, "the player holds the key");
+            Room hub = EnterRoomBehind(keyRoom.EntranceDoor);
+            Room chestRoom = EnterRoomBehind(hub.ExitDoors.First(d => d.TargetRoom.GetComponentInChildren<ChestSpawner>(true) != null));
+            TreasureChest chest = chestRoom.GetComponentsInChildren<TreasureChest>().First(c => c.HasLock);
+            StandFacing(chestRoom, chest.transform.position.x, 0.7f);
+            Type("Attack");
+            RunUntil(() => key == null, 60, "the key opens the lock and is used up");
+            return chestRoom;
+        }
+
         /// <summary>From Dungeon 4's hub into its exit room, which builds the tower's exit, and through its last door into the tower's exit room.</summary>
         protected Room EnterTheTowersExit()
         {
