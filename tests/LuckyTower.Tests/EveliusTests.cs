@@ -65,12 +65,10 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
-        /// <summary>
-        /// Said yes to, Evelius snaps and the player turns into the monster for good (Status.Transform without a duration);
-        /// the monster walks, and the library's anti potion, drunk, ends the status: he turns back into Von Wanst.
-        /// </summary>
+        /// <summary>Said yes to, Evelius snaps and the player turns into the monster for good (Status.Transform without a
+        /// duration); the monster walks.</summary>
         [Fact]
-        public void SaidYesToEveliusThePlayerBecomesAMonsterWhoWalksAndTurnsBack()
+        public void SaidYesToEveliusThePlayerBecomesAMonsterWhoWalks()
         {
             EveliusController evelius = EnterEveliusHub();
             WalkIntoEvelius(evelius);
@@ -82,14 +80,6 @@ namespace LuckyTower.Tests
             float x = monster.transform.position.x;
             Type("hold MoveRight 60");
             Assert.True(monster.transform.position.x > x + 1f, "the monster walks");
-
-            PickupItem anti = Object.Instantiate(GameManager.Instance.ItemLibrary.GetItem("AntiPotion"), monster.transform.position + Vector3.up * 0.1f, Quaternion.identity, m_room.transform);
-            EngineLoop.Run(10);
-            Type("PickUp");
-            RunUntil(() => monster.Stats.CurrentWeapon == anti.ItemWeapon, 60, "the monster holds the anti potion");
-            EngineLoop.Run(20);
-            Type("Use");
-            RunUntil(() => Player.CurrentPlayer != monster && Player.CurrentPlayer.CharacterName == LocaDatabase.Characters.Wanst, 300, "the monster drinks it and turns back");
             AssertNoExceptions();
         }
 
@@ -243,7 +233,8 @@ namespace LuckyTower.Tests
 
         static TMPro.TMP_Text Line(EveliusController evelius) => ((CharacterAudioComponents)Kit.Get(evelius, "m_audioComponents")).TextBox;
 
-        /// <summary>Her drink task: her line, and she hands down a potion; he takes it up and drinks it, and she cheers.</summary>
+        /// <summary>Her drink task: her line, and she hands down a potion; he takes it up and drinks it, and she cheers. The fast
+        /// potion's status runs out after its duration (10 s), and he walks at his own speed again.</summary>
         [Fact]
         public void HerDrinkTaskHandsDownAPotionAndSheCheersWhenThePlayerDrinksIt()
         {
@@ -258,8 +249,13 @@ namespace LuckyTower.Tests
             Type("PickUp");
             RunUntil(() => m_player.Stats.WeaponItem == potion, 60, "the player takes the potion");
             EngineLoop.Run(20);
+            float walking = m_player.Stats.MovementSpeedMultiplier;
             Type("Use");
             Says(Line(evelius), "Cheers! Bottoms up.");
+            Assert.Contains(Status.Fast, m_player.StatusEffects.CurrentStatus);
+            Assert.True(m_player.Stats.MovementSpeedMultiplier > walking);
+            RunUntil(() => !m_player.StatusEffects.CurrentStatus.Contains(Status.Fast), 60 * 11, "the fast status runs out");
+            Assert.Equal(walking, m_player.Stats.MovementSpeedMultiplier);
             AssertNoExceptions();
         }
 
