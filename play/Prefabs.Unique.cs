@@ -3,7 +3,8 @@
 // to the pedestals of the prize and of a gold sack; taking the prize brings its ceiling spikes down, PuzzleCeilingSpikes with
 // DamageOnTouch), the hidden room (a button, a Lever whose event calls HiddenRoom.EnableHiddenDoor as the scene wires
 // it: the hidden door opens onto the treasure room, whose SpawnTreasure lays out coins, a gold item and a chest) and the
-// door to doom (Prefabs.DoorToDoom.cs).
+// door to doom (Prefabs.DoorToDoom.cs); and now and then, in place of one of them, the semi-unique trap room
+// (SemiUniqueConfig: a room that RoomGenerator generates of the dungeon's elements, harder than the others).
 // Also Dungeon 3's fake doors (SegmentConfiguration.m_threeDoorVariants: RoomGenerator puts one now and then in place of
 // a door of the second hub's three): a broom closet, a cardboard door, an iron maiden and a toilet, each a TrapFakeDoor
 // that plays its trick when the player tries to go through it. Blank placeholder art.
@@ -33,6 +34,15 @@ namespace LuckyTower.Play
                 new WeightedElement<Room>(HiddenButtonRoom()),
             });
             config.UniqueRooms.Add(new WeightedElement<Room>(DoorToDoomRoom()));   // Prefabs.DoorToDoom.cs
+            // Its semi-unique room, drawn now and then in place of a unique room (a tenth of a unique room's weight): a room
+            // generated of the dungeon's own elements, harder than its others, named for its kind.
+            SemiUniqueConfig trapRoom = Kit.Asset<SemiUniqueConfig>("TrapRoom");
+            Kit.Set(trapRoom, "m_roomName", "TrapRoom");
+            Kit.Set(trapRoom, "m_difficultyRange", new Vector2Int(5, 7));
+            Kit.Set(trapRoom, "m_regularElements", config.RegularElements);
+            Kit.Set(trapRoom, "m_trapElements", config.TrapElements);
+            Kit.Set(trapRoom, "m_endElements", config.EndElements);
+            config.SemiUniqueRooms.Add(new WeightedElement<SemiUniqueConfig>(trapRoom, 0.1f));
         }
 
         /// <summary>A unique room: the room template (with a floor 20 units wide and walls, if asked) with its entrance element (a door) on the left, at x entranceX.</summary>

@@ -99,6 +99,19 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
+        /// <summary>In the tower of seed 70 Dungeon 3's second unique room is its semi-unique trap room: generated of the dungeon's
+        /// elements to its own difficulty (5 to 7), named for its kind; the player goes up the tower and through the hub door into it.</summary>
+        [Fact]
+        public void NowAndThenDungeonThreeBuildsItsSemiUniqueTrapRoomInPlaceOfAUniqueRoom()
+        {
+            Type("hold MoveRight 20");   // the move hint is done
+            RestartWithSeed(70);
+            Room room = EnterRoomWith<Room>(r => r.name.EndsWith(": TrapRoom"));
+            Assert.Equal(RoomType.Unique, room.RoomType & RoomType.Unique);
+            Assert.InRange(room.LevelElements.Sum(e => e.Difficulty), 5, 9);
+            AssertNoExceptions();
+        }
+
         /// <summary>Wanst's line ends, and the 5 seconds pass within which he says no other oneliner (DialogueManager's audio delay).</summary>
         void LetHimFallSilent(TMPro.TMP_Text line)
         {
