@@ -57,7 +57,7 @@ namespace LuckyTower.Play
 
         /// <summary>
         /// Two floor spikes on a TrapSpikeConnector that cycles them up and down. Each spike's damage trigger
-        /// (DamageOnTouch, set to the connector's damage and targets) hits what walks into it.
+        /// (DamageOnTouch, set to the connector's damage and targets) hits what walks into it while they are up.
         /// </summary>
         static LevelElement SpikeElement()
         {
@@ -71,6 +71,15 @@ namespace LuckyTower.Play
             Kit.Set(connector, "m_downTimeRange", new Vector2(1f, 2f));
             Kit.Set(connector, "m_upTimeRange", new Vector2(0.5f, 1f));
             RuntimeAnimatorController controller = Controller("SpikeTrap", "spiketrap_up", "spiketrap_down");
+            controller.defaultState = "spiketrap_down";
+            // Up while activated holds: rising, the damage trigger comes on and they are up at the clip's end; sinking, it goes off.
+            controller.animationClips[0].AddEvent(new AnimationEvent { time = 0.1f, functionName = "ColliderEnabled" });
+            controller.animationClips[0].AddEvent(new AnimationEvent { time = 0.25f, functionName = "SpikesUp" });
+            controller.animationClips[1].AddEvent(new AnimationEvent { time = 0f, functionName = "SpikesDown" });
+            controller.animationClips[1].AddEvent(new AnimationEvent { time = 0.15f, functionName = "ColliderDisabled" });
+            controller.AddParameter("activated", AnimatorControllerParameterType.Bool);
+            controller.AddTransition("activated", true, "spiketrap_up", 0);
+            controller.AddTransition("activated", false, "spiketrap_down", 0);
             for (int i = 0; i < 2; i++)
             {
                 Transform t = KitArt.Child("Spike" + (i + 1), holder, new Vector3(-0.75f + 1.5f * i, 0f, 0f));

@@ -57,6 +57,10 @@ namespace LuckyTower.Tests
             DamageOnTouch spike = Spikes();
             StandIn(spike, () => m_player.Stats.TeethCount == 1, "a hit by the spikes costs a tooth");
             Assert.False(m_player.Stats.Dead);
+            Collider2D trigger = spike.GetComponent<Collider2D>();
+            RunUntil(() => !trigger.enabled, 300, "the spikes go down");
+            StandIn(spike, () => trigger.enabled, "standing in them, the spikes come up again");
+            Assert.Equal(1, m_player.Stats.TeethCount);   // while they were down, no hit
             StandIn(spike, () => m_player.Stats.TeethCount == 0, "the next hit costs the last tooth");
             Assert.False(m_player.Stats.Dead);
             StandIn(spike, () => m_player.Stats.Dead, "a hit without teeth left kills the hero");
