@@ -219,12 +219,14 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
-        /// <summary>An item thrown over the balcony's left edge is kept for the village's drop spot on the left.</summary>
+        /// <summary>An item thrown over the balcony's left edge on a new profile's first run (its village saved as the
+        /// profile began) is kept for the village's drop spot on the left.</summary>
         [Fact]
         public void AnItemThrownOverTheBalconysEdgeIsKeptForTheVillage()
         {
+            ForgetProfileOne();
+            PlayerPrefs.SetInt("deletedata", 1);   // not the first launch (its wipe comes with the main menu)
             LoadMasterScene();
-            DataManager.Instance.VillageData.Save();   // a profile whose village is saved (the edge adds to its data)
             Room entranceRoom = EnterRoomWith<Room>(r => r.RoomType.HasFlag(RoomType.BalconyEntrance));
             Room balcony = EnterRoomBehind(entranceRoom.EndElement.GetComponentInChildren<Door>());
             // The player on the leftmost piece's floor, facing left, a stick in his hand.

@@ -7,7 +7,7 @@ using UnityEngine;
 /// <summary>
 /// Loads and holds the save data: the global files (GlobalSettings, AudioSettings, CameraSettings) and the files of the
 /// current profile (GameData, VillageData), all binary MessagePack files at the paths of FilePaths.
-/// A file that is missing or unreadable starts from new values; nothing is written until something is saved.
+/// A file that is missing or unreadable starts from new values; of these only a new profile's village is saved at once.
 /// One instance lives for the whole game (kept across scene loads); SceneLoader also runs its scene coroutines on it.
 /// </summary>
 public class DataManager : MonoBehaviour
@@ -179,6 +179,12 @@ public class DataManager : MonoBehaviour
             {
                 m_villageData.Prophecy = m_prophecyLibrary.InitializeProphecy();
             }
+        }
+
+        // A new profile's village is saved at once: the tower's code reads and adds to its file (BalconyDropTrigger, FinalEvelius).
+        if (!File.Exists(FilePaths.VillageData))
+        {
+            m_villageData.Save();
         }
     }
 
