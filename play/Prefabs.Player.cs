@@ -19,6 +19,8 @@ namespace LuckyTower.Play
             using (EngineLoop.BuildingAssets())
             {
                 Player wanst = PlayerBody("VonWanst", LocaDatabase.Characters.Wanst);
+                // His body's outline, which his death on the balcony turns off (CharacterAction.Die): off here, where his box collides.
+                wanst.Components.Body.gameObject.AddComponent<PolygonCollider2D>().enabled = false;
                 Player monster = PlayerBody("MonsterPlayer", LocaDatabase.Characters.Monster);
                 MonsterFace(monster);   // Prefabs.Endings.cs: what the monster cave saves of him
                 // As a monster among monsters he notices no enemies (none draws him into a fight: the cave's saved monsters).

@@ -135,14 +135,7 @@ namespace LuckyTower.Tests
         public void DeadBeforeTheFinalEveliusThePlayerIsMournedByHisCompanionsAtTheFuneral()
         {
             Player player = EnterFinalTower();
-            // He drinks the death potion.
-            PickupItem death = Object.Instantiate(GameManager.Instance.ItemLibrary.GetItem("DeathPotion"), player.transform.position + Vector3.up * 0.1f, Quaternion.identity, GameManager.Instance.CurrentRoom.transform);
-            EngineLoop.Run(10);
-            Type("PickUp");
-            RunUntil(() => player.Stats.CurrentWeapon == death.ItemWeapon, 60, "the player holds the death potion");
-            EngineLoop.Run(20);
-            Type("Use");
-            RunUntil(() => player.Stats.Dead, 300, "the player drinks it and dies");
+            DrinkTheDeathPotion(player);
 
             RunUntil(() => VillageManager.Instance != null && GameManager.Instance.Initialized, 900, "the village loads");
             Assert.Equal(VillageManager.Instance.SpawnFuneralRoom, GameManager.Instance.CurrentRoom);

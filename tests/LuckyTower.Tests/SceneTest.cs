@@ -148,6 +148,18 @@ namespace LuckyTower.Tests
             return monster;
         }
 
+        /// <summary>The library's death potion at the player's feet, taken up (PickUp) and drunk (Use): he dies.</summary>
+        protected void DrinkTheDeathPotion(Player player)
+        {
+            PickupItem death = Object.Instantiate(GameManager.Instance.ItemLibrary.GetItem("DeathPotion"), player.transform.position + Vector3.up * 0.1f, Quaternion.identity, GameManager.Instance.CurrentRoom.transform);
+            EngineLoop.Run(10);
+            Type("PickUp");
+            RunUntil(() => player.Stats.CurrentWeapon == death.ItemWeapon, 60, "the player holds the death potion");
+            EngineLoop.Run(20);
+            Type("Use");
+            RunUntil(() => player.Stats.Dead, 300, "the player drinks it and dies");
+        }
+
         /// <summary>The generated instance of T (the first in the tower's rooms, active or not).</summary>
         protected static T Generated<T>() where T : Component
         {

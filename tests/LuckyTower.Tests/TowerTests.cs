@@ -245,6 +245,19 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
+        /// <summary>Von Wanst who drinks the death potion on the balcony dies there (Die turns his body's outline off for
+        /// his death animation).</summary>
+        [Fact]
+        public void VonWanstDyingOnTheBalconyDiesThere()
+        {
+            LoadMasterScene();
+            Room entranceRoom = EnterRoomWith<Room>(r => r.RoomType.HasFlag(RoomType.BalconyEntrance));
+            EnterRoomBehind(entranceRoom.EndElement.GetComponentInChildren<Door>());
+            DrinkTheDeathPotion(m_player);
+            EngineLoop.Run(60);   // his death animation
+            AssertNoExceptions();
+        }
+
         [Fact]
         public void TheCavesLastExitLoadsTheVillageCave()
         {
