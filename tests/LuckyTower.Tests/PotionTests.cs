@@ -27,6 +27,29 @@ namespace LuckyTower.Tests
         }
 
         /// <summary>
+        /// Each ingredient taken up and thrown into the room's cauldron, then the lever struck: the pump drains the brew into
+        /// the empty bottle under the drain; the potion that takes the bottle's place.
+        /// </summary>
+        PickupItem Brew(Room room, params PickupItem[] ingredients)
+        {
+            Transform pot = room.GetComponentInChildren<PuzzleCauldron>().transform;
+            foreach (PickupItem item in ingredients)
+            {
+                StandAt(item.transform.position.x - 0.3f, pot.position.y);
+                Type("PickUp");
+                RunUntil(() => m_player.Stats.CurrentWeapon == item.ItemWeapon, 60, "the player takes the " + item.ItemName);
+                StandAt(pot.position.x - 5.5f, pot.position.y);   // far enough that it comes down into the cauldron
+                Type("Throw");
+                RunUntil(() => !item.gameObject.activeSelf, 120, "the " + item.ItemName + " goes into the cauldron");
+            }
+            PickupItem bottle = room.GetComponentsInChildren<PickupItem>().First(i => i.ItemName == "EmptyBottle");
+            StandAt(room.GetComponentInChildren<CauldronPullLever>().transform.position.x - 0.8f, pot.position.y);
+            Type("Attack");
+            RunUntil(() => bottle == null, 120, "the pump drains the brew into the bottle");
+            return room.GetComponentInChildren<PuzzlePotion>().GetComponent<PickupItem>();
+        }
+
+        /// <summary>
         /// The hidden room's cauldron: the mushroom and the pumpkin of its ingredient slots, each taken up and thrown into the cauldron,
         /// are the transformation potion's recipe; the lever's pump drains the brew into the empty bottle under the drain,
         /// which fills with the transformation potion, and TrackBrew keeps its name.
@@ -35,22 +58,7 @@ namespace LuckyTower.Tests
         public void TheRecipesIngredientsThrownIntoTheCauldronBrewItsPotionUnderTheDrain()
         {
             Room room = EnterRoomWith<PuzzleCauldron>();
-            Transform pot = room.GetComponentInChildren<PuzzleCauldron>().transform;
-            foreach (string name in new[] { "Mushroom", "Pumpkin" })
-            {
-                PickupItem item = room.GetComponentsInChildren<PickupItem>().First(i => i.ItemName == name);
-                StandAt(item.transform.position.x - 0.3f, pot.position.y);
-                Type("PickUp");
-                RunUntil(() => m_player.Stats.CurrentWeapon == item.ItemWeapon, 60, "the player takes the " + name);
-                StandAt(pot.position.x - 5.5f, pot.position.y);   // far enough that it comes down into the cauldron
-                Type("Throw");
-                RunUntil(() => !item.gameObject.activeSelf, 120, "the " + name + " goes into the cauldron");
-            }
-            PickupItem bottle = room.GetComponentsInChildren<PickupItem>().First(i => i.ItemName == "EmptyBottle");
-            StandAt(room.GetComponentInChildren<CauldronPullLever>().transform.position.x - 0.8f, pot.position.y);
-            Type("Attack");
-            RunUntil(() => bottle == null, 120, "the pump drains the brew into the bottle");
-            PickupItem potion = room.GetComponentInChildren<PuzzlePotion>().GetComponent<PickupItem>();
+            PickupItem potion = Brew(room, new[] { "Mushroom", "Pumpkin" }.Select(name => room.GetComponentsInChildren<PickupItem>().First(i => i.ItemName == name)).ToArray());
             Assert.Equal("TransformationPotion", potion.ItemName);
             RunUntil(() => potion.EnablePickup, 120, "the potion is full");
             Assert.Contains("TransformationPotion", AchievementData.Load().BrewedPotionNames);
@@ -65,24 +73,10 @@ namespace LuckyTower.Tests
         public void TwoThingsOfNoRecipeBrewTheWildPotionWhichDrunkPaintsThePlayer()
         {
             Room room = EnterRoomWith<PuzzleCauldron>();
-            Transform pot = room.GetComponentInChildren<PuzzleCauldron>().transform;
             PickupItem mushroom = room.GetComponentsInChildren<PickupItem>().First(i => i.ItemName == "Mushroom");
-            StandAt(mushroom.transform.position.x - 0.3f, pot.position.y);
+            StandAt(mushroom.transform.position.x - 0.3f, room.GetComponentInChildren<PuzzleCauldron>().transform.position.y);
             PickupItem stick = Object.Instantiate(GameManager.Instance.ItemLibrary.GetItem("Stick"), m_player.transform.position, Quaternion.identity, room.transform);
-            foreach (PickupItem item in new[] { mushroom, stick })
-            {
-                StandAt(item.transform.position.x - 0.3f, pot.position.y);
-                Type("PickUp");
-                RunUntil(() => m_player.Stats.CurrentWeapon == item.ItemWeapon, 60, "the player takes the " + item.ItemName);
-                StandAt(pot.position.x - 5.5f, pot.position.y);
-                Type("Throw");
-                RunUntil(() => !item.gameObject.activeSelf, 120, "the " + item.ItemName + " goes into the cauldron");
-            }
-            PickupItem bottle = room.GetComponentsInChildren<PickupItem>().First(i => i.ItemName == "EmptyBottle");
-            StandAt(room.GetComponentInChildren<CauldronPullLever>().transform.position.x - 0.8f, pot.position.y);
-            Type("Attack");
-            RunUntil(() => bottle == null, 120, "the pump drains the brew into the bottle");
-            PickupItem potion = room.GetComponentInChildren<PuzzlePotion>().GetComponent<PickupItem>();
+            PickupItem potion = Brew(room, mushroom, stick);
             Assert.Equal("WeirdPotion", potion.ItemName);
             RunUntil(() => potion.EnablePickup, 120, "the potion is full");
             StandAt(potion.transform.position.x - 0.3f, potion.transform.position.y);
