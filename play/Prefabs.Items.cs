@@ -116,13 +116,14 @@ namespace LuckyTower.Play
 
         static PickupItem PlainItem(string name, int weight, SoundMaterials material) { return ItemPrefab(name, weight, material); }
 
-        /// <summary>An item held in both hands: its animation sheet (no clips of its own here) says so; held, it is never
-        /// swapped to the back hand.</summary>
+        /// <summary>An item held in both hands: its animation sheet says so, and holds the arms' rest clip that the holder
+        /// plays while he carries it; held, it is never swapped to the back hand.</summary>
         static PickupItem TwoHanded(PickupItem item)
         {
             ItemAnimationSheet sheet = Kit.Asset<ItemAnimationSheet>(item.name + "AnimationSheet");
             sheet.AnimationType = ItemAnimationSheet.AnimationSheetType.TwoHanded;
             sheet.IsTwoHanded = true;
+            sheet.IdleClip = new AnimationClip { name = "vW_idle arms " + item.name, isLooping = true };
             item.AnimationSheet = sheet;
             return item;
         }

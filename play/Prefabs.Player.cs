@@ -151,8 +151,9 @@ namespace LuckyTower.Play
 
             // The arms (layer 2): one-shot states entered while their bool is set; each clip sends the event at which
             // the game's action happens (CharacterAnimator relays it to CharacterAction) and switches its bool off
-            // before it ends, then the arms are back at "Nothing".
-            controller.AddClip(new AnimationClip { name = "Nothing", isLooping = true });
+            // before it ends, then the arms are back at "Nothing", whose clip is the one that a held item's animation sheet
+            // replaces by its own (CharacterAnimator.SetAnimationClips: by the clip's name).
+            controller.AddClip(new AnimationClip { name = "vW_idle arms", isLooping = true }, state: "Nothing");
             ArmsState(controller, "Grab", "Grab", 0.3f, "PickUp");
             ArmsState(controller, "Drop", "Drop", 0.3f, "DropItem");
             ArmsState(controller, "Swap", "Swapping", 0.3f, "SwapItems");

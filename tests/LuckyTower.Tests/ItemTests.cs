@@ -112,6 +112,19 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
+        public void CarryingTheAnvilTheArmsPlayItsClipUntilItIsThrown()
+        {
+            Animator animator = m_player.Components.Animator.AnimatorComponent;
+            PickupItem anvil = PickUp("Anvil");
+            Assert.Same(anvil.AnimationSheet.IdleClip, animator.GetCurrentAnimatorClipInfo(2)[0].clip);
+            Type("Throw");
+            RunUntil(() => m_player.Stats.CurrentWeaponType == WeaponType.None, 60, "the player throws the anvil");
+            EngineLoop.Run(30);
+            Assert.Equal("vW_idle arms", animator.GetCurrentAnimatorClipInfo(2)[0].clip.name);
+            AssertNoExceptions();
+        }
+
+        [Fact]
         public void UseNextToArmourPutsItOn()
         {
             PickupItem armour = Lay("PeasantArmor");

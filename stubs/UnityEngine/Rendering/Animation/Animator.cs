@@ -73,8 +73,14 @@ namespace UnityEngine
         public string defaultState { get; set; }
         public virtual AnimationClip[] animationClips => m_clips.ToArray();
         internal readonly Dictionary<int, string> m_tags = new Dictionary<int, string>();
-        /// <summary>Stand-in: declares a clip (its state has the clip's name) and the state's tag ("" untagged, as Unity's default).</summary>
-        public void AddClip(AnimationClip clip, string tag = "") { m_clips.Add(clip); m_tags[Animator.StringToHash(clip.name)] = tag; }
+        internal readonly Dictionary<int, string> m_stateClips = new Dictionary<int, string>();
+        /// <summary>Stand-in: declares a clip and the state that plays it (by default named as the clip) with the state's tag ("" untagged, as Unity's default).</summary>
+        public void AddClip(AnimationClip clip, string tag = "", string state = null)
+        {
+            m_clips.Add(clip);
+            m_tags[Animator.StringToHash(state ?? clip.name)] = tag;
+            if (state != null) m_stateClips[Animator.StringToHash(state)] = clip.name;
+        }
         /// <summary>Stand-in: declares a parameter (a bool with its default value).</summary>
         public void AddParameter(string name, AnimatorControllerParameterType type, bool defaultBool = false) { m_parameters.Add(new AnimatorControllerParameter { name = name, type = type, defaultBool = defaultBool }); }
         internal sealed class Transition { public int parameter; public string toState; public int layer; public bool value = true; public Transition and; public int? equals; public int from; }
@@ -98,9 +104,10 @@ namespace UnityEngine
         internal readonly Dictionary<int, string> m_exitTransitions = new Dictionary<int, string>();
         /// <summary>Stand-in: a transition with exit time, from fromState (on any layer) to toState once fromState's clip has played once.</summary>
         public void AddExitTransition(string fromState, string toState) { m_exitTransitions[Animator.StringToHash(fromState)] = toState; }
-        internal AnimationClip FindClip(int stateHash)
+        internal virtual AnimationClip FindClip(int stateHash)
         {
-            foreach (var c in animationClips) if (c != null && Animator.StringToHash(c.name) == stateHash) return c;
+            int clipHash = m_stateClips.TryGetValue(stateHash, out var clipName) ? Animator.StringToHash(clipName) : stateHash;
+            foreach (var c in m_clips) if (c != null && Animator.StringToHash(c.name) == clipHash) return c;
             return null;
         }
     }
@@ -110,8 +117,28 @@ namespace UnityEngine
         readonly Dictionary<string, AnimationClip> m_overrides = new Dictionary<string, AnimationClip>();
         public AnimatorOverrideController() { }
         public AnimatorOverrideController(RuntimeAnimatorController controller) { runtimeAnimatorController = controller; }
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        RuntimeAnimatorController m_controller;
+        /// <summary>The controller overridden: its states, parameters and transitions are this one's, its clips replaced by name.</summary>
+        public RuntimeAnimatorController runtimeAnimatorController
+        {
+            get => m_controller;
+            set
+            {
+                m_controller = value;
+                m_parameters.Clear(); m_transitions.Clear(); m_tags.Clear(); m_exitTransitions.Clear();
+                if (value == null) return;
+                m_parameters.AddRange(value.m_parameters); m_transitions.AddRange(value.m_transitions);
+                foreach (var t in value.m_tags) m_tags[t.Key] = t.Value;
+                foreach (var e in value.m_exitTransitions) m_exitTransitions[e.Key] = e.Value;
+                defaultState = value.defaultState;
+            }
+        }
         public AnimationClip this[string name] { get { m_overrides.TryGetValue(name, out var c); return c; } set { m_overrides[name] = value; } }
+        internal override AnimationClip FindClip(int stateHash)
+        {
+            AnimationClip clip = m_controller != null ? m_controller.FindClip(stateHash) : null;
+            return clip != null && m_overrides.TryGetValue(clip.name, out var o) && o != null ? o : clip;
+        }
         public override AnimationClip[] animationClips
         {
             get
@@ -180,8 +207,11 @@ namespace UnityEngine
         public RuntimeAnimatorController runtimeAnimatorController
         {
             get => m_controller;
-            set { m_controller = value; m_layers.Clear(); Declared(); }
+            // Swapping to or from an override of the same controller keeps the states playing (Unity's documented behaviour).
+            set { if (!SameController(m_controller, value)) m_layers.Clear(); m_controller = value; Declared(); }
         }
+        static RuntimeAnimatorController Base(RuntimeAnimatorController c) { return c is AnimatorOverrideController o ? o.runtimeAnimatorController : c; }
+        static bool SameController(RuntimeAnimatorController a, RuntimeAnimatorController b) { return a != null && ReferenceEquals(Base(a), Base(b)); }
         // Adds the controller's declared parameters (with their defaults) once per controller.
         [NonSerialized] RuntimeAnimatorController m_declared;
         Dictionary<int, Param> Declared()
