@@ -296,6 +296,9 @@ namespace LuckyTower.Play
             using (EngineLoop.BuildingAssets())
             {
                 GameObject goo = GooWithEyesPrefab();
+                // What the biggest blob takes into its body (BlobAction.AddToLootLog): a bone, a medium item that the first split drops.
+                PickupItem bone = PlainItem("Bone", 2, SoundMaterials.WOOD_SOLID_SMALL);
+                bone.Size = (int)PickupItem.SizeSteps.Medium;
                 s_blobs = new List<Character>();
                 for (int size = 0; size <= 2; size++)
                 {
@@ -315,6 +318,8 @@ namespace LuckyTower.Play
                     Kit.Set(stats, "m_assembleLastHitTime", 2f);   // the halves of a split merge once neither was hit for this long
                     Kit.Set(stats, "m_afterCombatIdle", 3f);
                     Kit.Set(stats, "m_maxCarriedItems", 1);
+                    Kit.Set(stats, "m_itemChance", 1f);
+                    Kit.Set(stats, "m_carriedItem", new List<WeightedElement<PickupItem>> { new WeightedElement<PickupItem>(bone) });
                     Kit.Set(stats, "m_minScale", 0.5f);
                     Kit.Set(stats, "m_scaleValue", 1f - 0.25f * size);
                     Kit.Set(stats, "m_standardWeapon", WeaponPrefab("BlobBite", (1 << Layers.Player) | (1 << CharacterLayers.NPCs)));

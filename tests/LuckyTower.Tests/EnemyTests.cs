@@ -4,6 +4,7 @@
 using System.Linq;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Combat;
+using LuckyTower.Items;
 using LuckyTower.RoomGeneration;
 using UnityEngine;
 using Xunit;
@@ -136,13 +137,7 @@ namespace LuckyTower.Tests
             Room room = GameManager.Instance.CurrentRoom;
             StandBefore(blob, 1.5f);
             Vector3 at = blob.transform.position;
-            for (int i = 0; i < 6 && blob != null; i++)
-            {
-                Type("hold " + (blob.transform.position.x > m_player.transform.position.x ? "MoveRight" : "MoveLeft") + (Mathf.Abs(blob.transform.position.x - m_player.transform.position.x) > 1.2f ? " 10" : " 1"));
-                Type("Attack");
-                Type("wait 10");
-            }
-            Assert.True(blob == null, "the blob is struck");
+            Strike(blob);
             System.Func<Enemy[]> blobs = () => room.GetComponentsInChildren<Enemy>().Where(e => e.Stats.EnemyType == CharacterStats.EnemyTypes.Blob && Mathf.Abs(e.transform.position.x - at.x) < 8f).ToArray();
             Enemy[] halves = blobs();
             Assert.True(halves.Length >= 2 && halves.All(h => h.Stats.Iteration > 0), "it splits into smaller blobs");
@@ -150,6 +145,31 @@ namespace LuckyTower.Tests
             RunUntil(() => blobs().Any(b => !halves.Contains(b) && b.Stats.Iteration < smallest), 60 * 15, "two halves merge into a bigger blob");
             Assert.True(halves.Count(h => h == null) >= 2, "the two that merged are gone");
             AssertNoExceptions();
+        }
+
+        /// <summary>The biggest blob holds a bone in its body (BlobAction.AddToLootLog); struck, it splits and the bone falls out.</summary>
+        [Fact]
+        public void TheBlobCarriesABoneThatFallsOutWhenItSplits()
+        {
+            Enemy blob = EnterRoomWith(CharacterStats.EnemyTypes.Blob, b => Alone(b) && NoGapInItsRoom(b));
+            PickupItem bone = Assert.Single(((BlobAction)blob.Actions).ItemsInBlob);
+            Assert.False(bone.gameObject.activeSelf);
+            StandBefore(blob, 1.5f);
+            Strike(blob);
+            Assert.True(bone.gameObject.activeInHierarchy && bone.transform.parent == GameManager.Instance.CurrentRoom.transform, "the bone falls out into the room");
+            AssertNoExceptions();
+        }
+
+        /// <summary>The player walks up to the blob and strikes it until it is gone (split).</summary>
+        void Strike(Enemy blob)
+        {
+            for (int i = 0; i < 6 && blob != null; i++)
+            {
+                Type("hold " + (blob.transform.position.x > m_player.transform.position.x ? "MoveRight" : "MoveLeft") + (Mathf.Abs(blob.transform.position.x - m_player.transform.position.x) > 1.2f ? " 10" : " 1"));
+                Type("Attack");
+                Type("wait 10");
+            }
+            Assert.True(blob == null, "the blob is struck");
         }
     }
 }
