@@ -343,7 +343,9 @@ namespace LuckyTower.Play
         static PickupItem RespawnBottlePrefab()
         {
             PickupItem item = ItemPrefab("RespawnBottle", 1, SoundMaterials.METAL_HOLLOW_SMALL);
-            Special<RespawnBottleSpecialItem>(item);
+            // On the item itself, where a death finds it while the bottle lies in another room (CharacterAction.SetRespawnEvents:
+            // GetComponentInChildren searches the object it is called on, inactive or not, but no inactive child).
+            item.gameObject.AddComponent<RespawnBottleSpecialItem>();
             // It notices the floor it lands on (PickupItem's ground event, which makes it stand): a trigger reaching
             // a little below its body.
             var feet = item.gameObject.AddComponent<BoxCollider2D>();

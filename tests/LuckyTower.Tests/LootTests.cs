@@ -8,6 +8,7 @@ using LuckyTower.CharacterSystem;
 using LuckyTower.Combat;
 using LuckyTower.Items;
 using LuckyTower.Play;
+using LuckyTower.RoomGeneration;
 using UnityEngine;
 using Xunit;
 
@@ -85,8 +86,9 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
-        [Fact]
-        public void KilledNextToTheRespawnBottleHeLootedThePlayerComesBackThere()
+        /// <summary>The monster killed and shaken until the respawn bottle it carried stands where it fell, the player lets go of
+        /// the corpse (Down + PickUp): the bottle.</summary>
+        GameObject TheRespawnBottleStanding()
         {
             Enemy monster = KillAMonsterAndHoldIt();
             for (int i = 0; i < 2 && !monster.Components.Loot.Looted; i++)
@@ -101,12 +103,19 @@ namespace LuckyTower.Tests
             GameObject bottleObject = bottle.ParentItem.gameObject;
             Assert.Same(bottleObject, GameManager.Instance.RespawnSettings.RespawnBottle);
 
-            // He lets go of the corpse (Down + PickUp) and stands beside the bottle, a monster comes at him from behind.
             var input = Rewired.ReInput.players.GetPlayer(0);
             input.Hold(RewiredConsts.InputActions.Down);
             Type("PickUp");
             input.Release(RewiredConsts.InputActions.Down);
             RunUntil(() => m_player.Stats.CurrentWeaponType == WeaponType.None, 60, "the player lets go of the corpse");
+            return bottleObject;
+        }
+
+        [Fact]
+        public void KilledNextToTheRespawnBottleHeLootedThePlayerComesBackThere()
+        {
+            // He stands beside the bottle, a monster comes at him from behind.
+            GameObject bottleObject = TheRespawnBottleStanding();
             m_player.transform.position = new Vector3(bottleObject.transform.position.x - 0.8f, 0.1f, m_player.transform.position.z);
             RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player stands beside the bottle");
             Player dead = m_player;
@@ -124,6 +133,24 @@ namespace LuckyTower.Tests
             // What the game's code throws on the way: his corpse, flung by its ragdoll (Ragdoll.DeathKnockBack), comes down
             // into the start hub's alcove hint, whose trigger reads Player.CurrentPlayer while there is none (before the respawn).
             Assert.All(m_exceptions, e => Assert.Contains("EnterAlcoveHint.OnTriggerEnter2D", e));
+        }
+
+        /// <summary>The bottle left standing in the hub, the player dies in the room behind one of its doors and comes back
+        /// in the hub, at the bottle.</summary>
+        [Fact]
+        public void KilledInAnotherRoomThePlayerComesBackAtTheBottleInTheHub()
+        {
+            GameObject bottleObject = TheRespawnBottleStanding();
+            Room hub = GameManager.Instance.CurrentRoom;
+            EnterRoomBehind(hub.ExitDoors.First(d => d.TargetRoom != SegmentManager.Instance.SegmentList[1].ExitRoom));
+            Player dead = m_player;
+            DrinkTheDeathPotion(dead);
+            RunUntil(() => GameManager.Instance.Player != null && GameManager.Instance.Player != dead, 900, "the player comes back");
+            Assert.Same(hub, GameManager.Instance.CurrentRoom);
+            Assert.True(Mathf.Abs(GameManager.Instance.Player.transform.position.x - bottleObject.transform.position.x) < 0.5f, "back at the bottle");
+            EngineLoop.Run(10);
+            Assert.True(bottleObject == null);   // the bottle is used up
+            AssertNoExceptions();
         }
     }
 }
