@@ -45,7 +45,8 @@ namespace LuckyTower.Play
             KitArt.Child("MonsterSpawnSpot", platform.transform, new Vector3(0f, 0.05f, 0f)).gameObject.AddComponent<MonsterSpawnSpot>();
             Kit.Set(config, "m_enemyElements", Weighted(platform));
             Kit.Set(config, "m_enemyProbability", EnemyProbability);
-            Kit.Set(config, "m_enemyDifficulty", AnimationCurve.Linear(0f, 0f, 1f, 0f));
+            // Dungeon 1's monsters go bare but on the highest draws (over 0.9: a weapon or a cap, at the top an armour too).
+            Kit.Set(config, "m_enemyDifficulty", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.9f, 0f), new Keyframe(1f, 0.6f)));
             Kit.Set(config, "m_companionElements", Weighted(CompanionElement()));
         }
 
@@ -61,17 +62,35 @@ namespace LuckyTower.Play
             return element;
         }
 
-        /// <summary>The enemy library of the game scenes: the monster of every dungeon segment.</summary>
-        public static EnemyLibrary EnemyLibraryAsset()
+        /// <summary>The enemy library of the game scenes: the monster of every dungeon segment, and what it is armed and
+        /// armoured with in each (the segment's EnemyDifficulty says how much of it: Enemy.InitializeEquipment).</summary>
+        public static EnemyLibrary EnemyLibraryAsset(ItemLibrary items)
         {
             using (EngineLoop.BuildingAssets())
             {
                 EnemyLibrary library = Kit.Asset<EnemyLibrary>("EnemyLibrary");
                 Kit.Set(library, "m_monster", MonsterPrefab());
                 Kit.Set(library, "m_monsterCave", MonsterPrefab());
+                EquipmentConfig equipment = MonsterEquipmentAsset(items);
+                foreach (string segment in new[] { "m_segmentOneEquipment", "m_segmentTwoEquipment", "m_segmentThreeEquipment", "m_segmentFourEquipment", "m_caveEquipment" })
+                    Kit.Set(library, segment, equipment);
                 AddEnemiesToLibrary(library);   // Prefabs.Enemies.cs
                 return library;
             }
+        }
+
+        /// <summary>The monsters' equipment: the library's peasant armour and cap, the stick and the bone (light weapons) and
+        /// the hammer (a tough one), each as likely as the others.</summary>
+        static EquipmentConfig MonsterEquipmentAsset(ItemLibrary items)
+        {
+            EquipmentConfig equipment = Kit.Asset<EquipmentConfig>("MonsterEquipment");
+            Kit.Set(equipment, "m_armors", Weighted(items.GetItem("PeasantArmor").GetComponent<Armor>().ArmorItem));
+            Kit.Set(equipment, "m_helmets", Weighted(items.GetItem("PeasantCap").GetComponent<Helmet>().HelmetItem));
+            Kit.Set(equipment, "m_easyWeapons", new List<WeightedElement<Weapon>> { new WeightedElement<Weapon>(items.GetItem("Stick").GetComponent<Weapon>()), new WeightedElement<Weapon>(items.GetItem("Bone").GetComponent<Weapon>()) });
+            Kit.Set(equipment, "m_toughWeapons", Weighted(items.GetItem("Hammer").GetComponent<Weapon>()));
+            foreach (string probability in new[] { "m_armorProbability", "m_helmetProbability", "m_easyWeaponsProbability", "m_toughWeaponsProbability" })
+                Kit.Set(equipment, probability, 0.5f);
+            return equipment;
         }
 
         /// <summary>The companions the generator hands out: Hubert waits in a companion room of Dungeon 1, the further dungeons' in theirs (Prefabs.Companions).</summary>
@@ -112,6 +131,7 @@ namespace LuckyTower.Play
                 Kit.Set(stats, "m_resetTime", 5f);
                 Kit.Set(stats, "m_standardWeapon", WeaponPrefab("Claws", (1 << Layers.Player) | (1 << CharacterLayers.NPCs)));
                 Kit.Set(monster, "m_character", LocaDatabase.Characters.Monster);
+                NudeItems(stats);   // what InitializeEquipment replaces by the armour and cap it draws
                 monster.gameObject.AddComponent<AttractModeDisable>();   // a room's enemy is not shown in attract mode
                 CharacterRagdoll(monster);
                 // The hat on its head: its resolver shows a helmet worn; without one, InitializeEquipment gives it a head from

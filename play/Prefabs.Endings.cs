@@ -60,7 +60,7 @@ namespace LuckyTower.Play
         {
             using (EngineLoop.BuildingAssets())
             {
-                var caveMonster = (Enemy)Object.Instantiate(MonsterPrefab());   // the tower's monster with a face to save
+                var caveMonster = (Enemy)Object.Instantiate(LuckyTower.GameManager.Instance.EnemyLibrary.GetMonsterBySegment(SegmentManager.TowerSegment.Cave));   // the library's cave monster (in the cave's equipment, which MonsterCave draws and takes off) with a face to save
                 caveMonster.name = "CaveMonster";
                 MonsterFace(caveMonster);
                 // At home in the cave it fights no one (its claws strike nothing, not the monster who comes home); its colour

@@ -80,7 +80,7 @@ namespace LuckyTower.Play
                 Kit.Set(manager, "m_dataLibrary", DataLibraryAsset());
                 Kit.Set(manager, "m_materialLibrary", Kit.Asset<MaterialLibrary>("MaterialLibrary"));
                 Kit.Set(manager, "m_camShakeLibrary", CamShakeLibraryAsset());
-                Kit.Set(manager, "m_enemyLibrary", EnemyLibraryAsset());
+                Kit.Set(manager, "m_enemyLibrary", EnemyLibraryAsset((ItemLibrary)Kit.Get(manager, "m_itemLibrary")));
                 Kit.Set(manager, "m_monsterColorLibrary", Kit.Asset<MonsterColorLibrary>("MonsterColorLibrary"));
                 Kit.Set(manager, "m_masterMixer", new AudioMixer { name = "MasterMixer" });
                 // A thrown item leaves the hand at 8 units a second forward and 4 up.

@@ -79,7 +79,8 @@ namespace LuckyTower.Play
             Kit.Set(config, "m_difficultyIncrement", 0);
             Kit.Set(config, "m_uniqueRoomRange", Vector2Int.zero);
             Kit.Set(config, "m_gooChance", 0f);
-            Kit.Set(config, "m_enemyDifficulty", new AnimationCurve());
+            float leastDifficulty = 0.2f * (segment - SegmentManager.TowerSegment.DungeonOne);   // the monsters' equipment rises with the dungeons
+            Kit.Set(config, "m_enemyDifficulty", AnimationCurve.Linear(0f, leastDifficulty, 1f, Mathf.Min(1f, leastDifficulty + 0.6f)));
             Kit.Set(config, "m_floorHUBs", Weighted(hub));
 
             LevelElement end = Element("EndPlatform", true);

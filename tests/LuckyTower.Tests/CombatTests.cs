@@ -57,6 +57,24 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
+        /// <summary>On Dungeon 1's platforms a monster of a high draw of its segment's EnemyDifficulty is armed and wears a cap
+        /// (the tower of seed 78, its first room: the hammer and the peasant cap, whose hit adds to its two): the hero's blow
+        /// knocks the cap off and leaves it its own two hits.</summary>
+        [Fact]
+        public void AnArmedMonsterInACapLosesTheCapToTheHerosBlow()
+        {
+            Type("hold MoveRight 20");   // the move hint is done
+            RestartWithSeed(78);
+            Room room = EnterRoomWith<Enemy>(e => e.Stats.HasHelmet);
+            Enemy monster = room.GetComponentsInChildren<Enemy>().First(e => e.Stats.HasHelmet);
+            Assert.Equal("Hammer", monster.Stats.CurrentWeapon.GetComponent<PickupItem>().ItemName);
+            Assert.Equal(3, monster.Stats.Health);
+            WalkUpAndAttack(monster);
+            Assert.False(monster.Stats.HasHelmet);
+            Assert.Equal(2, monster.Stats.Health);
+            AssertNoExceptions();
+        }
+
         [Fact]
         public void AMonsterThatSeesThePlayerJoinsTheFightAndHitsHim()
         {
