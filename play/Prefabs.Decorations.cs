@@ -4,7 +4,9 @@
 // inlets, each a StomperHookInlethide trigger, in the places it draws, and its stompers, hooks and pendulums (Prefabs.Stompers);
 // no spikes; not in hubs nor on stairs) and a wall monster (a Decoration marked MonsterWall: MonsterInWall idles and watches out by its animator's states; while it
 // watches, the player who passes its MonsterInWallTrigger gets hit, its event calling MonsterInWall.TriggerMonsterInWall
-// as the scene wires it; the hit clip's events switch its DamageOnTouch collider on and off). Blank placeholder art.
+// as the scene wires it; the hit clip's events switch its DamageOnTouch collider on and off; an item or corpse that comes into
+// its MonsterInWallGrab trigger it grabs, that trigger's event calling MonsterInWall.TriggerGrabItem, and the grab clips'
+// events take it into its hand and into the wall). Blank placeholder art.
 using System.Collections.Generic;
 using LuckyTower.RoomGeneration;
 using LuckyTower.Utilities;
@@ -67,7 +69,8 @@ namespace LuckyTower.Play
         /// <summary>
         /// The monster in the wall, a child of the decoration (MonsterInWall reads its parent and the element above that): its
         /// animator's states, whose clip events make the player hitable while it watches out and not after, and restart
-        /// the idle loop after a hit; its colliders (the trigger over the floor, damage and damageable); the hand.
+        /// the idle loop after a hit and take a grabbed item into the wall; its colliders (the trigger over the floor, the grab's
+        /// trigger over the same floor, damage and damageable); the hand with the grabbed item's attachment.
         /// </summary>
         static Decoration MonsterInWallDecoration()
         {
@@ -84,6 +87,12 @@ namespace LuckyTower.Play
             {
                 if (clip.name == "monsterInWall_watchOut") clip.AddEvent(new AnimationEvent { time = 0f, functionName = "SetPlayerHitable" });
                 if (clip.name == "monsterInWall_watchOut_end") clip.AddEvent(new AnimationEvent { time = 0f, functionName = "SetPlayerUnhitable" });
+                if (clip.name == "monsterInWall_grabItemIdle" || clip.name == "monsterInWall_grabItemWatch")
+                {
+                    clip.AddEvent(new AnimationEvent { time = 0f, functionName = "SetGrabHandOffset" });
+                    clip.AddEvent(new AnimationEvent { time = 0.2f, functionName = "DestroyItem" });
+                    clip.AddEvent(new AnimationEvent { time = clip.length, functionName = "RestartIdleAndWatchLoop" });
+                }
                 if (clip.name != "monsterInWall_hit") continue;
                 clip.AddEvent(new AnimationEvent { time = 0.05f, functionName = "ToggleDamageCollider", intParameter = 1 });
                 clip.AddEvent(new AnimationEvent { time = 0.2f, functionName = "ToggleDamageCollider", intParameter = 0 });
@@ -103,6 +112,17 @@ namespace LuckyTower.Play
             Kit.Set(playerTrigger, "m_onTriggerEnter2D", onEnter);
             Kit.Set(monster, "m_triggerCollider", trigger);
             Kit.Set(monster, "m_monsterInWallTrigger", playerTrigger);
+            // Items and corpses lying in its reach (the trigger's) it grabs: the grab's event calls MonsterInWall.TriggerGrabItem.
+            BoxCollider2D grabCollider = TriggerBox("Grab", colliders, new Vector2(3f, 2f));
+            MonsterInWallGrab grab = grabCollider.gameObject.AddComponent<MonsterInWallGrab>();
+            Kit.Set(grab, "m_itemMask", (LayerMask)((1 << Layers.Items) | (1 << CharacterLayers.Enemy) | (1 << CharacterLayers.NPCs)));
+            Kit.Set(grab, "m_boxCollider2D", grabCollider);
+            Kit.Set(grab, "m_monsterInWall", monster);
+            var onItem = new UnityEvent();
+            UnityEventTools.AddPersistentListener(onItem, monster.TriggerGrabItem);
+            Kit.Set(grab, "m_onTriggerEnter2D", onItem);
+            Kit.Set(monster, "m_monsterInWallGrab", grab);
+            Kit.Set(monster, "m_grabItemCollider", grabCollider);
             BoxCollider2D damageCollider = TriggerBox("Damage", colliders, new Vector2(3.6f, 2f));   // the blow covers the trigger
             DamageOnTouch damage = damageCollider.gameObject.AddComponent<DamageOnTouch>();
             damage.TargetLayerMask = TrapTargets;
@@ -110,7 +130,9 @@ namespace LuckyTower.Play
             Kit.Set(monster, "m_damageableCollider", TriggerBox("Damageable", colliders, new Vector2(1f, 1f)));
             Kit.Set(monster, "m_colliders", colliders.gameObject);
 
-            Kit.Set(monster, "m_hand", KitArt.SpriteChild("Hand", body, new Vector2(1f, 0.5f), new Vector3(0f, 1f, 0f)).gameObject);
+            Transform hand = KitArt.SpriteChild("Hand", body, new Vector2(1f, 0.5f), new Vector3(0f, 1f, 0f)).transform;
+            Kit.Set(monster, "m_hand", hand.gameObject);
+            Kit.Set(monster, "m_itemAttachment", KitArt.Child("ItemAttachment", hand).gameObject);
             Kit.Set(monster, "m_default", KitArt.Child("left", body, new Vector3(0f, 1f, 0f)));
             Kit.Set(monster, "m_flip", KitArt.Child("right", body, new Vector3(0f, 1f, 0f)));
             return decoration;

@@ -77,7 +77,7 @@ namespace LuckyTower.Tests
         [Fact]
         public void TheWitchThrowsHerPotionsAtThePlayerFromAfar()
         {
-            Enemy witch = EnterRoomWith(CharacterStats.EnemyTypes.Witch);
+            Enemy witch = EnterRoomWith(CharacterStats.EnemyTypes.Witch, Alone);   // no other monster pushes the hero into a wall monster that grabbed an item
             Assert.True(witch.Stats.RangedWitch);
             StandBefore(witch, 6.9f);   // at the reach of her throw: she walks at him while it is not ready yet
             PickupItem potion = Thrown(p => p.name.StartsWith("WitchPotion"), "the witch throws a potion");

@@ -73,13 +73,23 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
+        [Fact]
+        public void AWallMonsterGrabsTheItemLyingBeforeItsHole()
+        {
+            PickupItem item = null;
+            EnterRoomWith<MonsterInWallGrab>(grab => (item = grab.GetComponentInParent<Room>(true).GetComponentsInChildren<PickupItem>(true)
+                .FirstOrDefault(i => i.GetComponent<LuckyTower.CharacterSystem.Character>() == null && i.GetComponent<Collider2D>().bounds.Intersects(grab.GetComponent<Collider2D>().bounds))) != null);
+            RunUntil(() => item == null, 600, "the wall monster grabs the item and takes it into the wall");
+            AssertNoExceptions();
+        }
+
         /// <summary>Walked into, the door to doom's trigger turns itself off and Wanst says he is doomed, with no death line left
         /// to say; going back out through its door, he says he beat it (each line when his oneliner chance lets him).</summary>
         [Fact]
         public void TheDoorToDoomHasTheHeroSayHeIsDoomedAndLeavingItThatHeBeatIt()
         {
             Type("hold MoveRight 20");   // the move hint is done
-            RestartWithSeed(94);   // both lines are oneliners rolled at Wanst's chance (30 of 100): in this run's tower he says both
+            RestartWithSeed(112);   // both lines are oneliners rolled at Wanst's chance (30 of 100): in this run's tower he says both
             Room room = EnterRoomWith<TimerColliderTurnOff>();
             Assert.Equal(UniqueRoomTypes.DoorToDoom, room.UniqueRoomType);
             TMPro.TMP_Text line = m_player.Components.AudioComponents.TextBox;
