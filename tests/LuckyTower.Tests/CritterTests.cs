@@ -66,8 +66,10 @@ namespace LuckyTower.Tests
         [Fact]
         public void ARatCarriesFoodDroppedBeforeItsHoleIntoIt()
         {
-            Room room = EnterRoomWith<HoleInWall>();
-            StandBeforeTheFirst<HoleInWall>(room, 0.3f);
+            // A hole out of the wall monsters' reach: a rat that comes out into a wall monster's grab is an item it takes.
+            System.Func<HoleInWall, bool> outOfReach = h => h.GetComponentInParent<Room>(true).GetComponentsInChildren<MonsterInWallGrab>(true).All(g => Mathf.Abs(g.transform.position.x - h.transform.position.x) > 4f);
+            Room room = EnterRoomWith(outOfReach);
+            StandBefore(room, room.GetComponentsInChildren<HoleInWall>().First(outOfReach).transform.position.x, 0.3f);
             PickupItem apple = Object.Instantiate(GameManager.Instance.ItemLibrary.GetItem("Apple"), m_player.transform.position + new Vector3(0f, 0.1f, 0f), Quaternion.identity, room.transform);
             Type("PickUp");
             RunUntil(() => m_player.Stats.CurrentWeapon == apple.ItemWeapon, 60, "the player holds the apple");
