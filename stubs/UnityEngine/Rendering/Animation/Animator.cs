@@ -134,18 +134,16 @@ namespace UnityEngine
             }
         }
         public AnimationClip this[string name] { get { m_overrides.TryGetValue(name, out var c); return c; } set { m_overrides[name] = value; } }
-        internal override AnimationClip FindClip(int stateHash)
-        {
-            AnimationClip clip = m_controller != null ? m_controller.FindClip(stateHash) : null;
-            return clip != null && m_overrides.TryGetValue(clip.name, out var o) && o != null ? o : clip;
-        }
+        /// <summary>The clip that replaces the given one of the overridden controller (by its name), or that clip.</summary>
+        AnimationClip Overridden(AnimationClip clip) { return clip != null && m_overrides.TryGetValue(clip.name, out var o) && o != null ? o : clip; }
+        internal override AnimationClip FindClip(int stateHash) { return m_controller != null ? Overridden(m_controller.FindClip(stateHash)) : null; }
         public override AnimationClip[] animationClips
         {
             get
             {
                 var l = new List<AnimationClip>();
                 if (runtimeAnimatorController != null)
-                    foreach (var c in runtimeAnimatorController.animationClips) l.Add(c != null && m_overrides.TryGetValue(c.name, out var o) && o != null ? o : c);
+                    foreach (var c in runtimeAnimatorController.animationClips) l.Add(Overridden(c));
                 return l.ToArray();
             }
         }
