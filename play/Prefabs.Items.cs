@@ -265,6 +265,7 @@ namespace LuckyTower.Play
         {
             PickupItem item = ItemPrefab(name, 1, SoundMaterials.METAL_HOLLOW_SMALL);
             item.ItemType = PickupItem.ItemTypes.Potion;
+            item.AnimationSheet = PotionSheet(name);
             Breakable(item);
             // A cauldron's drain fills it (PuzzleCauldron.MakePotion): its "BottleFills" clip hands it over when full.
             RuntimeAnimatorController controller = item.GetComponent<Animator>().runtimeAnimatorController;
@@ -283,12 +284,23 @@ namespace LuckyTower.Play
             return item;
         }
 
+        /// <summary>A bottle's animation sheet: the other arm swaps it and puts coins away as the potion arm (the player's
+        /// "Swap" and "useCoin" states play their potion arm clips).</summary>
+        static ItemAnimationSheet PotionSheet(string name)
+        {
+            ItemAnimationSheet sheet = Kit.Asset<ItemAnimationSheet>(name + "AnimationSheet");
+            sheet.AnimationType = ItemAnimationSheet.AnimationSheetType.Potion;
+            sheet.UsePotionArmOnSwap = true;
+            return sheet;
+        }
+
         /// <summary>The bottle a drunk potion leaves: a potion of no status (it is not drunk), tagged "EmptyBottle" (what a cauldron's drain fills).</summary>
         static PickupItem EmptyBottlePrefab()
         {
             PickupItem bottle = ItemPrefab("EmptyBottle", 1, SoundMaterials.METAL_HOLLOW_SMALL);
             bottle.gameObject.tag = "EmptyBottle";
             bottle.ItemType = PickupItem.ItemTypes.Potion;
+            bottle.AnimationSheet = PotionSheet(bottle.name);
             Breakable(bottle);
             PuzzlePotion empty = bottle.gameObject.AddComponent<PuzzlePotion>();
             Kit.Set(empty, "m_liquidInBottle", KitArt.SpriteChild("Liquid", bottle.transform, new Vector2(0.3f, 0.3f), new Vector3(0f, 0.2f, 0f)));

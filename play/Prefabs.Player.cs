@@ -157,6 +157,9 @@ namespace LuckyTower.Play
             ArmsState(controller, "Grab", "Grab", 0.3f, "PickUp");
             ArmsState(controller, "Drop", "Drop", 0.3f, "DropItem");
             ArmsState(controller, "Swap", "Swapping", 0.3f, "SwapItems");
+            // With a potion in a hand the other arm holds it as the potion arm (CharacterAction.SwapItemsAnimation: "SwapType"
+            // 1 the front hand's, 2 the back hand's, 3 both).
+            PotionArm(controller, "Swap", "SwapType", "Swap", "Swap potion arm", "Swap potion arm back hand", "Swap potion arms");
             ArmsState(controller, "attack", "Throw", 0.4f, "ActivateDamageArea");   // the throw: ThrowCommand lets go of the item 20 % in
             MeleeAttackEvents(controller, c_armsLayer);   // the melee attack plays the same state (Prefabs.Characters)
             ArmsState(controller, "eat", "Eat", 0.5f, "Eat");
@@ -171,6 +174,9 @@ namespace LuckyTower.Play
                 if (clip.name == "useCoin")
                     foreach (AnimationEvent e in clip.events)
                         if (e.functionName == "ResetBool") e.time = 0.05f;
+            // Where the coin goes ("PlaceToPutCoin": 0 the sack on the back, 1 the sack in the hand, 2 another sack); 3 and 4
+            // are 0 and 2 with a potion in the front hand, held by the potion arm (CharacterAction.PickupGoldCoin).
+            PotionArm(controller, "useCoin", "PlaceToPutCoin", "useCoin", "useCoin", "useCoin", "useCoin potion arm", "useCoin potion arm other sack");
             HurtState(controller);   // Prefabs.Characters
             // The magic wand (MagicWandSpecialItem.RangedAttack), after the attack's swing ("MeleeAttack" off): "RangedAttackStart"
             // holds it up, "RangedAttackWait" (set as he starts the spell's line) takes over from it and casts the spell (CastSpell).
@@ -245,6 +251,17 @@ namespace LuckyTower.Play
             controller.AddParameter(parameter, AnimatorControllerParameterType.Bool);
             controller.AddTransition(parameter, state, c_armsLayer);
             controller.AddExitTransition(state, "Nothing");
+        }
+
+        /// <summary>Makes the arms state a blend tree on the float parameter: at 0, 1, 2... it plays the clip named there, the
+        /// state's own clip or, under another name, the same move (its events) with the potion arm.</summary>
+        static void PotionArm(RuntimeAnimatorController controller, string state, string parameter, params string[] clips)
+        {
+            AnimationClip own = System.Array.Find(controller.animationClips, c => c.name == state);
+            foreach (string name in clips)
+                if (name != state) controller.AddClip(new AnimationClip { name = name, length = own.length, events = own.events });
+            controller.AddParameter(parameter, AnimatorControllerParameterType.Float);
+            controller.AddBlendTree(state, parameter, clips);
         }
 
         /// <summary>A tooth knocked out of the mouth: a small body that falls.</summary>

@@ -125,6 +125,39 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
+        public void WithAPotionInAHandTheArmsSwapAndPutCoinsAwayWithThePotionArm()
+        {
+            Animator animator = m_player.Components.Animator.AnimatorComponent;
+            GoldSack sack = Lay("GoldSack01").GetComponent<GoldSack>();
+            Type("Use");
+            RunUntil(() => m_player.Stats.CurrentGoldSack == sack, 60, "the player wears the sack");
+            EngineLoop.Run(30);
+            PickupItem stick = PickUp("Stick");
+            PickupItem potion = PickUp("FastPotion");
+            string Arms() => animator.GetCurrentAnimatorClipInfo(2)[0].clip.name;
+
+            Type("Swap");
+            RunUntil(() => animator.GetCurrentAnimatorStateInfo(2).IsName("Swap"), 30, "the arms swap");
+            Assert.Equal("Swap potion arm", Arms());
+            RunUntil(() => Holds(stick), 60, "the stick in front");
+            EngineLoop.Run(20);
+            Type("Swap");
+            RunUntil(() => animator.GetCurrentAnimatorStateInfo(2).IsName("Swap"), 30, "the arms swap back");
+            Assert.Equal("Swap potion arm back hand", Arms());
+            RunUntil(() => Holds(potion), 60, "the potion in front");
+            EngineLoop.Run(20);
+
+            int gold = sack.CurrentGold;
+            Lay("GoldCoin");
+            Type("Use");
+            RunUntil(() => animator.GetCurrentAnimatorStateInfo(2).IsName("useCoin"), 30, "the arms take the coin");
+            Assert.Equal("useCoin potion arm", Arms());
+            RunUntil(() => sack.CurrentGold == gold + 1, 60, "the coin goes into the sack");
+            Assert.True(Holds(potion));
+            AssertNoExceptions();
+        }
+
+        [Fact]
         public void UseNextToArmourPutsItOn()
         {
             PickupItem armour = Lay("PeasantArmor");

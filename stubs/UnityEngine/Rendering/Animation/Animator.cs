@@ -101,6 +101,11 @@ namespace UnityEngine
             if (parameter2 != null) t.and = new Transition { parameter = Animator.StringToHash(parameter2), value = value2 };
             m_transitions.Add(t);
         }
+        internal readonly Dictionary<int, (int parameter, string[] clips)> m_blendTrees = new Dictionary<int, (int, string[])>();
+        /// <summary>Stand-in: makes the state a 1D blend tree on the float parameter, its clips (declared with AddClip) at the
+        /// thresholds 0, 1, 2... in the order given; it plays the clip at the threshold nearest the parameter (the game sets
+        /// whole values, at which that clip has all the weight).</summary>
+        public void AddBlendTree(string state, string parameter, params string[] clips) { m_blendTrees[Animator.StringToHash(state)] = (Animator.StringToHash(parameter), clips); }
         internal readonly Dictionary<int, string> m_exitTransitions = new Dictionary<int, string>();
         /// <summary>Stand-in: a transition with exit time, from fromState (on any layer) to toState once fromState's clip has played once.</summary>
         public void AddExitTransition(string fromState, string toState) { m_exitTransitions[Animator.StringToHash(fromState)] = toState; }
@@ -125,10 +130,11 @@ namespace UnityEngine
             set
             {
                 m_controller = value;
-                m_parameters.Clear(); m_transitions.Clear(); m_tags.Clear(); m_exitTransitions.Clear();
+                m_parameters.Clear(); m_transitions.Clear(); m_tags.Clear(); m_exitTransitions.Clear(); m_blendTrees.Clear();
                 if (value == null) return;
                 m_parameters.AddRange(value.m_parameters); m_transitions.AddRange(value.m_transitions);
                 foreach (var t in value.m_tags) m_tags[t.Key] = t.Value;
+                foreach (var b in value.m_blendTrees) m_blendTrees[b.Key] = b.Value;
                 foreach (var e in value.m_exitTransitions) m_exitTransitions[e.Key] = e.Value;
                 defaultState = value.defaultState;
             }
@@ -242,7 +248,15 @@ namespace UnityEngine
             }
             return s;
         }
-        float ClipLength(int hash) { var c = m_controller != null ? m_controller.FindClip(hash) : null; return c != null && c.length > 0 ? c.length : 1f; }
+        float ClipLength(int hash) { var c = Clip(hash); return c != null && c.length > 0 ? c.length : 1f; }
+        // The clip a state plays: a blend tree's is the one at the threshold nearest its parameter.
+        AnimationClip Clip(int hash)
+        {
+            if (m_controller == null) return null;
+            if (m_controller.m_blendTrees.TryGetValue(hash, out var tree))
+                hash = StringToHash(tree.clips[Mathf.Clamp(Mathf.RoundToInt(GetFloat(tree.parameter)), 0, tree.clips.Length - 1)]);
+            return m_controller.FindClip(hash);
+        }
         float Normalized(LayerState l) { return l.startNorm + (playbackMode ? 0f : (Now - l.startTime) * m_speed / ClipLength(l.hash)); }
 
         // Parameters: set by name or hash; kept even when no controller declares them.
@@ -292,7 +306,7 @@ namespace UnityEngine
             foreach (var layer in new List<int>(m_layers.Keys))
             {
                 LayerState l = m_layers[layer];
-                AnimationClip clip = m_controller.FindClip(l.hash);
+                AnimationClip clip = Clip(l.hash);
                 float now = Normalized(l), from = l.eventsSent;
                 l.eventsSent = now;
                 if (clip == null || clip.length <= 0f) continue;
@@ -408,7 +422,7 @@ namespace UnityEngine
         {
             TakeTransitions();
             var l = Layer(layerIndex);
-            var clip = m_controller != null ? m_controller.FindClip(l.hash) : null;
+            var clip = Clip(l.hash);
             s_names.TryGetValue(l.hash, out var n);
             return new AnimatorStateInfo
             {
@@ -420,7 +434,7 @@ namespace UnityEngine
         public bool IsInTransition(int layerIndex) { TakeTransitions(); return Layer(layerIndex).transitionFrame == Time.frameCount; }
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
         {
-            var clip = m_controller != null ? m_controller.FindClip(Layer(layerIndex).hash) : null;
+            var clip = Clip(Layer(layerIndex).hash);
             return clip == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo { m_Clip = clip, m_Weight = 1f } };
         }
 
