@@ -1,6 +1,6 @@
 // Splash (build index 0): the standalone build's first scene. PlatformManager (Steam and Epic checks off) loads the
-// main menu from its Start; the Steam build's splash keeps the Steam check on. BuildDateRestriction is set as a restricted
-// build ships: the build runs until the last day of 2027 and quits at its start past that day. The persistent managers that a Unity project keeps from its first scene (DataManager,
+// main menu from its Start; the Steam build's splash keeps the Steam check on. BuildDateRestriction keeps its check as
+// the component has it. The persistent managers that a Unity project keeps from its first scene (DataManager,
 // with the prophecy library it draws a new village's prophecy from, AchievementManager, RunTimeTracker) start here.
 using TMPro;
 using UnityEngine;
@@ -23,11 +23,7 @@ namespace LuckyTower.Play
             Kit.Set(platformManager, "m_checkForEpic", false);
             GameObject info = KitArt.Child("InfoText", platform.transform).gameObject;
             Kit.Set(platformManager, "m_infoText", info.AddComponent<TextMeshProUGUI>());
-            BuildDateRestriction restriction = platform.AddComponent<BuildDateRestriction>();
-            Kit.Set(restriction, "m_restricted", true);
-            Kit.Set(restriction, "m_day", 31);
-            Kit.Set(restriction, "m_month", System.Enum.Parse(Kit.Get(restriction, "m_month").GetType(), "December"));
-            Kit.Set(restriction, "m_year", 2027);
+            platform.AddComponent<BuildDateRestriction>();
             platform.SetActive(true);
 
             GameObject data = Kit.Object("DataManager");

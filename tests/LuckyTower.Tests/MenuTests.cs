@@ -28,15 +28,28 @@ namespace LuckyTower.Tests
         }
 
         [Fact]
-        public void ARestrictedBuildRunsBeforeItsDay()
+        public void ARestrictedBuildQuitsAtItsStartOnceItsDayHasPassedAndRunsBeforeIt()
         {
             Scenes.Start();
             EngineLoop.Run(1);   // the splash loaded: its restriction's Awake has run
-            var restriction = Object.FindObjectOfType<BuildDateRestriction>();
-            Assert.True((bool)Kit.Get(restriction, "m_restricted"));
-            Assert.True(new System.DateTime((int)Kit.Get(restriction, "m_year"), System.Convert.ToInt32(Kit.Get(restriction, "m_month")) + 1, (int)Kit.Get(restriction, "m_day")) > System.DateTime.Now);
-            RunUntil(InMainMenu, 10, "the restricted build boots into the main menu before its day");
-            Assert.False(EngineLoop.QuitRequested);
+            GameObject platform = Object.FindObjectOfType<BuildDateRestriction>().gameObject;
+            platform.SetActive(false);
+
+            // A copy of the splash's PlatformManager object, its restriction restricted to the day, switched on: its Awake checks the day.
+            bool QuitsRestrictedTo(System.DateTime day)
+            {
+                GameObject copy = Object.Instantiate(platform);
+                var restriction = copy.GetComponent<BuildDateRestriction>();
+                Kit.Set(restriction, "m_restricted", true);
+                Kit.Set(restriction, "m_day", day.Day);
+                Kit.Set(restriction, "m_month", System.Enum.ToObject(Kit.Get(restriction, "m_month").GetType(), day.Month - 1));
+                Kit.Set(restriction, "m_year", day.Year);
+                copy.SetActive(true);
+                EngineLoop.Run(1);
+                return EngineLoop.QuitRequested;
+            }
+            Assert.False(QuitsRestrictedTo(System.DateTime.Now.AddDays(1)));
+            Assert.True(QuitsRestrictedTo(System.DateTime.Now.AddDays(-1)));
         }
 
         [Fact]
