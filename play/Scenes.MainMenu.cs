@@ -117,7 +117,7 @@ namespace LuckyTower.Play
             // the one it colours); the play button's label follows the language (LocalizeText, UI loca key "main_play").
             Transform languages = KitArt.Child("Languages", settings);
             var languageButtons = new System.Collections.Generic.List<LanguageSelector.LanguageButton>();
-            Selectable previousLanguage = master;
+            var languageSelectables = new System.Collections.Generic.List<Button>();
             foreach (LocaDatabase.Locale language in Enum.GetValues(typeof(LocaDatabase.Locale)))
             {
                 if (language == LocaDatabase.Locale.None) continue;
@@ -128,8 +128,7 @@ namespace LuckyTower.Play
                 Kit.Set(entry, "m_button", handler);
                 Kit.Set(entry, "m_language", language);
                 languageButtons.Add((LanguageSelector.LanguageButton)entry);
-                Navigate(button, up: previousLanguage);
-                previousLanguage = button;
+                languageSelectables.Add(button);
             }
             var languageSelector = languages.gameObject.AddComponent<LanguageSelector>();
             Kit.Set(languageSelector, "m_mainMenuHandler", menu);
@@ -145,7 +144,12 @@ namespace LuckyTower.Play
             Navigate(resolution, up: windowed, down: frame);
             Navigate(frame, up: resolution, down: brightness);
             Navigate(brightness, up: frame, down: master);
-            Navigate(master, up: brightness, down: settingsBack);
+            Navigate(master, up: brightness, down: languageSelectables[0]);
+            for (int i = 0; i < languageSelectables.Count; i++)
+            {
+                Navigate(languageSelectables[i], up: i > 0 ? languageSelectables[i - 1] : master,
+                    down: i < languageSelectables.Count - 1 ? languageSelectables[i + 1] : settingsBack);
+            }
 
             GameObject regularGraphics = KitArt.Child("RegularGraphics", canvas.transform).gameObject;
             GameObject goldenGraphics = KitArt.Child("GoldenGraphics", canvas.transform).gameObject;

@@ -260,12 +260,15 @@ namespace LuckyTower.Tests
                 Assert.NotNull(selector);
                 TMP_Text playLabel = ((Button)Kit.Get(Object.FindObjectOfType<MainMenuHandler>(), "m_playMenuButton")).GetComponentInChildren<TMP_Text>(true);
 
-                selector.transform.Find("DEButton").GetComponent<Button>().onClick.Invoke();
+                for (int i = 0; i < 8; i++) Commands.Run("Down");   // round the options, past the master volume and English
+                Assert.Equal(selector.transform.Find("DEButton").gameObject, UIManager.Instance.CurrentSelected);
+                Commands.Run("Submit");
                 Assert.Equal(LocaDatabase.Locale.DE, global.TextLanguage);
                 Assert.Equal(LocaDatabase.Locale.DE, FileReadWrite.ReadBinaryFile<GlobalSettings>(FilePaths.GlobalSettings).TextLanguage);
                 Assert.Equal("Spielen", playLabel.text);
 
-                selector.transform.Find("ENButton").GetComponent<Button>().onClick.Invoke();
+                Commands.Run("Up");
+                Commands.Run("Submit");
                 Assert.Equal(LocaDatabase.Locale.EN, global.TextLanguage);
                 Assert.Equal("Play", playLabel.text);
                 AssertNoExceptions();
