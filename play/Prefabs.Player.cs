@@ -52,6 +52,11 @@ namespace LuckyTower.Play
                 var talkRange = talkObject.AddComponent<CircleCollider2D>();
                 talkRange.isTrigger = true;
                 talkRange.radius = 1f;
+                // Its core, within his body: a DialogueTrigger lets go of the player when any collider of his layer leaves it (his
+                // body too) and takes him up again only when an untagged one comes in, so walked up to again it takes him up.
+                var talkCore = talkObject.AddComponent<CircleCollider2D>();
+                talkCore.isTrigger = true;
+                talkCore.radius = 0.3f;
                 InteractionWindow window = KitArt.Child("InteractionWindow", root.transform, new Vector3(0f, 2.5f, 0f)).gameObject.AddComponent<InteractionWindow>();
 
                 CharacterShadowAndTrek(parts);

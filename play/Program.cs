@@ -3,7 +3,8 @@
 // typed commands on standard input: a Rewired action name presses it for one frame, `hold ACTION N` holds it for
 // N frames, `key KEY...` presses keys by their KeyCode names together for one frame (Unity's legacy Input),
 // `type TEXT` types a line of text into the focused input field, `wait N` runs N frames, `quit` ends (a press or hold
-// is followed by one frame with the action or keys let go). After each command it prints one state line.
+// is followed by one frame with the action or keys let go). After each command it prints one state line, and on a line
+// of its own each line that a character begins to say (State.Said).
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -48,6 +49,7 @@ namespace LuckyTower.Play
                     }
                 }
                 EngineLoop.Step();
+                foreach (string said in State.Said()) Console.WriteLine(said);
                 if (busyFrames > 0) busyFrames--;
                 frame++;
                 long due = frame * 1000 / EngineLoop.FramesPerSecond;
