@@ -3,6 +3,8 @@
 // he has freed it and answered, uses its ability when he asks for it (Alva's potions), and in a hub asks for gold
 // (Grosso, through the hub's HubRoomChecks), and puts on better armour that falls near it (PickupCheck). The player brings
 // five coins in his sack from the village (the saved game).
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using LuckyTower.CharacterSystem;
 using LuckyTower.Combat;
@@ -93,6 +95,44 @@ namespace LuckyTower.Tests
             Answer("ThirdOption", TalkState.YesNo, "it asks to come along");
             RunUntil(() => companion.Stats.InPlayerGroup && !m_player.Components.DialogueManager.InDialogue, 900, "it joins the player");
             return companion;
+        }
+
+        /// <summary>
+        /// Hubert recruited in play itself, on fresh data, as README's typed way does it: into Dungeon 1's companion room, its
+        /// two monsters struck down, its lever struck and its spikes jumped, up to his cage, where he calls the player
+        /// (talk AddParty); the promise (FirstOption), the cage's lever, and back beside him he asks to come along (talk
+        /// YesNo) and joins (ThirdOption). Told to follow (SecondOption, FirstOption), walked up to again and told to stay,
+        /// then asked for small talk (ThirdOption): each of his lines shows in his text box, as play prints it.
+        /// </summary>
+        [Fact]
+        public void HubertCalledFromHisCageJoinsFollowsStaysAndMakesSmallTalk()
+        {
+            string data = Directory.CreateTempSubdirectory("luckytower-hubert-").FullName;
+            var start = new ProcessStartInfo("dotnet", "\"" + typeof(LuckyTower.Play.Scenes).Assembly.Location + "\"") { RedirectStandardInput = true, RedirectStandardOutput = true };
+            start.Environment["LUCKYTOWER_DATA"] = data;
+            using Process play = Process.Start(start);
+            play.StandardInput.Write(string.Join("\n", new[] { "wait 60", "Submit", "Submit", "Submit", "wait 300", "Jump", "wait 10", "wait 50", "hold MoveRight 52", "hold Up 10", "wait 400", "wait 10" }
+                .Concat(Enumerable.Repeat(new[] { "Attack", "wait 8" }, 50).SelectMany(c => c)).Append("wait 30").Concat(Enumerable.Repeat("hold MoveLeft 30", 7))
+                .Concat(new[] { "hold MoveLeft 8", "Attack", "wait 60", "hold MoveLeft 30", "hold MoveLeft 12", "Jump", "hold MoveLeft 40" }).Concat(Enumerable.Repeat("hold MoveLeft 30", 7))
+                .Concat(new[] { "hold MoveLeft 10", "wait 300", "hold FirstOption 3", "wait 200", "hold MoveRight 40", "hold MoveLeft 10", "Attack", "wait 120", "hold MoveLeft 25",
+                    "wait 200", "hold ThirdOption 3", "wait 150", "hold SecondOption 3", "wait 10", "hold FirstOption 3", "wait 150", "hold MoveLeft 20", "wait 10",
+                    "hold SecondOption 3", "wait 10", "hold FirstOption 3", "wait 200", "hold SecondOption 3", "wait 10", "hold ThirdOption 3", "wait 300", "quit", "" })));
+            play.StandardInput.Close();
+            string output = play.StandardOutput.ReadToEnd();
+            play.WaitForExit();
+            Directory.Delete(data, true);
+
+            int at = 0;
+            foreach (string step in new[] { "Hubert: Excuse me, sir! Could you let me out? I'd walk out myself, but, well, the leg.", "| talk AddParty",
+                "Hubert: Thank you, thank you! The lever's just over there.", "| talk YesNo", "Hubert: Lead the way.", "| talk Interact", "Hubert: Right behind you.",
+                "Hubert: I'll wait here. Don't forget about me, please.", "Hubert: My mother makes the best turnip soup. I hope she's well enough to cook." })
+            {
+                int found = output.IndexOf(step, at, System.StringComparison.Ordinal);
+                Assert.True(found >= 0, "play shows next: " + step + "\n" + output.Substring(at));
+                at = found + step.Length;
+            }
+            Assert.DoesNotContain("Exception", output);
+            Assert.DoesNotContain("No keys found", output);
         }
 
         /// <summary>
