@@ -460,6 +460,7 @@ namespace LuckyTower.Play
             Kit.Set(components, "m_pickupRange", parts.PickupRange);
             Kit.Set(components, "groundLayer", (LayerMask)(1 << Layers.Ground));
             Kit.Set(components, "doorLayer", (LayerMask)(1 << Layers.Door));
+            Kit.Set(components, "wallLayer", (LayerMask)(1 << Layers.Wall));
             Kit.Set(components, "pickUpLayer", (LayerMask)(1 << Layers.Items));
             Kit.Set(components, "m_oneWayLayer", (LayerMask)(1 << Layers.OneWayPlatforms));
             Kit.Set(components, "npcLayer", (LayerMask)(1 << CharacterLayers.NPCs));

@@ -211,6 +211,38 @@ namespace LuckyTower.Tests
         }
 
         /// <summary>
+        /// Grosso, joined beside his cage at the room's end, told to follow, walked up to again and told to stay (SecondOption,
+        /// FirstOption each time), keeps his place while the player walks away. Walked up to where he stands beside the end
+        /// wall, he steps aside from the wall, not into it, and told to follow again he walks after the player.
+        /// </summary>
+        [Fact]
+        public void ACompanionToldToStayKeepsHisPlaceAndToldToFollowAgainComesAlong()
+        {
+            NPC grosso = Recruit(LocaDatabase.Characters.Grosso);
+            float side = Mathf.Sign(grosso.transform.position.x - m_player.transform.position.x);   // towards his cage and the wall
+            Answer("SecondOption", TalkState.TalkPrompt, "the talk prompt opens beside him");
+            Answer("FirstOption", TalkState.Interact, "his menu opens");
+            RunUntil(() => grosso.Stats.Following && !m_player.Components.DialogueManager.InDialogue, 900, "he follows");
+            WalkTo(grosso.transform.position.x - side * 0.9f);
+            Answer("SecondOption", TalkState.TalkPrompt, "walked up to, the talk prompt opens again");
+            Answer("FirstOption", TalkState.Interact, "his menu opens");
+            RunUntil(() => !grosso.Stats.Following && !m_player.Components.DialogueManager.InDialogue, 900, "he stays");
+
+            float stays = grosso.transform.position.x;
+            WalkTo(stays - side * 6f);
+            EngineLoop.Run(120);
+            Assert.InRange(grosso.transform.position.x, stays - 0.2f, stays + 0.2f);
+
+            WalkTo(stays - side * 0.5f);
+            Answer("SecondOption", TalkState.TalkPrompt, "walked up to beside the wall, the talk prompt opens");
+            Answer("FirstOption", TalkState.Interact, "his menu opens");
+            RunUntil(() => grosso.Stats.Following && !m_player.Components.DialogueManager.InDialogue, 900, "he follows again");
+            WalkTo(stays - side * 6f);
+            RunUntil(() => Mathf.Abs(grosso.transform.position.x - stays) > 3f, 300, "he walks after the player");
+            AssertNoExceptions();
+        }
+
+        /// <summary>
         /// Grosso, joined, takes the coins that the player throws him facing him (a library coin at the player's feet, taken
         /// up and thrown): his purse fills, and at the tenth coin the area where coins are thrown to him goes off.
         /// </summary>

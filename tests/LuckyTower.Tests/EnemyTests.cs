@@ -53,7 +53,7 @@ namespace LuckyTower.Tests
         }
 
         /// <summary>The player put on the floor the distance before the enemy, on the side farther from the room's traps (a trap
-        /// inlet's stomper by the entrance kills him before the enemy sees him).</summary>
+        /// inlet's stomper by the entrance kills him before the enemy sees him), within the room's walls.</summary>
         void StandBefore(Enemy enemy, float distance)
         {
             Room room = GameManager.Instance.CurrentRoom;
@@ -62,6 +62,8 @@ namespace LuckyTower.Tests
             System.Func<float, float> fromTraps = at => traps.Select(t => Mathf.Abs(t.transform.position.x - at)).DefaultIfEmpty(float.MaxValue).Min();
             float side = Mathf.Sign(room.LevelElements[0].transform.position.x - x);
             if (fromTraps(x - side * distance) > fromTraps(x + side * distance)) side = -side;
+            Wall[] walls = room.GetComponentsInChildren<Wall>();
+            if (walls.Any(w => (w.transform.position.x - x) * (w.transform.position.x - x - side * distance) < 0f)) side = -side;   // not behind the room's wall
             m_player.transform.position = new Vector3(x + side * distance, room.LevelElements[0].transform.position.y + 0.1f, m_player.transform.position.z);
             RunUntil(() => m_player.Utilities.IsGrounded(), 60, "the player lands before the enemy");
         }

@@ -399,7 +399,7 @@ namespace LuckyTower.CharacterSystem
             m_character.Components.Collider.sharedMaterial = m_character.Components.StandingMaterial;
 
             if (m_character.Stats.WalkBehaviour != WalkBehaviours.PickedUp)
-                m_character.Stats.WalkBehaviour = WalkBehaviours.Wait;
+                m_character.Stats.WalkBehaviour = WalkBehaviours.Stay;
             ReorderGroup();
 
             m_character.Components.Animator.SetAnimatorParameter("Idle", true);
@@ -428,7 +428,7 @@ namespace LuckyTower.CharacterSystem
             m_character.Components.Collider.sharedMaterial = m_character.Components.StandingMaterial;
 
             if (m_character.Stats.WalkBehaviour != WalkBehaviours.PickedUp)
-                m_character.Stats.WalkBehaviour = WalkBehaviours.Wait;
+                m_character.Stats.WalkBehaviour = WalkBehaviours.Stay;
             if (reorder)
                 ReorderGroup();
 
