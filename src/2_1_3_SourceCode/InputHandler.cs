@@ -481,7 +481,8 @@ public class InputHandler: MonoBehaviour
                 break;
         }
 
-        GameManager.Instance.Player.Utilities.UpdateInput();
+        if (GameManager.Instance != null)
+            GameManager.Instance.Player.Utilities.UpdateInput();
 
         SaveCurrentLayout();
 
