@@ -18,7 +18,7 @@ public class AvengerAchievementTracker : AchievementTracker {
 	public override void TrackDeath (Character character, Damagable damagable, IDamageSource damageSource) {
 		if (character == null || damageSource == null) { return; }
 
-		if (m_hubertMurdered) {
+		if (m_hubertMurdered && character.CharacterName != Characters.Hubert) {
 			if (character != m_hubertsMurderer) { return; }
 
 			PickupItem item = damageSource.GameObject.GetComponentInChildren<PickupItem>();
@@ -28,6 +28,8 @@ public class AvengerAchievementTracker : AchievementTracker {
 		} else {
 			if (character.CharacterName != Characters.Hubert) { return; }
 
+			m_hubertMurdered = false;
+			m_hubertsMurderer = null;
 			if (damageSource.DamageInstigator == IDamageSource.DamageInstigators.Character && damageSource.DamagingCharacter != null) {
 				m_hubertMurdered = true;
 				m_hubertsMurderer = damageSource.DamagingCharacter;
