@@ -30,7 +30,7 @@ public class RuleLevelElementType : Rule
                     candidates = candidates.FindAll(s => !s.Element.ElementType.HasFlag(type));
                     break;
                 case typeSelectionEnum.only:
-                    candidates = candidates.FindAll(s => (s.Element.ElementType & type) == type);
+                    candidates = candidates.FindAll(s => s.Element.ElementType == type);
                     break;
             }
         }
