@@ -110,7 +110,8 @@ namespace LuckyTower.Items
                 }
             }
             m_animator.SetBool(m_explosionParam, true);
-            yield return new WaitForSeconds(m_animator.GetCurrentAnimatorClipInfo(0).Length);
+            yield return null;
+            yield return new WaitForSeconds(m_animator.GetCurrentAnimatorStateInfo(0).length);
             DestroyPlant();
 
         }
