@@ -234,6 +234,8 @@ namespace LuckyTower.Village
 
             GameManager.Instance.PlayerUpdateAction += (Player x) =>
             {
+                m_player = x;
+                m_dataSaved = false;
                 x.Actions.OnDestroy += () =>
                 {
                     if (!m_dataSaved)
@@ -246,8 +248,10 @@ namespace LuckyTower.Village
             };
 
             GameManager.Instance.Player.Actions.OnDeath += OnDeath;
+            Player firstPlayer = GameManager.Instance.Player;
             GameManager.Instance.Player.Actions.OnDestroy += () =>
             {
+                if (!object.ReferenceEquals(m_player, firstPlayer)) { return; }
                 OnDestroy?.Invoke();
                 if (!m_dataSaved)
                 {
