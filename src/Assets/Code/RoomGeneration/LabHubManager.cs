@@ -224,8 +224,8 @@ namespace LuckyTower.RoomGeneration
             
             if (result.Count == 0 || m_doors.Count == 0)
             {
-                DebugX.LogError($"found no doors at all, setting {m_doors[0]} as target", DebugX.Team.Josua);
-                d = m_doors[0];
+                DebugX.LogError($"found no doors at all, setting {m_doors.FirstOrDefault()} as target", DebugX.Team.Josua);
+                d = m_doors.FirstOrDefault();
 
                 return false;
             }
