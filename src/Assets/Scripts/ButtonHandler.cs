@@ -376,8 +376,7 @@ public class ButtonHandler : MonoBehaviour, IPointerEnterHandler, IPointerExitHa
         {
             var splits = buttonName.Split("#");
             buttonName = splits[0];
-            ColorUtility.TryParseHtmlString(splits[1], out Color col);
-            m_text.color = col;
+            m_text.color = ColorUtility.TryParseHtmlString("#" + splits[1], out Color col) ? col : Color.black;
         }
         else
         {
