@@ -220,8 +220,16 @@ namespace LuckyTower.CharacterSystem
                     if(m_character.Components.Animator.GetAnimatorFloat("DamageType") == 1)
                     {
                         pickup.DisableIndicatorDuringAnimation = true;
-                        pickup.SortingGroup.sortingLayerName = "Traps";
-                        pickup.SortingGroup.sortingOrder *= -1;
+                        if (pickup.SortingGroup != null)
+                        {
+                            pickup.SortingGroup.sortingLayerName = "Traps";
+                            pickup.SortingGroup.sortingOrder *= -1;
+                        }
+                        else if (pickup.Renderer)
+                        {
+                            pickup.Renderer.sortingLayerName = "Traps";
+                            pickup.Renderer.sortingOrder *= -1;
+                        }
                     }
                 }
 
@@ -482,7 +490,14 @@ namespace LuckyTower.CharacterSystem
                         GameManager.Instance.Player.Components.DialogueManager.PlayDialogue(null, charactersToComment[index].Components.AudioComponents, keys, force: true);
                         onDeathLineEnded = () =>
                         {
-                            if(index > 0) GameManager.Instance.Player.StartCoroutine(CoroutineX.Delayed(() => onDeathLineEnded(), GameManager.Instance.Player.Components.AudioComponents.TimeToNextAudio));
+                            if(index > 0) GameManager.Instance.Player.StartCoroutine(CoroutineX.Delayed(() =>
+                            {
+                                followingCharacter();
+                                GameManager.Instance.Player.Components.DialogueManager.DayLogueTarget = charactersToComment[index].gameObject;
+                                GameManager.Instance.Player.Components.DialogueManager.PlayDialogue(null, charactersToComment[index].Components.AudioComponents, keys, force: true);
+                                onDeathLineEnded();
+                            }, GameManager.Instance.Player.Components.AudioComponents.TimeToNextAudio));
+                            else m_character.Components.DialogueManager.RestartIdleRoutine(true);
                         };
                     }
                     //else if a sword or projectile killed the player, make him disappear
