@@ -120,6 +120,8 @@ namespace LuckyTower.CharacterSystem
                         DebugX.Log("someone else (" + c.Stats.CharacterName + ") is being poisoned", DebugX.Team.Braretra, null);
                         GoToCharacter(c);
                     }
+
+                    return;
                 }
             }
 
