@@ -443,7 +443,7 @@ namespace LuckyTower.CharacterSystem
                 {
                     ThrowItem = false;
 
-                    if (weaponItem.AddForceOnDrop)
+                    if (weaponItem != null && weaponItem.AddForceOnDrop)
                     {
                         AddRandomDropVector = true;
                     }
