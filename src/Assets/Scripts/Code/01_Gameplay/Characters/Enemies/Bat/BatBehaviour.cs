@@ -45,6 +45,7 @@ public class BatBehaviour : FlyingBehaviour, IHonkHandler
     private float m_totalPoisonDuration = 60f;
     private float m_curretPoisonDuration;
     private float m_leaveTime;
+    private bool m_countedAsEnemy;
 
     [System.NonSerialized] public bool m_facingRight = true;
 
@@ -113,14 +114,18 @@ public class BatBehaviour : FlyingBehaviour, IHonkHandler
 
     public void TriggerEnterExit(bool enter)
     {
-        if (!m_initialized || m_health <= 0 || m_elapsed < m_cooldown)
+        if (!m_initialized || m_health <= 0 || (enter && m_elapsed < m_cooldown))
             return;
 
         m_followPlayer = enter && m_player.CharacterName == LocaDatabase.Characters.Wanst || m_followForever;
         if (enter && State != FlyingState.Dash && State != FlyingState.Dizzy && State != FlyingState.Attack)
             m_animator.SetTrigger(m_wakeUpParam);
 
-        m_player.Stats.NonCharacterEnemies += enter ? 1 : -1;
+        if (enter != m_countedAsEnemy)
+        {
+            m_player.Stats.NonCharacterEnemies += enter ? 1 : -1;
+            m_countedAsEnemy = enter;
+        }
     }
 
     protected override void IdleBehaviour()
