@@ -37,7 +37,7 @@ public class ItemsInArea : MonoBehaviour
     }
     private void ActivateCollider()
     {
-        if (Mathf.Abs(m_pickupItem.transform.rotation.eulerAngles.z) > 10)
+        if (Mathf.Abs(Mathf.DeltaAngle(0f, m_pickupItem.transform.rotation.eulerAngles.z)) > 10)
         {
             m_oneWayCollider.enabled = false;
             m_areaCollider.enabled = false;
