@@ -77,14 +77,14 @@ namespace LuckyTower.CharacterSystem {
 
                 m_character.Stats.TimeSinceLastHit += Time.deltaTime;
 
-                if (m_lastAssembleFrame != Time.frameCount) m_lastAssembleFrame = Time.frameCount;
-                else return;
+                if (m_lastAssembleFrame == Time.frameCount) return;
 
                 if (m_character.Stats.TimeSinceLastHit > m_character.Stats.AssembleLastHitTime && !m_character.Stats.Assembling &&
                 m_character.Components.Collider.OverlapCollider(filter, m_overlappingBlobs) > 0 && m_overlappingBlobs.Any(b => b.TryGetComponent(out Character character) &&
                 character != m_character && character.Stats.EnemyType == EnemyTypes.Blob && character.Stats.Iteration == m_character.Stats.Iteration && !character.Stats.Assembling && character.Stats.TimeSinceLastHit > character.Stats.AssembleLastHitTime)) {
                     m_closestBlob = m_overlappingBlobs.First(b => b.TryGetComponent(out Character character) && character != m_character && character.Stats.EnemyType == EnemyTypes.Blob
                     && character.Stats.Iteration == m_character.Stats.Iteration && !character.Stats.Assembling && character.Stats.TimeSinceLastHit > character.Stats.AssembleLastHitTime).GetComponent<Character>();
+                    m_lastAssembleFrame = Time.frameCount;
                     m_character.Stats.Assembling = true;
                     m_closestBlob.Stats.Assembling = true;
                     (m_character.Actions as BlobAction).Reassemble(m_closestBlob);
@@ -110,14 +110,14 @@ namespace LuckyTower.CharacterSystem {
             if (CombatManager.ContainsEnemy(m_character)) {
                 m_character.Stats.TimeSinceLastHit += Time.deltaTime;
 
-                if (m_lastAssembleFrame != Time.frameCount) m_lastAssembleFrame = Time.frameCount;
-                else return;
+                if (m_lastAssembleFrame == Time.frameCount) return;
 
                 if (!m_character.Stats.Assembling && m_character.Stats.TimeSinceLastHit >= m_character.Stats.AssembleLastHitTime  &&
                 m_character.Components.Collider.OverlapCollider(filter, m_overlappingBlobs) > 0 && m_overlappingBlobs.Any(b => b.TryGetComponent(out Character character) &&
                 character != m_character && character.Stats.EnemyType == EnemyTypes.Blob && character.Stats.Iteration == m_character.Stats.Iteration && !character.Stats.Assembling && character.Stats.TimeSinceLastHit >= character.Stats.AssembleLastHitTime)) {
                     m_closestBlob = m_overlappingBlobs.First(b => b.TryGetComponent(out Character character) && character != m_character && character.Stats.EnemyType == EnemyTypes.Blob
                     && character.Stats.Iteration == m_character.Stats.Iteration && !character.Stats.Assembling && character.Stats.TimeSinceLastHit >= character.Stats.AssembleLastHitTime).GetComponent<Character>();
+                    m_lastAssembleFrame = Time.frameCount;
                     m_character.Stats.Assembling = true;
                     m_closestBlob.Stats.Assembling = true;
                     (m_character.Actions as BlobAction).Reassemble(m_closestBlob);
