@@ -734,6 +734,7 @@ private bool m_spawnGinger;
             EndEveliusDialogue(false, false);
             m_animator.SetTrigger(m_transformHunter);
         }
+        m_player.Actions.OnEnterDoor -= PlayerEnterDoorHandler;
         PlayerEnterDoorHandler = (x) =>
         {
             if (!m_eveliusSettings.HuntPlayer && !EveliusHunter.OnTheHunt)
@@ -1216,7 +1217,7 @@ private bool m_spawnGinger;
     {
         if (m_currentRoutine != null)
         {
-            StopCoroutine(m_currentRoutine);
+            Player.CurrentPlayer.StopCoroutine(m_currentRoutine);
         }
     }
 
@@ -1228,7 +1229,7 @@ private bool m_spawnGinger;
         m_player.Components.DialogueManager.PartnerComponents = npc;
         if (m_currentRoutine != null)
         {
-            StopCoroutine(m_currentRoutine);
+            Player.CurrentPlayer.StopCoroutine(m_currentRoutine);
         }
 
         if (keys == null)
