@@ -49,7 +49,7 @@ public class MagicWandSpecialItem : RangedSpecialItem
 		}
 		character.Components.Animator.SetAnimatorParameter("RangedAttackStart", true);
 
-		Color spellColor = character.Stats.SpellItem.
+		Color spellColor = character.Stats.SpellItem == null ? m_spellFX.main.startColor.color : character.Stats.SpellItem.
 			gameObject.transform.
 			GetChild(0).
 			transform.GetChild(1).
