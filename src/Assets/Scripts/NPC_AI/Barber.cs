@@ -212,6 +212,14 @@ namespace LuckyTower.Village
                     VonWanstHeadManager.Instance.OnExitHead -= ExitHeadHandler;
                     StartCoroutine(DialogueManager.PlayDialogueRoutine(dialogueEnd = () =>
                     {
+                        if (x == -1)
+                        {
+                            CancelThis(true);
+                            m_currentState = BarberState.PickStyle;
+                            m_cooldown = 0f;
+                            return;
+                        }
+
                         StartCoroutine(DialogueManager.PlayDialogueRoutine(() =>
                         {
                             CancelThis(true);
