@@ -82,7 +82,7 @@ public class GooMidAir : MonoBehaviour
             DebugX.DrawRay(transform.position, Vector2.right, c_stairSideCheckDistance, Color.red);
             m_rigidbody.velocity = c_stairPushSpeed * Vector2.left + Vector2.up * m_rigidbody.velocity.y;
         }
-        else if (m_canTransform && m_rigidbody.velocity.y > m_speedStandStillThreshold)
+        else if (m_canTransform && m_rigidbody.velocity.y < m_speedStandStillThreshold)
         {
             if (Mathf.Abs(Physics2D.Raycast(transform.position, Vector2.down, Mathf.Infinity, m_groundLayer).point.y - transform.position.y)
                 < c_stairDownCheckDistance)
