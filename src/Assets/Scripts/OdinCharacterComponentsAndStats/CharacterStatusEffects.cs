@@ -354,6 +354,7 @@ namespace LuckyTower.CharacterSystem
 
         public void ClearStatusEffects(List<Status> statusesToClear)
         {
+            int countBefore = m_currentStatuses.Count;
             
             if (statusesToClear.Contains(Status.Poisoned) && m_currentStatuses.Contains(Status.Poisoned))
                 StopPoison(false);
@@ -366,7 +367,7 @@ namespace LuckyTower.CharacterSystem
                 }
             }
             
-            if (Character.Stats.CharacterType == CharacterTypes.Companion)
+            if (Character.Stats.CharacterType == CharacterTypes.Companion && m_currentStatuses.Count < countBefore)
             {
                 CharacterStats.LoyalityLevel loyalityLevel = Character.Stats.GetLoyalityLevel();
                 string[] result = GameManager.Instance.LocaDatabase.GetRandomDialogueKeys(
@@ -433,7 +434,7 @@ namespace LuckyTower.CharacterSystem
                 var currentStatus = statusDict[status];
                 currentStatus.remainingTime -= Time.time - leaveTime;
 
-                if (currentStatus.duration > 0)
+                if (currentStatus.duration > 0 && !(status == Status.Poisoned && currentStatus.remainingTime <= 0))
                 {
                     currentStatus.coroutine = Character.StartCoroutine(PotionDuration(currentStatus.remainingTime, status));
                 }
