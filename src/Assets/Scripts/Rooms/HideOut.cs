@@ -567,7 +567,10 @@ namespace LuckyTower.RoomGeneration
                 }
             }
 
-            m_sortingGroupValues.Clear();
+            foreach (var comp in m_sortingGroupValues.Keys.Where(x => x.Stats.CurrentHideOut != this || x == c).ToList())
+            {
+                m_sortingGroupValues.Remove(comp);
+            }
 
             if (c.Stats.CharacterType == CharacterTypes.Companion)
             {
