@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.Events;
 using UnityEngine.Video;
 
 namespace LuckyTower.Traps
@@ -46,6 +47,7 @@ namespace LuckyTower.Traps
         private Action OnPlayerExitsHandler;
         private Action OnPlayerEntersHandler;
         private TrapPowderKeg[] m_kegArray;
+        private UnityAction m_deadHandler;
 
         // --------------------------------------------------------
 
@@ -60,13 +62,14 @@ namespace LuckyTower.Traps
             OnPlayerEntersHandler += () => OnPlayerEnters();
             GameManager.Instance.CurrentRoom.OnPlayerEnters += OnPlayerEntersHandler;
 
-            GameManager.Instance.Player.Stats.DeadEvent.AddListener(() =>
+            m_deadHandler = () =>
             {
                 if (!GameManager.Instance.RespawnSettings.Respawn)
                 {
                     StopFuse();
                 }
-            });
+            };
+            GameManager.Instance.Player.Stats.DeadEvent.AddListener(m_deadHandler);
 
             m_kegArray = GameManager.Instance.CurrentRoom.LevelElementParent.GetComponentsInChildren<TrapPowderKeg>();
 
@@ -113,6 +116,14 @@ namespace LuckyTower.Traps
 
         // --------------------------------------------------------
         // --------------------------------------------------------
+        private void OnDestroy()
+        {
+            if (m_deadHandler != null && GameManager.Instance != null && GameManager.Instance.Player != null)
+            {
+                GameManager.Instance.Player.Stats.DeadEvent.RemoveListener(m_deadHandler);
+            }
+        }
+
         public void AfterObstacle()
         {
             // Fuse time update
