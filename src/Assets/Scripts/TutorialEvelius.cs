@@ -42,7 +42,7 @@ public class TutorialEvelius : MonoBehaviour
 
     public void PlayOneshot(int index = 0)
     {
-        if (m_disappeared) return;
+        if (m_disappeared || (m_interrupted && m_talkRoutine != null)) return;
         if (m_talkRoutine != null)
         {
             StopCoroutine(m_talkRoutine);
@@ -63,7 +63,7 @@ public class TutorialEvelius : MonoBehaviour
 
     public void PlayOneshot(AudioTrigger trigger)
     {
-        if (m_disappeared) return;
+        if (m_disappeared || (m_interrupted && m_talkRoutine != null)) return;
         if (m_talkRoutine != null)
         {
             StopCoroutine(m_talkRoutine);
