@@ -6,6 +6,7 @@ namespace LuckyTower.UI
     public class HeadroomHint : HintObject
     {
         private float m_originalHintDisappearTime;
+        private bool m_inPillarWalkHeadroom;
         
         private Action enterHeadroomAction;
         private Action<int> exitHeadroomAction;
@@ -27,11 +28,14 @@ namespace LuckyTower.UI
         private void EnteringHeadroom()
         {
             if(VonWanstHeadManager.Instance.InstantiatedRoom.HeadroomType != HeadroomType.PillarWalk) return;
+            m_inPillarWalkHeadroom = true;
             ConditionMet();
         }
 
         private void ExitingHeadroom()
         {
+            if(!m_inPillarWalkHeadroom) return;
+            m_inPillarWalkHeadroom = false;
             ConditionDone();
         }
 
