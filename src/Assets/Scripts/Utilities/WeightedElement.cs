@@ -129,8 +129,12 @@ namespace LuckyTower.Utilities
         ///     weight. Returns the default value if no element remains.</summary>
         public static T GetRandomElement(List<WeightedElement<T>> elements, List<WeightedElement<T>> excluded, bool remove = false)
         {
-            elements = elements.Except(excluded).ToList();
-            var weightedElement = GetRandomWeightedElement(elements, remove);
+            var candidates = elements.Except(excluded).ToList();
+            var weightedElement = GetRandomWeightedElement(candidates, false);
+            if (remove && weightedElement != null)
+            {
+                elements.Remove(weightedElement);
+            }
             if (weightedElement == null)
             {
                 return default(T);
