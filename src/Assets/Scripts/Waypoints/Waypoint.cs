@@ -217,7 +217,7 @@ public class Waypoint : MonoBehaviour
             
             if (playerCharacter.Stats.CurrentWeaponType != WeaponType.None && playerCharacter.Stats.CurrentWeapon.IsAlive && ai.Stats.TrapEnterWaypoint != null)
             {
-                if (ai.Stats.TrapEnterWaypoint == this || ai.Stats.TrapEnterWaypoint.ActivateAfter[0] == this )
+                if (ai.Stats.TrapEnterWaypoint == this || (ai.Stats.TrapEnterWaypoint.ActivateAfter.Length > 0 && ai.Stats.TrapEnterWaypoint.ActivateAfter[0] == this))
                 {
                     ai.Stats.ClearWaypoints();
                 }
@@ -309,8 +309,9 @@ public class Waypoint : MonoBehaviour
                     return;
                 }
 
-                ai.Components.Animator.SetAnimatorParameter(WaypointAnimationTrigger, true);
-                UtilityFunctions.WaitUntil(() => ai.Stats.Dead || ai.Utilities.WasGroundedLastFrame, () => ai.Components.Animator.SetAnimatorParameter(WaypointAnimationTrigger, false), null, 5f);
+                Character animatedCharacter = ai;
+                animatedCharacter.Components.Animator.SetAnimatorParameter(WaypointAnimationTrigger, true);
+                UtilityFunctions.WaitUntil(() => animatedCharacter.Stats.Dead || animatedCharacter.Utilities.WasGroundedLastFrame, () => animatedCharacter.Components.Animator.SetAnimatorParameter(WaypointAnimationTrigger, false), null, 5f);
             }
 
             if (ai.Stats.Waypoints.Contains(this))
