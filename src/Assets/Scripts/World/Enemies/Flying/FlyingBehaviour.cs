@@ -123,7 +123,7 @@ public class FlyingBehaviour : Trap
         OnProtectionChanged = (bool x) => { UpdatePlayerProtection(x); };
         m_player = GameManager.Instance.Player;
         m_player.Stats.OnPlayerProtectedChanged.AddListener(OnProtectionChanged);
-        GameManager.Instance.PlayerUpdateAction += (x) => UpdatePlayer(x);
+        GameManager.Instance.PlayerUpdateAction += UpdatePlayer;
 
         m_animator = GetComponentInChildren<Animator>();
         m_damageOnTouch = GetComponentInChildren<DamageOnTouch>();
@@ -153,6 +153,16 @@ public class FlyingBehaviour : Trap
     protected virtual void Update()
     {
         HandleFlyingState();
+    }
+
+    protected virtual void OnDestroy()
+    {
+        if (!m_initialized)
+            return;
+        if (GameManager.Instance != null)
+            GameManager.Instance.PlayerUpdateAction -= UpdatePlayer;
+        if (m_player != null)
+            m_player.Stats.OnPlayerProtectedChanged.RemoveListener(OnProtectionChanged);
     }
 
     protected virtual void UpdatePlayer(Player p)
