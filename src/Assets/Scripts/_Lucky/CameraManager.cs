@@ -974,7 +974,7 @@ namespace LuckyTower
                             amplitudeMultiplier = amplitudeMultiplier <= 0 ? 0 : amplitudeMultiplier;
                         }
 
-                        amplitudeSummary += kvp.IntensityProgression.Evaluate(Mathf.Lerp(0f, 1f, kvp.InternalTimer)) *
+                        amplitudeSummary += kvp.IntensityProgression.Evaluate(Mathf.Lerp(0f, 1f, kvp.InternalTimer / kvp.Duration)) *
                                             kvp.Amplitude * amplitudeMultiplier;
                         frequencySummary += kvp.Frequency;
                         kvp.InternalTimer += Time.deltaTime;
@@ -1002,7 +1002,7 @@ namespace LuckyTower
                     Noise.m_FrequencyGain = frequencySummary;
                     Noise.m_AmplitudeGain = amplitudeSummary;
                 }
-                else
+                else if (m_overrideCamera != null)
                 {
                     m_overrideCamera.GetCinemachineComponent<CinemachineBasicMultiChannelPerlin>().m_FrequencyGain =
                         frequencySummary;
