@@ -8,6 +8,7 @@ using LuckyTower.Items;
 using LuckyTower.LevelLayers;
 using LuckyTower.RoomGeneration;
 using UnityEngine;
+using UnityEngine.Events;
 using Random = UnityEngine.Random;
 
 /// <summary>
@@ -86,6 +87,7 @@ public class CompanionDialogueTrigger : DialogueTrigger
     private float m_baseIncrementBummed = 0.10f;
 
     private float m_demandGoldTimer = 10;
+    private UnityAction m_receiveGoldListener;
 
     private Coroutine m_autoShrug;
     private Coroutine m_lookAtRoutine;
@@ -1403,7 +1405,9 @@ public class CompanionDialogueTrigger : DialogueTrigger
                     ch.Stats.TakeGold = false;
 
                 npc.Stats.TakeGold = true;
-                npc.Actions.OnReceiveGold.AddListener(() =>
+                if (m_receiveGoldListener != null)
+                    npc.Actions.OnReceiveGold.RemoveListener(m_receiveGoldListener);
+                m_receiveGoldListener = () =>
                 {
                     if (m_autoShrug != null)
                         StopCoroutine(m_autoShrug);
@@ -1413,8 +1417,11 @@ public class CompanionDialogueTrigger : DialogueTrigger
                         GameManager.Instance.Player.Utilities.UnFreeze(true);
                         foreach (var ch in takeGoldGroup)
                             ch.Stats.TakeGold = true;
+                        npc.Actions.OnReceiveGold.RemoveListener(m_receiveGoldListener);
+                        m_receiveGoldListener = null;
                     }
-                });
+                };
+                npc.Actions.OnReceiveGold.AddListener(m_receiveGoldListener);
                 m_autoShrug = StartCoroutine(AutoShrug(m_demandGoldTimer));
 
                 CancelThis();
