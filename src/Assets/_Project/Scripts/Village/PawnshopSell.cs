@@ -50,6 +50,7 @@ namespace LuckyTower.Village
         {
             if (m_saleMode)
             {
+                m_saleMode = false;
                 m_animator.SetTrigger("ShowPrice");
 
                 System.Action buyAction = () =>
