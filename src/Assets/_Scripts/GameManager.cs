@@ -1699,7 +1699,7 @@ namespace LuckyTower
 
             Player.Stats.CurrentWeapon.gameObject.SetActive(true);
 
-            if (CurrentRoom.RoomType.HasFlag(RoomType.LabHUB | RoomType.LabExit | RoomType.LabKey | RoomType.LabRegular))
+            if ((CurrentRoom.RoomType & (RoomType.LabHUB | RoomType.LabExit | RoomType.LabKey | RoomType.LabRegular)) != 0)
             {
 
                 Player.Stats.MaxFightDangerLevel = int.MaxValue;
