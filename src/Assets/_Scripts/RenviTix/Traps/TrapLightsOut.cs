@@ -277,6 +277,7 @@ namespace LuckyTower.Traps
             {
                 GameManager.Instance.Player.Actions.PostRespawnAction += () =>
                 {
+                    m_deathRoutine = null;
                     CameraManager.Instance.FadeIn(0.1f);
 
                     foreach (var eye in m_allEyes)
