@@ -75,6 +75,7 @@ public class TrapSleeper : Trap, IHonkHandler
 
     private void OnDisable()
     {
+        m_attack = null;
         if (m_eat != null)
         {
             m_animator.SetBool("Vulnerable", false);
