@@ -141,6 +141,7 @@ public class UberFogSystem : MonoBehaviour
         {
             DebugX.LogError ("UberFogSystem was present twice. Meant as Singleton, deleting this Instance...", DebugX.Team.Zalsavel);
             Destroy (this);
+            return;
         }
 
         if (!initialized && currentBounds.extents.x > float.Epsilon)
@@ -215,6 +216,9 @@ public class UberFogSystem : MonoBehaviour
 
     public void OnDisable ()
     {
+        if (Instance != this)
+            return;
+
         if (initialized)
         {
             DeInitializeFog ();
