@@ -489,13 +489,13 @@ namespace LuckyTower
                 switch (action)
                 {
                     case ItemActionTypes.Drop:
-                        m_dropMaterialSounds.Add(material, settings);
+                        m_dropMaterialSounds[material] = settings;
                         break;
                     case ItemActionTypes.Hit:
-                        m_hitMaterialSounds.Add(material, settings);
+                        m_hitMaterialSounds[material] = settings;
                         break;
                     case ItemActionTypes.Break:
-                        m_breakMaterialSounds.Add(material, settings);
+                        m_breakMaterialSounds[material] = settings;
                         break;
                 }
             }
