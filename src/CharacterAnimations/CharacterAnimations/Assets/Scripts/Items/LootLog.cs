@@ -236,6 +236,8 @@ namespace LuckyTower.Items
                     ItemsToFind.Remove(ItemsToFind.First(a => a.Name.Equals(item.Name)));
             }
 
+            ItemsToFindInThisSegment.Clear();
+
             // reset variables
             NumberOfRemainingLoot = 0;
             NumberOfObjectsLooted = 0;
@@ -450,6 +452,7 @@ namespace LuckyTower.Items
         {
             NumberOfObjectsToLoot--;
             LootableObjects.Remove(lootableObject);
+            m_unlootedLocations.RemoveAll(a => a.Location == lootableObject);
 
             // Remove all potential loot locations from these loot
             foreach (var loot in ItemsToFind)
