@@ -406,6 +406,8 @@ namespace LuckyTower.CharacterSystem
                 if (filteredResults.Count > 0)
                 {
                     filteredResults.RemoveAll(i => ignored.Any(j => j.ItemID == i.ItemID));
+                    if (filteredResults.Count == 0)
+                        return null;
 
                     var sort = filteredResults.OrderBy(i => i.SortingGroup != null ? i.SortingGroup.sortingLayerID : i.Renderer.sortingLayerID).ThenBy(j => j.SortingGroup != null ? j.SortingGroup.sortingOrder : j.Renderer.sortingOrder);
                     filteredResults = sort.ToList();
