@@ -363,10 +363,12 @@ public class EquipCommand : Command
 
             #region Damagable stuff like cacti
 
-            if (character.Stats.CurrentWeapon.GetComponent<Damagable>() != null
-                && (damagableHold == null || damagableHold != character.Stats.CurrentWeapon.GetComponent<Damagable>()))
+            if (character.Stats.CurrentWeapon.GetComponent<Damagable>() != null)
             {
-                damagableHold = character.Stats.CurrentWeapon.GetComponent<Damagable>();
+                if (damagableHold == null || damagableHold != character.Stats.CurrentWeapon.GetComponent<Damagable>())
+                {
+                    damagableHold = character.Stats.CurrentWeapon.GetComponent<Damagable>();
+                }
             }
             else
             {
