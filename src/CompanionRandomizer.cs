@@ -61,6 +61,7 @@ public class CompanionRandomizer : MonoBehaviour
             m_hairColor = other.HairColor;
             m_armor = other.Armor;
             m_helmet = other.Helmet;
+            m_statusEffects = new List<Status>(other.StatusEffects);
             m_height = other.Height;
         }
         
@@ -168,6 +169,7 @@ public class CompanionRandomizer : MonoBehaviour
         else
         {
             m_character.Stats.CurrentArmor = m_character.Stats.NudeArmorItem;
+            m_randoDataInstance.Armor = null;
         }
         
         if (m_character.Stats.HasHelmet)
@@ -185,11 +187,13 @@ public class CompanionRandomizer : MonoBehaviour
         else
         {
             m_character.Stats.CurrentHelmet = m_character.Stats.NudeHelmetItem;
+            m_randoDataInstance.Helmet = null;
         }
     }
 
     public void GetRandoStatusEffects()
     {
+        m_randoDataInstance.StatusEffects.Clear();
         if (m_character.StatusEffects.CurrentStatus.Contains(Status.Drunk))
         {
             m_randoDataInstance.StatusEffects.Add(Status.Drunk);
