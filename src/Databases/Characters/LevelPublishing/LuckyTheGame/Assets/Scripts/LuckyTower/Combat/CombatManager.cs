@@ -186,6 +186,7 @@ namespace LuckyTower.Combat{
                 }
             }
             m_currentFightEnemies.Clear();
+            m_currentNPCEnemies.Clear();
             FightBigBand = false;
             Player.CurrentPlayer.Stats.ClearFightEnemies();
         }
@@ -201,7 +202,7 @@ namespace LuckyTower.Combat{
                     continue;
                 }
                 if(c.Stats.Waypoints.Count > 0){
-                    UtilityFunctions.WaitUntil(() => {return c.Stats.Waypoints.Count == 0;}, () => AddCompanion(c));
+                    UtilityFunctions.WaitUntil(() => {return c.Stats.Waypoints.Count == 0;}, () => { if(InCombat){ AddCompanion(c); } else { m_companiosToBeAdded.Remove(c); } });
                     m_companiosToBeAdded.Add(c);
                 }else{
                     if(!m_currentFightCompanions.Contains(c)){
@@ -219,7 +220,7 @@ namespace LuckyTower.Combat{
                 return;
             }
             if(companion.Stats.Waypoints.Count > 0){
-                UtilityFunctions.WaitUntil(() => {return companion.Stats.Waypoints.Count == 0;}, () => AddCompanion(companion));
+                UtilityFunctions.WaitUntil(() => {return companion.Stats.Waypoints.Count == 0;}, () => { if(InCombat){ AddCompanion(companion); } else { m_companiosToBeAdded.Remove(companion); } });
                 m_companiosToBeAdded.Add(companion);
                 return;
             }
@@ -301,7 +302,9 @@ namespace LuckyTower.Combat{
                                 m_currentFightEnemies[i].Stats.DistanceModifier += m_currentFightEnemies[i].Stats.MinThrowDistance;
                             }
 
-                            m_currentNPCEnemies.Add(m_currentFightEnemies[i]);
+                            if(!m_currentNPCEnemies.Contains(m_currentFightEnemies[i])){
+                                m_currentNPCEnemies.Add(m_currentFightEnemies[i]);
+                            }
                         }else{
                             m_currentFightEnemies[i].Stats.DistanceModifier = 0;
                             m_currentFightEnemies[i].Stats.TargetCharacter = null;
