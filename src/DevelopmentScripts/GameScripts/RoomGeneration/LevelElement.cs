@@ -188,8 +188,8 @@ namespace LuckyTower.RoomGeneration
 
         public void FlipPoints()
         {
-            if (currentlyFacing == ElementDirection.Right) FlipPoints(ElementDirection.Right);
-            else FlipPoints(ElementDirection.Left);
+            if (currentlyFacing == ElementDirection.Right) FlipPoints(ElementDirection.Left);
+            else FlipPoints(ElementDirection.Right);
         }
         
         public void FlipPoints(ElementDirection newDir)
