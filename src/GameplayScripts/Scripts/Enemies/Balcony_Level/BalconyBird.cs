@@ -68,6 +68,7 @@ public class BalconyBird : MonoBehaviour
 
     private void OnDisable()
     {
+        LuckyTower.GameManager.Instance.Player.Stats.OnPlayerProtectedChanged.RemoveListener(EnableDamageCollider);
         m_damageable?.DamageEvent.RemoveAllListeners();
         m_damageable?.DeadEvent.RemoveAllListeners();
     }
