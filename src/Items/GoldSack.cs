@@ -224,12 +224,13 @@ namespace LuckyTower.Items
 
         public int DropCoin(int amount)
         {
+            int goldBefore = CurrentGold;
             for (int i = 0; i < amount; i++)
             {
                 DropCoin();
             }
 
-            return RemoveCoin(amount);
+            return amount - (goldBefore - CurrentGold);
         }
 
         private void DropCoin(bool checkAttackIndex = false)
