@@ -129,6 +129,12 @@ public class Hook : Trap
             return;
         }
 
+        if (!m_isStartPosSet && !m_isTripleHook && !m_isAimingHook && !m_isRythmHook)
+        {
+            m_isStartPosSet = true;
+            m_startPos = new Vector3(transform.position.x, transform.position.y, transform.position.z);
+        }
+
         if (!m_isStartPosSet && (m_isTripleHook || m_isAimingHook || m_isRythmHook))
         {
             m_isStartPosSet = true;
