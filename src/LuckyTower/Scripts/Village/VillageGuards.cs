@@ -104,7 +104,7 @@ namespace LuckyTower.Village
 
                     break;
             }
-            if (m_blocker.enabled)
+            if (m_blocker && m_blocker.enabled)
             {
                 m_animator.SetBool(m_block, true);
             }
@@ -119,12 +119,12 @@ namespace LuckyTower.Village
                 m_animator.SetTrigger(m_monster);
             }
 
-            if (DataManager.Instance.GameData.DestroyedTower)
+            if (DataManager.Instance.GameData.DestroyedTower && m_blocker)
             {
                 m_blocker.enabled = false;
             }
 
-            return m_blocker.enabled;
+            return m_blocker && m_blocker.enabled;
         }
 
         protected override IEnumerator DialogueLogic()
