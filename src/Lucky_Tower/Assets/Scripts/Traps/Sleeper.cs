@@ -759,7 +759,7 @@ namespace LuckyTower.Traps
 			if (m_currentHealth - damage <= 0)
 			{
 				Die();
-
+				return;
 			}
 			else
 			{
@@ -773,7 +773,7 @@ namespace LuckyTower.Traps
 			dmgTextureLength = replacer.mStandard.GetFloat("DamageTextureLength");
 			float newMaxHp = m_sleeperHealth;
 			int damageIndex = Mathf.RoundToInt(m_currentHealth / newMaxHp * dmgTextureLength);
-			m_damageState = dmgTextureLength - damageIndex - 1;
+			m_damageState = Mathf.Max(0f, dmgTextureLength - damageIndex - 1);
 			List<Renderer> bodySprites = replacer.BodyRenderers;
 			if (GameManager.Instance.Blood)
 			{
@@ -1130,6 +1130,7 @@ namespace LuckyTower.Traps
 				StopCoroutine(m_poisonTimer);
 			}
 			m_poisonTimer = null;
+			m_activeStati.Remove(Status.Poisoned);
 			m_colorReplacer.RemoveDrunkFace();
 		}
 
