@@ -651,7 +651,8 @@ namespace LuckyTower.CharacterSystem
 
                                 if (m_damagingCharacter.Stats.TargetCharacter != m_character)
                                 {
-                                    if (m_damagingCharacter.Stats.TargetCharacter.Stats.Health ==
+                                    if (m_damagingCharacter.Stats.TargetCharacter != null &&
+                                        m_damagingCharacter.Stats.TargetCharacter.Stats.Health ==
                                         m_damagingCharacter.Stats.TargetCharacter.Stats.MaximumHealth)
                                     {
                                         m_damagingCharacter.Stats.TargetCharacter.Stats.FollowTargetCharacter = false;
@@ -659,7 +660,8 @@ namespace LuckyTower.CharacterSystem
                                     }
 
 
-                                    if (m_damagingCharacter.Stats.TargetCharacter.Stats.TargetCharacter !=
+                                    if (m_damagingCharacter.Stats.TargetCharacter == null ||
+                                        m_damagingCharacter.Stats.TargetCharacter.Stats.TargetCharacter !=
                                         m_damagingCharacter)
                                     {
                                         DebugX.Log($"set target of the damaging character new", DebugX.Team.Braretra);
