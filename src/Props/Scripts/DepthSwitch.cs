@@ -81,6 +81,8 @@ public class DepthSwitch : MonoBehaviour
                 ChangeItemStatus(item, true);
             }
         }
+        GameManager.Instance.Player.Actions.OnPickup -= RemovePlayerItem;
+        GameManager.Instance.Player.Actions.OnDrop -= AddDroppedPlayerItem;
         GameManager.Instance.Player.Actions.OnPickup += RemovePlayerItem;
         GameManager.Instance.Player.Actions.OnDrop += AddDroppedPlayerItem;
         m_playerUpdateAction = (_) => { GameManager.Instance.PlayerUpdateAction -= m_playerUpdateAction; ChangePlayerStatus(true); };
