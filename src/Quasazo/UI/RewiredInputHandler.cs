@@ -918,7 +918,7 @@ public class RewiredInputHandler : MonoBehaviour
             m_player.controllers.joystickCount == 0)
         {
             m_controllerLayoutButton.SetActive(false);
-            if (keyMouseRules.enabled)
+            if (keyMouseRules != null && keyMouseRules.enabled)
             {
                 SelectController((int)ControllerType.Mouse);
             }
@@ -1020,7 +1020,7 @@ public class RewiredInputHandler : MonoBehaviour
             else if (!mouseString.Contains("3"))
             {
                 label = "Mouse Button";
-                mouseString = mouseString.Remove(0, 13) + "#fff";
+                mouseString = (mouseString.Length >= 13 ? mouseString.Remove(0, 13) : mouseString) + "#fff";
             }
             else
             {
