@@ -15,11 +15,16 @@ public class RenderOrderLayerSwitch : MonoBehaviour
 
     private void Start()
     {
-        LayerManager.CurrentPlayerLayerChanged.AddListener(() => {SwitchRenderOrder();});
+        LayerManager.CurrentPlayerLayerChanged.AddListener(SwitchRenderOrder);
 
         m_ownLayer = GetComponentInParent<LuckyTower.RoomGeneration.LevelElement>().Layer;
         m_startLayer = m_sortingGroup.sortingLayerName;
         m_startOrder = m_sortingGroup.sortingOrder;
+    }
+
+    private void OnDestroy()
+    {
+        LayerManager.CurrentPlayerLayerChanged.RemoveListener(SwitchRenderOrder);
     }
 
     private void SwitchRenderOrder()
