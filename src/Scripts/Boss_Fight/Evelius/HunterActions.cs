@@ -489,7 +489,7 @@ namespace LuckyTower.Evelius
 
             if (m_stoolObject != null && m_stoolObject.activeInHierarchy)
             {
-                if (m_hunter.CurrentPlayer.Stats.CurrentWeapon.gameObject == m_stoolObject)
+                if (m_hunter.CurrentPlayer.Stats.CurrentWeapon != null && m_hunter.CurrentPlayer.Stats.CurrentWeapon.gameObject == m_stoolObject)
                 {
                     m_hunter.CurrentPlayer.Actions.EquipWeapon(null);
                 }
@@ -518,6 +518,7 @@ namespace LuckyTower.Evelius
             }
 
             m_transformDuration = 0f;
+            m_currentStatus.RemoveAll(s => s == Status.Transform);
         }
 
         public void ApplyDamageTexture()
@@ -530,7 +531,7 @@ namespace LuckyTower.Evelius
 
             textureIndex = steps - textureIndex;
 
-            if (textureIndex == 7)
+            if (textureIndex >= 7)
             {
                 textureIndex = 6;
             }
