@@ -37,6 +37,12 @@ namespace LuckyTower.CharacterSystem
 
             if (UtilityFunctions.LayerInMask(m_character.Components.PickUpLayer, collision.gameObject.layer) && collision.attachedRigidbody.TryGetComponent(out PickupItem itemInTrigger) | UtilityFunctions.TryGetComponentInChildren<ISpecialEquip>(collision.attachedRigidbody.gameObject, out specialEquip))
             {
+                if (itemInTrigger == null)
+                {
+                    if (specialEquip != null && !LookAtPickupCheck && !GameManager.Instance.InEnterDoor && m_character.Stats.CharacterType == CharacterTypes.Companion)
+                        specialEquip.Equip(m_character);
+                    return;
+                }
                 if (m_ignoreItems.Contains(itemInTrigger)) return;
                 if (!itemInTrigger.EnablePickup) return;
                 if (itemInTrigger.OnTriggerPlate) return;
