@@ -333,7 +333,10 @@ namespace LuckyTower.Evelius
                     }
                 }, "carry_" + demandedItem.ItemName + "_" + dialogue, false, demandedItem);
 
-                ev.ItemAreaMethod(ev.EveliusSettings.NullItem, "carry_" + demandedItem.ItemName, null, DropWrapupAction, LeaveWrapupAction);
+                if (returned)
+                {
+                    ev.ItemAreaMethod(ev.EveliusSettings.NullItem, "carry_" + demandedItem.ItemName, null, DropWrapupAction, LeaveWrapupAction);
+                }
 
             };
         }
