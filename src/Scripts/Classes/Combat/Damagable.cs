@@ -114,7 +114,7 @@ public class Damagable : MonoBehaviour, IAffectedByPotion
 				if(m_requiredToKill != null)
 				{
 					// Not the correct pick up. Jumps back to 1 health.
-					if(LastDamageSource.GameObject.TryGetComponent(out PickupItem pItem) && pItem.ItemID != m_requiredToKill.ItemID)
+					if(!LastDamageSource.GameObject.TryGetComponent(out PickupItem pItem) || pItem.ItemID != m_requiredToKill.ItemID)
 					{
 						_health = 1;
 						return;
@@ -196,7 +196,7 @@ public class Damagable : MonoBehaviour, IAffectedByPotion
 
 		if (m_summoningInvincibility > 0)
 		{
-			StartCoroutine(ImmuneCooldown(m_summoningInvincibility));
+			m_invicibleRoutine = StartCoroutine(ImmuneCooldown(m_summoningInvincibility));
 		}
 		else _invincible = false;
 
@@ -329,7 +329,7 @@ public class Damagable : MonoBehaviour, IAffectedByPotion
 			t_lastThreshold = float.MaxValue;
 			foreach(DamageThresholds damageUntil in m_animatorDamageThresholds)
 			{
-				if(_health <= t_lastThreshold && damageUntil.HealthThreshold >= _health)
+				if(damageUntil.HealthThreshold <= t_lastThreshold && damageUntil.HealthThreshold >= _health)
 				{
 					t_lastThreshold = damageUntil.HealthThreshold;
 				}
@@ -340,7 +340,7 @@ public class Damagable : MonoBehaviour, IAffectedByPotion
 			t_lastThreshold = 0;
 			foreach (DamageThresholds damageUntil in m_animatorDamageThresholds)
 			{
-				if (_health >= t_lastThreshold && damageUntil.HealthThreshold <= _health)
+				if (damageUntil.HealthThreshold >= t_lastThreshold && damageUntil.HealthThreshold <= _health)
 				{
 					t_lastThreshold = damageUntil.HealthThreshold;
 				}
