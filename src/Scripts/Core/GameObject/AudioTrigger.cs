@@ -81,6 +81,11 @@ public class AudioTrigger : MonoBehaviour
             Type = LocaDatabase.ObjectType.EnemyCorpse;
         }
             
+        if (m_inList)
+        {
+            GameManager.Instance.Player.Components.DialogueManager.VisibleObjects.Remove(m_key);
+            GameManager.Instance.Player.Components.DialogueManager.VisibleObjects.Add(m_key + "corpse");
+        }
         Key += "corpse";
         m_encountered = false;
         m_force = force;
