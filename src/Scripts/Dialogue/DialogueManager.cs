@@ -313,6 +313,7 @@ public class DialogueManager : MonoBehaviour
         OnStopAudio?.Invoke();
         OnStopAudio = null;
         m_talking = false;
+        m_forceFinish = false;
     }
     public void Pause(PauseTypes type)
     {
@@ -674,7 +675,7 @@ public class DialogueManager : MonoBehaviour
         if (!AudioAllowed(force))
             return false;
 
-        m_forceFinish = forceFinish;
+        m_forceFinish = forceFinish && GameManager.Instance.LocaDatabase.GetTextElement(keys[0]).Key != null;
         finished += () => { m_forceFinish = false; };
         StartCoroutine(PlayDialogueRoutine(finished, npc, keys, dead, null, -1, -1, force));
         return true;
