@@ -128,7 +128,7 @@ public class CrusherManager : DungeonEndCrusherMisc
                 if (m_roomCrushers[1].gameObject.activeInHierarchy && !m_roomCrushers[1].Moving)
                     m_roomCrushers[1].StartCrusher();
             }
-            else if (x < m_doorB.transform.position.x && x > m_doorC.transform.position.x && m_roomCrushers[2].gameObject.activeInHierarchy)
+            else if (x < m_doorB.transform.position.x && x > m_doorC.transform.position.x)
             {
                 m_doorBCollider.enabled = false;
                 if (m_roomCrushers[2].gameObject.activeInHierarchy && !m_roomCrushers[2].Moving)
