@@ -20,7 +20,8 @@ namespace LuckyTower.Evelius{
             int picked = ev.RandomMethod(pickRandom);
             foreach (int removed in ev.EveliusSettings.AnyMoodRemoved.OrderBy(r => r))
                 if (picked >= 0 && removed >= 0 && removed <= picked) picked++;
-            ev.EveliusSettings.AnyMoodRemoved.Add(picked);
+            if (pickRandom.Count > 0 && picked >= 0)
+                ev.EveliusSettings.AnyMoodRemoved.Add(picked);
         }
         
         private static void AnyChest(EveliusController ev) {
