@@ -112,6 +112,11 @@ public class IndianaWeightedStep : WeightedStepParent, ILootLocation
             return;
         }
 
+        if (m_graceCoroutine != null)
+        {
+            StopCoroutine(m_graceCoroutine);
+        }
+
         m_graceCoroutine = StartCoroutine(GracePeriod());
     }
 
