@@ -119,7 +119,7 @@ public class PuzzleCeilingSpikes : MonoBehaviour
             Vector3 prevPos = this.transform.position;
 
             t = timer / stepTime;
-            float newY = targetY + descendCurvePerStep.Evaluate(t) * (prevY - targetY);
+            float newY = prevY + descendCurvePerStep.Evaluate(t) * (targetY - prevY);
 
             this.transform.position = new Vector3(prevPos.x, newY, prevPos.z);
         }
