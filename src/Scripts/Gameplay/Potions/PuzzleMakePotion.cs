@@ -56,10 +56,10 @@ namespace LuckyTower.Potions
             else if (bottleAnimator != null)
             {
                 DebugX.LogWarning("Fallback: Bottle was not over drain but the animator was used", DebugX.Team.All);
-                if (bottleAnimator.TryGetComponent(out bottleOverDrain))
+                if (bottleAnimator.TryGetComponent(out PuzzlePotion strayBottle))
                 {
-                    bottleOverDrain.ParentItem.EnablePickup = true;
-                    bottleOverDrain.ParentItem.EnableItemPush = true;
+                    strayBottle.ParentItem.EnablePickup = true;
+                    strayBottle.ParentItem.EnableItemPush = true;
                 }
 
             }
