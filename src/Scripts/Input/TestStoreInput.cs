@@ -272,7 +272,9 @@ public class TestStoreInput : UserDataStore, IControllerMapStore
     {
         string GetInputBehaviorXml(int behaviourId)
         {
-            return string.Format("{0}_{1}.json", FilePaths.InputBehaviour, behaviourId);
+            string path = string.Format("{0}_{1}.json", FilePaths.InputBehaviour, behaviourId);
+            if (!System.IO.File.Exists(path)) return null;
+            return System.IO.File.ReadAllText(path);
         }
 
 
