@@ -243,7 +243,7 @@ public class SnailMovement : BaseAnimalMovement
 
         if (m_isOnWall)
         {
-            snailFX.transform.GetChild(0).GetComponent<SnailTrailFX>().GetComponent<SnailTrailFX>().OnStairs();
+            if (snailTrail != null) snailTrail.transform.GetChild(0).GetComponent<SnailTrailFX>().OnStairs();
             if (Mathf.Abs(transform.position.y - m_wallUpEndPos.y) < 0.1 && !m_turnedAround)
             {
                 m_turnedAround = true;
