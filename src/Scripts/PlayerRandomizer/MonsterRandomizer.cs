@@ -156,7 +156,8 @@ namespace LuckyTower.CharacterSystem
                 PickupItem newArmorItem = library.GetItem(m_monsterDataInstance.Armor.ID);
                 if (newArmorItem)
                 {
-                    m_character.Actions.EquipArmor(Instantiate(newArmorItem.gameObject).GetComponent<Armor>());
+                    newArmorItem = Instantiate(newArmorItem);
+                    m_character.Actions.EquipArmor(newArmorItem.GetComponent<Armor>());
                     m_character.Stats.CurrentArmorInstance.Initialize(); //Reapply value.
                     m_character.Stats.CurrentArmorInstance.CurrentArmorValue = m_monsterDataInstance.Armor.Value;
 
@@ -174,7 +175,8 @@ namespace LuckyTower.CharacterSystem
                 PickupItem newHelmetItem = library.GetItem(m_monsterDataInstance.Helmet.ID);
                 if(newHelmetItem)
                 {
-                    m_character.Actions.EquipHelmet(Instantiate(newHelmetItem.gameObject).GetComponent<Helmet>());
+                    newHelmetItem = Instantiate(newHelmetItem);
+                    m_character.Actions.EquipHelmet(newHelmetItem.GetComponent<Helmet>());
                     m_character.Stats.CurrentHelmetInstance.Initialize(); //Reapply value.
                     m_character.Stats.CurrentHelmetInstance.CurrentArmorValue = m_monsterDataInstance.Helmet.Value;
 
