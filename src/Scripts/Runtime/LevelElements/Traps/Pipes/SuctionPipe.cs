@@ -272,6 +272,7 @@ public class SuctionPipe : MonoBehaviour
 
         if (t)
         {
+            t.SetParent(null);
             Destroy(t.gameObject);
         }
 
