@@ -23,6 +23,10 @@ namespace LuckyTower.UI
             base.Update();
             if (!Triggered && Player.CurrentPlayer != null && Player.CurrentPlayer.Stats.ItemToPickUp != null && Player.CurrentPlayer.Stats.ItemToPickUp.TryGetComponent<Armor>(out Armor armor))
             {
+                if (m_selectedArmor != null)
+                {
+                    m_selectedArmor.OnEquipEvent -= equipAction;
+                }
                 m_selectedArmor = armor;
                 m_selectedArmor.OnEquipEvent += equipAction;
                 m_spriteOffset.x = Mathf.Abs(Player.CurrentPlayer.Stats.ItemToPickUp.transform.position.x - Player.CurrentPlayer.transform.position.x);
