@@ -56,9 +56,15 @@ namespace LuckyTower.UI
         {
             if (Player.CurrentPlayer.Stats.CurrentWeaponType == WeaponType.Gold && (Player.CurrentPlayer.Stats.CurrentGoldSack == null || Player.CurrentPlayer.Stats.CurrentGoldSack.CurrentGold < 20))
             {
+                if (m_itemInHand != null)
+                {
+                    m_itemInHand.OnDropEvent -= dropAction;
+                }
                 m_itemInHand = Player.CurrentPlayer.Stats.CurrentWeapon.GetComponent<PickupItem>();
                 m_itemInHand.OnDropEvent += dropAction;
+                Player.CurrentPlayer.Actions.OnSwitchHands -= pickupAction;
                 Player.CurrentPlayer.Actions.OnSwitchHands += pickupAction;
+                Player.CurrentPlayer.Actions.OnEquip -= drinkAction;
                 Player.CurrentPlayer.Actions.OnEquip += drinkAction;
                 ConditionMet();
                 if(Triggered && m_freezeGame)
