@@ -55,9 +55,15 @@ namespace LuckyTower.UI
         {
             if (Player.CurrentPlayer.Stats.CurrentWeaponType == WeaponType.Tooth)
             {
+                if (m_itemInHand != null)
+                {
+                    m_itemInHand.OnDropEvent -= dropAction;
+                }
                 m_itemInHand = Player.CurrentPlayer.Stats.CurrentWeapon.GetComponent<PickupItem>();
                 m_itemInHand.OnDropEvent += dropAction;
+                Player.CurrentPlayer.Actions.OnSwitchHands -= pickupAction;
                 Player.CurrentPlayer.Actions.OnSwitchHands += pickupAction;
+                Player.CurrentPlayer.Actions.OnEquip -= equipAction;
                 Player.CurrentPlayer.Actions.OnEquip += equipAction;
                 ConditionMet();
                 if (Triggered && m_freezeGame)
