@@ -125,6 +125,7 @@ namespace LuckyTower.UI
         private ShadowsMidtonesHighlights m_shadowsMidtonesHighlights;
 
         private Action<LocaDatabase.Locale> OnLanguageChanged;
+        private Action<LocaDatabase.Locale> OnUnderpantsLanguageChanged;
 
         private bool m_initialized;
         private bool m_playIntro = true;
@@ -213,10 +214,11 @@ namespace LuckyTower.UI
 
             ToggleUnderpants(DataManager.Instance.GlobalSettings.Underpants);
 
-            DataManager.Instance.GlobalSettings.OnUpdateLanguage += (x) =>
+            OnUnderpantsLanguageChanged = (x) =>
             {
                 SetButtOnText(DataManager.Instance.GlobalSettings.Underpants, x);
             };
+            DataManager.Instance.GlobalSettings.OnUpdateLanguage += OnUnderpantsLanguageChanged;
 
             if (CameraManager.Instance != null)
             {
@@ -280,6 +282,10 @@ namespace LuckyTower.UI
             if (OnLanguageChanged != null)
             {
                 DataManager.Instance.GlobalSettings.OnUpdateLanguage -= OnLanguageChanged;
+            }
+            if (OnUnderpantsLanguageChanged != null)
+            {
+                DataManager.Instance.GlobalSettings.OnUpdateLanguage -= OnUnderpantsLanguageChanged;
             }
         }
         #endregion
@@ -906,13 +912,20 @@ namespace LuckyTower.UI
 
         public void ToggleUnderpants(bool isOn)
         {
+            if (DataManager.Instance.GlobalSettings.Underpants != isOn)
+            {
+                DataManager.Instance.GlobalSettings.Underpants = isOn;
+                DataManager.Instance.GlobalSettings.Save();
+            }
+            SetButtOnText(isOn, DataManager.Instance.GlobalSettings.TextLanguage);
+
             if (SceneManager.GetActiveScene().buildIndex != 1)
             {
                 if (GameManager.Instance.Player.Components.Underpants != null)
                 {
                     if (GameManager.Instance.Player.Stats.ArmorItem == GameManager.Instance.Player.Stats.NudeArmorItem)
                     {
-                        GameManager.Instance.Player.Components.Underpants.SetActive(true);
+                        GameManager.Instance.Player.Components.Underpants.SetActive(isOn);
                     }
                 }
             }
