@@ -321,7 +321,8 @@ namespace LuckyTower.CharacterSystem
 
                 else if (PickupCompanion != null)
                 {
-                    SetTarget(PickupCompanion.gameObject.GetComponentInChildren<AudioTrigger>().gameObject);
+                    var pickupTrigger = PickupCompanion.gameObject.GetComponentInChildren<AudioTrigger>();
+                    SetTarget(pickupTrigger != null ? pickupTrigger.gameObject : PickupCompanion.gameObject);
                 }
                 else if (ObjectNearCharacter != null)
                 {
