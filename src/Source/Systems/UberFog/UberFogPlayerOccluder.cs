@@ -327,7 +327,7 @@ public class UberFogPlayerOccluder : UberFogOccluder
         Vector2 origin = (Vector2)fogAnchor.position + Vector2.up * 1.5f;
         int hits = Physics2D.Raycast(origin, direction, filter2D, raycastHitsWall, Mathf.Infinity);
 
-        raycastHitsWall.Sort((RaycastHit2D first, RaycastHit2D second) => second.distance.CompareTo(first.distance));
+        raycastHitsWall.Sort((RaycastHit2D first, RaycastHit2D second) => first.distance.CompareTo(second.distance));
 
         wallWasHit = false;
 
