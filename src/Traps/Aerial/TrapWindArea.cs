@@ -164,7 +164,7 @@ namespace LuckyTower.Traps
 			if (m_dismantled)
             {
 				Deactivate();
-				m_enemy.Actions.Die();
+				if (m_enemy != null) m_enemy.Actions.Die();
             }
 		}
 
