@@ -102,7 +102,7 @@ namespace LuckyTower.CharacterSystem
 
                 if (UnityEngine.Random.Range(0f, 1f) > m_useChance) return;
 
-                c.Stats.FacingDirection = m_trap.InteractionDirection;
+                if (m_trap != null) c.Stats.FacingDirection = m_trap.InteractionDirection;
 
                 c.transform.position = transform.position;
                 c.transform.localScale = Vector3.one;
