@@ -98,6 +98,8 @@ public class AddForceOnEnable : MonoBehaviour
     {
         if (m_activated && !m_activateOnEachEnable) return;
 
+        m_disableRoutine = null;
+
         if (m_activateOnEnable) AddForce();
 
         if (m_reparentToRoom)
@@ -148,6 +150,7 @@ public class AddForceOnEnable : MonoBehaviour
     public void AddForce()
     {
         m_activated = true;
+        m_rigidbody.simulated = true;
         m_force.x = m_originalX;
 
         m_force.x *= EvaluateDirectionForce();
@@ -191,6 +194,7 @@ public class AddForceOnEnable : MonoBehaviour
         if (m_lastGround.CompareTag("Ground"))
         {
             m_rigidbody.simulated = false;
+            m_disableRoutine = null;
         }
         else
         {
