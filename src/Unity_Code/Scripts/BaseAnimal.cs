@@ -66,6 +66,7 @@ public class BaseAnimal : MonoBehaviour
         {
             m_animator.SetBool(c_deadBool, true);
             m_animator.SetTrigger(c_deadTrigger);
+            m_immortal = false;
             Die();
         }
     } 
