@@ -597,6 +597,12 @@ namespace LuckyTower.RoomGeneration
                 foreach (Door deadEnd in deadEndDoors)
                 {
                     save = deadEnd;
+
+                    if (!doors.Any(x => x.Room.GetComponentsInChildren<Door>().Length > 2))
+                    {
+                        break;
+                    }
+
                     one = UtilityFunctions.GetRandomElement(doors);
 
                     while (one.Room.GetComponentsInChildren<Door>().Length <= 2)
@@ -1876,14 +1882,19 @@ namespace LuckyTower.RoomGeneration
 
             if (newElement.ForcedDecoration.Count > 0 || newElement.ForcedDecorationComfy.Count > 0)
             {
-                if (!comfy)
+                if (!comfy && newElement.ForcedDecoration.Count > 0 || newElement.ForcedDecorationComfy.Count == 0)
                 {
                     int decorationIndex2 = UnityEngine.Random.Range(0, newElement.ForcedDecoration.Count);
                     Decoration decorationForced2 = newElement.ForcedDecoration[decorationIndex2];
 
                     if (!m_onUpperLevel)
                     {
-                        while (decorationForced2.TopLevelOnly)
+                        if (newElement.ForcedDecoration.All(x => x != null && x.TopLevelOnly))
+                        {
+                            decorationForced2 = null;
+                        }
+
+                        while (decorationForced2 != null && decorationForced2.TopLevelOnly)
                         {
                             decorationIndex2 = UnityEngine.Random.Range(0, newElement.ForcedDecoration.Count);
                             decorationForced2 = newElement.ForcedDecoration[decorationIndex2];
@@ -1904,7 +1915,12 @@ namespace LuckyTower.RoomGeneration
 
                 if (!m_onUpperLevel)
                 {
-                    while (decorationForced.TopLevelOnly)
+                    if (newElement.ForcedDecorationComfy.All(x => x != null && x.TopLevelOnly))
+                    {
+                        decorationForced = null;
+                    }
+
+                    while (decorationForced != null && decorationForced.TopLevelOnly)
                     {
                         decorationIndex = UnityEngine.Random.Range(0, newElement.ForcedDecorationComfy.Count);
                         decorationForced = newElement.ForcedDecorationComfy[decorationIndex];
@@ -1950,7 +1966,7 @@ namespace LuckyTower.RoomGeneration
                 }
 
 
-                if (decorationElement != null)
+                if (decorationElement != null && decorationElement.Element != null)
                 {
                     Vector3 decorationOffset = needsWall ? decorationElement.Element.DecorationStairOffset : decorationElement.Element.DecorationOffset;
                     Decoration newObject = Instantiate(decorationElement.Element, newElement.transform.position + decorationOffset, Quaternion.identity, newElement.transform);
@@ -2094,7 +2110,7 @@ namespace LuckyTower.RoomGeneration
                 cornerDeco = new WeightedElement<Decoration>(cornerDeco.Element.FallbackDecoration, 1f);
             }
 
-            if (cornerDeco == null)
+            if (cornerDeco == null || cornerDeco.Element == null)
             {
                 return;
             }
@@ -2179,6 +2195,11 @@ namespace LuckyTower.RoomGeneration
             {
                 if (Math.Abs(iep - posX) < m_minDistanceFromIneligiblePosition)
                 {
+                    if (!HasEligibleForegroundElementPosition(leftSpawnAreaBorder, rightSpawnAreaBorder))
+                    {
+                        break;
+                    }
+
                     return DetermineEligibleForegroundElementPosition(leftSpawnAreaBorder, rightSpawnAreaBorder, baseHeight);
                 }
             }
@@ -2190,6 +2211,19 @@ namespace LuckyTower.RoomGeneration
             Vector3 eligiblePos = new Vector3(posX, baseHeight + height, 0.0f);
 
             return eligiblePos;
+        }
+
+        private bool HasEligibleForegroundElementPosition(float leftSpawnAreaBorder, float rightSpawnAreaBorder)
+        {
+            List<float> candidates = new List<float> { leftSpawnAreaBorder, rightSpawnAreaBorder };
+
+            foreach (float iep in m_ineligibleForegroundElementPositions)
+            {
+                candidates.Add(iep - m_minDistanceFromIneligiblePosition);
+                candidates.Add(iep + m_minDistanceFromIneligiblePosition);
+            }
+
+            return candidates.Any(c => c >= leftSpawnAreaBorder && c <= rightSpawnAreaBorder && m_ineligibleForegroundElementPositions.All(iep => Math.Abs(iep - c) >= m_minDistanceFromIneligiblePosition));
         }
 
         private LevelElement AddEntranceAndStartWall(float trapWallChance, float doorTrapChance, RoomType type, SemiUniqueConfig semiUnique, bool isComfyRoom, DecorationLibrary roomDecoLibrary, bool trapWallAllowed)
