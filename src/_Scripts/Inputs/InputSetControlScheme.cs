@@ -17,10 +17,10 @@ public class InputSetControlScheme : MonoBehaviour
     /// <param name="i">The index of the names array given from the UnityEvents from the inspector.</param>
     public void SetControlScheme(int i)
     {
-        if (Keyboard.current != null)
+        if (Keyboard.current != null && controlSchemeNames[i] != "Gamepad")
             playerInput.SwitchCurrentControlScheme(controlSchemeNames[i], Keyboard.current);
 
-        if (Gamepad.current != null)
+        if (Gamepad.current != null && controlSchemeNames[i] == "Gamepad")
             playerInput.SwitchCurrentControlScheme(controlSchemeNames[i], Gamepad.current);
 
     }
