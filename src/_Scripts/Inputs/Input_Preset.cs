@@ -225,22 +225,33 @@ public class InputPreset : ScriptableObject
                                                         values.UpKey == UpKey &&
                                                         values.DownKey == DownKey &&
                                                         values.InvertYAxis == InvertYAxis &&
-                                                        values.JumpKeys == JumpKeys &&
-                                                        values.JumpDownKeys == JumpDownKeys &&
-                                                        values.AttackKeys == AttackKeys &&
-                                                        values.ThrowKeys == ThrowKeys &&
-                                                        values.LootKeys == LootKeys &&
-                                                        values.PickupKeys == PickupKeys &&
-                                                        values.DropKeys == DropKeys &&
-                                                        values.EquipKeys == EquipKeys &&
-                                                        values.SwapKeys == SwapKeys &&
-                                                        values.TalkKeys == TalkKeys &&
-                                                        values.CommentKeys == CommentKeys &&
-                                                        values.EnterDoorKeys == EnterDoorKeys &&
-                                                        values.FirstOptionKeys == FirstOptionKeys &&
-                                                        values.SecondOptionKeys == SecondOptionKeys &&
-                                                        values.ThirdOptionKeys == ThirdOptionKeys &&
-                                                        values.OpenMenuKeys == OpenMenuKeys;
+                                                        SameKeys(values.JumpKeys, JumpKeys) &&
+                                                        SameKeys(values.JumpDownKeys, JumpDownKeys) &&
+                                                        SameKeys(values.AttackKeys, AttackKeys) &&
+                                                        SameKeys(values.ThrowKeys, ThrowKeys) &&
+                                                        SameKeys(values.LootKeys, LootKeys) &&
+                                                        SameKeys(values.PickupKeys, PickupKeys) &&
+                                                        SameKeys(values.DropKeys, DropKeys) &&
+                                                        SameKeys(values.EquipKeys, EquipKeys) &&
+                                                        SameKeys(values.SwapKeys, SwapKeys) &&
+                                                        SameKeys(values.TalkKeys, TalkKeys) &&
+                                                        SameKeys(values.CommentKeys, CommentKeys) &&
+                                                        SameKeys(values.EnterDoorKeys, EnterDoorKeys) &&
+                                                        SameKeys(values.FirstOptionKeys, FirstOptionKeys) &&
+                                                        SameKeys(values.SecondOptionKeys, SecondOptionKeys) &&
+                                                        SameKeys(values.ThirdOptionKeys, ThirdOptionKeys) &&
+                                                        SameKeys(values.OpenMenuKeys, OpenMenuKeys);
+    /// <summary>
+    /// Compares two key arrays element by element.
+    /// </summary>
+    private static bool SameKeys(Key[] a, Key[] b)
+    {
+        if (a == b) return true;
+        if (a == null || b == null || a.Length != b.Length) return false;
+        for (int i = 0; i < a.Length; i++)
+            if (!Equals(a[i], b[i])) return false;
+        return true;
+    }
     /// <summary>
     /// Enum that describes possible controll devices.
     /// </summary>
