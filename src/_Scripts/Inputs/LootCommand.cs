@@ -75,7 +75,7 @@ public class LootCommand : Command
             if (damagableHold == null && dropItemHold == null && character.Stats.CurrentWeapon.TryGetComponent(out CorpseGraphicsHandler handler) && !handler.Looted && keyCount >= 2
                 || (damagableHold == null && dropItemHold != null && !dropItemHold.Looted && dropItemHold.Lootable && keyCount >= 2)
                 || (damagableHold != null && dropItemHold != null && (damagableHold.Health <= 0 || dropItemHold.LootWhenAlive) && !dropItemHold.Looted && keyCount >= 2)
-                || (character.Stats.CurrentWeaponType == WeaponType.Enemy && (character.Stats.CurrentWeapon.GetComponent<Character>().Stats.Health <= 0 || dropItemHold.LootWhenAlive) && keyCount >= 2 && !character.Stats.CurrentWeapon.GetComponent<Character>().Components.Loot.Looted)
+                || (character.Stats.CurrentWeaponType == WeaponType.Enemy && (character.Stats.CurrentWeapon.GetComponent<Character>().Stats.Health <= 0 || (dropItemHold != null && dropItemHold.LootWhenAlive)) && keyCount >= 2 && !character.Stats.CurrentWeapon.GetComponent<Character>().Components.Loot.Looted)
                 || (character.Stats.CurrentWeaponType == WeaponType.Gold && character.Stats.CurrentWeapon.GetComponent<GoldSack>() != null && !CombatManager.InCombat)
                 || (character.Stats.CurrentWeaponType == WeaponType.NPC &&
                            character.Stats.CurrentWeapon.TryGetComponent<Character>(out Character ch) &&
