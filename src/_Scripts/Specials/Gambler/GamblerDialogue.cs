@@ -81,7 +81,7 @@ public class GamblerDialogue : DialogueTrigger, ITransformReaction
     //Is called when the object is enabled.
     private void OnEnable()
     {
-        if (ch != GameManager.Instance.Player) InitializeEvents(); // if player has been swapped, re-assign events
+        if (ch != GameManager.Instance.Player) { InitializeEvents(); ch = GameManager.Instance.Player; } // if player has been swapped, re-assign events
 
         m_gambler.OnCupsSwitchedEvent += OnCupsSwitchedHandler;
 
@@ -489,6 +489,8 @@ public class GamblerDialogue : DialogueTrigger, ITransformReaction
 
     void InitializeEvents()
     {
+        m_triggerPlate.OnWeightIncreased -= OnWeightChanged;
+        m_gambler.SetPickupEvents -= ItemEventHandler;
 
         OnCupsSwitchedHandler = () =>
         {
