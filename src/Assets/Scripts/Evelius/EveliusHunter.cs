@@ -186,8 +186,9 @@ namespace LuckyTower.Evelius
             OnFixedUpdate?.Invoke();
         }
 
-        protected void OnDestroy()
+        protected override void OnDestroy()
         {
+            base.OnDestroy();
             OnTheHunt = false;
             CurrentPlayer.Actions.OnEnterDoor -= OnPlayerEnter;
         }
