@@ -47,9 +47,7 @@ namespace LuckyTower.UI
                 string c = buttonName.Split("#")[1];
 
 
-                ColorUtility.TryParseHtmlString(c, out Color colorr);
-
-                m_text.color = colorr;
+                m_text.color = ColorUtility.TryParseHtmlString("#" + c, out Color colorr) ? colorr : Color.black;
 
                 buttonName = t;
             }
