@@ -386,7 +386,7 @@ namespace LuckyTower.CharacterSystem
 
             #region Unequip
             if (m_character.Components.Underpants != null)
-                m_character.Components.Underpants.SetActive(true);
+                m_character.Components.Underpants.SetActive(DataManager.Instance.GlobalSettings.Underpants);
 
             if (m_character.Stats.CharacterType == CharacterTypes.Player)
             {

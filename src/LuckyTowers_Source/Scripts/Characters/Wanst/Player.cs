@@ -45,7 +45,7 @@ namespace LuckyTower.CharacterSystem
 
             if (Components.Underpants != null)
             {
-                Components.Underpants.SetActive(true);
+                Components.Underpants.SetActive(DataManager.Instance.GlobalSettings.Underpants);
             }
 
             Stats.SegmentID = GameManager.Instance.CurrentRoom.SegmentID;
