@@ -195,6 +195,23 @@ namespace LuckyTower.Tests
             AssertNoExceptions();
         }
 
+        [Fact]
+        public void TheUnderpantsSwitchedOffInTheOptionsAreSavedAndStayOffInTheTower()
+        {
+            BootToMainMenu();
+            Assert.True(DataManager.Instance.GlobalSettings.Underpants);
+            Type("Down");     // Tutorial
+            Type("Down");     // Options
+            Type("Submit");
+            Type("Down");     // Underpants
+            Type("Submit");
+            Assert.False(DataManager.Instance.GlobalSettings.Underpants);
+            Assert.False(FileReadWrite.ReadBinaryFile<GlobalSettings>(FilePaths.GlobalSettings).Underpants);
+            LoadTheTower();
+            Assert.False(GameManager.Instance.Player.Components.Underpants.activeSelf);
+            AssertNoExceptions();
+        }
+
         /// <summary>MasterScene, loaded as a restart does, with the player landed and free to move.</summary>
         void LoadTheTower()
         {
