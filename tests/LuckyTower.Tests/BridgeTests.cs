@@ -132,6 +132,8 @@ namespace LuckyTower.Tests
             float height = spikes[0].transform.position.y;
             Strike(room, levers.Last());
             RunUntil(() => spikes.All(s => s.transform.position.y < height - 0.5f), 120, "the ceiling spikes come down a step");
+            EngineLoop.Run(60);
+            Assert.All(spikes, s => Assert.True(s.transform.position.y < height - 0.5f, "the spikes stay down after their step"));
             RunUntil(() => levers.All(l => !l.m_active), 60, "the levers are reset");
             Assert.False(gate.Open);
             Assert.False(m_player.Stats.Dead);
