@@ -121,10 +121,13 @@ namespace LuckyTower.Traps
             {
                 if (m_almostDead)
                 {
-                    VonWanstHeadManager.Instance.OnExitHead += (int x) =>
+                    Action<int> exitHeadHandler = null;
+                    exitHeadHandler = (int x) =>
                     {
+                        VonWanstHeadManager.Instance.OnExitHead -= exitHeadHandler;
                         m_deathRoutine = StartCoroutine(DeathRoutine());
                     };
+                    VonWanstHeadManager.Instance.OnExitHead += exitHeadHandler;
                     return;
                 }
             }
