@@ -15,6 +15,7 @@ namespace UnityEngine
 
         static State s_state = Seed(0);
         public static void InitState(int seed) { s_state = Seed(seed); }
+        public static State state { get => s_state; set => s_state = value; }
 
         // Spreads the seed over the four words with splitmix32 steps; xorshift128 needs a non-zero state.
         static State Seed(int seed)

@@ -669,8 +669,10 @@ namespace LuckyTower.Items
                 m_removeIndices.Add(floorIndex + (range / 2));
 
             seed = GameManager.Instance.Seed;
+            Random.State state = Random.state;
             Random.InitState(seed);
             floorIndex = Random.Range(m_removeIndices[0], m_removeIndices[1] + 1);
+            Random.state = state;
 
             return floorIndex;
         }
