@@ -14,7 +14,7 @@ namespace LuckyTower.Play
 {
     public static partial class Prefabs
     {
-        /// <summary>The traps' damage layers: the player and the characters that walk the rooms.</summary>
+        /// <summary>The traps' damage layer: the player's. A trap that also hits other characters adds their layers (the anvil, the gambler's push).</summary>
         static LayerMask TrapTargets => 1 << Layers.Player;
 
         /// <summary>The layer of what weapons hit that is no character (the game's HunterActions.DAMAGABLES_LAYER): the levers.</summary>
